@@ -1,0 +1,22 @@
+using DotNetNuke.Entities.Modules;
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+
+namespace ZalneLix.UMS_Pro.Views.UserControls
+{
+    /// <summary>
+    /// Page_Load does nothing; this type lets AuditProviderView hold the import audit control.
+    /// </summary>
+    public class EIImportAuditView : PortalModuleBase
+    {
+        #region Event Handlers
+
+        protected void Page_Load(object sender, EventArgs e)
+        {
+        }
+
+        #endregion Event Handlers
+    }
+}

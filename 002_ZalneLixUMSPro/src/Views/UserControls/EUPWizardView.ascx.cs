@@ -1,0 +1,21 @@
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+
+namespace ZalneLix.UMS_Pro.Views.UserControls
+{
+    /// <summary>
+    /// Page_Load does nothing; this type lets EUPView hold the wizard control.
+    /// </summary>
+    public class EUPWizardView : UserControl
+    {
+        #region Event Handlers
+
+        protected void Page_Load(object sender, EventArgs e)
+        {
+        }
+
+        #endregion Event Handlers
+    }
+}

@@ -1,0 +1,76 @@
+using System;
+using System.IO;
+using System.Web;
+using System.Web.Caching;
+using ZalneLix.SEO.URLProvider.Config;
+using ZalneLix.SEO.URLProvider.Utils.KeepAlive;
+using DotNetNuke.Services.Log.EventLog;
+
+namespace ZalneLix.SEO.URLProvider.Cache
+{
+    /// <summary>
+    /// Uses cache expiry as a timer: each removal re-adds the entry and pings the site.
+    /// </summary>
+    public class KeepAliveController
+    {
+        private static bool _itemRemoved;
+        private static CacheItemRemovedReason _reason;
+        private CacheItemRemovedCallback _onRemove;
+
+        public KeepAliveController()
+        {
+            _onRemove = null;
+        }
+
+        public static bool ItemRemoved
+        {
+            get { return _itemRemoved; }
+        }
+
+        public void AddKeepAliveToCache()
+        {
+            _itemRemoved = false;
+            _onRemove = RemovedKeepAliveCallback;
+
+            // Ten minutes applies when no global settings file exists.
+            int _cacheTimeout = 10;
+            var _gc = new GlobalConfiguration();
+            string _filename = UtilsConfig.ReturnGlobalSettingsFileName();
+            if (File.Exists(_filename))
+            {
+                _gc = (GlobalConfiguration)UtilsConfig.Deserialize(_filename, _gc);
+                _cacheTimeout = _gc.KeepAliveRequestMinutes;
+            }
+
+
+            DateTime dt = DateTime.Now.AddMinutes(_cacheTimeout);
+            // HttpRuntime.Cache, unlike HttpContext.Current.Cache, works in the removal callback
+            // where there is no request.
+            HttpRuntime.Cache.Add(Consts._c_KEEPALIVE_CACHE, _cacheTimeout,
+                                      null, dt,
+                                      TimeSpan.Zero, CacheItemPriority.High, _onRemove);
+        }
+
+        public void RemovedKeepAliveCallback(string k,
+                                                object v,
+                                                CacheItemRemovedReason r)
+        {
+            _itemRemoved = true;
+            _reason = r;
+            if (UtilsConfig.IsLoggingOn())
+            {
+                var objEL = new EventLogController();
+                var objEV = new LogInfo { LogTypeKey = "HOST_ALERT" };
+
+                objEV.AddProperty("ZalneLix.SEO.URLProvider.Message", "KeepAlive Removed.  Reason: " + _reason);
+                objEL.AddLog(objEV);
+            }
+            // Re-adding first restarts the timer even if the ping then throws; a timeout of 0
+            // expires at once and loops quickly.
+            AddKeepAliveToCache();
+            KeepAlive.DoKeepAlive("");
+
+        }
+    }
+
+}

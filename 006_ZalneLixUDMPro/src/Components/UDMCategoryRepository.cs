@@ -1,0 +1,10 @@
+using ZalneLix.UDM_Pro.Entities;
+using DotNetNuke.Data;
+
+namespace ZalneLix.UDM_Pro.Components
+{
+    public class UDMCategoryRepository : EntityRepository<UDMCategory>, IUDMCategoryRepository
+    {
+
+    }
+}

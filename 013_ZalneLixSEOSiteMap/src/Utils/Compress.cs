@@ -1,0 +1,71 @@
+namespace ZalneLix.SEO.SiteMap.Utils {
+	using System;
+	using System.IO;
+	using System.IO.Compression;
+	
+	
+	public class Compress {
+		
+		private string _folderpath = "";
+		
+		public string FolderPath {
+			get {
+				return _folderpath;
+			}
+			set {
+				_folderpath = value;
+			}
+		}
+		
+		public void CompressFolder() {
+			DirectoryInfo folder = new DirectoryInfo(_folderpath);
+			foreach (FileInfo file in folder.GetFiles()) {
+				FileStream inFile;
+				byte[] inFileBytes;
+				long originalFileSize;
+				inFile = new System.IO.FileStream(file.FullName, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
+				inFileBytes = new byte[inFile.Length];
+				checked {
+					originalFileSize = inFile.Read(inFileBytes, 0, ((int)(inFileBytes.Length)));
+				}
+				if ((originalFileSize != ((long)(inFileBytes.Length)))) {
+					inFile.Close();
+					//Only a single read operation was performed, and if it didn't read the full file,
+					//then something is very wrong.
+					throw new System.ApplicationException("Test Failed: Unable to read data from file");
+				}
+				inFile.Close();
+				using (Stream outFile = File.Create(_folderpath + Path.ChangeExtension(file.Name + file.Extension, ".gz"))) {
+					using (GZipStream Compress = new GZipStream(outFile, CompressionMode.Compress, true)) {
+						Compress.Write(inFileBytes, 0, inFileBytes.Length);
+						Compress.Close();
+					}
+				}
+			}
+		}
+		
+		public static void CompressFile(string infilePath, string additionalExtension) {
+			FileInfo file = new FileInfo(infilePath);
+			FileStream inFile;
+			byte[] inFileBytes;
+			long originalFileSize;
+			inFile = new System.IO.FileStream(file.FullName, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
+			inFileBytes = new byte[inFile.Length];
+			checked {
+				originalFileSize = inFile.Read(inFileBytes, 0, ((int)(inFileBytes.Length)));
+			}
+			if ((originalFileSize != ((long)(inFileBytes.Length)))) {
+				inFile.Close();
+				//Only a single read operation was performed, and if it didn't read the full file,
+				//then something is very wrong.
+				throw new System.ApplicationException("Test Failed: Unable to read data from file");
+			}
+			inFile.Close();
+			Stream outFile = File.Create(infilePath + (".gz" + additionalExtension));
+			GZipStream Compress = new GZipStream(outFile, CompressionMode.Compress, true);
+			Compress.Write(inFileBytes, 0, inFileBytes.Length);
+			Compress.Close();
+			outFile.Close();
+		}
+	}
+}
