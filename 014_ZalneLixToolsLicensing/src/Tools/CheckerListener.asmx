@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" Class="ZalneLix.Tools.Licensing.Tools.CheckerListener, ZalneLix.Tools.Licensing" %>

@@ -1,0 +1,109 @@
+-- Stand-in for DNN's own tables on MariaDB: only the tables and columns that the stand-in, the host and the
+-- parts' SQL use. Run by the host's install (and the tests) through DataProvider.ExecuteScript.
+
+CREATE TABLE {databaseOwner}{objectQualifier}Portals (
+    PortalID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    PortalName VARCHAR(128) NOT NULL,
+    HomeDirectory VARCHAR(100) NOT NULL,
+    AdministratorId INT NULL
+)
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}PortalAlias (
+    PortalAliasID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    PortalID INT NOT NULL,
+    HTTPAlias VARCHAR(200) NOT NULL UNIQUE
+)
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}Users (
+    UserID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    Username VARCHAR(100) NOT NULL UNIQUE,
+    DisplayName VARCHAR(128) NOT NULL,
+    Email VARCHAR(256) NOT NULL,
+    IsSuperUser BIT NOT NULL DEFAULT 0
+)
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}UserPortals (
+    UserId INT NOT NULL,
+    PortalId INT NOT NULL,
+    PRIMARY KEY (UserId, PortalId)
+)
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}Roles (
+    RoleID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    PortalID INT NOT NULL,
+    RoleName VARCHAR(50) NOT NULL
+)
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}UserRoles (
+    UserRoleID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    UserID INT NOT NULL,
+    RoleID INT NOT NULL
+)
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}Tabs (
+    TabID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    PortalID INT NOT NULL,
+    TabName VARCHAR(200) NOT NULL
+)
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}DesktopModules (
+    DesktopModuleID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    ModuleName VARCHAR(128) NOT NULL UNIQUE,
+    FriendlyName VARCHAR(128) NOT NULL,
+    FolderName VARCHAR(128) NOT NULL
+)
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}ModuleDefinitions (
+    ModuleDefID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    DesktopModuleID INT NOT NULL,
+    FriendlyName VARCHAR(128) NOT NULL
+)
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}ModuleControls (
+    ModuleControlID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    ModuleDefID INT NOT NULL,
+    ControlKey VARCHAR(50) NULL,
+    ControlSrc VARCHAR(256) NOT NULL,
+    ControlTitle VARCHAR(50) NULL
+)
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}Modules (
+    ModuleID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    ModuleDefID INT NOT NULL,
+    PortalID INT NOT NULL
+)
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}TabModules (
+    TabModuleID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    TabID INT NOT NULL,
+    ModuleID INT NOT NULL,
+    ModuleTitle VARCHAR(256) NOT NULL
+)
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}Schedule (
+    ScheduleID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    TypeFullName VARCHAR(200) NOT NULL
+)
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}ScheduleHistory (
+    ScheduleHistoryID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    ScheduleID INT NOT NULL,
+    StartDate DATETIME NOT NULL,
+    EndDate DATETIME NULL,
+    Succeeded BIT NULL,
+    LogNotes TEXT NULL
+)
+GO

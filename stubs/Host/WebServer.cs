@@ -1,0 +1,380 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
+using System.Net;
+using System.Threading;
+using System.Web;
+using System.Web.Hosting;
+using System.Xml;
+
+namespace ZalneLix.Host
+{
+    /// <summary>
+    /// serve: lays out the web root as DNN's installer would (web.config, bin/, Default.aspx, each part's files
+    /// where its manifest puts them) and serves it on 127.0.0.1 through System.Web hosted in this process.
+    /// </summary>
+    public class WebServer
+    {
+        private readonly string _webRoot;
+        private WebHost _host;
+        private HttpListener _listener;
+
+        public WebServer(string webRoot)
+        {
+            _webRoot = webRoot;
+        }
+
+        public static void LayOut(string root, string webRoot)
+        {
+            string programFolder = AppDomain.CurrentDomain.BaseDirectory;
+            string bin = Path.Combine(webRoot, "bin");
+            Directory.CreateDirectory(bin);
+            foreach (string file in Directory.GetFiles(programFolder))
+            {
+                string extension = Path.GetExtension(file).ToLowerInvariant();
+                if (extension == ".dll" || extension == ".exe")
+                {
+                    File.Copy(file, Path.Combine(bin, Path.GetFileName(file)), true);
+                }
+            }
+            File.Copy(Path.Combine(programFolder, "Default.aspx"), Path.Combine(webRoot, "Default.aspx"), true);
+            foreach (Manifest manifest in Installer.ReadManifests(root))
+            {
+                foreach (KeyValuePair<string, string> file in manifest.Files())
+                {
+                    string target = Path.Combine(webRoot, file.Value);
+                    Directory.CreateDirectory(Path.GetDirectoryName(target));
+                    File.Copy(file.Key, target, true);
+                }
+            }
+            WriteWebConfig(webRoot);
+        }
+
+        /// <summary>The web root's web.config: the host's own settings (connection, data provider, appSettings) and DNN's modules.</summary>
+        private static void WriteWebConfig(string webRoot)
+        {
+            XmlDocument config = new XmlDocument();
+            config.Load(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
+            XmlElement systemWeb = config.CreateElement("system.web");
+            systemWeb.InnerXml = "<compilation debug=\"true\" /><customErrors mode=\"Off\" /><authentication mode=\"None\" />" +
+                "<httpModules><add name=\"UrlRewrite\" type=\"DotNetNuke.HttpModules.UrlRewriteModule, DotNetNuke\" />" +
+                "<add name=\"DNNMembership\" type=\"DotNetNuke.HttpModules.Membership.MembershipModule, DotNetNuke\" /></httpModules>";
+            config.DocumentElement.AppendChild(systemWeb);
+            config.Save(Path.Combine(webRoot, "web.config"));
+        }
+
+        /// <summary>Hosts the web root and serves it on 127.0.0.1:port until Stop.</summary>
+        public void Start(int port)
+        {
+            _host = CreateHost();
+            _listener = new HttpListener();
+            _listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            _listener.Start();
+            Thread accept = new Thread(Accept);
+            accept.IsBackground = true;
+            accept.Start();
+        }
+
+        public void Stop()
+        {
+            _listener.Close();
+        }
+
+        private void Accept()
+        {
+            try
+            {
+                while (true)
+                {
+                    ThreadPool.QueueUserWorkItem(Serve, _listener.GetContext());
+                }
+            }
+            catch (ObjectDisposedException)
+            {
+            }
+            catch (HttpListenerException)
+            {
+            }
+        }
+
+        private WebHost CreateHost()
+        {
+            return (WebHost)ApplicationHost.CreateApplicationHost(typeof(WebHost), "/", _webRoot);
+        }
+
+        private void Serve(object state)
+        {
+            HttpListenerContext context = (HttpListenerContext)state;
+            try
+            {
+                RequestData request = new RequestData(context.Request);
+                ResponseData response;
+                try
+                {
+                    response = _host.Process(request);
+                }
+                catch (AppDomainUnloadedException)
+                {
+                    // The application restarted (web.config or bin changed): host it again, as IIS does.
+                    _host = CreateHost();
+                    response = _host.Process(request);
+                }
+                response.WriteTo(context.Response);
+            }
+            catch (Exception exc)
+            {
+                Console.Error.WriteLine(exc);
+                context.Response.StatusCode = 500;
+            }
+            finally
+            {
+                context.Response.Close();
+            }
+        }
+    }
+
+    /// <summary>Lives in the web application's domain and runs each request through HttpRuntime.</summary>
+    public class WebHost : MarshalByRefObject
+    {
+        public override object InitializeLifetimeService()
+        {
+            return null;
+        }
+
+        public ResponseData Process(RequestData request)
+        {
+            WorkerRequest worker = new WorkerRequest(request, HttpRuntime.AppDomainAppVirtualPath, HttpRuntime.AppDomainAppPath);
+            HttpRuntime.ProcessRequest(worker);
+            worker.Done.WaitOne();
+            return worker.Response;
+        }
+    }
+
+    [Serializable]
+    public class RequestData
+    {
+        public string Verb;
+        public string RawUrl;
+        public string Path;
+        public string Query;
+        public string Protocol;
+        public string[][] Headers;
+        public byte[] Body;
+        public string RemoteAddress;
+        public int RemotePort;
+        public string LocalAddress;
+        public int LocalPort;
+
+        public RequestData(HttpListenerRequest request)
+        {
+            Verb = request.HttpMethod;
+            RawUrl = request.RawUrl;
+            int question = RawUrl.IndexOf('?');
+            Path = HttpUtility.UrlDecode(question < 0 ? RawUrl : RawUrl.Substring(0, question));
+            Query = question < 0 ? "" : RawUrl.Substring(question + 1);
+            Protocol = "HTTP/" + request.ProtocolVersion;
+            Headers = new string[request.Headers.Count][];
+            for (int i = 0; i < request.Headers.Count; i++)
+            {
+                Headers[i] = new string[] { request.Headers.GetKey(i), request.Headers.Get(i) };
+            }
+            MemoryStream body = new MemoryStream();
+            request.InputStream.CopyTo(body);
+            Body = body.ToArray();
+            RemoteAddress = request.RemoteEndPoint.Address.ToString();
+            RemotePort = request.RemoteEndPoint.Port;
+            LocalAddress = request.LocalEndPoint.Address.ToString();
+            LocalPort = request.LocalEndPoint.Port;
+        }
+    }
+
+    [Serializable]
+    public class ResponseData
+    {
+        public int Status = 200;
+        public string StatusDescription = "OK";
+        public List<string[]> Headers = new List<string[]>();
+        public byte[] Body = new byte[0];
+
+        public void WriteTo(HttpListenerResponse response)
+        {
+            response.StatusCode = Status;
+            response.StatusDescription = StatusDescription;
+            foreach (string[] header in Headers)
+            {
+                string name = header[0].ToLowerInvariant();
+                if (name == "content-type")
+                {
+                    response.ContentType = header[1];
+                }
+                else if (name == "location")
+                {
+                    response.RedirectLocation = header[1];
+                }
+                else if (name != "content-length" && name != "transfer-encoding" && name != "connection" && name != "keep-alive")
+                {
+                    response.Headers.Add(header[0], header[1]);
+                }
+            }
+            response.ContentLength64 = Body.Length;
+            response.OutputStream.Write(Body, 0, Body.Length);
+        }
+    }
+
+    /// <summary>One request as System.Web sees it; the response is gathered and handed back whole.</summary>
+    public class WorkerRequest : HttpWorkerRequest
+    {
+        private readonly RequestData _request;
+        private readonly string _appVirtualPath;
+        private readonly string _appPhysicalPath;
+        private readonly string _filePath;
+        private readonly string _pathInfo;
+        private readonly MemoryStream _body = new MemoryStream();
+        public readonly ResponseData Response = new ResponseData();
+        public readonly ManualResetEvent Done = new ManualResetEvent(false);
+
+        public WorkerRequest(RequestData request, string appVirtualPath, string appPhysicalPath)
+        {
+            _request = request;
+            _appVirtualPath = appVirtualPath;
+            _appPhysicalPath = appPhysicalPath;
+            // The file path ends at the first segment that is a file; what follows it is path info (x.asmx/Method).
+            _filePath = request.Path;
+            _pathInfo = "";
+            int start = 1;
+            while (start < request.Path.Length)
+            {
+                int slash = request.Path.IndexOf('/', start);
+                if (slash < 0)
+                {
+                    break;
+                }
+                string candidate = request.Path.Substring(0, slash);
+                if (File.Exists(MapPath(candidate)))
+                {
+                    _filePath = candidate;
+                    _pathInfo = request.Path.Substring(slash);
+                    break;
+                }
+                start = slash + 1;
+            }
+        }
+
+        public override string GetUriPath() { return _request.Path; }
+        public override string GetQueryString() { return _request.Query; }
+        public override string GetRawUrl() { return _request.RawUrl; }
+        public override string GetHttpVerbName() { return _request.Verb; }
+        public override string GetHttpVersion() { return _request.Protocol; }
+        public override string GetRemoteAddress() { return _request.RemoteAddress; }
+        public override int GetRemotePort() { return _request.RemotePort; }
+        public override string GetLocalAddress() { return _request.LocalAddress; }
+        public override int GetLocalPort() { return _request.LocalPort; }
+        public override string GetServerName() { return _request.LocalAddress; }
+        public override string GetAppPath() { return _appVirtualPath; }
+        public override string GetAppPathTranslated() { return _appPhysicalPath; }
+        public override string GetFilePath() { return _filePath; }
+        public override string GetFilePathTranslated() { return MapPath(_filePath); }
+        public override string GetPathInfo() { return _pathInfo; }
+        public override byte[] GetPreloadedEntityBody() { return _request.Body; }
+        public override bool IsEntireEntityBodyIsPreloaded() { return true; }
+        public override int ReadEntityBody(byte[] buffer, int size) { return 0; }
+        public override int GetTotalEntityBodyLength() { return _request.Body.Length; }
+
+        public override string MapPath(string virtualPath)
+        {
+            string relative = virtualPath.StartsWith(_appVirtualPath) ? virtualPath.Substring(_appVirtualPath.Length) : virtualPath;
+            return Path.Combine(_appPhysicalPath, relative.TrimStart('/').Replace('/', Path.DirectorySeparatorChar));
+        }
+
+        public override string GetKnownRequestHeader(int index)
+        {
+            return GetUnknownRequestHeader(GetKnownRequestHeaderName(index));
+        }
+
+        public override string GetUnknownRequestHeader(string name)
+        {
+            foreach (string[] header in _request.Headers)
+            {
+                if (string.Equals(header[0], name, StringComparison.OrdinalIgnoreCase))
+                {
+                    return header[1];
+                }
+            }
+            return null;
+        }
+
+        public override string[][] GetUnknownRequestHeaders()
+        {
+            List<string[]> unknown = new List<string[]>();
+            foreach (string[] header in _request.Headers)
+            {
+                if (GetKnownRequestHeaderIndex(header[0]) < 0)
+                {
+                    unknown.Add(header);
+                }
+            }
+            return unknown.ToArray();
+        }
+
+        public override string GetServerVariable(string name)
+        {
+            return name == "SERVER_SOFTWARE" ? "ZalneLix.Host" : null;
+        }
+
+        public override void SendStatus(int statusCode, string statusDescription)
+        {
+            Response.Status = statusCode;
+            Response.StatusDescription = statusDescription;
+        }
+
+        public override void SendKnownResponseHeader(int index, string value)
+        {
+            SendUnknownResponseHeader(GetKnownResponseHeaderName(index), value);
+        }
+
+        public override void SendUnknownResponseHeader(string name, string value)
+        {
+            Response.Headers.Add(new string[] { name, value });
+        }
+
+        public override void SendResponseFromMemory(byte[] data, int length)
+        {
+            _body.Write(data, 0, length);
+        }
+
+        public override void SendResponseFromFile(string filename, long offset, long length)
+        {
+            using (FileStream file = File.OpenRead(filename))
+            {
+                if (length < 0)
+                {
+                    length = file.Length - offset;
+                }
+                byte[] data = new byte[length];
+                file.Position = offset;
+                int read = 0;
+                while (read < length)
+                {
+                    read += file.Read(data, read, (int)length - read);
+                }
+                _body.Write(data, 0, data.Length);
+            }
+        }
+
+        public override void SendResponseFromFile(IntPtr handle, long offset, long length)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override void FlushResponse(bool finalFlush)
+        {
+        }
+
+        public override void EndOfRequest()
+        {
+            Response.Body = _body.ToArray();
+            Done.Set();
+        }
+    }
+}

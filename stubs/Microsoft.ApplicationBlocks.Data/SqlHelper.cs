@@ -1,0 +1,193 @@
+// Stand-in for the Data Access Application Block's SqlHelper. SQL Server can't be had here, so each call
+// runs on MariaDB through MySqlConnector: a stored procedure's parameters are derived from the procedure
+// (information_schema) and take the values in order; SqlParameters passed in are copied by name.
+using System;
+using System.Collections;
+using System.Data;
+using System.Data.SqlClient;
+using MySqlConnector;
+
+namespace Microsoft.ApplicationBlocks.Data
+{
+    public sealed class SqlHelper
+    {
+        private static readonly Hashtable _parameterNames = Hashtable.Synchronized(new Hashtable());
+
+        private SqlHelper()
+        {
+        }
+
+        public static int ExecuteNonQuery(string connectionString, string spName, params object[] parameterValues)
+        {
+            using (MySqlCommand command = CreateProcedureCommand(connectionString, spName, parameterValues))
+            {
+                return command.ExecuteNonQuery();
+            }
+        }
+
+        public static int ExecuteNonQuery(string connectionString, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
+        {
+            using (MySqlCommand command = CreateCommand(connectionString, commandType, commandText, commandParameters))
+            {
+                int result = command.ExecuteNonQuery();
+                CopyOutputValues(command, commandParameters);
+                return result;
+            }
+        }
+
+        public static object ExecuteScalar(string connectionString, string spName, params object[] parameterValues)
+        {
+            using (MySqlCommand command = CreateProcedureCommand(connectionString, spName, parameterValues))
+            {
+                return command.ExecuteScalar();
+            }
+        }
+
+        public static object ExecuteScalar(string connectionString, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
+        {
+            using (MySqlCommand command = CreateCommand(connectionString, commandType, commandText, commandParameters))
+            {
+                object result = command.ExecuteScalar();
+                CopyOutputValues(command, commandParameters);
+                return result;
+            }
+        }
+
+        public static IDataReader ExecuteReader(string connectionString, string spName, params object[] parameterValues)
+        {
+            MySqlCommand command = CreateProcedureCommand(connectionString, spName, parameterValues);
+            return OpenReader(command);
+        }
+
+        public static IDataReader ExecuteReader(string connectionString, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
+        {
+            return OpenReader(CreateCommand(connectionString, commandType, commandText, commandParameters));
+        }
+
+        public static DataSet ExecuteDataset(string connectionString, string spName, params object[] parameterValues)
+        {
+            using (MySqlCommand command = CreateProcedureCommand(connectionString, spName, parameterValues))
+            {
+                return Fill(command);
+            }
+        }
+
+        public static DataSet ExecuteDataset(string connectionString, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
+        {
+            using (MySqlCommand command = CreateCommand(connectionString, commandType, commandText, commandParameters))
+            {
+                return Fill(command);
+            }
+        }
+
+        private static IDataReader OpenReader(MySqlCommand command)
+        {
+            try
+            {
+                return command.ExecuteReader(CommandBehavior.CloseConnection);
+            }
+            catch
+            {
+                command.Connection.Dispose();
+                throw;
+            }
+        }
+
+        private static DataSet Fill(MySqlCommand command)
+        {
+            DataSet dataSet = new DataSet();
+            using (command.Connection)
+            using (MySqlDataAdapter adapter = new MySqlDataAdapter(command))
+            {
+                adapter.Fill(dataSet);
+            }
+            return dataSet;
+        }
+
+        private static MySqlCommand CreateProcedureCommand(string connectionString, string spName, object[] parameterValues)
+        {
+            string[] names = GetParameterNames(connectionString, spName);
+            if (parameterValues == null)
+            {
+                parameterValues = new object[0];
+            }
+            if (parameterValues.Length != names.Length)
+            {
+                throw new ArgumentException("Parameter count does not match Parameter Value count.");
+            }
+            MySqlCommand command = OpenCommand(connectionString, CommandType.StoredProcedure, spName);
+            for (int i = 0; i < names.Length; i++)
+            {
+                object value = parameterValues[i];
+                IDataParameter given = value as IDataParameter;
+                command.Parameters.AddWithValue(names[i], given == null ? (value ?? DBNull.Value) : given.Value);
+            }
+            return command;
+        }
+
+        private static MySqlCommand CreateCommand(string connectionString, CommandType commandType, string commandText, SqlParameter[] commandParameters)
+        {
+            MySqlCommand command = OpenCommand(connectionString, commandType, commandText);
+            if (commandParameters != null)
+            {
+                foreach (SqlParameter parameter in commandParameters)
+                {
+                    MySqlParameter copy = command.Parameters.AddWithValue(parameter.ParameterName.TrimStart('@'), parameter.Value ?? DBNull.Value);
+                    copy.Direction = parameter.Direction;
+                }
+            }
+            return command;
+        }
+
+        private static void CopyOutputValues(MySqlCommand command, SqlParameter[] commandParameters)
+        {
+            if (commandParameters == null)
+            {
+                return;
+            }
+            foreach (SqlParameter parameter in commandParameters)
+            {
+                if (parameter.Direction != ParameterDirection.Input)
+                {
+                    parameter.Value = command.Parameters[parameter.ParameterName.TrimStart('@')].Value;
+                }
+            }
+        }
+
+        private static MySqlCommand OpenCommand(string connectionString, CommandType commandType, string commandText)
+        {
+            MySqlConnection connection = new MySqlConnection(connectionString);
+            connection.Open();
+            MySqlCommand command = connection.CreateCommand();
+            command.CommandType = commandType;
+            command.CommandText = commandText;
+            return command;
+        }
+
+        private static string[] GetParameterNames(string connectionString, string spName)
+        {
+            string key = connectionString + "|" + spName;
+            string[] names = (string[])_parameterNames[key];
+            if (names == null)
+            {
+                ArrayList found = new ArrayList();
+                using (MySqlCommand command = OpenCommand(connectionString, CommandType.Text,
+                    "SELECT PARAMETER_NAME FROM information_schema.PARAMETERS WHERE SPECIFIC_SCHEMA = DATABASE() AND SPECIFIC_NAME = @name AND ROUTINE_TYPE = 'PROCEDURE' AND ORDINAL_POSITION > 0 ORDER BY ORDINAL_POSITION"))
+                {
+                    command.Parameters.AddWithValue("name", spName);
+                    using (command.Connection)
+                    using (MySqlDataReader reader = command.ExecuteReader())
+                    {
+                        while (reader.Read())
+                        {
+                            found.Add(reader.GetString(0));
+                        }
+                    }
+                }
+                names = (string[])found.ToArray(typeof(string));
+                _parameterNames[key] = names;
+            }
+            return names;
+        }
+    }
+}
