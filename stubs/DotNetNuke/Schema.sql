@@ -1,6 +1,12 @@
 -- Stand-in for DNN's own tables on MariaDB: only the tables and columns that the stand-in, the host and the
 -- parts' SQL use. Run by the host's install (and the tests) through DataProvider.ExecuteScript.
 
+CREATE TABLE {databaseOwner}{objectQualifier}HostSettings (
+    SettingName VARCHAR(50) NOT NULL PRIMARY KEY,
+    SettingValue VARCHAR(256) NULL
+)
+GO
+
 CREATE TABLE {databaseOwner}{objectQualifier}Portals (
     PortalID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
     PortalName VARCHAR(128) NOT NULL,

@@ -10,7 +10,7 @@ namespace ZalneLix.Host
 {
     /// <summary>
     /// Does the part of DNN's installer that the parts need: the database with DNN's tables (Schema.sql), each part's
-    /// install scripts and modules from its manifest, and one portal with its admin user.
+    /// install scripts and modules from its manifest, the host's GUID, and one portal with its admin user.
     /// </summary>
     public class Installer
     {
@@ -58,6 +58,7 @@ namespace ZalneLix.Host
                     RunScript(script);
                 }
             }
+            Execute("INSERT INTO {databaseOwner}{objectQualifier}HostSettings (SettingName, SettingValue) VALUES ('GUID', @p0)", Guid.NewGuid().ToString());
             int portalId = CreatePortal();
             foreach (Manifest manifest in manifests)
             {

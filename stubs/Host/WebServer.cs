@@ -39,6 +39,13 @@ namespace ZalneLix.Host
                 }
             }
             File.Copy(Path.Combine(programFolder, "Default.aspx"), Path.Combine(webRoot, "Default.aspx"), true);
+            Directory.CreateDirectory(Path.Combine(webRoot, "Portals/_default/Cache"));
+            // The licence servers' stand-in, at the addresses the licence clients' settings name.
+            Directory.CreateDirectory(Path.Combine(webRoot, "LicenseServer"));
+            foreach (string service in Directory.GetFiles(Path.Combine(root, "stubs/LicenseServer"), "*.asmx"))
+            {
+                File.Copy(service, Path.Combine(webRoot, "LicenseServer", Path.GetFileName(service)), true);
+            }
             foreach (Manifest manifest in Installer.ReadManifests(root))
             {
                 foreach (KeyValuePair<string, string> file in manifest.Files())
@@ -79,6 +86,12 @@ namespace ZalneLix.Host
         public void Stop()
         {
             _listener.Close();
+        }
+
+        /// <summary>Runs work inside the web application (hosted, with its config and a request), as its pages' code runs.</summary>
+        public object Run(Func<object> work)
+        {
+            return _host.Run(work);
         }
 
         private void Accept()
@@ -140,6 +153,19 @@ namespace ZalneLix.Host
         public override object InitializeLifetimeService()
         {
             return null;
+        }
+
+        public object Run(Func<object> work)
+        {
+            HttpContext.Current = new HttpContext(new SimpleWorkerRequest("Default.aspx", "", new StringWriter()));
+            try
+            {
+                return work();
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
         }
 
         public ResponseData Process(RequestData request)

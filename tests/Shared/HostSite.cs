@@ -23,14 +23,18 @@ namespace ZalneLix.Tests
 
         public Uri BaseUri { get; private set; }
 
-        public HttpClient Serve()
+        /// <summary>Serves on a free port, or on the given one where the settings under test name it.</summary>
+        public HttpClient Serve(int port = 0)
         {
             if (_server == null)
             {
-                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
+                if (port == 0)
+                {
+                    TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+                    probe.Start();
+                    port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                    probe.Stop();
+                }
                 _webRoot = Path.Combine(Path.GetTempPath(), "zalnelix-webroot-" + Guid.NewGuid().ToString("N"));
                 WebServer.LayOut(Installer.FindRoot(), _webRoot);
                 _server = new WebServer(_webRoot);
@@ -41,6 +45,12 @@ namespace ZalneLix.Tests
             client.BaseAddress = BaseUri;
             client.Timeout = TimeSpan.FromMinutes(2);
             return client;
+        }
+
+        /// <summary>Runs work inside the served web application, as its pages' code runs.</summary>
+        public object RunInWebApp(Func<object> work)
+        {
+            return _server.Run(work);
         }
 
         public void Dispose()

@@ -1,0 +1,6 @@
+namespace Bravara.Modules.LicenceMaster.Client {
+	public enum ServiceType {
+		Installation,
+		Application,
+	}
+}
