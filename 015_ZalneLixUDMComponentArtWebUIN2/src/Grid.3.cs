@@ -20,29 +20,6 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2
 {
   public sealed partial class Grid
   {
-    #region Instance properties
-
-    public GridPagerStyle PagerStyle
-    {
-      get { return (GridPagerStyle)(ViewState["PagerStyle"] ?? GridPagerStyle.Numbered); }
-      set { ViewState["PagerStyle"] = (GridPagerStyle)value; }
-    }
-
-    private StringCollection PreloadImages
-    {
-      get
-      {
-        if (_preloadImages == null)
-        {
-          _preloadImages = new StringCollection();
-        }
-
-        return _preloadImages;
-      }
-    }
-
-    #endregion
-
     #region Instance private methods
 
     ///

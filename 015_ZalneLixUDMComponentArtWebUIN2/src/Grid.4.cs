@@ -536,7 +536,7 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2
 				int j = 0;
 				foreach(GridColumn oColumn in oLevel.Columns)
 				{
-					bool bIsEditingAllowed = oColumn.AllowEditing == InheritBool.NotSet ? AllowEditing : oColumn.AllowEditing == InheritBool.True;
+					bool bIsEditingAllowed = oColumn.AllowEditing == InheritBool.Inherit ? AllowEditing : oColumn.AllowEditing == InheritBool.True;
 					
 					levelColumnData.Append("["); 
 
@@ -569,7 +569,7 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2
 					levelColumnData.Append(",");
 
 					// [ 7]  
-					if (oColumn.EditControlType != EditControlType.Default)
+					if (oColumn.EditControlType != GridColumnEditControlType.Default)
 					{
 						levelColumnData.Append(ObjectToJavaScriptString(oColumn.EditControlType.ToString()));
 					}
@@ -593,11 +593,11 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2
 					// [11]  
 					if (Levels.IndexOf(oLevel) == 0 || RunningMode == GridRunningMode.Default || RunningMode == GridRunningMode.WebService)
 					{
-						levelColumnData.Append(ObjectToJavaScriptString(oColumn.AllowGrouping == InheritBool.NotSet ? oLevel.AllowGrouping : oColumn.AllowGrouping == InheritBool.True));
+						levelColumnData.Append(ObjectToJavaScriptString(oColumn.AllowGrouping == InheritBool.Inherit ? oLevel.AllowGrouping : oColumn.AllowGrouping == InheritBool.True));
 						levelColumnData.Append(",");
 
 						// [12]  
-						levelColumnData.Append(ObjectToJavaScriptString(oColumn.AllowSorting == InheritBool.NotSet ? oLevel.AllowSorting : oColumn.AllowSorting == InheritBool.True));
+						levelColumnData.Append(ObjectToJavaScriptString(oColumn.AllowSorting == InheritBool.Inherit ? oLevel.AllowSorting : oColumn.AllowSorting == InheritBool.True));
 						levelColumnData.Append(",");
 					}
 					else
@@ -606,11 +606,11 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2
 					}
 
 					// [13]  
-					levelColumnData.Append(ObjectToJavaScriptString(oColumn.AllowReordering == InheritBool.NotSet ? oLevel.AllowReordering : oColumn.AllowReordering == InheritBool.True));
+					levelColumnData.Append(ObjectToJavaScriptString(oColumn.AllowReordering == InheritBool.Inherit ? oLevel.AllowReordering : oColumn.AllowReordering == InheritBool.True));
 					levelColumnData.Append(",");
 
 					// [14]  
-					levelColumnData.Append(ObjectToJavaScriptString(oColumn.AllowHtmlContent == InheritBool.NotSet ? AllowHtmlContent : oColumn.AllowHtmlContent == InheritBool.True));
+					levelColumnData.Append(ObjectToJavaScriptString(oColumn.AllowHtmlContent == InheritBool.Inherit ? AllowHtmlContent : oColumn.AllowHtmlContent == InheritBool.True));
 					levelColumnData.Append(",");
 
 					// [15]  

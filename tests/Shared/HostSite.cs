@@ -23,6 +23,12 @@ namespace ZalneLix.Tests
 
         public Uri BaseUri { get; private set; }
 
+        /// <summary>The served web root, where a test puts the pages it brings.</summary>
+        public string WebRoot
+        {
+            get { return _webRoot; }
+        }
+
         /// <summary>Serves on a free port, or on the given one where the settings under test name it.</summary>
         public HttpClient Serve(int port = 0)
         {
