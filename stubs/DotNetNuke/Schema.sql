@@ -55,7 +55,26 @@ GO
 CREATE TABLE {databaseOwner}{objectQualifier}Tabs (
     TabID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
     PortalID INT NOT NULL,
-    TabName VARCHAR(200) NOT NULL
+    TabName VARCHAR(200) NOT NULL,
+    ParentId INT NOT NULL DEFAULT -1,
+    Level INT NOT NULL DEFAULT 0,
+    TabOrder INT NOT NULL DEFAULT 0,
+    TabPath VARCHAR(255) NOT NULL DEFAULT '',
+    IsVisible BIT NOT NULL DEFAULT 1,
+    IsDeleted BIT NOT NULL DEFAULT 0,
+    DisableLink BIT NOT NULL DEFAULT 0,
+    Description VARCHAR(500) NOT NULL DEFAULT '',
+    StartDate DATETIME NULL,
+    EndDate DATETIME NULL,
+    CultureCode VARCHAR(10) NULL
+)
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}TabPermission (
+    TabPermissionID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    TabID INT NOT NULL,
+    RoleID INT NOT NULL,
+    PermissionKey VARCHAR(50) NOT NULL
 )
 GO
 
@@ -86,7 +105,8 @@ GO
 CREATE TABLE {databaseOwner}{objectQualifier}Modules (
     ModuleID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
     ModuleDefID INT NOT NULL,
-    PortalID INT NOT NULL
+    PortalID INT NOT NULL,
+    IsDeleted BIT NOT NULL DEFAULT 0
 )
 GO
 
@@ -98,9 +118,42 @@ CREATE TABLE {databaseOwner}{objectQualifier}TabModules (
 )
 GO
 
+CREATE TABLE {databaseOwner}{objectQualifier}ModuleSettings (
+    ModuleID INT NOT NULL,
+    SettingName VARCHAR(50) NOT NULL,
+    SettingValue TEXT NULL,
+    PRIMARY KEY (ModuleID, SettingName)
+)
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}TabModuleSettings (
+    TabModuleID INT NOT NULL,
+    SettingName VARCHAR(50) NOT NULL,
+    SettingValue TEXT NULL,
+    PRIMARY KEY (TabModuleID, SettingName)
+)
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}Files (
+    FileId INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    PortalId INT NOT NULL,
+    Folder VARCHAR(246) NOT NULL DEFAULT '',
+    FileName VARCHAR(246) NOT NULL
+)
+GO
+
 CREATE TABLE {databaseOwner}{objectQualifier}Schedule (
     ScheduleID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
-    TypeFullName VARCHAR(200) NOT NULL
+    TypeFullName VARCHAR(200) NOT NULL,
+    TimeLapse INT NOT NULL DEFAULT 0,
+    TimeLapseMeasurement VARCHAR(2) NOT NULL DEFAULT 's',
+    RetryTimeLapse INT NOT NULL DEFAULT 0,
+    RetryTimeLapseMeasurement VARCHAR(2) NOT NULL DEFAULT 's',
+    RetainHistoryNum INT NOT NULL DEFAULT 0,
+    AttachToEvent VARCHAR(50) NOT NULL DEFAULT '',
+    Enabled BIT NOT NULL DEFAULT 1,
+    FriendlyName VARCHAR(200) NOT NULL DEFAULT '',
+    Servers VARCHAR(2000) NULL
 )
 GO
 

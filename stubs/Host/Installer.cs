@@ -223,7 +223,9 @@ namespace ZalneLix.Host
                         Installer.Execute("INSERT INTO {databaseOwner}{objectQualifier}ModuleControls (ModuleDefID, ControlKey, ControlSrc, ControlTitle) VALUES (@p0, @p1, @p2, @p3)",
                             moduleDefId, key == null ? "" : key.InnerText, control.SelectSingleNode("controlSrc").InnerText, title == null ? null : title.InnerText);
                     }
-                    int tabId = Installer.Execute("INSERT INTO {databaseOwner}{objectQualifier}Tabs (PortalID, TabName) VALUES (@p0, @p1)", portalId, definitionName);
+                    int tabId = Installer.Execute("INSERT INTO {databaseOwner}{objectQualifier}Tabs (PortalID, TabName, TabPath) VALUES (@p0, @p1, @p2)", portalId, definitionName, "//" + definitionName.Replace(" ", ""));
+                    // The page may be viewed by all users (DNN's pseudo-role -1).
+                    Installer.Execute("INSERT INTO {databaseOwner}{objectQualifier}TabPermission (TabID, RoleID, PermissionKey) VALUES (@p0, -1, 'VIEW')", tabId);
                     int moduleId = Installer.Execute("INSERT INTO {databaseOwner}{objectQualifier}Modules (ModuleDefID, PortalID) VALUES (@p0, @p1)", moduleDefId, portalId);
                     Installer.Execute("INSERT INTO {databaseOwner}{objectQualifier}TabModules (TabID, ModuleID, ModuleTitle) VALUES (@p0, @p1, @p2)", tabId, moduleId, definitionName);
                 }

@@ -1,7 +1,8 @@
 // Stand-in for the DNN host program: does DNN's part for the project's parts and no more.
 //   install               creates the database (DNN's tables, each part's manifest scripts) and one portal
 //   serve [--port N]      lays out the web root and serves it on 127.0.0.1 (Default.aspx, modules, services)
-//   run-task <type>       runs one scheduled task once, as DNN's scheduler does, and prints its history notes
+//   run-task <type>       runs one scheduled task once in the web application, as DNN's scheduler does, and prints
+//                         its history notes
 using System;
 using System.Configuration;
 using System.IO;
@@ -33,7 +34,9 @@ namespace ZalneLix.Host
             }
             if (command == "run-task" && args.Length > 1)
             {
-                return TaskRunner.Run(args[1]) ? 0 : 1;
+                string webRoot = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "webroot");
+                WebServer.LayOut(root, webRoot);
+                return new WebServer(webRoot).RunTask(args[1]) ? 0 : 1;
             }
             Console.Error.WriteLine("usage: mono Host.exe install | serve [--port N] | run-task <type>");
             return 2;

@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using DotNetNuke.Services.Scheduling;
 
 namespace ZalneLix.Host
@@ -36,33 +35,20 @@ namespace ZalneLix.Host
 
         private static int ScheduleId(string typeFullName)
         {
-            object id = Installer.Scalar("SELECT ScheduleID FROM {databaseOwner}{objectQualifier}Schedule WHERE TypeFullName = @p0", typeFullName);
+            // The task's row, however its type name is spaced ("T,A" or "T, A").
+            object id = Installer.Scalar("SELECT ScheduleID FROM {databaseOwner}{objectQualifier}Schedule WHERE REPLACE(TypeFullName, ' ', '') = @p0", typeFullName.Replace(" ", ""));
             return id == null ? Installer.Execute("INSERT INTO {databaseOwner}{objectQualifier}Schedule (TypeFullName) VALUES (@p0)", typeFullName) : Convert.ToInt32(id);
         }
 
-        /// <summary>The task's type by its full name, with or without its assembly, among this program's assemblies.</summary>
+        /// <summary>The task's type by its full name, with or without its assembly, among the application's assemblies.</summary>
         private static Type FindType(string typeName)
         {
-            Type type = Type.GetType(typeName, false);
-            if (type != null)
+            Type type = Type.GetType(typeName, false) ?? System.Web.Compilation.BuildManager.GetType(typeName, false);
+            if (type == null)
             {
-                return type;
+                throw new TypeLoadException("No scheduled task type " + typeName);
             }
-            foreach (string file in System.IO.Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll"))
-            {
-                try
-                {
-                    type = Assembly.LoadFrom(file).GetType(typeName, false);
-                }
-                catch (BadImageFormatException)
-                {
-                }
-                if (type != null)
-                {
-                    return type;
-                }
-            }
-            throw new TypeLoadException("No scheduled task type " + typeName);
+            return type;
         }
     }
 }

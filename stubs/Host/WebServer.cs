@@ -39,6 +39,7 @@ namespace ZalneLix.Host
                 }
             }
             File.Copy(Path.Combine(programFolder, "Default.aspx"), Path.Combine(webRoot, "Default.aspx"), true);
+            File.Copy(Path.Combine(programFolder, "Global.asax"), Path.Combine(webRoot, "Global.asax"), true);
             Directory.CreateDirectory(Path.Combine(webRoot, "Portals/_default/Cache"));
             // The licence servers' stand-in, at the addresses the licence clients' settings name.
             Directory.CreateDirectory(Path.Combine(webRoot, "LicenseServer"));
@@ -65,19 +66,23 @@ namespace ZalneLix.Host
             config.Load(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
             XmlElement systemWeb = config.CreateElement("system.web");
             systemWeb.InnerXml = "<compilation debug=\"true\" /><customErrors mode=\"Off\" /><authentication mode=\"None\" />" +
+                "<httpHandlers />" +
                 "<httpModules><add name=\"UrlRewrite\" type=\"DotNetNuke.HttpModules.UrlRewriteModule, DotNetNuke\" />" +
                 "<add name=\"DNNMembership\" type=\"DotNetNuke.HttpModules.Membership.MembershipModule, DotNetNuke\" /></httpModules>";
             config.DocumentElement.AppendChild(systemWeb);
+            XmlElement systemWebServer = config.CreateElement("system.webServer");
+            systemWebServer.InnerXml = "<handlers />";
+            config.DocumentElement.AppendChild(systemWebServer);
             config.Save(Path.Combine(webRoot, "web.config"));
         }
 
         /// <summary>Hosts the web root and serves it on 127.0.0.1:port until Stop.</summary>
         public void Start(int port)
         {
-            _host = CreateHost();
             _listener = new HttpListener();
             _listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             _listener.Start();
+            _host = CreateHost();
             Thread accept = new Thread(Accept);
             accept.IsBackground = true;
             accept.Start();
@@ -92,6 +97,16 @@ namespace ZalneLix.Host
         public object Run(Func<object> work)
         {
             return _host.Run(work);
+        }
+
+        /// <summary>Runs a scheduled task once in the hosted web root (hosting it first where it is not served).</summary>
+        public bool RunTask(string typeName)
+        {
+            if (_host == null)
+            {
+                _host = CreateHost();
+            }
+            return _host.RunTask(typeName);
         }
 
         private void Accept()
@@ -153,6 +168,12 @@ namespace ZalneLix.Host
         public override object InitializeLifetimeService()
         {
             return null;
+        }
+
+        /// <summary>Runs a scheduled task once in the application, as DNN's scheduler does (no request).</summary>
+        public bool RunTask(string typeName)
+        {
+            return TaskRunner.Run(typeName);
         }
 
         public object Run(Func<object> work)

@@ -45,16 +45,17 @@ namespace ZalneLix.Tools.Licensing.Tests
             string home = client.GetStringAsync("Default.aspx").Result;
             string url = Regex.Match(home, "href=\"(Default.aspx\\?tabid=\\d+)\">ZalneLix Trial Licensing").Groups[1].Value;
             string page = client.GetStringAsync(url).Result;
+            string ctr = Regex.Match(page, "id=\"(ctr\\d+)__lnkAddRule\"").Groups[1].Value;
 
-            page = WebForm.PostBack(client, url, page, "ctr1$_lnkAddRule");
-            page = WebForm.PostBack(client, url, page, "ctr1$_lnkSave", "ctr1$_txbRuleName", "Screen rule", "ctr1$_txbTime", "14", "ctr1$_ddlTimeType", "d");
+            page = WebForm.PostBack(client, url, page, ctr + "$_lnkAddRule");
+            page = WebForm.PostBack(client, url, page, ctr + "$_lnkSave", ctr + "$_txbRuleName", "Screen rule", ctr + "$_txbTime", "14", ctr + "$_ddlTimeType", "d");
             Assert.Contains("<td>Screen rule</td>", page);
             Assert.Contains("<td>14d</td>", page);
 
-            string edit = Regex.Match(page, "<td>Screen rule</td>.*?__doPostBack\\(&#39;(ctr1\\$_grdRules\\$ctl\\d+\\$_lnkEdit)&#39;", RegexOptions.Singleline).Groups[1].Value;
+            string edit = Regex.Match(page, "<td>Screen rule</td>.*?__doPostBack\\(&#39;(" + ctr + "\\$_grdRules\\$ctl\\d+\\$_lnkEdit)&#39;", RegexOptions.Singleline).Groups[1].Value;
             page = WebForm.PostBack(client, url, page, edit);
             Assert.Contains("value=\"Screen rule\"", page);
-            page = WebForm.PostBack(client, url, page, "ctr1$_lnkSave", "ctr1$_txbRuleName", "Screen rule", "ctr1$_txbTime", "3", "ctr1$_ddlTimeType", "h");
+            page = WebForm.PostBack(client, url, page, ctr + "$_lnkSave", ctr + "$_txbRuleName", "Screen rule", ctr + "$_txbTime", "3", ctr + "$_ddlTimeType", "h");
             Assert.Contains("<td>3h</td>", page);
             Assert.DoesNotContain("<td>14d</td>", page);
         }

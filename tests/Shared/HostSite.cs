@@ -16,9 +16,13 @@ namespace ZalneLix.Tests
         private WebServer _server;
         private string _webRoot;
 
+        private readonly string _portalAlias;
+
         public HostSite()
         {
             Installer.Install(Installer.FindRoot());
+            // Read now: once System.Web's configuration takes over in this process, the app.config is not read.
+            _portalAlias = System.Configuration.ConfigurationManager.AppSettings["PortalAlias"];
         }
 
         public Uri BaseUri { get; private set; }
@@ -29,22 +33,42 @@ namespace ZalneLix.Tests
             get { return _webRoot; }
         }
 
-        /// <summary>Serves on a free port, or on the given one where the settings under test name it.</summary>
-        public HttpClient Serve(int port = 0)
+        /// <summary>Serves on the port of the portal's alias (the app.config's PortalAlias, "127.0.0.1:port").</summary>
+        public HttpClient Serve()
+        {
+            return Serve(new Uri("http://" + _portalAlias).Port);
+        }
+
+        public HttpClient Serve(int port)
         {
             if (_server == null)
             {
-                if (port == 0)
-                {
-                    TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-                    probe.Start();
-                    port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                    probe.Stop();
-                }
                 _webRoot = Path.Combine(Path.GetTempPath(), "zalnelix-webroot-" + Guid.NewGuid().ToString("N"));
                 WebServer.LayOut(Installer.FindRoot(), _webRoot);
                 _server = new WebServer(_webRoot);
-                _server.Start(port);
+                // A fixed port (the one a product's licence address names) may be taken by another test
+                // project's host for a while: wait for it.
+                DateTime giveUp = DateTime.Now.AddMinutes(10);
+                while (true)
+                {
+                    try
+                    {
+                        _server.Start(port);
+                        break;
+                    }
+                    catch (Exception exc)
+                    {
+                        if (!(exc is HttpListenerException || exc is SocketException))
+                        {
+                            throw;
+                        }
+                        if (DateTime.Now > giveUp)
+                        {
+                            throw;
+                        }
+                        System.Threading.Thread.Sleep(1000);
+                    }
+                }
                 BaseUri = new Uri("http://127.0.0.1:" + port + "/");
             }
             HttpClient client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() });
@@ -57,6 +81,12 @@ namespace ZalneLix.Tests
         public object RunInWebApp(Func<object> work)
         {
             return _server.Run(work);
+        }
+
+        /// <summary>Runs a scheduled task once in the web application, as `Host.exe run-task` does.</summary>
+        public bool RunTask(string typeName)
+        {
+            return _server.RunTask(typeName);
         }
 
         public void Dispose()

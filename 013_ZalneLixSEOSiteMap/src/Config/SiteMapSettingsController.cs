@@ -3,7 +3,7 @@ using System.Collections;
 using DotNetNuke.Common.Utilities;
 using DotNetNuke.Entities.Modules;
 using DotNetNuke.Framework;
-using ZalneLix.SEO.SiteMap.ComponentArt.Web.UI;
+using ZalneLix.UDM.ComponentArt.Web.UI.N2;
 using ZalneLix.SEO.SiteMap.Utils;
 
 namespace ZalneLix.SEO.SiteMap.Config

@@ -21,7 +21,7 @@ using DotNetNuke.Framework;
 using DotNetNuke.Services.Exceptions;
 using DotNetNuke.Services.Localization;
 using DotNetNuke.Services.Scheduling;
-using ZalneLix.SEO.SiteMap.ComponentArt.Web.UI;
+using ZalneLix.UDM.ComponentArt.Web.UI.N2;
 using ZalneLix.SEO.SiteMap.Utils;
 using ZalneLix.SEO.SiteMap.Config;
 using ZalneLix.SEO.SiteMap.Data;

@@ -15,12 +15,11 @@ using DotNetNuke.Entities.Tabs;
 using DotNetNuke.Services.Localization;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Framework;
-using ZalneLix.SEO.SiteMap.ComponentArt.Web.UI;
+using ZalneLix.UDM.ComponentArt.Web.UI.N2;
 using ZalneLix.SEO.SiteMap.Utils;
 using ZalneLix.SEO.SiteMap.Utils.Templates;
 using System.Collections.Generic;
 using DotNetNuke.Common;
-using DotNetNuke.Services.Mail;
 
 namespace ZalneLix.SEO.SiteMap.UI
 {
@@ -29,7 +28,7 @@ namespace ZalneLix.SEO.SiteMap.UI
         #region " Controls "
 
         protected DropDownList _ddlLayoutType;
-        protected ZalneLix.SEO.SiteMap.ComponentArt.Web.UI.SiteMap _ctlSiteMap;
+        protected ZalneLix.UDM.ComponentArt.Web.UI.N2.SiteMap _ctlSiteMap;
         protected ImageButton _imbRefresh;
         protected DropDownList _ddlTabPicElem;
         protected DropDownList _ddlLevel;

@@ -22,7 +22,7 @@ using DotNetNuke.Entities.Portals;
 using DotNetNuke.Security.Permissions;
 using DotNetNuke.UI.Skins;
 using DotNetNuke.UI.Skins.Controls;
-using ZalneLix.SEO.SiteMap.ComponentArt.Web.UI;
+using ZalneLix.UDM.ComponentArt.Web.UI.N2;
 using System.IO;
 using System.Reflection;
 using System.Data;
@@ -34,8 +34,8 @@ using DotNetNuke.Framework;
 using System.Linq;
 using System.Threading;
 using ZalneLix.SEO.SiteMap.Utils.Licensing;
-using SiteMapNode = ZalneLix.SEO.SiteMap.ComponentArt.Web.UI.SiteMapNode;
-using SiteMapNodeCollection = ZalneLix.SEO.SiteMap.ComponentArt.Web.UI.SiteMapNodeCollection;
+using SiteMapNode = ZalneLix.UDM.ComponentArt.Web.UI.N2.SiteMapNode;
+using SiteMapNodeCollection = ZalneLix.UDM.ComponentArt.Web.UI.N2.SiteMapNodeCollection;
 
 namespace ZalneLix.SEO.SiteMap.UI
 {
@@ -47,7 +47,7 @@ namespace ZalneLix.SEO.SiteMap.UI
 		#region Private Members
 	    private bool sHOWHIDDENTABS;
 	    private int _childTabs;
-		protected ZalneLix.SEO.SiteMap.ComponentArt.Web.UI.SiteMap _ctlSiteMap;
+		protected ZalneLix.UDM.ComponentArt.Web.UI.N2.SiteMap _ctlSiteMap;
 		protected DropDownList _ddlPortals ;
 
 		private bool _hierarchyOnOff;

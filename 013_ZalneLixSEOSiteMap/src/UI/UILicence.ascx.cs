@@ -61,11 +61,11 @@ namespace ZalneLix.SEO.SiteMap.UI {
 				string domainAlias = UtilsConfig.ReturnProperAlias(this.Request);
 				LicenseUtility licenseUtility = new LicenseUtility(System.Reflection.Assembly.GetExecutingAssembly(), _txtLicenseKey.Text, domainAlias);
 				global::ZalneLix.Fusion.LS.Client.LicService.InstallationStatus installationStatus = licenseUtility.GetInstallationStatus();
-				if ((installationStatus == global::ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.New)) {
+				if ((installationStatus == global::ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.NotRegistered)) {
 					this._litEvaldDaysInUse.Text = string.Format("Please register your license at: <a href=\"{0}\">Register</a>", HttpUtility.HtmlAttributeEncode(licenseUtility.GetApplicationRegistrationUrl()));
 				}
 				else {
-					if ((installationStatus == global::ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.Location)) {
+					if ((installationStatus == global::ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.LocationInvalid)) {
 						_trRegisterLinkPanel.Visible = true;
 						_lblRegisterInfo.Text = DotNetNuke.Services.Localization.Localization.GetString("_lblRegisterInfo.Text", LocalResourceFile);
 						_hlRegisterLink.Text = DotNetNuke.Services.Localization.Localization.GetString("_hlRegisterLink.Text", LocalResourceFile);
@@ -73,11 +73,11 @@ namespace ZalneLix.SEO.SiteMap.UI {
 						return;
 					}
 					else {
-						if ((installationStatus == global::ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.OK)) {
+						if ((installationStatus == global::ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.Registered)) {
 							RegisteredLicenseMonitorEx lm = new RegisteredLicenseMonitorEx();
 							lm.LicenseKey = _txtLicenseKey.Text;
 							lm.SaveLicenseKey();
-							lm.Domains.AddEditDomain(domainAlias, DateTime.Now, global::ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.OK.ToString());
+							lm.Domains.AddEditDomain(domainAlias, DateTime.Now, global::ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.Registered.ToString());
 							ZalneLix_SiteMap_LicenseDomainsController c = new ZalneLix_SiteMap_LicenseDomainsController();
 							ArrayList ecrypt = c.GetAll();
 							bool domainFound = false;
@@ -95,7 +95,7 @@ namespace ZalneLix.SEO.SiteMap.UI {
 							ZalneLix_SiteMap_LicenseDomainsInfo dn = new ZalneLix_SiteMap_LicenseDomainsInfo();
 							dn.EncryptInput = true;
 							dn.Domain = domainAlias;
-							dn.DomainStatus = global::ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.OK.ToString();
+							dn.DomainStatus = global::ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.Registered.ToString();
 							dn.LastCheck = DateTime.Now.ToString(new System.Globalization.CultureInfo("en-US"));
 							c.Add(dn);
 							_trProperLicense.Visible = true;
@@ -114,19 +114,19 @@ namespace ZalneLix.SEO.SiteMap.UI {
 						else {
 							string checkStatus = "";
 							switch (installationStatus) {
-								case global::ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.Expired:
+								case global::ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.LicenseExpired:
 									checkStatus = "License expired";
 									break;
-								case global::ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.Generic:
+								case global::ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.LicenseInvalid:
 									checkStatus = "License invalid";
 									break;
-								case global::ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.Location:
+								case global::ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.LocationInvalid:
 									checkStatus = "Location invalid";
 									break;
 								case global::ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.Pending:
 									checkStatus = "Pending";
 									break;
-								case global::ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.New:
+								case global::ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.NotRegistered:
 									checkStatus = "Not Registered";
 									break;
 							}

@@ -170,57 +170,7 @@ namespace ZalneLix.SEO.SiteMap.Utils
                                     }
                                     else
                                     {
-                                        //reseteamos string
-                                        var realFileName = "";
-                                        if (settings.StorePlaceSitemapFiles == "PortalRoot")
-                                        {
-                                            realFileName = portalSettings.HomeDirectoryMapPath;
-                                            if (!Directory.Exists(realFileName))
-                                            {
-                                                Directory.CreateDirectory(realFileName);
-                                            }
-                                        }
-                                        else if (settings.StorePlaceSitemapFiles == "SiteRoot")
-                                        {
-                                            realFileName = HttpRuntime.AppDomainAppPath;
-                                        }
-
-                                        // The .scd suffix keeps a half-written part away from its
-                                        // public name until every part is written.
-                                        realFileName = realFileName + "sitemap_" + k + ".xml.scd";
-                                        realCounter.Add(realFileName);
-
-                                        var aliasPortalSitmemap = "";
-                                        if (settings.StorePlaceSitemapFiles == "PortalRoot")
-                                        {
-                                            aliasPortalSitmemap = "http://" + portalAlias.HTTPAlias + "/Portals/" + portalSettings.PortalId + "/sitemap_" + k + ".xml.scd";
-                                        }
-                                        else if (settings.StorePlaceSitemapFiles == "SiteRoot")
-                                        {
-                                            aliasPortalSitmemap = "http://" + portalAlias.HTTPAlias + "/sitemap_" + k + ".xml.scd";
-                                        }
-                                        var sw = new StreamWriter(realFileName);
-                                        // The part is written only when the next entry overflows
-                                        // it, and the entry then starts the next part; entries
-                                        // left in permanent after the loop are never written.
-                                        sw.WriteLine("<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<urlset xmlns=\"http://www.google.com/schemas/sitemap/0.84\">\r\n" + permanent + "</urlset>");
-                                        sw.Close();
-
-                                        //Check if activate compression sitemap
-                                        if (Convert.ToBoolean(settings.PackSitemapFiles))
-                                        {
-                                            //Compress file
-                                            Compress.CompressFile(realFileName, ".scd");
-                                            // The compressed URL always points under
-                                            // /Portals/{id}, even when parts are stored in the
-                                            // site root.
-                                            aliasPortalSitmemap = "http://" + portalAlias.HTTPAlias + "/Portals/" + portalSettings.PortalId + "/sitemap_" + k + ".xml.gz.scd";
-                                            permanentCounter.Add(aliasPortalSitmemap);
-                                        }
-                                        else
-                                        {
-                                            permanentCounter.Add(aliasPortalSitmemap);
-                                        }
+                                        saveSiteMapPart(permanent, k, portalSettings, portalAlias, settings, realCounter, permanentCounter);
                                         permanent = new StringBuilder();
                                         permanent.Append(temp);
                                         k = k + 1;
@@ -228,6 +178,10 @@ namespace ZalneLix.SEO.SiteMap.Utils
                                     temp = "";
                                 }
                                 i = i + 1;
+                            }
+                            if (permanent.Length > 0)
+                            {
+                                saveSiteMapPart(permanent, k, portalSettings, portalAlias, settings, realCounter, permanentCounter);
                             }
 
                             //SEO=> Si el files>10MB o urls> 50mil creamos sitemapindex 
@@ -274,6 +228,67 @@ namespace ZalneLix.SEO.SiteMap.Utils
                 }
             }
         }
+
+        /// <summary>
+        /// Writes one sitemap part of the split (its name ends in .scd until every part is written), packed when the
+        /// settings say so, and notes its file and its address for the index.
+        /// </summary>
+        private static void saveSiteMapPart(StringBuilder permanent, int k, PortalSettings portalSettings, PortalAliasInfo portalAlias, SiteMapSettingsInfo settings,
+            ArrayList realCounter, ArrayList permanentCounter)
+        {
+            //reseteamos string
+            var realFileName = "";
+            if (settings.StorePlaceSitemapFiles == "PortalRoot")
+            {
+                realFileName = portalSettings.HomeDirectoryMapPath;
+                if (!Directory.Exists(realFileName))
+                {
+                    Directory.CreateDirectory(realFileName);
+                }
+            }
+            else if (settings.StorePlaceSitemapFiles == "SiteRoot")
+            {
+                realFileName = HttpRuntime.AppDomainAppPath;
+            }
+
+            // The .scd suffix keeps a half-written part away from its
+            // public name until every part is written.
+            realFileName = realFileName + "sitemap_" + k + ".xml.scd";
+            realCounter.Add(realFileName);
+
+            var aliasPortalSitmemap = "";
+            if (settings.StorePlaceSitemapFiles == "PortalRoot")
+            {
+                aliasPortalSitmemap = "http://" + portalAlias.HTTPAlias + "/Portals/" + portalSettings.PortalId + "/sitemap_" + k + ".xml.scd";
+            }
+            else if (settings.StorePlaceSitemapFiles == "SiteRoot")
+            {
+                aliasPortalSitmemap = "http://" + portalAlias.HTTPAlias + "/sitemap_" + k + ".xml.scd";
+            }
+            var sw = new StreamWriter(realFileName);
+            // A part is written when the next entry overflows it, and the
+            // entry then starts the next part; the entries left after the
+            // loop make the last part.
+            sw.WriteLine("<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<urlset xmlns=\"http://www.google.com/schemas/sitemap/0.84\">\r\n" + permanent + "</urlset>");
+            sw.Close();
+
+            //Check if activate compression sitemap
+            if (Convert.ToBoolean(settings.PackSitemapFiles))
+            {
+                //Compress file
+                Compress.CompressFile(realFileName, ".scd");
+                // The compressed URL always points under
+                // /Portals/{id}, even when parts are stored in the
+                // site root.
+                aliasPortalSitmemap = "http://" + portalAlias.HTTPAlias + "/Portals/" + portalSettings.PortalId + "/sitemap_" + k + ".xml.gz.scd";
+                permanentCounter.Add(aliasPortalSitmemap);
+            }
+            else
+            {
+                permanentCounter.Add(aliasPortalSitmemap);
+            }
+        }
+
 
         /// <summary>
         /// Builds PortalSettings for a portal outside any request, puts it in

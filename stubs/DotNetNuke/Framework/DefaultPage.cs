@@ -7,6 +7,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using DotNetNuke.Data;
 using DotNetNuke.Entities.Modules;
+using DotNetNuke.Entities.Modules.Actions;
 using DotNetNuke.Entities.Portals;
 
 namespace DotNetNuke.Framework
@@ -71,6 +72,19 @@ namespace DotNetNuke.Framework
             control.ID = "ctr" + configuration.ModuleID;
             ContentPane.Controls.Add(new LiteralControl("<h2>" + HttpUtility.HtmlEncode(configuration.ModuleTitle) + "</h2>"));
             ContentPane.Controls.Add(control);
+            IActionable actionable = control as IActionable;
+            if (actionable != null)
+            {
+                // The module's actions menu, as links.
+                foreach (ModuleAction action in actionable.ModuleActions)
+                {
+                    if (action.Visible && !string.IsNullOrEmpty(action.Url))
+                    {
+                        ContentPane.Controls.Add(new LiteralControl("<a class=\"ModuleAction\" href=\"" + HttpUtility.HtmlAttributeEncode(action.Url) + "\">" +
+                            HttpUtility.HtmlEncode(action.Title) + "</a> "));
+                    }
+                }
+            }
         }
     }
 }

@@ -6,15 +6,11 @@ using System.Text;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Collections;
-using DotNetNuke.Security.Roles;
 using DotNetNuke.Entities.Portals;
 using ZalneLix.SEO.SiteMap;
 using ZalneLix.SEO.SiteMap.Config;
-using ZalneLix.SEO.SiteMap.Entities.Blog;
 using ZalneLix.SEO.SiteMap.Utils;
-using ZalneLix.SEO.SiteMap.Utils.Schema;
 using ZalneLix.SEO.SiteMap.Utils.Licensing;
-using ZalneLix.SEO.SiteMap.Utils.Robots;
 
 namespace ZalneLix.SEO.SiteMap.GoogleSiteMap.Handler
 {
@@ -129,35 +125,7 @@ namespace ZalneLix.SEO.SiteMap.GoogleSiteMap.Handler
                                 }
                                 else
                                 {
-                                    string siteMapSaveFile = ps.HomeDirectoryMapPath;
-                                    if (!Directory.Exists(siteMapSaveFile))
-                                    {
-                                        Directory.CreateDirectory(siteMapSaveFile);
-                                    }
-                                    //Create the file name
-                                    siteMapSaveFile = siteMapSaveFile + "sitemap_" + fileNum + ".xml";
-
-                                    //Set a default file value
-                                    string siteMapFile = "http://" + portalAlias.HTTPAlias + "/Portals/" + ps.PortalId + "/sitemap_" + fileNum + ".xml";
-
-                                    // Create a file to write to.
-                                    TextWriter tw = new StreamWriter(siteMapSaveFile);
-
-                                    tw.WriteLine("<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<urlset xmlns=\"http://www.google.com/schemas/sitemap/0.84\">\r\n" + sb.ToString() + "</urlset>");
-
-                                    tw.Close();
-                                    if (Convert.ToBoolean(settings.PackSitemapFiles))
-                                    {
-                                        Utils.Compress.CompressFile(siteMapSaveFile, "");
-
-                                        //Change the value of the sitemap added to the sitemap index
-                                        siteMapFile = "http://" + portalAlias.HTTPAlias + "/Portals/" + ps.PortalId + "/sitemap_" + fileNum + ".xml.gz";
-                                        siteMapIndex.Add(siteMapFile);
-                                    }
-                                    else
-                                    {
-                                        siteMapIndex.Add(siteMapFile);
-                                    }
+                                    saveSiteMapFile(sb, fileNum, ps, portalAlias, settings, siteMapIndex);
                                     //Clear the sb
                                     sb = new StringBuilder();
                                     //Append whatever was left in the temp
@@ -172,6 +140,11 @@ namespace ZalneLix.SEO.SiteMap.GoogleSiteMap.Handler
                             }
 
                             i = i + 1;
+                        }
+                        // The entries after the last split make the last file.
+                        if (sb.Length > 0)
+                        {
+                            saveSiteMapFile(sb, fileNum, ps, portalAlias, settings, siteMapIndex);
                         }
 
 
@@ -223,6 +196,44 @@ namespace ZalneLix.SEO.SiteMap.GoogleSiteMap.Handler
                 oRes.Write("Error: Unable to get portalID from alias!");
             }
 
+        }
+
+
+        /// <summary>
+        /// Writes one sitemap file of the split into the portal's folder (packed when the settings say so) and adds
+        /// its address to the index.
+        /// </summary>
+        private static void saveSiteMapFile(StringBuilder sb, int fileNum, PortalSettings ps, PortalAliasInfo portalAlias, SiteMapSettingsInfo settings, ArrayList siteMapIndex)
+        {
+            string siteMapSaveFile = ps.HomeDirectoryMapPath;
+            if (!Directory.Exists(siteMapSaveFile))
+            {
+                Directory.CreateDirectory(siteMapSaveFile);
+            }
+            //Create the file name
+            siteMapSaveFile = siteMapSaveFile + "sitemap_" + fileNum + ".xml";
+
+            //Set a default file value
+            string siteMapFile = "http://" + portalAlias.HTTPAlias + "/Portals/" + ps.PortalId + "/sitemap_" + fileNum + ".xml";
+
+            // Create a file to write to.
+            TextWriter tw = new StreamWriter(siteMapSaveFile);
+
+            tw.WriteLine("<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<urlset xmlns=\"http://www.google.com/schemas/sitemap/0.84\">\r\n" + sb.ToString() + "</urlset>");
+
+            tw.Close();
+            if (Convert.ToBoolean(settings.PackSitemapFiles))
+            {
+                Utils.Compress.CompressFile(siteMapSaveFile, "");
+
+                //Change the value of the sitemap added to the sitemap index
+                siteMapFile = "http://" + portalAlias.HTTPAlias + "/Portals/" + ps.PortalId + "/sitemap_" + fileNum + ".xml.gz";
+                siteMapIndex.Add(siteMapFile);
+            }
+            else
+            {
+                siteMapIndex.Add(siteMapFile);
+            }
         }
 
         #endregion

@@ -65,7 +65,7 @@ namespace ZalneLix.SEO.SiteMap.Utils.Licensing {
 		
 		public static bool IsDomainRegistered(string domainName) {
 			Dictionary<string, global::ZalneLix.Fusion.LS.Client.LicService.InstallationStatus> RLM = ReturnAllLicensedDomains();
-			return (RLM.ContainsKey(domainName) && (RLM[domainName] == global::ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.OK));
+			return (RLM.ContainsKey(domainName) && (RLM[domainName] == global::ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.Registered));
 		}
 	}
 }

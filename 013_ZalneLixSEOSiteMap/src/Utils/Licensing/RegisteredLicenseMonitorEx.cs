@@ -95,7 +95,7 @@ namespace ZalneLix.SEO.SiteMap.Utils.Licensing {
                 }
                 else
                 {
-                    foreach (var o in ctl.GetAll())
+                    foreach (ZalneLix_SiteMap_LicenseDomainsInfo o in ctl.GetAll())
                     {
                         try
                         {
@@ -286,7 +286,7 @@ namespace ZalneLix.SEO.SiteMap.Utils.Licensing {
 			_domainsAll = new LicenseDomainsInfo();
 			var ctl = new ZalneLix_SiteMap_LicenseDomainsController();
 			//Read ZalneLix_SiteMap_LicenseDomainsInfo all rows and check all domains
-			foreach (var o in ctl.GetAll()) {
+			foreach (ZalneLix_SiteMap_LicenseDomainsInfo o in ctl.GetAll()) {
 				var diffDate =	DateTime.Now-Convert.ToDateTime(o.DecryptedDomainLastCheck,new CultureInfo("en-US"));					
 				// TimeSpan.Days counts whole days, so a check made 7 days and 23 hours ago is not
 				// refreshed yet.

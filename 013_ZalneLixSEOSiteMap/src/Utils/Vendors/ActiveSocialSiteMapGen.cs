@@ -6,7 +6,6 @@ using System.Web;
 using System.Xml.Serialization;
 using ZalneLix.SEO.SiteMap.Config;
 using ZalneLix.SEO.SiteMap.Data;
-using DotNetNuke.Entities.Content.Taxonomy;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Tabs;
 using Microsoft.ApplicationBlocks.Data;

@@ -38,6 +38,21 @@ namespace DotNetNuke.Common.Utilities
             return objFillCollection;
         }
 
+        public static T FillObject<T>(IDataReader dr, bool closeReader)
+        {
+            try
+            {
+                return dr.Read() ? (T)CreateObject(dr, typeof(T)) : default(T);
+            }
+            finally
+            {
+                if (closeReader)
+                {
+                    dr.Close();
+                }
+            }
+        }
+
         private static object CreateObject(IDataReader dr, Type objType)
         {
             object objObject = Activator.CreateInstance(objType);

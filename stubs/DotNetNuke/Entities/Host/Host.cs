@@ -12,6 +12,12 @@ namespace DotNetNuke.Entities.Host
             get { return GetString("GUID"); }
         }
 
+        /// <summary>Whether page addresses go through the friendly-URL provider (host setting UseFriendlyUrls, "Y").</summary>
+        public static bool UseFriendlyUrls
+        {
+            get { return GetString("UseFriendlyUrls") == "Y"; }
+        }
+
         private static string GetString(string settingName)
         {
             DataTable setting = HostData.Query("SELECT SettingValue FROM {databaseOwner}{objectQualifier}HostSettings WHERE SettingName = @p0", settingName);

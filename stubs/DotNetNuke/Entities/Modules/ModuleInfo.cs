@@ -1,8 +1,14 @@
-// Stand-in for DNN's ModuleInfo: a module instance on a page.
+// Stand-in for DNN's ModuleInfo: a module instance on a page, with its settings and its desktop module.
+using System.Collections;
+using DotNetNuke.Data;
+
 namespace DotNetNuke.Entities.Modules
 {
     public class ModuleInfo
     {
+        private Hashtable _moduleSettings;
+        private Hashtable _tabModuleSettings;
+
         public int ModuleID { get; set; }
 
         public int TabID { get; set; }
@@ -14,5 +20,46 @@ namespace DotNetNuke.Entities.Modules
         public int ModuleDefID { get; set; }
 
         public string ModuleTitle { get; set; }
+
+        public bool IsDeleted { get; set; }
+
+        public DesktopModuleInfo DesktopModule { get; set; }
+
+        /// <summary>The module's settings (ModuleSettings table), read once.</summary>
+        public Hashtable ModuleSettings
+        {
+            get
+            {
+                if (_moduleSettings == null)
+                {
+                    _moduleSettings = ModuleController.ReadSettings("ModuleSettings", "ModuleID", ModuleID);
+                }
+                return _moduleSettings;
+            }
+        }
+
+        /// <summary>The settings of the module on its page (TabModuleSettings table), read once.</summary>
+        public Hashtable TabModuleSettings
+        {
+            get
+            {
+                if (_tabModuleSettings == null)
+                {
+                    _tabModuleSettings = ModuleController.ReadSettings("TabModuleSettings", "TabModuleID", TabModuleID);
+                }
+                return _tabModuleSettings;
+            }
+        }
+    }
+
+    public class DesktopModuleInfo
+    {
+        public int DesktopModuleID { get; set; }
+
+        public string ModuleName { get; set; }
+
+        public string FriendlyName { get; set; }
+
+        public string FolderName { get; set; }
     }
 }

@@ -1,5 +1,7 @@
 // Stand-in for DNN's PortalModuleBase: the base of module controls, with the module, page, portal and user
 // that the host sets before the control loads.
+using System.Collections;
+using System.IO;
 using System.Web;
 using System.Web.UI;
 using DotNetNuke.Entities.Portals;
@@ -10,6 +12,9 @@ namespace DotNetNuke.Entities.Modules
     public class PortalModuleBase : UserControl
     {
         private ModuleInfo _moduleConfiguration = new ModuleInfo();
+        private Hashtable _settings;
+        private string _localResourceFile;
+        private int _nextActionId = -1;
 
         public ModuleInfo ModuleConfiguration
         {
@@ -25,6 +30,11 @@ namespace DotNetNuke.Entities.Modules
         public int TabId
         {
             get { return _moduleConfiguration.TabID; }
+        }
+
+        public int TabModuleId
+        {
+            get { return _moduleConfiguration.TabModuleID; }
         }
 
         public int PortalId
@@ -45,6 +55,59 @@ namespace DotNetNuke.Entities.Modules
         public int UserId
         {
             get { return UserInfo.UserID; }
+        }
+
+        /// <summary>The module's settings with the settings of the module on this page over them.</summary>
+        public Hashtable Settings
+        {
+            get
+            {
+                if (_settings == null)
+                {
+                    _settings = new Hashtable(_moduleConfiguration.ModuleSettings);
+                    foreach (DictionaryEntry setting in _moduleConfiguration.TabModuleSettings)
+                    {
+                        _settings[setting.Key] = setting.Value;
+                    }
+                }
+                return _settings;
+            }
+        }
+
+        /// <summary>The control's folder, ending with '/'.</summary>
+        public string ControlPath
+        {
+            get { return TemplateSourceDirectory + "/"; }
+        }
+
+        /// <summary>The control's resource file: App_LocalResources beside it, named after it.</summary>
+        public string LocalResourceFile
+        {
+            get
+            {
+                if (_localResourceFile == null)
+                {
+                    _localResourceFile = TemplateSourceDirectory + "/App_LocalResources/" + Path.GetFileName(AppRelativeVirtualPath);
+                }
+                return _localResourceFile;
+            }
+            set { _localResourceFile = value; }
+        }
+
+        public string EditUrl()
+        {
+            return EditUrl("Edit");
+        }
+
+        public string EditUrl(string controlKey)
+        {
+            return DotNetNuke.Common.Globals.NavigateURL(TabId, controlKey, "mid=" + ModuleId);
+        }
+
+        public int GetNextActionID()
+        {
+            _nextActionId++;
+            return _nextActionId;
         }
     }
 }

@@ -1,21 +1,100 @@
 // Stand-in for DNN's PortalSettings: the portal of the current request, as the host resolves it from the alias.
+using System;
 using DotNetNuke.Entities.Tabs;
 
 namespace DotNetNuke.Entities.Portals
 {
     public class PortalSettings
     {
+        public PortalSettings()
+        {
+            CultureCode = DefaultLanguage = "en-US";
+        }
+
+        /// <summary>The settings of a portal, with the page as active page and the portal's first alias.</summary>
+        public PortalSettings(int tabId, int portalId)
+            : this(tabId, FirstAlias(portalId))
+        {
+        }
+
+        /// <summary>The settings of the alias's portal, with the page as active page.</summary>
+        public PortalSettings(int tabId, PortalAliasInfo portalAlias)
+            : this()
+        {
+            PortalAlias = portalAlias;
+            PortalInfo portal = new PortalController().GetPortal(portalAlias.PortalID);
+            PortalId = portal.PortalID;
+            PortalName = portal.PortalName;
+            HomeDirectory = DotNetNuke.Common.Globals.ApplicationPath + "/" + portal.HomeDirectory + "/";
+            AdministratorId = portal.AdministratorId;
+            HomeTabId = portal.HomeTabId;
+            ActiveTab = tabId == -1 ? null : new TabController().GetTab(tabId, PortalId, false);
+        }
+
+        private static PortalAliasInfo FirstAlias(int portalId)
+        {
+            foreach (PortalAliasInfo alias in PortalAliasController.Instance.GetPortalAliasesByPortalId(portalId))
+            {
+                return alias;
+            }
+            return null;
+        }
+
         public int PortalId { get; set; }
 
         public string PortalName { get; set; }
 
+        /// <summary>The portal's folder as a URL path (e.g. /Portals/1/).</summary>
         public string HomeDirectory { get; set; }
+
+        public string HomeDirectoryMapPath
+        {
+            get { return System.Web.Hosting.HostingEnvironment.MapPath(HomeDirectory); }
+        }
 
         public int AdministratorId { get; set; }
 
         public PortalAliasInfo PortalAlias { get; set; }
 
+        public string DefaultPortalAlias
+        {
+            get { return PortalAlias == null ? null : PortalAlias.HTTPAlias; }
+        }
+
         public TabInfo ActiveTab { get; set; }
+
+        public string CultureCode { get; set; }
+
+        public bool ContentLocalizationEnabled { get; set; }
+
+        public string LogoFile { get; set; }
+        public string FooterText { get; set; }
+        public DateTime ExpiryDate { get; set; }
+        public int UserRegistration { get; set; }
+        public int BannerAdvertising { get; set; }
+        public string Currency { get; set; }
+        public string Email { get; set; }
+        public float HostFee { get; set; }
+        public int HostSpace { get; set; }
+        public int PageQuota { get; set; }
+        public int UserQuota { get; set; }
+        public int AdministratorRoleId { get; set; }
+        public string AdministratorRoleName { get; set; }
+        public int RegisteredRoleId { get; set; }
+        public string RegisteredRoleName { get; set; }
+        public string Description { get; set; }
+        public string KeyWords { get; set; }
+        public string BackgroundFile { get; set; }
+        public Guid GUID { get; set; }
+        public int AdminTabId { get; set; }
+        public int SuperTabId { get; set; }
+        public int SplashTabId { get; set; }
+        public int HomeTabId { get; set; }
+        public int LoginTabId { get; set; }
+        public int UserTabId { get; set; }
+        public string DefaultLanguage { get; set; }
+        public int Pages { get; set; }
+        public int Users { get; set; }
     }
 
     public class PortalAliasInfo

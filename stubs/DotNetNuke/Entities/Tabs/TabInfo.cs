@@ -1,12 +1,85 @@
-// Stand-in for DNN's TabInfo: a page of the portal.
+// Stand-in for DNN's TabInfo: a page of the portal, as the Tabs table holds it.
+using System;
+using DotNetNuke.Security.Permissions;
+
 namespace DotNetNuke.Entities.Tabs
 {
     public class TabInfo
     {
+        private TabPermissionCollection _tabPermissions;
+
+        public TabInfo()
+        {
+            ParentId = -1;
+            IsVisible = true;
+            TabName = Title = Description = TabPath = CultureCode = string.Empty;
+            StartDate = EndDate = DateTime.MinValue;
+        }
+
         public int TabID { get; set; }
 
         public int PortalID { get; set; }
 
         public string TabName { get; set; }
+
+        public string Title { get; set; }
+
+        public int ParentId { get; set; }
+
+        public int Level { get; set; }
+
+        public int TabOrder { get; set; }
+
+        public bool IsVisible { get; set; }
+
+        public bool IsDeleted { get; set; }
+
+        public bool DisableLink { get; set; }
+
+        public string Description { get; set; }
+
+        public DateTime StartDate { get; set; }
+
+        public DateTime EndDate { get; set; }
+
+        public string CultureCode { get; set; }
+
+        public string TabPath { get; set; }
+
+        /// <summary>The name indented by the page's level, as page lists show it.</summary>
+        public string IndentedTabName
+        {
+            get { return new string('.', Level * 3) + TabName; }
+        }
+
+        public TabInfo Clone()
+        {
+            return (TabInfo)MemberwiseClone();
+        }
+
+        /// <summary>A host page (of no portal).</summary>
+        public bool IsSuperTab
+        {
+            get { return PortalID == -1; }
+        }
+
+        /// <summary>The page's address, as NavigateURL gives it.</summary>
+        public string FullUrl
+        {
+            get { return DotNetNuke.Common.Globals.NavigateURL(TabID); }
+        }
+
+        /// <summary>The roles that may view the page (the TabPermission rows), read once.</summary>
+        public TabPermissionCollection TabPermissions
+        {
+            get
+            {
+                if (_tabPermissions == null)
+                {
+                    _tabPermissions = TabPermissionController.GetTabPermissions(TabID, PortalID);
+                }
+                return _tabPermissions;
+            }
+        }
     }
 }

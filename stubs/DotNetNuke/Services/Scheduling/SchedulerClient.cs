@@ -20,13 +20,9 @@ namespace DotNetNuke.Services.Scheduling
         }
     }
 
-    public class ScheduleHistoryItem
+    public class ScheduleHistoryItem : ScheduleItem
     {
         private readonly System.Text.StringBuilder _logNotes = new System.Text.StringBuilder();
-
-        public int ScheduleID { get; set; }
-
-        public string TypeFullName { get; set; }
 
         public bool Succeeded { get; set; }
 

@@ -1,0 +1,36 @@
+// Stand-in for DNN's DataCache: the application cache.
+using System.Collections;
+using System.Web;
+
+namespace DotNetNuke.Common.Utilities
+{
+    public class DataCache
+    {
+        public static object GetCache(string cacheKey)
+        {
+            return HttpRuntime.Cache[cacheKey];
+        }
+
+        public static void SetCache(string cacheKey, object objObject)
+        {
+            HttpRuntime.Cache.Insert(cacheKey, objObject);
+        }
+
+        public static void ClearCache()
+        {
+            ArrayList keys = new ArrayList();
+            foreach (DictionaryEntry entry in HttpRuntime.Cache)
+            {
+                keys.Add(entry.Key);
+            }
+            foreach (string key in keys)
+            {
+                HttpRuntime.Cache.Remove(key);
+            }
+        }
+
+        public static void ClearModuleCache(int tabId)
+        {
+        }
+    }
+}

@@ -1,0 +1,87 @@
+// Stand-in for DNN's ModuleController: module instances and their settings, from the Modules, TabModules,
+// ModuleDefinitions, DesktopModules and (Tab)ModuleSettings tables.
+using System.Collections;
+using System.Data;
+using DotNetNuke.Data;
+using DotNetNuke.Framework;
+
+namespace DotNetNuke.Entities.Modules
+{
+    public interface IModuleController
+    {
+        ModuleInfo GetTabModule(int tabModuleId);
+    }
+
+    public class ModuleController : ServiceLocator<IModuleController, ModuleController>, IModuleController
+    {
+        private const string ModuleQuery = "SELECT m.ModuleID, m.ModuleDefID, m.PortalID, m.IsDeleted, tm.TabID, tm.TabModuleID, tm.ModuleTitle, " +
+            "dm.DesktopModuleID, dm.ModuleName, dm.FriendlyName, dm.FolderName " +
+            "FROM {databaseOwner}{objectQualifier}Modules m JOIN {databaseOwner}{objectQualifier}TabModules tm ON tm.ModuleID = m.ModuleID " +
+            "JOIN {databaseOwner}{objectQualifier}ModuleDefinitions md ON md.ModuleDefID = m.ModuleDefID " +
+            "JOIN {databaseOwner}{objectQualifier}DesktopModules dm ON dm.DesktopModuleID = md.DesktopModuleID ";
+
+        public ModuleInfo GetTabModule(int tabModuleId)
+        {
+            ArrayList modules = Read("WHERE tm.TabModuleID = @p0", tabModuleId);
+            return modules.Count == 0 ? null : (ModuleInfo)modules[0];
+        }
+
+        /// <summary>The portal's module instances whose module definition has the friendly name.</summary>
+        public ArrayList GetModulesByDefinition(int portalId, string friendlyName)
+        {
+            return Read("WHERE m.PortalID = @p0 AND md.FriendlyName = @p1", portalId, friendlyName);
+        }
+
+        /// <summary>The portal's first module instance of the definition, or null.</summary>
+        public ModuleInfo GetModuleByDefinition(int portalId, string friendlyName)
+        {
+            ArrayList modules = GetModulesByDefinition(portalId, friendlyName);
+            return modules.Count == 0 ? null : (ModuleInfo)modules[0];
+        }
+
+        public ArrayList GetModules(int portalId)
+        {
+            return Read("WHERE m.PortalID = @p0", portalId);
+        }
+
+        public void UpdateTabModuleSetting(int tabModuleId, string settingName, string settingValue)
+        {
+            HostData.Execute("DELETE FROM {databaseOwner}{objectQualifier}TabModuleSettings WHERE TabModuleID = @p0 AND SettingName = @p1; " +
+                "INSERT INTO {databaseOwner}{objectQualifier}TabModuleSettings (TabModuleID, SettingName, SettingValue) VALUES (@p0, @p1, @p2)",
+                tabModuleId, settingName, settingValue);
+        }
+
+        private static ArrayList Read(string where, params object[] values)
+        {
+            ArrayList modules = new ArrayList();
+            foreach (DataRow row in HostData.Query(ModuleQuery + where, values).Rows)
+            {
+                ModuleInfo module = new ModuleInfo();
+                module.ModuleID = (int)row["ModuleID"];
+                module.ModuleDefID = (int)row["ModuleDefID"];
+                module.PortalID = (int)row["PortalID"];
+                module.IsDeleted = System.Convert.ToBoolean(row["IsDeleted"]);
+                module.TabID = (int)row["TabID"];
+                module.TabModuleID = (int)row["TabModuleID"];
+                module.ModuleTitle = (string)row["ModuleTitle"];
+                module.DesktopModule = new DesktopModuleInfo();
+                module.DesktopModule.DesktopModuleID = (int)row["DesktopModuleID"];
+                module.DesktopModule.ModuleName = (string)row["ModuleName"];
+                module.DesktopModule.FriendlyName = (string)row["FriendlyName"];
+                module.DesktopModule.FolderName = (string)row["FolderName"];
+                modules.Add(module);
+            }
+            return modules;
+        }
+
+        internal static Hashtable ReadSettings(string table, string keyColumn, int key)
+        {
+            Hashtable settings = new Hashtable();
+            foreach (DataRow row in HostData.Query("SELECT SettingName, SettingValue FROM {databaseOwner}{objectQualifier}" + table + " WHERE " + keyColumn + " = @p0", key).Rows)
+            {
+                settings[row["SettingName"]] = row["SettingValue"] == System.DBNull.Value ? null : row["SettingValue"];
+            }
+            return settings;
+        }
+    }
+}

@@ -1,0 +1,30 @@
+// Stand-in for DNN's skin messages: a message box shown above the module (or at the top of the page's form).
+using System.Web;
+using System.Web.UI;
+using DotNetNuke.UI.Skins.Controls;
+
+namespace DotNetNuke.UI.Skins
+{
+    public class Skin
+    {
+        public static void AddModuleMessage(Control control, string message, ModuleMessage.ModuleMessageType moduleMessageType)
+        {
+            Control target = control is Page ? (Control)((Page)control).Form : control;
+            target.Controls.AddAt(0, new LiteralControl("<div class=\"dnnFormMessage dnnForm" + moduleMessageType + "\">" + HttpUtility.HtmlEncode(message) + "</div>"));
+        }
+    }
+}
+
+namespace DotNetNuke.UI.Skins.Controls
+{
+    public class ModuleMessage
+    {
+        public enum ModuleMessageType
+        {
+            GreenSuccess,
+            YellowWarning,
+            RedError,
+            BlueInfo
+        }
+    }
+}
