@@ -67,7 +67,8 @@ namespace ZalneLix.Host
             XmlElement systemWeb = config.CreateElement("system.web");
             systemWeb.InnerXml = "<compilation debug=\"true\" /><customErrors mode=\"Off\" /><authentication mode=\"None\" />" +
                 "<httpHandlers />" +
-                "<httpModules><add name=\"UrlRewrite\" type=\"DotNetNuke.HttpModules.UrlRewriteModule, DotNetNuke\" />" +
+                "<httpModules><add name=\"RequestEnd\" type=\"ZalneLix.Host.RequestEndModule, Host\" />" +
+                "<add name=\"UrlRewrite\" type=\"DotNetNuke.HttpModules.UrlRewriteModule, DotNetNuke\" />" +
                 "<add name=\"DNNMembership\" type=\"DotNetNuke.HttpModules.Membership.MembershipModule, DotNetNuke\" /></httpModules>";
             config.DocumentElement.AppendChild(systemWeb);
             XmlElement systemWebServer = config.CreateElement("system.webServer");
@@ -96,17 +97,73 @@ namespace ZalneLix.Host
         /// <summary>Runs work inside the web application (hosted, with its config and a request), as its pages' code runs.</summary>
         public object Run(Func<object> work)
         {
-            return _host.Run(work);
+            WebHost host = Host();
+            try
+            {
+                return host.Run(work);
+            }
+            catch (Exception exc)
+            {
+                // Work that the application's restart cut short runs again in the new application.
+                if (!(exc is AppDomainUnloadedException) && !IsGone(host))
+                {
+                    throw;
+                }
+                return Host(host).Run(work);
+            }
         }
 
         /// <summary>Runs a scheduled task once in the hosted web root (hosting it first where it is not served).</summary>
         public bool RunTask(string typeName)
         {
-            if (_host == null)
+            WebHost host = Host();
+            try
             {
-                _host = CreateHost();
+                return host.RunTask(typeName);
             }
-            return _host.RunTask(typeName);
+            catch (Exception exc)
+            {
+                if (!(exc is AppDomainUnloadedException) && !IsGone(host))
+                {
+                    throw;
+                }
+                return Host(host).RunTask(typeName);
+            }
+        }
+
+        /// <summary>The application's host, hosted anew when the application has restarted (as IIS starts it again).</summary>
+        private WebHost Host()
+        {
+            return Host(null);
+        }
+
+        /// <summary>The application's host, hosted anew where it is the one given as gone.</summary>
+        private WebHost Host(WebHost gone)
+        {
+            lock (this)
+            {
+                if (_host == null || _host == gone || IsGone(_host))
+                {
+                    _host = CreateHost();
+                }
+                return _host;
+            }
+        }
+
+        private static bool IsGone(WebHost host)
+        {
+            try
+            {
+                return host.ShuttingDown;
+            }
+            catch (AppDomainUnloadedException)
+            {
+                return true;
+            }
+            catch (System.Runtime.Remoting.RemotingException)
+            {
+                return true;
+            }
         }
 
         private void Accept()
@@ -138,15 +195,15 @@ namespace ZalneLix.Host
             {
                 RequestData request = new RequestData(context.Request);
                 ResponseData response;
+                WebHost host = Host();
                 try
                 {
-                    response = _host.Process(request);
+                    response = host.Process(request);
                 }
                 catch (AppDomainUnloadedException)
                 {
-                    // The application restarted (web.config or bin changed): host it again, as IIS does.
-                    _host = CreateHost();
-                    response = _host.Process(request);
+                    // The application restarted (web.config or bin changed) while the request came in: host it again.
+                    response = Host(host).Process(request);
                 }
                 response.WriteTo(context.Response);
             }
@@ -170,13 +227,28 @@ namespace ZalneLix.Host
             return null;
         }
 
-        /// <summary>Runs a scheduled task once in the application, as DNN's scheduler does (no request).</summary>
+        /// <summary>Whether the application is restarting (its files changed).</summary>
+        public bool ShuttingDown
+        {
+            get { return HostingEnvironment.ShutdownReason != ApplicationShutdownReason.None; }
+        }
+
+        /// <summary>
+        /// Runs a scheduled task once in the application. A task that fakes a request names it after the portal's
+        /// alias, which Mono refuses as a page when it has a port; so the task runs with a request of the site as
+        /// its context.
+        /// </summary>
         public bool RunTask(string typeName)
         {
-            return TaskRunner.Run(typeName);
+            return (bool)InRequest(delegate { return TaskRunner.Run(typeName); });
         }
 
         public object Run(Func<object> work)
+        {
+            return InRequest(work);
+        }
+
+        private static object InRequest(Func<object> work)
         {
             HttpContext.Current = new HttpContext(new SimpleWorkerRequest("Default.aspx", "", new StringWriter()));
             try
@@ -194,7 +266,30 @@ namespace ZalneLix.Host
             WorkerRequest worker = new WorkerRequest(request, HttpRuntime.AppDomainAppVirtualPath, HttpRuntime.AppDomainAppPath);
             HttpRuntime.ProcessRequest(worker);
             worker.Done.WaitOne();
+            // The response may be sent before the pipeline ends (Response.End, Redirect): the request's session is
+            // released only at its end, so the next request of the session waits for it.
+            worker.PipelineDone.WaitOne(TimeSpan.FromSeconds(30));
             return worker.Response;
+        }
+    }
+
+    /// <summary>Tells the host's worker request that the request's pipeline has ended (its EndRequest ran).</summary>
+    public class RequestEndModule : IHttpModule
+    {
+        public void Init(HttpApplication application)
+        {
+            application.EndRequest += delegate
+            {
+                WorkerRequest worker = ((IServiceProvider)application.Context).GetService(typeof(HttpWorkerRequest)) as WorkerRequest;
+                if (worker != null)
+                {
+                    worker.PipelineDone.Set();
+                }
+            };
+        }
+
+        public void Dispose()
+        {
         }
     }
 
@@ -280,6 +375,7 @@ namespace ZalneLix.Host
         private readonly MemoryStream _body = new MemoryStream();
         public readonly ResponseData Response = new ResponseData();
         public readonly ManualResetEvent Done = new ManualResetEvent(false);
+        public readonly ManualResetEvent PipelineDone = new ManualResetEvent(false);
 
         public WorkerRequest(RequestData request, string appVirtualPath, string appPhysicalPath)
         {

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Web;
@@ -102,6 +103,132 @@ namespace ZalneLix.SEO.SiteMap.Tests
             {
                 new ModuleController().UpdateTabModuleSetting(_site.Module.TabModuleID, "type", "");
             }
+        }
+
+        private static string Setting(int tabModuleId, string name)
+        {
+            return (string)new ModuleController().GetTabModule(tabModuleId).TabModuleSettings[name];
+        }
+
+        [Fact]
+        public void SettingsAreSavedAndTheHandlerAndTheTaskAreAdded()
+        {
+            string url = ViewUrl("Edit");
+            string page = _site.Get(url);
+            WebForm.PostBack(_site.Client, url, page, Field("_lnkUpdate2"), Field("_rblUseTitleName"), "True");
+            Assert.Equal("True", Setting(_site.Module.TabModuleID, "UseTabTitles"));
+
+            page = _site.Get(url);
+            WebForm.PostBack(_site.Client, url, page, "", Field("_cmdEnableWebService"), "Enable");
+            Assert.Contains("ZalneLixGoogleSiteMap.axd", File.ReadAllText(Path.Combine(_site.WebRoot, "web.config")));
+            // The handler answers, and the licence server's refusal leaves its answer empty.
+            HttpResponseMessage sitemap = _site.Client.GetAsync("ZalneLixGoogleSiteMap.axd").Result;
+            Assert.True(sitemap.IsSuccessStatusCode, sitemap.Content.ReadAsStringAsync().Result);
+            Assert.Equal("text/xml", sitemap.Content.Headers.ContentType.MediaType);
+            Assert.Equal(string.Empty, sitemap.Content.ReadAsStringAsync().Result);
+
+            page = _site.Get(url);
+            WebForm.PostBack(_site.Client, url, page, Field("cmdAddImportToSchedule"), Field("txtTimeLapseI"), "1", Field("ddlTimeLapseMeasurementI"), "d");
+            ScheduleItem task = SchedulingProvider.Instance().GetSchedule("ZalneLix.SEO.SiteMap.Utils.SchedulerCreateSitemap,ZalneLix.SEO.SiteMap", null);
+            Assert.Equal(1, task.TimeLapse);
+            Assert.Equal("d", task.TimeLapseMeasurement);
+            Assert.True(task.Enabled);
+        }
+
+        private static object SiteMapXml()
+        {
+            ModuleInfo module = new ModuleController().GetModuleByDefinition(1, "ZalneLix SEO Site Map");
+            // The module's settings as its controller (internal to the part) loads them.
+            SiteMapSettingsInfo settings = (SiteMapSettingsInfo)typeof(SiteMapSettingsInfo).Assembly.GetType("ZalneLix.SEO.SiteMap.Config.SiteMapSettingsController")
+                .GetMethod("LoadTabModuleSettings").Invoke(null, new object[] { module.TabModuleID });
+            return Utils.Utils.SaveFullSiteMap(1, settings, null, false, false, false, false, false, false, false, false, false,
+                HttpContext.Current.Request, true, false, false, false, false, false, false);
+        }
+
+        [Fact]
+        public void SiteMapXmlBehindTheLicenceListsThePagesAllUsersMayView()
+        {
+            string xml = (string)_site.RunInWebApp(SiteMapXml);
+
+            Assert.StartsWith("<?xml version=\"1.0\" encoding=\"utf-8\"?>", xml);
+            Assert.Contains("<urlset xmlns=\"http://www.google.com/schemas/sitemap/0.84\">", xml);
+            Assert.Contains("<loc>http://127.0.0.1:8080/Default.aspx?tabid=" + _site.ChildTabId + "</loc>", xml);
+            Assert.DoesNotContain("tabid=" + _site.HiddenTabId + "<", xml);
+        }
+
+        [Fact]
+        public void ScheduledTaskWritesTheSiteMapFile()
+        {
+            Assert.True(_site.RunTask("ZalneLix.SEO.SiteMap.Utils.SchedulerCreateSitemap"));
+
+            string index = File.ReadAllText(Path.Combine(_site.WebRoot, "DesktopModules/ZalneLix.SEO.Site-Map/Cache/sitemapindex_1.xml"));
+            Assert.Contains("<loc>http://127.0.0.1:8080/Default.aspx?tabid=" + _site.ChildTabId + "</loc>", index);
+        }
+
+        [Fact]
+        public void ListTemplateEditorWritesTheTemplateItsStylesheetAndScript()
+        {
+            string url = ViewUrl("ManageUnorderedTemplates");
+            string page = _site.Get(url);
+            string[] next = { Field("_imbNext.x"), "1", Field("_imbNext.y"), "1" };
+            page = WebForm.PostBack(_site.Client, url, page, "", next);
+            page = WebForm.PostBack(_site.Client, url, page, "", next.Concat(new[] { Field("_txbCss"), ".jump { color: red; }" }).ToArray());
+            page = WebForm.PostBack(_site.Client, url, page, "", next.Concat(new[] { Field("_txtMainStyleClass"), "jump", Field("_txtMainULId"), "jumpList" }).ToArray());
+            page = WebForm.PostBack(_site.Client, url, page, "", next.Concat(new[] { Field("_txtJavascript"), "var jump = 1;" }).ToArray());
+            WebForm.PostBack(_site.Client, url, page, "", next.Concat(new[] { Field("_txbTemplateName"), "jump" }).ToArray());
+
+            string templates = Path.Combine(_site.WebRoot, "DesktopModules/ZalneLix.SEO.Site-Map/templates");
+            Assert.Contains("<RootDivClass>jump</RootDivClass>", File.ReadAllText(Path.Combine(templates, "jump.upl")));
+            Assert.Contains("<RootULId>jumpList</RootULId>", File.ReadAllText(Path.Combine(templates, "jump.upl")));
+            Assert.Equal(".jump { color: red; }", File.ReadAllText(Path.Combine(templates, "jump_stylesheet.css")).Trim());
+            Assert.Equal("var jump = 1;", File.ReadAllText(Path.Combine(templates, "jump_javascript.js")).Trim());
+        }
+
+        [Fact]
+        public void SiteMapTemplateEditorWritesTheTemplateAndItsStylesheet()
+        {
+            string url = ViewUrl("ManageTemplates");
+            string page = _site.Get(url);
+            string[] next = { Field("_imbNext.x"), "1", Field("_imbNext.y"), "1" };
+            page = WebForm.PostBack(_site.Client, url, page, "", next);
+            page = WebForm.PostBack(_site.Client, url, page, "", next.Concat(new[] { Field("_ddlLayoutType"), "Directory" }).ToArray());
+            page = WebForm.PostBack(_site.Client, url, page, "", next);
+            page = WebForm.PostBack(_site.Client, url, page, "", next.Concat(new[] { Field("_txbCss"), ".box { margin: 0; }" }).ToArray());
+            WebForm.PostBack(_site.Client, url, page, "", next.Concat(new[] { Field("_txbTemplateName"), "boxes" }).ToArray());
+
+            string templates = Path.Combine(_site.WebRoot, "DesktopModules/ZalneLix.SEO.Site-Map/templates");
+            Assert.Contains("<layout>Directory</layout>", File.ReadAllText(Path.Combine(templates, "boxes.tpl")));
+            Assert.Equal(".box { margin: 0; }", File.ReadAllText(Path.Combine(templates, "boxes_stylesheet.css")));
+        }
+
+        [Fact]
+        public void LicenceScreenShowsTheRefusal()
+        {
+            string url = ViewUrl("UILicence");
+            string page = _site.Get(url);
+            Assert.Contains("Evaluation has expired for domain", page);
+
+            // The client turns the licence address into https, which the host does not serve.
+            page = WebForm.PostBack(_site.Client, url, page, "", Field("_txtLicenseKey"), "KEY-1", Field("_btnCheck"), "Check");
+            Assert.Contains("SecureChannelFailure", page);
+            Assert.Equal(0, (int)_site.RunInWebApp(RegisteredDomains));
+        }
+
+        private static object RegisteredDomains()
+        {
+            return new ZalneLix.SEO.SiteMap.Data.ZalneLix_SiteMap_LicenseDomainsController().GetAll().Count;
+        }
+
+        private static object DependencyProviderIsBuilt()
+        {
+            return Startup.DependencyProvider != null;
+        }
+
+        [Fact]
+        public void StartupRegistersItsServicesWhenTheApplicationStarts()
+        {
+            _site.Get(ViewUrl(null));
+            Assert.True((bool)_site.RunInWebApp(DependencyProviderIsBuilt));
         }
     }
 }
