@@ -27,11 +27,11 @@ using DotNetNuke.Entities.Modules;
 using DotNetNuke.Services.FileSystem;
 using DotNetNuke.HttpModules.Config;
 using DotNetNuke.Security.Roles;
-using DotNetNuke.Security.Membership;
 using DotNetNuke.ComponentModel;
 
 using ZalneLix.SEO.URLProvider.Data;
 using ZalneLix.SEO.URLProvider.Config;
+using ZalneLix.SEO.URLProvider.Entities;
 using ZalneLix.SEO.URLProvider.Cache;
 using ZalneLix.SEO.URLProvider.Utils.Urls;
 using ZalneLix.SEO.URLProvider.Utils.Plugins;
@@ -361,7 +361,7 @@ namespace ZalneLix.SEO.URLProvider
                     }
                     if (httpStatusForMatch == 301)
                     {
-                        tmpNewUrl = string.Concat(app.Request.Url.Host, tmpNewUrl);
+                        tmpNewUrl = string.Concat(app.Request.Url.Authority, tmpNewUrl);
                         tmpNewUrl = (tmpNewUrl.Contains(app.Request.Url.Scheme) ? tmpNewUrl : string.Concat(app.Request.Url.Scheme, "://", tmpNewUrl));
                         response.Status = "301 Moved Permanently";
                         response.AppendHeader("X-Redirect-Reason", "Requested");
@@ -816,7 +816,7 @@ namespace ZalneLix.SEO.URLProvider
 
             //Special Rewrite section for the links that are not matched with the regular expressions
 
-            string originalURLPath = string.Concat(app.Request.Url.Host, app.Request.Url.LocalPath);
+            string originalURLPath = string.Concat(app.Request.Url.Authority, app.Request.Url.LocalPath);
             string[] pathData = originalURLPath.Split(Convert.ToChar("/"));
             string portalAliasdll = "";
             if (pathData.Length > 0)

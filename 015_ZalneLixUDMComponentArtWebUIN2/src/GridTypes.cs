@@ -145,6 +145,15 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2
 
 	public class ClientTemplateCollection : CollectionBase
 	{
+		public ClientTemplate this[int index]
+		{
+			get { return (ClientTemplate)List[index]; }
+		}
+
+		public int Add(ClientTemplate template)
+		{
+			return List.Add(template);
+		}
 	}
 
 	/// <summary>
@@ -159,6 +168,15 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2
 
 	public class GridServerTemplateCollection : CollectionBase
 	{
+		public GridServerTemplate this[int index]
+		{
+			get { return (GridServerTemplate)List[index]; }
+		}
+
+		public int Add(GridServerTemplate template)
+		{
+			return List.Add(template);
+		}
 	}
 
 	/// <summary>

@@ -11,7 +11,16 @@ CREATE TABLE {databaseOwner}{objectQualifier}Portals (
     PortalID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
     PortalName VARCHAR(128) NOT NULL,
     HomeDirectory VARCHAR(100) NOT NULL,
-    AdministratorId INT NULL
+    AdministratorId INT NULL,
+    AdministratorRoleId INT NULL
+)
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}PortalSettings (
+    PortalID INT NOT NULL,
+    SettingName VARCHAR(50) NOT NULL,
+    SettingValue VARCHAR(2000) NULL,
+    PRIMARY KEY (PortalID, SettingName)
 )
 GO
 
@@ -56,6 +65,7 @@ CREATE TABLE {databaseOwner}{objectQualifier}Tabs (
     TabID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
     PortalID INT NOT NULL,
     TabName VARCHAR(200) NOT NULL,
+    Title VARCHAR(200) NULL,
     ParentId INT NOT NULL DEFAULT -1,
     Level INT NOT NULL DEFAULT 0,
     TabOrder INT NOT NULL DEFAULT 0,
@@ -66,7 +76,9 @@ CREATE TABLE {databaseOwner}{objectQualifier}Tabs (
     Description VARCHAR(500) NOT NULL DEFAULT '',
     StartDate DATETIME NULL,
     EndDate DATETIME NULL,
-    CultureCode VARCHAR(10) NULL
+    CultureCode VARCHAR(10) NULL,
+    KeyWords VARCHAR(500) NULL,
+    SiteMapPriority FLOAT NOT NULL DEFAULT 0.5
 )
 GO
 

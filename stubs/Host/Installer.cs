@@ -112,7 +112,10 @@ namespace ZalneLix.Host
             int adminId = Execute("INSERT INTO {databaseOwner}{objectQualifier}Users (Username, DisplayName, Email) VALUES (@p0, @p0, @p1)", username, ConfigurationManager.AppSettings["AdminEmail"]);
             Execute("INSERT INTO {databaseOwner}{objectQualifier}UserPortals (UserId, PortalId) VALUES (@p0, @p1)", adminId, portalId);
             Execute("INSERT INTO {databaseOwner}{objectQualifier}UserRoles (UserID, RoleID) VALUES (@p0, @p1), (@p0, @p2)", adminId, administrators, registered);
-            Execute("UPDATE {databaseOwner}{objectQualifier}Portals SET AdministratorId = @p0 WHERE PortalID = @p1", adminId, portalId);
+            Execute("UPDATE {databaseOwner}{objectQualifier}Portals SET AdministratorId = @p0, AdministratorRoleId = @p1 WHERE PortalID = @p2", adminId, administrators, portalId);
+            // The host's portal and mail address, as DNN's install sets them.
+            Execute("INSERT INTO {databaseOwner}{objectQualifier}HostSettings (SettingName, SettingValue) VALUES ('HostPortalId', @p0), ('HostEmail', @p1)",
+                portalId.ToString(), ConfigurationManager.AppSettings["AdminEmail"]);
             return portalId;
         }
 
@@ -228,6 +231,22 @@ namespace ZalneLix.Host
                     Installer.Execute("INSERT INTO {databaseOwner}{objectQualifier}TabPermission (TabID, RoleID, PermissionKey) VALUES (@p0, -1, 'VIEW')", tabId);
                     int moduleId = Installer.Execute("INSERT INTO {databaseOwner}{objectQualifier}Modules (ModuleDefID, PortalID) VALUES (@p0, @p1)", moduleDefId, portalId);
                     Installer.Execute("INSERT INTO {databaseOwner}{objectQualifier}TabModules (TabID, ModuleID, ModuleTitle) VALUES (@p0, @p1, @p2)", tabId, moduleId, definitionName);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Applies the Config components' web.config nodes, as DNN's installer merges them: "updateattribute" sets the
+        /// attribute name to value on the node at path. A path that selects nothing changes nothing.
+        /// </summary>
+        public void MergeConfig(XmlDocument config)
+        {
+            foreach (XmlElement node in _document.SelectNodes("//component[@type='Config']/config[configFile='web.config']/install/configuration/nodes/node[@action='updateattribute']"))
+            {
+                XmlElement target = (XmlElement)config.SelectSingleNode(node.GetAttribute("path"));
+                if (target != null)
+                {
+                    target.SetAttribute(node.GetAttribute("name"), node.GetAttribute("value"));
                 }
             }
         }

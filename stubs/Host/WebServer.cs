@@ -18,10 +18,15 @@ namespace ZalneLix.Host
     {
         private readonly string _webRoot;
         private WebHost _host;
+        private DateTime _hostConfigTime;
         private HttpListener _listener;
 
         public WebServer(string webRoot)
         {
+            // Mono unloads the application the moment its files change, cutting short the request that changed web.config
+            // (a part's settings screen). Its file watching is off: the host sees web.config change itself (Host()) and
+            // starts the application anew for the next request, once the request that changed it has ended, as IIS does.
+            Environment.SetEnvironmentVariable("MONO_MANAGED_WATCHER", "disabled");
             _webRoot = webRoot;
         }
 
@@ -40,6 +45,7 @@ namespace ZalneLix.Host
             }
             File.Copy(Path.Combine(programFolder, "Default.aspx"), Path.Combine(webRoot, "Default.aspx"), true);
             File.Copy(Path.Combine(programFolder, "Global.asax"), Path.Combine(webRoot, "Global.asax"), true);
+            File.Copy(Path.Combine(programFolder, "SiteUrls.config"), Path.Combine(webRoot, "SiteUrls.config"), true);
             Directory.CreateDirectory(Path.Combine(webRoot, "Portals/_default/Cache"));
             // The licence servers' stand-in, at the addresses the licence clients' settings name.
             Directory.CreateDirectory(Path.Combine(webRoot, "LicenseServer"));
@@ -47,7 +53,8 @@ namespace ZalneLix.Host
             {
                 File.Copy(service, Path.Combine(webRoot, "LicenseServer", Path.GetFileName(service)), true);
             }
-            foreach (Manifest manifest in Installer.ReadManifests(root))
+            List<Manifest> manifests = Installer.ReadManifests(root);
+            foreach (Manifest manifest in manifests)
             {
                 foreach (KeyValuePair<string, string> file in manifest.Files())
                 {
@@ -56,24 +63,33 @@ namespace ZalneLix.Host
                     File.Copy(file.Key, target, true);
                 }
             }
-            WriteWebConfig(webRoot);
+            WriteWebConfig(webRoot, manifests);
         }
 
-        /// <summary>The web root's web.config: the host's own settings (connection, data provider, appSettings) and DNN's modules.</summary>
-        private static void WriteWebConfig(string webRoot)
+        /// <summary>
+        /// The web root's web.config: the host's own settings (connection, data provider, appSettings) and DNN's modules,
+        /// merged with the parts' manifests' web.config changes, as DNN's installer merges them.
+        /// </summary>
+        private static void WriteWebConfig(string webRoot, List<Manifest> manifests)
         {
             XmlDocument config = new XmlDocument();
             config.Load(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
             XmlElement systemWeb = config.CreateElement("system.web");
             systemWeb.InnerXml = "<compilation debug=\"true\" /><customErrors mode=\"Off\" /><authentication mode=\"None\" />" +
+                "<globalization culture=\"en-US\" uiCulture=\"en\" requestEncoding=\"UTF-8\" responseEncoding=\"UTF-8\" />" +
+                "<httpRuntime requestValidationMode=\"2.0\" /><pages validateRequest=\"false\" />" +
                 "<httpHandlers />" +
                 "<httpModules><add name=\"RequestEnd\" type=\"ZalneLix.Host.RequestEndModule, Host\" />" +
-                "<add name=\"UrlRewrite\" type=\"DotNetNuke.HttpModules.UrlRewriteModule, DotNetNuke\" />" +
-                "<add name=\"DNNMembership\" type=\"DotNetNuke.HttpModules.Membership.MembershipModule, DotNetNuke\" /></httpModules>";
+                "<add name=\"UrlRewrite\" type=\"DotNetNuke.HttpModules.UrlRewriteModule, DotNetNuke.HttpModules\" />" +
+                "<add name=\"DNNMembership\" type=\"DotNetNuke.HttpModules.Membership.MembershipModule, DotNetNuke.HttpModules\" /></httpModules>";
             config.DocumentElement.AppendChild(systemWeb);
             XmlElement systemWebServer = config.CreateElement("system.webServer");
             systemWebServer.InnerXml = "<handlers />";
             config.DocumentElement.AppendChild(systemWebServer);
+            foreach (Manifest manifest in manifests)
+            {
+                manifest.MergeConfig(config);
+            }
             config.Save(Path.Combine(webRoot, "web.config"));
         }
 
@@ -83,6 +99,7 @@ namespace ZalneLix.Host
             _listener = new HttpListener();
             _listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             _listener.Start();
+            _hostConfigTime = File.GetLastWriteTimeUtc(Path.Combine(_webRoot, "web.config"));
             _host = CreateHost();
             Thread accept = new Thread(Accept);
             accept.IsBackground = true;
@@ -142,8 +159,12 @@ namespace ZalneLix.Host
         {
             lock (this)
             {
-                if (_host == null || _host == gone || IsGone(_host))
+                // web.config changed since the application started: it starts anew, as IIS starts it (Mono does not always
+                // restart it a second time).
+                DateTime configTime = File.GetLastWriteTimeUtc(Path.Combine(_webRoot, "web.config"));
+                if (_host == null || _host == gone || IsGone(_host) || configTime != _hostConfigTime)
                 {
+                    _hostConfigTime = configTime;
                     _host = CreateHost();
                 }
                 return _host;
@@ -202,8 +223,19 @@ namespace ZalneLix.Host
                 }
                 catch (AppDomainUnloadedException)
                 {
-                    // The application restarted (web.config or bin changed) while the request came in: host it again.
-                    response = Host(host).Process(request);
+                    // The application restarted (web.config or bin changed) while the request was in it: a page is asked
+                    // for again in the new application; a post, which may have changed what made it restart, is not run
+                    // twice: the browser is sent to get the page anew.
+                    if (context.Request.HttpMethod != "POST")
+                    {
+                        response = Host(host).Process(request);
+                    }
+                    else
+                    {
+                        context.Response.StatusCode = 303;
+                        context.Response.RedirectLocation = context.Request.Url.ToString();
+                        return;
+                    }
                 }
                 response.WriteTo(context.Response);
             }

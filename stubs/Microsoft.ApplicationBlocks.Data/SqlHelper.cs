@@ -20,6 +20,7 @@ namespace Microsoft.ApplicationBlocks.Data
         public static int ExecuteNonQuery(string connectionString, string spName, params object[] parameterValues)
         {
             using (MySqlCommand command = CreateProcedureCommand(connectionString, spName, parameterValues))
+            using (command.Connection)
             {
                 return command.ExecuteNonQuery();
             }
@@ -28,6 +29,7 @@ namespace Microsoft.ApplicationBlocks.Data
         public static int ExecuteNonQuery(string connectionString, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
         {
             using (MySqlCommand command = CreateCommand(connectionString, commandType, commandText, commandParameters))
+            using (command.Connection)
             {
                 int result = command.ExecuteNonQuery();
                 CopyOutputValues(command, commandParameters);
@@ -38,6 +40,7 @@ namespace Microsoft.ApplicationBlocks.Data
         public static object ExecuteScalar(string connectionString, string spName, params object[] parameterValues)
         {
             using (MySqlCommand command = CreateProcedureCommand(connectionString, spName, parameterValues))
+            using (command.Connection)
             {
                 return command.ExecuteScalar();
             }
@@ -46,6 +49,7 @@ namespace Microsoft.ApplicationBlocks.Data
         public static object ExecuteScalar(string connectionString, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
         {
             using (MySqlCommand command = CreateCommand(connectionString, commandType, commandText, commandParameters))
+            using (command.Connection)
             {
                 object result = command.ExecuteScalar();
                 CopyOutputValues(command, commandParameters);

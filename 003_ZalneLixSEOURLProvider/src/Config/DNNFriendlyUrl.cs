@@ -13,7 +13,6 @@ using DotNetNuke.Services.Localization;
 using ZalneLix.SEO;
 using ZalneLix.SEO.URLProvider.Utils.Tabs;
 using DotNetNuke.Entities.Users;
-using DotNetNuke.Services.Tokens;
 using ZalneLix.SEO.URLProvider.Utils;
 using ZalneLix.SEO.URLProvider.Utils.Robots;
 using ZalneLix.SEO.URLProvider.Utils.LocalExtens;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Web;
 using ZalneLix.SEO.URLProvider.Cache;
 using ZalneLix.SEO.URLProvider.Data;
-using DotNetNuke.Application;
 using DotNetNuke.Common.Utilities;
 
 namespace ZalneLix.SEO.URLProvider.Config

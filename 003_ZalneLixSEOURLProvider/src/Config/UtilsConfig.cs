@@ -16,7 +16,6 @@ using System.Globalization;
 using DotNetNuke.Framework.Providers;
 using System.Web.Configuration;
 using System.Web.UI.WebControls;
-using DotNetNuke.Entities.Controllers;
 using System.Linq;
 using System.Web;
 using System.Web.Caching;
@@ -39,7 +38,6 @@ namespace ZalneLix.SEO.URLProvider.Config
             if ((sg != null))
             {
                 ProviderConfiguration providerConfiguration = ProviderConfiguration.GetProviderConfiguration("friendlyUrl");
-                ConfigurationSection configurationSection = sg.Sections["friendlyUrl"];
                 foreach (var o in providerConfiguration.Providers.Values)
                 {
                     DotNetNuke.Framework.Providers.Provider p = (Provider)o;

@@ -11,6 +11,14 @@ namespace DotNetNuke.Common
 {
     public class Globals
     {
+        public enum PerformanceSettings
+        {
+            NoCaching = 0,
+            LightCaching = 1,
+            ModerateCaching = 3,
+            HeavyCaching = 6
+        }
+
         /// <summary>The application's virtual path without a trailing slash ("" at the site root).</summary>
         public static string ApplicationPath
         {
@@ -38,6 +46,79 @@ namespace DotNetNuke.Common
             return request.Url.Authority + ApplicationPath;
         }
 
+        /// <summary>The request's host with the application's path; its port too unless asked to parse it out where ports are not used.</summary>
+        public static string GetDomainName(HttpRequest request, bool parsePortNumber)
+        {
+            return (parsePortNumber && !UsePortNumber() ? request.Url.Host : request.Url.Authority) + ApplicationPath;
+        }
+
+        /// <summary>Whether portal aliases carry the port (appSetting UsePortNumber; yes when unset).</summary>
+        public static bool UsePortNumber()
+        {
+            return !"false".Equals(System.Configuration.ConfigurationManager.AppSettings["UsePortNumber"], StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>The address with http:// where it has no scheme.</summary>
+        public static string AddHTTP(string strURL)
+        {
+            if (!string.IsNullOrEmpty(strURL) && strURL.IndexOf("://", StringComparison.Ordinal) == -1 && !strURL.StartsWith("mailto:", StringComparison.OrdinalIgnoreCase))
+            {
+                strURL = (HttpContext.Current != null && HttpContext.Current.Request.IsSecureConnection ? "https://" : "http://") + strURL;
+            }
+            return strURL;
+        }
+
+        /// <summary>The alias address with the port of the original address, where the alias has none.</summary>
+        public static string AddPort(string httpAlias, string originalUrl)
+        {
+            Uri alias = new Uri(httpAlias);
+            Uri original = new Uri(originalUrl);
+            if (alias.IsDefaultPort && !original.IsDefaultPort && alias.Host == original.Host)
+            {
+                return alias.Scheme + "://" + alias.Host + ":" + original.Port + alias.PathAndQuery.TrimEnd('/');
+            }
+            return httpAlias;
+        }
+
+        /// <summary>The address with ~ made the application's path.</summary>
+        public static string ResolveUrl(string url)
+        {
+            return url.StartsWith("~") ? ApplicationPath + url.Substring(1) : url;
+        }
+
+        /// <summary>The host settings (the HostSettings table) by name.</summary>
+        public static System.Collections.Hashtable HostSettings
+        {
+            get
+            {
+                System.Collections.Hashtable settings = new System.Collections.Hashtable();
+                foreach (DataRow row in DotNetNuke.Data.HostData.Query("SELECT SettingName, SettingValue FROM {databaseOwner}{objectQualifier}HostSettings").Rows)
+                {
+                    settings[row["SettingName"]] = row["SettingValue"];
+                }
+                return settings;
+            }
+        }
+
+        /// <summary>The folder's files whose extension is in the comma list (all where it is empty), as name items.</summary>
+        public static System.Collections.ArrayList GetFileList(System.IO.DirectoryInfo currentDirectory, string strExtensions, bool noneSpecified)
+        {
+            System.Collections.ArrayList files = new System.Collections.ArrayList();
+            if (noneSpecified)
+            {
+                files.Add(new FileItem("", "<None Specified>"));
+            }
+            string extensions = "," + strExtensions.ToLowerInvariant().Replace(".", "").Replace(" ", "") + ",";
+            foreach (System.IO.FileInfo file in currentDirectory.GetFiles())
+            {
+                if (strExtensions == "" || extensions.Contains("," + file.Extension.TrimStart('.').ToLowerInvariant() + ","))
+                {
+                    files.Add(new FileItem(file.Name, file.Name));
+                }
+            }
+            return files;
+        }
+
         public static string GetPortalDomainName(string strPortalAlias, HttpRequest request, bool blnAddHTTP)
         {
             return (blnAddHTTP ? request.Url.Scheme + "://" : string.Empty) + strPortalAlias;
@@ -53,6 +134,17 @@ namespace DotNetNuke.Common
         private static PortalSettings CurrentPortal()
         {
             return HttpContext.Current == null ? null : (PortalSettings)HttpContext.Current.Items["PortalSettings"];
+        }
+
+        /// <summary>The request's portal, or, where there is none yet, the host's portal.</summary>
+        public static PortalSettings GetPortalSettings()
+        {
+            PortalSettings settings = CurrentPortal();
+            if (settings == null && DotNetNuke.Entities.Host.Host.HostPortalID > -1)
+            {
+                settings = new PortalSettings(DotNetNuke.Entities.Host.Host.HostPortalID);
+            }
+            return settings;
         }
 
         public static string NavigateURL()

@@ -25,6 +25,13 @@ namespace DotNetNuke.Framework
         }
     }
 
+    public class jQuery
+    {
+        public static void RequestRegistration()
+        {
+        }
+    }
+
     public class ServicesFramework
     {
         private static readonly ServicesFramework _instance = new ServicesFramework();

@@ -12,7 +12,7 @@ using DotNetNuke.Entities.Portals;
 
 namespace DotNetNuke.Framework
 {
-    public class DefaultPage : Page
+    public class DefaultPage : PageBase
     {
         protected PlaceHolder ModuleList;
         protected PlaceHolder ContentPane;
@@ -56,13 +56,7 @@ namespace DotNetNuke.Framework
 
         private void ShowModule(PortalSettings portal, DataRow row)
         {
-            ModuleInfo configuration = new ModuleInfo();
-            configuration.ModuleID = (int)row["ModuleID"];
-            configuration.TabID = (int)row["TabID"];
-            configuration.TabModuleID = (int)row["TabModuleID"];
-            configuration.PortalID = portal.PortalId;
-            configuration.ModuleDefID = (int)row["ModuleDefID"];
-            configuration.ModuleTitle = (string)row["ModuleTitle"];
+            ModuleInfo configuration = ModuleController.Instance.GetTabModule((int)row["TabModuleID"]);
             Control control = LoadControl("~/" + (string)row["ControlSrc"]);
             PortalModuleBase module = control as PortalModuleBase;
             if (module != null)

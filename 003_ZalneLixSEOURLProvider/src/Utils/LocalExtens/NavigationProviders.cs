@@ -1,10 +1,8 @@
 using DotNetNuke.UI.Skins;
 using DotNetNuke.UI.Skins.Controls;
 using System;
-using DotNetNuke.Security.Profile;
 using System.Web;
 using DotNetNuke.UI.WebControls;
-using DotNetNuke.Entities.Profile;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Tabs;
 using DotNetNuke.Services.Localization;

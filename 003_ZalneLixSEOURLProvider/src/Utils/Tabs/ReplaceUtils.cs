@@ -5,10 +5,7 @@ using System.Web;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Common.Utilities;
 using ZalneLix.SEO.URLProvider.Entities;
-using ZalneLix.SEO.URLProvider.DataProvider.BLMS;
-using ZalneLix.SEO.URLProvider.SQLDataProvider;
 using DotNetNuke.Entities.Tabs;
-using ZalneLix.SEO.URLProvider.Controller;
 
 
 

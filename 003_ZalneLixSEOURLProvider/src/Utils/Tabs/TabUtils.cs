@@ -520,7 +520,7 @@ namespace ZalneLix.SEO.URLProvider.Utils.Tabs
                                         // With the Default URL format the friendly path is thrown
                                         // away and the "/A/B/tabid/N/Default.aspx" form is used
                                         // for the 200 rule.
-                                        if (collection.DefaultURLFormat == DefaultURLFormat.Default)
+                                        if (collection.DefaultURLFormat == URLFormat.DNNFriendly)
                                         {
                                             tabPath = GetDNNFriendlyTabPath(tab.Value, true);
                                         }
@@ -945,7 +945,7 @@ namespace ZalneLix.SEO.URLProvider.Utils.Tabs
                                 if (collection != null)
                                 {
 
-                                    if (collection.DefaultURLFormat == DefaultURLFormat.Default)
+                                    if (collection.DefaultURLFormat == URLFormat.DNNFriendly)
                                     {
                                         tabPath = GetDNNFriendlyTabPath(tab, true);
                                     }
@@ -953,7 +953,7 @@ namespace ZalneLix.SEO.URLProvider.Utils.Tabs
                                 else
                                 {
 
-                                    if (dcollection.DefaultURLFormat == DefaultURLFormat.Default)
+                                    if (dcollection.DefaultURLFormat == URLFormat.DNNFriendly)
                                     {
                                         tabPath = GetDNNFriendlyTabPath(tab, true);
                                     }

@@ -16,6 +16,11 @@ namespace DotNetNuke.Common.Utilities
             HttpRuntime.Cache.Insert(cacheKey, objObject);
         }
 
+        public static void SetCache(string cacheKey, object objObject, System.Web.Caching.CacheDependency objDependency)
+        {
+            HttpRuntime.Cache.Insert(cacheKey, objObject, objDependency);
+        }
+
         public static void ClearCache()
         {
             ArrayList keys = new ArrayList();

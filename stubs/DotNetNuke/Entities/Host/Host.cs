@@ -18,6 +18,32 @@ namespace DotNetNuke.Entities.Host
             get { return GetString("UseFriendlyUrls") == "Y"; }
         }
 
+        /// <summary>How much the host caches (host setting PerformanceSetting, a number; moderate caching when unset).</summary>
+        public static DotNetNuke.Common.Globals.PerformanceSettings PerformanceSetting
+        {
+            get
+            {
+                string setting = GetString("PerformanceSetting");
+                return setting == null ? DotNetNuke.Common.Globals.PerformanceSettings.ModerateCaching : (DotNetNuke.Common.Globals.PerformanceSettings)int.Parse(setting);
+            }
+        }
+
+        /// <summary>Whether pages have a copy per language (host setting EnableContentLocalization, "True").</summary>
+        public static bool EnableContentLocalization
+        {
+            get { return GetString("EnableContentLocalization") == "True"; }
+        }
+
+        /// <summary>The host's own portal (host setting HostPortalId; none when unset).</summary>
+        public static int HostPortalID
+        {
+            get
+            {
+                string setting = GetString("HostPortalId");
+                return setting == null ? -1 : int.Parse(setting);
+            }
+        }
+
         private static string GetString(string settingName)
         {
             DataTable setting = HostData.Query("SELECT SettingValue FROM {databaseOwner}{objectQualifier}HostSettings WHERE SettingName = @p0", settingName);

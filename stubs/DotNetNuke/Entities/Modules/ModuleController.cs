@@ -44,6 +44,23 @@ namespace DotNetNuke.Entities.Modules
             return Read("WHERE m.PortalID = @p0", portalId);
         }
 
+        /// <summary>Shows the module on another page too (a new TabModules row), with the page settings where asked.</summary>
+        public void CopyModule(int moduleId, int fromTabId, int toTabId, string toPaneName, bool includeSettings)
+        {
+            DataTable from = HostData.Query("SELECT TabModuleID, ModuleTitle FROM {databaseOwner}{objectQualifier}TabModules WHERE ModuleID = @p0 AND TabID = @p1", moduleId, fromTabId);
+            if (from.Rows.Count == 0)
+            {
+                return;
+            }
+            int tabModuleId = System.Convert.ToInt32(HostData.Query("INSERT INTO {databaseOwner}{objectQualifier}TabModules (TabID, ModuleID, ModuleTitle) VALUES (@p0, @p1, @p2); SELECT LAST_INSERT_ID()",
+                toTabId, moduleId, from.Rows[0]["ModuleTitle"]).Rows[0][0]);
+            if (includeSettings)
+            {
+                HostData.Execute("INSERT INTO {databaseOwner}{objectQualifier}TabModuleSettings (TabModuleID, SettingName, SettingValue) " +
+                    "SELECT @p0, SettingName, SettingValue FROM {databaseOwner}{objectQualifier}TabModuleSettings WHERE TabModuleID = @p1", tabModuleId, from.Rows[0]["TabModuleID"]);
+            }
+        }
+
         public void UpdateTabModuleSetting(int tabModuleId, string settingName, string settingValue)
         {
             HostData.Execute("DELETE FROM {databaseOwner}{objectQualifier}TabModuleSettings WHERE TabModuleID = @p0 AND SettingName = @p1; " +

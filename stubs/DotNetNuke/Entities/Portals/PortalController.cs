@@ -51,14 +51,17 @@ namespace DotNetNuke.Entities.Portals
         public string CultureCode { get; set; }
     }
 
-    public class PortalController
+    public interface IPortalController
     {
-        private static readonly PortalController _instance = new PortalController();
+        PortalInfo GetPortal(int portalId);
 
-        public static PortalController Instance
-        {
-            get { return _instance; }
-        }
+        ArrayList GetPortals();
+
+        PortalSettings GetCurrentPortalSettings();
+    }
+
+    public class PortalController : ServiceLocator<IPortalController, PortalController>, IPortalController
+    {
 
         public PortalInfo GetPortal(int portalId)
         {
@@ -71,8 +74,35 @@ namespace DotNetNuke.Entities.Portals
             return Read("ORDER BY p.PortalID");
         }
 
+        PortalSettings IPortalController.GetCurrentPortalSettings()
+        {
+            return GetCurrentPortalSettings();
+        }
+
+        /// <summary>The portals whose names are like the pattern (SQL LIKE), a page of them, and their count.</summary>
+        public static ArrayList GetPortalsByName(string nameToMatch, int pageIndex, int pageSize, ref int totalRecords)
+        {
+            ArrayList portals = Read("WHERE p.PortalName LIKE @p0 ORDER BY p.PortalID", nameToMatch);
+            totalRecords = portals.Count;
+            int start = Math.Min(pageIndex * pageSize, portals.Count);
+            return portals.GetRange(start, Math.Min(pageSize, portals.Count - start));
+        }
+
+        /// <summary>A setting of the portal (the PortalSettings table), or the default where it has none.</summary>
+        public static string GetPortalSetting(string settingName, int portalId, string defaultValue)
+        {
+            System.Data.DataTable setting = HostData.Query("SELECT SettingValue FROM {databaseOwner}{objectQualifier}PortalSettings WHERE PortalID = @p0 AND SettingName = @p1", portalId, settingName);
+            return setting.Rows.Count == 0 ? defaultValue : (string)setting.Rows[0][0];
+        }
+
+        public static bool GetPortalSettingAsBoolean(string key, int portalId, bool defaultValue)
+        {
+            string setting = GetPortalSetting(key, portalId, null);
+            return setting == null ? defaultValue : setting.ToUpperInvariant() == "TRUE" || setting.ToUpperInvariant() == "Y";
+        }
+
         /// <summary>The portal of the current request.</summary>
-        public PortalSettings GetCurrentPortalSettings()
+        public static PortalSettings GetCurrentPortalSettings()
         {
             return HttpContext.Current == null ? null : (PortalSettings)HttpContext.Current.Items["PortalSettings"];
         }
@@ -98,6 +128,54 @@ namespace DotNetNuke.Entities.Portals
             return aliases.Count == 0 ? null : (PortalAliasInfo)aliases[0];
         }
 
+        public static PortalAliasInfo GetPortalAliasInfo(string alias)
+        {
+            return Instance.GetPortalAlias(alias);
+        }
+
+        /// <summary>The portal's aliases by alias.</summary>
+        public PortalAliasCollection GetPortalAliasByPortalID(int portalId)
+        {
+            PortalAliasCollection aliases = new PortalAliasCollection();
+            foreach (PortalAliasInfo alias in GetPortalAliasesByPortalId(portalId))
+            {
+                aliases.Add(alias.HTTPAlias, alias);
+            }
+            return aliases;
+        }
+
+        /// <summary>The portal's alias that the address's domain is, or null.</summary>
+        public static string GetPortalAliasByPortal(int portalId, string portalAlias)
+        {
+            foreach (PortalAliasInfo alias in Instance.GetPortalAliasesByPortalId(portalId))
+            {
+                if (string.Equals(alias.HTTPAlias, portalAlias, StringComparison.OrdinalIgnoreCase))
+                {
+                    return alias.HTTPAlias;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>The alias of the page's portal that the address's domain is, or null.</summary>
+        public static string GetPortalAliasByTab(int tabId, string portalAlias)
+        {
+            DotNetNuke.Entities.Tabs.TabInfo tab = new DotNetNuke.Entities.Tabs.TabController().GetTab(tabId);
+            return tab == null ? null : GetPortalAliasByPortal(tab.PortalID, portalAlias);
+        }
+
+        public int AddPortalAlias(PortalAliasInfo portalAlias)
+        {
+            portalAlias.PortalAliasID = Convert.ToInt32(HostData.Query("INSERT INTO {databaseOwner}{objectQualifier}PortalAlias (PortalID, HTTPAlias) VALUES (@p0, @p1); SELECT LAST_INSERT_ID()",
+                portalAlias.PortalID, portalAlias.HTTPAlias).Rows[0][0]);
+            return portalAlias.PortalAliasID;
+        }
+
+        public void DeletePortalAlias(int portalAliasId)
+        {
+            HostData.Execute("DELETE FROM {databaseOwner}{objectQualifier}PortalAlias WHERE PortalAliasID = @p0", portalAliasId);
+        }
+
         public PortalAliasInfo GetPortalAlias(string alias, int portalId)
         {
             ArrayList aliases = Read("WHERE a.HTTPAlias = @p0 AND a.PortalID = @p1", alias, portalId);
@@ -115,6 +193,20 @@ namespace DotNetNuke.Entities.Portals
         private static ArrayList Read(string where, params object[] values)
         {
             return CBO.FillCollection(HostData.Query("SELECT a.* FROM {databaseOwner}{objectQualifier}PortalAlias a " + where, values).CreateDataReader(), typeof(PortalAliasInfo));
+        }
+    }
+
+    /// <summary>A portal's aliases by alias (DNN 5 API); enumerating it gives DictionaryEntry items.</summary>
+    public class PortalAliasCollection : DictionaryBase
+    {
+        public PortalAliasInfo this[string key]
+        {
+            get { return (PortalAliasInfo)Dictionary[key]; }
+        }
+
+        public void Add(string key, PortalAliasInfo value)
+        {
+            Dictionary.Add(key, value);
         }
     }
 }

@@ -11,6 +11,19 @@ namespace DotNetNuke.Entities.Portals
             CultureCode = DefaultLanguage = "en-US";
         }
 
+        public enum PortalAliasMapping
+        {
+            None,
+            CanonicalUrl,
+            Redirect
+        }
+
+        /// <summary>The settings of a portal, with its first alias and no active page.</summary>
+        public PortalSettings(int portalId)
+            : this(-1, portalId)
+        {
+        }
+
         /// <summary>The settings of a portal, with the page as active page and the portal's first alias.</summary>
         public PortalSettings(int tabId, int portalId)
             : this(tabId, FirstAlias(portalId))
@@ -28,7 +41,35 @@ namespace DotNetNuke.Entities.Portals
             HomeDirectory = DotNetNuke.Common.Globals.ApplicationPath + "/" + portal.HomeDirectory + "/";
             AdministratorId = portal.AdministratorId;
             HomeTabId = portal.HomeTabId;
-            ActiveTab = tabId == -1 ? null : new TabController().GetTab(tabId, PortalId, false);
+            LoginTabId = portal.LoginTabId;
+            UserTabId = portal.UserTabId;
+            SplashTabId = portal.SplashTabId;
+            AdminTabId = portal.AdminTabId;
+            RegisterTabId = int.Parse(PortalController.GetPortalSetting("Register_TabId", PortalId, "-1"));
+            PortalAliasMappingMode = (PortalAliasMapping)Enum.Parse(typeof(PortalAliasMapping), PortalController.GetPortalSetting("PortalAliasMapping", PortalId, "None"), true);
+            ActiveTab = FindActiveTab(tabId);
+        }
+
+        /// <summary>The page, or where it is none of the portal's live pages, the home page or else the first live page, as DNN picks it.</summary>
+        private TabInfo FindActiveTab(int tabId)
+        {
+            TabController tabs = new TabController();
+            foreach (int id in new int[] { tabId, HomeTabId })
+            {
+                TabInfo tab = id == -1 ? null : tabs.GetTab(id, PortalId, false);
+                if (tab != null && tab.PortalID == PortalId && !tab.IsDeleted)
+                {
+                    return tab;
+                }
+            }
+            foreach (TabInfo tab in TabController.GetTabsBySortOrder(PortalId, null, true))
+            {
+                if (!tab.IsDeleted && tab.IsVisible)
+                {
+                    return tab;
+                }
+            }
+            return null;
         }
 
         private static PortalAliasInfo FirstAlias(int portalId)
@@ -62,6 +103,11 @@ namespace DotNetNuke.Entities.Portals
         }
 
         public TabInfo ActiveTab { get; set; }
+
+        /// <summary>What is done with requests on an alias other than the portal's first (portal setting PortalAliasMapping).</summary>
+        public PortalAliasMapping PortalAliasMappingMode { get; set; }
+
+        public int RegisterTabId { get; set; }
 
         public string CultureCode { get; set; }
 

@@ -7,12 +7,14 @@ namespace DotNetNuke.Entities.Tabs
     public class TabInfo
     {
         private TabPermissionCollection _tabPermissions;
+        private bool _isSuperTab;
 
         public TabInfo()
         {
             ParentId = -1;
             IsVisible = true;
-            TabName = Title = Description = TabPath = CultureCode = string.Empty;
+            TabName = Title = Description = TabPath = CultureCode = KeyWords = IconFile = Url = string.Empty;
+            SiteMapPriority = 0.5F;
             StartDate = EndDate = DateTime.MinValue;
         }
 
@@ -46,6 +48,10 @@ namespace DotNetNuke.Entities.Tabs
 
         public string TabPath { get; set; }
 
+        public string KeyWords { get; set; }
+
+        public float SiteMapPriority { get; set; }
+
         /// <summary>The name indented by the page's level, as page lists show it.</summary>
         public string IndentedTabName
         {
@@ -57,11 +63,19 @@ namespace DotNetNuke.Entities.Tabs
             return (TabInfo)MemberwiseClone();
         }
 
-        /// <summary>A host page (of no portal).</summary>
+        /// <summary>A host page (of no portal, or marked so).</summary>
         public bool IsSuperTab
         {
-            get { return PortalID == -1; }
+            get { return _isSuperTab || PortalID == -1; }
+            set { _isSuperTab = value; }
         }
+
+        public string IconFile { get; set; }
+
+        /// <summary>The address the page links to instead of itself (DNN's link pages); empty for a normal page.</summary>
+        public string Url { get; set; }
+
+        public bool IsSecure { get; set; }
 
         /// <summary>The page's address, as NavigateURL gives it.</summary>
         public string FullUrl

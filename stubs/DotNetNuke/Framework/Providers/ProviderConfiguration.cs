@@ -1,4 +1,5 @@
 // Stand-in for DNN's provider configuration: reads the dotnetnuke/<type> sections of the config file.
+using System;
 using System.Collections;
 using System.Collections.Specialized;
 using System.Configuration;
@@ -23,7 +24,10 @@ namespace DotNetNuke.Framework.Providers
 
         public static ProviderConfiguration GetProviderConfiguration(string strProvider)
         {
-            return (ProviderConfiguration)ConfigurationManager.GetSection("dotnetnuke/" + strProvider);
+            // In the web application: the application's own web.config, whatever the request's path.
+            return (ProviderConfiguration)(AppDomain.CurrentDomain.GetData(".appVPath") != null
+                ? System.Web.Configuration.WebConfigurationManager.GetWebApplicationSection("dotnetnuke/" + strProvider)
+                : ConfigurationManager.GetSection("dotnetnuke/" + strProvider));
         }
 
         internal void LoadValuesFromConfigurationXml(XmlNode node)

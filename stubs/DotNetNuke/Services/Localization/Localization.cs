@@ -17,6 +17,53 @@ namespace DotNetNuke.Services.Localization
             get { return "en-US"; }
         }
 
+        public static string ApplicationResourceDirectory
+        {
+            get { return "~/App_GlobalResources"; }
+        }
+
+        /// <summary>The host's locales (DNN 5 API): the system locale.</summary>
+        public static LocaleCollection GetSupportedLocales()
+        {
+            LocaleCollection locales = new LocaleCollection();
+            foreach (KeyValuePair<string, Locale> locale in GetLocales(-1))
+            {
+                locales.Add(locale.Key, locale.Value);
+            }
+            return locales;
+        }
+
+        /// <summary>The portal's locales by code (DNN 5/6 API): the system locale.</summary>
+        public static Dictionary<string, Locale> GetLocales(int portalID)
+        {
+            return LocaleController.Instance.GetLocales(portalID);
+        }
+
+        /// <summary>The page's language: the query's or cookie's "language" where the portal has it, else the portal's default.</summary>
+        public static System.Globalization.CultureInfo GetPageLocale(DotNetNuke.Entities.Portals.PortalSettings portalSettings)
+        {
+            Dictionary<string, Locale> locales = GetLocales(portalSettings.PortalId);
+            System.Web.HttpRequest request = System.Web.HttpContext.Current.Request;
+            string code = request.QueryString["language"];
+            if ((code == null || !locales.ContainsKey(code)) && request.Cookies["language"] != null)
+            {
+                code = request.Cookies["language"].Value;
+            }
+            if (code == null || !locales.ContainsKey(code))
+            {
+                code = portalSettings.DefaultLanguage;
+            }
+            return new System.Globalization.CultureInfo(code);
+        }
+
+        /// <summary>Makes the language the user's: the "language" cookie and the request's cultures.</summary>
+        public static void SetLanguage(string value)
+        {
+            System.Web.HttpResponse response = System.Web.HttpContext.Current.Response;
+            response.Cookies.Set(new System.Web.HttpCookie("language", value));
+            System.Threading.Thread.CurrentThread.CurrentCulture = System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo(value);
+        }
+
         /// <summary>A string of the shared resources (App_GlobalResources/SharedResources.resx).</summary>
         public static string GetString(string name)
         {
@@ -69,15 +116,45 @@ namespace DotNetNuke.Services.Localization
         public string Code { get; set; }
 
         public string Text { get; set; }
+
+        public string Fallback { get; set; }
     }
 
-    public class LocaleController
+    /// <summary>Locales by code (DNN 5 API); enumerating it gives the codes.</summary>
+    public class LocaleCollection : System.Collections.Specialized.NameObjectCollectionBase
+    {
+        public Locale this[string key]
+        {
+            get { return (Locale)BaseGet(key); }
+        }
+
+        public void Add(string key, Locale value)
+        {
+            BaseAdd(key, value);
+        }
+    }
+
+    public interface ILocaleController
+    {
+        Dictionary<string, Locale> GetLocales(int portalID);
+
+        Locale GetLocale(string code);
+    }
+
+    public class LocaleController : ILocaleController
     {
         private static readonly LocaleController _instance = new LocaleController();
 
         public static LocaleController Instance
         {
             get { return _instance; }
+        }
+
+        /// <summary>The locale with the code among the host's locales, or null.</summary>
+        public Locale GetLocale(string code)
+        {
+            Dictionary<string, Locale> locales = GetLocales(-1);
+            return locales.ContainsKey(code) ? locales[code] : null;
         }
 
         /// <summary>The portal's locales by code: the system locale.</summary>
@@ -87,6 +164,7 @@ namespace DotNetNuke.Services.Localization
             Locale locale = new Locale();
             locale.Code = Localization.SystemLocale;
             locale.Text = "English (United States)";
+            locale.Fallback = Localization.SystemLocale;
             locales.Add(locale.Code, locale);
             return locales;
         }

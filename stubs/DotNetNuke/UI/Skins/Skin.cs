@@ -10,7 +10,14 @@ namespace DotNetNuke.UI.Skins
         public static void AddModuleMessage(Control control, string message, ModuleMessage.ModuleMessageType moduleMessageType)
         {
             Control target = control is Page ? (Control)((Page)control).Form : control;
-            target.Controls.AddAt(0, new LiteralControl("<div class=\"dnnFormMessage dnnForm" + moduleMessageType + "\">" + HttpUtility.HtmlEncode(message) + "</div>"));
+            target.Controls.AddAt(0, GetModuleMessageControl("", message, moduleMessageType));
+        }
+
+        /// <summary>A message box with its heading.</summary>
+        public static Control GetModuleMessageControl(string heading, string message, ModuleMessage.ModuleMessageType moduleMessageType)
+        {
+            return new LiteralControl("<div class=\"dnnFormMessage dnnForm" + moduleMessageType + "\">" + (heading == "" ? "" : "<h3>" + HttpUtility.HtmlEncode(heading) + "</h3>")
+                + HttpUtility.HtmlEncode(message) + "</div>");
         }
     }
 }

@@ -99,3 +99,28 @@ namespace DotNetNuke.UI.UserControls
         }
     }
 }
+
+namespace DotNetNuke.UI.UserControls
+{
+    /// <summary>A section heading that shows or hides its section (the control named by Section).</summary>
+    public class SectionHeadControl : System.Web.UI.WebControls.WebControl
+    {
+        public string Section { get; set; }
+        public string Text { get; set; }
+        public bool IsExpanded { get; set; }
+
+        protected override void RenderContents(HtmlTextWriter writer)
+        {
+            writer.WriteEncodedText(Text ?? string.Empty);
+        }
+    }
+
+    /// <summary>DNN's rich text editor, as a plain multi-line text box whose Text is the HTML.</summary>
+    public class TextEditor : TextBox
+    {
+        public TextEditor()
+        {
+            TextMode = TextBoxMode.MultiLine;
+        }
+    }
+}

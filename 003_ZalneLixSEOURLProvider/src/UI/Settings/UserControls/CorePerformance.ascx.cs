@@ -10,7 +10,6 @@ using DotNetNuke;
 using DotNetNuke.Common;
 using DotNetNuke.Common.Utilities;
 using DotNetNuke.Entities;
-using DotNetNuke.Entities.Controllers;
 using DotNetNuke.Services.Exceptions;
 using DotNetNuke.Entities.Modules;
 using DotNetNuke.Entities.Modules.Actions;
@@ -87,7 +86,7 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
         {
             // The backup is taken before SaveConfig so the web.config as it stood before the
             // change is kept on disk alongside the new one.
-            string _WebConfig = Globals.ApplicationMapPath + "\\web.config";
+            string _WebConfig = DotNetNuke.Common.Globals.ApplicationMapPath + "\\web.config";
             UtilsConfig.CreateCPWebConfigBackup(_WebConfig);
 
             CPWebConfigController cController = new CPWebConfigController();
@@ -141,7 +140,7 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
         /// </summary>
         private void setButtonCaption()
         {
-            string _WebConfig = Globals.ApplicationMapPath + "\\web.config";
+            string _WebConfig = DotNetNuke.Common.Globals.ApplicationMapPath + "\\web.config";
 
             XmlDocument doc = new XmlDocument();
             // FileShare.ReadWrite lets the file be opened while another process holds it open for

@@ -36,7 +36,7 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
                 var portalId = (int)this.Session["ImportExcelPortalId"];
                 // Lists the portal's pages in sort order for the current culture, with a "None
                 // Specified" entry added at the top.
-                var portalTabs = TabController.GetPortalTabs(TabController.GetTabsBySortOrder(portalId, Globals.GetPortalSettings().CultureCode, true), Null.NullInteger, true, "<" + Localization.GetString("None_Specified") + ">", true, false, false, false, false);
+                var portalTabs = TabController.GetPortalTabs(TabController.GetTabsBySortOrder(portalId, DotNetNuke.Common.Globals.GetPortalSettings().CultureCode, true), Null.NullInteger, true, "<" + Localization.GetString("None_Specified") + ">", true, false, false, false, false);
 
                 foreach (TabInfo tabInfo in portalTabs)
                 {

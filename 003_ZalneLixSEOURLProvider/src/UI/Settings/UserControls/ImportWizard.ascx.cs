@@ -8,7 +8,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using DotNetNuke.Common;
 using DotNetNuke.Entities.Portals;
-using ZalneLix.SEO.URLProvider.ComponentArt.Web.UI.N35;
+using ZalneLix.UDM.ComponentArt.Web.UI.N2;
 using ZalneLix.SEO.URLProvider.Config;
 using ZalneLix.SEO.URLProvider.Data;
 using ZalneLix.SEO.URLProvider.Utils.Import;
@@ -24,7 +24,7 @@ using DotNetNuke.Framework;
 namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
 {
     using System.Web.UI.WebControls;
-    using ZalneLix.SEO.URLProvider.ComponentArt.Web.UI.N35;
+    using ZalneLix.UDM.ComponentArt.Web.UI.N2;
     using DotNetNuke.Entities.Modules;
     using DotNetNuke.Services.Localization;
 
@@ -112,7 +112,7 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
         private void bindTabs(DropDownList ddl, int pPortalId)
         {
             ddl.Items.Clear();
-            var tabs = TabController.GetPortalTabs(TabController.GetTabsBySortOrder(pPortalId, Globals.GetPortalSettings().CultureCode, true), Null.NullInteger, true, "<" + Localization.GetString("None_Specified") + ">", true, false, false, false, false);
+            var tabs = TabController.GetPortalTabs(TabController.GetTabsBySortOrder(pPortalId, DotNetNuke.Common.Globals.GetPortalSettings().CultureCode, true), Null.NullInteger, true, "<" + Localization.GetString("None_Specified") + ">", true, false, false, false, false);
 
             ddl.DataTextField = "IndentedTabName";
             ddl.DataValueField = "TabId";

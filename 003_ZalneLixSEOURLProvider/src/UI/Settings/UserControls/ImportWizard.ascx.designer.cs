@@ -15,12 +15,12 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
         protected global::System.Web.UI.WebControls.DropDownList _ddlSearchTab;
         protected global::System.Web.UI.WebControls.Panel _pnlStep3;
         protected global::System.Web.UI.WebControls.Label lblStep3Info;
-        protected global::ZalneLix.SEO.URLProvider.ComponentArt.Web.UI.N35.Grid _gridRules;
-        protected global::ZalneLix.SEO.URLProvider.ComponentArt.Web.UI.N35.ClientTemplate EditTemplate;
-        protected global::ZalneLix.SEO.URLProvider.ComponentArt.Web.UI.N35.ClientTemplate EditCommandTemplate;
-        protected global::ZalneLix.SEO.URLProvider.ComponentArt.Web.UI.N35.ClientTemplate InsertCommandTemplate;
-        protected global::ZalneLix.SEO.URLProvider.ComponentArt.Web.UI.N35.ClientTemplate LoadingFeedbackTemplate;
-        protected global::ZalneLix.SEO.URLProvider.ComponentArt.Web.UI.N35.GridServerTemplate TabEditTemplate;
+        protected global::ZalneLix.UDM.ComponentArt.Web.UI.N2.Grid _gridRules;
+        protected global::ZalneLix.UDM.ComponentArt.Web.UI.N2.ClientTemplate EditTemplate;
+        protected global::ZalneLix.UDM.ComponentArt.Web.UI.N2.ClientTemplate EditCommandTemplate;
+        protected global::ZalneLix.UDM.ComponentArt.Web.UI.N2.ClientTemplate InsertCommandTemplate;
+        protected global::ZalneLix.UDM.ComponentArt.Web.UI.N2.ClientTemplate LoadingFeedbackTemplate;
+        protected global::ZalneLix.UDM.ComponentArt.Web.UI.N2.GridServerTemplate TabEditTemplate;
         protected global::System.Web.UI.WebControls.Panel _pnlStep4;
         protected global::System.Web.UI.WebControls.Label _lblImportFinishedInfo;
         protected global::System.Web.UI.WebControls.LinkButton _lnkPrev;

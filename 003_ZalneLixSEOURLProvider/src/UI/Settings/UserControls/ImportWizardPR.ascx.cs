@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using DotNetNuke.Services.Localization;
-using DotNetNuke.Instrumentation;
 using ZalneLix.SEO.URLProvider.Config;
 using System.Web.UI.HtmlControls;
 using DotNetNuke.Entities.Tabs;
@@ -49,12 +48,12 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
         protected DropDownList _ddlSearchTab;
         protected Panel _pnlStep3;
         protected Label lblStep3Info;
-        protected ComponentArt.Web.UI.N35.Grid _gridRules;
-        protected ComponentArt.Web.UI.N35.ClientTemplate EditTemplate;
-        protected ComponentArt.Web.UI.N35.ClientTemplate EditCommandTemplate;
-        protected ComponentArt.Web.UI.N35.ClientTemplate InsertCommandTemplate;
-        protected ComponentArt.Web.UI.N35.ClientTemplate LoadingFeedbackTemplate;
-        protected ComponentArt.Web.UI.N35.GridServerTemplate TabEditTemplate;
+        protected ZalneLix.UDM.ComponentArt.Web.UI.N2.Grid _gridRules;
+        protected ZalneLix.UDM.ComponentArt.Web.UI.N2.ClientTemplate EditTemplate;
+        protected ZalneLix.UDM.ComponentArt.Web.UI.N2.ClientTemplate EditCommandTemplate;
+        protected ZalneLix.UDM.ComponentArt.Web.UI.N2.ClientTemplate InsertCommandTemplate;
+        protected ZalneLix.UDM.ComponentArt.Web.UI.N2.ClientTemplate LoadingFeedbackTemplate;
+        protected ZalneLix.UDM.ComponentArt.Web.UI.N2.GridServerTemplate TabEditTemplate;
         protected Panel _pnlStep4;
         protected Label _lblImportFinishedInfo;
         protected LinkButton _lnkPrev;
@@ -102,17 +101,17 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
             _lnkNext.Click += new System.EventHandler(_lnkNext_Click);
             _lnkPrev.Click += new EventHandler(_lnkPrev_Click);
             _gridRules.AppKey = Consts.C_APP_KEY;
-            _gridRules.NeedRebind += new URLProvider.ComponentArt.Web.UI.N35.Grid.NeedRebindEventHandler(GridRulesOnNeedRebind);
-            _gridRules.NeedDataSource += new URLProvider.ComponentArt.Web.UI.N35.Grid.NeedDataSourceEventHandler(GridRulesOnNeedDataSource);
-            _gridRules.PageIndexChanged += new URLProvider.ComponentArt.Web.UI.N35.Grid.PageIndexChangedEventHandler(GridRulesOnPageChanged);
-            _gridRules.SortCommand += new URLProvider.ComponentArt.Web.UI.N35.Grid.SortCommandEventHandler(GridRulesOnSort);
-            _gridRules.UpdateCommand += new URLProvider.ComponentArt.Web.UI.N35.Grid.GridItemEventHandler(GridRulesUpdateCommand);
-            _gridRules.DeleteCommand += new URLProvider.ComponentArt.Web.UI.N35.Grid.GridItemEventHandler(GridRulesDeleteCommand);
-            _gridRules.InsertCommand += new URLProvider.ComponentArt.Web.UI.N35.Grid.GridItemEventHandler(GridRulesInsertCommand);
-            _gridRules.ItemContentCreated += new ComponentArt.Web.UI.N35.Grid.ItemContentCreatedEventHandler(_gridRules_ItemContentCreated);
+            _gridRules.NeedRebind += new ZalneLix.UDM.ComponentArt.Web.UI.N2.Grid.NeedRebindEventHandler(GridRulesOnNeedRebind);
+            _gridRules.NeedDataSource += new ZalneLix.UDM.ComponentArt.Web.UI.N2.Grid.NeedDataSourceEventHandler(GridRulesOnNeedDataSource);
+            _gridRules.PageIndexChanged += new ZalneLix.UDM.ComponentArt.Web.UI.N2.Grid.PageIndexChangedEventHandler(GridRulesOnPageChanged);
+            _gridRules.SortCommand += new ZalneLix.UDM.ComponentArt.Web.UI.N2.Grid.SortCommandEventHandler(GridRulesOnSort);
+            _gridRules.UpdateCommand += new ZalneLix.UDM.ComponentArt.Web.UI.N2.Grid.GridItemEventHandler(GridRulesUpdateCommand);
+            _gridRules.DeleteCommand += new ZalneLix.UDM.ComponentArt.Web.UI.N2.Grid.GridItemEventHandler(GridRulesDeleteCommand);
+            _gridRules.InsertCommand += new ZalneLix.UDM.ComponentArt.Web.UI.N2.Grid.GridItemEventHandler(GridRulesInsertCommand);
+            _gridRules.ItemContentCreated += new ZalneLix.UDM.ComponentArt.Web.UI.N2.Grid.ItemContentCreatedEventHandler(_gridRules_ItemContentCreated);
         }
 
-        void _gridRules_ItemContentCreated(object sender, ComponentArt.Web.UI.N35.GridItemContentCreatedEventArgs e)
+        void _gridRules_ItemContentCreated(object sender, ZalneLix.UDM.ComponentArt.Web.UI.N2.GridItemContentCreatedEventArgs e)
         {
         }
 
@@ -476,13 +475,13 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
             ddl.Items.Insert(0, new ListItem(Localization.GetString("NotSelected", this.LocalResourceFile), string.Empty));
         }
 
-        protected void GridRulesInsertCommand(object sender, ComponentArt.Web.UI.N35.GridItemEventArgs e)
+        protected void GridRulesInsertCommand(object sender, ZalneLix.UDM.ComponentArt.Web.UI.N2.GridItemEventArgs e)
         {
             bindRulesGrid();
             _gridRules.DataBind();
         }
 
-        protected void GridRulesUpdateCommand(object sender, ComponentArt.Web.UI.N35.GridItemEventArgs e)
+        protected void GridRulesUpdateCommand(object sender, ZalneLix.UDM.ComponentArt.Web.UI.N2.GridItemEventArgs e)
         {
             DataTable checkedRules = _wizard.Step3.PreparedRulesToInsert;
             // Both grid cells must hold integers; int.Parse throws on an empty TAB cell. A rule ID
@@ -501,7 +500,7 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
             _gridRules.DataBind();
         }
 
-        protected void GridRulesDeleteCommand(object sender, ComponentArt.Web.UI.N35.GridItemEventArgs e)
+        protected void GridRulesDeleteCommand(object sender, ZalneLix.UDM.ComponentArt.Web.UI.N2.GridItemEventArgs e)
         {
             bindRulesGrid();
             _gridRules.DataBind();
@@ -551,7 +550,7 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
         /// <param name="oArgs">
         /// Event argument.
         /// </param>
-        public void GridRulesOnPageChanged(Object sender, ComponentArt.Web.UI.N35.GridPageIndexChangedEventArgs oArgs)
+        public void GridRulesOnPageChanged(Object sender, ZalneLix.UDM.ComponentArt.Web.UI.N2.GridPageIndexChangedEventArgs oArgs)
         {
             //Sets the Grid's CurrentPageIndex property to the NewIndex property.
             _gridRules.CurrentPageIndex = oArgs.NewIndex;
@@ -566,7 +565,7 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
         /// <param name="oArgs">
         /// Event argument.
         /// </param>
-        public void GridRulesOnSort(object sender, ComponentArt.Web.UI.N35.GridSortCommandEventArgs oArgs)
+        public void GridRulesOnSort(object sender, ZalneLix.UDM.ComponentArt.Web.UI.N2.GridSortCommandEventArgs oArgs)
         {
             _gridRules.Sort = oArgs.SortExpression;
         }

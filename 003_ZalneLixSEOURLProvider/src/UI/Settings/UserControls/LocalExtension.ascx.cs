@@ -77,7 +77,7 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
         #region Events
         private void _cmdEnableLocalization_Click(object sender, EventArgs e)
         {           
-            string _WebConfig = Globals.ApplicationMapPath + "\\web.config";
+            string _WebConfig = DotNetNuke.Common.Globals.ApplicationMapPath + "\\web.config";
             // The web.config backup is written before the controller changes anything.
             UtilsConfig.CreateLEWebConfigBackup(_WebConfig);
 
@@ -303,7 +303,7 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
             }
 
             DateTime _currentTime = DateTime.Now;
-            File.SetLastWriteTime(Globals.ApplicationMapPath + "\\web.config", _currentTime);
+            File.SetLastWriteTime(DotNetNuke.Common.Globals.ApplicationMapPath + "\\web.config", _currentTime);
         }
 
         private LocalizeExtensionConfiguration readConfiguration()
@@ -408,7 +408,7 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
         /// </summary>
         private bool isSEOEnabled()
         {
-            string _WebConfig = Globals.ApplicationMapPath + "\\web.config";
+            string _WebConfig = DotNetNuke.Common.Globals.ApplicationMapPath + "\\web.config";
 
             XmlDocument doc = new XmlDocument();
             // FileShare.ReadWrite allows reading while web.config is open elsewhere for writing;

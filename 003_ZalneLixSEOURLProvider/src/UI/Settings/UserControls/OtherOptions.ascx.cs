@@ -75,7 +75,7 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
         private void _lnkUpdate_Click(object sender, EventArgs e)
         {
             // A backup of web.config is written before the settings are saved.
-            string webConfigPath = Globals.ApplicationMapPath + "\\web.config";
+            string webConfigPath = DotNetNuke.Common.Globals.ApplicationMapPath + "\\web.config";
             UtilsConfig.CreateOSetWebConfigBackup(webConfigPath);
             OSWebConfigController controller = new OSWebConfigController();
 
@@ -130,7 +130,7 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
 
         private void setButtonCaption()
         {
-            string webConfigPath = Globals.ApplicationMapPath + "\\web.config";
+            string webConfigPath = DotNetNuke.Common.Globals.ApplicationMapPath + "\\web.config";
             var doc = new XmlDocument();
             // With no resolver, loading does not fetch external entities or DTDs that the file
             // refers to.

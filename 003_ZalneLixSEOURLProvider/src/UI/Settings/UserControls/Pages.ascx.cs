@@ -21,7 +21,7 @@ using DotNetNuke.Security.Roles;
 using DotNetNuke.Services.Exceptions;
 using DotNetNuke.Services.Localization;
 
-using ZalneLix.SEO.URLProvider.ComponentArt.Web.UI.N35;
+using ZalneLix.UDM.ComponentArt.Web.UI.N2;
 
 namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
 {
@@ -48,7 +48,7 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
         protected CallBack _pagesCallback;
         protected PlaceHolder _phPages;
         protected Panel _pnlInsertRule;
-        protected ComponentArt.Web.UI.N35.TreeView _tvTabs;
+        protected ZalneLix.UDM.ComponentArt.Web.UI.N2.TreeView _tvTabs;
         protected TextBox _txtUrl;
         protected DropDownList _ddlLocale;
         protected DropDownList _ddlLanguages;
@@ -157,12 +157,12 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
             this._grdRedirectRules.UpdateCommand += new Grid.GridItemEventHandler(this.grid1_UpdateCommand);
             this._grdRedirectRules.DeleteCommand += new Grid.GridItemEventHandler(this.grid1_DeleteCommand);
             this._grdRedirectRules.InsertCommand += new Grid.GridItemEventHandler(this.grid1_InsertCommand);
-            this._grdRedirectRules.PageIndexChanged += new ComponentArt.Web.UI.N35.Grid.PageIndexChangedEventHandler(this._grdRedirectRules_PageIndexChanged);
+            this._grdRedirectRules.PageIndexChanged += new ZalneLix.UDM.ComponentArt.Web.UI.N2.Grid.PageIndexChangedEventHandler(this._grdRedirectRules_PageIndexChanged);
             this._cmdSave.Click += new System.EventHandler(this.CmdSaveClick);
             this._ddlPortals.SelectedIndexChanged += new System.EventHandler(this.DdlPortalsSelectedIndexChanged);
-            _tvTabs.NodeSelected += new ComponentArt.Web.UI.N35.TreeView.NodeSelectedEventHandler(TvTabsNodeSelected);
-            _grdRedirectRules.ItemContentCreated +=new ComponentArt.Web.UI.N35.Grid.ItemContentCreatedEventHandler(GrdRedirectRules_ItemContentCreated);
-            _pagesCallback.Callback += new ComponentArt.Web.UI.N35.CallBack.CallbackEventHandler(pagesCallback_Callback);
+            _tvTabs.NodeSelected += new ZalneLix.UDM.ComponentArt.Web.UI.N2.TreeView.NodeSelectedEventHandler(TvTabsNodeSelected);
+            _grdRedirectRules.ItemContentCreated +=new ZalneLix.UDM.ComponentArt.Web.UI.N2.Grid.ItemContentCreatedEventHandler(GrdRedirectRules_ItemContentCreated);
+            _pagesCallback.Callback += new ZalneLix.UDM.ComponentArt.Web.UI.N2.CallBack.CallbackEventHandler(pagesCallback_Callback);
         }
 
         private void _grdRedirectRules_PageIndexChanged(object sender, GridPageIndexChangedEventArgs e)
@@ -434,7 +434,7 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
             }
         }
 
-        private void pagesCallback_Callback(object sender, ComponentArt.Web.UI.N35.CallBackEventArgs e)
+        private void pagesCallback_Callback(object sender, ZalneLix.UDM.ComponentArt.Web.UI.N2.CallBackEventArgs e)
         {
             if (e.Parameter.IndexOf(c_PORTAL_ID) != -1)
             {

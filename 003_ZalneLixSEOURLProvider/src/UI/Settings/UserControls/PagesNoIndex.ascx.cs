@@ -16,9 +16,9 @@ using DotNetNuke.Services.Localization;
 using ZalneLix.SEO.URLProvider.Config;
 
 using ZalneLix.SEO.URLProvider.Data;
-using ZalneLix.SEO.URLProvider.ComponentArt.Web.UI.N35;
+using ZalneLix.UDM.ComponentArt.Web.UI.N2;
 using ZalneLix.SEO.URLProvider.Utils.Tabs.Tree;
-using TreeView = ZalneLix.SEO.URLProvider.ComponentArt.Web.UI.N35.TreeView;
+using TreeView = ZalneLix.UDM.ComponentArt.Web.UI.N2.TreeView;
 
 
 namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
@@ -60,7 +60,7 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
           
             this.Load += new System.EventHandler(this.page_Load);
             _tvTabs.NodeSelected += new TreeView.NodeSelectedEventHandler(this.TvTabsNodeSelected);
-            this._pagesCallbackNI.Callback += new ComponentArt.Web.UI.N35.CallBack.CallbackEventHandler(this.pagesCallback_Callback);
+            this._pagesCallbackNI.Callback += new ZalneLix.UDM.ComponentArt.Web.UI.N2.CallBack.CallbackEventHandler(this.pagesCallback_Callback);
         }
 
         
@@ -116,7 +116,7 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
         /// Handles client callbacks whose parameter is "PORTAL_ID&lt;id&gt;" or
         /// "TREENODE_ID&lt;id&gt;"; the control marker is stripped to leave the id.
         /// </summary>
-        private void pagesCallback_Callback(object sender, ZalneLix.SEO.URLProvider.ComponentArt.Web.UI.N35.CallBackEventArgs e)
+        private void pagesCallback_Callback(object sender, ZalneLix.UDM.ComponentArt.Web.UI.N2.CallBackEventArgs e)
         {
             try
             {
@@ -370,7 +370,7 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
         {
             string noindextabsString = "";
             IDataReader dr = DataProvider.Instance().ZalneLix_SEOUP_TabsNoIndexGetByPortalId(portalId);
-            DataTable dt = Globals.ConvertDataReaderToDataTable(dr);
+            DataTable dt = DotNetNuke.Common.Globals.ConvertDataReaderToDataTable(dr);
 
             foreach (DataRow dRow in dt.Rows)
             {

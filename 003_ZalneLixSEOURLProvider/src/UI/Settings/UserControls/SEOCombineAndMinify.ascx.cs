@@ -391,7 +391,7 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
 
         private void setButtonCaption()
         {
-            var filePath = Globals.ApplicationMapPath + "\\web.config";
+            var filePath = DotNetNuke.Common.Globals.ApplicationMapPath + "\\web.config";
             var doc = new XmlDocument();
             // The file is opened read-only with FileShare.ReadWrite, so other code can read or
             // rewrite web.config while it is open here. The finally block releases the handle even

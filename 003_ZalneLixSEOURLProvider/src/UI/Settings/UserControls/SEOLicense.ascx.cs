@@ -7,6 +7,7 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
   using System.Web.UI.HtmlControls;
 
   using ZalneLix.Fusion.LS.Client;
+  using LicService = ZalneLix.Fusion.LS.Client.LicService;
 
   using ZalneLix.SEO.URLProvider.Config;
   using ZalneLix.SEO.URLProvider.Utils.Licensing;
@@ -196,7 +197,7 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
 				{		
 					_litEvaldDaysInUse.Text = string.Format("Please register your license at: <a href=\"{0}\">Register</a>",licUtil.GetApplicationRegistrationUrl());
 				}
-				else if (installationStatus == LicService.InstallationStatus.RegistrationRequired)
+				else if (installationStatus == LicService.InstallationStatus.NotRegistered)
 				{
 					_trRegisterLinkPanel.Visible = true;
 					_lblRegisterInfo.Text = DotNetNuke.Services.Localization.Localization.GetString("_lblRegisterInfo.Text", this.LocalResourceFile) + " " + hostName;

@@ -7,6 +7,7 @@ using DotNetNuke.Services.Localization;
 using DotNetNuke.Security.Roles;
 
 using ZalneLix.SEO.URLProvider.Config;
+using ZalneLix.SEO.URLProvider.Entities;
 using ZalneLix.SEO.URLProvider.Utils.ViewState;
 
 namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls

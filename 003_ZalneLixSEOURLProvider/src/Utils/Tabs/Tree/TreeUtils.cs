@@ -4,7 +4,7 @@ using System.Data;
 
 using DotNetNuke.Entities.Tabs;
 using System.Collections;
-using ZalneLix.SEO.URLProvider.ComponentArt.Web.UI.N35;
+using ZalneLix.UDM.ComponentArt.Web.UI.N2;
 using ZalneLix.SEO.URLProvider.Data;
 
 namespace ZalneLix.SEO.URLProvider.Utils.Tabs.Tree

@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" Class="ZalneLix.SEO.URLProvider.UI.Settings.UserControls.ImportService, ZalneLix.SEO.URLProvider" %>

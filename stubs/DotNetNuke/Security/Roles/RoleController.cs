@@ -1,0 +1,33 @@
+// Stand-in for DNN's RoleController: users' roles (the Roles and UserRoles tables).
+using System.Collections;
+using DotNetNuke.Common.Utilities;
+using DotNetNuke.Data;
+
+namespace DotNetNuke.Entities.Users
+{
+    public class UserRoleInfo
+    {
+        public int UserRoleID { get; set; }
+        public int UserID { get; set; }
+        public int RoleID { get; set; }
+        public int PortalID { get; set; }
+        public string RoleName { get; set; }
+    }
+}
+
+namespace DotNetNuke.Security.Roles
+{
+    using DotNetNuke.Entities.Users;
+
+    public class RoleController
+    {
+        /// <summary>The user's membership of the portal's role, or null.</summary>
+        public UserRoleInfo GetUserRole(int portalId, int userId, int roleId)
+        {
+            ArrayList roles = CBO.FillCollection(HostData.Query("SELECT ur.UserRoleID, ur.UserID, ur.RoleID, r.PortalID, r.RoleName " +
+                "FROM {databaseOwner}{objectQualifier}UserRoles ur JOIN {databaseOwner}{objectQualifier}Roles r ON r.RoleID = ur.RoleID " +
+                "WHERE r.PortalID = @p0 AND ur.UserID = @p1 AND ur.RoleID = @p2", portalId, userId, roleId).CreateDataReader(), typeof(UserRoleInfo));
+            return roles.Count == 0 ? null : (UserRoleInfo)roles[0];
+        }
+    }
+}

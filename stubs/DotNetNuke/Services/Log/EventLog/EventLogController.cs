@@ -1,0 +1,37 @@
+// Stand-in for DNN's event log: an entry is written to the trace (the host's console).
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Text;
+
+namespace DotNetNuke.Services.Log.EventLog
+{
+    public class LogInfo
+    {
+        private readonly List<KeyValuePair<string, string>> _properties = new List<KeyValuePair<string, string>>();
+
+        public string LogTypeKey { get; set; }
+
+        public void AddProperty(string propertyName, string propertyValue)
+        {
+            _properties.Add(new KeyValuePair<string, string>(propertyName, propertyValue));
+        }
+
+        public override string ToString()
+        {
+            StringBuilder text = new StringBuilder(LogTypeKey);
+            foreach (KeyValuePair<string, string> property in _properties)
+            {
+                text.Append("; ").Append(property.Key).Append(": ").Append(property.Value);
+            }
+            return text.ToString();
+        }
+    }
+
+    public class EventLogController
+    {
+        public void AddLog(LogInfo logInfo)
+        {
+            Trace.TraceInformation(logInfo.ToString());
+        }
+    }
+}

@@ -1,0 +1,30 @@
+// Stand-in for DNN's Mail: sends through System.Net.Mail with the host's SMTP settings (system.net/mailSettings,
+// a pickup folder on this machine in the host's configuration).
+using System.Net.Mail;
+
+namespace DotNetNuke.Services.Mail
+{
+    public class Mail
+    {
+        /// <summary>Sends the message; returns "" when it was sent, else the error.</summary>
+        public static string SendMail(string mailFrom, string mailTo, string cc, string subject, string body, string attachment, string bodyType,
+            string smtpServer, string smtpAuthentication, string smtpUsername, string smtpPassword)
+        {
+            try
+            {
+                MailMessage message = new MailMessage(mailFrom, mailTo, subject, body);
+                if (!string.IsNullOrEmpty(cc))
+                {
+                    message.CC.Add(cc);
+                }
+                message.IsBodyHtml = bodyType == "HTML";
+                new SmtpClient().Send(message);
+                return string.Empty;
+            }
+            catch (System.Exception exc)
+            {
+                return exc.Message;
+            }
+        }
+    }
+}
