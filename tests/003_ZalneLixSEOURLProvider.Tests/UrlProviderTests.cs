@@ -17,81 +17,88 @@ using ZalneLix.Tests;
 
 namespace ZalneLix.SEO.URLProvider.Tests
 {
+    [CollectionDefinition("UrlProviderSite")]
+    public class UrlProviderSiteCollection : ICollectionFixture<UrlProviderSite>
+    {
+    }
+
+    /// <summary>The host's site with the part, shared by the part's test classes (one database, one port).</summary>
+    public class UrlProviderSite : HostSite
+    {
+        public readonly HttpClient Client;
+        public readonly ModuleInfo NotFoundModule;
+        public readonly ModuleInfo SiteMapModule;
+
+        public UrlProviderSite()
+        {
+            Serve(8080);
+            Client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, CookieContainer = new CookieContainer() });
+            Client.BaseAddress = BaseUri;
+            Client.Timeout = TimeSpan.FromMinutes(2);
+            Client.DefaultRequestHeaders.Add("Accept-Language", "en-US,en;q=0.9");
+            Directory.CreateDirectory(Path.Combine(WebRoot, "DesktopModules/Tests"));
+            foreach (string page in Directory.GetFiles("Pages"))
+            {
+                File.Copy(page, Path.Combine(WebRoot, "DesktopModules/Tests", Path.GetFileName(page)), true);
+            }
+            NotFoundModule = new ModuleController().GetModuleByDefinition(1, "ZalneLix SEO URLProvider");
+            SiteMapModule = new ModuleController().GetModuleByDefinition(1, "ZalneLix SEO Site Map");
+            // The admin sets the portal's alias up as its domain and puts the 404 module on its page: its first view
+            // records that page as the portal's 404 page.
+            RunInWebApp(delegate
+            {
+                return new DomainRedirectController().Add(new DomainRedirectInfo { PortalId = 1, DNNPortalAliasID = 1, DomainAlias = "127.0.0.1:8080", HttpStatus = 200 });
+            });
+            Assert.Equal(HttpStatusCode.OK, Get("Default.aspx?tabid=" + NotFoundModule.TabID).StatusCode);
+            ClearCaches();
+        }
+
+        public HttpResponseMessage Get(string url)
+        {
+            return Client.GetAsync(url).Result;
+        }
+
+        public string Body(HttpResponseMessage response)
+        {
+            return response.Content.ReadAsStringAsync().Result;
+        }
+
+        /// <summary>The part's caches of settings and pages emptied, as its settings screens empty them.</summary>
+        public void ClearCaches()
+        {
+            RunInWebApp(delegate
+            {
+                TabUtils.RemoveCacheModuleItems();
+                HttpRuntime.Cache.Remove(Consts._c_ZALNELIX_SEOEUP_tabNoindex_Cache);
+                return null;
+            });
+        }
+
+        public string ConfigFile(string name)
+        {
+            return Path.Combine(WebRoot, "DesktopModules/ZalneLix.SEO.URLProvider/Config", name);
+        }
+
+        /// <summary>Changes web.config, as the part's screens do, so that the application starts again with its settings read anew.</summary>
+        public void RestartApplication()
+        {
+            string webConfig = Path.Combine(WebRoot, "web.config");
+            File.WriteAllText(webConfig, File.ReadAllText(webConfig) + " ");
+        }
+
+        public int Execute(string sql, params SqlParameter[] parameters)
+        {
+            return SqlHelper.ExecuteNonQuery(DotNetNuke.Data.DataProvider.Instance().ConnectionString, CommandType.Text, sql, parameters);
+        }
+    }
+
     /// <summary>
     /// The part as the host's site runs it: DNN's friendly-URL provider and rewrite module retyped to the part's by its
     /// manifest, on the port of its licence address. The licence server refuses, so pages carry the evaluation notice.
     /// </summary>
-    public class UrlProviderTests : IClassFixture<UrlProviderTests.UrlProviderSite>
+    [Collection("UrlProviderSite")]
+    public class UrlProviderTests
     {
-        public class UrlProviderSite : HostSite
-        {
-            public readonly HttpClient Client;
-            public readonly ModuleInfo NotFoundModule;
-            public readonly ModuleInfo SiteMapModule;
-
-            public UrlProviderSite()
-            {
-                Serve(8080);
-                Client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, CookieContainer = new CookieContainer() });
-                Client.BaseAddress = BaseUri;
-                Client.Timeout = TimeSpan.FromMinutes(2);
-                Client.DefaultRequestHeaders.Add("Accept-Language", "en-US,en;q=0.9");
-                Directory.CreateDirectory(Path.Combine(WebRoot, "DesktopModules/Tests"));
-                foreach (string page in Directory.GetFiles("Pages"))
-                {
-                    File.Copy(page, Path.Combine(WebRoot, "DesktopModules/Tests", Path.GetFileName(page)), true);
-                }
-                NotFoundModule = new ModuleController().GetModuleByDefinition(1, "ZalneLix SEO URLProvider");
-                SiteMapModule = new ModuleController().GetModuleByDefinition(1, "ZalneLix SEO Site Map");
-                // The admin sets the portal's alias up as its domain and puts the 404 module on its page: its first view
-                // records that page as the portal's 404 page.
-                RunInWebApp(delegate
-                {
-                    return new DomainRedirectController().Add(new DomainRedirectInfo { PortalId = 1, DNNPortalAliasID = 1, DomainAlias = "127.0.0.1:8080", HttpStatus = 200 });
-                });
-                Assert.Equal(HttpStatusCode.OK, Get("Default.aspx?tabid=" + NotFoundModule.TabID).StatusCode);
-                ClearCaches();
-            }
-
-            public HttpResponseMessage Get(string url)
-            {
-                return Client.GetAsync(url).Result;
-            }
-
-            public string Body(HttpResponseMessage response)
-            {
-                return response.Content.ReadAsStringAsync().Result;
-            }
-
-            /// <summary>The part's caches of settings and pages emptied, as its settings screens empty them.</summary>
-            public void ClearCaches()
-            {
-                RunInWebApp(delegate
-                {
-                    TabUtils.RemoveCacheModuleItems();
-                    HttpRuntime.Cache.Remove(Consts._c_ZALNELIX_SEOEUP_tabNoindex_Cache);
-                    return null;
-                });
-            }
-
-            public string ConfigFile(string name)
-            {
-                return Path.Combine(WebRoot, "DesktopModules/ZalneLix.SEO.URLProvider/Config", name);
-            }
-
-            /// <summary>Changes web.config, as the part's screens do, so that the application starts again with its settings read anew.</summary>
-            public void RestartApplication()
-            {
-                string webConfig = Path.Combine(WebRoot, "web.config");
-                File.WriteAllText(webConfig, File.ReadAllText(webConfig) + " ");
-            }
-
-            public int Execute(string sql, params SqlParameter[] parameters)
-            {
-                return SqlHelper.ExecuteNonQuery(DotNetNuke.Data.DataProvider.Instance().ConnectionString, CommandType.Text, sql, parameters);
-            }
-        }
-
         private readonly UrlProviderSite _site;
 
         public UrlProviderTests(UrlProviderSite site)
