@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Linq;
 using System.Data;
 using System.Data.SqlClient;
 using System.IO;
@@ -7,6 +9,7 @@ using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Web;
 using DotNetNuke.Entities.Modules;
+using DotNetNuke.Entities.Portals;
 using Microsoft.ApplicationBlocks.Data;
 using Xunit;
 using ZalneLix.SEO.URLProvider.Config;
@@ -31,7 +34,8 @@ namespace ZalneLix.SEO.URLProvider.Tests
 
         public UrlProviderSite()
         {
-            Serve(8080);
+            // On the alias's port: the one of the part's licence address (8080) where the app.config's alias names it.
+            Serve();
             Client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, CookieContainer = new CookieContainer() });
             Client.BaseAddress = BaseUri;
             Client.Timeout = TimeSpan.FromMinutes(2);
@@ -47,7 +51,8 @@ namespace ZalneLix.SEO.URLProvider.Tests
             // records that page as the portal's 404 page.
             RunInWebApp(delegate
             {
-                return new DomainRedirectController().Add(new DomainRedirectInfo { PortalId = 1, DNNPortalAliasID = 1, DomainAlias = "127.0.0.1:8080", HttpStatus = 200 });
+                PortalAliasInfo alias = new PortalAliasController().GetPortalAliasByPortalID(1).Cast<DictionaryEntry>().Select(entry => (PortalAliasInfo)entry.Value).First();
+                return new DomainRedirectController().Add(new DomainRedirectInfo { PortalId = 1, DNNPortalAliasID = alias.PortalAliasID, DomainAlias = alias.HTTPAlias, HttpStatus = 200 });
             });
             Assert.Equal(HttpStatusCode.OK, Get("Default.aspx?tabid=" + NotFoundModule.TabID).StatusCode);
             ClearCaches();
@@ -108,7 +113,7 @@ namespace ZalneLix.SEO.URLProvider.Tests
 
         private string SiteMapUrl
         {
-            get { return "http://127.0.0.1:8080/ZalneLix-SEO-Site-Map.aspx"; }
+            get { return "http://" + _site.BaseUri.Authority + "/ZalneLix-SEO-Site-Map.aspx"; }
         }
 
         private void AssertRedirect(string url, string location)
@@ -124,7 +129,7 @@ namespace ZalneLix.SEO.URLProvider.Tests
             string links = _site.Body(_site.Get("DesktopModules/Tests/Links.aspx?page=" + _site.SiteMapModule.TabID + "&mid=" + _site.SiteMapModule.ModuleID));
             Assert.Contains("href=\"" + SiteMapUrl + "\"", links);
             string control = Regex.Match(links, "id=\"control\" href=\"([^\"]+)\"").Groups[1].Value;
-            Assert.Equal("http://127.0.0.1:8080/ZalneLixSEOSiteMap/tabid/" + _site.SiteMapModule.TabID + "/ctl/Edit/mid/" + _site.SiteMapModule.ModuleID + "/Default.aspx", control);
+            Assert.Equal("http://" + _site.BaseUri.Authority + "/ZalneLixSEOSiteMap/tabid/" + _site.SiteMapModule.TabID + "/ctl/Edit/mid/" + _site.SiteMapModule.ModuleID + "/Default.aspx", control);
 
             HttpResponseMessage page = _site.Get(SiteMapUrl);
             Assert.Equal(HttpStatusCode.OK, page.StatusCode);
@@ -290,7 +295,7 @@ namespace ZalneLix.SEO.URLProvider.Tests
 
             _site.Execute("UPDATE Tabs SET TabName = 'Prices', TabPath = '//Prices' WHERE TabName = 'Price List'");
             Assert.Equal(HttpStatusCode.OK, _site.Get("Prices.aspx").StatusCode);
-            AssertRedirect("Price-List.aspx", "http://127.0.0.1:8080/Prices.aspx");
+            AssertRedirect("Price-List.aspx", "http://" + _site.BaseUri.Authority + "/Prices.aspx");
         }
 
         [Fact]
@@ -301,12 +306,12 @@ namespace ZalneLix.SEO.URLProvider.Tests
             string settings = _site.ConfigFile("portal_settings_1.xml");
             string saved = File.ReadAllText(settings);
             File.WriteAllText(settings, saved.Replace("<KeepAliveEnabled>false</KeepAliveEnabled>", "<KeepAliveEnabled>true</KeepAliveEnabled>")
-                .Replace("<KeepAliveUrl />", "<KeepAliveUrl>127.0.0.1:8080/DesktopModules/Tests/Ping.aspx</KeepAliveUrl>"));
+                .Replace("<KeepAliveUrl />", "<KeepAliveUrl>" + _site.BaseUri.Authority + "/DesktopModules/Tests/Ping.aspx</KeepAliveUrl>"));
             try
             {
                 // The keep-alive's cache entry ends, as it does every KeepAliveRequestMinutes.
                 _site.RunInWebApp(delegate { HttpRuntime.Cache.Remove(Consts._c_KEEPALIVE_CACHE); return null; });
-                Assert.Equal("http://127.0.0.1:8080/DesktopModules/Tests/Ping.aspx" + Environment.NewLine, File.ReadAllText(pings));
+                Assert.Equal("http://" + _site.BaseUri.Authority + "/DesktopModules/Tests/Ping.aspx" + Environment.NewLine, File.ReadAllText(pings));
             }
             finally
             {
