@@ -16,7 +16,6 @@ using System.Collections.Generic;
 using DotNetNuke.Entities.Modules;
 using DotNetNuke.Entities.Tabs;
 using DotNetNuke.Entities.Portals;
-using DotNetNuke.Entities.Controllers;
 
 using DotNetNuke.Security;
 using DotNetNuke.Common;

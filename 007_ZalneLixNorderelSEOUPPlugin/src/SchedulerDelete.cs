@@ -3,7 +3,6 @@ using DotNetNuke.Entities.Tabs;
 using DotNetNuke.Entities.Modules;
 using DotNetNuke.Services.Search;
 
-using DotNetNuke.Instrumentation;
 using DotNetNuke.Services.Log.EventLog;
 using DotNetNuke.Services.Scheduling;
 using DotNetNuke.Common.Utilities;

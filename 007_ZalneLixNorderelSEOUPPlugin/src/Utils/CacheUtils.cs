@@ -4,7 +4,6 @@ using System.Linq;
 using System.Data;
 using System.Data.SqlClient;
 using ZalneLix.Norderel.SEOUP.Plugin.Data;
-using ZalneLix.Norderel.SEOUP.Plugin.Business;
 using System.Web;
 using System.IO;
 using System.Xml;

@@ -1,7 +1,6 @@
 using System;
 
 using DotNetNuke.Entities.Tabs;
-using DotNetNuke.Entities.Content;
 using System.Collections.Generic;
 using System.Web;
 using System.Web.Security;

@@ -61,6 +61,13 @@ namespace DotNetNuke.Entities.Modules
             }
         }
 
+        public void UpdateModuleSetting(int moduleId, string settingName, string settingValue)
+        {
+            HostData.Execute("DELETE FROM {databaseOwner}{objectQualifier}ModuleSettings WHERE ModuleID = @p0 AND SettingName = @p1; " +
+                "INSERT INTO {databaseOwner}{objectQualifier}ModuleSettings (ModuleID, SettingName, SettingValue) VALUES (@p0, @p1, @p2)",
+                moduleId, settingName, settingValue);
+        }
+
         public void UpdateTabModuleSetting(int tabModuleId, string settingName, string settingValue)
         {
             HostData.Execute("DELETE FROM {databaseOwner}{objectQualifier}TabModuleSettings WHERE TabModuleID = @p0 AND SettingName = @p1; " +

@@ -72,6 +72,12 @@ namespace DotNetNuke.Entities.Portals
             return null;
         }
 
+        /// <summary>The alias's record (DNN 5 API), or null.</summary>
+        public static PortalAliasInfo GetPortalAliasInfo(string portalAlias)
+        {
+            return PortalAliasController.GetPortalAliasInfo(portalAlias);
+        }
+
         private static PortalAliasInfo FirstAlias(int portalId)
         {
             foreach (PortalAliasInfo alias in PortalAliasController.Instance.GetPortalAliasesByPortalId(portalId))
