@@ -47,6 +47,8 @@ namespace ZalneLix.Host
             File.Copy(Path.Combine(programFolder, "Global.asax"), Path.Combine(webRoot, "Global.asax"), true);
             File.Copy(Path.Combine(programFolder, "SiteUrls.config"), Path.Combine(webRoot, "SiteUrls.config"), true);
             Directory.CreateDirectory(Path.Combine(webRoot, "Portals/_default/Cache"));
+            // DNN's site has its browser definitions' folder, where parts write theirs (control adapters).
+            Directory.CreateDirectory(Path.Combine(webRoot, "App_Browsers"));
             // The licence servers' stand-in, at the addresses the licence clients' settings name.
             Directory.CreateDirectory(Path.Combine(webRoot, "LicenseServer"));
             foreach (string service in Directory.GetFiles(Path.Combine(root, "stubs/LicenseServer"), "*.asmx"))
@@ -84,13 +86,44 @@ namespace ZalneLix.Host
                 "<add name=\"DNNMembership\" type=\"DotNetNuke.HttpModules.Membership.MembershipModule, DotNetNuke.HttpModules\" /></httpModules>";
             config.DocumentElement.AppendChild(systemWeb);
             XmlElement systemWebServer = config.CreateElement("system.webServer");
-            systemWebServer.InnerXml = "<handlers />";
+            systemWebServer.InnerXml = "<handlers /><modules />";
             config.DocumentElement.AppendChild(systemWebServer);
+            // DNN's ClientDependency settings (the host makes no composite files; the section is only kept) and its menu
+            // navigation providers, as DNN's web.config has them.
+            AppendXml(config, "/configuration/configSections", "<section name=\"clientDependency\" type=\"System.Configuration.IgnoreSection, System.Configuration\" />");
+            AppendXml(config, "/configuration", "<clientDependency><fileRegistration defaultProvider=\"LoaderControlProvider\"><providers>" +
+                "<add name=\"DnnBodyProvider\" enableCompositeFiles=\"false\" /><add name=\"DnnPageHeaderProvider\" enableCompositeFiles=\"false\" />" +
+                "<add name=\"DnnFormBottomProvider\" enableCompositeFiles=\"false\" /><add name=\"PageHeaderProvider\" enableCompositeFiles=\"false\" />" +
+                "<add name=\"LazyLoadProvider\" enableCompositeFiles=\"false\" /><add name=\"LoaderControlProvider\" enableCompositeFiles=\"false\" />" +
+                "</providers></fileRegistration><compositeFiles><fileProcessingProviders>" +
+                "<add name=\"CompositeFileProcessor\" enableCssMinify=\"false\" enableJsMinify=\"true\" persistFiles=\"true\" />" +
+                "</fileProcessingProviders></compositeFiles></clientDependency>");
+            if (AppendXml(config, "/configuration/configSections/sectionGroup[@name='dotnetnuke']", "<section name=\"navigationControl\" type=\"DotNetNuke.Framework.Providers.ProviderConfigurationHandler, DotNetNuke\" />"))
+            {
+                AppendXml(config, "/configuration/dotnetnuke", "<navigationControl defaultProvider=\"SolpartMenuNavigationProvider\"><providers><clear />" +
+                    "<add name=\"SolpartMenuNavigationProvider\" type=\"DotNetNuke.NavigationControl.SolpartMenuNavigationProvider, DotNetNuke.SolpartMenuNavigationProvider\" />" +
+                    "<add name=\"DNNMenuNavigationProvider\" type=\"DotNetNuke.NavigationControl.DNNMenuNavigationProvider, DotNetNuke.DNNMenuNavigationProvider\" />" +
+                    "</providers></navigationControl>");
+            }
             foreach (Manifest manifest in manifests)
             {
                 manifest.MergeConfig(config);
             }
             config.Save(Path.Combine(webRoot, "web.config"));
+        }
+
+        /// <summary>Appends the XML to the config's node at the path, where it has one.</summary>
+        private static bool AppendXml(XmlDocument config, string path, string xml)
+        {
+            XmlNode parent = config.SelectSingleNode(path);
+            if (parent == null)
+            {
+                return false;
+            }
+            XmlDocumentFragment fragment = config.CreateDocumentFragment();
+            fragment.InnerXml = xml;
+            parent.AppendChild(fragment);
+            return true;
         }
 
         /// <summary>Hosts the web root and serves it on 127.0.0.1:port until Stop.</summary>
@@ -254,6 +287,11 @@ namespace ZalneLix.Host
     /// <summary>Lives in the web application's domain and runs each request through HttpRuntime.</summary>
     public class WebHost : MarshalByRefObject
     {
+        public WebHost()
+        {
+            System.Web.Configuration.HttpCapabilitiesBase.BrowserCapabilitiesProvider = new BrowserCapabilitiesProvider();
+        }
+
         public override object InitializeLifetimeService()
         {
             return null;
@@ -302,6 +340,18 @@ namespace ZalneLix.Host
             // released only at its end, so the next request of the session waits for it.
             worker.PipelineDone.WaitOne(TimeSpan.FromSeconds(30));
             return worker.Response;
+        }
+    }
+
+    /// <summary>
+    /// The browser's capabilities as the site's App_Browsers files make them, their control adapters included, as
+    /// ASP.NET gives them (Mono's own provider copies the capabilities only and drops the adapters).
+    /// </summary>
+    public class BrowserCapabilitiesProvider : System.Web.Configuration.HttpCapabilitiesProvider
+    {
+        public override HttpBrowserCapabilities GetBrowserCapabilities(HttpRequest request)
+        {
+            return (HttpBrowserCapabilities)System.Web.Configuration.HttpCapabilitiesBase.GetConfigCapabilities(null, request);
         }
     }
 
@@ -494,7 +544,8 @@ namespace ZalneLix.Host
 
         public override string GetServerVariable(string name)
         {
-            return name == "SERVER_SOFTWARE" ? "ZalneLix.Host" : null;
+            // As IIS 7.5 answers: the parts' settings screens show their IIS 7 options (system.webServer) by it.
+            return name == "SERVER_SOFTWARE" ? "Microsoft-IIS/7.5" : null;
         }
 
         public override void SendStatus(int statusCode, string statusDescription)

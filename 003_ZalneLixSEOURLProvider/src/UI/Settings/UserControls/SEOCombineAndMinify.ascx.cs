@@ -179,11 +179,12 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
 
             try
             {
+                var template = _txtTemplateName.Text.Trim() != string.Empty ? _txtTemplateName.Text + ".tpl" : _ddlCombineTemplates.SelectedValue;
                 UtilsConfig.Serialize(fileuri, combineConfig);
                 // The list is rebound after writing so a newly created file appears before it is
                 // selected.
                 bindTemplates();
-                _ddlCombineTemplates.SelectedValue = _txtTemplateName.Text + ".tpl";
+                _ddlCombineTemplates.SelectedValue = template;
                 // The name box is cleared, so the next save overwrites the selected template
                 // unless a new name is typed.
                 _txtTemplateName.Text = "";
