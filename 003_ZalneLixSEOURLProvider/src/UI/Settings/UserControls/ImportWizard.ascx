@@ -17,11 +17,11 @@
     <p><asp:Label ID="lblStep2Info" runat="server" Text="Step 2 of 3: choose the columns of the old and the new addresses." /></p>
     <table>
         <tr>
-            <td><ui:UserControl ID="lblSearchTab" runat="server" />Old address column</td>
+            <td><ui:UserControl ID="lblSearchTab" runat="server" />New address column</td>
             <td><asp:DropDownList ID="_ddlSearchTab" runat="server" /></td>
         </tr>
         <tr>
-            <td><ui:UserControl ID="lblRedirectUrl" runat="server" />New address column</td>
+            <td><ui:UserControl ID="lblRedirectUrl" runat="server" />Old address column</td>
             <td><asp:DropDownList ID="_ddlRedirectUrl" runat="server" /></td>
         </tr>
     </table>
@@ -34,8 +34,8 @@
             <ca:GridLevel DataKeyField="RULE_ID" EditCommandClientTemplateId="EditCommandTemplate" InsertCommandClientTemplateId="InsertCommandTemplate">
                 <Columns>
                     <ca:GridColumn DataField="RULE_ID" Visible="false" />
-                    <ca:GridColumn DataField="SEARCH_URL_TAB" HeadingText="Old address" />
-                    <ca:GridColumn DataField="REDIRECT_URL_TAB" HeadingText="New address" />
+                    <ca:GridColumn DataField="SEARCH_URL_TAB" HeadingText="New address" />
+                    <ca:GridColumn DataField="REDIRECT_URL_TAB" HeadingText="Old address" />
                     <ca:GridColumn DataField="TAB" HeadingText="Page" DataCellServerTemplateId="TabEditTemplate" />
                 </Columns>
             </ca:GridLevel>

@@ -414,13 +414,14 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
             {
                 bindFields(_ddlRedirectUrl);
                 bindFields(_ddlSearchTab);
+                // Step 2 takes FieldSearchTab from _ddlRedirectUrl and FieldRedirectUrl from _ddlSearchTab.
                 if (!string.IsNullOrEmpty(_wizard.Step2.FieldSearchTab))
                 {
-                    UtilsConfig.DDLSelectItem(_ddlSearchTab, _wizard.Step2.FieldSearchTab);
+                    UtilsConfig.DDLSelectItem(_ddlRedirectUrl, _wizard.Step2.FieldSearchTab);
                 }
                 if (!string.IsNullOrEmpty(_wizard.Step2.FieldRedirectUrl))
                 {
-                    UtilsConfig.DDLSelectItem(_ddlRedirectUrl, _wizard.Step2.FieldRedirectUrl);
+                    UtilsConfig.DDLSelectItem(_ddlSearchTab, _wizard.Step2.FieldRedirectUrl);
                 }
 
                 _pnlStep2.Visible = true;

@@ -254,12 +254,16 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
 
         private void saveGlobalConfiguration()
         {
-            // A fresh configuration is saved, so any setting other than EnablePlugRules is written
-            // with its default value.
+            // The saved settings are read first, so that only EnablePlugRules changes.
             GlobalConfiguration gConfig = new GlobalConfiguration();
+            string fileNameConfig = UtilsConfig.ReturnGlobalSettingsFileName();
+            if (File.Exists(fileNameConfig))
+            {
+                gConfig = (GlobalConfiguration)UtilsConfig.Deserialize(fileNameConfig, gConfig);
+            }
             gConfig.EnablePlugRules = _chkPlugRulesEnabled.Checked;   
 
-            UtilsConfig.Serialize(UtilsConfig.ReturnGlobalSettingsFileName(), gConfig);
+            UtilsConfig.Serialize(fileNameConfig, gConfig);
         }
 
         #endregion
