@@ -458,9 +458,9 @@ namespace ZalneLix.Norderel.SEOUP.Plugin
                         {
                             parsedUrl = CatRule.Url;
                             // Keeps any folder part of the matched alias by removing the request
-                            // host from rurl, so "example.com/shop" plus "/x.aspx" gives
+                            // host (and port) from rurl, so "example.com/shop" plus "/x.aspx" gives
                             // "/shop/x.aspx".
-                            parsedUrl = rurl.Replace(HttpContext.Current.Request.Url.Host, "") + parsedUrl;
+                            parsedUrl = rurl.Replace(HttpContext.Current.Request.Url.Authority, "") + parsedUrl;
                         }
                         else
                         {

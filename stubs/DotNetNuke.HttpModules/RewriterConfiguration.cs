@@ -13,11 +13,15 @@ namespace DotNetNuke.HttpModules.Config
         public string SendTo { get; set; }
     }
 
+    public class RewriterRuleCollection : List<RewriterRule>
+    {
+    }
+
     public class RewriterConfiguration
     {
-        private readonly List<RewriterRule> _rules = new List<RewriterRule>();
+        private readonly RewriterRuleCollection _rules = new RewriterRuleCollection();
 
-        public List<RewriterRule> Rules
+        public RewriterRuleCollection Rules
         {
             get { return _rules; }
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using DotNetNuke.Data;
 using MySqlConnector;
@@ -29,13 +30,15 @@ namespace ZalneLix.Host
             return folder.FullName;
         }
 
-        /// <summary>Each part's manifest (the .dnn file beside its src folder).</summary>
+        /// <summary>Each part's manifest (the .dnn file beside its src folder), then those of the stand-ins of other modules in stubs/.</summary>
         public static List<Manifest> ReadManifests(string root)
         {
             List<Manifest> manifests = new List<Manifest>();
             string[] parts = Directory.GetDirectories(root, "0??_*");
             Array.Sort(parts, StringComparer.Ordinal);
-            foreach (string part in parts)
+            string[] stubs = Directory.GetDirectories(Path.Combine(root, "stubs"));
+            Array.Sort(stubs, StringComparer.Ordinal);
+            foreach (string part in new List<string>(parts).Concat(stubs))
             {
                 foreach (string file in Directory.GetFiles(part, "*.dnn"))
                 {

@@ -15,6 +15,11 @@ namespace DotNetNuke.Services.Log.EventLog
             SECURITY_EXCEPTION
         }
 
+        public void AddLog(Exception objException)
+        {
+            AddLog(objException, ExceptionLogType.GENERAL_EXCEPTION);
+        }
+
         public void AddLog(Exception objException, ExceptionLogType logType)
         {
             Trace.TraceError(logType + ": " + objException);

@@ -1,0 +1,14 @@
+// Stand-in for DNN's Config: Touch marks web.config changed, so the application starts again.
+using System;
+using System.IO;
+
+namespace DotNetNuke.Common.Utilities
+{
+    public class Config
+    {
+        public static void Touch()
+        {
+            File.SetLastWriteTime(Path.Combine(Globals.ApplicationMapPath, "web.config"), DateTime.Now);
+        }
+    }
+}
