@@ -84,7 +84,7 @@ namespace ZalneLix.Host
                 "<add name=\"DNNMembership\" type=\"DotNetNuke.HttpModules.Membership.MembershipModule, DotNetNuke.HttpModules\" /></httpModules>";
             config.DocumentElement.AppendChild(systemWeb);
             XmlElement systemWebServer = config.CreateElement("system.webServer");
-            systemWebServer.InnerXml = "<handlers />";
+            systemWebServer.InnerXml = "<modules runAllManagedModulesForAllRequests=\"true\" /><handlers />";
             config.DocumentElement.AppendChild(systemWebServer);
             foreach (Manifest manifest in manifests)
             {

@@ -59,7 +59,8 @@
     </tr>
 </table>
 <dnn:SectionHeadControl ID="_dshRegexFilters" runat="server" Section="_tblRegexFilters" Text="Do not rewrite (regular expressions)" IsExpanded="true" />
-<table id="_tblRegexFilters" runat="server">
+<%-- A plain table: inside a server table Mono indents the text area's text, and the tabs would be saved into the expressions. --%>
+<table id="_tblRegexFilters">
     <tr>
         <td><asp:TextBox ID="_txtRegexFilters" runat="server" TextMode="MultiLine" Rows="6" Columns="60" /></td>
     </tr>

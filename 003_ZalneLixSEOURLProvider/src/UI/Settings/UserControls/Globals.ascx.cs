@@ -445,6 +445,11 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
                     break;
             }
             
+            // Plug rules are switched on the plug rules screen: their flag is kept as saved there.
+            if (File.Exists(UtilsConfig.ReturnGlobalSettingsFileName()))
+            {
+                globalConfiguration.EnablePlugRules = ((GlobalConfiguration)UtilsConfig.Deserialize(UtilsConfig.ReturnGlobalSettingsFileName(), new GlobalConfiguration())).EnablePlugRules;
+            }
             UtilsConfig.Serialize(UtilsConfig.ReturnGlobalSettingsFileName(), globalConfiguration);
 
             // The database toggle runs only when the checkbox and the current state differ under
