@@ -86,7 +86,7 @@ namespace ZalneLix.Host
                 "<add name=\"DNNMembership\" type=\"DotNetNuke.HttpModules.Membership.MembershipModule, DotNetNuke.HttpModules\" /></httpModules>";
             config.DocumentElement.AppendChild(systemWeb);
             XmlElement systemWebServer = config.CreateElement("system.webServer");
-            systemWebServer.InnerXml = "<handlers /><modules />";
+            systemWebServer.InnerXml = "<handlers /><modules runAllManagedModulesForAllRequests=\"true\" />";
             config.DocumentElement.AppendChild(systemWebServer);
             // DNN's ClientDependency settings (the host makes no composite files; the section is only kept) and its menu
             // navigation providers, as DNN's web.config has them.
