@@ -36,6 +36,7 @@ namespace DotNetNuke.Web.Common.Internal
                 }
             }
             DependencyProvider = services.BuildServiceProvider();
+            DotNetNuke.Web.Api.Internal.ServicesRoutingManager.RegisterRoutes();
         }
     }
 }

@@ -107,5 +107,12 @@ namespace DotNetNuke.Entities.Modules
             }
             return settings;
         }
+
+        /// <summary>The module instance on the page (or on its first page where the page is -1), or null.</summary>
+        public ModuleInfo GetModule(int moduleId, int tabId, bool ignoreCache)
+        {
+            ArrayList modules = tabId == -1 ? Read("WHERE m.ModuleID = @p0", moduleId) : Read("WHERE m.ModuleID = @p0 AND tm.TabID = @p1", moduleId, tabId);
+            return modules.Count == 0 ? null : (ModuleInfo)modules[0];
+        }
     }
 }
