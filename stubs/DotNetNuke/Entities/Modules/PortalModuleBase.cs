@@ -109,5 +109,11 @@ namespace DotNetNuke.Entities.Modules
             _nextActionId++;
             return _nextActionId;
         }
+
+        /// <summary>The control's module, page, portal and settings as one context.</summary>
+        public ModuleInstanceContext ModuleContext
+        {
+            get { return new ModuleInstanceContext(this); }
+        }
     }
 }
