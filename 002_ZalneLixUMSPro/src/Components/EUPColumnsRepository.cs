@@ -1,4 +1,3 @@
-using ZalneLix.UMS_Pro.Application;
 using ZalneLix.UMS_Pro.Components.QueryAndActions;
 using ZalneLix.UMS_Pro.Entities;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DotNetNuke;
 using DotNetNuke.Common.Utilities;
-using DotNetNuke.Services.Search.Entities;
 using DotNetNuke.Data;
 using System.Data;
 using System.Data.SqlClient;

@@ -7,7 +7,6 @@ using ZalneLix.UMS_Pro.Tools;
 using DotNetNuke.Common;
 using DotNetNuke.Entities.Profile;
 using DotNetNuke.Entities.Users;
-using DotNetNuke.Instrumentation;
 using DotNetNuke.Services.Exceptions;
 using DotNetNuke.Web.Api;
 using Newtonsoft.Json;

@@ -1,5 +1,4 @@
 using ZalneLix.UMS_Pro.Tools.Licensing;
-using DotNetNuke.Instrumentation;
 using DotNetNuke.Services.Exceptions;
 using System;
 using System.Collections.Generic;

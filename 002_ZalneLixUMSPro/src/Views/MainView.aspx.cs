@@ -127,7 +127,7 @@ namespace ZalneLix.UMS_Pro.Views
         /// </summary>
         private void setLabelInfo()
         {
-            string request = LicenseUtilsConfig.ReturnProperAlias(Request);
+            string request = Tools.Utils.ReturnProperAlias(Request);
 
             // Reset first so a registered domain never inherits a true value left by an earlier
             // request.

@@ -11,7 +11,7 @@ using DotNetNuke.UI.Skins.Controls;
 using DotNetNuke.Web.Mvp;
 using ZalneLix.UMS_Pro.Tools;
 using ZalneLix.UMS_Pro.Tools.Licensing;
-using ZalneLix.UMS_Pro.Tools.Utils;
+using static ZalneLix.UMS_Pro.Tools.Utils;
 using DotNetNuke.Services.Localization;
 using System.Globalization;
 
@@ -51,7 +51,7 @@ namespace ZalneLix.UMS_Pro.Views
         /// </summary>
         private void setLabelInfo()
         {
-            string request = LicenseUtilsConfig.ReturnProperAlias(Request);
+            string request = Tools.Utils.ReturnProperAlias(Request);
 
             if (!LicenseTools.IsAnyDomainRegistered())
             {
@@ -120,7 +120,7 @@ namespace ZalneLix.UMS_Pro.Views
 
             try
             {
-                string request = LicenseUtilsConfig.ReturnProperAlias(Request);
+                string request = Tools.Utils.ReturnProperAlias(Request);
 
                 // Built before the empty key check, so it is created even when the key box is
                 // empty.
@@ -158,7 +158,7 @@ namespace ZalneLix.UMS_Pro.Views
                     {
                         var managerLicense = new RegisteredLicenseMonitorEx { LicenseKey = _txtLicenseKey.Text };
                         managerLicense.SaveLicenseKey();
-                        managerLicense.Domains.AddEditDomain(request, DateTime.Now, InstallationStatus.Valid.ToString());
+                        managerLicense.Domains.AddEditDomain(request, DateTime.Now, InstallationStatus.Registered.ToString());
 
                         var lDomainC = new UmsPro_LicenseDomainsController();
 
@@ -192,7 +192,7 @@ namespace ZalneLix.UMS_Pro.Views
                         var newDEntry = new UmsPro_LicenseDomainsInfo { EncryptInput = true };
 
                         newDEntry.Domain = request;
-                        newDEntry.DomainStatus = InstallationStatus.Valid.ToString();
+                        newDEntry.DomainStatus = InstallationStatus.Registered.ToString();
                         // Uses an en-US format so the stored text does not depend on the server
                         // culture.
                         newDEntry.LastCheck = DateTime.Now.ToString(CultureInfo.CreateSpecificCulture("en-US"));
@@ -239,7 +239,7 @@ namespace ZalneLix.UMS_Pro.Views
                 {
                     _litEvaldDaysInUse.Text = string.Format("Please register your license at: <a href=\"{0}\">Register</a>", _license.GetApplicationRegistrationUrl());
                 }
-                else if (onlineInstallationStatus == InstallationStatus.Inactive)
+                else if (onlineInstallationStatus == InstallationStatus.Pending)
                 {
                     // Inactive shows the register link row with the current alias and returns
                     // before the URL append.
@@ -249,13 +249,13 @@ namespace ZalneLix.UMS_Pro.Views
                     _hlRegisterLink.NavigateUrl = _license.GetApplicationRegistrationUrl();
                     return;
                 }
-                else if (onlineInstallationStatus == InstallationStatus.Valid)
+                else if (onlineInstallationStatus == InstallationStatus.Registered)
                 {
                     // Same recording steps as the offline success path: save the key, record the
                     // domain, and replace the stored domain row.
                     var managerLicense = new RegisteredLicenseMonitorEx { LicenseKey = _txtLicenseKey.Text };
                     managerLicense.SaveLicenseKey();
-                    managerLicense.Domains.AddEditDomain(request, DateTime.Now, InstallationStatus.Valid.ToString());
+                    managerLicense.Domains.AddEditDomain(request, DateTime.Now, InstallationStatus.Registered.ToString());
 
                     var lDomainC = new UmsPro_LicenseDomainsController();
 
@@ -283,7 +283,7 @@ namespace ZalneLix.UMS_Pro.Views
                     var newDEntry = new UmsPro_LicenseDomainsInfo { EncryptInput = true };
 
                     newDEntry.Domain = request;
-                    newDEntry.DomainStatus = InstallationStatus.Valid.ToString();
+                    newDEntry.DomainStatus = InstallationStatus.Registered.ToString();
                     newDEntry.LastCheck = DateTime.Now.ToString(CultureInfo.CreateSpecificCulture("en-US"));
 
                     lDomainC.Add(newDEntry);

@@ -3,7 +3,7 @@ using System;
 using ZalneLix.UMS_Pro.Presenters;
 using WebFormsMvp;
 using DotNetNuke.Web.Mvp;
-using ZalneLix.UMS_Pro.Tools.Utils;
+using static ZalneLix.UMS_Pro.Tools.Utils;
 
 namespace ZalneLix.UMS_Pro.Views
 {

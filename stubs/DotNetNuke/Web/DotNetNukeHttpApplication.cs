@@ -16,6 +16,9 @@ namespace DotNetNuke.Web.Common.Internal
         protected void Application_Start(object sender, EventArgs e)
         {
             IServiceCollection services = new ServiceCollection();
+            // DNN's own services, registered before the modules' start-ups as DNN does.
+            services.AddSingleton<DotNetNuke.Abstractions.INavigationManager, DotNetNuke.Abstractions.NavigationManager>();
+            services.AddSingleton<DotNetNuke.Abstractions.Application.IApplicationStatusInfo, DotNetNuke.Abstractions.Application.ApplicationStatusInfo>();
             foreach (Assembly assembly in BuildManager.GetReferencedAssemblies())
             {
                 Type[] types;

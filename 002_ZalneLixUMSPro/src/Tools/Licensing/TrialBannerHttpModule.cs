@@ -1,6 +1,5 @@
 using System;
 using System.Web;
-using DotNetNuke.Application;
 using DotNetNuke.Common.Utilities;
 
 using ZalneLix.UMS_Pro.Tools;
