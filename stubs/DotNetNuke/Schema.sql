@@ -178,3 +178,34 @@ CREATE TABLE {databaseOwner}{objectQualifier}ScheduleHistory (
     LogNotes TEXT NULL
 )
 GO
+
+-- Users' names, dates and membership state (DNN keeps the last in its membership tables), the portal's
+-- authorisation of a user, the state of a user's role, and profile property definitions, as part 002 reads them.
+ALTER TABLE {databaseOwner}{objectQualifier}Users
+    ADD COLUMN IF NOT EXISTS FirstName VARCHAR(50) NULL,
+    ADD COLUMN IF NOT EXISTS LastName VARCHAR(50) NULL,
+    ADD COLUMN IF NOT EXISTS IsDeleted BIT NOT NULL DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS UpdatePassword BIT NOT NULL DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS CreatedOnDate DATETIME NULL,
+    ADD COLUMN IF NOT EXISTS LastModifiedOnDate DATETIME NULL,
+    ADD COLUMN IF NOT EXISTS IsApproved BIT NOT NULL DEFAULT 1,
+    ADD COLUMN IF NOT EXISTS IsLockedOut BIT NOT NULL DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS LastLockoutDate DATETIME NULL,
+    ADD COLUMN IF NOT EXISTS LastActivityDate DATETIME NULL,
+    ADD COLUMN IF NOT EXISTS Password VARCHAR(128) NULL
+GO
+
+ALTER TABLE {databaseOwner}{objectQualifier}UserPortals
+    ADD COLUMN IF NOT EXISTS Authorised BIT NOT NULL DEFAULT 1
+GO
+
+ALTER TABLE {databaseOwner}{objectQualifier}UserRoles
+    ADD COLUMN IF NOT EXISTS Status INT NOT NULL DEFAULT 1,
+    ADD COLUMN IF NOT EXISTS EffectiveDate DATETIME NULL,
+    ADD COLUMN IF NOT EXISTS ExpiryDate DATETIME NULL
+GO
+
+ALTER TABLE {databaseOwner}{objectQualifier}Roles
+    ADD COLUMN IF NOT EXISTS RoleGroupID INT NULL,
+    ADD COLUMN IF NOT EXISTS Description VARCHAR(1000) NULL
+GO
