@@ -1,5 +1,5 @@
-// Stand-in for DNN's DAL2 data annotations: the table an entity maps to, its key, and the properties that are read
-// only (read from the row, never written) or ignored (neither).
+// Stand-in for DNN's DAL2 mapping attributes (DotNetNuke.ComponentModel.DataAnnotations): an entity's table, key and
+// column names, and its properties that are read but never written.
 using System;
 
 namespace DotNetNuke.ComponentModel.DataAnnotations
@@ -27,6 +27,17 @@ namespace DotNetNuke.ComponentModel.DataAnnotations
         public string ColumnName { get; set; }
 
         public bool AutoIncrement { get; set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Property)]
+    public class ColumnNameAttribute : Attribute
+    {
+        public ColumnNameAttribute(string columnName)
+        {
+            ColumnName = columnName;
+        }
+
+        public string ColumnName { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Property)]
