@@ -3,7 +3,6 @@ using System.Data;
 using System.Linq;
 using System.Web.UI.WebControls;
 using ZalneLix.UDM_Pro.Entities;
-using DotNetNuke.Application;
 using DotNetNuke.Common;
 using DotNetNuke.Common.Utilities;
 using DotNetNuke.Data;

@@ -67,7 +67,7 @@ namespace ZalneLix.UDM_Pro.Data
         public abstract System.Data.SqlClient.SqlConnection GetConnection();
 
 
-        public abstract System.Data.IDataReader ExecuteStoredProcedure(string pStoredProcName, object[] parameters);
+        public abstract System.Data.IDataReader ExecuteStoredProcedure(string pStoredProcName, params object[] parameters);
 
         public abstract System.Data.IDataReader ExecuteQuery(string pQueryText);
 

@@ -121,7 +121,7 @@ namespace ZalneLix.UDM_Pro.Data
             return connection;
         }
 
-        public override IDataReader ExecuteStoredProcedure(string pStoredProcName, object[] parameters)
+        public override IDataReader ExecuteStoredProcedure(string pStoredProcName, params object[] parameters)
         {
             // The name is passed without owner or qualifier, unlike GetCommand, and the values are
             // assigned to the procedure's parameters in order.

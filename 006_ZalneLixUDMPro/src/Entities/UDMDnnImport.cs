@@ -15,6 +15,7 @@ namespace ZalneLix.UDM_Pro.Entities
         public int UserId { get; set; }
         public int PortalId { get; set; }
         public int PeopleId { get; set; }
+        public int ModuleId { get; set; }
         public string Mapping { get; set; }
     }
 }

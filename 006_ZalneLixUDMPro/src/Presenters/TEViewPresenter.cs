@@ -8,7 +8,6 @@ using DotNetNuke.Services.Exceptions;
 using DotNetNuke.Services.Localization;
 using DotNetNuke.Web.Mvp;
 using WebFormsMvp;
-using ZalneLix.UDM_Pro.Security;
 using System.Data.SqlClient;
 using Microsoft.ApplicationBlocks.Data;
 

@@ -38,7 +38,7 @@ namespace ZalneLix.UDM_Pro.Services
             {
                 var updatedUsers = 0;
                 var profileData = ProfileController.GetPropertyDefinitionsByPortal(PortalSettings.PortalId, true, false);
-                var userIds = Tools.Extensions.ToList(UserController.GetUsers(PortalSettings.PortalId)).Select(q => q.UserID);
+                var userIds = Tools.Extensions.ToList<UserInfo>(UserController.GetUsers(PortalSettings.PortalId)).Select(q => q.UserID);
                 var latField = globalOptionsRepo.GetOption(request.ModuleId, "MapsLat").Value;
                 var lngField = globalOptionsRepo.GetOption(request.ModuleId, "MapsLng").Value;
 

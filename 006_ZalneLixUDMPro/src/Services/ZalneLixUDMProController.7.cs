@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web.Http;
-using ZalneLix.UDM_Pro.DAL;
 using ZalneLix.UDM_Pro.Domain;
 using ZalneLix.UDM_Pro.Entities;
 using ZalneLix.UDM_Pro.Tools;
@@ -18,19 +17,13 @@ using System.Net.Http.Headers;
 using DotNetNuke.Security.Permissions;
 using DotNetNuke.Security.Roles;
 using DotNetNuke.Entities.Portals;
-using ZalneLix.UDM_Pro.Helper;
 using DotNetNuke.Common.Utilities;
 using DotNetNuke.Entities.Modules;
-using ZalneLix.UDM_Pro.Tools.Models;
-using DotNetNuke.Security.Membership;
-using DotNetNuke.Entities.Users.Membership;
-using DotNetNuke.Security.Users;
 using DotNetNuke.Framework.JavaScriptLibraries;
 using DotNetNuke.Entities.Profile;
 using DotNetNuke.Data.PetaPoco;
-using DotNetNuke.Entities.Controllers;
-using System.Web;
 
+using System.Web;
 namespace ZalneLix.UDM_Pro.Services
 {
     public partial class ZalneLixUDMProController : DnnApiController
@@ -287,6 +280,7 @@ namespace ZalneLix.UDM_Pro.Services
                         import.UserId = userId;
                         import.PortalId = portalId;
                         import.PeopleId = peopleId;
+                        import.ModuleId = request.ModuleId;
                         importSettingsRepo.InsertItem(import);
                     }
                 }

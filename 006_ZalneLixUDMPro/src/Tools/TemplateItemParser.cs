@@ -13,7 +13,6 @@ using ZalneLix.UDM_Pro.Entities;
 using DotNetNuke.Common;
 using DotNetNuke.Common.Lists;
 using DotNetNuke.Data;
-using DotNetNuke.Entities.Content;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Profile;
 using DotNetNuke.Entities.Tabs;
@@ -3026,7 +3025,7 @@ namespace ZalneLix.UDM_Pro.Tools
 
                     result = ParseTemplate(sdTpl.Header, uInfo);
                     GlobalOptionsRepository goRepo = new GlobalOptionsRepository();
-                    if (urlParams.AllKeys.Contains("moduleId") && goRepo.GetOption(Convert.ToInt32(urlParams.GetValues("currentModuleId").FirstOrDefault()), OptionConstants.UDM_UdmSettingUserData).Value == "dnn")
+                    if (urlParams.AllKeys.Contains("moduleId") && goRepo.GetOption(Convert.ToInt32(urlParams.GetValues("currentModuleId").FirstOrDefault()), Consts._c_Sett_UserData).Value == "dnn")
                     {
                         // Get all the properties.
 

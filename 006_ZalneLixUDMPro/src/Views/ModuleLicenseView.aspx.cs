@@ -2,7 +2,6 @@ namespace ZalneLix.UDM_Pro.Views
 {
     using DotNetNuke.Common;
     using ZalneLix.UDM_Pro.Components;
-    using ZalneLix.UDM_Pro.Modules.Settings;
     using System;
     using System.Collections.Generic;
     using System.Web.UI;
@@ -17,12 +16,12 @@ namespace ZalneLix.UDM_Pro.Views
     using System.Data;
     using DotNetNuke.Entities.Tabs;
     using ZalneLix.UDM_Pro.Models;
-    using ZalneLix.UDM_Pro.Infrastructure.Extensions;
     using DotNetNuke.UI.Skins;
     using DotNetNuke.UI.Skins.Controls;
     using DotNetNuke.Entities.Users;
     using ZalneLix.UDM_Pro.Tools.Licensing;
     using ZalneLix.Fusion.LS.Client;
+    using LicService = ZalneLix.Fusion.LS.Client.LicService;
     using ZalneLix.UDM_Pro.Tools;
     using System.Web;
     using DotNetNuke.Entities.Portals;
@@ -116,7 +115,7 @@ namespace ZalneLix.UDM_Pro.Views
                     return;
 
                 }
-                LicService.InstallationStatus status = LicService.InstallationStatus.Unregistered;
+                LicService.InstallationStatus status = LicService.InstallationStatus.NotRegistered;
                 // In offline mode, both the offline key and the verification key are required
                 // before OfflineRegistration is called. Each missing key shows its own warning and
                 // ends the handler.
@@ -138,7 +137,7 @@ namespace ZalneLix.UDM_Pro.Views
                         rl.SaveLicenseKey();
                         // The key and this alias are saved through the licence monitor and also
                         // written to the domain table below.
-                        rl.Domains.AddEditDomain(alias, DateTime.Now, LicService.InstallationStatus.Valid.ToString());
+                        rl.Domains.AddEditDomain(alias, DateTime.Now, LicService.InstallationStatus.Registered.ToString());
                         UDMPro_LicenseDomainsController dc = new UDMPro_LicenseDomainsController();
                         List<UDMPro_LicenseDomainsInfo> all = dc.GetAll();
                         bool exist = false;
@@ -163,7 +162,7 @@ namespace ZalneLix.UDM_Pro.Views
                         // why the lookup above compares DecryptedDomain.
                         UDMPro_LicenseDomainsInfo udml = new UDMPro_LicenseDomainsInfo { EncryptInput = true };
                         udml.Domain = alias;
-                        udml.DomainStatus = LicService.InstallationStatus.Valid.ToString();
+                        udml.DomainStatus = LicService.InstallationStatus.Registered.ToString();
                         // LastCheck is written with the en-US culture so the stored text has the
                         // same format whatever culture the server uses.
                         udml.LastCheck = DateTime.Now.ToString(new CultureInfo("en-US"));
@@ -204,7 +203,7 @@ namespace ZalneLix.UDM_Pro.Views
                     status = lu.GetInstallationStatus();
                 }
 
-                if (status == LicService.InstallationStatus.Unregistered)
+                if (status == LicService.InstallationStatus.NotRegistered)
                 {
                     // Unregistered sets the message and then falls through to the URL lines at the
                     // end of the try block, and then to SaveModuleSettings.
@@ -212,7 +211,7 @@ namespace ZalneLix.UDM_Pro.Views
 
 
                 }
-                else if (status == LicService.InstallationStatus.NotLicensed)
+                else if (status == LicService.InstallationStatus.LicenseInvalid)
                 {
                     // NotLicensed shows the register row with the alias and a registration link,
                     // and returns without raising SaveModuleSettings.
@@ -222,13 +221,13 @@ namespace ZalneLix.UDM_Pro.Views
                     _hlRegisterLink.NavigateUrl = lu.GetApplicationRegistrationUrl();
                     return;
                 }
-                else if (status == LicService.InstallationStatus.Valid)
+                else if (status == LicService.InstallationStatus.Registered)
                 {
                     // This is the online equivalent of the offline success steps: the key and
                     // alias are saved, any old row is replaced, and the caches are cleared.
                     RegisteredLicenseMonitorEx rl = new RegisteredLicenseMonitorEx { LicenseKey = _txtLicenseKey.Text };
                     rl.SaveLicenseKey();
-                    rl.Domains.AddEditDomain(alias, DateTime.Now, LicService.InstallationStatus.Valid.ToString());
+                    rl.Domains.AddEditDomain(alias, DateTime.Now, LicService.InstallationStatus.Registered.ToString());
                     UDMPro_LicenseDomainsController dc = new UDMPro_LicenseDomainsController();
                     List<UDMPro_LicenseDomainsInfo> all = dc.GetAll();
                     bool exist = false;
@@ -250,7 +249,7 @@ namespace ZalneLix.UDM_Pro.Views
 
                     UDMPro_LicenseDomainsInfo udml = new UDMPro_LicenseDomainsInfo { EncryptInput = true };
                     udml.Domain = alias;
-                    udml.DomainStatus = LicService.InstallationStatus.Valid.ToString();
+                    udml.DomainStatus = LicService.InstallationStatus.Registered.ToString();
                     udml.LastCheck = DateTime.Now.ToString(new CultureInfo("en-US"));
                     dc.Add(udml);
                     _trProperLicense.Visible = true;

@@ -3,7 +3,6 @@ namespace ZalneLix.UDM_Pro.Views
     using DotNetNuke.Common;
     using DotNetNuke.Entities.Users;
     using ZalneLix.UDM_Pro.Components;
-    using ZalneLix.UDM_Pro.Modules.Settings;
     using System;
     using System.Collections.Generic;
     using System.Web.UI;
@@ -17,7 +16,6 @@ namespace ZalneLix.UDM_Pro.Views
     using Presenters;
     using DotNetNuke.Entities.Tabs;
     using ZalneLix.UDM_Pro.Models;
-    using ZalneLix.UDM_Pro.Infrastructure.Extensions;
     using DotNetNuke.UI.Skins;
     using DotNetNuke.UI.Skins.Controls;
     using ZalneLix.UDM_Pro.Domain;

@@ -25,7 +25,6 @@ using ZalneLix.UDM_Pro.Entities;
 using ZalneLix.UDM_Pro.Tools;
 using ZalneLix.UDM_Pro.Presenters;
 using ZalneLix.UDM_Pro.Models;
-using WebFormsMvp.Web;
 using ZalneLix.UDM_Pro.Tools.Licensing;
 using DotNetNuke.Framework;
 using DotNetNuke.Web.Client.ClientResourceManagement;

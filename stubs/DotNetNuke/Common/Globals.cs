@@ -209,5 +209,22 @@ namespace DotNetNuke.Common
         {
             return FriendlyUrlProvider.Instance().FriendlyUrl(tab, path, "Default.aspx", settings);
         }
+
+        public static string FriendlyUrl(TabInfo tab, string path, string pageName, PortalSettings settings)
+        {
+            return FriendlyUrlProvider.Instance().FriendlyUrl(tab, path, pageName, settings);
+        }
+
+        /// <summary>The portal's sign-in page (its login page, or the current page's Login control), returning to the address.</summary>
+        public static string LoginURL(string returnUrl, bool overrideSetting)
+        {
+            PortalSettings portal = GetPortalSettings();
+            string returnParameter = string.IsNullOrEmpty(returnUrl) ? "" : "returnurl=" + HttpUtility.UrlEncode(returnUrl);
+            if (portal != null && portal.LoginTabId != -1 && !overrideSetting)
+            {
+                return NavigateURL(portal.LoginTabId, "", returnParameter);
+            }
+            return NavigateURL(portal == null || portal.ActiveTab == null ? -1 : portal.ActiveTab.TabID, "Login", returnParameter);
+        }
     }
 }

@@ -85,5 +85,22 @@ namespace DotNetNuke.Data
             }
             return errors.ToString();
         }
+
+        /// <summary>The connection for upgrades: the provider's upgradeConnectionString, or else its connection.</summary>
+        public string UpgradeConnectionString
+        {
+            get
+            {
+                ProviderConfiguration configuration = ProviderConfiguration.GetProviderConfiguration("data");
+                string upgrade = ((Provider)configuration.Providers[configuration.DefaultProvider]).Attributes["upgradeConnectionString"];
+                return string.IsNullOrEmpty(upgrade) ? ConnectionString : upgrade;
+            }
+        }
+
+        /// <summary>Runs SQL (tokens replaced) and reads its rows.</summary>
+        public IDataReader ExecuteSQL(string sql)
+        {
+            return SqlHelper.ExecuteReader(ConnectionString, CommandType.Text, sql.Replace("{databaseOwner}", DatabaseOwner).Replace("{objectQualifier}", ObjectQualifier));
+        }
     }
 }

@@ -12,7 +12,7 @@ using DotNetNuke.Entities.Portals;
 
 namespace DotNetNuke.Framework
 {
-    public class DefaultPage : PageBase
+    public class DefaultPage : CDefault
     {
         protected PlaceHolder ModuleList;
         protected PlaceHolder ContentPane;

@@ -49,5 +49,11 @@ namespace DotNetNuke.Entities.Host
             DataTable setting = HostData.Query("SELECT SettingValue FROM {databaseOwner}{objectQualifier}HostSettings WHERE SettingName = @p0", settingName);
             return setting.Rows.Count == 0 ? null : (string)setting.Rows[0][0];
         }
+
+        /// <summary>The file extensions users may upload (host setting FileExtensions, comma-separated).</summary>
+        public static DotNetNuke.Entities.Controllers.FileExtensionWhitelist AllowedExtensionWhitelist
+        {
+            get { return new DotNetNuke.Entities.Controllers.FileExtensionWhitelist(GetString("FileExtensions") ?? ""); }
+        }
     }
 }

@@ -10,6 +10,8 @@ namespace DotNetNuke.Entities.Modules
     public interface IModuleController
     {
         ModuleInfo GetTabModule(int tabModuleId);
+
+        void UpdateModuleSetting(int moduleId, string settingName, string settingValue);
     }
 
     public class ModuleController : ServiceLocator<IModuleController, ModuleController>, IModuleController
@@ -113,6 +115,11 @@ namespace DotNetNuke.Entities.Modules
         {
             ArrayList modules = tabId == -1 ? Read("WHERE m.ModuleID = @p0", moduleId) : Read("WHERE m.ModuleID = @p0 AND tm.TabID = @p1", moduleId, tabId);
             return modules.Count == 0 ? null : (ModuleInfo)modules[0];
+        }
+
+        public ModuleInfo GetModule(int moduleId)
+        {
+            return GetModule(moduleId, -1, false);
         }
     }
 }

@@ -50,6 +50,11 @@ namespace DotNetNuke.Entities.Modules
                 return _tabModuleSettings;
             }
         }
+
+        public int DesktopModuleID
+        {
+            get { return DesktopModule == null ? -1 : DesktopModule.DesktopModuleID; }
+        }
     }
 
     public class DesktopModuleInfo

@@ -111,6 +111,12 @@ namespace DotNetNuke.Entities.Portals
         {
             return CBO.FillCollection(HostData.Query("SELECT p.* FROM {databaseOwner}{objectQualifier}Portals p " + where, values).CreateDataReader(), typeof(PortalInfo));
         }
+
+        /// <summary>The portal whose data the portal shares (itself: the host keeps no shared portal groups).</summary>
+        public static int GetEffectivePortalId(int portalId)
+        {
+            return portalId;
+        }
     }
 
     public interface IPortalAliasController

@@ -147,6 +147,33 @@ namespace DotNetNuke.Entities.Portals
         public string DefaultLanguage { get; set; }
         public int Pages { get; set; }
         public int Users { get; set; }
+
+        /// <summary>The portal of the current request.</summary>
+        public static PortalSettings Current
+        {
+            get { return PortalController.GetCurrentPortalSettings(); }
+        }
+
+        /// <summary>The signed-in user of the request.</summary>
+        public DotNetNuke.Entities.Users.UserInfo UserInfo
+        {
+            get { return DotNetNuke.Entities.Users.UserController.GetCurrentUserInfo(); }
+        }
+
+        public int UserId
+        {
+            get { return UserInfo.UserID; }
+        }
+
+        /// <summary>The portal's time zone (portal setting TimeZone, a time zone id; UTC when unset).</summary>
+        public TimeZoneInfo TimeZone
+        {
+            get
+            {
+                string id = PortalController.GetPortalSetting("TimeZone", PortalId, null);
+                return string.IsNullOrEmpty(id) ? TimeZoneInfo.Utc : TimeZoneInfo.FindSystemTimeZoneById(id);
+            }
+        }
     }
 
     public class PortalAliasInfo

@@ -95,5 +95,19 @@ namespace DotNetNuke.Entities.Tabs
                 return _tabPermissions;
             }
         }
+
+        /// <summary>The page's skin file ("[G]Skins/x/y.ascx"), or empty for the portal's default skin.</summary>
+        public string SkinSrc { get; set; }
+
+        /// <summary>The folder of the page's skin, as an address path.</summary>
+        public string SkinPath
+        {
+            get
+            {
+                string skin = string.IsNullOrEmpty(SkinSrc) ? "[G]Skins/_default/" : SkinSrc;
+                skin = skin.Replace("[G]", DotNetNuke.Common.Globals.ApplicationPath + "/Portals/_default/").Replace("[L]", DotNetNuke.Common.Globals.ApplicationPath + "/Portals/" + PortalID + "/");
+                return skin.Substring(0, skin.LastIndexOf('/') + 1);
+            }
+        }
     }
 }

@@ -29,5 +29,58 @@ namespace DotNetNuke.Entities.Users
         {
             return IsSuperUser || Array.IndexOf(Roles, role) >= 0;
         }
+
+        private UserProfile _profile;
+
+        /// <summary>The user's profile, loaded on first use.</summary>
+        public UserProfile Profile
+        {
+            get
+            {
+                if (_profile == null)
+                {
+                    UserInfo user = this;
+                    DotNetNuke.Entities.Profile.ProfileController.GetUserProfile(ref user);
+                }
+                return _profile;
+            }
+            set { _profile = value; }
+        }
+
+        public string FirstName { get; set; }
+
+        public string LastName { get; set; }
+
+        public int AffiliateID { get; set; }
+
+        public int CreatedByUserID { get; set; }
+
+        public DateTime CreatedOnDate { get; set; }
+
+        public DateTime LastModifiedOnDate { get; set; }
+
+        public string LastIPAddress { get; set; }
+
+        public Guid PasswordResetToken { get; set; }
+
+        public DateTime PasswordResetExpiration { get; set; }
+
+        public bool IsDeleted { get; set; }
+
+        private UserMembership _membership;
+
+        /// <summary>The user's membership record (approval, sign-in and password dates).</summary>
+        public UserMembership Membership
+        {
+            get
+            {
+                if (_membership == null)
+                {
+                    _membership = new UserMembership();
+                }
+                return _membership;
+            }
+            set { _membership = value; }
+        }
     }
 }

@@ -19,7 +19,7 @@ namespace DotNetNuke.Security.Roles
 {
     using DotNetNuke.Entities.Users;
 
-    public class RoleController
+    public class RoleController : DotNetNuke.Framework.ServiceLocator<IRoleController, RoleController>, IRoleController
     {
         /// <summary>The user's membership of the portal's role, or null.</summary>
         public UserRoleInfo GetUserRole(int portalId, int userId, int roleId)
@@ -28,6 +28,17 @@ namespace DotNetNuke.Security.Roles
                 "FROM {databaseOwner}{objectQualifier}UserRoles ur JOIN {databaseOwner}{objectQualifier}Roles r ON r.RoleID = ur.RoleID " +
                 "WHERE r.PortalID = @p0 AND ur.UserID = @p1 AND ur.RoleID = @p2", portalId, userId, roleId).CreateDataReader(), typeof(UserRoleInfo));
             return roles.Count == 0 ? null : (UserRoleInfo)roles[0];
+        }
+
+        /// <summary>The portal's roles.</summary>
+        public System.Collections.Generic.IList<RoleInfo> GetRoles(int portalId)
+        {
+            System.Collections.Generic.List<RoleInfo> roles = new System.Collections.Generic.List<RoleInfo>();
+            foreach (RoleInfo role in CBO.FillCollection(HostData.Query("SELECT RoleID, PortalID, RoleName FROM {databaseOwner}{objectQualifier}Roles WHERE PortalID = @p0 ORDER BY RoleName", portalId).CreateDataReader(), typeof(RoleInfo)))
+            {
+                roles.Add(role);
+            }
+            return roles;
         }
     }
 }

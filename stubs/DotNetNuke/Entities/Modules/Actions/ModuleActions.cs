@@ -16,6 +16,24 @@ namespace DotNetNuke.Entities.Modules.Actions
         public SecurityAccessLevel Secure { get; set; }
         public bool Visible { get; set; }
         public bool NewWindow { get; set; }
+
+        public ModuleAction()
+        {
+        }
+
+        public ModuleAction(int id, string title, string cmdName, string cmdArg, string icon, string url, string clientScript, bool useActionEvent, SecurityAccessLevel secure, bool visible, bool newWindow)
+        {
+            ID = id;
+            Title = title;
+            CommandName = cmdName;
+            CommandArgument = cmdArg;
+            Icon = icon;
+            Url = url;
+            UseActionEvent = useActionEvent;
+            Secure = secure;
+            Visible = visible;
+            NewWindow = newWindow;
+        }
     }
 
     public class ModuleActionCollection : CollectionBase
@@ -40,6 +58,11 @@ namespace DotNetNuke.Entities.Modules.Actions
             action.NewWindow = newWindow;
             List.Add(action);
             return action;
+        }
+
+        public int Add(ModuleAction value)
+        {
+            return List.Add(value);
         }
     }
 

@@ -1,0 +1,107 @@
+// Stand-in for DNN's UserProfile: a user's profile property values, by name.
+using DotNetNuke.Entities.Profile;
+
+namespace DotNetNuke.Entities.Users
+{
+    public class UserProfile
+    {
+        public UserProfile()
+        {
+            ProfileProperties = new ProfilePropertyDefinitionCollection();
+        }
+
+        public UserInfo User { get; set; }
+
+        public ProfilePropertyDefinitionCollection ProfileProperties { get; private set; }
+
+        public ProfilePropertyDefinition GetProperty(string propertyName)
+        {
+            return ProfileProperties.GetByName(propertyName);
+        }
+
+        public string GetPropertyValue(string propertyName)
+        {
+            ProfilePropertyDefinition property = GetProperty(propertyName);
+            return property == null ? null : property.PropertyValue;
+        }
+
+        /// <summary>Sets the value of one of the portal's properties (a name the portal has not is left alone).</summary>
+        public void SetProfileProperty(string propertyName, string propertyValue)
+        {
+            ProfilePropertyDefinition property = GetProperty(propertyName);
+            if (property != null)
+            {
+                property.PropertyValue = propertyValue;
+            }
+        }
+
+        public string FirstName
+        {
+            get { return GetPropertyValue("FirstName"); }
+            set { SetProfileProperty("FirstName", value); }
+        }
+
+        public string LastName
+        {
+            get { return GetPropertyValue("LastName"); }
+            set { SetProfileProperty("LastName", value); }
+        }
+
+        public string Street
+        {
+            get { return GetPropertyValue("Street"); }
+            set { SetProfileProperty("Street", value); }
+        }
+
+        public string City
+        {
+            get { return GetPropertyValue("City"); }
+            set { SetProfileProperty("City", value); }
+        }
+
+        public string Region
+        {
+            get { return GetPropertyValue("Region"); }
+            set { SetProfileProperty("Region", value); }
+        }
+
+        public string Country
+        {
+            get { return GetPropertyValue("Country"); }
+            set { SetProfileProperty("Country", value); }
+        }
+
+        public string PostalCode
+        {
+            get { return GetPropertyValue("PostalCode"); }
+            set { SetProfileProperty("PostalCode", value); }
+        }
+
+        public string Telephone
+        {
+            get { return GetPropertyValue("Telephone"); }
+            set { SetProfileProperty("Telephone", value); }
+        }
+
+        /// <summary>The address of the user's photo (its Photo property's file), or DNN's no-avatar image.</summary>
+        public string PhotoURL
+        {
+            get
+            {
+                int fileId;
+                DotNetNuke.Services.FileSystem.IFileInfo file = int.TryParse(GetPropertyValue("Photo"), out fileId) ? new DotNetNuke.Services.FileSystem.FileManager().GetFile(fileId) : null;
+                return file == null ? DotNetNuke.Common.Globals.ApplicationPath + "/images/no_avatar.gif" : DotNetNuke.Common.Globals.ApplicationPath + "/Portals/" + file.PortalId + "/" + file.Folder + file.FileName;
+            }
+        }
+
+        /// <summary>The user's time zone (property PreferredTimeZone, a time zone id; UTC when unset).</summary>
+        public System.TimeZoneInfo PreferredTimeZone
+        {
+            get
+            {
+                string id = GetPropertyValue("PreferredTimeZone");
+                return string.IsNullOrEmpty(id) ? System.TimeZoneInfo.Utc : System.TimeZoneInfo.FindSystemTimeZoneById(id);
+            }
+        }
+    }
+}

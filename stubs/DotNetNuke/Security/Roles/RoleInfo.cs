@@ -1,0 +1,17 @@
+// Stand-in for DNN's role record and the role controller's contract.
+using System.Collections.Generic;
+
+namespace DotNetNuke.Security.Roles
+{
+    public class RoleInfo
+    {
+        public int RoleID { get; set; }
+        public int PortalID { get; set; }
+        public string RoleName { get; set; }
+    }
+
+    public interface IRoleController
+    {
+        IList<RoleInfo> GetRoles(int portalId);
+    }
+}

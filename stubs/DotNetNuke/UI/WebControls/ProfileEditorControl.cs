@@ -1,0 +1,51 @@
+// Stand-in for DNN's profile editor: a text box for each profile property of its data source; after a post back its
+// data source is the user's properties with the posted values.
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using DotNetNuke.Entities.Profile;
+using DotNetNuke.Entities.Users;
+
+namespace DotNetNuke.UI.WebControls
+{
+    public class ProfileEditorControl : WebControl, INamingContainer
+    {
+        private ProfilePropertyDefinitionCollection _dataSource;
+
+        public UserInfo User { get; set; }
+
+        public object DataSource
+        {
+            get
+            {
+                if (_dataSource == null && User != null && Page != null && Page.IsPostBack)
+                {
+                    _dataSource = new ProfilePropertyDefinitionCollection();
+                    foreach (ProfilePropertyDefinition property in User.Profile.ProfileProperties)
+                    {
+                        string posted = Page.Request.Form[UniqueID + "$" + property.PropertyName];
+                        if (posted != null)
+                        {
+                            property.PropertyValue = posted;
+                        }
+                        _dataSource.Add(property);
+                    }
+                }
+                return _dataSource;
+            }
+            set { _dataSource = (ProfilePropertyDefinitionCollection)value; }
+        }
+
+        protected override void RenderContents(HtmlTextWriter writer)
+        {
+            if (_dataSource == null)
+            {
+                return;
+            }
+            foreach (ProfilePropertyDefinition property in _dataSource)
+            {
+                writer.Write("<div><label>" + System.Web.HttpUtility.HtmlEncode(property.PropertyName) + "</label> <input type=\"text\" name=\"" +
+                    UniqueID + "$" + System.Web.HttpUtility.HtmlAttributeEncode(property.PropertyName) + "\" value=\"" + System.Web.HttpUtility.HtmlAttributeEncode(property.PropertyValue) + "\" /></div>");
+            }
+        }
+    }
+}
