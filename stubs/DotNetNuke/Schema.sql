@@ -179,8 +179,8 @@ CREATE TABLE {databaseOwner}{objectQualifier}ScheduleHistory (
 )
 GO
 
--- Users' names, dates and membership state (DNN keeps the last in its membership tables), the portal's
--- authorisation of a user, the state of a user's role, and profile property definitions, as part 002 reads them.
+-- Users' names, dates, password and membership state (DNN keeps the last in its membership tables), the state
+-- and dates of a user's role and a role's group, as the stand-in and part 002 read them.
 ALTER TABLE {databaseOwner}{objectQualifier}Users
     ADD COLUMN IF NOT EXISTS FirstName VARCHAR(50) NULL,
     ADD COLUMN IF NOT EXISTS LastName VARCHAR(50) NULL,
@@ -188,15 +188,15 @@ ALTER TABLE {databaseOwner}{objectQualifier}Users
     ADD COLUMN IF NOT EXISTS UpdatePassword BIT NOT NULL DEFAULT 0,
     ADD COLUMN IF NOT EXISTS CreatedOnDate DATETIME NULL,
     ADD COLUMN IF NOT EXISTS LastModifiedOnDate DATETIME NULL,
-    ADD COLUMN IF NOT EXISTS IsApproved BIT NOT NULL DEFAULT 1,
     ADD COLUMN IF NOT EXISTS IsLockedOut BIT NOT NULL DEFAULT 0,
     ADD COLUMN IF NOT EXISTS LastLockoutDate DATETIME NULL,
     ADD COLUMN IF NOT EXISTS LastActivityDate DATETIME NULL,
-    ADD COLUMN IF NOT EXISTS Password VARCHAR(128) NULL
-GO
-
-ALTER TABLE {databaseOwner}{objectQualifier}UserPortals
-    ADD COLUMN IF NOT EXISTS Authorised BIT NOT NULL DEFAULT 1
+    ADD COLUMN IF NOT EXISTS Password VARCHAR(128) NULL,
+    ADD COLUMN IF NOT EXISTS Authorised BIT NOT NULL DEFAULT 1,
+    ADD COLUMN IF NOT EXISTS PasswordResetToken VARCHAR(36) NULL,
+    ADD COLUMN IF NOT EXISTS PasswordResetExpiration DATETIME NULL,
+    ADD COLUMN IF NOT EXISTS LastLoginDate DATETIME NULL,
+    ADD COLUMN IF NOT EXISTS LastPasswordChangeDate DATETIME NULL
 GO
 
 ALTER TABLE {databaseOwner}{objectQualifier}UserRoles
@@ -208,4 +208,8 @@ GO
 ALTER TABLE {databaseOwner}{objectQualifier}Roles
     ADD COLUMN IF NOT EXISTS RoleGroupID INT NULL,
     ADD COLUMN IF NOT EXISTS Description VARCHAR(1000) NULL
+GO
+
+ALTER TABLE {databaseOwner}{objectQualifier}PortalAlias
+    ADD COLUMN IF NOT EXISTS IsPrimary BIT NOT NULL DEFAULT 1
 GO

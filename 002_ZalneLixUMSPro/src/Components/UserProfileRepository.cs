@@ -29,7 +29,7 @@ namespace ZalneLix.UMS_Pro.Components
         public IDataReader ProfileUpdate(int userId, string columnName, string columnValue, int portalId)
         {
             SqlConnection conn = new SqlConnection(ConnectionString);
-            SqlDataReader dr = Microsoft.ApplicationBlocks.Data.SqlHelper.ExecuteReader(conn,
+            IDataReader dr = Microsoft.ApplicationBlocks.Data.SqlHelper.ExecuteReader(conn.ConnectionString,
                 DotNetNuke.Common.Utilities.Config.GetDataBaseOwner() +
                 DotNetNuke.Common.Utilities.Config.GetObjectQualifer() + "ZalneLix_UMS_Pro_EUP_ProfileUpdate", new object[] { userId, columnName, columnValue, portalId });
             conn.Close();
@@ -41,7 +41,7 @@ namespace ZalneLix.UMS_Pro.Components
         public IDataReader CreateProfile(int userId, int portalId)
         {
             SqlConnection conn = new SqlConnection(ConnectionString);
-            SqlDataReader dr = Microsoft.ApplicationBlocks.Data.SqlHelper.ExecuteReader(conn,
+            IDataReader dr = Microsoft.ApplicationBlocks.Data.SqlHelper.ExecuteReader(conn.ConnectionString,
                 DotNetNuke.Common.Utilities.Config.GetDataBaseOwner() +
                 DotNetNuke.Common.Utilities.Config.GetObjectQualifer() + "ZalneLix_UMS_Pro_EUP_CreateProfile", new object[] { userId, portalId });
             conn.Close();

@@ -134,7 +134,7 @@ namespace ZalneLix.UMS_Pro.Components
 
         public int CountUnauthorizedUsers(int portalId)
         {
-            return Count("select count(*)" + _c_UsersOfPortal + " and up.Authorised = 0", portalId);
+            return Count("select count(*)" + _c_UsersOfPortal + " and u.Authorised = 0", portalId);
         }
 
         public int CountSuperUsers(int portalId)

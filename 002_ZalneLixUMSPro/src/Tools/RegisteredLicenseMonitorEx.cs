@@ -14,6 +14,7 @@ using System.Web;
 using System.Web.Hosting;
 using System.Xml.Serialization;
 using ZalneLix.Fusion.LS.Client;
+using LicService = ZalneLix.Fusion.LS.Client.LicService;
 
 namespace ZalneLix.UMS_Pro.Tools
 {

@@ -1,8 +1,6 @@
 using ZalneLix.Fusion.LS.Client;
 using DotNetNuke.Abstractions.Application;
 using DotNetNuke.Abstractions.Portals;
-using DotNetNuke.Abstractions.Security;
-using DotNetNuke.Abstractions.Users;
 using DotNetNuke.Common;
 using DotNetNuke.Common.Utilities;
 using DotNetNuke.Data;

@@ -11,7 +11,6 @@ using DotNetNuke.UI.Skins.Controls;
 using DotNetNuke.Web.Mvp;
 using ZalneLix.UMS_Pro.Tools;
 using ZalneLix.UMS_Pro.Tools.Licensing;
-using static ZalneLix.UMS_Pro.Tools.Utils;
 using DotNetNuke.Services.Localization;
 using System.Globalization;
 

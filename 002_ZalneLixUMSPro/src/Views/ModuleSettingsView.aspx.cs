@@ -3,7 +3,6 @@ using System;
 using ZalneLix.UMS_Pro.Presenters;
 using WebFormsMvp;
 using DotNetNuke.Web.Mvp;
-using static ZalneLix.UMS_Pro.Tools.Utils;
 
 namespace ZalneLix.UMS_Pro.Views
 {

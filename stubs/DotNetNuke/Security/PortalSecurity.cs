@@ -25,5 +25,12 @@ namespace DotNetNuke.Security
             }
             return false;
         }
+
+        /// <summary>Signs the current user out of this request.</summary>
+        public void SignOut()
+        {
+            System.Web.HttpContext.Current.Items["UserInfo"] = new UserInfo();
+            System.Web.HttpContext.Current.User = new System.Security.Principal.GenericPrincipal(new System.Security.Principal.GenericIdentity(""), new string[0]);
+        }
     }
 }

@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Web.Hosting;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Security;
+using ZalneLix.UMS_Pro.Components;
 
 namespace ZalneLix.UMS_Pro.Tools.ImportExport
 {

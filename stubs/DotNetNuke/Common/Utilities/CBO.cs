@@ -78,5 +78,13 @@ namespace DotNetNuke.Common.Utilities
             if (target == typeof(string)) return Convert.ToString(value, CultureInfo.InvariantCulture);
             return Convert.ChangeType(value, target, CultureInfo.InvariantCulture);
         }
+
+        public static void CloseDataReader(IDataReader dr, bool closeReader)
+        {
+            if (dr != null && closeReader)
+            {
+                dr.Close();
+            }
+        }
     }
 }

@@ -16,5 +16,17 @@ namespace DotNetNuke.Common.Utilities
         {
             return DotNetNuke.Data.DataProvider.Instance().ConnectionString;
         }
+
+        /// <summary>The data provider's database owner, with its trailing ".".</summary>
+        public static string GetDataBaseOwner()
+        {
+            return DotNetNuke.Data.DataProvider.Instance().DatabaseOwner;
+        }
+
+        /// <summary>The data provider's object qualifier, with its trailing "_".</summary>
+        public static string GetObjectQualifer()
+        {
+            return DotNetNuke.Data.DataProvider.Instance().ObjectQualifier;
+        }
     }
 }

@@ -37,5 +37,16 @@ namespace DotNetNuke.Common.Utilities
         public static void ClearModuleCache(int tabId)
         {
         }
+
+        /// <summary>Drops what is cached of the portal's user.</summary>
+        public static void ClearUserCache(int portalId, string username)
+        {
+            RemoveCache(string.Format("UserInfo|{0}|{1}", portalId, username));
+        }
+
+        public static void RemoveCache(string cacheKey)
+        {
+            System.Web.HttpRuntime.Cache.Remove(cacheKey);
+        }
     }
 }

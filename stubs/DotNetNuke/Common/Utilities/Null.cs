@@ -70,5 +70,37 @@ namespace DotNetNuke.Common.Utilities
             if (objField is Guid) return (Guid)objField == NullGuid;
             return false;
         }
+
+        /// <summary>The value, or the type's null value where it is DBNull (the type of the second argument).</summary>
+        public static object SetNull(object objValue, object objField)
+        {
+            return objValue == DBNull.Value ? GetNullOf(objField) : objValue;
+        }
+
+        public static int SetNullInteger(object objValue)
+        {
+            return objValue == DBNull.Value ? NullInteger : Convert.ToInt32(objValue);
+        }
+
+        public static bool SetNullBoolean(object objValue)
+        {
+            return objValue == DBNull.Value ? NullBoolean : Convert.ToBoolean(objValue);
+        }
+
+        public static string SetNullString(object objValue)
+        {
+            return objValue == DBNull.Value ? NullString : Convert.ToString(objValue);
+        }
+
+        private static object GetNullOf(object objField)
+        {
+            if (objField is int) return NullInteger;
+            if (objField is DateTime) return NullDate;
+            if (objField is bool) return NullBoolean;
+            if (objField is decimal) return NullDecimal;
+            if (objField is double) return NullDouble;
+            if (objField is Guid) return NullGuid;
+            return NullString;
+        }
     }
 }

@@ -44,6 +44,12 @@ namespace DotNetNuke.Entities.Host
             }
         }
 
+        /// <summary>The host's mail address (host setting HostEmail).</summary>
+        public static string HostEmail
+        {
+            get { return GetString("HostEmail"); }
+        }
+
         private static string GetString(string settingName)
         {
             DataTable setting = HostData.Query("SELECT SettingValue FROM {databaseOwner}{objectQualifier}HostSettings WHERE SettingName = @p0", settingName);

@@ -115,5 +115,11 @@ namespace DotNetNuke.Entities.Modules
         {
             get { return new ModuleInstanceContext(this); }
         }
+
+        /// <summary>DNN's navigation service, from the application's services.</summary>
+        protected DotNetNuke.Abstractions.INavigationManager NavigationManager
+        {
+            get { return (DotNetNuke.Abstractions.INavigationManager)DotNetNuke.Web.Common.Internal.DotNetNukeHttpApplication.DependencyProvider.GetService(typeof(DotNetNuke.Abstractions.INavigationManager)); }
+        }
     }
 }

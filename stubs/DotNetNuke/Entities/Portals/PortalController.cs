@@ -49,6 +49,8 @@ namespace DotNetNuke.Entities.Portals
         public int Pages { get; set; }
         public int Users { get; set; }
         public string CultureCode { get; set; }
+
+        public int RegisterTabId { get; set; }
     }
 
     public interface IPortalController

@@ -183,5 +183,14 @@ namespace DotNetNuke.Entities.Portals
         public int PortalID { get; set; }
 
         public string HTTPAlias { get; set; }
+
+        /// <summary>Whether it is the portal's primary alias (the PortalAlias table's IsPrimary).</summary>
+        public bool IsPrimary { get; set; }
+
+        public string HttpAlias
+        {
+            get { return HTTPAlias; }
+            set { HTTPAlias = value; }
+        }
     }
 }

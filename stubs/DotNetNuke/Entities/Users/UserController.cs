@@ -156,5 +156,116 @@ namespace DotNetNuke.Entities.Users
             }
             return users;
         }
+
+        /// <summary>The user of the portal (or a super user) with the e-mail address, or null.</summary>
+        public static UserInfo GetUserByEmail(int portalId, string emailAddress)
+        {
+            System.Collections.Generic.List<UserInfo> users = ReadUsers("WHERE u.Email = @p1 AND (up.PortalId IS NOT NULL OR u.IsSuperUser = 1)", portalId, emailAddress);
+            return users.Count == 0 ? null : users[0];
+        }
+
+        /// <summary>A random password of twelve letters and digits.</summary>
+        public static string GeneratePassword()
+        {
+            const string chars = "ABCDEFGHJKLMNPQRSTUVWXYZabcdefghijkmnpqrstuvwxyz23456789";
+            byte[] random = new byte[12];
+            using (System.Security.Cryptography.RandomNumberGenerator generator = System.Security.Cryptography.RandomNumberGenerator.Create())
+            {
+                generator.GetBytes(random);
+            }
+            System.Text.StringBuilder password = new System.Text.StringBuilder();
+            foreach (byte b in random)
+            {
+                password.Append(chars[b % chars.Length]);
+            }
+            return password.ToString();
+        }
+
+        /// <summary>
+        /// Makes the user in its portal, with its hashed password, approved as its membership says, in the portal's
+        /// Registered Users role.
+        /// </summary>
+        public static DotNetNuke.Security.Membership.UserCreateStatus CreateUser(ref UserInfo user)
+        {
+            if (DotNetNuke.Data.HostData.Query("SELECT UserID FROM {databaseOwner}{objectQualifier}Users WHERE Username = @p0", user.Username).Rows.Count > 0)
+            {
+                return DotNetNuke.Security.Membership.UserCreateStatus.DuplicateUserName;
+            }
+            if (string.IsNullOrEmpty(user.Membership.Password))
+            {
+                return DotNetNuke.Security.Membership.UserCreateStatus.InvalidPassword;
+            }
+            user.UserID = System.Convert.ToInt32(DotNetNuke.Data.HostData.Query("INSERT INTO {databaseOwner}{objectQualifier}Users (Username, DisplayName, Email, FirstName, LastName, Password, Authorised, CreatedOnDate, LastModifiedOnDate) " +
+                "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, NOW(), NOW()); SELECT LAST_INSERT_ID()", user.Username, user.DisplayName ?? user.Username, user.Email ?? "",
+                user.FirstName, user.LastName, HashPassword(user.Membership.Password), user.Membership.Approved).Rows[0][0]);
+            DotNetNuke.Data.HostData.Execute("INSERT INTO {databaseOwner}{objectQualifier}UserPortals (UserId, PortalId) VALUES (@p0, @p1)", user.UserID, user.PortalID);
+            DotNetNuke.Security.Roles.RoleInfo registered = new DotNetNuke.Security.Roles.RoleController().GetRoleByName(user.PortalID, "Registered Users");
+            if (registered != null)
+            {
+                new DotNetNuke.Security.Roles.RoleController().AddUserRole(user.PortalID, user.UserID, registered.RoleID, DotNetNuke.Common.Utilities.Null.NullDate, DotNetNuke.Common.Utilities.Null.NullDate);
+            }
+            return DotNetNuke.Security.Membership.UserCreateStatus.Success;
+        }
+
+        /// <summary>
+        /// Marks the user deleted (its rows stay, as DNN's soft delete), telling it by mail when notify is set; an
+        /// administrator of its portal is kept unless deleteAdmin is set.
+        /// </summary>
+        public static bool DeleteUser(ref UserInfo user, bool notify, bool deleteAdmin)
+        {
+            DotNetNuke.Entities.Portals.PortalInfo portal = DotNetNuke.Entities.Portals.PortalController.Instance.GetPortal(user.PortalID);
+            if (!deleteAdmin && portal != null && new DotNetNuke.Security.Roles.RoleController().GetUserRole(user.PortalID, user.UserID, portal.AdministratorRoleId) != null)
+            {
+                return false;
+            }
+            DotNetNuke.Data.HostData.Execute("UPDATE {databaseOwner}{objectQualifier}Users SET IsDeleted = 1, LastModifiedOnDate = NOW() WHERE UserID = @p0", user.UserID);
+            user.IsDeleted = true;
+            if (notify && !string.IsNullOrEmpty(user.Email))
+            {
+                DotNetNuke.Services.Mail.Mail.SendEmail(DotNetNuke.Entities.Host.Host.HostEmail, user.Email, "Your account has been removed",
+                    "Your account " + user.Username + " has been removed.");
+            }
+            return true;
+        }
+
+        /// <summary>Passwords are kept hashed, so none can be given back: the empty string, as DNN gives for a hashed password.</summary>
+        public static string GetPassword(ref UserInfo user, string passwordAnswer)
+        {
+            return string.Empty;
+        }
+
+        /// <summary>Fills the user's membership from its row: approval, lock-out, dates and whether it must change its password.</summary>
+        public static void GetUserMembership(UserInfo user)
+        {
+            System.Data.DataTable found = DotNetNuke.Data.HostData.Query("SELECT Authorised, IsLockedOut, LastLockoutDate, UpdatePassword, CreatedOnDate, LastActivityDate, IsDeleted " +
+                "FROM {databaseOwner}{objectQualifier}Users WHERE UserID = @p0", user.UserID);
+            if (found.Rows.Count == 0)
+            {
+                return;
+            }
+            System.Data.DataRow row = found.Rows[0];
+            user.Membership.Approved = System.Convert.ToBoolean(row["Authorised"]);
+            user.Membership.LockedOut = System.Convert.ToBoolean(row["IsLockedOut"]);
+            user.Membership.UpdatePassword = System.Convert.ToBoolean(row["UpdatePassword"]);
+            user.Membership.IsDeleted = System.Convert.ToBoolean(row["IsDeleted"]);
+            user.Membership.LastLockoutDate = row["LastLockoutDate"] == System.DBNull.Value ? System.DateTime.MinValue : (System.DateTime)row["LastLockoutDate"];
+            user.Membership.CreatedDate = row["CreatedOnDate"] == System.DBNull.Value ? System.DateTime.MinValue : (System.DateTime)row["CreatedOnDate"];
+            user.Membership.LastActivityDate = row["LastActivityDate"] == System.DBNull.Value ? System.DateTime.MinValue : (System.DateTime)row["LastActivityDate"];
+        }
+
+        public static bool UnLockUser(UserInfo user)
+        {
+            DotNetNuke.Data.HostData.Execute("UPDATE {databaseOwner}{objectQualifier}Users SET IsLockedOut = 0 WHERE UserID = @p0", user.UserID);
+            user.Membership.LockedOut = false;
+            return true;
+        }
+
+        /// <summary>Signs the user in for the rest of the request (the host's sign-in stand-in names the user of later requests) and notes its sign-in.</summary>
+        public static void UserLogin(int portalId, UserInfo user, string portalName, string ip, bool createPersistentCookie)
+        {
+            DotNetNuke.Data.HostData.Execute("UPDATE {databaseOwner}{objectQualifier}Users SET LastLoginDate = NOW(), LastActivityDate = NOW() WHERE UserID = @p0", user.UserID);
+            HttpContext.Current.Items["UserInfo"] = user;
+            HttpContext.Current.User = new System.Security.Principal.GenericPrincipal(new System.Security.Principal.GenericIdentity(user.Username, "DNN"), user.Roles);
+        }
     }
 }

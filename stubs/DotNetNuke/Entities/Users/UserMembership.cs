@@ -12,5 +12,10 @@ namespace DotNetNuke.Entities.Users
         public DateTime LastLoginDate { get; set; }
         public DateTime LastPasswordChangeDate { get; set; }
         public string Password { get; set; }
+
+        public bool LockedOut { get; set; }
+        public bool UpdatePassword { get; set; }
+        public DateTime CreatedDate { get; set; }
+        public string PasswordAnswer { get; set; }
     }
 }

@@ -103,5 +103,11 @@ namespace DotNetNuke.Entities.Users
                 return string.IsNullOrEmpty(id) ? System.TimeZoneInfo.Utc : System.TimeZoneInfo.FindSystemTimeZoneById(id);
             }
         }
+
+        public string PreferredLocale
+        {
+            get { return GetPropertyValue("PreferredLocale"); }
+            set { SetProfileProperty("PreferredLocale", value); }
+        }
     }
 }

@@ -1,4 +1,5 @@
 // Stand-in for DNN's RoleController: users' roles (the Roles and UserRoles tables).
+using System;
 using System.Collections;
 using DotNetNuke.Common.Utilities;
 using DotNetNuke.Data;
@@ -12,6 +13,10 @@ namespace DotNetNuke.Entities.Users
         public int RoleID { get; set; }
         public int PortalID { get; set; }
         public string RoleName { get; set; }
+
+        public DotNetNuke.Security.Roles.RoleStatus Status { get; set; }
+        public DateTime EffectiveDate { get; set; }
+        public DateTime ExpiryDate { get; set; }
     }
 }
 
@@ -35,6 +40,41 @@ namespace DotNetNuke.Security.Roles
         {
             System.Collections.Generic.List<RoleInfo> roles = new System.Collections.Generic.List<RoleInfo>();
             foreach (RoleInfo role in CBO.FillCollection(HostData.Query("SELECT RoleID, PortalID, RoleName FROM {databaseOwner}{objectQualifier}Roles WHERE PortalID = @p0 ORDER BY RoleName", portalId).CreateDataReader(), typeof(RoleInfo)))
+            {
+                roles.Add(role);
+            }
+            return roles;
+        }
+
+        private const string RoleColumns = "SELECT RoleID, PortalID, RoleName, IFNULL(RoleGroupID, -1) AS RoleGroupID, Description FROM {databaseOwner}{objectQualifier}Roles ";
+
+        /// <summary>The portal's role with the id, or null.</summary>
+        public RoleInfo GetRoleById(int portalId, int roleId)
+        {
+            ArrayList roles = CBO.FillCollection(HostData.Query(RoleColumns + "WHERE PortalID = @p0 AND RoleID = @p1", portalId, roleId).CreateDataReader(), typeof(RoleInfo));
+            return roles.Count == 0 ? null : (RoleInfo)roles[0];
+        }
+
+        /// <summary>The portal's role with the name, or null.</summary>
+        public RoleInfo GetRoleByName(int portalId, string roleName)
+        {
+            ArrayList roles = CBO.FillCollection(HostData.Query(RoleColumns + "WHERE PortalID = @p0 AND RoleName = @p1", portalId, roleName).CreateDataReader(), typeof(RoleInfo));
+            return roles.Count == 0 ? null : (RoleInfo)roles[0];
+        }
+
+        /// <summary>Gives the user the role (approved) from the effective date to the expiry date (null dates: none).</summary>
+        public void AddUserRole(int portalId, int userId, int roleId, DateTime effectiveDate, DateTime expiryDate)
+        {
+            HostData.Execute("INSERT INTO {databaseOwner}{objectQualifier}UserRoles (UserID, RoleID, Status, EffectiveDate, ExpiryDate) VALUES (@p0, @p1, @p2, @p3, @p4)",
+                userId, roleId, (int)RoleStatus.Approved, effectiveDate == Null.NullDate ? (object)DBNull.Value : effectiveDate, expiryDate == Null.NullDate ? (object)DBNull.Value : expiryDate);
+        }
+
+        /// <summary>The user's roles in every portal, with their state and dates.</summary>
+        public System.Collections.Generic.IList<UserRoleInfo> GetUserRoles(UserInfo user, bool includePrivate)
+        {
+            System.Collections.Generic.List<UserRoleInfo> roles = new System.Collections.Generic.List<UserRoleInfo>();
+            foreach (UserRoleInfo role in CBO.FillCollection(HostData.Query("SELECT ur.UserRoleID, ur.UserID, ur.RoleID, r.PortalID, r.RoleName, ur.Status, ur.EffectiveDate, ur.ExpiryDate " +
+                "FROM {databaseOwner}{objectQualifier}UserRoles ur JOIN {databaseOwner}{objectQualifier}Roles r ON r.RoleID = ur.RoleID WHERE ur.UserID = @p0", user.UserID).CreateDataReader(), typeof(UserRoleInfo)))
             {
                 roles.Add(role);
             }

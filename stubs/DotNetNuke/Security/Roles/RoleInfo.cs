@@ -8,6 +8,9 @@ namespace DotNetNuke.Security.Roles
         public int RoleID { get; set; }
         public int PortalID { get; set; }
         public string RoleName { get; set; }
+
+        public int RoleGroupID { get; set; }
+        public string Description { get; set; }
     }
 
     public interface IRoleController

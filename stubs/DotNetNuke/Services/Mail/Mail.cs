@@ -26,5 +26,11 @@ namespace DotNetNuke.Services.Mail
                 return exc.Message;
             }
         }
+
+        /// <summary>Sends a plain-text message; returns "" when it was sent, else the error.</summary>
+        public static string SendEmail(string fromAddress, string toAddress, string subject, string body)
+        {
+            return SendMail(fromAddress, toAddress, "", subject, body, "", "TEXT", "", "", "", "");
+        }
     }
 }
