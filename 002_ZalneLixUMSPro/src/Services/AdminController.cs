@@ -441,7 +441,7 @@ namespace ZalneLix.UMS_Pro.Services
 
                         return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(ret));
                     }
-                    ret.OK = false;
+                    ret.OK = true;
                     return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(ret));
                 }
                 else

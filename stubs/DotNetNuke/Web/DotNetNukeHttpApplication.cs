@@ -19,6 +19,7 @@ namespace DotNetNuke.Web.Common.Internal
             // DNN's own services, registered before the modules' start-ups as DNN does.
             services.AddSingleton<DotNetNuke.Abstractions.INavigationManager, DotNetNuke.Abstractions.NavigationManager>();
             services.AddSingleton<DotNetNuke.Abstractions.Application.IApplicationStatusInfo, DotNetNuke.Abstractions.Application.ApplicationStatusInfo>();
+            services.AddSingleton<DotNetNuke.Abstractions.Portals.IPortalAliasService, DotNetNuke.Entities.Portals.PortalAliasController>();
             foreach (Assembly assembly in BuildManager.GetReferencedAssemblies())
             {
                 Type[] types;

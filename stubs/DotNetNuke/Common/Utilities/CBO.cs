@@ -58,7 +58,7 @@ namespace DotNetNuke.Common.Utilities
             object objObject = Activator.CreateInstance(objType);
             for (int i = 0; i < dr.FieldCount; i++)
             {
-                PropertyInfo objProperty = objType.GetProperty(dr.GetName(i), BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+                PropertyInfo objProperty = objType.GetProperty(dr.GetName(i), BindingFlags.Public | BindingFlags.Instance) ?? objType.GetProperty(dr.GetName(i), BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
                 if (objProperty == null || !objProperty.CanWrite)
                 {
                     continue;

@@ -128,7 +128,7 @@ namespace DotNetNuke.Entities.Portals
         System.Collections.Generic.IEnumerable<PortalAliasInfo> GetPortalAliasesByPortalId(int portalId);
     }
 
-    public class PortalAliasController : ServiceLocator<IPortalAliasController, PortalAliasController>, IPortalAliasController
+    public class PortalAliasController : ServiceLocator<IPortalAliasController, PortalAliasController>, IPortalAliasController, DotNetNuke.Abstractions.Portals.IPortalAliasService
     {
         public PortalAliasInfo GetPortalAlias(string alias)
         {

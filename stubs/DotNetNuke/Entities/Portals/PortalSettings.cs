@@ -40,6 +40,9 @@ namespace DotNetNuke.Entities.Portals
             PortalName = portal.PortalName;
             HomeDirectory = DotNetNuke.Common.Globals.ApplicationPath + "/" + portal.HomeDirectory + "/";
             AdministratorId = portal.AdministratorId;
+            AdministratorRoleId = portal.AdministratorRoleId;
+            DotNetNuke.Security.Roles.RoleInfo administrators = new DotNetNuke.Security.Roles.RoleController().GetRoleById(PortalId, portal.AdministratorRoleId);
+            AdministratorRoleName = administrators == null ? null : administrators.RoleName;
             HomeTabId = portal.HomeTabId;
             LoginTabId = portal.LoginTabId;
             UserTabId = portal.UserTabId;
