@@ -178,3 +178,60 @@ CREATE TABLE {databaseOwner}{objectQualifier}ScheduleHistory (
     LogNotes TEXT NULL
 )
 GO
+
+ALTER TABLE {databaseOwner}{objectQualifier}Users
+    ADD FirstName VARCHAR(50) NULL,
+    ADD LastName VARCHAR(50) NULL,
+    ADD IsDeleted BIT NOT NULL DEFAULT 0,
+    ADD Authorised BIT NOT NULL DEFAULT 1,
+    ADD Password VARCHAR(128) NULL,
+    ADD PasswordResetToken VARCHAR(36) NULL,
+    ADD PasswordResetExpiration DATETIME NULL,
+    ADD CreatedOnDate DATETIME NULL DEFAULT CURRENT_TIMESTAMP,
+    ADD LastModifiedOnDate DATETIME NULL DEFAULT CURRENT_TIMESTAMP,
+    ADD LastLoginDate DATETIME NULL,
+    ADD LastPasswordChangeDate DATETIME NULL
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}ProfilePropertyDefinition (
+    PropertyDefinitionID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    PortalID INT NOT NULL,
+    Deleted BIT NOT NULL DEFAULT 0,
+    DataType INT NOT NULL,
+    DefaultValue TEXT NULL,
+    PropertyCategory VARCHAR(50) NOT NULL DEFAULT '',
+    PropertyName VARCHAR(50) NOT NULL,
+    Length INT NOT NULL DEFAULT 0,
+    Required BIT NOT NULL DEFAULT 0,
+    ViewOrder INT NOT NULL DEFAULT 0,
+    Visible BIT NOT NULL DEFAULT 1
+)
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}UserProfile (
+    ProfileID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    UserID INT NOT NULL,
+    PropertyDefinitionID INT NOT NULL,
+    PropertyValue TEXT NULL,
+    LastUpdatedDate DATETIME NOT NULL
+)
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}Lists (
+    EntryID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    ListName VARCHAR(50) NOT NULL,
+    Value VARCHAR(100) NOT NULL,
+    Text VARCHAR(150) NOT NULL,
+    ParentID INT NOT NULL DEFAULT 0,
+    SortOrder INT NOT NULL DEFAULT 0
+)
+GO
+
+-- DNN's data types of profile properties.
+INSERT INTO {databaseOwner}{objectQualifier}Lists (ListName, Value, Text) VALUES
+    ('DataType', 'Text', 'DotNetNuke.UI.WebControls.TextEditControl, DotNetNuke'),
+    ('DataType', 'Country', 'DotNetNuke.UI.WebControls.DNNCountryEditControl, DotNetNuke'),
+    ('DataType', 'Region', 'DotNetNuke.UI.WebControls.DNNRegionEditControl, DotNetNuke'),
+    ('DataType', 'Image', 'DotNetNuke.UI.WebControls.DNNImageEditControl, DotNetNuke'),
+    ('DataType', 'TimeZoneInfo', 'DotNetNuke.UI.WebControls.DnnTimeZoneEditControl, DotNetNuke')
+GO

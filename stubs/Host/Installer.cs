@@ -119,6 +119,13 @@ namespace ZalneLix.Host
             // The host's portal and mail address, as DNN's install sets them.
             Execute("INSERT INTO {databaseOwner}{objectQualifier}HostSettings (SettingName, SettingValue) VALUES ('HostPortalId', @p0), ('HostEmail', @p1)",
                 portalId.ToString(), ConfigurationManager.AppSettings["AdminEmail"]);
+            // The portal's profile properties, as DNN's portal template makes them.
+            Execute("INSERT INTO {databaseOwner}{objectQualifier}ProfilePropertyDefinition (PortalID, DataType, PropertyCategory, PropertyName, Length, ViewOrder) " +
+                "SELECT @p0, l.EntryID, p.Category, p.Name, 50, p.ViewOrder FROM (SELECT 'Name' Category, 'FirstName' Name, 'Text' Type, 1 ViewOrder UNION ALL SELECT 'Name', 'LastName', 'Text', 2 " +
+                "UNION ALL SELECT 'Address', 'Street', 'Text', 3 UNION ALL SELECT 'Address', 'City', 'Text', 4 UNION ALL SELECT 'Address', 'Region', 'Region', 5 " +
+                "UNION ALL SELECT 'Address', 'Country', 'Country', 6 UNION ALL SELECT 'Address', 'PostalCode', 'Text', 7 UNION ALL SELECT 'Contact Info', 'Telephone', 'Text', 8 " +
+                "UNION ALL SELECT 'Basic', 'Photo', 'Image', 9 UNION ALL SELECT 'Preferences', 'PreferredTimeZone', 'TimeZoneInfo', 10) p " +
+                "JOIN {databaseOwner}{objectQualifier}Lists l ON l.ListName = 'DataType' AND l.Value = p.Type", portalId);
             return portalId;
         }
 
