@@ -235,3 +235,8 @@ INSERT INTO {databaseOwner}{objectQualifier}Lists (ListName, Value, Text) VALUES
     ('DataType', 'Image', 'DotNetNuke.UI.WebControls.DNNImageEditControl, DotNetNuke'),
     ('DataType', 'TimeZoneInfo', 'DotNetNuke.UI.WebControls.DnnTimeZoneEditControl, DotNetNuke')
 GO
+
+-- The portals' names per language (DNN keeps them apart from Portals; here the one language's are the portals' own).
+CREATE VIEW {databaseOwner}{objectQualifier}PortalLocalization AS
+    SELECT p.PortalID, 'en-US' AS CultureCode, p.PortalName FROM {databaseOwner}{objectQualifier}Portals p
+GO

@@ -119,6 +119,9 @@ namespace ZalneLix.Host
             // The host's portal and mail address, as DNN's install sets them.
             Execute("INSERT INTO {databaseOwner}{objectQualifier}HostSettings (SettingName, SettingValue) VALUES ('HostPortalId', @p0), ('HostEmail', @p1)",
                 portalId.ToString(), ConfigurationManager.AppSettings["AdminEmail"]);
+            // The file extensions users may upload, as DNN's install sets them.
+            Execute("INSERT INTO {databaseOwner}{objectQualifier}HostSettings (SettingName, SettingValue) VALUES ('FileExtensions', @p0)",
+                "swf,jpg,jpeg,jpe,gif,bmp,png,doc,docx,xls,xlsx,ppt,pptx,pdf,txt,xml,xsl,xsd,css,zip,ico,avi,mpg,mpeg,mp3,wmv,mov,wav,mp4,webm,ogv");
             // The portal's profile properties, as DNN's portal template makes them.
             Execute("INSERT INTO {databaseOwner}{objectQualifier}ProfilePropertyDefinition (PortalID, DataType, PropertyCategory, PropertyName, Length, ViewOrder) " +
                 "SELECT @p0, l.EntryID, p.Category, p.Name, 50, p.ViewOrder FROM (SELECT 'Name' Category, 'FirstName' Name, 'Text' Type, 1 ViewOrder UNION ALL SELECT 'Name', 'LastName', 'Text', 2 " +

@@ -345,6 +345,7 @@ namespace ZalneLix.UDM_Pro.Services
                         .FirstOrDefault();
 
                     gridView.Value = request.Value;
+                    globalOptionsRepo.UpdateItem(gridView);
                 }
                 else
                 {

@@ -1,4 +1,5 @@
-// Stand-in for DNN's folder manager: a portal's folders, as folders under the portal's home directory.
+// Stand-in for DNN's folder manager: a portal's folders, as folders under the portal's home directory (no Folders table:
+// the parts only ask for a folder's physical path, making it where missing).
 using System.IO;
 using System.Web.Hosting;
 using DotNetNuke.ComponentModel;
@@ -55,10 +56,11 @@ namespace DotNetNuke.Services.FileSystem
             return GetFolder(portalId, folderPath);
         }
 
+        /// <summary>The folder's physical path as DNN writes it: the site's folder, then the portal's and the folder's path with backslashes (Mono maps them).</summary>
         private static string PhysicalPath(int portalId, string folderPath)
         {
             PortalInfo portal = new PortalController().GetPortal(portalId);
-            return Path.Combine(HostingEnvironment.MapPath("~/" + portal.HomeDirectory.Trim('/')), folderPath.Trim('/')) + Path.DirectorySeparatorChar;
+            return HostingEnvironment.MapPath("~/").TrimEnd('/') + "\\" + (portal.HomeDirectory.Trim('/') + "/" + folderPath.Trim('/')).Replace('/', '\\') + "\\";
         }
     }
 }
