@@ -179,24 +179,74 @@ CREATE TABLE {databaseOwner}{objectQualifier}ScheduleHistory (
 )
 GO
 
--- Users' names, dates, password and membership state (DNN keeps the last in its membership tables), the state
--- and dates of a user's role and a role's group, as the stand-in and part 002 read them.
 ALTER TABLE {databaseOwner}{objectQualifier}Users
-    ADD COLUMN IF NOT EXISTS FirstName VARCHAR(50) NULL,
-    ADD COLUMN IF NOT EXISTS LastName VARCHAR(50) NULL,
-    ADD COLUMN IF NOT EXISTS IsDeleted BIT NOT NULL DEFAULT 0,
+    ADD FirstName VARCHAR(50) NULL,
+    ADD LastName VARCHAR(50) NULL,
+    ADD IsDeleted BIT NOT NULL DEFAULT 0,
+    ADD Authorised BIT NOT NULL DEFAULT 1,
+    ADD Password VARCHAR(128) NULL,
+    ADD PasswordResetToken VARCHAR(36) NULL,
+    ADD PasswordResetExpiration DATETIME NULL,
+    ADD CreatedOnDate DATETIME NULL DEFAULT CURRENT_TIMESTAMP,
+    ADD LastModifiedOnDate DATETIME NULL DEFAULT CURRENT_TIMESTAMP,
+    ADD LastLoginDate DATETIME NULL,
+    ADD LastPasswordChangeDate DATETIME NULL
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}ProfilePropertyDefinition (
+    PropertyDefinitionID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    PortalID INT NOT NULL,
+    Deleted BIT NOT NULL DEFAULT 0,
+    DataType INT NOT NULL,
+    DefaultValue TEXT NULL,
+    PropertyCategory VARCHAR(50) NOT NULL DEFAULT '',
+    PropertyName VARCHAR(50) NOT NULL,
+    Length INT NOT NULL DEFAULT 0,
+    Required BIT NOT NULL DEFAULT 0,
+    ViewOrder INT NOT NULL DEFAULT 0,
+    Visible BIT NOT NULL DEFAULT 1
+)
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}UserProfile (
+    ProfileID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    UserID INT NOT NULL,
+    PropertyDefinitionID INT NOT NULL,
+    PropertyValue TEXT NULL,
+    LastUpdatedDate DATETIME NOT NULL
+)
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}Lists (
+    EntryID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    ListName VARCHAR(50) NOT NULL,
+    Value VARCHAR(100) NOT NULL,
+    Text VARCHAR(150) NOT NULL,
+    ParentID INT NOT NULL DEFAULT 0,
+    SortOrder INT NOT NULL DEFAULT 0
+)
+GO
+
+-- DNN's data types of profile properties.
+INSERT INTO {databaseOwner}{objectQualifier}Lists (ListName, Value, Text) VALUES
+    ('DataType', 'Text', 'DotNetNuke.UI.WebControls.TextEditControl, DotNetNuke'),
+    ('DataType', 'Country', 'DotNetNuke.UI.WebControls.DNNCountryEditControl, DotNetNuke'),
+    ('DataType', 'Region', 'DotNetNuke.UI.WebControls.DNNRegionEditControl, DotNetNuke'),
+    ('DataType', 'Image', 'DotNetNuke.UI.WebControls.DNNImageEditControl, DotNetNuke'),
+    ('DataType', 'TimeZoneInfo', 'DotNetNuke.UI.WebControls.DnnTimeZoneEditControl, DotNetNuke')
+GO
+
+-- The portals' names per language (DNN keeps them apart from Portals; here the one language's are the portals' own).
+CREATE VIEW {databaseOwner}{objectQualifier}PortalLocalization AS
+    SELECT p.PortalID, 'en-US' AS CultureCode, p.PortalName FROM {databaseOwner}{objectQualifier}Portals p
+
+-- Users' membership state (DNN keeps it in its membership tables), the state and dates of a user's role, a role's
+-- group and description and the primary alias, as part 002 reads them.
+ALTER TABLE {databaseOwner}{objectQualifier}Users
     ADD COLUMN IF NOT EXISTS UpdatePassword BIT NOT NULL DEFAULT 0,
-    ADD COLUMN IF NOT EXISTS CreatedOnDate DATETIME NULL DEFAULT CURRENT_TIMESTAMP,
-    ADD COLUMN IF NOT EXISTS LastModifiedOnDate DATETIME NULL DEFAULT CURRENT_TIMESTAMP,
     ADD COLUMN IF NOT EXISTS IsLockedOut BIT NOT NULL DEFAULT 0,
     ADD COLUMN IF NOT EXISTS LastLockoutDate DATETIME NULL,
-    ADD COLUMN IF NOT EXISTS LastActivityDate DATETIME NULL,
-    ADD COLUMN IF NOT EXISTS Password VARCHAR(128) NULL,
-    ADD COLUMN IF NOT EXISTS Authorised BIT NOT NULL DEFAULT 1,
-    ADD COLUMN IF NOT EXISTS PasswordResetToken VARCHAR(36) NULL,
-    ADD COLUMN IF NOT EXISTS PasswordResetExpiration DATETIME NULL,
-    ADD COLUMN IF NOT EXISTS LastLoginDate DATETIME NULL,
-    ADD COLUMN IF NOT EXISTS LastPasswordChangeDate DATETIME NULL
+    ADD COLUMN IF NOT EXISTS LastActivityDate DATETIME NULL
 GO
 
 ALTER TABLE {databaseOwner}{objectQualifier}UserRoles
