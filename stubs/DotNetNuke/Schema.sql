@@ -239,6 +239,7 @@ GO
 -- The portals' names per language (DNN keeps them apart from Portals; here the one language's are the portals' own).
 CREATE VIEW {databaseOwner}{objectQualifier}PortalLocalization AS
     SELECT p.PortalID, 'en-US' AS CultureCode, p.PortalName FROM {databaseOwner}{objectQualifier}Portals p
+GO
 
 -- Users' membership state (DNN keeps it in its membership tables), the state and dates of a user's role, a role's
 -- group and description and the primary alias, as part 002 reads them.
