@@ -1,5 +1,5 @@
 // Stand-in for DNN's profile editor: a text box for each profile property of its data source; after a post back its
-// data source is the user's properties with the posted values.
+// data source (the one bound, else the user's properties) has the posted values.
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using DotNetNuke.Entities.Profile;
@@ -10,6 +10,7 @@ namespace DotNetNuke.UI.WebControls
     public class ProfileEditorControl : WebControl, INamingContainer
     {
         private ProfilePropertyDefinitionCollection _dataSource;
+        private bool _postedApplied;
 
         public UserInfo User { get; set; }
 
@@ -17,22 +18,36 @@ namespace DotNetNuke.UI.WebControls
         {
             get
             {
-                if (_dataSource == null && User != null && Page != null && Page.IsPostBack)
+                if (!_postedApplied && Page != null && Page.IsPostBack)
                 {
-                    _dataSource = new ProfilePropertyDefinitionCollection();
-                    foreach (ProfilePropertyDefinition property in User.Profile.ProfileProperties)
+                    if (_dataSource == null && User != null)
                     {
-                        string posted = Page.Request.Form[UniqueID + "$" + property.PropertyName];
-                        if (posted != null)
+                        _dataSource = new ProfilePropertyDefinitionCollection();
+                        foreach (ProfilePropertyDefinition property in User.Profile.ProfileProperties)
                         {
-                            property.PropertyValue = posted;
+                            _dataSource.Add(property);
                         }
-                        _dataSource.Add(property);
+                    }
+                    if (_dataSource != null)
+                    {
+                        _postedApplied = true;
+                        foreach (ProfilePropertyDefinition property in _dataSource)
+                        {
+                            string posted = Page.Request.Form[UniqueID + "$" + property.PropertyName];
+                            if (posted != null)
+                            {
+                                property.PropertyValue = posted;
+                            }
+                        }
                     }
                 }
                 return _dataSource;
             }
-            set { _dataSource = (ProfilePropertyDefinitionCollection)value; }
+            set
+            {
+                _dataSource = (ProfilePropertyDefinitionCollection)value;
+                _postedApplied = false;
+            }
         }
 
         protected override void RenderContents(HtmlTextWriter writer)
