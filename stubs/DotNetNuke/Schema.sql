@@ -264,3 +264,9 @@ GO
 ALTER TABLE {databaseOwner}{objectQualifier}PortalAlias
     ADD COLUMN IF NOT EXISTS IsPrimary BIT NOT NULL DEFAULT 1
 GO
+
+ALTER TABLE {databaseOwner}{objectQualifier}ProfilePropertyDefinition
+    ADD COLUMN IF NOT EXISTS ModuleDefId INT NOT NULL DEFAULT -1,
+    ADD COLUMN IF NOT EXISTS ValidationExpression VARCHAR(2000) NULL,
+    ADD COLUMN IF NOT EXISTS DefaultVisibility INT NOT NULL DEFAULT 0
+GO

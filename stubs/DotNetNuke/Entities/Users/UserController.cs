@@ -86,11 +86,11 @@ namespace DotNetNuke.Entities.Users
             return user == null ? null : user.Profile.PhotoURL;
         }
 
-        /// <summary>Saves the user's names, e-mail and display name.</summary>
+        /// <summary>Saves the user's names, e-mail and display name, and whether it must change its password.</summary>
         public static void UpdateUser(int portalId, UserInfo user)
         {
-            DotNetNuke.Data.HostData.Execute("UPDATE {databaseOwner}{objectQualifier}Users SET FirstName = @p0, LastName = @p1, Email = @p2, DisplayName = @p3, LastModifiedOnDate = NOW() WHERE UserID = @p4",
-                user.FirstName, user.LastName, user.Email, user.DisplayName, user.UserID);
+            DotNetNuke.Data.HostData.Execute("UPDATE {databaseOwner}{objectQualifier}Users SET FirstName = @p0, LastName = @p1, Email = @p2, DisplayName = @p3, UpdatePassword = @p5, LastModifiedOnDate = NOW() WHERE UserID = @p4",
+                user.FirstName, user.LastName, user.Email, user.DisplayName, user.UserID, user.Membership.UpdatePassword);
         }
 
         /// <summary>Gives the user a new password-reset token, valid for a day.</summary>
