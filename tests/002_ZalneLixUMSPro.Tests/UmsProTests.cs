@@ -1,0 +1,144 @@
+using System;
+using System.Data;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using DotNetNuke.Data;
+using DotNetNuke.Entities.Modules;
+using Microsoft.ApplicationBlocks.Data;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using ZalneLix.Tests;
+
+namespace ZalneLix.UMS_Pro.Tests
+{
+    /// <summary>
+    /// UMS Pro in the host: its page and licence screen, and its Web API as the page's script calls it (POSTs of JSON
+    /// under DesktopModules/ZalneLix.UMS_Pro/API/), whose answers are JSON strings holding JSON. The signed-in user is the
+    /// portal's administrator, who is no super user: the actions it may run are those the permission matrix gives its role.
+    /// </summary>
+    public class UmsProTests : IClassFixture<UmsProTests.UmsProSite>
+    {
+        public class UmsProSite : HostSite
+        {
+            public readonly HttpClient Client;
+            public readonly ModuleInfo Module;
+
+            public UmsProSite()
+            {
+                Client = Serve();
+                Module = new ModuleController().GetModuleByDefinition(1, "ZalneLix UMS Pro");
+            }
+
+            /// <summary>The action's answer, parsed twice (CreateResponse serialises the JSON string the action made).</summary>
+            public JToken Post(string action, string json)
+            {
+                HttpResponseMessage response = Client.PostAsync("DesktopModules/ZalneLix.UMS_Pro/API/" + action, new StringContent(json, Encoding.UTF8, "application/json")).Result;
+                string body = response.Content.ReadAsStringAsync().Result;
+                Assert.True(response.IsSuccessStatusCode, body);
+                JToken token = JToken.Parse(body);
+                return token.Type == JTokenType.String ? JToken.Parse((string)token) : token;
+            }
+
+            /// <summary>Gives the portal's Administrators role (id 1) the permission matrix's action of that name.</summary>
+            public void Grant(string actionName)
+            {
+                int actionId = Scalar("SELECT ActionId FROM ZalneLix_UMS_Pro_ActionsPermissions WHERE ActionName = '" + actionName.Replace("'", "''") + "'");
+                Assert.True((bool)Post("Admin/SavePermission", "{\"PortalId\":1,\"ActionId\":" + actionId + ",\"RoleIds\":[1],\"Included\":true,\"Excluded\":false}")["OK"]);
+            }
+
+            public int Scalar(string sql)
+            {
+                return Convert.ToInt32(SqlHelper.ExecuteScalar(DataProvider.Instance().ConnectionString, CommandType.Text, sql));
+            }
+        }
+
+        private readonly UmsProSite _site;
+
+        public UmsProTests(UmsProSite site)
+        {
+            _site = site;
+        }
+
+        [Fact]
+        public void MainViewShowsItsMenuAndTheLicenceScreenRefusesAKeyTheServerDoesNotKnow()
+        {
+            string page = _site.Client.GetStringAsync("Default.aspx?tabid=" + _site.Module.TabID).Result;
+            Assert.Contains(">Module Settings</a>", page);
+            Assert.Contains(">License</a>", page);
+
+            string url = "Default.aspx?tabid=" + _site.Module.TabID + "&mid=" + _site.Module.ModuleID + "&ctl=ModuleLicense";
+            page = _site.Client.GetStringAsync(url).Result;
+            Assert.Contains("valuation", page);
+            Assert.Contains("for domain: 127.0.0.1:18002", page);
+            string field = "ctr" + _site.Module.ModuleID + "$";
+            page = WebForm.PostBack(_site.Client, url, page, "", field + "_btnCheck", "Register", field + "_txtLicenseKey", "KEY-1");
+            Assert.DoesNotContain("is registered!", page);
+            Assert.Equal(0, _site.Scalar("SELECT COUNT(*) FROM UMS_Pro_LicenseDomains"));
+        }
+
+        [Fact]
+        public void GeneratedUsersCountOnTheDashboardOnceTheMatrixAllowsTheGenerator()
+        {
+            JToken refused = _site.Post("Admin/GenerateUsers", "{\"Prefix\":\"gen\",\"Amount\":2,\"PortalId\":1}");
+            Assert.Equal("You don't have permission.", (string)refused["ErrorMessage"]);
+
+            _site.Grant("Enable User Generator");
+            Assert.Equal("2 users(s) added", (string)_site.Post("Admin/GenerateUsers", "{\"Prefix\":\"gen\",\"Amount\":2,\"PortalId\":1}")["Message"]);
+            Assert.Equal("0 users(s) added", (string)_site.Post("Admin/GenerateUsers", "{\"Prefix\":\"gen\",\"Amount\":2,\"PortalId\":1}")["Message"]);
+
+            SqlHelper.ExecuteNonQuery(DataProvider.Instance().ConnectionString, CommandType.Text, "UPDATE Users SET IsLockedOut = 1 WHERE Username = 'gen0'");
+            JToken counts = _site.Post("Dashboard/CountInformations", "{\"PortalId\":1}");
+            Assert.Equal(1, (int)counts["LockedOutUsers"]);
+            Assert.Equal(_site.Scalar("SELECT COUNT(DISTINCT UserID) FROM UserRoles WHERE RoleID = 1"), (int)counts["AdminUsers"]);
+            JToken chart = _site.Post("Dashboard/UsersChart", "{\"PortalId\":1,\"StartDate\":\"" + DateTime.Now.AddDays(-1).ToString("s") + "\",\"EndDate\":\"" +
+                DateTime.Now.AddDays(1).ToString("s") + "\",\"DayOrMonth\":false}");
+            Assert.Equal(_site.Scalar("SELECT COUNT(*) FROM Users u JOIN UserPortals up ON up.UserId = u.UserID WHERE up.PortalId = 1 AND u.CreatedOnDate > NOW() - INTERVAL 1 DAY"),
+                (int)chart.Sum(point => (decimal)point["UsersCount"]));
+        }
+
+        [Fact]
+        public void UserSwitcherSwitchesToAUserButNotToAnAdministrator()
+        {
+            _site.Grant("Enable User Switcher");
+            Assert.Equal("Switching to Administrator is unavailable.", (string)_site.Post("Admin/SwitchUser", "{\"DataType\":\"byUserName\",\"TxtInfo\":\"admin\",\"PortalId\":1}")["Message"]);
+            Assert.Equal("Please select user from list.", (string)_site.Post("Admin/SwitchUser", "{\"DataType\":\"byUserId\",\"TxtInfo\":\"999\",\"PortalId\":1}")["Message"]);
+        }
+
+        [Fact]
+        public void SavedQueryActionGivesItsRowsTheRoleAndItsScheduleRunsAsATask()
+        {
+            _site.Grant("Query Add/Edit/Delete");
+            _site.Grant("Actions Add/Edit/Duplicate/Delete");
+            _site.Grant("Actions Execute");
+            SqlHelper.ExecuteNonQuery(DataProvider.Instance().ConnectionString, CommandType.Text,
+                "INSERT INTO Users (Username, DisplayName, Email) VALUES ('qa1', 'qa1', 'qa1@example.com'); INSERT INTO UserPortals (UserId, PortalId) SELECT UserID, 1 FROM Users WHERE Username = 'qa1'");
+            Assert.True((bool)_site.Post("QueryAction/SaveQuery", "{\"QueryId\":0,\"QueryName\":\"qa users\",\"QueryText\":\"select UserID from Users where Username = 'qa1'\"}")["OK"]);
+            int queryId = _site.Scalar("SELECT QueryId FROM ZalneLix_UMS_Pro_QM_Queries WHERE QueryName = 'qa users'");
+            Assert.True((bool)_site.Post("QueryAction/SaveAction", "{\"ActionId\":0,\"ActionName\":\"qa admins\",\"ChoosenAction\":\"rolesSwitchActionModal\",\"QueryId\":" + queryId +
+                ",\"PortalId\":1,\"RolesToSet\":\"1\",\"RolesToRemove\":\"\",\"SchedulerEnabled\":true,\"SpecifyWhen\":\"schedulerRepeat\",\"NumberRepeat\":1,\"RepeatPeriod\":\"Days\",\"DaysOfWeek\":[]," +
+                "\"StartingDate\":\"" + DateTime.Now.AddHours(-1).ToString("s") + "\"}")["OK"]);
+            int actionId = _site.Scalar("SELECT ActionId FROM ZalneLix_UMS_Pro_Actions WHERE ActionName = 'qa admins'");
+
+            Assert.True((bool)_site.Post("QueryAction/ExecuteAction", "{\"ActionId\":" + actionId + "}")["OK"]);
+            Assert.Equal(1, _site.Scalar("SELECT COUNT(*) FROM UserRoles ur JOIN Users u ON u.UserID = ur.UserID WHERE u.Username = 'qa1' AND ur.RoleID = 1"));
+
+            Assert.True(_site.RunTask("ZalneLix.UMS_Pro.Tools.Schedulers.SchedulerActions"));
+            Assert.Equal(1, _site.Scalar("SELECT COUNT(*) FROM ZalneLix_UMS_Pro_ScheduleLog l JOIN ZalneLix_UMS_Pro_Schedule s ON s.ScheduleId = l.ScheduleId WHERE s.ActionId = " + actionId + " AND l.ErrorMessage = 'Success'"));
+            Assert.Equal(1, _site.Scalar("SELECT COUNT(*) FROM ZalneLix_UMS_Pro_Schedule WHERE ActionId = " + actionId + " AND NextStart > NOW()"));
+        }
+
+        [Fact]
+        public void ExportAndEmailTemplatesAreSavedFoundAndDeleted()
+        {
+            _site.Grant("Editing Email Templates");
+            Assert.True((bool)_site.Post("Admin/SaveExportTemplate", "{\"TemplateEdit\":\"-1\",\"TemplateName\":\"names\",\"ExportFields\":[{\"FieldName\":\"Username\",\"Type\":0,\"Included\":true,\"OrderID\":1}]}")["OK"]);
+            Assert.Equal("Username", (string)_site.Post("Admin/GetExportTemplate", "{\"TemplateName\":\"names\"}")["ExportFields"][0]["FieldName"]);
+            Assert.True((bool)_site.Post("Admin/DeleteExportTemplate", "{\"TemplateEdit\":\"names\"}")["OK"]);
+            Assert.Empty(_site.Post("Admin/PopulateExportTemplates", "{}"));
+
+            Assert.True((bool)_site.Post("Admin/EmailTemplateSave", "{\"TemplateName\":\"welcome\",\"TemplateType\":0,\"EmailSubject\":\"Hi\",\"EmailContent\":\"Hello [Username]\"}")["OK"]);
+            Assert.Equal("Hello [Username]", (string)_site.Post("Admin/PopulateEmailTemplate", "{\"TemplateName\":\"welcome\",\"TemplateType\":0}")["_emailContent"]);
+        }
+    }
+}
