@@ -333,7 +333,7 @@ namespace ZalneLix.UDM_Pro.Services
         [DnnAuthorize]
         public HttpResponseMessage ChangeModule(ModuleChangeRequest request)
         {
-            ModuleController.Instance.UpdateModuleSetting(request.ModuleId, "ModuleId", request.ActiveModuleId.ToString());
+            globalOptionsRepo.UpdateData(request.ModuleId, "ModuleId", request.ActiveModuleId.ToString());
             var t = Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(true));
             return t;
         }
