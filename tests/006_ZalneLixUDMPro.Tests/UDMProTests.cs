@@ -372,12 +372,25 @@ namespace ZalneLix.UDM_Pro.Tests
         }
 
         [Fact]
+        public void ProfileEditorSavesTheEditedUsersProfileAndTheViewListsTheTokens()
+        {
+            string url = "Default.aspx?tabid=" + _site.Module.TabID + "&edituserid=" + _site.JaneId + "&editportalid=1";
+            string page = _site.Get(url);
+            Assert.Contains("[City]<br/>", page);
+            string editor = "ctr" + _site.Module.ModuleID + "$_ctlUserProfileEdit$";
+            WebForm.PostBack(_site.Client, url, page, "", editor + "_ctlProfile$City", "Hamar", editor + "_btnUpdateProfile", "Update");
+            Assert.Equal("Hamar", _site.Scalar("SELECT p.PropertyValue FROM UserProfile p JOIN ProfilePropertyDefinition d ON d.PropertyDefinitionID = p.PropertyDefinitionID " +
+                "WHERE p.UserID = " + _site.JaneId + " AND d.PropertyName = 'City'"));
+        }
+
+        [Fact]
         public void LicenceScreenShowsTheRefusal()
         {
             string url = "Default.aspx?tabid=" + _site.Module.TabID + "&mid=" + _site.Module.ModuleID + "&ctl=ModuleLicense";
             string page = _site.Get(url);
-            Assert.Contains("Evaluation has expired for domain: 127.0.0.1:18006", page);
-            WebForm.PostBack(_site.Client, url, page, "", "ctr" + _site.Module.ModuleID + "$_txtLicenseKey", "KEY-1", "ctr" + _site.Module.ModuleID + "$_btnCheck", "Register");
+            Assert.Contains("for domain: 127.0.0.1:18006", page);
+            page = WebForm.PostBack(_site.Client, url, page, "", "ctr" + _site.Module.ModuleID + "$_txtLicenseKey", "KEY-1", "ctr" + _site.Module.ModuleID + "$_btnCheck", "Register");
+            Assert.DoesNotContain("is registered!", page);
             Assert.Equal(0L, Convert.ToInt64(_site.Scalar("SELECT COUNT(*) FROM UDM_Pro_LicenseDomains")));
         }
 

@@ -32,9 +32,14 @@ namespace DotNetNuke.Entities.Modules
             get { return _control.TabModuleId; }
         }
 
+        /// <summary>The portal of the request, as DNN's context gives it (a child control has no module of its own).</summary>
         public int PortalId
         {
-            get { return _control.PortalId; }
+            get
+            {
+                DotNetNuke.Entities.Portals.PortalSettings portal = DotNetNuke.Entities.Portals.PortalController.GetCurrentPortalSettings();
+                return portal == null ? _control.PortalId : portal.PortalId;
+            }
         }
 
         public Hashtable Settings

@@ -1,5 +1,6 @@
-// Stand-in for DNN's profile editor: a text box for each profile property of its data source; after a post back its
-// data source is the user's properties with the posted values.
+// Stand-in for DNN's profile editor: a text box for each profile property of its data source. On a post back the
+// properties take the posted values (as DNN's editors update their data source before the page's events run); with no
+// data source bound, it is the user's properties.
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using DotNetNuke.Entities.Profile;
@@ -17,22 +18,36 @@ namespace DotNetNuke.UI.WebControls
         {
             get
             {
-                if (_dataSource == null && User != null && Page != null && Page.IsPostBack)
+                if (_dataSource == null && User != null)
                 {
-                    _dataSource = new ProfilePropertyDefinitionCollection();
-                    foreach (ProfilePropertyDefinition property in User.Profile.ProfileProperties)
-                    {
-                        string posted = Page.Request.Form[UniqueID + "$" + property.PropertyName];
-                        if (posted != null)
-                        {
-                            property.PropertyValue = posted;
-                        }
-                        _dataSource.Add(property);
-                    }
+                    _dataSource = User.Profile.ProfileProperties;
+                    TakePostedValues();
                 }
                 return _dataSource;
             }
             set { _dataSource = (ProfilePropertyDefinitionCollection)value; }
+        }
+
+        public override void DataBind()
+        {
+            base.DataBind();
+            TakePostedValues();
+        }
+
+        private void TakePostedValues()
+        {
+            if (_dataSource == null || Page == null || !Page.IsPostBack)
+            {
+                return;
+            }
+            foreach (ProfilePropertyDefinition property in _dataSource)
+            {
+                string posted = Page.Request.Form[UniqueID + "$" + property.PropertyName];
+                if (posted != null)
+                {
+                    property.PropertyValue = posted;
+                }
+            }
         }
 
         protected override void RenderContents(HtmlTextWriter writer)
