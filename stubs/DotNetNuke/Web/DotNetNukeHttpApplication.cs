@@ -1,5 +1,5 @@
 // Stand-in for DNN's application class (the web root's Global.asax inherits it): at start it has every IDnnStartup
-// of the bin folder's assemblies register its services, as DNN does.
+// of the bin folder's assemblies register its services, and maps the Web API routes (ServicesRoutingManager), as DNN does.
 using System;
 using System.Reflection;
 using System.Web;
@@ -16,6 +16,18 @@ namespace DotNetNuke.Web.Common.Internal
         protected void Application_Start(object sender, EventArgs e)
         {
             IServiceCollection services = new ServiceCollection();
+            foreach (IDnnStartup startup in NewInstancesOf<IDnnStartup>())
+            {
+                startup.ConfigureServices(services);
+            }
+            DependencyProvider = services.BuildServiceProvider();
+            DotNetNuke.Web.Api.Internal.ServicesRoutingManager.RegisterRoutes();
+        }
+
+        /// <summary>A new instance of each class of the site's assemblies that is a T.</summary>
+        internal static System.Collections.Generic.List<T> NewInstancesOf<T>()
+        {
+            System.Collections.Generic.List<T> instances = new System.Collections.Generic.List<T>();
             foreach (Assembly assembly in BuildManager.GetReferencedAssemblies())
             {
                 Type[] types;
@@ -29,14 +41,13 @@ namespace DotNetNuke.Web.Common.Internal
                 }
                 foreach (Type type in types)
                 {
-                    if (type != null && typeof(IDnnStartup).IsAssignableFrom(type) && type.IsClass && !type.IsAbstract)
+                    if (type != null && typeof(T).IsAssignableFrom(type) && type.IsClass && !type.IsAbstract)
                     {
-                        ((IDnnStartup)Activator.CreateInstance(type)).ConfigureServices(services);
+                        instances.Add((T)Activator.CreateInstance(type));
                     }
                 }
             }
-            DependencyProvider = services.BuildServiceProvider();
-            DotNetNuke.Web.Api.Internal.ServicesRoutingManager.RegisterRoutes();
+            return instances;
         }
     }
 }

@@ -59,40 +59,37 @@ namespace ZalneLix.UDM_Pro.Tools.Licensing
     {
         public static bool IsEvaluationExpired(string pHostUrl)
         {
-            object cached = HttpContext.Current.Cache["FusionDL_License_IsExpired_Cache"];
-            if (cached != null)
-            {
-                return (bool)cached;
-            }
-            TrialChecker trialChecker = new TrialChecker(Assembly.GetExecutingAssembly(), pHostUrl);
-            trialChecker.Check();
-            HttpContext.Current.Cache.Insert("FusionDL_License_IsExpired_Cache", trialChecker.IsExpired, null, DateTime.Now.AddMinutes(15), TimeSpan.Zero);
-            return trialChecker.IsExpired;
+            return Cached("FusionDL_License_IsExpired_Cache", delegate { return CheckTrial(pHostUrl).IsExpired; });
         }
 
         public static int ReturnEvaluationDaysLeft(string pHostUrl)
         {
-            object cached = HttpContext.Current.Cache["FusionDL_License_NoOfDaysLeft_Cache"];
-            if (cached != null)
-            {
-                return (int)cached;
-            }
-            TrialChecker trialChecker = new TrialChecker(Assembly.GetExecutingAssembly(), pHostUrl);
-            trialChecker.Check();
-            int daysLeft = Convert.ToInt32(trialChecker.ExpireTime.TotalDays.ToString("0"));
-            HttpContext.Current.Cache.Insert("FusionDL_License_NoOfDaysLeft_Cache", daysLeft, null, DateTime.Now.AddMinutes(15), TimeSpan.Zero);
-            return daysLeft;
+            return Cached("FusionDL_License_NoOfDaysLeft_Cache", delegate { return Convert.ToInt32(CheckTrial(pHostUrl).ExpireTime.TotalDays.ToString("0")); });
         }
 
         public static Dictionary<string, InstallationStatus> ReturnAllLicensedDomains()
         {
-            Dictionary<string, InstallationStatus> domains = HttpContext.Current.Cache["FusionDL_License_Domains_Cache"] as Dictionary<string, InstallationStatus>;
-            if (domains == null)
+            return Cached("FusionDL_License_Domains_Cache", delegate { return new RegisteredLicenseMonitorEx().RegisteredDomainsPairs; });
+        }
+
+        private static TrialChecker CheckTrial(string pHostUrl)
+        {
+            TrialChecker trialChecker = new TrialChecker(Assembly.GetExecutingAssembly(), pHostUrl);
+            trialChecker.Check();
+            return trialChecker;
+        }
+
+        /// <summary>The value kept in the cache under the key for 15 minutes, computed where the cache has none.</summary>
+        private static T Cached<T>(string key, Func<T> compute)
+        {
+            object cached = HttpContext.Current.Cache[key];
+            if (cached != null)
             {
-                domains = new RegisteredLicenseMonitorEx().RegisteredDomainsPairs;
-                HttpContext.Current.Cache.Insert("FusionDL_License_Domains_Cache", domains, null, DateTime.Now.AddMinutes(15), TimeSpan.Zero);
+                return (T)cached;
             }
-            return domains;
+            T value = compute();
+            HttpContext.Current.Cache.Insert(key, value, null, DateTime.Now.AddMinutes(15), TimeSpan.Zero);
+            return value;
         }
 
         public static bool IsAnyDomainRegistered()

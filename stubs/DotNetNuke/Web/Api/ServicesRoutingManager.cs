@@ -7,8 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Reflection;
-using System.Web.Compilation;
 using System.Web.Http;
 using System.Web.Http.Controllers;
 using System.Web.Http.Dispatcher;
@@ -29,24 +27,9 @@ namespace DotNetNuke.Web.Api.Internal
             config.Services.Replace(typeof(IHttpControllerSelector), new NamespaceControllerSelector(config));
             config.Filters.Add(new RequireHostFilter());
             ServicesRoutingManager manager = new ServicesRoutingManager();
-            foreach (Assembly assembly in BuildManager.GetReferencedAssemblies())
+            foreach (IServiceRouteMapper mapper in DotNetNuke.Web.Common.Internal.DotNetNukeHttpApplication.NewInstancesOf<IServiceRouteMapper>())
             {
-                Type[] types;
-                try
-                {
-                    types = assembly.GetTypes();
-                }
-                catch (ReflectionTypeLoadException exc)
-                {
-                    types = exc.Types;
-                }
-                foreach (Type type in types)
-                {
-                    if (type != null && typeof(IServiceRouteMapper).IsAssignableFrom(type) && type.IsClass && !type.IsAbstract)
-                    {
-                        ((IServiceRouteMapper)Activator.CreateInstance(type)).RegisterRoutes(manager);
-                    }
-                }
+                mapper.RegisterRoutes(manager);
             }
             config.EnsureInitialized();
         }
