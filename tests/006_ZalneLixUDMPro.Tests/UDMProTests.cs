@@ -397,14 +397,16 @@ namespace ZalneLix.UDM_Pro.Tests
         [Fact]
         public void TemplateTokensTakeTheUserAndProfileValuesAndSkipWhatTheyGuard()
         {
+            _site.Sql("INSERT INTO ZB_UserProfile_FirmMembers (FirmId, UserId, MemberRole) VALUES (1, 1, 'Owner')");
             string parsed = (string)_site.RunInWebApp(delegate
             {
                 HttpContext.Current.Items["PortalSettings"] = new PortalSettings(1);
                 UserInfo user = UserController.GetUserById(1, 1);
                 user.Profile.SetProfileProperty("City", "Hamar");
-                return TemplateItemParser.ParseTemplate("[USERNAME]#[USERID]:[DISPLAYNAME] [CITY][NOSUCHTOKEN] \\{X\\}[ISAUTHENTICATED] in[/ISAUTHENTICATED]", user);
+                return TemplateItemParser.ParseTemplate("[USERNAME]#[USERID]:[DISPLAYNAME] [CITY][NOSUCHTOKEN] \\{X\\}[ISAUTHENTICATED] in[/ISAUTHENTICATED]" +
+                    "[HASREVIEWS] reviewed[/HASREVIEWS][ISFIRMOWNER] owner[/ISFIRMOWNER]", user);
             });
-            Assert.Equal("admin#1:admin Hamar [X]", parsed);
+            Assert.Equal("admin#1:admin Hamar [X] owner", parsed);
         }
     }
 }
