@@ -1,7 +1,6 @@
 using System;
 using System.Web.UI.WebControls;
 using DotNetNuke.Entities.Modules;
-using Telerik.Web.UI;
 using DotNetNuke.Services.Exceptions;
 using ZalneLix.QueryManager.Business;
 using System.Globalization;

@@ -321,7 +321,7 @@ namespace ZalneLix.QueryManager
         {
             // Strips the control's file name to get its folder, then turns the mapped physical
             // path back into a virtual path.
-            return Utils.GetVirtualPath(Server.MapPath(AppRelativeVirtualPath.Replace(@"QMQueryView.ascx", "")));
+            return Tools.Utils.GetVirtualPath(Server.MapPath(AppRelativeVirtualPath.Replace(@"QMQueryView.ascx", "")));
         }
 
 

@@ -209,5 +209,16 @@ namespace DotNetNuke.Common
         {
             return FriendlyUrlProvider.Instance().FriendlyUrl(tab, path, "Default.aspx", settings);
         }
+
+        /// <summary>The membership application name of the request (DNN 4), as SetApplicationName left it.</summary>
+        public static string GetApplicationName(int portalID)
+        {
+            return (string)HttpContext.Current.Items["ApplicationName"];
+        }
+
+        public static void SetApplicationName(string applicationName)
+        {
+            HttpContext.Current.Items["ApplicationName"] = applicationName;
+        }
     }
 }

@@ -6,7 +6,6 @@ using System.Data;
 using ZalneLix.QueryManager.QMActions.Business;
 using Prinorex.MooTools;
 
-using DotNetNuke.Entities.Profile;
 
 namespace ZalneLix.QueryManager.QMActions
 {

@@ -86,7 +86,7 @@ namespace ZalneLix.QueryManager.QMActions
                 ddlChooseAction.DataBind();
 
                 //Set default action to NoAction
-                Utils.ddlSelectItemByText(ddlChooseAction, "No Action");
+                Tools.Utils.ddlSelectItemByText(ddlChooseAction, "No Action");
                 // Editing loads the editor that matches the saved action; a new entry shows the
                 // editor of the default action.
                 if (_actionQueryId != Null.NullInteger)

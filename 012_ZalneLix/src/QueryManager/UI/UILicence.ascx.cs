@@ -13,6 +13,7 @@ using DotNetNuke.Entities.Modules;
 using DotNetNuke.Services.Exceptions;
 using DotNetNuke.Services.Localization;
 using Bravara.Modules.LicenceMaster.Client;
+using InstallationService = Bravara.Modules.LicenceMaster.Client.InstallationService;
 using DotNetNuke.Services.Log.EventLog;
 using ZalneLix.SEO.QueryManager.Data;
 using ZalneLix.QueryManager.Tools;
@@ -49,7 +50,7 @@ namespace ZalneLix.QueryManager.UI
 		}
 
 		/// <summary>
-		/// Only NOT_REGISTERED, INVALID_LOCATION and OK are handled by their own branches. Every
+		/// Only NotRegistered, LocationInvalid and Registered are handled by their own branches. Every
 		/// other status falls to the switch, then gets a download or registration link appended.
 		/// </summary>
 		private void _btnCheck_Click(object sender,
@@ -77,13 +78,13 @@ namespace ZalneLix.QueryManager.UI
 					  instStatus = lu.GetInstallationStatus();
 
 				// Check is valid licence 
-				if (instStatus == InstallationService.InstallationStatus.NOT_REGISTERED)
+				if (instStatus == InstallationService.InstallationStatus.NotRegistered)
 				{
 					_litEvaldDaysInUse.Text =
 						  string.Format("Please register your license at: <a href=\"{0}\">Register</a>",
 										lu.GetApplicationRegistrationUrl());
 				}
-				else if (instStatus == InstallationService.InstallationStatus.INVALID_LOCATION)
+				else if (instStatus == InstallationService.InstallationStatus.LocationInvalid)
 				{
 					_trRegisterLinkPanel.Visible = true;
 					_lblRegisterInfo.Text = Localization.GetString("_lblRegisterInfo.Text", LocalResourceFile);
@@ -94,7 +95,7 @@ namespace ZalneLix.QueryManager.UI
 					return;
 				}
 				else if (instStatus == InstallationService.
-						InstallationStatus.OK)
+						InstallationStatus.Registered)
 				{
 
 					// Init the monitor
@@ -109,7 +110,7 @@ namespace ZalneLix.QueryManager.UI
 					// save domain & status
 					monitor.
 						Domains.AddEditDomain(appAlias, DateTime.Now,
-											  InstallationService.InstallationStatus.OK.ToString());
+											  InstallationService.InstallationStatus.Registered.ToString());
 
 
 
@@ -142,7 +143,7 @@ namespace ZalneLix.QueryManager.UI
 					ZalneLix_QueryManager_LicenseDomainsInfo info = new ZalneLix_QueryManager_LicenseDomainsInfo();
 					info.EncryptInput = true;
 					info.Domain = appAlias;
-					info.DomainStatus = InstallationService.InstallationStatus.OK.ToString();
+					info.DomainStatus = InstallationService.InstallationStatus.Registered.ToString();
 					// The date is always written in en-US format so it reads back the same
 					// whatever the server culture.
 					info.LastCheck = DateTime.Now.ToString(new System.Globalization.CultureInfo("en-US"));
@@ -168,19 +169,19 @@ namespace ZalneLix.QueryManager.UI
 					string sStatus = "";
 					switch (instStatus)
 					{
-						case InstallationService.InstallationStatus.LICENSE_EXPIRED:
+						case InstallationService.InstallationStatus.LicenceExpired:
 							sStatus = "License expired";
 							break;
-						case InstallationService.InstallationStatus.LICENSE_INVALID:
+						case InstallationService.InstallationStatus.LicenceInvalid:
 							sStatus = "License invalid";
 							break;
-						case InstallationService.InstallationStatus.INVALID_LOCATION:
+						case InstallationService.InstallationStatus.LocationInvalid:
 							sStatus = "Location invalid";
 							break;
-						case InstallationService.InstallationStatus.PENDING:
+						case InstallationService.InstallationStatus.Pending:
 							sStatus = "Pending";
 							break;
-						case InstallationService.InstallationStatus.NOT_REGISTERED:
+						case InstallationService.InstallationStatus.NotRegistered:
 							sStatus = "Not Registered";
 							break;
 						default:

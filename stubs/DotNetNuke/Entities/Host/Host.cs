@@ -49,5 +49,32 @@ namespace DotNetNuke.Entities.Host
             DataTable setting = HostData.Query("SELECT SettingValue FROM {databaseOwner}{objectQualifier}HostSettings WHERE SettingName = @p0", settingName);
             return setting.Rows.Count == 0 ? null : (string)setting.Rows[0][0];
         }
+
+        /// <summary>The host's SMTP server (host setting SMTPServer); mail goes where the host's mailSettings say.</summary>
+        public static string SMTPServer
+        {
+            get { return GetString("SMTPServer"); }
+        }
+
+        public static string SMTPAuthentication
+        {
+            get { return GetString("SMTPAuthentication"); }
+        }
+
+        public static string SMTPUsername
+        {
+            get { return GetString("SMTPUsername"); }
+        }
+
+        public static string SMTPPassword
+        {
+            get { return GetString("SMTPPassword"); }
+        }
+
+        /// <summary>The host's own address (host setting HostEmail), sender of the host's mail.</summary>
+        public static string HostEmail
+        {
+            get { return GetString("HostEmail"); }
+        }
     }
 }

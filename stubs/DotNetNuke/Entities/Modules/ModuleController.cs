@@ -107,5 +107,11 @@ namespace DotNetNuke.Entities.Modules
             }
             return settings;
         }
+
+        /// <summary>The module's settings (ModuleSettings table).</summary>
+        public Hashtable GetModuleSettings(int moduleId)
+        {
+            return ReadSettings("ModuleSettings", "ModuleID", moduleId);
+        }
     }
 }

@@ -109,5 +109,10 @@ namespace DotNetNuke.Entities.Modules
             _nextActionId++;
             return _nextActionId;
         }
+
+        public string EditUrl(string keyName, string keyValue, string controlKey)
+        {
+            return DotNetNuke.Common.Globals.NavigateURL(TabId, controlKey, "mid=" + ModuleId, keyName + "=" + keyValue);
+        }
     }
 }

@@ -5,13 +5,10 @@ using DotNetNuke.Data;
 
 namespace DotNetNuke.Entities.Users
 {
-    public class UserRoleInfo
+    public class UserRoleInfo : DotNetNuke.Security.Roles.RoleInfo
     {
         public int UserRoleID { get; set; }
         public int UserID { get; set; }
-        public int RoleID { get; set; }
-        public int PortalID { get; set; }
-        public string RoleName { get; set; }
     }
 }
 
@@ -28,6 +25,32 @@ namespace DotNetNuke.Security.Roles
                 "FROM {databaseOwner}{objectQualifier}UserRoles ur JOIN {databaseOwner}{objectQualifier}Roles r ON r.RoleID = ur.RoleID " +
                 "WHERE r.PortalID = @p0 AND ur.UserID = @p1 AND ur.RoleID = @p2", portalId, userId, roleId).CreateDataReader(), typeof(UserRoleInfo));
             return roles.Count == 0 ? null : (UserRoleInfo)roles[0];
+        }
+
+        /// <summary>The portal's roles.</summary>
+        public ArrayList GetPortalRoles(int portalId)
+        {
+            return CBO.FillCollection(HostData.Query("SELECT RoleID, PortalID, RoleName FROM {databaseOwner}{objectQualifier}Roles WHERE PortalID = @p0 ORDER BY RoleName",
+                portalId).CreateDataReader(), typeof(RoleInfo));
+        }
+
+        /// <summary>The portal's role of that name, or null.</summary>
+        public RoleInfo GetRoleByName(int portalId, string roleName)
+        {
+            ArrayList roles = CBO.FillCollection(HostData.Query("SELECT RoleID, PortalID, RoleName FROM {databaseOwner}{objectQualifier}Roles WHERE PortalID = @p0 AND RoleName = @p1",
+                portalId, roleName).CreateDataReader(), typeof(RoleInfo));
+            return roles.Count == 0 ? null : (RoleInfo)roles[0];
+        }
+
+        /// <summary>Makes the user a member of the role (the expiry date is not kept).</summary>
+        public void AddUserRole(int portalId, int userId, int roleId, System.DateTime expiryDate)
+        {
+            HostData.Execute("INSERT INTO {databaseOwner}{objectQualifier}UserRoles (UserID, RoleID) VALUES (@p0, @p1)", userId, roleId);
+        }
+
+        public void DeleteUserRole(int portalId, int userId, int roleId)
+        {
+            HostData.Execute("DELETE FROM {databaseOwner}{objectQualifier}UserRoles WHERE UserID = @p0 AND RoleID = @p1", userId, roleId);
         }
     }
 }

@@ -4,7 +4,7 @@ using System.Net.Mail;
 
 namespace DotNetNuke.Services.Mail
 {
-    public class Mail
+    public partial class Mail
     {
         /// <summary>Sends the message; returns "" when it was sent, else the error.</summary>
         public static string SendMail(string mailFrom, string mailTo, string cc, string subject, string body, string attachment, string bodyType,

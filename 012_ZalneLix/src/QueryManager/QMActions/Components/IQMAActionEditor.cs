@@ -4,7 +4,7 @@ namespace ZalneLix.QueryManager.QMActions.Components
     /// Implemented by each action type's parameter editor. InitializeEditor loads the saved
     /// parameters, and GetActionParams returns them as text.
     /// </summary>
-    public interface IQMAActionEditor
+    public partial interface IQMAActionEditor
     {
         #region Interface methods
 

@@ -15,8 +15,6 @@ using DotNetNuke.Security.Roles;
 using DotNetNuke.Common.Utilities;
 using DotNetNuke.UI.Skins;
 using DotNetNuke.UI.Skins.Controls;
-using DotNetNuke.Security.Membership;
-using DotNetNuke.Security.Profile;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Services.Localization;
 using ZalneLix.QueryManager.QMActions.Components;
