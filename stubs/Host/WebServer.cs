@@ -105,6 +105,14 @@ namespace ZalneLix.Host
                     "<add name=\"DNNMenuNavigationProvider\" type=\"DotNetNuke.NavigationControl.DNNMenuNavigationProvider, DotNetNuke.DNNMenuNavigationProvider\" />" +
                     "</providers></navigationControl>");
             }
+            // The host's SMTP settings: a pickup folder in the web root (App_Data/Mail), where each message lands as an .eml file.
+            if (config.SelectSingleNode("/configuration/system.net") == null)
+            {
+                string mailFolder = Path.Combine(webRoot, "App_Data", "Mail");
+                Directory.CreateDirectory(mailFolder);
+                AppendXml(config, "/configuration", "<system.net><mailSettings><smtp deliveryMethod=\"SpecifiedPickupDirectory\">" +
+                    "<specifiedPickupDirectory pickupDirectoryLocation=\"" + mailFolder + "\" /></smtp></mailSettings></system.net>");
+            }
             foreach (Manifest manifest in manifests)
             {
                 manifest.MergeConfig(config);

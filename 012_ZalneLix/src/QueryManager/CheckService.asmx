@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" Class="ZalneLix.QueryManager.CheckService, ZalneLix.QueryManager" %>
