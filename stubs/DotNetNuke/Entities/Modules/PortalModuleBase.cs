@@ -37,9 +37,10 @@ namespace DotNetNuke.Entities.Modules
             get { return _moduleConfiguration.TabModuleID; }
         }
 
+        /// <summary>The portal of the request (DNN's module context), else the module's.</summary>
         public int PortalId
         {
-            get { return _moduleConfiguration.PortalID; }
+            get { return PortalSettings != null ? PortalSettings.PortalId : _moduleConfiguration.PortalID; }
         }
 
         public PortalSettings PortalSettings

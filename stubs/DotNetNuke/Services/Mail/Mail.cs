@@ -18,7 +18,7 @@ namespace DotNetNuke.Services.Mail
                     message.CC.Add(cc);
                 }
                 message.IsBodyHtml = bodyType == "HTML";
-                new SmtpClient().Send(message);
+                HostClient().Send(message);
                 return string.Empty;
             }
             catch (System.Exception exc)

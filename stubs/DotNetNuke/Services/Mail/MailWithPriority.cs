@@ -1,6 +1,7 @@
 // Stand-in for DNN's Mail, its full form (DNN 4/5): from, to, cc and bcc (lists split by ';' or ','), priority, body
 // format and encoding, one attachment. Sent through System.Net.Mail with the host's SMTP settings (system.net/mailSettings
 // of the web application: a pickup folder on this machine, where each message lands as an .eml file).
+using System.Net.Configuration;
 using System.Net.Mail;
 using System.Text;
 
@@ -41,13 +42,29 @@ namespace DotNetNuke.Services.Mail
                 {
                     message.Attachments.Add(new Attachment(attachment));
                 }
-                new SmtpClient().Send(message);
+                HostClient().Send(message);
                 return string.Empty;
             }
             catch (System.Exception exc)
             {
                 return exc.Message;
             }
+        }
+
+        /// <summary>
+        /// A client with the host's settings (system.net/mailSettings/smtp): Mono's SmtpClient reads the network host from
+        /// them but not the delivery method and pickup folder, so those are taken over here.
+        /// </summary>
+        private static SmtpClient HostClient()
+        {
+            SmtpClient client = new SmtpClient();
+            SmtpSection settings = (SmtpSection)System.Configuration.ConfigurationManager.GetSection("system.net/mailSettings/smtp");
+            if (settings != null && settings.DeliveryMethod == SmtpDeliveryMethod.SpecifiedPickupDirectory)
+            {
+                client.DeliveryMethod = SmtpDeliveryMethod.SpecifiedPickupDirectory;
+                client.PickupDirectoryLocation = settings.SpecifiedPickupDirectory.PickupDirectoryLocation;
+            }
+            return client;
         }
 
         private static void AddAddresses(MailAddressCollection addresses, string list)
