@@ -1,0 +1,297 @@
+using System;
+using System.Data;
+using System.Data.SqlClient;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using DotNetNuke.Data;
+using DotNetNuke.Entities.Modules;
+using Microsoft.ApplicationBlocks.Data;
+using Xunit;
+using ZalneLix.AdvancedScheduler;
+using ZalneLix.QueryManager.QMActions;
+using ZalneLix.QueryManager.QMActions.Business;
+using ZalneLix.Tests;
+
+namespace ZalneLix.QueryManager.Tests
+{
+    /// <summary>
+    /// The Query Manager in the host, on the port its trial address names: the licence server refuses, so the module's
+    /// own view shows the expiry and keeps only its licence control; the tests of the jobs begin behind it, through the
+    /// module's other controls (which DNN opens by their keys), its service, its classes and the scheduler task.
+    /// </summary>
+    public class QueryManagerTests : IClassFixture<QueryManagerTests.QueryManagerSite>
+    {
+        public class QueryManagerSite : HostSite
+        {
+            public readonly HttpClient Client;
+            public readonly ModuleInfo Module;
+
+            public QueryManagerSite()
+            {
+                // The port of the trial address in the part's AssemblyInfo.
+                Client = Serve(8080);
+                Module = new ModuleController().GetModuleByDefinition(1, "ZalneLix Query Manager");
+                Execute("INSERT INTO Roles (PortalID, RoleName) VALUES (1, 'Members'), (1, 'Former')");
+            }
+
+            public int AddUser(string name, string role)
+            {
+                Execute("INSERT INTO Users (Username, DisplayName, Email) VALUES (@name, @name, CONCAT(@name, '@127.0.0.1'))", "@name", name);
+                int userId = Scalar("SELECT MAX(UserID) FROM Users");
+                Execute("INSERT INTO UserPortals (UserId, PortalId) VALUES (@user, 1)", "@user", userId);
+                Execute("INSERT INTO UserRoles (UserID, RoleID) SELECT @user, RoleID FROM Roles WHERE RoleName = @role", "@user", userId, "@role", role);
+                return userId;
+            }
+
+            public void Execute(string sql, params object[] nameValues)
+            {
+                SqlHelper.ExecuteNonQuery(DataProvider.Instance().ConnectionString, CommandType.Text, sql, Parameters(nameValues));
+            }
+
+            public int Scalar(string sql, params object[] nameValues)
+            {
+                return Convert.ToInt32(SqlHelper.ExecuteScalar(DataProvider.Instance().ConnectionString, CommandType.Text, sql, Parameters(nameValues)));
+            }
+
+            private static SqlParameter[] Parameters(object[] nameValues)
+            {
+                SqlParameter[] parameters = new SqlParameter[nameValues.Length / 2];
+                for (int i = 0; i < parameters.Length; i++)
+                {
+                    parameters[i] = new SqlParameter((string)nameValues[2 * i], nameValues[2 * i + 1]);
+                }
+                return parameters;
+            }
+
+            public string Get(string url)
+            {
+                HttpResponseMessage response = Client.GetAsync(url).Result;
+                string body = response.Content.ReadAsStringAsync().Result;
+                Assert.True(response.IsSuccessStatusCode, body);
+                return body;
+            }
+        }
+
+        private readonly QueryManagerSite _site;
+
+        public QueryManagerTests(QueryManagerSite site)
+        {
+            _site = site;
+        }
+
+        private string ControlUrl(string control)
+        {
+            return "Default.aspx?tabid=" + _site.Module.TabID + (control == null ? "" : "&mid=" + _site.Module.ModuleID + "&ctl=" + control);
+        }
+
+        private string Field(string name)
+        {
+            return "ctr" + _site.Module.ModuleID + "$" + name;
+        }
+
+        private string PostBack(string url, string page, string eventTarget, params string[] nameValues)
+        {
+            return WebForm.PostBack(_site.Client, url, page, eventTarget == "" ? "" : Field(eventTarget), nameValues);
+        }
+
+        private int AddQuery(string name, string text)
+        {
+            string url = ControlUrl("Edit");
+            PostBack(url, _site.Get(url), "cmdUpdate", Field("tbxQueryName"), name, Field("tbxQueryDescription"), "", Field("tbxQueryText"), text);
+            return _site.Scalar("SELECT QueryId FROM ZalneLix_QM_Queries WHERE Name = @name", "@name", name);
+        }
+
+        [Fact]
+        public void ModuleViewIsRefusedByTheLicenceServerAndKeepsItsLicenceControl()
+        {
+            string url = ControlUrl(null);
+            string view = _site.Get(url);
+
+            Assert.Contains("ZalneLix QueryManager license is expired", view);
+            Assert.DoesNotContain("lbxQueries", view);
+            Assert.Contains("Evaluation has expired for domain", view);
+
+            string page = PostBack(url, view, "", Field("_ctlSEOLicense$_txtLicenseKey"), "1048576", Field("_ctlSEOLicense$_btnCheck"), "Check");
+            Assert.Contains("Please register your license", page);
+            Assert.Equal(0, _site.Scalar("SELECT COUNT(*) FROM ZalneLix_QueryManager_LicenseDomains"));
+        }
+
+        [Fact]
+        public void QueriesAreAddedRenamedServedAndDeleted()
+        {
+            int queryId = AddQuery("Mailing list", "SELECT UserID AS UserId FROM Users");
+
+            // A second query of that name is refused.
+            string url = ControlUrl("Edit");
+            string refused = PostBack(url, _site.Get(url), "cmdUpdate", Field("tbxQueryName"), "Mailing list", Field("tbxQueryText"), "SELECT 1");
+            Assert.Contains("dnnFormRedError", refused);
+            Assert.Equal(1, _site.Scalar("SELECT COUNT(*) FROM ZalneLix_QM_Queries WHERE Name = 'Mailing list'"));
+
+            url = ControlUrl("Edit") + "&QueryId=" + queryId;
+            string edit = _site.Get(url);
+            Assert.Contains("SELECT UserID AS UserId FROM Users", edit);
+            PostBack(url, edit, "cmdUpdate", Field("tbxQueryName"), "Newsletter", Field("tbxQueryDescription"), "Who gets the newsletter");
+
+            HttpResponseMessage response = _site.Client.PostAsync("DesktopModules/ZalneLix.QueryManager/UI/CheckService.asmx/GetQueryDescription",
+                new StringContent("{\"id\":\"" + queryId + "\"}", Encoding.UTF8, "application/json")).Result;
+            Assert.Equal("{\"d\":\"Who gets the newsletter\"}", response.Content.ReadAsStringAsync().Result);
+
+            // The module's list, where a query is deleted, is behind the licence: the controller it calls deletes it.
+            _site.RunInWebApp(new QueryDelete(queryId).Run);
+            Assert.Equal(0, _site.Scalar("SELECT COUNT(*) FROM ZalneLix_QM_Queries WHERE QueryId = @id", "@id", queryId));
+        }
+
+        [Serializable]
+        private class QueryDelete
+        {
+            private readonly int _queryId;
+
+            public QueryDelete(int queryId)
+            {
+                _queryId = queryId;
+            }
+
+            public object Run()
+            {
+                new Business.QueryManagerController().Delete(_queryId);
+                return null;
+            }
+        }
+
+        [Fact]
+        public void DefinedActionIsSavedWithItsScheduleCopiedDisabledAndDeletedWithIt()
+        {
+            int queryId = AddQuery("Former members", "SELECT UserID AS UserId FROM Users");
+            string url = ControlUrl("EditActions");
+            string page = _site.Get(url);
+            page = PostBack(url, page, "ddlChooseAction", Field("ddlChooseAction"), _site.Scalar("SELECT ActionId FROM ZalneLix_QM_Actions WHERE Symbol = 'ROLES'").ToString());
+            page = PostBack(url, page, "QMAEditors$QMARolesEditor$lbtnAddToSet", Field("QMAEditors$QMARolesEditor$lbxRoles"), _site.Scalar("SELECT RoleID FROM Roles WHERE RoleName = 'Members'").ToString());
+            page = PostBack(url, page, "ASEdit$cbxEnabled", Field("ASEdit$cbxEnabled"), "on");
+            PostBack(url, page, "cmdUpdate", Field("tbxActionQueryName"), "Make members", Field("ddlChooseQuery"), queryId.ToString(),
+                Field("ASEdit$ScheduleKind"), "rbtRepeat", Field("ASEdit$txtRepeat"), "2", Field("ASEdit$ddlRepeat"), "h");
+
+            int actionQueryId = _site.Scalar("SELECT ActionQueryId FROM ZalneLix_QM_ActionsQueries WHERE Name = 'Make members'");
+            string actionParams = (string)SqlHelper.ExecuteScalar(DataProvider.Instance().ConnectionString, CommandType.Text,
+                "SELECT ActionParams FROM ZalneLix_QM_ActionsQueries WHERE ActionQueryId = " + actionQueryId);
+            Assert.Contains("<param name=\"Members\" value=\"True\" />", actionParams);
+            Assert.Equal(1, _site.Scalar("SELECT COUNT(*) FROM ZalneLix_AS_Schedules WHERE ObjectParams = @id AND Enabled = 1 " +
+                "AND NextStart BETWEEN NOW() + INTERVAL 119 MINUTE AND NOW() + INTERVAL 121 MINUTE", "@id", actionQueryId.ToString()));
+
+            url = ControlUrl("ViewActions");
+            PostBack(url, _site.Get(url), "btnCopyActionQuery", Field("lbxActionsQueries"), actionQueryId.ToString());
+            int copyId = _site.Scalar("SELECT ActionQueryId FROM ZalneLix_QM_ActionsQueries WHERE Name = 'Make members 1'");
+            Assert.Equal(0, _site.Scalar("SELECT Enabled FROM ZalneLix_AS_Schedules WHERE ObjectParams = @id", "@id", copyId.ToString()));
+
+            PostBack(url, _site.Get(url), "btnDeleteActionQuery", Field("lbxActionsQueries"), copyId.ToString());
+            Assert.Equal(0, _site.Scalar("SELECT COUNT(*) FROM ZalneLix_QM_ActionsQueries WHERE ActionQueryId = @id", "@id", copyId));
+            Assert.Equal(0, _site.Scalar("SELECT COUNT(*) FROM ZalneLix_AS_Schedules WHERE ObjectParams = @id", "@id", copyId.ToString()));
+        }
+
+        /// <summary>A per-row action on the rows of the users given, run in the web application.</summary>
+        [Serializable]
+        private class ActionRun
+        {
+            private readonly string _symbol;
+            private readonly string _actionParams;
+            private readonly int[] _userIds;
+
+            public ActionRun(string symbol, string actionParams, params int[] userIds)
+            {
+                _symbol = symbol;
+                _actionParams = actionParams;
+                _userIds = userIds;
+            }
+
+            public object Run()
+            {
+                DataTable rows = new DataTable();
+                rows.Columns.Add("UserId", typeof(int));
+                rows.Columns.Add("Username", typeof(string));
+                foreach (int userId in _userIds)
+                {
+                    rows.Rows.Add(userId, DotNetNuke.Entities.Users.UserController.GetUserById(1, userId).Username);
+                }
+                QueryManagerActionsQueriesInfo actionQuery = new QueryManagerActionsQueriesInfo();
+                actionQuery.PortalId = 1;
+                actionQuery.ActionParams = "<config><param name=\"ZalneLix.QMActions.ActionVersion\" value=\"1\" />" + _actionParams + "</config>";
+                return QMAActionsFactory.GetAction(_symbol).DoAction(rows, actionQuery);
+            }
+        }
+
+        private int RoleCount(int userId, string role)
+        {
+            return _site.Scalar("SELECT COUNT(*) FROM UserRoles ur JOIN Roles r ON r.RoleID = ur.RoleID WHERE ur.UserID = @user AND r.RoleName = @role",
+                "@user", userId, "@role", role);
+        }
+
+        [Fact]
+        public void RolesActionSetsAndRemovesTheRolesOfEachRow()
+        {
+            int ann = _site.AddUser("ann", "Former");
+            int ben = _site.AddUser("ben", "Members");
+
+            object error = _site.RunInWebApp(new ActionRun("ROLES", "<param name=\"Members\" value=\"True\" /><param name=\"Former\" value=\"False\" />", ann, ben).Run);
+
+            Assert.Equal("", error);
+            Assert.Equal(1, RoleCount(ann, "Members"));
+            Assert.Equal(0, RoleCount(ann, "Former"));
+            Assert.Equal(1, RoleCount(ben, "Members"));
+            Assert.Equal("", _site.RunInWebApp(new ActionRun("NOACTION", "", ann).Run));
+        }
+
+        [Fact]
+        public void EmailActionMailsEachRowWithItsColumnsFilledIn()
+        {
+            int cid = _site.AddUser("cid", "Members");
+            string mail = Path.Combine(_site.WebRoot, "App_Data", "Mail");
+
+            object error = _site.RunInWebApp(new ActionRun("EMAIL", "<param name=\"ToAddress\" value=\"${Username}@127.0.0.1\" /><param name=\"CcAddress\" value=\"\" />" +
+                "<param name=\"BccAddress\" value=\"\" /><param name=\"FromAddress\" value=\"admin@127.0.0.1\" />" +
+                "<param name=\"Subject\" value=\"Hello ${Username}\" /><param name=\"EmailBody\" value=\"Your id is ${UserId}\" />", cid).Run);
+
+            Assert.Equal("", error);
+            string message = Directory.GetFiles(mail, "*.eml").Select(File.ReadAllText).Single(m => m.Contains("To: cid@127.0.0.1"));
+            Assert.Contains("Subject: Hello cid", message);
+        }
+
+        [Fact]
+        public void DeleteUserActionSparesSuperUsersUnlessAskedTo()
+        {
+            int dan = _site.AddUser("dan", "Members");
+            int eve = _site.AddUser("eve", "Members");
+            _site.Execute("UPDATE Users SET IsSuperUser = 1 WHERE UserID = @user", "@user", eve);
+
+            object error = _site.RunInWebApp(new ActionRun("DELETEUSER", "<param name=\"Notify\" value=\"False\" /><param name=\"DeleteAdmin\" value=\"False\" />", dan, eve).Run);
+
+            Assert.Equal("", error);
+            Assert.Equal(0, _site.Scalar("SELECT COUNT(*) FROM Users WHERE UserID = @user", "@user", dan));
+            Assert.Equal(1, _site.Scalar("SELECT COUNT(*) FROM Users WHERE UserID = @user", "@user", eve));
+        }
+
+        [Fact]
+        public void SchedulerTaskRunsTheDueJobAndMailsItsError()
+        {
+            int queryId = AddQuery("Scheduled", "SELECT UserID AS UserId FROM Users");
+            _site.RunInWebApp(delegate { ZalneLix.QM.Tools.GlobalSettingsController.SetSettingValue("EmailForErrorsNotify", "errors@127.0.0.1"); return null; });
+            _site.Execute("INSERT INTO ZalneLix_QM_ActionsQueries (PortalId, ActionId, QueryId, ActionParams, Name) " +
+                "SELECT 1, ActionId, @query, '<config />', 'Nightly' FROM ZalneLix_QM_Actions WHERE Symbol = 'NOACTION'", "@query", queryId);
+            int actionQueryId = _site.Scalar("SELECT ActionQueryId FROM ZalneLix_QM_ActionsQueries WHERE Name = 'Nightly'");
+            _site.Execute("INSERT INTO ZalneLix_AS_Schedules (StartingParams, NextStart, Enabled, ObjectParams, ObjectClassPath, ObjectAssemblyName) " +
+                "VALUES ('<config><param name=\"ScheduleKind\" value=\"R\" /><param name=\"RepeatValue\" value=\"1\" /><param name=\"RepeatUnit\" value=\"d\" /></config>', " +
+                "NOW() - INTERVAL 1 MINUTE, 1, @params, 'ZalneLix.QueryManager.QMActions.QMASchedulerClient', 'ZalneLix.QueryManager')", "@params", actionQueryId.ToString());
+
+            Assert.True(_site.RunTask("ZalneLix.AdvancedScheduler.ASDNNSchedulerClient"));
+
+            // The job's query runs on its own SqlConnection (SQL Server), which this machine has not: the job fails, keeps
+            // its next start for the next run, records the error and mails it.
+            string errorMessage = (string)SqlHelper.ExecuteScalar(DataProvider.Instance().ConnectionString, CommandType.Text,
+                "SELECT ErrorMessage FROM ZalneLix_AS_Schedules WHERE ObjectParams = '" + actionQueryId + "'");
+            Assert.StartsWith("ZalneLix.QueryManager.QMActions.QMASchedulerClient: Error running specified query.", errorMessage);
+            Assert.Equal(1, _site.Scalar("SELECT COUNT(*) FROM ZalneLix_AS_Schedules WHERE ObjectParams = @id AND NextStart < NOW()", "@id", actionQueryId.ToString()));
+            Assert.Contains(Directory.GetFiles(Path.Combine(_site.WebRoot, "App_Data", "Mail"), "*.eml").Select(File.ReadAllText),
+                m => m.Contains("To: errors@127.0.0.1") && m.Contains("Error occured when performing scheduled action"));
+        }
+    }
+}
