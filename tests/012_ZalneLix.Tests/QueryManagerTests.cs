@@ -67,10 +67,17 @@ namespace ZalneLix.QueryManager.Tests
 
             public string Get(string url)
             {
-                HttpResponseMessage response = Client.GetAsync(url).Result;
-                string body = response.Content.ReadAsStringAsync().Result;
-                Assert.True(response.IsSuccessStatusCode, body);
-                return body;
+                return Get(Client, url);
+            }
+
+            public string Url(string control)
+            {
+                return ControlUrl(Module, control);
+            }
+
+            public string Field(string name)
+            {
+                return FieldName(Module, name);
             }
         }
 
@@ -81,39 +88,29 @@ namespace ZalneLix.QueryManager.Tests
             _site = site;
         }
 
-        private string ControlUrl(string control)
-        {
-            return "Default.aspx?tabid=" + _site.Module.TabID + (control == null ? "" : "&mid=" + _site.Module.ModuleID + "&ctl=" + control);
-        }
-
-        private string Field(string name)
-        {
-            return "ctr" + _site.Module.ModuleID + "$" + name;
-        }
-
         private string PostBack(string url, string page, string eventTarget, params string[] nameValues)
         {
-            return WebForm.PostBack(_site.Client, url, page, eventTarget == "" ? "" : Field(eventTarget), nameValues);
+            return WebForm.PostBack(_site.Client, url, page, eventTarget == "" ? "" : _site.Field(eventTarget), nameValues);
         }
 
         private int AddQuery(string name, string text)
         {
-            string url = ControlUrl("Edit");
-            PostBack(url, _site.Get(url), "cmdUpdate", Field("tbxQueryName"), name, Field("tbxQueryDescription"), "", Field("tbxQueryText"), text);
+            string url = _site.Url("Edit");
+            PostBack(url, _site.Get(url), "cmdUpdate", _site.Field("tbxQueryName"), name, _site.Field("tbxQueryDescription"), "", _site.Field("tbxQueryText"), text);
             return _site.Scalar("SELECT QueryId FROM ZalneLix_QM_Queries WHERE Name = @name", "@name", name);
         }
 
         [Fact]
         public void ModuleViewIsRefusedByTheLicenceServerAndKeepsItsLicenceControl()
         {
-            string url = ControlUrl(null);
+            string url = _site.Url(null);
             string view = _site.Get(url);
 
             Assert.Contains("ZalneLix QueryManager license is expired", view);
             Assert.DoesNotContain("lbxQueries", view);
             Assert.Contains("Evaluation has expired for domain", view);
 
-            string page = PostBack(url, view, "", Field("_ctlSEOLicense$_txtLicenseKey"), "1048576", Field("_ctlSEOLicense$_btnCheck"), "Check");
+            string page = PostBack(url, view, "", _site.Field("_ctlSEOLicense$_txtLicenseKey"), "1048576", _site.Field("_ctlSEOLicense$_btnCheck"), "Check");
             Assert.Contains("Please register your license", page);
             Assert.Equal(0, _site.Scalar("SELECT COUNT(*) FROM ZalneLix_QueryManager_LicenseDomains"));
         }
@@ -124,15 +121,15 @@ namespace ZalneLix.QueryManager.Tests
             int queryId = AddQuery("Mailing list", "SELECT UserID AS UserId FROM Users");
 
             // A second query of that name is refused.
-            string url = ControlUrl("Edit");
-            string refused = PostBack(url, _site.Get(url), "cmdUpdate", Field("tbxQueryName"), "Mailing list", Field("tbxQueryText"), "SELECT 1");
+            string url = _site.Url("Edit");
+            string refused = PostBack(url, _site.Get(url), "cmdUpdate", _site.Field("tbxQueryName"), "Mailing list", _site.Field("tbxQueryText"), "SELECT 1");
             Assert.Contains("dnnFormRedError", refused);
             Assert.Equal(1, _site.Scalar("SELECT COUNT(*) FROM ZalneLix_QM_Queries WHERE Name = 'Mailing list'"));
 
-            url = ControlUrl("Edit") + "&QueryId=" + queryId;
+            url = _site.Url("Edit") + "&QueryId=" + queryId;
             string edit = _site.Get(url);
             Assert.Contains("SELECT UserID AS UserId FROM Users", edit);
-            PostBack(url, edit, "cmdUpdate", Field("tbxQueryName"), "Newsletter", Field("tbxQueryDescription"), "Who gets the newsletter");
+            PostBack(url, edit, "cmdUpdate", _site.Field("tbxQueryName"), "Newsletter", _site.Field("tbxQueryDescription"), "Who gets the newsletter");
 
             HttpResponseMessage response = _site.Client.PostAsync("DesktopModules/ZalneLix.QueryManager/UI/CheckService.asmx/GetQueryDescription",
                 new StringContent("{\"id\":\"" + queryId + "\"}", Encoding.UTF8, "application/json")).Result;
@@ -164,13 +161,13 @@ namespace ZalneLix.QueryManager.Tests
         public void DefinedActionIsSavedWithItsScheduleCopiedDisabledAndDeletedWithIt()
         {
             int queryId = AddQuery("Former members", "SELECT UserID AS UserId FROM Users");
-            string url = ControlUrl("EditActions");
+            string url = _site.Url("EditActions");
             string page = _site.Get(url);
-            page = PostBack(url, page, "ddlChooseAction", Field("ddlChooseAction"), _site.Scalar("SELECT ActionId FROM ZalneLix_QM_Actions WHERE Symbol = 'ROLES'").ToString());
-            page = PostBack(url, page, "QMAEditors$QMARolesEditor$lbtnAddToSet", Field("QMAEditors$QMARolesEditor$lbxRoles"), _site.Scalar("SELECT RoleID FROM Roles WHERE RoleName = 'Members'").ToString());
-            page = PostBack(url, page, "ASEdit$cbxEnabled", Field("ASEdit$cbxEnabled"), "on");
-            PostBack(url, page, "cmdUpdate", Field("tbxActionQueryName"), "Make members", Field("ddlChooseQuery"), queryId.ToString(),
-                Field("ASEdit$ScheduleKind"), "rbtRepeat", Field("ASEdit$txtRepeat"), "2", Field("ASEdit$ddlRepeat"), "h");
+            page = PostBack(url, page, "ddlChooseAction", _site.Field("ddlChooseAction"), _site.Scalar("SELECT ActionId FROM ZalneLix_QM_Actions WHERE Symbol = 'ROLES'").ToString());
+            page = PostBack(url, page, "QMAEditors$QMARolesEditor$lbtnAddToSet", _site.Field("QMAEditors$QMARolesEditor$lbxRoles"), _site.Scalar("SELECT RoleID FROM Roles WHERE RoleName = 'Members'").ToString());
+            page = PostBack(url, page, "ASEdit$cbxEnabled", _site.Field("ASEdit$cbxEnabled"), "on");
+            PostBack(url, page, "cmdUpdate", _site.Field("tbxActionQueryName"), "Make members", _site.Field("ddlChooseQuery"), queryId.ToString(),
+                _site.Field("ASEdit$ScheduleKind"), "rbtRepeat", _site.Field("ASEdit$txtRepeat"), "2", _site.Field("ASEdit$ddlRepeat"), "h");
 
             int actionQueryId = _site.Scalar("SELECT ActionQueryId FROM ZalneLix_QM_ActionsQueries WHERE Name = 'Make members'");
             string actionParams = (string)SqlHelper.ExecuteScalar(DataProvider.Instance().ConnectionString, CommandType.Text,
@@ -179,12 +176,12 @@ namespace ZalneLix.QueryManager.Tests
             Assert.Equal(1, _site.Scalar("SELECT COUNT(*) FROM ZalneLix_AS_Schedules WHERE ObjectParams = @id AND Enabled = 1 " +
                 "AND NextStart BETWEEN NOW() + INTERVAL 119 MINUTE AND NOW() + INTERVAL 121 MINUTE", "@id", actionQueryId.ToString()));
 
-            url = ControlUrl("ViewActions");
-            PostBack(url, _site.Get(url), "btnCopyActionQuery", Field("lbxActionsQueries"), actionQueryId.ToString());
+            url = _site.Url("ViewActions");
+            PostBack(url, _site.Get(url), "btnCopyActionQuery", _site.Field("lbxActionsQueries"), actionQueryId.ToString());
             int copyId = _site.Scalar("SELECT ActionQueryId FROM ZalneLix_QM_ActionsQueries WHERE Name = 'Make members 1'");
             Assert.Equal(0, _site.Scalar("SELECT Enabled FROM ZalneLix_AS_Schedules WHERE ObjectParams = @id", "@id", copyId.ToString()));
 
-            PostBack(url, _site.Get(url), "btnDeleteActionQuery", Field("lbxActionsQueries"), copyId.ToString());
+            PostBack(url, _site.Get(url), "btnDeleteActionQuery", _site.Field("lbxActionsQueries"), copyId.ToString());
             Assert.Equal(0, _site.Scalar("SELECT COUNT(*) FROM ZalneLix_QM_ActionsQueries WHERE ActionQueryId = @id", "@id", copyId));
             Assert.Equal(0, _site.Scalar("SELECT COUNT(*) FROM ZalneLix_AS_Schedules WHERE ObjectParams = @id", "@id", copyId.ToString()));
         }

@@ -54,10 +54,7 @@ namespace ZalneLix.SEO.SiteMap.Tests
 
             public string Get(string url)
             {
-                HttpResponseMessage response = Client.GetAsync(url).Result;
-                string body = response.Content.ReadAsStringAsync().Result;
-                Assert.True(response.IsSuccessStatusCode, body);
-                return body;
+                return Get(Client, url);
             }
         }
 
@@ -70,12 +67,12 @@ namespace ZalneLix.SEO.SiteMap.Tests
 
         private string ViewUrl(string control)
         {
-            return "Default.aspx?tabid=" + _site.Module.TabID + (control == null ? "" : "&mid=" + _site.Module.ModuleID + "&ctl=" + control);
+            return HostSite.ControlUrl(_site.Module, control);
         }
 
         private string Field(string name)
         {
-            return "ctr" + _site.Module.ModuleID + "$" + name;
+            return HostSite.FieldName(_site.Module, name);
         }
 
         [Fact]

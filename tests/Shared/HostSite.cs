@@ -89,6 +89,27 @@ namespace ZalneLix.Tests
             return _server.RunTask(typeName);
         }
 
+        /// <summary>The page at the address, read through the client; an error status fails the test, with the page.</summary>
+        public static string Get(HttpClient client, string url)
+        {
+            HttpResponseMessage response = client.GetAsync(url).Result;
+            string body = response.Content.ReadAsStringAsync().Result;
+            Xunit.Assert.True(response.IsSuccessStatusCode, body);
+            return body;
+        }
+
+        /// <summary>The address of the module's page, or of one of its controls (DNN's ctl key).</summary>
+        public static string ControlUrl(DotNetNuke.Entities.Modules.ModuleInfo module, string control)
+        {
+            return "Default.aspx?tabid=" + module.TabID + (control == null ? "" : "&mid=" + module.ModuleID + "&ctl=" + control);
+        }
+
+        /// <summary>The posted name of a field of the module's control.</summary>
+        public static string FieldName(DotNetNuke.Entities.Modules.ModuleInfo module, string name)
+        {
+            return "ctr" + module.ModuleID + "$" + name;
+        }
+
         public void Dispose()
         {
             if (_server != null)
