@@ -178,3 +178,28 @@ CREATE TABLE {databaseOwner}{objectQualifier}ScheduleHistory (
     LogNotes TEXT NULL
 )
 GO
+
+ALTER TABLE {databaseOwner}{objectQualifier}Users
+    ADD FirstName VARCHAR(50) NULL,
+    ADD LastName VARCHAR(50) NULL,
+    ADD Password VARCHAR(128) NULL,
+    ADD Approved BIT NOT NULL DEFAULT 1
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}ProfilePropertyDefinition (
+    PropertyDefinitionID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    PortalID INT NOT NULL,
+    PropertyCategory VARCHAR(50) NOT NULL,
+    PropertyName VARCHAR(50) NOT NULL,
+    Required BIT NOT NULL DEFAULT 0,
+    ViewOrder INT NOT NULL DEFAULT 0
+)
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}UserProfile (
+    ProfileID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    UserID INT NOT NULL,
+    PropertyDefinitionID INT NOT NULL,
+    PropertyValue VARCHAR(3750) NULL
+)
+GO

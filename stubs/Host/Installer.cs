@@ -63,6 +63,7 @@ namespace ZalneLix.Host
             }
             Execute("INSERT INTO {databaseOwner}{objectQualifier}HostSettings (SettingName, SettingValue) VALUES ('GUID', @p0)", Guid.NewGuid().ToString());
             int portalId = CreatePortal();
+            AddProfileDefinitions(portalId);
             foreach (Manifest manifest in manifests)
             {
                 manifest.RegisterModules(portalId);
@@ -155,6 +156,23 @@ namespace ZalneLix.Host
                 command.Parameters.AddWithValue("p" + i, values[i]);
             }
             return command;
+        }
+
+        /// <summary>
+        /// The portal's profile properties, as DNN's portal template gives them, and the host's encryption key, as
+        /// DNN's install makes it.
+        /// </summary>
+        private static void AddProfileDefinitions(int portalId)
+        {
+            string[] names = { "Name:FirstName", "Name:LastName", "Address:Unit", "Address:Street", "Address:City", "Address:Region", "Address:Country",
+                "Address:PostalCode", "Contact Info:Telephone", "Contact Info:Cell", "Contact Info:Fax", "Contact Info:Website", "Contact Info:IM",
+                "Preferences:PreferredLocale", "Preferences:TimeZone" };
+            for (int i = 0; i < names.Length; i++)
+            {
+                Execute("INSERT INTO {databaseOwner}{objectQualifier}ProfilePropertyDefinition (PortalID, PropertyCategory, PropertyName, ViewOrder) VALUES (@p0, @p1, @p2, @p3)",
+                    portalId, names[i].Split(':')[0], names[i].Split(':')[1], i);
+            }
+            Execute("INSERT INTO {databaseOwner}{objectQualifier}HostSettings (SettingName, SettingValue) VALUES ('EncryptionKey', @p0)", Guid.NewGuid().ToString("N"));
         }
     }
 

@@ -193,5 +193,11 @@ namespace Microsoft.ApplicationBlocks.Data
             }
             return names;
         }
+
+        /// <summary>Runs the command on the connection's database (its connection string, on MariaDB).</summary>
+        public static IDataReader ExecuteReader(SqlConnection connection, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
+        {
+            return ExecuteReader(connection.ConnectionString, commandType, commandText, commandParameters);
+        }
     }
 }

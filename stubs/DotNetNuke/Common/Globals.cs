@@ -209,5 +209,13 @@ namespace DotNetNuke.Common
         {
             return FriendlyUrlProvider.Instance().FriendlyUrl(tab, path, "Default.aspx", settings);
         }
+
+        public enum PortalRegistrationType
+        {
+            NoRegistration = 0,
+            PrivateRegistration = 1,
+            PublicRegistration = 2,
+            VerifiedRegistration = 3
+        }
     }
 }

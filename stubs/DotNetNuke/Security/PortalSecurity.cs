@@ -25,5 +25,18 @@ namespace DotNetNuke.Security
             }
             return false;
         }
+
+        /// <summary>DNN's encryption: TripleDES with the MD5 hash of the key, the text as UTF-8, the result in Base64.</summary>
+        public string Encrypt(string strKey, string strData)
+        {
+            System.Security.Cryptography.TripleDESCryptoServiceProvider des = new System.Security.Cryptography.TripleDESCryptoServiceProvider();
+            using (System.Security.Cryptography.MD5CryptoServiceProvider md5 = new System.Security.Cryptography.MD5CryptoServiceProvider())
+            {
+                des.Key = md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(strKey));
+            }
+            des.Mode = System.Security.Cryptography.CipherMode.ECB;
+            byte[] data = System.Text.Encoding.UTF8.GetBytes(strData);
+            return System.Convert.ToBase64String(des.CreateEncryptor().TransformFinalBlock(data, 0, data.Length));
+        }
     }
 }

@@ -147,6 +147,20 @@ namespace DotNetNuke.Entities.Portals
         public string DefaultLanguage { get; set; }
         public int Pages { get; set; }
         public int Users { get; set; }
+
+        /// <summary>The host's settings by name (DNN 4 API), from the HostSettings table.</summary>
+        public System.Collections.Hashtable HostSettings
+        {
+            get
+            {
+                System.Collections.Hashtable settings = new System.Collections.Hashtable();
+                foreach (System.Data.DataRow row in DotNetNuke.Data.HostData.Query("SELECT SettingName, SettingValue FROM {databaseOwner}{objectQualifier}HostSettings").Rows)
+                {
+                    settings[row["SettingName"]] = row["SettingValue"];
+                }
+                return settings;
+            }
+        }
     }
 
     public class PortalAliasInfo

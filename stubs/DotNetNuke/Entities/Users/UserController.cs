@@ -32,5 +32,65 @@ namespace DotNetNuke.Entities.Users
         {
             return GetCurrentUserInfo();
         }
+
+        /// <summary>The portal's user (or a super user) of the name, or null.</summary>
+        public static UserInfo GetUserByName(int portalId, string username)
+        {
+            System.Data.DataTable found = DotNetNuke.Data.HostData.Query("SELECT u.UserID, u.Username, u.DisplayName, u.Email, u.IsSuperUser, u.FirstName, u.LastName, u.Approved " +
+                "FROM {databaseOwner}{objectQualifier}Users u WHERE u.Username = @p0 AND (u.IsSuperUser = 1 OR EXISTS (SELECT 1 FROM {databaseOwner}{objectQualifier}UserPortals up " +
+                "WHERE up.UserId = u.UserID AND up.PortalId = @p1))", username, portalId);
+            if (found.Rows.Count == 0)
+            {
+                return null;
+            }
+            System.Data.DataRow row = found.Rows[0];
+            UserInfo user = new UserInfo();
+            user.UserID = (int)row["UserID"];
+            user.PortalID = portalId;
+            user.Username = user.Membership.Username = (string)row["Username"];
+            user.DisplayName = (string)row["DisplayName"];
+            user.Email = user.Membership.Email = (string)row["Email"];
+            user.IsSuperUser = System.Convert.ToBoolean(row["IsSuperUser"]);
+            user.FirstName = row["FirstName"] as string;
+            user.LastName = row["LastName"] as string;
+            user.Membership.Approved = System.Convert.ToBoolean(row["Approved"]);
+            return user;
+        }
+
+        /// <summary>
+        /// Adds the user to its portal (and to the portal's Registered Users role) with its profile, as DNN's membership
+        /// provider does; refuses an empty or taken name and a password shorter than the provider's minimum.
+        /// </summary>
+        public static DotNetNuke.Security.Membership.UserCreateStatus CreateUser(ref UserInfo objUser)
+        {
+            if (string.IsNullOrEmpty(objUser.Username))
+            {
+                return DotNetNuke.Security.Membership.UserCreateStatus.InvalidUserName;
+            }
+            if (DotNetNuke.Data.HostData.Query("SELECT UserID FROM {databaseOwner}{objectQualifier}Users WHERE Username = @p0", objUser.Username).Rows.Count > 0)
+            {
+                return DotNetNuke.Security.Membership.UserCreateStatus.DuplicateUserName;
+            }
+            if (objUser.Membership.Password == null || objUser.Membership.Password.Length < DotNetNuke.Security.Membership.MembershipProviderConfig.MinPasswordLength)
+            {
+                return DotNetNuke.Security.Membership.UserCreateStatus.InvalidPassword;
+            }
+            DotNetNuke.Data.HostData.Execute("INSERT INTO {databaseOwner}{objectQualifier}Users (Username, DisplayName, Email, IsSuperUser, FirstName, LastName, Password, Approved) " +
+                "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7)", objUser.Username, objUser.DisplayName ?? objUser.Username, objUser.Email ?? string.Empty, objUser.IsSuperUser,
+                objUser.FirstName, objUser.LastName, objUser.Membership.Password, objUser.Membership.Approved);
+            objUser.UserID = (int)DotNetNuke.Data.HostData.Query("SELECT UserID FROM {databaseOwner}{objectQualifier}Users WHERE Username = @p0", objUser.Username).Rows[0][0];
+            DotNetNuke.Data.HostData.Execute("INSERT INTO {databaseOwner}{objectQualifier}UserPortals (UserId, PortalId) VALUES (@p0, @p1)", objUser.UserID, objUser.PortalID);
+            DotNetNuke.Data.HostData.Execute("INSERT INTO {databaseOwner}{objectQualifier}UserRoles (UserID, RoleID) SELECT @p0, RoleID FROM {databaseOwner}{objectQualifier}Roles " +
+                "WHERE PortalID = @p1 AND RoleName = 'Registered Users'", objUser.UserID, objUser.PortalID);
+            objUser.Profile.Save(objUser.UserID);
+            return DotNetNuke.Security.Membership.UserCreateStatus.Success;
+        }
+
+        /// <summary>The text of the outcome (its key in the shared resources, else its name).</summary>
+        public static string GetUserCreateStatus(DotNetNuke.Security.Membership.UserCreateStatus UserRegistrationStatus)
+        {
+            string text = DotNetNuke.Services.Localization.Localization.GetString(UserRegistrationStatus.ToString());
+            return text ?? UserRegistrationStatus.ToString();
+        }
     }
 }

@@ -29,5 +29,46 @@ namespace DotNetNuke.Entities.Users
         {
             return IsSuperUser || Array.IndexOf(Roles, role) >= 0;
         }
+
+        public string FirstName { get; set; }
+
+        public string LastName { get; set; }
+
+        public int AffiliateID { get; set; }
+
+        private UserMembership _membership;
+
+        public UserMembership Membership
+        {
+            get
+            {
+                if (_membership == null)
+                {
+                    _membership = new UserMembership();
+                }
+                return _membership;
+            }
+            set { _membership = value; }
+        }
+
+        private UserProfile _profile;
+
+        /// <summary>The profile: read from the tables for a stored user, else empty until InitialiseProfile.</summary>
+        public UserProfile Profile
+        {
+            get
+            {
+                if (_profile == null)
+                {
+                    _profile = new UserProfile();
+                    if (UserID != -1)
+                    {
+                        _profile.Load(PortalID, UserID);
+                    }
+                }
+                return _profile;
+            }
+            set { _profile = value; }
+        }
     }
 }

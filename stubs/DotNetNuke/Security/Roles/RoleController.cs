@@ -29,5 +29,15 @@ namespace DotNetNuke.Security.Roles
                 "WHERE r.PortalID = @p0 AND ur.UserID = @p1 AND ur.RoleID = @p2", portalId, userId, roleId).CreateDataReader(), typeof(UserRoleInfo));
             return roles.Count == 0 ? null : (UserRoleInfo)roles[0];
         }
+
+        /// <summary>Makes the user a member of the role (once); the expiry date is not kept.</summary>
+        public void AddUserRole(int PortalID, int UserId, int RoleId, System.DateTime ExpiryDate)
+        {
+            if (GetUserRole(PortalID, UserId, RoleId) == null)
+            {
+                HostData.Execute("INSERT INTO {databaseOwner}{objectQualifier}UserRoles (UserID, RoleID) SELECT @p0, RoleID FROM {databaseOwner}{objectQualifier}Roles " +
+                    "WHERE RoleID = @p1 AND PortalID = @p2", UserId, RoleId, PortalID);
+            }
+        }
     }
 }

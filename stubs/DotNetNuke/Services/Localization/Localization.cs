@@ -109,6 +109,28 @@ namespace DotNetNuke.Services.Localization
             }
             return strings;
         }
+
+        public static string SharedResourceFile
+        {
+            get { return ApplicationResourceDirectory + "/SharedResources.resx"; }
+        }
+
+        public static string GlobalResourceFile
+        {
+            get { return ApplicationResourceDirectory + "/GlobalResources.resx"; }
+        }
+
+        /// <summary>
+        /// A system message of the global resources (its key where the host has none), with the user's and the
+        /// portal's tokens replaced.
+        /// </summary>
+        public static string GetSystemMessage(DotNetNuke.Entities.Portals.PortalSettings objPortal, string MessageName, DotNetNuke.Entities.Users.UserInfo objUser)
+        {
+            string message = GetString(MessageName, GlobalResourceFile) ?? MessageName;
+            return message.Replace("[Portal:PortalName]", objPortal.PortalName).Replace("[Portal:Email]", objPortal.Email)
+                .Replace("[User:Username]", objUser.Username).Replace("[User:DisplayName]", objUser.DisplayName).Replace("[User:Email]", objUser.Email)
+                .Replace("[Membership:Password]", objUser.Membership.Password);
+        }
     }
 
     public class Locale
