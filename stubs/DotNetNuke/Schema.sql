@@ -203,3 +203,11 @@ CREATE TABLE {databaseOwner}{objectQualifier}UserProfile (
     PropertyValue VARCHAR(3750) NULL
 )
 GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}ScheduleItemSettings (
+    ScheduleID INT NOT NULL,
+    SettingName VARCHAR(50) NOT NULL,
+    SettingValue TEXT NULL,
+    PRIMARY KEY (ScheduleID, SettingName)
+)
+GO

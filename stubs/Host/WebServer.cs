@@ -105,6 +105,10 @@ namespace ZalneLix.Host
                     "<add name=\"DNNMenuNavigationProvider\" type=\"DotNetNuke.NavigationControl.DNNMenuNavigationProvider, DotNetNuke.DNNMenuNavigationProvider\" />" +
                     "</providers></navigationControl>");
             }
+            // DNN's mail goes to a pickup folder of the web root (App_Data/Mail), one .eml file a message.
+            Directory.CreateDirectory(Path.Combine(webRoot, "App_Data/Mail"));
+            AppendXml(config, "/configuration", "<system.net><mailSettings><smtp deliveryMethod=\"SpecifiedPickupDirectory\"><specifiedPickupDirectory pickupDirectoryLocation=\"" +
+                Path.Combine(webRoot, "App_Data/Mail") + "\" /></smtp></mailSettings></system.net>");
             foreach (Manifest manifest in manifests)
             {
                 manifest.MergeConfig(config);

@@ -67,13 +67,13 @@ namespace AsyncTransaction
             switch(aDpl[0])
             {
                 case "1":
-                    impLogic.DuplicatesType = ImportLogic.DuplicatesImportType.dtiCreatepNew;
+                    impLogic.DuplicatesType = ImportLogic.DuplicatesImportType.DoNotImport;
                     break;
                 case "2":
-                    impLogic.DuplicatesType = ImportLogic.DuplicatesImportType.dtiOverwrite;
+                    impLogic.DuplicatesType = ImportLogic.DuplicatesImportType.ExportToFile;
                     break;
                 case "3":
-                    impLogic.DuplicatesType = ImportLogic.DuplicatesImportType.dtiSkipImport;
+                    impLogic.DuplicatesType = ImportLogic.DuplicatesImportType.ImportWithSuffix;
                     break;
             }
             if (aDpl.Length == 2)

@@ -549,11 +549,11 @@ namespace ZalneLix.ExtSrcMembershipImport
 
                 if (rbSqlSrv.Checked)
                 {
-                    return ZalneLix.ExtSrcMembershipImportLogic.ImportLogic.DatabaseSource.SQLSERVER;
+                    return ZalneLix.ExtSrcMembershipImportLogic.ImportLogic.DatabaseSource.MSSQLServer;
                 }
                 else
                 {
-                    return ZalneLix.ExtSrcMembershipImportLogic.ImportLogic.DatabaseSource.MYSQL;
+                    return ZalneLix.ExtSrcMembershipImportLogic.ImportLogic.DatabaseSource.None;
                 }
 
             }
@@ -653,9 +653,9 @@ namespace ZalneLix.ExtSrcMembershipImport
                 lblLDAPError.Visible = false;
 
                 if (rbPassFL.Checked)
-                    logic.PassMode = ZalneLix.ExtSrcMembershipImportLogic.ImportLogic.LDAPPasswordMode.FROMLDAP;
+                    logic.PassMode = ZalneLix.ExtSrcMembershipImportLogic.ImportLogic.LDAPPasswordMode.FirstnameLastName;
                 else if (rbPassRnd.Checked)
-                    logic.PassMode = ZalneLix.ExtSrcMembershipImportLogic.ImportLogic.LDAPPasswordMode.RANDOMGENERATED;
+                    logic.PassMode = ZalneLix.ExtSrcMembershipImportLogic.ImportLogic.LDAPPasswordMode.Random;
                 
                 Application.Lock();
 
@@ -938,6 +938,7 @@ namespace ZalneLix.ExtSrcMembershipImport
                 SchedulingProvider.Instance().AddScheduleItemSetting(itm.ScheduleID, "url", url);
                 SchedulingProvider.Instance().AddScheduleItemSetting(itm.ScheduleID, "auth", authorized);
                 SchedulingProvider.Instance().AddScheduleItemSetting(itm.ScheduleID, "dpl", dpl);
+                SchedulingProvider.Instance().AddScheduleItemSetting(itm.ScheduleID, "psfx", tbPassSuffix.Text);
             }
             catch (Exception exc)       
             {

@@ -109,5 +109,11 @@ namespace DotNetNuke.Entities.Modules
             _nextActionId++;
             return _nextActionId;
         }
+
+        /// <summary>The module's folder (DNN 4 API), ending with '/': the control's folder.</summary>
+        public string ModulePath
+        {
+            get { return ControlPath; }
+        }
     }
 }

@@ -40,6 +40,10 @@ namespace DotNetNuke.Entities.Portals
             PortalName = portal.PortalName;
             HomeDirectory = DotNetNuke.Common.Globals.ApplicationPath + "/" + portal.HomeDirectory + "/";
             AdministratorId = portal.AdministratorId;
+            // The portal's mail address is its administrator's; registration is private unless the portal setting says otherwise.
+            System.Data.DataTable admin = DotNetNuke.Data.HostData.Query("SELECT Email FROM {databaseOwner}{objectQualifier}Users WHERE UserID = @p0", AdministratorId);
+            Email = admin.Rows.Count == 0 ? null : (string)admin.Rows[0][0];
+            UserRegistration = int.Parse(PortalController.GetPortalSetting("UserRegistration", PortalId, "1"));
             HomeTabId = portal.HomeTabId;
             LoginTabId = portal.LoginTabId;
             UserTabId = portal.UserTabId;
@@ -160,6 +164,18 @@ namespace DotNetNuke.Entities.Portals
                 }
                 return settings;
             }
+        }
+
+        /// <summary>The portal's time zone as minutes from UTC (DNN 4; portal setting TimeZoneOffset, 0 when unset).</summary>
+        public int TimeZoneOffset
+        {
+            get { return int.Parse(PortalController.GetPortalSetting("TimeZoneOffset", PortalId, "0")); }
+        }
+
+        /// <summary>The portal's settings by name (DNN 4 API).</summary>
+        public static System.Collections.Hashtable GetSiteSettings(int PortalId)
+        {
+            return DotNetNuke.Entities.Users.UserController.GetUserSettings(PortalId);
         }
     }
 

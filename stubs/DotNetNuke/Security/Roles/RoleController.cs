@@ -39,5 +39,12 @@ namespace DotNetNuke.Security.Roles
                     "WHERE RoleID = @p1 AND PortalID = @p2", UserId, RoleId, PortalID);
             }
         }
+
+        /// <summary>The portal's roles by name (RoleInfo).</summary>
+        public ArrayList GetPortalRoles(int PortalId)
+        {
+            return CBO.FillCollection(HostData.Query("SELECT RoleID, PortalID, RoleName FROM {databaseOwner}{objectQualifier}Roles WHERE PortalID = @p0 ORDER BY RoleName",
+                PortalId).CreateDataReader(), typeof(RoleInfo));
+        }
     }
 }

@@ -8,7 +8,7 @@ using System.Xml;
 
 namespace DotNetNuke.Services.Localization
 {
-    public class Localization
+    public partial class Localization
     {
         private static readonly Hashtable _files = Hashtable.Synchronized(new Hashtable());
 

@@ -26,6 +26,13 @@ namespace DotNetNuke.Services.Scheduling
         public bool Enabled { get; set; }
         public string FriendlyName { get; set; }
         public string Servers { get; set; }
+
+        /// <summary>The task's setting (ScheduleItemSettings table), or null.</summary>
+        public string GetSetting(string key)
+        {
+            System.Data.DataTable setting = HostData.Query("SELECT SettingValue FROM {databaseOwner}{objectQualifier}ScheduleItemSettings WHERE ScheduleID = @p0 AND SettingName = @p1", ScheduleID, key);
+            return setting.Rows.Count == 0 ? null : setting.Rows[0][0] as string;
+        }
     }
 
     public class SchedulingProvider
@@ -51,6 +58,19 @@ namespace DotNetNuke.Services.Scheduling
                 scheduleItem.TypeFullName, scheduleItem.TimeLapse, scheduleItem.TimeLapseMeasurement, scheduleItem.RetryTimeLapse, scheduleItem.RetryTimeLapseMeasurement,
                 scheduleItem.RetainHistoryNum, scheduleItem.AttachToEvent, scheduleItem.Enabled, scheduleItem.FriendlyName, scheduleItem.Servers);
             return GetSchedule(scheduleItem.TypeFullName, null).ScheduleID;
+        }
+
+        /// <summary>Every task of the Schedule table.</summary>
+        public ArrayList GetSchedule()
+        {
+            return CBO.FillCollection(HostData.Query("SELECT s.* FROM {databaseOwner}{objectQualifier}Schedule s ORDER BY s.ScheduleID").CreateDataReader(), typeof(ScheduleItem));
+        }
+
+        /// <summary>Sets the task's setting (ScheduleItemSettings table), replacing its value.</summary>
+        public void AddScheduleItemSetting(int ScheduleID, string Name, string Value)
+        {
+            HostData.Execute("DELETE FROM {databaseOwner}{objectQualifier}ScheduleItemSettings WHERE ScheduleID = @p0 AND SettingName = @p1", ScheduleID, Name);
+            HostData.Execute("INSERT INTO {databaseOwner}{objectQualifier}ScheduleItemSettings (ScheduleID, SettingName, SettingValue) VALUES (@p0, @p1, @p2)", ScheduleID, Name, Value);
         }
     }
 }

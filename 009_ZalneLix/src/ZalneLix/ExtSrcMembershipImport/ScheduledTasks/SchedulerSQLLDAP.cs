@@ -60,6 +60,7 @@ namespace ZalneLix.ExtSrcMembershipImport.ScheduledTasks
             string url = ScheduleHistoryItem.GetSetting("url");
             string auth = ScheduleHistoryItem.GetSetting("auth");
             string dpl = ScheduleHistoryItem.GetSetting("dpl");
+            string psfx = ScheduleHistoryItem.GetSetting("psfx");
 
             try
             {
@@ -72,7 +73,7 @@ namespace ZalneLix.ExtSrcMembershipImport.ScheduledTasks
                 // "ntf", randomPass as "rndpass".
                 param += addParam("time", time) + addParam("path", path) + addParam("cs", cs) + addParam("sql", sql) + addParam("dbType", dbType) + addParam("pid", portalId) +
                     addParam("ntf", notif) + addParam("rndpass", randomPass);
-                param += addParam("roles", roles) + addParam("auth", auth) + addParam("dpl", dpl);
+                param += addParam("roles", roles) + addParam("auth", auth) + addParam("dpl", dpl) + addParam("psfx", psfx);
                 url = url + param;
                 WebRequest request = WebRequest.Create(url);
                 // The response is requested but never read; the import itself runs in the web

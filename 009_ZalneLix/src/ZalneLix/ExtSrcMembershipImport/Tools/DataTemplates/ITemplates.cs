@@ -1,7 +1,6 @@
 using System.Web.UI;
 using System.Data;
 using System.Web.UI.WebControls;
-using ZalneLix.ExtSrcMembershipImport.BLL;
 
 namespace ZalneLix.ExtSrcMembershipImport.Tools.DataTemplates
 {

@@ -1,0 +1,10 @@
+// Stand-in for DNN's RoleInfo: a portal's role (Roles table).
+namespace DotNetNuke.Security.Roles
+{
+    public class RoleInfo
+    {
+        public int RoleID { get; set; }
+        public int PortalID { get; set; }
+        public string RoleName { get; set; }
+    }
+}
