@@ -359,7 +359,7 @@ namespace ZalneLix.Host
         }
     }
 
-    /// <summary>Tells the host's worker request that the request's pipeline has ended (its EndRequest ran).</summary>
+    /// <summary>Tells the host's worker request that the request's pipeline has ended (its EndRequest ran), and gives async handlers' ends their context.</summary>
     public class RequestEndModule : IHttpModule
     {
         public void Init(HttpApplication application)
@@ -371,6 +371,12 @@ namespace ZalneLix.Host
                 {
                     worker.PipelineDone.Set();
                 }
+            };
+            // An async handler (IHttpAsyncHandler) that completes on a thread of its own resumes Mono's pipeline on that
+            // thread without the request's context, which ASP.NET gives it back: the host does, before the other modules run.
+            application.PostRequestHandlerExecute += delegate
+            {
+                HttpContext.Current = application.Context;
             };
         }
 

@@ -18,13 +18,26 @@ namespace DotNetNuke.Services.Mail
                     message.CC.Add(cc);
                 }
                 message.IsBodyHtml = bodyType == "HTML";
-                new SmtpClient().Send(message);
+                Client().Send(message);
                 return string.Empty;
             }
             catch (System.Exception exc)
             {
                 return exc.Message;
             }
+        }
+
+        /// <summary>A client with the configured settings; Mono's does not take the delivery method (a pickup folder) from them itself.</summary>
+        private static SmtpClient Client()
+        {
+            SmtpClient client = new SmtpClient();
+            System.Net.Configuration.SmtpSection smtp = System.Configuration.ConfigurationManager.GetSection("system.net/mailSettings/smtp") as System.Net.Configuration.SmtpSection;
+            if (smtp != null && smtp.DeliveryMethod == SmtpDeliveryMethod.SpecifiedPickupDirectory)
+            {
+                client.DeliveryMethod = SmtpDeliveryMethod.SpecifiedPickupDirectory;
+                client.PickupDirectoryLocation = smtp.SpecifiedPickupDirectory.PickupDirectoryLocation;
+            }
+            return client;
         }
     }
 }
