@@ -163,7 +163,8 @@ namespace ZalneLix.ExtSrcMembershipImport {
                     break;
 
                 case "update":
-                    templateName = ((TextBox)e.Item.FindControl("txtTemplateFileName")).Text;
+                    // The name as posted: Page_Load has bound the grid again, which put the old name in the text box.
+                    templateName = Request.Form[((TextBox)e.Item.FindControl("txtTemplateFileName")).UniqueID];
                     // The file name comes from the row's hidden path label, not from the text box,
                     // which holds the new name.
                     templateFileName = this.FindGridTextFileName(e.Item);
