@@ -564,6 +564,7 @@ namespace ZalneLix.ExtSrcMembershipImportLogic
         public int ImportLDAPUsers(string DomainName, string DomainUserName, string DomainUserPassword, int myPortalID)
         {
             int ImportCount = 0;
+            PortalId = myPortalID;
 
             DirectoryEntry rootDirectory = null;
             if (DomainUserName != null && DomainUserName.Length > 0 && DomainUserPassword != null && DomainUserPassword.Length > 0)

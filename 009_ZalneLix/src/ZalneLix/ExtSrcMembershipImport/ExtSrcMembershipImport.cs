@@ -659,7 +659,8 @@ namespace ZalneLix.ExtSrcMembershipImport
                 
                 Application.Lock();
 
-                int portalId = Convert.ToInt32(Application.Get("PortalID"));
+                // The module's portal: Application "PortalID" is set only by lbtnMigrate_Click, which no control starts.
+                int portalId = PortalId;
 
                 Application.UnLock();
 
