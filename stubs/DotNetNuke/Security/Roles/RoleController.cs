@@ -5,13 +5,10 @@ using DotNetNuke.Data;
 
 namespace DotNetNuke.Entities.Users
 {
-    public class UserRoleInfo
+    public class UserRoleInfo : DotNetNuke.Security.Roles.RoleInfo
     {
         public int UserRoleID { get; set; }
         public int UserID { get; set; }
-        public int RoleID { get; set; }
-        public int PortalID { get; set; }
-        public string RoleName { get; set; }
     }
 }
 
@@ -45,6 +42,19 @@ namespace DotNetNuke.Security.Roles
         {
             return CBO.FillCollection(HostData.Query("SELECT RoleID, PortalID, RoleName FROM {databaseOwner}{objectQualifier}Roles WHERE PortalID = @p0 ORDER BY RoleName",
                 PortalId).CreateDataReader(), typeof(RoleInfo));
+        }
+
+        /// <summary>The portal's role of that name, or null.</summary>
+        public RoleInfo GetRoleByName(int portalId, string roleName)
+        {
+            ArrayList roles = CBO.FillCollection(HostData.Query("SELECT RoleID, PortalID, RoleName FROM {databaseOwner}{objectQualifier}Roles WHERE PortalID = @p0 AND RoleName = @p1",
+                portalId, roleName).CreateDataReader(), typeof(RoleInfo));
+            return roles.Count == 0 ? null : (RoleInfo)roles[0];
+        }
+
+        public void DeleteUserRole(int portalId, int userId, int roleId)
+        {
+            HostData.Execute("DELETE FROM {databaseOwner}{objectQualifier}UserRoles WHERE UserID = @p0 AND RoleID = @p1", userId, roleId);
         }
     }
 }
