@@ -210,6 +210,14 @@ namespace DotNetNuke.Common
             return FriendlyUrlProvider.Instance().FriendlyUrl(tab, path, "Default.aspx", settings);
         }
 
+        public enum PortalRegistrationType
+        {
+            NoRegistration = 0,
+            PrivateRegistration = 1,
+            PublicRegistration = 2,
+            VerifiedRegistration = 3
+        }
+
         /// <summary>The membership application name of the request (DNN 4), as SetApplicationName left it.</summary>
         public static string GetApplicationName(int portalID)
         {

@@ -111,6 +111,12 @@ namespace DotNetNuke.Entities.Modules
             return _nextActionId;
         }
 
+        /// <summary>The module's folder (DNN 4 API), ending with '/': the control's folder.</summary>
+        public string ModulePath
+        {
+            get { return ControlPath; }
+        }
+
         public string EditUrl(string keyName, string keyValue, string controlKey)
         {
             return DotNetNuke.Common.Globals.NavigateURL(TabId, controlKey, "mid=" + ModuleId, keyName + "=" + keyValue);

@@ -27,11 +27,21 @@ namespace DotNetNuke.Security.Roles
             return roles.Count == 0 ? null : (UserRoleInfo)roles[0];
         }
 
-        /// <summary>The portal's roles.</summary>
-        public ArrayList GetPortalRoles(int portalId)
+        /// <summary>Makes the user a member of the role (once); the expiry date is not kept.</summary>
+        public void AddUserRole(int PortalID, int UserId, int RoleId, System.DateTime ExpiryDate)
+        {
+            if (GetUserRole(PortalID, UserId, RoleId) == null)
+            {
+                HostData.Execute("INSERT INTO {databaseOwner}{objectQualifier}UserRoles (UserID, RoleID) SELECT @p0, RoleID FROM {databaseOwner}{objectQualifier}Roles " +
+                    "WHERE RoleID = @p1 AND PortalID = @p2", UserId, RoleId, PortalID);
+            }
+        }
+
+        /// <summary>The portal's roles by name (RoleInfo).</summary>
+        public ArrayList GetPortalRoles(int PortalId)
         {
             return CBO.FillCollection(HostData.Query("SELECT RoleID, PortalID, RoleName FROM {databaseOwner}{objectQualifier}Roles WHERE PortalID = @p0 ORDER BY RoleName",
-                portalId).CreateDataReader(), typeof(RoleInfo));
+                PortalId).CreateDataReader(), typeof(RoleInfo));
         }
 
         /// <summary>The portal's role of that name, or null.</summary>
@@ -40,12 +50,6 @@ namespace DotNetNuke.Security.Roles
             ArrayList roles = CBO.FillCollection(HostData.Query("SELECT RoleID, PortalID, RoleName FROM {databaseOwner}{objectQualifier}Roles WHERE PortalID = @p0 AND RoleName = @p1",
                 portalId, roleName).CreateDataReader(), typeof(RoleInfo));
             return roles.Count == 0 ? null : (RoleInfo)roles[0];
-        }
-
-        /// <summary>Makes the user a member of the role (the expiry date is not kept).</summary>
-        public void AddUserRole(int portalId, int userId, int roleId, System.DateTime expiryDate)
-        {
-            HostData.Execute("INSERT INTO {databaseOwner}{objectQualifier}UserRoles (UserID, RoleID) VALUES (@p0, @p1)", userId, roleId);
         }
 
         public void DeleteUserRole(int portalId, int userId, int roleId)

@@ -1,4 +1,4 @@
-// Stand-in for DNN's RoleInfo: a role of a portal (the Roles table).
+// Stand-in for DNN's RoleInfo: a portal's role (Roles table).
 namespace DotNetNuke.Security.Roles
 {
     public class RoleInfo
