@@ -40,10 +40,6 @@ namespace DotNetNuke.Entities.Portals
             PortalName = portal.PortalName;
             HomeDirectory = DotNetNuke.Common.Globals.ApplicationPath + "/" + portal.HomeDirectory + "/";
             AdministratorId = portal.AdministratorId;
-            // The portal's mail address is its administrator's; registration is private unless the portal setting says otherwise.
-            System.Data.DataTable admin = DotNetNuke.Data.HostData.Query("SELECT Email FROM {databaseOwner}{objectQualifier}Users WHERE UserID = @p0", AdministratorId);
-            Email = admin.Rows.Count == 0 ? null : (string)admin.Rows[0][0];
-            UserRegistration = int.Parse(PortalController.GetPortalSetting("UserRegistration", PortalId, "1"));
             HomeTabId = portal.HomeTabId;
             LoginTabId = portal.LoginTabId;
             UserTabId = portal.UserTabId;
@@ -126,10 +122,32 @@ namespace DotNetNuke.Entities.Portals
         public string LogoFile { get; set; }
         public string FooterText { get; set; }
         public DateTime ExpiryDate { get; set; }
-        public int UserRegistration { get; set; }
+        private int? _userRegistration;
+
+        /// <summary>How users register (portal setting UserRegistration; private where unset).</summary>
+        public int UserRegistration
+        {
+            get { return _userRegistration ?? int.Parse(PortalController.GetPortalSetting("UserRegistration", PortalId, "1")); }
+            set { _userRegistration = value; }
+        }
         public int BannerAdvertising { get; set; }
         public string Currency { get; set; }
-        public string Email { get; set; }
+        private string _email;
+
+        /// <summary>The portal's mail address: its administrator's where not set.</summary>
+        public string Email
+        {
+            get
+            {
+                if (_email == null)
+                {
+                    System.Data.DataTable admin = DotNetNuke.Data.HostData.Query("SELECT Email FROM {databaseOwner}{objectQualifier}Users WHERE UserID = @p0", AdministratorId);
+                    return admin.Rows.Count == 0 ? null : (string)admin.Rows[0][0];
+                }
+                return _email;
+            }
+            set { _email = value; }
+        }
         public float HostFee { get; set; }
         public int HostSpace { get; set; }
         public int PageQuota { get; set; }
