@@ -190,7 +190,8 @@ ALTER TABLE {databaseOwner}{objectQualifier}Users
     ADD CreatedOnDate DATETIME NULL DEFAULT CURRENT_TIMESTAMP,
     ADD LastModifiedOnDate DATETIME NULL DEFAULT CURRENT_TIMESTAMP,
     ADD LastLoginDate DATETIME NULL,
-    ADD LastPasswordChangeDate DATETIME NULL
+    ADD LastPasswordChangeDate DATETIME NULL,
+    ADD Approved BIT NOT NULL DEFAULT 1
 GO
 
 CREATE TABLE {databaseOwner}{objectQualifier}ProfilePropertyDefinition (
@@ -269,4 +270,12 @@ ALTER TABLE {databaseOwner}{objectQualifier}ProfilePropertyDefinition
     ADD COLUMN IF NOT EXISTS ModuleDefId INT NOT NULL DEFAULT -1,
     ADD COLUMN IF NOT EXISTS ValidationExpression VARCHAR(2000) NULL,
     ADD COLUMN IF NOT EXISTS DefaultVisibility INT NOT NULL DEFAULT 0
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}ScheduleItemSettings (
+    ScheduleID INT NOT NULL,
+    SettingName VARCHAR(50) NOT NULL,
+    SettingValue TEXT NULL,
+    PRIMARY KEY (ScheduleID, SettingName)
+)
 GO

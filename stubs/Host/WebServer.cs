@@ -105,6 +105,10 @@ namespace ZalneLix.Host
                     "<add name=\"DNNMenuNavigationProvider\" type=\"DotNetNuke.NavigationControl.DNNMenuNavigationProvider, DotNetNuke.DNNMenuNavigationProvider\" />" +
                     "</providers></navigationControl>");
             }
+            // DNN's mail goes to a pickup folder of the web root (App_Data/Mail), one .eml file a message.
+            Directory.CreateDirectory(Path.Combine(webRoot, "App_Data/Mail"));
+            AppendXml(config, "/configuration", "<system.net><mailSettings><smtp deliveryMethod=\"SpecifiedPickupDirectory\"><specifiedPickupDirectory pickupDirectoryLocation=\"" +
+                Path.Combine(webRoot, "App_Data/Mail") + "\" /></smtp></mailSettings></system.net>");
             foreach (Manifest manifest in manifests)
             {
                 manifest.MergeConfig(config);
@@ -355,7 +359,7 @@ namespace ZalneLix.Host
         }
     }
 
-    /// <summary>Tells the host's worker request that the request's pipeline has ended (its EndRequest ran).</summary>
+    /// <summary>Tells the host's worker request that the request's pipeline has ended (its EndRequest ran), and gives async handlers' ends their context.</summary>
     public class RequestEndModule : IHttpModule
     {
         public void Init(HttpApplication application)
@@ -367,6 +371,12 @@ namespace ZalneLix.Host
                 {
                     worker.PipelineDone.Set();
                 }
+            };
+            // An async handler (IHttpAsyncHandler) that completes on a thread of its own resumes Mono's pipeline on that
+            // thread without the request's context, which ASP.NET gives it back: the host does, before the other modules run.
+            application.PostRequestHandlerExecute += delegate
+            {
+                HttpContext.Current = application.Context;
             };
         }
 

@@ -44,12 +44,6 @@ namespace DotNetNuke.Entities.Host
             }
         }
 
-        /// <summary>The host's mail address (host setting HostEmail).</summary>
-        public static string HostEmail
-        {
-            get { return GetString("HostEmail"); }
-        }
-
         private static string GetString(string settingName)
         {
             DataTable setting = HostData.Query("SELECT SettingValue FROM {databaseOwner}{objectQualifier}HostSettings WHERE SettingName = @p0", settingName);
@@ -60,6 +54,33 @@ namespace DotNetNuke.Entities.Host
         public static DotNetNuke.Entities.Controllers.FileExtensionWhitelist AllowedExtensionWhitelist
         {
             get { return new DotNetNuke.Entities.Controllers.FileExtensionWhitelist(GetString("FileExtensions") ?? ""); }
+        }
+
+        /// <summary>The host's SMTP server (host setting SMTPServer); mail goes where the host's mailSettings say.</summary>
+        public static string SMTPServer
+        {
+            get { return GetString("SMTPServer"); }
+        }
+
+        public static string SMTPAuthentication
+        {
+            get { return GetString("SMTPAuthentication"); }
+        }
+
+        public static string SMTPUsername
+        {
+            get { return GetString("SMTPUsername"); }
+        }
+
+        public static string SMTPPassword
+        {
+            get { return GetString("SMTPPassword"); }
+        }
+
+        /// <summary>The host's own address (host setting HostEmail), sender of the host's mail.</summary>
+        public static string HostEmail
+        {
+            get { return GetString("HostEmail"); }
         }
     }
 }

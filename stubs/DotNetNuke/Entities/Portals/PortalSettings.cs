@@ -125,10 +125,32 @@ namespace DotNetNuke.Entities.Portals
         public string LogoFile { get; set; }
         public string FooterText { get; set; }
         public DateTime ExpiryDate { get; set; }
-        public int UserRegistration { get; set; }
+        private int? _userRegistration;
+
+        /// <summary>How users register (portal setting UserRegistration; private where unset).</summary>
+        public int UserRegistration
+        {
+            get { return _userRegistration ?? int.Parse(PortalController.GetPortalSetting("UserRegistration", PortalId, "1")); }
+            set { _userRegistration = value; }
+        }
         public int BannerAdvertising { get; set; }
         public string Currency { get; set; }
-        public string Email { get; set; }
+        private string _email;
+
+        /// <summary>The portal's mail address: its administrator's where not set.</summary>
+        public string Email
+        {
+            get
+            {
+                if (_email == null)
+                {
+                    System.Data.DataTable admin = DotNetNuke.Data.HostData.Query("SELECT Email FROM {databaseOwner}{objectQualifier}Users WHERE UserID = @p0", AdministratorId);
+                    return admin.Rows.Count == 0 ? null : (string)admin.Rows[0][0];
+                }
+                return _email;
+            }
+            set { _email = value; }
+        }
         public float HostFee { get; set; }
         public int HostSpace { get; set; }
         public int PageQuota { get; set; }
@@ -176,6 +198,32 @@ namespace DotNetNuke.Entities.Portals
                 string id = PortalController.GetPortalSetting("TimeZone", PortalId, null);
                 return string.IsNullOrEmpty(id) ? TimeZoneInfo.Utc : TimeZoneInfo.FindSystemTimeZoneById(id);
             }
+        }
+
+        /// <summary>The host's settings by name (DNN 4 API), from the HostSettings table.</summary>
+        public System.Collections.Hashtable HostSettings
+        {
+            get
+            {
+                System.Collections.Hashtable settings = new System.Collections.Hashtable();
+                foreach (System.Data.DataRow row in DotNetNuke.Data.HostData.Query("SELECT SettingName, SettingValue FROM {databaseOwner}{objectQualifier}HostSettings").Rows)
+                {
+                    settings[row["SettingName"]] = row["SettingValue"];
+                }
+                return settings;
+            }
+        }
+
+        /// <summary>The portal's time zone as minutes from UTC (DNN 4; portal setting TimeZoneOffset, 0 when unset).</summary>
+        public int TimeZoneOffset
+        {
+            get { return int.Parse(PortalController.GetPortalSetting("TimeZoneOffset", PortalId, "0")); }
+        }
+
+        /// <summary>The portal's settings by name (DNN 4 API).</summary>
+        public static System.Collections.Hashtable GetSiteSettings(int PortalId)
+        {
+            return DotNetNuke.Entities.Users.UserController.GetUserSettings(PortalId);
         }
     }
 

@@ -184,15 +184,20 @@ namespace DotNetNuke.Entities.Users
 
         /// <summary>
         /// Makes the user in its portal, with its hashed password, approved as its membership says, in the portal's
-        /// Registered Users role.
+        /// Registered Users role, with its profile; refuses an empty or taken name and a password shorter than the
+        /// provider's minimum.
         /// </summary>
         public static DotNetNuke.Security.Membership.UserCreateStatus CreateUser(ref UserInfo user)
         {
+            if (string.IsNullOrEmpty(user.Username))
+            {
+                return DotNetNuke.Security.Membership.UserCreateStatus.InvalidUserName;
+            }
             if (DotNetNuke.Data.HostData.Query("SELECT UserID FROM {databaseOwner}{objectQualifier}Users WHERE Username = @p0", user.Username).Rows.Count > 0)
             {
                 return DotNetNuke.Security.Membership.UserCreateStatus.DuplicateUserName;
             }
-            if (string.IsNullOrEmpty(user.Membership.Password))
+            if (user.Membership.Password == null || user.Membership.Password.Length < DotNetNuke.Security.Membership.MembershipProviderConfig.MinPasswordLength)
             {
                 return DotNetNuke.Security.Membership.UserCreateStatus.InvalidPassword;
             }
@@ -205,6 +210,7 @@ namespace DotNetNuke.Entities.Users
             {
                 new DotNetNuke.Security.Roles.RoleController().AddUserRole(user.PortalID, user.UserID, registered.RoleID, DotNetNuke.Common.Utilities.Null.NullDate, DotNetNuke.Common.Utilities.Null.NullDate);
             }
+            DotNetNuke.Entities.Profile.ProfileController.UpdateUserProfile(user);
             return DotNetNuke.Security.Membership.UserCreateStatus.Success;
         }
 
@@ -267,6 +273,13 @@ namespace DotNetNuke.Entities.Users
             DotNetNuke.Data.HostData.Execute("UPDATE {databaseOwner}{objectQualifier}Users SET LastLoginDate = NOW(), LastActivityDate = NOW() WHERE UserID = @p0", user.UserID);
             HttpContext.Current.Items["UserInfo"] = user;
             HttpContext.Current.User = new System.Security.Principal.GenericPrincipal(new System.Security.Principal.GenericIdentity(user.Username, "DNN"), user.Roles);
+        }
+
+        /// <summary>The text of the outcome (its key in the shared resources, else its name).</summary>
+        public static string GetUserCreateStatus(DotNetNuke.Security.Membership.UserCreateStatus UserRegistrationStatus)
+        {
+            string text = DotNetNuke.Services.Localization.Localization.GetString(UserRegistrationStatus.ToString());
+            return text ?? UserRegistrationStatus.ToString();
         }
     }
 }

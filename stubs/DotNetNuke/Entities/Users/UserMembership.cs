@@ -17,5 +17,7 @@ namespace DotNetNuke.Entities.Users
         public bool UpdatePassword { get; set; }
         public DateTime CreatedDate { get; set; }
         public string PasswordAnswer { get; set; }
+        public string Username { get; set; }
+        public string Email { get; set; }
     }
 }

@@ -109,5 +109,28 @@ namespace DotNetNuke.Entities.Users
             get { return GetPropertyValue("PreferredLocale"); }
             set { SetProfileProperty("PreferredLocale", value); }
         }
+
+        /// <summary>Gives the profile the portal's property definitions, without values.</summary>
+        public void InitialiseProfile(int portalId)
+        {
+            ProfileProperties = DotNetNuke.Entities.Profile.ProfileController.GetPropertyDefinitionsByPortal(portalId);
+        }
+
+        public string Unit { get { return GetPropertyValue("Unit"); } set { SetProfileProperty("Unit", value); } }
+        public string Cell { get { return GetPropertyValue("Cell"); } set { SetProfileProperty("Cell", value); } }
+        public string Fax { get { return GetPropertyValue("Fax"); } set { SetProfileProperty("Fax", value); } }
+        public string Website { get { return GetPropertyValue("Website"); } set { SetProfileProperty("Website", value); } }
+        public string IM { get { return GetPropertyValue("IM"); } set { SetProfileProperty("IM", value); } }
+
+        /// <summary>The time zone as an offset in minutes (DNN 4; property TimeZone, 0 when unset).</summary>
+        public int TimeZone
+        {
+            get
+            {
+                string value = GetPropertyValue("TimeZone");
+                return string.IsNullOrEmpty(value) ? 0 : int.Parse(value);
+            }
+            set { SetProfileProperty("TimeZone", value.ToString()); }
+        }
     }
 }

@@ -1,6 +1,4 @@
-// Stand-in for DNN's role record and the role controller's contract.
-using System.Collections.Generic;
-
+// Stand-in for DNN's RoleInfo: a portal's role (Roles table).
 namespace DotNetNuke.Security.Roles
 {
     public class RoleInfo
@@ -15,6 +13,6 @@ namespace DotNetNuke.Security.Roles
 
     public interface IRoleController
     {
-        IList<RoleInfo> GetRoles(int portalId);
+        System.Collections.Generic.IList<RoleInfo> GetRoles(int portalId);
     }
 }

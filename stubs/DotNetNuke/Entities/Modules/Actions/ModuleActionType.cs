@@ -1,10 +1,10 @@
-// Stand-in for DNN's ModuleActionType: the command names of module menu entries.
+// Stand-in for DNN's ModuleActionType: the kinds of module menu entries (their command names).
 namespace DotNetNuke.Entities.Modules.Actions
 {
     public class ModuleActionType
     {
-        public const string ContentOptions = "ContentOptions";
-        public const string EditContent = "EditContent";
-        public const string ModuleSettings = "ModuleSettings";
+        public const string AddContent = "AddContent.Action";
+        public const string EditContent = "Edit.Content";
+        public const string ContentOptions = "ContentOptions.Action";
     }
 }
