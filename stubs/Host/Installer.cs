@@ -128,7 +128,10 @@ namespace ZalneLix.Host
                 "SELECT @p0, l.EntryID, p.Category, p.Name, 50, p.ViewOrder FROM (SELECT 'Name' Category, 'FirstName' Name, 'Text' Type, 1 ViewOrder UNION ALL SELECT 'Name', 'LastName', 'Text', 2 " +
                 "UNION ALL SELECT 'Address', 'Street', 'Text', 3 UNION ALL SELECT 'Address', 'City', 'Text', 4 UNION ALL SELECT 'Address', 'Region', 'Region', 5 " +
                 "UNION ALL SELECT 'Address', 'Country', 'Country', 6 UNION ALL SELECT 'Address', 'PostalCode', 'Text', 7 UNION ALL SELECT 'Contact Info', 'Telephone', 'Text', 8 " +
-                "UNION ALL SELECT 'Basic', 'Photo', 'Image', 9 UNION ALL SELECT 'Preferences', 'PreferredTimeZone', 'TimeZoneInfo', 10) p " +
+                "UNION ALL SELECT 'Basic', 'Photo', 'Image', 9 UNION ALL SELECT 'Preferences', 'PreferredTimeZone', 'TimeZoneInfo', 10 " +
+                "UNION ALL SELECT 'Address', 'Unit', 'Text', 11 UNION ALL SELECT 'Contact Info', 'Cell', 'Text', 12 UNION ALL SELECT 'Contact Info', 'Fax', 'Text', 13 " +
+                "UNION ALL SELECT 'Contact Info', 'Website', 'Text', 14 UNION ALL SELECT 'Contact Info', 'IM', 'Text', 15 UNION ALL SELECT 'Preferences', 'PreferredLocale', 'Text', 16 " +
+                "UNION ALL SELECT 'Preferences', 'TimeZone', 'Text', 17) p " +
                 "JOIN {databaseOwner}{objectQualifier}Lists l ON l.ListName = 'DataType' AND l.Value = p.Type", portalId);
             return portalId;
         }
@@ -168,20 +171,9 @@ namespace ZalneLix.Host
             return command;
         }
 
-        /// <summary>
-        /// The portal's profile properties, as DNN's portal template gives them, and the host's encryption key, as
-        /// DNN's install makes it.
-        /// </summary>
+        /// <summary>The host's encryption key, as DNN's install makes it (the portal's profile properties: CreatePortal).</summary>
         private static void AddProfileDefinitions(int portalId)
         {
-            string[] names = { "Name:FirstName", "Name:LastName", "Address:Unit", "Address:Street", "Address:City", "Address:Region", "Address:Country",
-                "Address:PostalCode", "Contact Info:Telephone", "Contact Info:Cell", "Contact Info:Fax", "Contact Info:Website", "Contact Info:IM",
-                "Preferences:PreferredLocale", "Preferences:TimeZone" };
-            for (int i = 0; i < names.Length; i++)
-            {
-                Execute("INSERT INTO {databaseOwner}{objectQualifier}ProfilePropertyDefinition (PortalID, PropertyCategory, PropertyName, ViewOrder) VALUES (@p0, @p1, @p2, @p3)",
-                    portalId, names[i].Split(':')[0], names[i].Split(':')[1], i);
-            }
             Execute("INSERT INTO {databaseOwner}{objectQualifier}HostSettings (SettingName, SettingValue) VALUES ('EncryptionKey', @p0)", Guid.NewGuid().ToString("N"));
         }
     }

@@ -150,6 +150,8 @@ namespace DotNetNuke.Entities.Users
                 user.Membership.Approved = System.Convert.ToBoolean(row["Authorised"]);
                 user.Membership.IsDeleted = user.IsDeleted;
                 user.Membership.Password = row["Password"] as string;
+                user.Membership.Username = user.Username;
+                user.Membership.Email = user.Email;
                 user.Membership.LockedOut = System.Convert.ToBoolean(row["IsLockedOut"]);
                 user.Membership.LastLoginDate = row["LastLoginDate"] == System.DBNull.Value ? System.DateTime.MinValue : (System.DateTime)row["LastLoginDate"];
                 user.Membership.LastPasswordChangeDate = row["LastPasswordChangeDate"] == System.DBNull.Value ? System.DateTime.MinValue : (System.DateTime)row["LastPasswordChangeDate"];

@@ -22,7 +22,7 @@ namespace DotNetNuke.Entities.Users
         public string GetPropertyValue(string propertyName)
         {
             ProfilePropertyDefinition property = GetProperty(propertyName);
-            return property == null ? null : property.PropertyValue;
+            return property == null || property.PropertyValue == null ? string.Empty : property.PropertyValue;
         }
 
         /// <summary>Sets the value of one of the portal's properties (a name the portal has not is left alone).</summary>
