@@ -216,23 +216,21 @@ namespace DotNetNuke.Entities.Users
             return DotNetNuke.Security.Membership.UserCreateStatus.Success;
         }
 
-        /// <summary>
-        /// Marks the user deleted (its rows stay, as DNN's soft delete), telling it by mail when notify is set; an
-        /// administrator of its portal is kept unless deleteAdmin is set.
-        /// </summary>
-        public static bool DeleteUser(ref UserInfo user, bool notify, bool deleteAdmin)
+        /// <summary>Deletes the user with its roles and portal; a super user only when deleteAdmin. Notify mails the
+        /// user that the account was removed.</summary>
+        public static bool DeleteUser(ref UserInfo objUser, bool notify, bool deleteAdmin)
         {
-            DotNetNuke.Entities.Portals.PortalInfo portal = DotNetNuke.Entities.Portals.PortalController.Instance.GetPortal(user.PortalID);
-            if (!deleteAdmin && portal != null && new DotNetNuke.Security.Roles.RoleController().GetUserRole(user.PortalID, user.UserID, portal.AdministratorRoleId) != null)
+            if (objUser.IsSuperUser && !deleteAdmin)
             {
                 return false;
             }
-            DotNetNuke.Data.HostData.Execute("UPDATE {databaseOwner}{objectQualifier}Users SET IsDeleted = 1, LastModifiedOnDate = NOW() WHERE UserID = @p0", user.UserID);
-            user.IsDeleted = true;
-            if (notify && !string.IsNullOrEmpty(user.Email))
+            DotNetNuke.Data.HostData.Execute("DELETE FROM {databaseOwner}{objectQualifier}UserRoles WHERE UserID = @p0; " +
+                "DELETE FROM {databaseOwner}{objectQualifier}UserPortals WHERE UserId = @p0; " +
+                "DELETE FROM {databaseOwner}{objectQualifier}Users WHERE UserID = @p0", objUser.UserID);
+            if (notify)
             {
-                DotNetNuke.Services.Mail.Mail.SendEmail(DotNetNuke.Entities.Host.Host.HostEmail, user.Email, "Your account has been removed",
-                    "Your account " + user.Username + " has been removed.");
+                DotNetNuke.Services.Mail.Mail.SendMail(DotNetNuke.Entities.Host.Host.HostEmail, objUser.Email, "", "Your account was removed",
+                    "Your account " + objUser.Username + " was removed.", "", "TEXT", "", "", "", "");
             }
             return true;
         }
