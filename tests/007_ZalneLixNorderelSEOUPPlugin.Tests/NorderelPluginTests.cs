@@ -23,7 +23,16 @@ namespace ZalneLix.Norderel.SEOUP.Plugin.Tests
     {
         public class PluginSite : HostSite
         {
-            public const string PluginsScreen = "Default.aspx?tabid=1&mid=1&ctl=Edit&tab=tabPlugins";
+            /// <summary>Part 003's module, whose settings screen holds the plugins (other parts' pages may come first).</summary>
+            public static ModuleInfo UrlProviderModule
+            {
+                get { return new ModuleController().GetModuleByDefinition(1, "ZalneLix SEO URLProvider"); }
+            }
+
+            public static string PluginsScreen
+            {
+                get { return "Default.aspx?tabid=" + UrlProviderModule.TabID + "&mid=" + UrlProviderModule.ModuleID + "&ctl=Edit&tab=tabPlugins"; }
+            }
             public readonly HttpClient Client;
             public readonly int StoreTabId;
 
@@ -148,8 +157,8 @@ namespace ZalneLix.Norderel.SEOUP.Plugin.Tests
             {
                 page = WebForm.PostBack(_site.Client, PluginSite.PluginsScreen, page, prefix + "_lnkUpdate",
                     prefix + "_rblUrlStructure", "1", prefix + "_chkLevelOnOff", "on");
-                Assert.Equal("1", _site.Scalar("SELECT SettingValue FROM ModuleSettings WHERE ModuleID = 1 AND SettingName = 'ZALNELIX_NORDEREL_URL_STRUCTURE'"));
-                Assert.Equal("True", _site.Scalar("SELECT SettingValue FROM ModuleSettings WHERE ModuleID = 1 AND SettingName = 'ZALNELIX_NORDEREL_LEVELS_ON_OFF'"));
+                Assert.Equal("1", _site.Scalar("SELECT SettingValue FROM ModuleSettings WHERE ModuleID = " + PluginSite.UrlProviderModule.ModuleID + " AND SettingName = 'ZALNELIX_NORDEREL_URL_STRUCTURE'"));
+                Assert.Equal("True", _site.Scalar("SELECT SettingValue FROM ModuleSettings WHERE ModuleID = " + PluginSite.UrlProviderModule.ModuleID + " AND SettingName = 'ZALNELIX_NORDEREL_LEVELS_ON_OFF'"));
 
                 page = WebForm.PostBack(_site.Client, PluginSite.PluginsScreen, page, "", prefix + "_btnDeleteRules", "Delete");
                 Assert.Equal(0, Convert.ToInt32(_site.Scalar("SELECT COUNT(*) FROM ZalneLix_Norderel_FreeUrlRules")));

@@ -19,7 +19,16 @@ namespace ZalneLix.CB.SEOUP.Plugin.Tests
     {
         public class PluginSite : HostSite
         {
-            public const string PluginsScreen = "Default.aspx?tabid=1&mid=1&ctl=Edit&tab=tabPlugins";
+            /// <summary>Part 003's module, whose settings screen holds the plugins (other parts' pages may come first).</summary>
+            public static ModuleInfo UrlProviderModule
+            {
+                get { return new ModuleController().GetModuleByDefinition(1, "ZalneLix SEO URLProvider"); }
+            }
+
+            public static string PluginsScreen
+            {
+                get { return "Default.aspx?tabid=" + UrlProviderModule.TabID + "&mid=" + UrlProviderModule.ModuleID + "&ctl=Edit&tab=tabPlugins"; }
+            }
             public readonly HttpClient Client;
             public readonly int ArticlesTabId;
 
@@ -107,7 +116,7 @@ namespace ZalneLix.CB.SEOUP.Plugin.Tests
             try
             {
                 page = WebForm.PostBack(_site.Client, PluginSite.PluginsScreen, page, prefix + "_lnkUpdate", prefix + "_chbCapitalsURLToSmallLetters", null);
-                Assert.Equal("False", _site.Scalar("SELECT SettingValue FROM ModuleSettings WHERE ModuleID = 1 AND SettingName = 'ZALNELIX_CB_CONVERT_UPPER_TO_LOWER'"));
+                Assert.Equal("False", _site.Scalar("SELECT SettingValue FROM ModuleSettings WHERE ModuleID = " + PluginSite.UrlProviderModule.ModuleID + " AND SettingName = 'ZALNELIX_CB_CONVERT_UPPER_TO_LOWER'"));
                 Assert.Contains("href=\"" + _site.Address("/Ten-Tips-for-Sellers.aspx") + "\"", _site.ArticlesPage());
 
                 WebForm.PostBack(_site.Client, PluginSite.PluginsScreen, page, "", prefix + "_btnDeleteRules", "Delete");
