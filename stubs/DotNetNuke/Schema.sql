@@ -182,9 +182,9 @@ GO
 ALTER TABLE {databaseOwner}{objectQualifier}Users
     ADD FirstName VARCHAR(50) NULL,
     ADD LastName VARCHAR(50) NULL,
-    ADD IsDeleted BIT NOT NULL DEFAULT 0,
-    ADD Authorised BIT NOT NULL DEFAULT 1,
     ADD Password VARCHAR(128) NULL,
+    ADD Approved BIT NOT NULL DEFAULT 1,
+    ADD IsDeleted BIT NOT NULL DEFAULT 0,
     ADD PasswordResetToken VARCHAR(36) NULL,
     ADD PasswordResetExpiration DATETIME NULL,
     ADD CreatedOnDate DATETIME NULL DEFAULT CURRENT_TIMESTAMP,
@@ -196,14 +196,14 @@ GO
 CREATE TABLE {databaseOwner}{objectQualifier}ProfilePropertyDefinition (
     PropertyDefinitionID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
     PortalID INT NOT NULL,
-    Deleted BIT NOT NULL DEFAULT 0,
-    DataType INT NOT NULL,
-    DefaultValue TEXT NULL,
-    PropertyCategory VARCHAR(50) NOT NULL DEFAULT '',
+    PropertyCategory VARCHAR(50) NOT NULL,
     PropertyName VARCHAR(50) NOT NULL,
-    Length INT NOT NULL DEFAULT 0,
     Required BIT NOT NULL DEFAULT 0,
     ViewOrder INT NOT NULL DEFAULT 0,
+    Deleted BIT NOT NULL DEFAULT 0,
+    DataType INT NOT NULL DEFAULT 0,
+    DefaultValue TEXT NULL,
+    Length INT NOT NULL DEFAULT 0,
     Visible BIT NOT NULL DEFAULT 1
 )
 GO
@@ -212,8 +212,15 @@ CREATE TABLE {databaseOwner}{objectQualifier}UserProfile (
     ProfileID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
     UserID INT NOT NULL,
     PropertyDefinitionID INT NOT NULL,
-    PropertyValue TEXT NULL,
-    LastUpdatedDate DATETIME NOT NULL
+    PropertyValue VARCHAR(3750) NULL
+)
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}ScheduleItemSettings (
+    ScheduleID INT NOT NULL,
+    SettingName VARCHAR(50) NOT NULL,
+    SettingValue TEXT NULL,
+    PRIMARY KEY (ScheduleID, SettingName)
 )
 GO
 

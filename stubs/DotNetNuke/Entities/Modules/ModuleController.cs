@@ -121,5 +121,11 @@ namespace DotNetNuke.Entities.Modules
         {
             return GetModule(moduleId, -1, false);
         }
+
+        /// <summary>The module's settings (ModuleSettings table).</summary>
+        public Hashtable GetModuleSettings(int moduleId)
+        {
+            return ReadSettings("ModuleSettings", "ModuleID", moduleId);
+        }
     }
 }

@@ -2,7 +2,7 @@
 // user's values of them (UserProfile table).
 using System;
 using System.Collections;
-using System.Data;
+using DotNetNuke.Common.Utilities;
 using DotNetNuke.Data;
 using DotNetNuke.Entities.Users;
 
@@ -10,22 +10,27 @@ namespace DotNetNuke.Entities.Profile
 {
     public class ProfilePropertyDefinition
     {
-        public int PropertyDefinitionId { get; set; }
-        public int PortalId { get; set; }
+        public int PropertyDefinitionID { get; set; }
+        public int PortalID { get; set; }
         public string PropertyCategory { get; set; }
         public string PropertyName { get; set; }
+        public bool Required { get; set; }
+        public int ViewOrder { get; set; }
         public int DataType { get; set; }
         public int Length { get; set; }
-        public bool Required { get; set; }
         public bool Visible { get; set; }
-        public int ViewOrder { get; set; }
+        public bool Deleted { get; set; }
         public string DefaultValue { get; set; }
         public string PropertyValue { get; set; }
-        public bool Deleted { get; set; }
     }
 
     public class ProfilePropertyDefinitionCollection : CollectionBase
     {
+        public void Add(ProfilePropertyDefinition value)
+        {
+            List.Add(value);
+        }
+
         public ProfilePropertyDefinition this[int index]
         {
             get { return (ProfilePropertyDefinition)List[index]; }
@@ -34,11 +39,6 @@ namespace DotNetNuke.Entities.Profile
         public ProfilePropertyDefinition this[string name]
         {
             get { return GetByName(name); }
-        }
-
-        public int Add(ProfilePropertyDefinition value)
-        {
-            return List.Add(value);
         }
 
         public ProfilePropertyDefinition GetByName(string name)
@@ -56,14 +56,21 @@ namespace DotNetNuke.Entities.Profile
 
     public class ProfileController
     {
+        /// <summary>The portal's profile properties in their view order.</summary>
         public static ProfilePropertyDefinitionCollection GetPropertyDefinitionsByPortal(int portalId)
         {
             ProfilePropertyDefinitionCollection definitions = new ProfilePropertyDefinitionCollection();
-            foreach (DataRow row in HostData.Query("SELECT * FROM {databaseOwner}{objectQualifier}ProfilePropertyDefinition WHERE PortalID = @p0 AND Deleted = 0 ORDER BY ViewOrder", portalId).Rows)
+            foreach (ProfilePropertyDefinition definition in CBO.FillCollection(HostData.Query("SELECT * FROM {databaseOwner}{objectQualifier}ProfilePropertyDefinition " +
+                "WHERE PortalID = @p0 ORDER BY ViewOrder", portalId).CreateDataReader(), typeof(ProfilePropertyDefinition)))
             {
-                definitions.Add(Read(row));
+                definitions.Add(definition);
             }
             return definitions;
+        }
+
+        public static ProfilePropertyDefinitionCollection GetPropertyDefinitionsByPortal(int portalId, bool clone, bool includeDeleted)
+        {
+            return GetPropertyDefinitionsByPortal(portalId);
         }
 
         /// <summary>Loads the user's profile: the portal's definitions with the user's values.</summary>
@@ -71,14 +78,7 @@ namespace DotNetNuke.Entities.Profile
         {
             UserProfile profile = new UserProfile();
             profile.User = user;
-            foreach (DataRow row in HostData.Query("SELECT d.*, p.PropertyValue FROM {databaseOwner}{objectQualifier}ProfilePropertyDefinition d " +
-                "LEFT JOIN {databaseOwner}{objectQualifier}UserProfile p ON p.PropertyDefinitionID = d.PropertyDefinitionID AND p.UserID = @p0 " +
-                "WHERE d.PortalID = @p1 AND d.Deleted = 0 ORDER BY d.ViewOrder", user.UserID, user.PortalID).Rows)
-            {
-                ProfilePropertyDefinition definition = Read(row);
-                definition.PropertyValue = row["PropertyValue"] == DBNull.Value ? null : (string)row["PropertyValue"];
-                profile.ProfileProperties.Add(definition);
-            }
+            profile.Load(user.PortalID, user.UserID);
             user.Profile = profile;
         }
 
@@ -88,30 +88,9 @@ namespace DotNetNuke.Entities.Profile
             foreach (ProfilePropertyDefinition definition in user.Profile.ProfileProperties)
             {
                 HostData.Execute("DELETE FROM {databaseOwner}{objectQualifier}UserProfile WHERE UserID = @p0 AND PropertyDefinitionID = @p1; " +
-                    "INSERT INTO {databaseOwner}{objectQualifier}UserProfile (UserID, PropertyDefinitionID, PropertyValue, LastUpdatedDate) VALUES (@p0, @p1, @p2, NOW())",
-                    user.UserID, definition.PropertyDefinitionId, definition.PropertyValue);
+                    "INSERT INTO {databaseOwner}{objectQualifier}UserProfile (UserID, PropertyDefinitionID, PropertyValue) VALUES (@p0, @p1, @p2)",
+                    user.UserID, definition.PropertyDefinitionID, definition.PropertyValue);
             }
-        }
-
-        private static ProfilePropertyDefinition Read(DataRow row)
-        {
-            ProfilePropertyDefinition definition = new ProfilePropertyDefinition();
-            definition.PropertyDefinitionId = (int)row["PropertyDefinitionID"];
-            definition.PortalId = (int)row["PortalID"];
-            definition.PropertyCategory = (string)row["PropertyCategory"];
-            definition.PropertyName = (string)row["PropertyName"];
-            definition.DataType = (int)row["DataType"];
-            definition.Length = (int)row["Length"];
-            definition.Required = Convert.ToBoolean(row["Required"]);
-            definition.Visible = Convert.ToBoolean(row["Visible"]);
-            definition.ViewOrder = (int)row["ViewOrder"];
-            definition.DefaultValue = row["DefaultValue"] == DBNull.Value ? null : (string)row["DefaultValue"];
-            return definition;
-        }
-
-        public static ProfilePropertyDefinitionCollection GetPropertyDefinitionsByPortal(int portalId, bool clone, bool includeDeleted)
-        {
-            return GetPropertyDefinitionsByPortal(portalId);
         }
 
         /// <summary>Saves the values of the properties given as the user's profile, and gives the user back.</summary>

@@ -111,21 +111,13 @@ namespace DotNetNuke.Entities.Users
                 return false;
             }
             DotNetNuke.Data.HostData.Execute("UPDATE {databaseOwner}{objectQualifier}Users SET Password = @p0, LastPasswordChangeDate = NOW(), PasswordResetToken = NULL, PasswordResetExpiration = NULL WHERE UserID = @p1",
-                HashPassword(newPassword), user.UserID);
+                newPassword, user.UserID);
             return true;
         }
 
         public static void ChangeUsername(int userId, string newUsername)
         {
             DotNetNuke.Data.HostData.Execute("UPDATE {databaseOwner}{objectQualifier}Users SET Username = @p0 WHERE UserID = @p1", newUsername, userId);
-        }
-
-        private static string HashPassword(string password)
-        {
-            using (System.Security.Cryptography.SHA256 sha = System.Security.Cryptography.SHA256.Create())
-            {
-                return System.Convert.ToBase64String(sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes(password)));
-            }
         }
 
         private static System.Collections.Generic.List<UserInfo> ReadUsers(string where, params object[] values)
@@ -136,9 +128,9 @@ namespace DotNetNuke.Entities.Users
                 UserInfo user = new UserInfo();
                 user.UserID = (int)row["UserID"];
                 user.PortalID = (int)values[0];
-                user.Username = (string)row["Username"];
+                user.Username = user.Membership.Username = (string)row["Username"];
                 user.DisplayName = (string)row["DisplayName"];
-                user.Email = (string)row["Email"];
+                user.Email = user.Membership.Email = (string)row["Email"];
                 user.IsSuperUser = System.Convert.ToBoolean(row["IsSuperUser"]);
                 user.FirstName = row["FirstName"] as string;
                 user.LastName = row["LastName"] as string;
@@ -147,7 +139,7 @@ namespace DotNetNuke.Entities.Users
                 user.IsDeleted = System.Convert.ToBoolean(row["IsDeleted"]);
                 user.PasswordResetToken = row["PasswordResetToken"] == System.DBNull.Value ? System.Guid.Empty : new System.Guid((string)row["PasswordResetToken"]);
                 user.PasswordResetExpiration = row["PasswordResetExpiration"] == System.DBNull.Value ? System.DateTime.MinValue : (System.DateTime)row["PasswordResetExpiration"];
-                user.Membership.Approved = System.Convert.ToBoolean(row["Authorised"]);
+                user.Membership.Approved = System.Convert.ToBoolean(row["Approved"]);
                 user.Membership.IsDeleted = user.IsDeleted;
                 user.Membership.Password = row["Password"] as string;
                 user.Membership.LastLoginDate = row["LastLoginDate"] == System.DBNull.Value ? System.DateTime.MinValue : (System.DateTime)row["LastLoginDate"];
@@ -155,6 +147,60 @@ namespace DotNetNuke.Entities.Users
                 users.Add(user);
             }
             return users;
+        }
+        /// <summary>
+        /// Adds the user to its portal (and to the portal's Registered Users role) with its profile, as DNN's membership
+        /// provider does; refuses an empty or taken name and a password shorter than the provider's minimum.
+        /// </summary>
+        public static DotNetNuke.Security.Membership.UserCreateStatus CreateUser(ref UserInfo objUser)
+        {
+            if (string.IsNullOrEmpty(objUser.Username))
+            {
+                return DotNetNuke.Security.Membership.UserCreateStatus.InvalidUserName;
+            }
+            if (DotNetNuke.Data.HostData.Query("SELECT UserID FROM {databaseOwner}{objectQualifier}Users WHERE Username = @p0", objUser.Username).Rows.Count > 0)
+            {
+                return DotNetNuke.Security.Membership.UserCreateStatus.DuplicateUserName;
+            }
+            if (objUser.Membership.Password == null || objUser.Membership.Password.Length < DotNetNuke.Security.Membership.MembershipProviderConfig.MinPasswordLength)
+            {
+                return DotNetNuke.Security.Membership.UserCreateStatus.InvalidPassword;
+            }
+            DotNetNuke.Data.HostData.Execute("INSERT INTO {databaseOwner}{objectQualifier}Users (Username, DisplayName, Email, IsSuperUser, FirstName, LastName, Password, Approved) " +
+                "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7)", objUser.Username, objUser.DisplayName ?? objUser.Username, objUser.Email ?? string.Empty, objUser.IsSuperUser,
+                objUser.FirstName, objUser.LastName, objUser.Membership.Password, objUser.Membership.Approved);
+            objUser.UserID = (int)DotNetNuke.Data.HostData.Query("SELECT UserID FROM {databaseOwner}{objectQualifier}Users WHERE Username = @p0", objUser.Username).Rows[0][0];
+            DotNetNuke.Data.HostData.Execute("INSERT INTO {databaseOwner}{objectQualifier}UserPortals (UserId, PortalId) VALUES (@p0, @p1)", objUser.UserID, objUser.PortalID);
+            DotNetNuke.Data.HostData.Execute("INSERT INTO {databaseOwner}{objectQualifier}UserRoles (UserID, RoleID) SELECT @p0, RoleID FROM {databaseOwner}{objectQualifier}Roles " +
+                "WHERE PortalID = @p1 AND RoleName = 'Registered Users'", objUser.UserID, objUser.PortalID);
+            objUser.Profile.Save(objUser.UserID);
+            return DotNetNuke.Security.Membership.UserCreateStatus.Success;
+        }
+
+        /// <summary>The text of the outcome (its key in the shared resources, else its name).</summary>
+        public static string GetUserCreateStatus(DotNetNuke.Security.Membership.UserCreateStatus UserRegistrationStatus)
+        {
+            string text = DotNetNuke.Services.Localization.Localization.GetString(UserRegistrationStatus.ToString());
+            return text ?? UserRegistrationStatus.ToString();
+        }
+
+        /// <summary>Deletes the user with its roles and portal; a super user only when deleteAdmin. Notify mails the
+        /// user that the account was removed.</summary>
+        public static bool DeleteUser(ref UserInfo objUser, bool notify, bool deleteAdmin)
+        {
+            if (objUser.IsSuperUser && !deleteAdmin)
+            {
+                return false;
+            }
+            DotNetNuke.Data.HostData.Execute("DELETE FROM {databaseOwner}{objectQualifier}UserRoles WHERE UserID = @p0; " +
+                "DELETE FROM {databaseOwner}{objectQualifier}UserPortals WHERE UserId = @p0; " +
+                "DELETE FROM {databaseOwner}{objectQualifier}Users WHERE UserID = @p0", objUser.UserID);
+            if (notify)
+            {
+                DotNetNuke.Services.Mail.Mail.SendMail(DotNetNuke.Entities.Host.Host.HostEmail, objUser.Email, "", "Your account was removed",
+                    "Your account " + objUser.Username + " was removed.", "", "TEXT", "", "", "", "");
+            }
+            return true;
         }
     }
 }

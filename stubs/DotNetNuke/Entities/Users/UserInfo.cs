@@ -30,28 +30,46 @@ namespace DotNetNuke.Entities.Users
             return IsSuperUser || Array.IndexOf(Roles, role) >= 0;
         }
 
+        public string FirstName { get; set; }
+
+        public string LastName { get; set; }
+
+        public int AffiliateID { get; set; }
+
+        private UserMembership _membership;
+
+        public UserMembership Membership
+        {
+            get
+            {
+                if (_membership == null)
+                {
+                    _membership = new UserMembership();
+                }
+                return _membership;
+            }
+            set { _membership = value; }
+        }
+
         private UserProfile _profile;
 
-        /// <summary>The user's profile, loaded on first use.</summary>
+        /// <summary>The profile: read from the tables for a stored user, else empty until InitialiseProfile.</summary>
         public UserProfile Profile
         {
             get
             {
                 if (_profile == null)
                 {
-                    UserInfo user = this;
-                    DotNetNuke.Entities.Profile.ProfileController.GetUserProfile(ref user);
+                    _profile = new UserProfile();
+                    if (UserID != -1)
+                    {
+                        _profile.Load(PortalID, UserID);
+                    }
                 }
                 return _profile;
             }
             set { _profile = value; }
         }
-
-        public string FirstName { get; set; }
-
-        public string LastName { get; set; }
-
-        public int AffiliateID { get; set; }
 
         public int CreatedByUserID { get; set; }
 
@@ -66,21 +84,5 @@ namespace DotNetNuke.Entities.Users
         public DateTime PasswordResetExpiration { get; set; }
 
         public bool IsDeleted { get; set; }
-
-        private UserMembership _membership;
-
-        /// <summary>The user's membership record (approval, sign-in and password dates).</summary>
-        public UserMembership Membership
-        {
-            get
-            {
-                if (_membership == null)
-                {
-                    _membership = new UserMembership();
-                }
-                return _membership;
-            }
-            set { _membership = value; }
-        }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for DNN's role record and the role controller's contract.
+// Stand-in for DNN's RoleInfo: a portal's role (Roles table), and the role controller's contract.
 using System.Collections.Generic;
 
 namespace DotNetNuke.Security.Roles
