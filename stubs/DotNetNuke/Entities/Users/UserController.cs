@@ -148,6 +148,7 @@ namespace DotNetNuke.Entities.Users
             }
             return users;
         }
+
         /// <summary>
         /// Adds the user to its portal (and to the portal's Registered Users role) with its profile, as DNN's membership
         /// provider does; refuses an empty or taken name and a password shorter than the provider's minimum.
