@@ -182,29 +182,28 @@ GO
 ALTER TABLE {databaseOwner}{objectQualifier}Users
     ADD FirstName VARCHAR(50) NULL,
     ADD LastName VARCHAR(50) NULL,
-    ADD IsDeleted BIT NOT NULL DEFAULT 0,
-    ADD Authorised BIT NOT NULL DEFAULT 1,
     ADD Password VARCHAR(128) NULL,
+    ADD Approved BIT NOT NULL DEFAULT 1,
+    ADD IsDeleted BIT NOT NULL DEFAULT 0,
     ADD PasswordResetToken VARCHAR(36) NULL,
     ADD PasswordResetExpiration DATETIME NULL,
     ADD CreatedOnDate DATETIME NULL DEFAULT CURRENT_TIMESTAMP,
     ADD LastModifiedOnDate DATETIME NULL DEFAULT CURRENT_TIMESTAMP,
     ADD LastLoginDate DATETIME NULL,
-    ADD LastPasswordChangeDate DATETIME NULL,
-    ADD Approved BIT NOT NULL DEFAULT 1
+    ADD LastPasswordChangeDate DATETIME NULL
 GO
 
 CREATE TABLE {databaseOwner}{objectQualifier}ProfilePropertyDefinition (
     PropertyDefinitionID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
     PortalID INT NOT NULL,
-    Deleted BIT NOT NULL DEFAULT 0,
-    DataType INT NOT NULL,
-    DefaultValue TEXT NULL,
-    PropertyCategory VARCHAR(50) NOT NULL DEFAULT '',
+    PropertyCategory VARCHAR(50) NOT NULL,
     PropertyName VARCHAR(50) NOT NULL,
-    Length INT NOT NULL DEFAULT 0,
     Required BIT NOT NULL DEFAULT 0,
     ViewOrder INT NOT NULL DEFAULT 0,
+    Deleted BIT NOT NULL DEFAULT 0,
+    DataType INT NOT NULL DEFAULT 0,
+    DefaultValue TEXT NULL,
+    Length INT NOT NULL DEFAULT 0,
     Visible BIT NOT NULL DEFAULT 1
 )
 GO
@@ -213,8 +212,15 @@ CREATE TABLE {databaseOwner}{objectQualifier}UserProfile (
     ProfileID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
     UserID INT NOT NULL,
     PropertyDefinitionID INT NOT NULL,
-    PropertyValue TEXT NULL,
-    LastUpdatedDate DATETIME NOT NULL
+    PropertyValue VARCHAR(3750) NULL
+)
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}ScheduleItemSettings (
+    ScheduleID INT NOT NULL,
+    SettingName VARCHAR(50) NOT NULL,
+    SettingValue TEXT NULL,
+    PRIMARY KEY (ScheduleID, SettingName)
 )
 GO
 
@@ -243,7 +249,7 @@ CREATE VIEW {databaseOwner}{objectQualifier}PortalLocalization AS
 GO
 
 -- Users' membership state (DNN keeps it in its membership tables), the state and dates of a user's role, a role's
--- group and description and the primary alias, as part 002 reads them.
+-- group and description, the primary alias and profile properties' columns, as part 002 reads them.
 ALTER TABLE {databaseOwner}{objectQualifier}Users
     ADD COLUMN IF NOT EXISTS UpdatePassword BIT NOT NULL DEFAULT 0,
     ADD COLUMN IF NOT EXISTS IsLockedOut BIT NOT NULL DEFAULT 0,
@@ -270,12 +276,4 @@ ALTER TABLE {databaseOwner}{objectQualifier}ProfilePropertyDefinition
     ADD COLUMN IF NOT EXISTS ModuleDefId INT NOT NULL DEFAULT -1,
     ADD COLUMN IF NOT EXISTS ValidationExpression VARCHAR(2000) NULL,
     ADD COLUMN IF NOT EXISTS DefaultVisibility INT NOT NULL DEFAULT 0
-GO
-
-CREATE TABLE {databaseOwner}{objectQualifier}ScheduleItemSettings (
-    ScheduleID INT NOT NULL,
-    SettingName VARCHAR(50) NOT NULL,
-    SettingValue TEXT NULL,
-    PRIMARY KEY (ScheduleID, SettingName)
-)
 GO

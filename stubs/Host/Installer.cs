@@ -123,16 +123,6 @@ namespace ZalneLix.Host
             // The file extensions users may upload, as DNN's install sets them.
             Execute("INSERT INTO {databaseOwner}{objectQualifier}HostSettings (SettingName, SettingValue) VALUES ('FileExtensions', @p0)",
                 "swf,jpg,jpeg,jpe,gif,bmp,png,doc,docx,xls,xlsx,ppt,pptx,pdf,txt,xml,xsl,xsd,css,zip,ico,avi,mpg,mpeg,mp3,wmv,mov,wav,mp4,webm,ogv");
-            // The portal's profile properties, as DNN's portal template makes them.
-            Execute("INSERT INTO {databaseOwner}{objectQualifier}ProfilePropertyDefinition (PortalID, DataType, PropertyCategory, PropertyName, Length, ViewOrder) " +
-                "SELECT @p0, l.EntryID, p.Category, p.Name, 50, p.ViewOrder FROM (SELECT 'Name' Category, 'FirstName' Name, 'Text' Type, 1 ViewOrder UNION ALL SELECT 'Name', 'LastName', 'Text', 2 " +
-                "UNION ALL SELECT 'Address', 'Street', 'Text', 3 UNION ALL SELECT 'Address', 'City', 'Text', 4 UNION ALL SELECT 'Address', 'Region', 'Region', 5 " +
-                "UNION ALL SELECT 'Address', 'Country', 'Country', 6 UNION ALL SELECT 'Address', 'PostalCode', 'Text', 7 UNION ALL SELECT 'Contact Info', 'Telephone', 'Text', 8 " +
-                "UNION ALL SELECT 'Basic', 'Photo', 'Image', 9 UNION ALL SELECT 'Preferences', 'PreferredTimeZone', 'TimeZoneInfo', 10 " +
-                "UNION ALL SELECT 'Address', 'Unit', 'Text', 11 UNION ALL SELECT 'Contact Info', 'Cell', 'Text', 12 UNION ALL SELECT 'Contact Info', 'Fax', 'Text', 13 " +
-                "UNION ALL SELECT 'Contact Info', 'Website', 'Text', 14 UNION ALL SELECT 'Contact Info', 'IM', 'Text', 15 UNION ALL SELECT 'Preferences', 'PreferredLocale', 'Text', 16 " +
-                "UNION ALL SELECT 'Preferences', 'TimeZone', 'Text', 17) p " +
-                "JOIN {databaseOwner}{objectQualifier}Lists l ON l.ListName = 'DataType' AND l.Value = p.Type", portalId);
             return portalId;
         }
 
@@ -171,9 +161,23 @@ namespace ZalneLix.Host
             return command;
         }
 
-        /// <summary>The host's encryption key, as DNN's install makes it (the portal's profile properties: CreatePortal).</summary>
+        /// <summary>
+        /// The portal's profile properties, as DNN's portal template gives them, and the host's encryption key, as
+        /// DNN's install makes it.
+        /// </summary>
         private static void AddProfileDefinitions(int portalId)
         {
+            string[] names = { "Name:FirstName", "Name:LastName", "Address:Unit", "Address:Street", "Address:City", "Address:Region:Region", "Address:Country:Country",
+                "Address:PostalCode", "Contact Info:Telephone", "Contact Info:Cell", "Contact Info:Fax", "Contact Info:Website", "Contact Info:IM",
+                "Preferences:PreferredLocale", "Preferences:TimeZone", "Preferences:PreferredTimeZone:TimeZoneInfo", "Basic:Photo:Image" };
+            for (int i = 0; i < names.Length; i++)
+            {
+                // Each with its data type (a DataType list entry; Text where the name gives none).
+                string[] name = names[i].Split(':');
+                Execute("INSERT INTO {databaseOwner}{objectQualifier}ProfilePropertyDefinition (PortalID, PropertyCategory, PropertyName, ViewOrder, DataType) " +
+                    "SELECT @p0, @p1, @p2, @p3, EntryID FROM {databaseOwner}{objectQualifier}Lists WHERE ListName = 'DataType' AND Value = @p4",
+                    portalId, name[0], name[1], i, name.Length > 2 ? name[2] : "Text");
+            }
             Execute("INSERT INTO {databaseOwner}{objectQualifier}HostSettings (SettingName, SettingValue) VALUES ('EncryptionKey', @p0)", Guid.NewGuid().ToString("N"));
         }
     }

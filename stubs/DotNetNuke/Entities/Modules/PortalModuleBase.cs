@@ -117,12 +117,6 @@ namespace DotNetNuke.Entities.Modules
             get { return new ModuleInstanceContext(this); }
         }
 
-        /// <summary>DNN's navigation service, from the application's services.</summary>
-        protected DotNetNuke.Abstractions.INavigationManager NavigationManager
-        {
-            get { return (DotNetNuke.Abstractions.INavigationManager)DotNetNuke.Web.Common.Internal.DotNetNukeHttpApplication.DependencyProvider.GetService(typeof(DotNetNuke.Abstractions.INavigationManager)); }
-        }
-
         /// <summary>The module's folder (DNN 4 API), ending with '/': the control's folder.</summary>
         public string ModulePath
         {
@@ -132,6 +126,12 @@ namespace DotNetNuke.Entities.Modules
         public string EditUrl(string keyName, string keyValue, string controlKey)
         {
             return DotNetNuke.Common.Globals.NavigateURL(TabId, controlKey, "mid=" + ModuleId, keyName + "=" + keyValue);
+        }
+
+        /// <summary>DNN's navigation service, from the application's services.</summary>
+        protected DotNetNuke.Abstractions.INavigationManager NavigationManager
+        {
+            get { return (DotNetNuke.Abstractions.INavigationManager)DotNetNuke.Web.Common.Internal.DotNetNukeHttpApplication.DependencyProvider.GetService(typeof(DotNetNuke.Abstractions.INavigationManager)); }
         }
     }
 }

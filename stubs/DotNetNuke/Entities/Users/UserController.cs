@@ -111,21 +111,13 @@ namespace DotNetNuke.Entities.Users
                 return false;
             }
             DotNetNuke.Data.HostData.Execute("UPDATE {databaseOwner}{objectQualifier}Users SET Password = @p0, LastPasswordChangeDate = NOW(), PasswordResetToken = NULL, PasswordResetExpiration = NULL WHERE UserID = @p1",
-                HashPassword(newPassword), user.UserID);
+                newPassword, user.UserID);
             return true;
         }
 
         public static void ChangeUsername(int userId, string newUsername)
         {
             DotNetNuke.Data.HostData.Execute("UPDATE {databaseOwner}{objectQualifier}Users SET Username = @p0 WHERE UserID = @p1", newUsername, userId);
-        }
-
-        private static string HashPassword(string password)
-        {
-            using (System.Security.Cryptography.SHA256 sha = System.Security.Cryptography.SHA256.Create())
-            {
-                return System.Convert.ToBase64String(sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes(password)));
-            }
         }
 
         private static System.Collections.Generic.List<UserInfo> ReadUsers(string where, params object[] values)
@@ -136,9 +128,9 @@ namespace DotNetNuke.Entities.Users
                 UserInfo user = new UserInfo();
                 user.UserID = (int)row["UserID"];
                 user.PortalID = (int)values[0];
-                user.Username = (string)row["Username"];
+                user.Username = user.Membership.Username = (string)row["Username"];
                 user.DisplayName = (string)row["DisplayName"];
-                user.Email = (string)row["Email"];
+                user.Email = user.Membership.Email = (string)row["Email"];
                 user.IsSuperUser = System.Convert.ToBoolean(row["IsSuperUser"]);
                 user.FirstName = row["FirstName"] as string;
                 user.LastName = row["LastName"] as string;
@@ -147,17 +139,70 @@ namespace DotNetNuke.Entities.Users
                 user.IsDeleted = System.Convert.ToBoolean(row["IsDeleted"]);
                 user.PasswordResetToken = row["PasswordResetToken"] == System.DBNull.Value ? System.Guid.Empty : new System.Guid((string)row["PasswordResetToken"]);
                 user.PasswordResetExpiration = row["PasswordResetExpiration"] == System.DBNull.Value ? System.DateTime.MinValue : (System.DateTime)row["PasswordResetExpiration"];
-                user.Membership.Approved = System.Convert.ToBoolean(row["Authorised"]);
+                user.Membership.Approved = System.Convert.ToBoolean(row["Approved"]);
                 user.Membership.IsDeleted = user.IsDeleted;
                 user.Membership.Password = row["Password"] as string;
-                user.Membership.Username = user.Username;
-                user.Membership.Email = user.Email;
                 user.Membership.LockedOut = System.Convert.ToBoolean(row["IsLockedOut"]);
                 user.Membership.LastLoginDate = row["LastLoginDate"] == System.DBNull.Value ? System.DateTime.MinValue : (System.DateTime)row["LastLoginDate"];
                 user.Membership.LastPasswordChangeDate = row["LastPasswordChangeDate"] == System.DBNull.Value ? System.DateTime.MinValue : (System.DateTime)row["LastPasswordChangeDate"];
                 users.Add(user);
             }
             return users;
+        }
+
+        /// <summary>
+        /// Adds the user to its portal (and to the portal's Registered Users role) with its profile, as DNN's membership
+        /// provider does; refuses an empty or taken name and a password shorter than the provider's minimum.
+        /// </summary>
+        public static DotNetNuke.Security.Membership.UserCreateStatus CreateUser(ref UserInfo objUser)
+        {
+            if (string.IsNullOrEmpty(objUser.Username))
+            {
+                return DotNetNuke.Security.Membership.UserCreateStatus.InvalidUserName;
+            }
+            if (DotNetNuke.Data.HostData.Query("SELECT UserID FROM {databaseOwner}{objectQualifier}Users WHERE Username = @p0", objUser.Username).Rows.Count > 0)
+            {
+                return DotNetNuke.Security.Membership.UserCreateStatus.DuplicateUserName;
+            }
+            if (objUser.Membership.Password == null || objUser.Membership.Password.Length < DotNetNuke.Security.Membership.MembershipProviderConfig.MinPasswordLength)
+            {
+                return DotNetNuke.Security.Membership.UserCreateStatus.InvalidPassword;
+            }
+            DotNetNuke.Data.HostData.Execute("INSERT INTO {databaseOwner}{objectQualifier}Users (Username, DisplayName, Email, IsSuperUser, FirstName, LastName, Password, Approved) " +
+                "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7)", objUser.Username, objUser.DisplayName ?? objUser.Username, objUser.Email ?? string.Empty, objUser.IsSuperUser,
+                objUser.FirstName, objUser.LastName, objUser.Membership.Password, objUser.Membership.Approved);
+            objUser.UserID = (int)DotNetNuke.Data.HostData.Query("SELECT UserID FROM {databaseOwner}{objectQualifier}Users WHERE Username = @p0", objUser.Username).Rows[0][0];
+            DotNetNuke.Data.HostData.Execute("INSERT INTO {databaseOwner}{objectQualifier}UserPortals (UserId, PortalId) VALUES (@p0, @p1)", objUser.UserID, objUser.PortalID);
+            DotNetNuke.Data.HostData.Execute("INSERT INTO {databaseOwner}{objectQualifier}UserRoles (UserID, RoleID) SELECT @p0, RoleID FROM {databaseOwner}{objectQualifier}Roles " +
+                "WHERE PortalID = @p1 AND RoleName = 'Registered Users'", objUser.UserID, objUser.PortalID);
+            objUser.Profile.Save(objUser.UserID);
+            return DotNetNuke.Security.Membership.UserCreateStatus.Success;
+        }
+
+        /// <summary>The text of the outcome (its key in the shared resources, else its name).</summary>
+        public static string GetUserCreateStatus(DotNetNuke.Security.Membership.UserCreateStatus UserRegistrationStatus)
+        {
+            string text = DotNetNuke.Services.Localization.Localization.GetString(UserRegistrationStatus.ToString());
+            return text ?? UserRegistrationStatus.ToString();
+        }
+
+        /// <summary>Deletes the user with its roles and portal; a super user only when deleteAdmin. Notify mails the
+        /// user that the account was removed.</summary>
+        public static bool DeleteUser(ref UserInfo objUser, bool notify, bool deleteAdmin)
+        {
+            if (objUser.IsSuperUser && !deleteAdmin)
+            {
+                return false;
+            }
+            DotNetNuke.Data.HostData.Execute("DELETE FROM {databaseOwner}{objectQualifier}UserRoles WHERE UserID = @p0; " +
+                "DELETE FROM {databaseOwner}{objectQualifier}UserPortals WHERE UserId = @p0; " +
+                "DELETE FROM {databaseOwner}{objectQualifier}Users WHERE UserID = @p0", objUser.UserID);
+            if (notify)
+            {
+                DotNetNuke.Services.Mail.Mail.SendMail(DotNetNuke.Entities.Host.Host.HostEmail, objUser.Email, "", "Your account was removed",
+                    "Your account " + objUser.Username + " was removed.", "", "TEXT", "", "", "", "");
+            }
+            return true;
         }
 
         /// <summary>The user of the portal (or a super user) with the e-mail address, or null.</summary>
@@ -184,58 +229,7 @@ namespace DotNetNuke.Entities.Users
             return password.ToString();
         }
 
-        /// <summary>
-        /// Makes the user in its portal, with its hashed password, approved as its membership says, in the portal's
-        /// Registered Users role, with its profile; refuses an empty or taken name and a password shorter than the
-        /// provider's minimum.
-        /// </summary>
-        public static DotNetNuke.Security.Membership.UserCreateStatus CreateUser(ref UserInfo user)
-        {
-            if (string.IsNullOrEmpty(user.Username))
-            {
-                return DotNetNuke.Security.Membership.UserCreateStatus.InvalidUserName;
-            }
-            if (DotNetNuke.Data.HostData.Query("SELECT UserID FROM {databaseOwner}{objectQualifier}Users WHERE Username = @p0", user.Username).Rows.Count > 0)
-            {
-                return DotNetNuke.Security.Membership.UserCreateStatus.DuplicateUserName;
-            }
-            if (user.Membership.Password == null || user.Membership.Password.Length < DotNetNuke.Security.Membership.MembershipProviderConfig.MinPasswordLength)
-            {
-                return DotNetNuke.Security.Membership.UserCreateStatus.InvalidPassword;
-            }
-            user.UserID = System.Convert.ToInt32(DotNetNuke.Data.HostData.Query("INSERT INTO {databaseOwner}{objectQualifier}Users (Username, DisplayName, Email, FirstName, LastName, Password, Authorised, CreatedOnDate, LastModifiedOnDate) " +
-                "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, NOW(), NOW()); SELECT LAST_INSERT_ID()", user.Username, user.DisplayName ?? user.Username, user.Email ?? "",
-                user.FirstName, user.LastName, HashPassword(user.Membership.Password), user.Membership.Approved).Rows[0][0]);
-            DotNetNuke.Data.HostData.Execute("INSERT INTO {databaseOwner}{objectQualifier}UserPortals (UserId, PortalId) VALUES (@p0, @p1)", user.UserID, user.PortalID);
-            DotNetNuke.Security.Roles.RoleInfo registered = new DotNetNuke.Security.Roles.RoleController().GetRoleByName(user.PortalID, "Registered Users");
-            if (registered != null)
-            {
-                new DotNetNuke.Security.Roles.RoleController().AddUserRole(user.PortalID, user.UserID, registered.RoleID, DotNetNuke.Common.Utilities.Null.NullDate, DotNetNuke.Common.Utilities.Null.NullDate);
-            }
-            DotNetNuke.Entities.Profile.ProfileController.UpdateUserProfile(user);
-            return DotNetNuke.Security.Membership.UserCreateStatus.Success;
-        }
-
-        /// <summary>Deletes the user with its roles and portal; a super user only when deleteAdmin. Notify mails the
-        /// user that the account was removed.</summary>
-        public static bool DeleteUser(ref UserInfo objUser, bool notify, bool deleteAdmin)
-        {
-            if (objUser.IsSuperUser && !deleteAdmin)
-            {
-                return false;
-            }
-            DotNetNuke.Data.HostData.Execute("DELETE FROM {databaseOwner}{objectQualifier}UserRoles WHERE UserID = @p0; " +
-                "DELETE FROM {databaseOwner}{objectQualifier}UserPortals WHERE UserId = @p0; " +
-                "DELETE FROM {databaseOwner}{objectQualifier}Users WHERE UserID = @p0", objUser.UserID);
-            if (notify)
-            {
-                DotNetNuke.Services.Mail.Mail.SendMail(DotNetNuke.Entities.Host.Host.HostEmail, objUser.Email, "", "Your account was removed",
-                    "Your account " + objUser.Username + " was removed.", "", "TEXT", "", "", "", "");
-            }
-            return true;
-        }
-
-        /// <summary>Passwords are kept hashed, so none can be given back: the empty string, as DNN gives for a hashed password.</summary>
+        /// <summary>The stand-in gives no stored password back: the empty string, as DNN gives where passwords cannot be retrieved.</summary>
         public static string GetPassword(ref UserInfo user, string passwordAnswer)
         {
             return string.Empty;
@@ -244,14 +238,14 @@ namespace DotNetNuke.Entities.Users
         /// <summary>Fills the user's membership from its row: approval, lock-out, dates and whether it must change its password.</summary>
         public static void GetUserMembership(UserInfo user)
         {
-            System.Data.DataTable found = DotNetNuke.Data.HostData.Query("SELECT Authorised, IsLockedOut, LastLockoutDate, UpdatePassword, CreatedOnDate, LastActivityDate, IsDeleted " +
+            System.Data.DataTable found = DotNetNuke.Data.HostData.Query("SELECT Approved, IsLockedOut, LastLockoutDate, UpdatePassword, CreatedOnDate, LastActivityDate, IsDeleted " +
                 "FROM {databaseOwner}{objectQualifier}Users WHERE UserID = @p0", user.UserID);
             if (found.Rows.Count == 0)
             {
                 return;
             }
             System.Data.DataRow row = found.Rows[0];
-            user.Membership.Approved = System.Convert.ToBoolean(row["Authorised"]);
+            user.Membership.Approved = System.Convert.ToBoolean(row["Approved"]);
             user.Membership.LockedOut = System.Convert.ToBoolean(row["IsLockedOut"]);
             user.Membership.UpdatePassword = System.Convert.ToBoolean(row["UpdatePassword"]);
             user.Membership.IsDeleted = System.Convert.ToBoolean(row["IsDeleted"]);
@@ -273,13 +267,6 @@ namespace DotNetNuke.Entities.Users
             DotNetNuke.Data.HostData.Execute("UPDATE {databaseOwner}{objectQualifier}Users SET LastLoginDate = NOW(), LastActivityDate = NOW() WHERE UserID = @p0", user.UserID);
             HttpContext.Current.Items["UserInfo"] = user;
             HttpContext.Current.User = new System.Security.Principal.GenericPrincipal(new System.Security.Principal.GenericIdentity(user.Username, "DNN"), user.Roles);
-        }
-
-        /// <summary>The text of the outcome (its key in the shared resources, else its name).</summary>
-        public static string GetUserCreateStatus(DotNetNuke.Security.Membership.UserCreateStatus UserRegistrationStatus)
-        {
-            string text = DotNetNuke.Services.Localization.Localization.GetString(UserRegistrationStatus.ToString());
-            return text ?? UserRegistrationStatus.ToString();
         }
     }
 }

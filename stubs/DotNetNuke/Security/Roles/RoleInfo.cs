@@ -1,4 +1,6 @@
-// Stand-in for DNN's RoleInfo: a portal's role (Roles table).
+// Stand-in for DNN's RoleInfo: a portal's role (Roles table), and the role controller's contract.
+using System.Collections.Generic;
+
 namespace DotNetNuke.Security.Roles
 {
     public class RoleInfo
@@ -13,6 +15,6 @@ namespace DotNetNuke.Security.Roles
 
     public interface IRoleController
     {
-        System.Collections.Generic.IList<RoleInfo> GetRoles(int portalId);
+        IList<RoleInfo> GetRoles(int portalId);
     }
 }
