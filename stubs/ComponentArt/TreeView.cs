@@ -40,7 +40,7 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2
             {
                 children.Add(node.Save());
             }
-            return new object[] { Text, Value, ImageUrl, CssClass, ShowCheckBox, Checked, Expanded, children };
+            return new object[] { Text, Value, ImageUrl, CssClass, ShowCheckBox, Checked, Expanded, children, ID };
         }
 
         internal static TreeViewNode Load(object state)
@@ -54,11 +54,33 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2
             node.ShowCheckBox = (bool)fields[4];
             node.Checked = (bool)fields[5];
             node.Expanded = (bool)fields[6];
+            node.ID = (string)fields[8];
             foreach (object child in (ArrayList)fields[7])
             {
-                node.Nodes.Add(Load(child));
+                TreeViewNode childNode = Load(child);
+                childNode.ParentNode = node;
+                node.Nodes.Add(childNode);
             }
             return node;
+        }
+
+        /// <summary>The node's id (the tree finds and posts it back by its Value, else by its id).</summary>
+        public string ID { get; set; }
+
+        public TreeViewNode ParentNode { get; set; }
+
+        public bool EditingEnabled { get; set; }
+
+        public bool DraggingEnabled { get; set; }
+
+        public bool DroppingEnabled { get; set; }
+
+        /// <summary>The node's children come from the tree's web service.</summary>
+        public bool UseWebService { get; set; }
+
+        internal string Key
+        {
+            get { return Value ?? ID; }
         }
     }
 
@@ -72,6 +94,11 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2
         public int Add(TreeViewNode node)
         {
             return List.Add(node);
+        }
+
+        public void Remove(TreeViewNode node)
+        {
+            List.Remove(node);
         }
     }
 
@@ -125,7 +152,7 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2
             {
                 nodes.Add(node.Save());
             }
-            return new object[] { base.SaveViewState(), nodes, SelectedNode == null ? null : SelectedNode.Value };
+            return new object[] { base.SaveViewState(), nodes, SelectedNode == null ? null : SelectedNode.Key };
         }
 
         protected override void LoadViewState(object savedState)
@@ -142,6 +169,11 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2
 
         public void RaisePostBackEvent(string eventArgument)
         {
+            if (eventArgument.StartsWith("move:"))
+            {
+                MoveNode(eventArgument.Substring(5));
+                return;
+            }
             SelectedNode = Find(_nodes, eventArgument);
             if (SelectedNode != null && NodeSelected != null)
             {
@@ -153,7 +185,7 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2
         {
             foreach (TreeViewNode node in nodes)
             {
-                if (value != null && node.Value == value)
+                if (value != null && node.Key == value)
                 {
                     return node;
                 }
@@ -203,7 +235,7 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2
                 {
                     writer.Write("<input type=\"checkbox\" value=\"" + HttpUtility.HtmlAttributeEncode(node.Value) + "\"" + (node.Checked ? " checked=\"checked\"" : "") + " /> ");
                 }
-                writer.AddAttribute(HtmlTextWriterAttribute.Href, Page.ClientScript.GetPostBackClientHyperlink(this, node.Value));
+                writer.AddAttribute(HtmlTextWriterAttribute.Href, Page.ClientScript.GetPostBackClientHyperlink(this, node.Key));
                 writer.RenderBeginTag(HtmlTextWriterTag.A);
                 writer.WriteEncodedText(node.Text ?? string.Empty);
                 writer.RenderEndTag();
@@ -211,6 +243,29 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2
                 writer.RenderEndTag();
             }
             writer.RenderEndTag();
+        }
+
+        public bool DragAndDropEnabled { get; set; }
+
+        public event TreeViewNodeMovedEventHandler NodeMoved;
+
+        /// <summary>"node|newParent": moves the node under the new parent (where dragging is on) and raises NodeMoved.</summary>
+        private void MoveNode(string argument)
+        {
+            string[] keys = argument.Split('|');
+            TreeViewNode node = Find(_nodes, keys[0]);
+            TreeViewNode parent = keys.Length > 1 ? Find(_nodes, keys[1]) : null;
+            if (!DragAndDropEnabled || node == null || parent == null)
+            {
+                return;
+            }
+            (node.ParentNode == null ? _nodes : node.ParentNode.Nodes).Remove(node);
+            parent.Nodes.Add(node);
+            node.ParentNode = parent;
+            if (NodeMoved != null)
+            {
+                NodeMoved(this, new TreeViewNodeMovedEventArgs(node));
+            }
         }
     }
 }

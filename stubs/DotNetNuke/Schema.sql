@@ -178,3 +178,92 @@ CREATE TABLE {databaseOwner}{objectQualifier}ScheduleHistory (
     LogNotes TEXT NULL
 )
 GO
+
+-- Users' membership state, portals' deleted/authorised users, profiles, lists and role details (parts 005, ...).
+ALTER TABLE {databaseOwner}{objectQualifier}Users
+    ADD COLUMN IF NOT EXISTS FirstName VARCHAR(50) NULL,
+    ADD COLUMN IF NOT EXISTS LastName VARCHAR(50) NULL,
+    ADD COLUMN IF NOT EXISTS Password VARCHAR(128) NULL,
+    ADD COLUMN IF NOT EXISTS PasswordQuestion VARCHAR(256) NULL,
+    ADD COLUMN IF NOT EXISTS PasswordAnswer VARCHAR(128) NULL,
+    ADD COLUMN IF NOT EXISTS LockedOut BIT NOT NULL DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS UpdatePassword BIT NOT NULL DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS CreatedOnDate DATETIME NULL,
+    ADD COLUMN IF NOT EXISTS LastLoginDate DATETIME NULL,
+    ADD COLUMN IF NOT EXISTS LastModifiedOnDate DATETIME NULL
+GO
+
+ALTER TABLE {databaseOwner}{objectQualifier}UserPortals
+    ADD COLUMN IF NOT EXISTS Authorised BIT NOT NULL DEFAULT 1,
+    ADD COLUMN IF NOT EXISTS IsDeleted BIT NOT NULL DEFAULT 0
+GO
+
+CREATE TABLE IF NOT EXISTS {databaseOwner}{objectQualifier}ProfilePropertyDefinition (
+    PropertyDefinitionID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    PortalID INT NULL,
+    PropertyCategory VARCHAR(50) NOT NULL DEFAULT '',
+    PropertyName VARCHAR(50) NOT NULL,
+    DataType INT NOT NULL DEFAULT 0,
+    DefaultValue TEXT NULL,
+    Required BIT NOT NULL DEFAULT 0,
+    ViewOrder INT NOT NULL DEFAULT 0,
+    Visible BIT NOT NULL DEFAULT 1,
+    Deleted BIT NOT NULL DEFAULT 0
+)
+GO
+
+CREATE TABLE IF NOT EXISTS {databaseOwner}{objectQualifier}UserProfile (
+    ProfileID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    UserID INT NOT NULL,
+    PropertyDefinitionID INT NOT NULL,
+    PropertyValue TEXT NULL,
+    Visibility INT NOT NULL DEFAULT 0,
+    ExtendedVisibility VARCHAR(400) NULL,
+    LastUpdatedDate DATETIME NOT NULL
+)
+GO
+
+CREATE TABLE IF NOT EXISTS {databaseOwner}{objectQualifier}Lists (
+    EntryID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    ListName VARCHAR(50) NOT NULL,
+    Value VARCHAR(100) NOT NULL,
+    Text VARCHAR(150) NOT NULL,
+    SortOrder INT NOT NULL DEFAULT 0
+)
+GO
+
+INSERT INTO {databaseOwner}{objectQualifier}Lists (ListName, Value, Text, SortOrder) VALUES
+    ('Frequency', 'N', 'None', 0), ('Frequency', 'O', 'One time fee', 1), ('Frequency', 'D', 'Day(s)', 2),
+    ('Frequency', 'W', 'Week(s)', 3), ('Frequency', 'M', 'Month(s)', 4), ('Frequency', 'Y', 'Year(s)', 5)
+GO
+
+CREATE TABLE IF NOT EXISTS {databaseOwner}{objectQualifier}RoleGroups (
+    RoleGroupID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    PortalID INT NOT NULL,
+    RoleGroupName VARCHAR(50) NOT NULL,
+    Description VARCHAR(1000) NULL
+)
+GO
+
+ALTER TABLE {databaseOwner}{objectQualifier}Roles
+    ADD COLUMN IF NOT EXISTS Description VARCHAR(1000) NULL,
+    ADD COLUMN IF NOT EXISTS RoleGroupID INT NULL,
+    ADD COLUMN IF NOT EXISTS IsPublic BIT NOT NULL DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS AutoAssignment BIT NOT NULL DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS ServiceFee DECIMAL(10, 2) NOT NULL DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS BillingFrequency CHAR(1) NOT NULL DEFAULT 'N',
+    ADD COLUMN IF NOT EXISTS BillingPeriod INT NOT NULL DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS TrialFee DECIMAL(10, 2) NOT NULL DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS TrialPeriod INT NOT NULL DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS TrialFrequency CHAR(1) NOT NULL DEFAULT 'N',
+    ADD COLUMN IF NOT EXISTS IconFile VARCHAR(100) NULL,
+    ADD COLUMN IF NOT EXISTS RSVPCode VARCHAR(50) NULL,
+    ADD COLUMN IF NOT EXISTS SecurityMode INT NOT NULL DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS Status INT NOT NULL DEFAULT 1
+GO
+
+ALTER TABLE {databaseOwner}{objectQualifier}UserRoles
+    ADD COLUMN IF NOT EXISTS ExpiryDate DATETIME NULL,
+    ADD COLUMN IF NOT EXISTS EffectiveDate DATETIME NULL,
+    ADD COLUMN IF NOT EXISTS IsTrialUsed BIT NOT NULL DEFAULT 0
+GO

@@ -1,5 +1,4 @@
 using System;
-using Telerik.Web.UI;
 using DotNetNuke.Common.Utilities;
 using DotNetNuke.Services.Scheduling;
 using DotNetNuke.Services.Exceptions;

@@ -14,9 +14,7 @@ using DotNetNuke.Security;
 using DotNetNuke.Security.Permissions;
 using DotNetNuke.Services.Log.EventLog;
 using DotNetNuke.Entities.Host;
-using DotNetNuke.Services.Installer.Log;
 using DotNetNuke.Entities.Portals;
-using DotNetNuke.Application;
 using System.Globalization;
 using ZalneLix.UMS.BLL;
 

@@ -1,4 +1,3 @@
-using DotNetNuke.ComponentModel.DataAnnotations;
 using System;
 
 namespace ZalneLix.UMS.BLL

@@ -1,4 +1,3 @@
-using DotNetNuke.ComponentModel.DataAnnotations;
 
 namespace ZalneLix.UMS.BLL
 {

@@ -125,7 +125,7 @@ namespace ZalneLix.UMS.UI
                             Url = DotNetNuke.Entities.Host.Host.GUID;
                         }
 
-                        _monitor.Domains.AddEditDomain(Url, DateTime.Now, ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.Valid.ToString());
+                        _monitor.Domains.AddEditDomain(Url, DateTime.Now, ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.Registered.ToString());
 
 
                         ZalneLix_UMS_LicenseDomainsController _dcont = new ZalneLix_UMS_LicenseDomainsController();
@@ -155,7 +155,7 @@ namespace ZalneLix.UMS.UI
 
                         ZalneLix_UMS_LicenseDomainsInfo _lic = new ZalneLix_UMS_LicenseDomainsInfo() { EncryptInput = true };
                         _lic.Domain = Url;
-                        _lic.DomainStatus = ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.Valid.ToString();
+                        _lic.DomainStatus = ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.Registered.ToString();
                         // The check time is formatted with en-US so the stored string does not
                         // depend on the server's culture.
                         _lic.LastCheck = DateTime.Now.ToString(new CultureInfo("en-US"));
@@ -205,7 +205,7 @@ namespace ZalneLix.UMS.UI
                             break;
                         // A host that is not valid shows the registration link row and returns
                         // early, so no URL is appended below.
-                        case ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.NotValidHost:
+                        case ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.LocationInvalid:
 
                             _trRegisterLinkPanel.Visible = true;
                             _lblRegisterInfo.Text = Localization.GetString("_lblRegisterInfo.Text", LocalResourceFile);
@@ -216,14 +216,14 @@ namespace ZalneLix.UMS.UI
 
                         // This mirrors the offline success path, but the feature is always
                         // per-domain and the alias is always the stored domain.
-                        case ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.Valid:
+                        case ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.Registered:
 
                             RegisteredLicenseMonitorEx _monitor = new RegisteredLicenseMonitorEx();
                             _monitor.LicenseKey = _txtLicenseKey.Text;
                             _monitor.LicenseFeature = Features.PerDomain;
                             _monitor.SaveLicenseKey();
 
-                            _monitor.Domains.AddEditDomain(Url, DateTime.Now, ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.Valid.ToString());
+                            _monitor.Domains.AddEditDomain(Url, DateTime.Now, ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.Registered.ToString());
                             ZalneLix_UMS_LicenseDomainsController _dcont = new ZalneLix_UMS_LicenseDomainsController();
 
                             ArrayList _arr = _dcont.GetAll();
@@ -246,7 +246,7 @@ namespace ZalneLix.UMS.UI
 
                             ZalneLix_UMS_LicenseDomainsInfo _lic = new ZalneLix_UMS_LicenseDomainsInfo() { EncryptInput = true };
                             _lic.Domain = Url;
-                            _lic.DomainStatus = ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.Valid.ToString();
+                            _lic.DomainStatus = ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.Registered.ToString();
                             _lic.LastCheck = DateTime.Now.ToString(new CultureInfo("en-US"));
 
                             _dcont.Add(_lic);
@@ -284,7 +284,7 @@ namespace ZalneLix.UMS.UI
                                 case ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.LicenseInvalid:
                                     license_status = "License invalid";
                                     break;
-                                case ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.NotValidHost:
+                                case ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.LocationInvalid:
                                     license_status = "Location invalid";
                                     break;
                                 case ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.Pending:

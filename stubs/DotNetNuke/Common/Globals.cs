@@ -209,5 +209,7 @@ namespace DotNetNuke.Common
         {
             return FriendlyUrlProvider.Instance().FriendlyUrl(tab, path, "Default.aspx", settings);
         }
+
+        public const string glbImageFileTypes = "jpg,jpeg,jpe,gif,bmp,png,svg,ico";
     }
 }

@@ -85,5 +85,21 @@ namespace DotNetNuke.Data
             }
             return errors.ToString();
         }
+
+        /// <summary>The user's profile values (table UserProfile).</summary>
+        public virtual IDataReader GetUserProfile(int userId)
+        {
+            return HostData.Query("SELECT ProfileID, UserID, PropertyDefinitionID AS PropertyDefinitionId, PropertyValue, Visibility, ExtendedVisibility " +
+                "FROM {databaseOwner}{objectQualifier}UserProfile WHERE UserID = @p0", userId).CreateDataReader();
+        }
+
+        /// <summary>Sets the user's value of a profile property (replacing the one stored).</summary>
+        public virtual void UpdateProfileProperty(int profileId, int userId, int propertyDefinitionId, string propertyValue, int visibility,
+            string extendedVisibility, DateTime lastUpdatedDate)
+        {
+            HostData.Execute("DELETE FROM {databaseOwner}{objectQualifier}UserProfile WHERE UserID = @p0 AND PropertyDefinitionID = @p1; " +
+                "INSERT INTO {databaseOwner}{objectQualifier}UserProfile (UserID, PropertyDefinitionID, PropertyValue, Visibility, ExtendedVisibility, LastUpdatedDate) " +
+                "VALUES (@p0, @p1, @p2, @p3, @p4, @p5)", userId, propertyDefinitionId, propertyValue, visibility, extendedVisibility, lastUpdatedDate);
+        }
     }
 }

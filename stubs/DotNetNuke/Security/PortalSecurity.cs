@@ -25,5 +25,39 @@ namespace DotNetNuke.Security
             }
             return false;
         }
+
+        public enum FilterFlag
+        {
+            MultiLine = 1,
+            NoMarkup = 2,
+            NoScripting = 4,
+            NoSQL = 8,
+            NoAngleBrackets = 16,
+            NoProfanity = 32
+        }
+
+        /// <summary>The text with what the flags forbid taken out (scripts, markup, angle brackets).</summary>
+        public string InputFilter(string userInput, FilterFlag filterType)
+        {
+            if (userInput == null)
+            {
+                return null;
+            }
+            string output = userInput;
+            if ((filterType & FilterFlag.NoScripting) != 0)
+            {
+                output = System.Text.RegularExpressions.Regex.Replace(output, @"<script[^>]*>.*?</script>|javascript:|on\w+\s*=", string.Empty,
+                    System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline);
+            }
+            if ((filterType & FilterFlag.NoMarkup) != 0)
+            {
+                output = System.Web.HttpUtility.HtmlEncode(output);
+            }
+            if ((filterType & FilterFlag.NoAngleBrackets) != 0)
+            {
+                output = output.Replace("<", string.Empty).Replace(">", string.Empty);
+            }
+            return output;
+        }
     }
 }

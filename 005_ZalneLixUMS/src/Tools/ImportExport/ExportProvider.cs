@@ -10,7 +10,6 @@ using DotNetNuke.Security.Roles;
 using DotNetNuke.Common.Utilities;
 using DotNetNuke.Framework.Providers;
 
-using ZalneLix.UMS.Tools.Xml;
 using ZalneLix.UMS.Tools.ImportExport;
 using DotNetNuke.Common;
 

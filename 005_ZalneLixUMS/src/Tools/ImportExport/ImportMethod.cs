@@ -11,13 +11,6 @@ using DotNetNuke.Security.Profile;
 using DotNetNuke.Services.Mail;
 using DotNetNuke.Entities.Portals;
 
-using ZalneLix.UMS.Modules.DesktopModules;
-using ZalneLix.UMS.Modules.DesktopModules.SlideTabs;
-using ZalneLix.UMS.Modules.DesktopModules.Layers;
-using ZalneLix.UMS.Modules.DesktopModules.CoreGUIs;
-using ZalneLix.UMS.Modules.DesktopModules.Submits;
-using ZalneLix.UMS.Modules.DesktopModules.PasswordHandlers;
-using ZalneLix.UMS.Modules.DesktopModules.Admins;
 using ICSharpCode.SharpZipLib.Zip;
 
 namespace ZalneLix.UMS.Tools.ImportExport

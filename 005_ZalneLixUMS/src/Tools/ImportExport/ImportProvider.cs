@@ -15,8 +15,6 @@ using DotNetNuke.Security.Roles;
 using DotNetNuke.Common.Utilities;
 
 using ZalneLix.UMS.BLL;
-using ZalneLix.UMS.BusinessObjects;
-using ZalneLix.UMS.DataAccess;
 
 namespace ZalneLix.UMS.Tools.ImportExport
 {

@@ -40,8 +40,6 @@ using System.Data.SqlClient;
 using DotNetNuke.Entities.Portals;
 
 using DotNetNuke.UI.UserControls;
-using DotNetNuke.UI.Modules;
-using DotNetNuke.Entities.Icons;
 
 namespace ZalneLix.UMS.UI.UserControls
 {

@@ -22,8 +22,7 @@ using DotNetNuke.Services.Log.EventLog;
 using DotNetNuke.Common.Utilities;
 using DotNetNuke.Framework;
 using DotNetNuke.UI.Utilities;
-using DotNetNuke.Services.ClientCapability;
-using ZalneLix.UMS.ComponentArt.Web.UI.N2;
+using ZalneLix.UDM.ComponentArt.Web.UI.N2;
 
 using ZalneLix.UMS.BLL;
 using ZalneLix.UMS.DAL;
@@ -46,7 +45,7 @@ namespace ZalneLix.UMS.UI.UserControls
         protected HtmlTableRow _trAction4;
         protected HtmlTableRow _trAction5;
         protected HtmlTableRow _trExecute;
-        protected ZalneLix.UMS.ComponentArt.Web.UI.N2.TreeView _treActionRoles;
+        protected ZalneLix.UDM.ComponentArt.Web.UI.N2.TreeView _treActionRoles;
         protected RadioButton _rbActionDelete;
         protected RadioButton _rbActionDeleteHard;
         protected RadioButton _rbActionAuth;

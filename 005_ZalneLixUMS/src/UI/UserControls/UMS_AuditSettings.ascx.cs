@@ -14,13 +14,11 @@ using DotNetNuke.Entities.Profile;
 using DotNetNuke.Framework;
 using DotNetNuke.Services.Exceptions;
 using DotNetNuke.Services.Localization;
-using ZalneLix.UMS.MultiPortal;
 using ZalneLix.UMS.Tools;
 using ZalneLix.UMS.Audit;
 using ZalneLix.UMS.DAL;
 using Telerik.Web.UI;
 using UserInfo = DotNetNuke.Entities.Users.UserInfo;
-using DotNetNuke.Instrumentation;
 #region "ZalneLix.UMS.UI.UserControls"
 
 namespace ZalneLix.UMS.UI.UserControls

@@ -29,11 +29,9 @@ using DotNetNuke.Entities.Modules;
 
 using ZalneLix.UMS;
 
-using ZalneLix.UMS.DataCache;
 using ZalneLix.UMS.BLL;
 using ZalneLix.UMS.AdvancedScheduler;
 using ZalneLix.UMS.DAL;
-using ZalneLix.UMS.Data;
 using ZalneLix.UMS.Tools;
 using ZalneLix.UMS.Tools.ImportExport;
 
@@ -108,7 +106,7 @@ namespace ZalneLix.UMS.UI.UserControls
             if (!Page.IsPostBack || _reLoading)
             {
                 // A missing session value counts as not a trial.
-                _tblTrial.Visible = this.Session["GALSALIX_IsTrial"] != null && (bool)this.Session["GALSALIX_IsTrial"];
+                _tblTrial.Visible = this.Session["DNNMUMS_IsTrial"] != null && (bool)this.Session["DNNMUMS_IsTrial"];
 
                 _cmdExportExecute.Attributes.Add("OnClick", "javascript:return confirm('" + Localization.GetString("cmdExportExecuteConfirmation", LocalResourceFile) + "');");
 
@@ -216,7 +214,7 @@ namespace ZalneLix.UMS.UI.UserControls
                     eInfo.ImpExpFormat = (ImportExportFormat)int.Parse(rblExportFormat.SelectedValue);
                 }
                 eInfo.FileGuid = Guid.NewGuid();
-                eInfo.IsTrial = this.Session["GALSALIX_IsTrial"] != null && (bool)this.Session["GALSALIX_IsTrial"];
+                eInfo.IsTrial = this.Session["DNNMUMS_IsTrial"] != null && (bool)this.Session["DNNMUMS_IsTrial"];
 
                 eInfo.ZipFile = _chkZipfile.Checked;
                 eInfo.PackageSize = Convert.ToInt32(_txtPackageSize.Text);

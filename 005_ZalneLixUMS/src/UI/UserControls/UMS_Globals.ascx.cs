@@ -3,7 +3,6 @@ using DotNetNuke.Entities.Modules;
 using DotNetNuke.Services.Exceptions;
 using DotNetNuke.Framework;
 using System.Collections;
-using Telerik.Web.UI;
 using ZalneLix.UMS.Tools;
 using DotNetNuke.Services.Localization;
 using System.IO;

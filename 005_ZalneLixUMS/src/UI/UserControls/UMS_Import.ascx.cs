@@ -17,11 +17,8 @@ using DotNetNuke.UI.Skins.Controls;
 
 using ZalneLix.UMS.Tools;
 
-using Telerik.Web.UI;
 
 using ZalneLix.UMS.UI;
-using ZalneLix.UMS.UI.ControlExtenders;
-using ZalneLix.UMS.UI.WebControls;
 
 using System.Collections;
 using System.Collections.Generic;
@@ -36,7 +33,6 @@ using System.Security.Principal;
 using System.DirectoryServices;
 using ZalneLix.UMS.Tools.ImportExport;
 using DotNetNuke.Security.Membership;
-using DotNetNuke.Instrumentation;
 using DotNetNuke.Services.Localization;
 using System.Runtime.InteropServices;
 
@@ -55,7 +51,6 @@ using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using System.Linq;
 
-using DotNetNuke.Services.GeneratedImage;
 using System.Web.UI.HtmlControls;
 
 #endregion

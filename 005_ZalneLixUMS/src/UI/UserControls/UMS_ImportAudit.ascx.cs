@@ -13,7 +13,6 @@ using DotNetNuke.Common;
 using DotNetNuke.Entities.Host;
 using System.Text.RegularExpressions;
 using DotNetNuke.Services.Localization;
-using Telerik.Web.UI;
 using System.Collections;
 using System.Collections.Generic;
 using DotNetNuke.Entities.Portals;
@@ -21,7 +20,6 @@ using DotNetNuke.Entities.Users;
 using DotNetNuke.Security.Roles;
 using DotNetNuke.Entities.Modules;
 using DotNetNuke.Framework;
-using DotNetNuke.Web.UI.WebControls;
 using System.ComponentModel;
 
 

@@ -20,10 +20,8 @@ using DotNetNuke.Entities.Modules.Actions;
 
 using ZalneLix.UMS;
 
-using ZalneLix.UMS.DataCache;
 using ZalneLix.UMS.BLL;
 using ZalneLix.UMS.DAL;
-using ZalneLix.UMS.Data;
 using ZalneLix.UMS.Tools;
 using ZalneLix.UMS.Tools.ImportExport;
 

@@ -11,14 +11,11 @@ using Microsoft.VisualBasic.FileIO;
 using DocumentFormat.OpenXml.Packaging;
 using System.Linq;
 using System.IO;
-using ZalneLix.UMS.Components;
 using DotNetNuke.Entities.Profile;
 using DotNetNuke.Entities.Portals;
 using System.Data;
-using DotNetNuke.UI.ControlPanels;
 using DotNetNuke.Services.Localization;
 using DotNetNuke.Entities.Modules;
-using ZalneLix.UMS.Security.Roles;
 
 namespace ZalneLix.UMS.UI.UserControls
 {

@@ -18,7 +18,7 @@ using DotNetNuke.Entities.Users;
 using DotNetNuke.Entities;
 using ZalneLix.UMS;
 using ZalneLix.UMS.DAL;
-using ZalneLix.UMS.ComponentArt.Web.UI.N2;
+using ZalneLix.UDM.ComponentArt.Web.UI.N2;
 using DotNetNuke.Entities.Host;
 using ZalneLix.UMS.Tools;
 using DotNetNuke.Security.Roles;
@@ -26,11 +26,11 @@ using DotNetNuke.Services.Localization;
 using DotNetNuke.Framework;
 using System.Web.UI.WebControls.WebParts;
 using DotNetNuke.UI.Utilities;
-using Menu = ZalneLix.UMS.ComponentArt.Web.UI.N2.Menu;
-using TreeView = ZalneLix.UMS.ComponentArt.Web.UI.N2.TreeView;
-using MenuItem = ZalneLix.UMS.ComponentArt.Web.UI.N2.MenuItem;
-using MenuItemEventArgs = ZalneLix.UMS.ComponentArt.Web.UI.N2.MenuItemEventArgs;
-using TreeViewNodeMovedEventArgs = ZalneLix.UMS.ComponentArt.Web.UI.N2.TreeViewNodeMovedEventArgs;
+using Menu = ZalneLix.UDM.ComponentArt.Web.UI.N2.Menu;
+using TreeView = ZalneLix.UDM.ComponentArt.Web.UI.N2.TreeView;
+using MenuItem = ZalneLix.UDM.ComponentArt.Web.UI.N2.MenuItem;
+using MenuItemEventArgs = ZalneLix.UDM.ComponentArt.Web.UI.N2.MenuItemEventArgs;
+using TreeViewNodeMovedEventArgs = ZalneLix.UDM.ComponentArt.Web.UI.N2.TreeViewNodeMovedEventArgs;
 
 namespace ZalneLix.UMS.UI.UserControls
 {
@@ -285,7 +285,7 @@ namespace ZalneLix.UMS.UI.UserControls
                     DataProvider.Instance().UpdateRoleName(itemID, _txbRoleName.Text);
                 }
 
-                DotNetNuke.UI.Utilities.DataCache.RemoveCache("GetRoles");
+                DotNetNuke.Common.Utilities.DataCache.RemoveCache("GetRoles");
             }
             else if (_pnlGroupEdit.Visible)
             {

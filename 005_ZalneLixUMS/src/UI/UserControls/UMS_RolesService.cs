@@ -7,24 +7,19 @@ using System.Web.Services;
 using System.Web.Services.Protocols;
 using Microsoft.ApplicationBlocks.Data;
 using DotNetNuke.Entities.Users;
-using ZalneLix.UMS.ComponentArt.Web.UI.N2;
+using ZalneLix.UDM.ComponentArt.Web.UI.N2;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Security.Roles;
 using DotNetNuke.UI.UserControls;
 using ZalneLix.UMS.Tools;
 using ZalneLix.UMS.DAL;
 using ZalneLix.UMS.UI;
-using ZalneLix.UMS.Reports;
-using ZalneLix.UMS.BusinessLogic;
 using DotNetNuke.Common.Utilities;
 using DotNetNuke.Services.Mail;
-using DotNetNuke.Services.OutputCache;
 using System.Collections.Generic;
 using System.Web.UI;
-using DotNetNuke.Entities.Modules.Definitions;
 using System.Text.RegularExpressions;
 using System.Linq;
-using ZalneLix.ExtSrcMembershipImport;
 
 namespace ZalneLix.UMS.UI.UserControls
 {
@@ -87,13 +82,13 @@ namespace ZalneLix.UMS.UI.UserControls
             {
                 if (request.Node.ID.Contains("portal"))
                 {
-                    foreach (TreeViewNode node in getRolesGroup(ZalneLix.UMS.Tools.Utils.GetIDFromNodeID(request.Node.ID, 1), request.CustomParameter))
+                    foreach (TreeViewNode node in getRolesGroup(ZalneLix.UMS.Utils.GetIDFromNodeID(request.Node.ID, 1), request.CustomParameter))
                         resp.AddNode(node);
                 }
                 else if (request.Node.ID.Contains("group"))  //examine the clicked node to learn how to populate a new set of nodes
                 {
                    
-                     foreach (TreeViewNode node in getRoles(ZalneLix.UMS.Tools.Utils.GetIDFromNodeID(request.Node.ID, 1), ZalneLix.UMS.Tools.Utils.GetIDFromNodeID(request.Node.ID, 2), request.CustomParameter))
+                     foreach (TreeViewNode node in getRoles(ZalneLix.UMS.Utils.GetIDFromNodeID(request.Node.ID, 1), ZalneLix.UMS.Utils.GetIDFromNodeID(request.Node.ID, 2), request.CustomParameter))
                          resp.AddNode(node);
                 }
             }
@@ -197,15 +192,15 @@ namespace ZalneLix.UMS.UI.UserControls
 
         void handleMovedGroup(string srcNodeID, string prtNodeID)
         {
-            int ID = ZalneLix.UMS.Tools.Utils.GetIDFromNodeID(srcNodeID, 2);
-            int prtID = ZalneLix.UMS.Tools.Utils.GetIDFromNodeID(srcNodeID, 1);
+            int ID = ZalneLix.UMS.Utils.GetIDFromNodeID(srcNodeID, 2);
+            int prtID = ZalneLix.UMS.Utils.GetIDFromNodeID(srcNodeID, 1);
 
             RoleGroupInfo node = RoleController.GetRoleGroup(prtID, ID);
             ArrayList childRoles = _rleCtrl.GetRolesByGroup(node.PortalID, node.RoleGroupID);
             
             if (prtNodeID.Contains("portal"))
             {
-                int newprtID = ZalneLix.UMS.Tools.Utils.GetIDFromNodeID(prtNodeID, 1);
+                int newprtID = ZalneLix.UMS.Utils.GetIDFromNodeID(prtNodeID, 1);
                 if (checkRoleGroupExist(node.RoleGroupID, newprtID))
                     return;
                 node.PortalID = newprtID;
@@ -228,13 +223,13 @@ namespace ZalneLix.UMS.UI.UserControls
 
         void handleMovedRole(string srcNodeID, string prtNodeID)
         {
-            int roleID = ZalneLix.UMS.Tools.Utils.GetIDFromNodeID(srcNodeID, 2);
-            int prtID = ZalneLix.UMS.Tools.Utils.GetIDFromNodeID(srcNodeID, 1);
+            int roleID = ZalneLix.UMS.Utils.GetIDFromNodeID(srcNodeID, 2);
+            int prtID = ZalneLix.UMS.Utils.GetIDFromNodeID(srcNodeID, 1);
 
             RoleInfo node = _rleCtrl.GetRoleById(prtID, roleID);
             if (prtNodeID.Contains("portal"))
             {
-                int newprtID = ZalneLix.UMS.Tools.Utils.GetIDFromNodeID(prtNodeID, 1);
+                int newprtID = ZalneLix.UMS.Utils.GetIDFromNodeID(prtNodeID, 1);
                 if (prtID == newprtID)
                 {
                     if (node.RoleGroupID != -1)
@@ -258,8 +253,8 @@ namespace ZalneLix.UMS.UI.UserControls
 
             else if (prtNodeID.Contains("group"))
             {
-                int grpID = ZalneLix.UMS.Tools.Utils.GetIDFromNodeID(prtNodeID, 2);
-                int newprtID = ZalneLix.UMS.Tools.Utils.GetIDFromNodeID(prtNodeID, 1);
+                int grpID = ZalneLix.UMS.Utils.GetIDFromNodeID(prtNodeID, 2);
+                int newprtID = ZalneLix.UMS.Utils.GetIDFromNodeID(prtNodeID, 1);
                 if (node.RoleGroupID == grpID)
                     return;
                 if (node.PortalID != newprtID)
@@ -282,8 +277,8 @@ namespace ZalneLix.UMS.UI.UserControls
 
             foreach (string nodeID in nodes)
             {
-                int objectID = ZalneLix.UMS.Tools.Utils.GetIDFromNodeID(nodeID, 2);
-                int portalID = ZalneLix.UMS.Tools.Utils.GetIDFromNodeID(nodeID, 1);
+                int objectID = ZalneLix.UMS.Utils.GetIDFromNodeID(nodeID, 2);
+                int portalID = ZalneLix.UMS.Utils.GetIDFromNodeID(nodeID, 1);
 
                 switch (command)
                 {
@@ -345,10 +340,10 @@ namespace ZalneLix.UMS.UI.UserControls
         [WebMethod(EnableSession = true)]
         public void RenameNode(string nodeID, string newName)
         {
-            int portalID = ZalneLix.UMS.Tools.Utils.GetIDFromNodeID(nodeID, 1);
+            int portalID = ZalneLix.UMS.Utils.GetIDFromNodeID(nodeID, 1);
             int objectID = -1;
             if (!nodeID.Contains("portal_"))
-                objectID = ZalneLix.UMS.Tools.Utils.GetIDFromNodeID(nodeID, 2);
+                objectID = ZalneLix.UMS.Utils.GetIDFromNodeID(nodeID, 2);
 
 
             if (nodeID.Contains("_new"))
@@ -422,8 +417,8 @@ namespace ZalneLix.UMS.UI.UserControls
         [WebMethod]
         public string LoadData(string nodeID)
         {
-            int portalID = ZalneLix.UMS.Tools.Utils.GetIDFromNodeID(nodeID, 1);
-            int objectID = ZalneLix.UMS.Tools.Utils.GetIDFromNodeID(nodeID, 2);
+            int portalID = ZalneLix.UMS.Utils.GetIDFromNodeID(nodeID, 1);
+            int objectID = ZalneLix.UMS.Utils.GetIDFromNodeID(nodeID, 2);
             
             string result = string.Empty;
 
@@ -592,7 +587,7 @@ namespace ZalneLix.UMS.UI.UserControls
         public string ExecuteAction(string action, string nodeID, string date1, string date2)
         {
             int GivenAction = Int32.Parse(action);
-            int portalID = ZalneLix.UMS.Tools.Utils.GetIDFromNodeID(nodeID, 1);
+            int portalID = ZalneLix.UMS.Utils.GetIDFromNodeID(nodeID, 1);
 
             if (Session["DNNMUMS_CheckedUsers"] == null || Session["DNNMUMS_CheckedUsers"].ToString() == "|")
                 return "No Users selected!";
@@ -624,8 +619,8 @@ namespace ZalneLix.UMS.UI.UserControls
                     {
                         if (!string.IsNullOrEmpty(selUser))
                         {
-                            int userID = ZalneLix.UMS.Tools.Utils.GetIDFromNodeID(selUser, 0);
-                            int roleID = ZalneLix.UMS.Tools.Utils.GetIDFromNodeID(nodeID, 2);
+                            int userID = ZalneLix.UMS.Utils.GetIDFromNodeID(selUser, 0);
+                            int roleID = ZalneLix.UMS.Utils.GetIDFromNodeID(nodeID, 2);
                             _rleCtrl.DeleteUserRole(portalID,userID, roleID);
                         }
 
@@ -768,7 +763,7 @@ namespace ZalneLix.UMS.UI.UserControls
         [WebMethod(EnableSession = true)]
         public void SetRolesOptions(string nodeID, bool chkd, string key)
         {
-            string nID = "p" + ZalneLix.UMS.Tools.Utils.GetIDFromNodeID(nodeID, 1) + "_r" + ZalneLix.UMS.Tools.Utils.GetIDFromNodeID(nodeID, 2) + "|";
+            string nID = "p" + ZalneLix.UMS.Utils.GetIDFromNodeID(nodeID, 1) + "_r" + ZalneLix.UMS.Utils.GetIDFromNodeID(nodeID, 2) + "|";
             
             switch (key)
             {
@@ -795,8 +790,8 @@ namespace ZalneLix.UMS.UI.UserControls
         {
             if (!nodeID.Contains("role_"))
                 return string.Empty;
-            int portalID = ZalneLix.UMS.Tools.Utils.GetIDFromNodeID(nodeID, 1);
-            int objectID = ZalneLix.UMS.Tools.Utils.GetIDFromNodeID(nodeID, 2);
+            int portalID = ZalneLix.UMS.Utils.GetIDFromNodeID(nodeID, 1);
+            int objectID = ZalneLix.UMS.Utils.GetIDFromNodeID(nodeID, 2);
             string nID = "p" + portalID+ "_r" + objectID + "|";
             
 

@@ -11,7 +11,7 @@ using DotNetNuke.Security.Roles;
 using DotNetNuke.Services.Localization;
 using DotNetNuke.Entities.Users;
 using ZalneLix.UMS.Tools;
-using ZalneLix.UMS.ComponentArt.Web.UI.N2;
+using ZalneLix.UDM.ComponentArt.Web.UI.N2;
 using System.Web.UI;
 
 #endregion
@@ -55,7 +55,7 @@ namespace ZalneLix.UMS.UI.UserControls
                 foreach( PortalInfo portalInfo in portals )
                 {
                     {
-                       Session.Remove( "GALSALIX_Permissions" + portalInfo.PortalID ); 
+                       Session.Remove( "DNNMUMS_Permissions" + portalInfo.PortalID ); 
                     }
                     
                 }

@@ -29,7 +29,7 @@ namespace ZalneLix.UMS.UI.UserControls
         [WebMethod( EnableSession = true )]
         public string GetPermission( string action )
         {
-            if( Session[ "GALSALIX_CurrentPortalID" ] == null )
+            if( Session[ "DNNMUMS_CurrentPortalID" ] == null )
             {
                 return string.Empty;
             }
@@ -42,15 +42,15 @@ namespace ZalneLix.UMS.UI.UserControls
 
             foreach( PortalInfo portalInfo in portals )
             {
-                if( Session[ "GALSALIX_Permissions" + portalInfo.PortalID ] == null )
+                if( Session[ "DNNMUMS_Permissions" + portalInfo.PortalID ] == null )
                 {
                     var tempPermission = new Permission();
                     permission = tempPermission.LoadPermission( portalInfo.PortalID );
-                    Session[ "GALSALIX_Permissions" + portalInfo.PortalID ] = permission;
+                    Session[ "DNNMUMS_Permissions" + portalInfo.PortalID ] = permission;
                 }
                 else
                 {
-                    permission = Session[ "GALSALIX_Permissions" + portalInfo.PortalID ] as Permission;
+                    permission = Session[ "DNNMUMS_Permissions" + portalInfo.PortalID ] as Permission;
                 }
                 
                 if( permission != null && permission._permissions.ContainsKey( action ) )
@@ -81,7 +81,7 @@ namespace ZalneLix.UMS.UI.UserControls
         public void SetPermission( string[] actions, string roleID, bool allow )
         {
             int currentPortalID = int.Parse( roleID.Split( '_' )[ 1 ] );
-            var perm = Session[ "GALSALIX_Permissions" + currentPortalID ] as Permission;
+            var perm = Session[ "DNNMUMS_Permissions" + currentPortalID ] as Permission;
 
             if( perm == null )
             {
@@ -95,7 +95,7 @@ namespace ZalneLix.UMS.UI.UserControls
                 setPerm( roleID, action, ref perm, allow );
             }
 
-            Session[ "GALSALIX_Permissions" + currentPortalID ] = perm;
+            Session[ "DNNMUMS_Permissions" + currentPortalID ] = perm;
         }
 
         private static void setPerm( string role, string actionName, ref Permission perm, bool add )
@@ -133,9 +133,9 @@ namespace ZalneLix.UMS.UI.UserControls
 
             foreach( PortalInfo portalInfo in portals )
             {
-                if( Session[ "GALSALIX_Permissions" + portalInfo.PortalID ] != null )
+                if( Session[ "DNNMUMS_Permissions" + portalInfo.PortalID ] != null )
                 {
-                    var perm = Session[ "GALSALIX_Permissions" + portalInfo.PortalID ] as Permission;
+                    var perm = Session[ "DNNMUMS_Permissions" + portalInfo.PortalID ] as Permission;
 
                     if( perm != null )
                     {
@@ -179,7 +179,7 @@ namespace ZalneLix.UMS.UI.UserControls
         {
             int currentPortalID = int.Parse( elementID.Split( '_' )[ 1 ] );
 
-            var perm = Session[ "GALSALIX_Permissions" + currentPortalID ] as Permission;
+            var perm = Session[ "DNNMUMS_Permissions" + currentPortalID ] as Permission;
 
             if( perm == null )
             {
@@ -203,7 +203,7 @@ namespace ZalneLix.UMS.UI.UserControls
                     }
                 }
             }
-            Session[ "GALSALIX_Permissions" + currentPortalID ] = perm;
+            Session[ "DNNMUMS_Permissions" + currentPortalID ] = perm;
         }
 
         [WebMethod( EnableSession = true )]
@@ -211,15 +211,15 @@ namespace ZalneLix.UMS.UI.UserControls
         {
             int currentPortalID = int.Parse( elementID.Split( '_' )[ 1 ] );
             Permission permission;
-            if( Session[ "GALSALIX_Permissions" + currentPortalID ] == null )
+            if( Session[ "DNNMUMS_Permissions" + currentPortalID ] == null )
             {
                 var tempPermission = new Permission();
                 permission = tempPermission.LoadPermission( currentPortalID );
-                Session[ "GALSALIX_Permissions" + currentPortalID ] = permission;
+                Session[ "DNNMUMS_Permissions" + currentPortalID ] = permission;
             }
             else
             {
-                permission = Session[ "GALSALIX_Permissions" + currentPortalID ] as Permission;
+                permission = Session[ "DNNMUMS_Permissions" + currentPortalID ] as Permission;
             }
 
             string roles = string.Empty;

@@ -18,7 +18,6 @@ using DotNetNuke.Services.Localization;
 using System.Globalization;
 using System.IO;
 using DotNetNuke.Security.Permissions;
-using Telerik.Web.UI;
 using System.Text;
 using DotNetNuke.Entities.Users;
 using System.Linq;
@@ -28,8 +27,6 @@ using DotNetNuke.Framework.JavaScriptLibraries;
 
 using System.Web.UI;
 using DotNetNuke.Entities.Profile;
-using ZalneLix.UMS.BLL.Entities;
-using DotNetNuke.Services.Social.Messaging;
 
 
 namespace ZalneLix.UMS.UI.UserControls

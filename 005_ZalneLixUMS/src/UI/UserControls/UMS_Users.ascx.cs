@@ -12,8 +12,7 @@ using DotNetNuke.Entities.Users;
 using DotNetNuke.Entities.Host;
 using DotNetNuke.Entities.Profile;
 using DotNetNuke.Framework;
-using DotNetNuke.Instrumentation;
-using ZalneLix.UMS.ComponentArt.Web.UI.N2;
+using ZalneLix.UDM.ComponentArt.Web.UI.N2;
 
 namespace ZalneLix.UMS.UI.UserControls
 {
@@ -45,7 +44,7 @@ namespace ZalneLix.UMS.UI.UserControls
         protected System.Web.UI.WebControls.HyperLink cmdCalendar3;
         protected System.Web.UI.WebControls.HyperLink _hypSelectAll;
         protected System.Web.UI.HtmlControls.HtmlTableCell tdPortal;
-        protected ZalneLix.UMS.ComponentArt.Web.UI.N2.Grid _grdUsers;
+        protected ZalneLix.UDM.ComponentArt.Web.UI.N2.Grid _grdUsers;
         protected System.Web.UI.WebControls.HyperLink _lnkSelectAll;
         protected System.Web.UI.WebControls.HyperLink _hypUnselectAll;
         protected System.Web.UI.WebControls.HiddenField _hfCurrPortalID;

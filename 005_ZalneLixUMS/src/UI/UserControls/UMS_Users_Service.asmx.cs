@@ -1,4 +1,4 @@
-using ZalneLix.UMS.ComponentArt.Web.UI.N2;
+using ZalneLix.UDM.ComponentArt.Web.UI.N2;
 using System;
 using System.Collections;
 using System.Collections.Generic;

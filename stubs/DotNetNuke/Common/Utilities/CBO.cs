@@ -78,5 +78,18 @@ namespace DotNetNuke.Common.Utilities
             if (target == typeof(string)) return Convert.ToString(value, CultureInfo.InvariantCulture);
             return Convert.ChangeType(value, target, CultureInfo.InvariantCulture);
         }
+
+        public static void CloseDataReader(IDataReader dr, bool closeReader)
+        {
+            if (dr != null && closeReader)
+            {
+                dr.Close();
+            }
+        }
+
+        public static T FillObject<T>(IDataReader dr)
+        {
+            return FillObject<T>(dr, true);
+        }
     }
 }

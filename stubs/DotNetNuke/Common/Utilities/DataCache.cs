@@ -37,5 +37,19 @@ namespace DotNetNuke.Common.Utilities
         public static void ClearModuleCache(int tabId)
         {
         }
+
+        public static void RemoveCache(string cacheKey)
+        {
+            if (System.Web.HttpRuntime.Cache[cacheKey] != null)
+            {
+                System.Web.HttpRuntime.Cache.Remove(cacheKey);
+            }
+        }
+
+        /// <summary>Drops the cached items of the portal (here: everything cached).</summary>
+        public static void ClearPortalCache(int portalId, bool cascade)
+        {
+            ClearCache();
+        }
     }
 }

@@ -70,5 +70,39 @@ namespace DotNetNuke.Common.Utilities
             if (objField is Guid) return (Guid)objField == NullGuid;
             return false;
         }
+
+        public static string SetNullString(object objValue)
+        {
+            return objValue == DBNull.Value || objValue == null ? NullString : Convert.ToString(objValue);
+        }
+
+        public static bool SetNullBoolean(object objValue)
+        {
+            return objValue == DBNull.Value || objValue == null ? NullBoolean : Convert.ToBoolean(objValue);
+        }
+
+        public static int SetNullInteger(object objValue)
+        {
+            return objValue == DBNull.Value || objValue == null ? NullInteger : Convert.ToInt32(objValue);
+        }
+
+        public static DateTime SetNullDateTime(object objValue)
+        {
+            return objValue == DBNull.Value || objValue == null ? NullDate : Convert.ToDateTime(objValue);
+        }
+
+        /// <summary>The value, or the field's "null" when the value is DBNull.</summary>
+        public static object SetNull(object objValue, object objField)
+        {
+            if (objValue != DBNull.Value && objValue != null)
+            {
+                return objValue;
+            }
+            if (objField is int) return NullInteger;
+            if (objField is DateTime) return NullDate;
+            if (objField is string) return NullString;
+            if (objField is bool) return NullBoolean;
+            return null;
+        }
     }
 }

@@ -49,5 +49,30 @@ namespace DotNetNuke.Entities.Host
             DataTable setting = HostData.Query("SELECT SettingValue FROM {databaseOwner}{objectQualifier}HostSettings WHERE SettingName = @p0", settingName);
             return setting.Rows.Count == 0 ? null : (string)setting.Rows[0][0];
         }
+
+        public static string HostEmail
+        {
+            get { return GetString("HostEmail"); }
+        }
+
+        public static string SMTPServer
+        {
+            get { return GetString("SMTPServer"); }
+        }
+
+        public static string SMTPAuthentication
+        {
+            get { return GetString("SMTPAuthentication"); }
+        }
+
+        public static string SMTPUsername
+        {
+            get { return GetString("SMTPUsername"); }
+        }
+
+        public static string SMTPPassword
+        {
+            get { return GetString("SMTPPassword"); }
+        }
     }
 }

@@ -107,5 +107,11 @@ namespace DotNetNuke.Entities.Modules
             }
             return settings;
         }
+
+        /// <summary>Marks the module's content changed (drops the cached module output).</summary>
+        public static void SynchronizeModule(int moduleID)
+        {
+            DotNetNuke.Common.Utilities.DataCache.ClearCache();
+        }
     }
 }

@@ -29,5 +29,44 @@ namespace DotNetNuke.Entities.Users
         {
             return IsSuperUser || Array.IndexOf(Roles, role) >= 0;
         }
+
+        private UserProfile _profile;
+        private UserMembership _membership;
+
+        /// <summary>The user's profile, read through the profile provider the first time it is asked for.</summary>
+        public UserProfile Profile
+        {
+            get
+            {
+                if (_profile == null)
+                {
+                    _profile = new UserProfile();
+                    UserInfo user = this;
+                    DotNetNuke.Entities.Profile.ProfileController.GetUserProfile(ref user);
+                }
+                return _profile;
+            }
+        }
+
+        public UserMembership Membership
+        {
+            get
+            {
+                if (_membership == null)
+                {
+                    _membership = new UserMembership();
+                }
+                return _membership;
+            }
+            set { _membership = value; }
+        }
+
+        public string FirstName { get; set; }
+
+        public string LastName { get; set; }
+
+        public bool IsDeleted { get; set; }
+
+        public int AffiliateID { get; set; }
     }
 }

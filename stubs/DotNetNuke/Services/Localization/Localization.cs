@@ -109,6 +109,19 @@ namespace DotNetNuke.Services.Localization
             }
             return strings;
         }
+
+        /// <summary>The time zone of a legacy offset in minutes (the first zone with that base offset; UTC when none).</summary>
+        public static System.TimeZoneInfo ConvertLegacyTimeZoneOffsetToTimeZoneInfo(int timeZoneOffsetInMinutes)
+        {
+            foreach (System.TimeZoneInfo zone in System.TimeZoneInfo.GetSystemTimeZones())
+            {
+                if (zone.BaseUtcOffset.TotalMinutes == timeZoneOffsetInMinutes)
+                {
+                    return zone;
+                }
+            }
+            return System.TimeZoneInfo.Utc;
+        }
     }
 
     public class Locale

@@ -26,5 +26,27 @@ namespace DotNetNuke.Services.Mail
                 return exc.Message;
             }
         }
+
+        public static string SendMail(string mailFrom, string mailTo, string cc, string bcc, MailPriority priority, string subject, MailFormat bodyFormat,
+            System.Text.Encoding bodyEncoding, string body, string attachment, string smtpServer, string smtpAuthentication, string smtpUsername, string smtpPassword)
+        {
+            return SendMail(mailFrom, mailTo, cc, subject, body, attachment, bodyFormat == MailFormat.Html ? "HTML" : "TEXT", smtpServer, smtpAuthentication, smtpUsername, smtpPassword);
+        }
+
+        public static void SendEmail(string fromAddress, string toAddress, string subject, string body)
+        {
+            SendMail(fromAddress, toAddress, string.Empty, subject, body, string.Empty, "TEXT", string.Empty, string.Empty, string.Empty, string.Empty);
+        }
+
+        /// <summary>DNN's account message of the type to the user, from the portal's address: the user's name (and password for a reminder).</summary>
+        public static string SendMail(DotNetNuke.Entities.Users.UserInfo user, MessageType msgType, DotNetNuke.Entities.Portals.PortalSettings settings)
+        {
+            string body = "User name: " + user.Username;
+            if (msgType == MessageType.PasswordReminder || msgType == MessageType.UserRegistrationPrivateNoApprovalRequired)
+            {
+                body += "\r\nPassword: " + DotNetNuke.Security.Membership.MembershipProvider.Instance().GetPassword(user, string.Empty);
+            }
+            return SendMail(settings.Email, user.Email, string.Empty, settings.PortalName + ": " + msgType, body, string.Empty, "TEXT", string.Empty, string.Empty, string.Empty, string.Empty);
+        }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Web.UI.WebControls;
-using ZalneLix.UMS.Tools.Consts;
 using DotNetNuke.Services.Localization;
 using DotNetNuke.Common.Utilities;
 using ZalneLix.UMS.UI.UserControls.QueryActions.Actions;

@@ -15,7 +15,6 @@ using DotNetNuke.Services.Exceptions;
 using DotNetNuke.Services.Localization;
 using DotNetNuke.UI.Skins;
 using DotNetNuke.Common.Utilities;
-using ZalneLix.UMS.Tools.Consts;
 
 namespace ZalneLix.UMS.UI.UserControls.QueryActions
 {

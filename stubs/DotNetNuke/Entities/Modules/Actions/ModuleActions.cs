@@ -41,6 +41,11 @@ namespace DotNetNuke.Entities.Modules.Actions
             List.Add(action);
             return action;
         }
+
+        public ModuleAction Add(int id, string title, string cmdName, string cmdArg, string icon, string url, string clientScript, bool useActionEvent, SecurityAccessLevel secure, bool visible, bool newWindow)
+        {
+            return Add(id, title, cmdName, cmdArg, icon, url, useActionEvent, secure, visible, newWindow);
+        }
     }
 
     public interface IActionable

@@ -33,5 +33,28 @@ namespace DotNetNuke.Services.Log.EventLog
         {
             Trace.TraceInformation(logInfo.ToString());
         }
+
+        public enum EventLogType
+        {
+            USER_CREATED,
+            USER_DELETED,
+            USER_UPDATED,
+            USERPROFILE_UPDATED,
+            ROLE_CREATED,
+            ROLE_UPDATED,
+            ROLE_DELETED,
+            GENERAL_EXCEPTION,
+            ADMIN_ALERT
+        }
+
+        /// <summary>Logs an event about an object (its type and name) by the user.</summary>
+        public void AddLog(object businessObject, DotNetNuke.Entities.Portals.PortalSettings portalSettings, int userID, string userName, string logType)
+        {
+            LogInfo logInfo = new LogInfo();
+            logInfo.LogTypeKey = logType;
+            logInfo.AddProperty("UserID", userID.ToString());
+            logInfo.AddProperty("Object", businessObject == null ? string.Empty : businessObject.GetType().Name);
+            AddLog(logInfo);
+        }
     }
 }

@@ -19,8 +19,6 @@ using Microsoft.ApplicationBlocks.Data;
 using Prinorex.MooTools;
 using ZalneLix.UMS.DAL;
 using ZalneLix.UMS.Tools;
-using ZalneLix.UMS.Tools.DnnProxy;
-using DotNetNuke.Entities.Content.Taxonomy;
 using ZalneLix.Fusion.LS.Client;
 using ZalneLix.UMS.Tools.Actions;
 

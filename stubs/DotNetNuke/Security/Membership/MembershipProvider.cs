@@ -1,0 +1,53 @@
+// Stand-in for DNN's membership provider: the one named by dotnetnuke/members in web.config (DNN's own by default),
+// keeping the users in the Users table (their membership state too) and their portals in UserPortals.
+using System;
+using System.Collections;
+using System.Data;
+using DotNetNuke.Common.Utilities;
+using DotNetNuke.Data;
+using DotNetNuke.Entities.Users;
+using DotNetNuke.Framework.Providers;
+
+namespace DotNetNuke.Security.Membership
+{
+    public enum UserCreateStatus
+    {
+        Success = 0,
+        DuplicateUserName = 6,
+        InvalidPassword = 2,
+        UserAlreadyRegistered = 27,
+        ProviderError = 11
+    }
+
+    public abstract class MembershipProvider
+    {
+        public static MembershipProvider Instance()
+        {
+            return (MembershipProvider)ConfiguredProvider.Create("members", typeof(AspNetMembershipProvider));
+        }
+
+        public abstract UserInfo GetUser(int portalId, int userId);
+
+        public abstract UserInfo GetUserByUserName(int portalId, string username);
+
+        public abstract ArrayList GetUsers(int portalId);
+
+        public abstract UserCreateStatus CreateUser(ref UserInfo user);
+
+        public abstract void UpdateUser(UserInfo user);
+
+        public abstract bool DeleteUser(UserInfo user);
+
+        public abstract bool RestoreUser(UserInfo user);
+
+        public abstract bool RemoveUser(UserInfo user);
+
+        public abstract bool UnLockUser(UserInfo user);
+
+        public abstract bool ChangePassword(UserInfo user, string oldPassword, string newPassword);
+
+        public abstract string GetPassword(UserInfo user, string passwordAnswer);
+
+        public abstract string ResetPassword(UserInfo user, string passwordAnswer);
+    }
+}
