@@ -179,7 +179,40 @@ CREATE TABLE {databaseOwner}{objectQualifier}ScheduleHistory (
 )
 GO
 
--- Users' membership state, portals' deleted/authorised users, profiles, lists and role details (parts 005, ...).
+ALTER TABLE {databaseOwner}{objectQualifier}Users
+    ADD FirstName VARCHAR(50) NULL,
+    ADD LastName VARCHAR(50) NULL,
+    ADD Password VARCHAR(128) NULL,
+    ADD Approved BIT NOT NULL DEFAULT 1
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}ProfilePropertyDefinition (
+    PropertyDefinitionID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    PortalID INT NOT NULL,
+    PropertyCategory VARCHAR(50) NOT NULL,
+    PropertyName VARCHAR(50) NOT NULL,
+    Required BIT NOT NULL DEFAULT 0,
+    ViewOrder INT NOT NULL DEFAULT 0
+)
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}UserProfile (
+    ProfileID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    UserID INT NOT NULL,
+    PropertyDefinitionID INT NOT NULL,
+    PropertyValue VARCHAR(3750) NULL
+)
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}ScheduleItemSettings (
+    ScheduleID INT NOT NULL,
+    SettingName VARCHAR(50) NOT NULL,
+    SettingValue TEXT NULL,
+    PRIMARY KEY (ScheduleID, SettingName)
+)
+GO
+
+-- Users' membership state, portals' deleted users, profiles, lists and role details (parts 005, ...).
 ALTER TABLE {databaseOwner}{objectQualifier}Users
     ADD COLUMN IF NOT EXISTS FirstName VARCHAR(50) NULL,
     ADD COLUMN IF NOT EXISTS LastName VARCHAR(50) NULL,
@@ -194,33 +227,20 @@ ALTER TABLE {databaseOwner}{objectQualifier}Users
 GO
 
 ALTER TABLE {databaseOwner}{objectQualifier}UserPortals
-    ADD COLUMN IF NOT EXISTS Authorised BIT NOT NULL DEFAULT 1,
     ADD COLUMN IF NOT EXISTS IsDeleted BIT NOT NULL DEFAULT 0
 GO
 
-CREATE TABLE IF NOT EXISTS {databaseOwner}{objectQualifier}ProfilePropertyDefinition (
-    PropertyDefinitionID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
-    PortalID INT NULL,
-    PropertyCategory VARCHAR(50) NOT NULL DEFAULT '',
-    PropertyName VARCHAR(50) NOT NULL,
-    DataType INT NOT NULL DEFAULT 0,
-    DefaultValue TEXT NULL,
-    Required BIT NOT NULL DEFAULT 0,
-    ViewOrder INT NOT NULL DEFAULT 0,
-    Visible BIT NOT NULL DEFAULT 1,
-    Deleted BIT NOT NULL DEFAULT 0
-)
+ALTER TABLE {databaseOwner}{objectQualifier}ProfilePropertyDefinition
+    ADD COLUMN IF NOT EXISTS DataType INT NOT NULL DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS DefaultValue TEXT NULL,
+    ADD COLUMN IF NOT EXISTS Visible BIT NOT NULL DEFAULT 1,
+    ADD COLUMN IF NOT EXISTS Deleted BIT NOT NULL DEFAULT 0
 GO
 
-CREATE TABLE IF NOT EXISTS {databaseOwner}{objectQualifier}UserProfile (
-    ProfileID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
-    UserID INT NOT NULL,
-    PropertyDefinitionID INT NOT NULL,
-    PropertyValue TEXT NULL,
-    Visibility INT NOT NULL DEFAULT 0,
-    ExtendedVisibility VARCHAR(400) NULL,
-    LastUpdatedDate DATETIME NOT NULL
-)
+ALTER TABLE {databaseOwner}{objectQualifier}UserProfile
+    ADD COLUMN IF NOT EXISTS Visibility INT NOT NULL DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS ExtendedVisibility VARCHAR(400) NULL,
+    ADD COLUMN IF NOT EXISTS LastUpdatedDate DATETIME NULL
 GO
 
 CREATE TABLE IF NOT EXISTS {databaseOwner}{objectQualifier}Lists (

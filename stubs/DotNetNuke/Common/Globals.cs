@@ -211,5 +211,13 @@ namespace DotNetNuke.Common
         }
 
         public const string glbImageFileTypes = "jpg,jpeg,jpe,gif,bmp,png,svg,ico";
+
+        public enum PortalRegistrationType
+        {
+            NoRegistration = 0,
+            PrivateRegistration = 1,
+            PublicRegistration = 2,
+            VerifiedRegistration = 3
+        }
     }
 }

@@ -30,23 +30,13 @@ namespace DotNetNuke.Entities.Users
             return IsSuperUser || Array.IndexOf(Roles, role) >= 0;
         }
 
-        private UserProfile _profile;
-        private UserMembership _membership;
+        public string FirstName { get; set; }
 
-        /// <summary>The user's profile, read through the profile provider the first time it is asked for.</summary>
-        public UserProfile Profile
-        {
-            get
-            {
-                if (_profile == null)
-                {
-                    _profile = new UserProfile();
-                    UserInfo user = this;
-                    DotNetNuke.Entities.Profile.ProfileController.GetUserProfile(ref user);
-                }
-                return _profile;
-            }
-        }
+        public string LastName { get; set; }
+
+        public int AffiliateID { get; set; }
+
+        private UserMembership _membership;
 
         public UserMembership Membership
         {
@@ -61,12 +51,27 @@ namespace DotNetNuke.Entities.Users
             set { _membership = value; }
         }
 
-        public string FirstName { get; set; }
+        private UserProfile _profile;
 
-        public string LastName { get; set; }
+        /// <summary>The profile: read through the profile provider for a stored user, else empty until InitialiseProfile.</summary>
+        public UserProfile Profile
+        {
+            get
+            {
+                if (_profile == null)
+                {
+                    _profile = new UserProfile();
+                    if (UserID != -1)
+                    {
+                        UserInfo user = this;
+                        DotNetNuke.Entities.Profile.ProfileController.GetUserProfile(ref user);
+                    }
+                }
+                return _profile;
+            }
+            set { _profile = value; }
+        }
 
         public bool IsDeleted { get; set; }
-
-        public int AffiliateID { get; set; }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for DNN's own membership provider (AspNetMembershipProvider): users of the Users table, their portal
-// rows (UserPortals: authorised, deleted) and their membership state (password, lock, last login).
+// rows (UserPortals: deleted) and their membership state (approved, password, lock, last login); super users belong to every portal.
 using System;
 using System.Collections;
 using System.Data;
@@ -10,61 +10,34 @@ namespace DotNetNuke.Security.Membership
 {
     public class AspNetMembershipProvider : MembershipProvider
     {
-        private const string _select = "SELECT u.UserID, up.PortalId, u.Username, u.DisplayName, u.Email, u.IsSuperUser, u.FirstName, u.LastName, " +
-            "u.Password, u.PasswordQuestion, u.PasswordAnswer, u.LockedOut, u.UpdatePassword, u.CreatedOnDate, u.LastLoginDate, up.Authorised, up.IsDeleted " +
-            "FROM {databaseOwner}{objectQualifier}Users u JOIN {databaseOwner}{objectQualifier}UserPortals up ON up.UserId = u.UserID ";
+        private const string _select = "SELECT u.UserID, @p0 AS PortalId, u.Username, u.DisplayName, u.Email, u.IsSuperUser, u.FirstName, u.LastName, " +
+            "u.Password, u.PasswordQuestion, u.PasswordAnswer, u.LockedOut, u.UpdatePassword, u.CreatedOnDate, u.LastLoginDate, u.Approved, IFNULL(up.IsDeleted, 0) AS IsDeleted " +
+            "FROM {databaseOwner}{objectQualifier}Users u LEFT JOIN {databaseOwner}{objectQualifier}UserPortals up ON up.UserId = u.UserID AND up.PortalId = @p0 " +
+            "WHERE (up.UserId IS NOT NULL OR u.IsSuperUser = 1) ";
 
         public override UserInfo GetUser(int portalId, int userId)
         {
-            ArrayList users = Read("WHERE up.PortalId = @p0 AND u.UserID = @p1", portalId, userId);
+            ArrayList users = Read("AND u.UserID = @p1", portalId, userId);
             return users.Count == 0 ? null : (UserInfo)users[0];
         }
 
         public override UserInfo GetUserByUserName(int portalId, string username)
         {
-            ArrayList users = Read("WHERE up.PortalId = @p0 AND u.Username = @p1", portalId, username);
+            ArrayList users = Read("AND u.Username = @p1", portalId, username);
             return users.Count == 0 ? null : (UserInfo)users[0];
         }
 
         public override ArrayList GetUsers(int portalId)
         {
-            return Read("WHERE up.PortalId = @p0 ORDER BY u.Username", portalId);
-        }
-
-        /// <summary>Adds the user to the portal (a new user, or an existing one of the same name and password).</summary>
-        public override UserCreateStatus CreateUser(ref UserInfo user)
-        {
-            DataTable existing = HostData.Query("SELECT UserID, Password FROM {databaseOwner}{objectQualifier}Users WHERE Username = @p0", user.Username);
-            if (existing.Rows.Count > 0)
-            {
-                if (Convert.ToString(existing.Rows[0]["Password"]) != (user.Membership.Password ?? ""))
-                {
-                    return UserCreateStatus.DuplicateUserName;
-                }
-                user.UserID = Convert.ToInt32(existing.Rows[0]["UserID"]);
-                if (HostData.Query("SELECT 1 FROM {databaseOwner}{objectQualifier}UserPortals WHERE UserId = @p0 AND PortalId = @p1", user.UserID, user.PortalID).Rows.Count > 0)
-                {
-                    return UserCreateStatus.UserAlreadyRegistered;
-                }
-            }
-            else
-            {
-                DataTable created = HostData.Query("INSERT INTO {databaseOwner}{objectQualifier}Users (Username, DisplayName, Email, IsSuperUser, FirstName, LastName, Password, PasswordQuestion, PasswordAnswer, CreatedOnDate, LastModifiedOnDate) " +
-                    "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, NOW(), NOW()); SELECT LAST_INSERT_ID()", user.Username, user.DisplayName ?? user.Username, user.Email ?? "",
-                    user.IsSuperUser, user.FirstName, user.LastName, user.Membership.Password ?? "", user.Membership.PasswordQuestion, user.Membership.PasswordAnswer);
-                user.UserID = Convert.ToInt32(created.Rows[0][0]);
-            }
-            HostData.Execute("INSERT INTO {databaseOwner}{objectQualifier}UserPortals (UserId, PortalId, Authorised, IsDeleted) VALUES (@p0, @p1, @p2, 0)", user.UserID, user.PortalID, user.Membership.Approved);
-            return UserCreateStatus.Success;
+            return Read("AND up.UserId IS NOT NULL ORDER BY u.Username", portalId);
         }
 
         public override void UpdateUser(UserInfo user)
         {
             HostData.Execute("UPDATE {databaseOwner}{objectQualifier}Users SET Username = @p1, DisplayName = @p2, Email = @p3, FirstName = @p4, LastName = @p5, " +
-                "LockedOut = @p6, UpdatePassword = @p7, LastModifiedOnDate = NOW() WHERE UserID = @p0", user.UserID, user.Username, user.DisplayName, user.Email,
-                user.FirstName, user.LastName, user.Membership.LockedOut, user.Membership.UpdatePassword);
-            HostData.Execute("UPDATE {databaseOwner}{objectQualifier}UserPortals SET Authorised = @p2, IsDeleted = @p3 WHERE UserId = @p0 AND PortalId = @p1",
-                user.UserID, user.PortalID, user.Membership.Approved, user.IsDeleted);
+                "LockedOut = @p6, UpdatePassword = @p7, Approved = @p8, LastModifiedOnDate = NOW() WHERE UserID = @p0", user.UserID, user.Username, user.DisplayName, user.Email,
+                user.FirstName, user.LastName, user.Membership.LockedOut, user.Membership.UpdatePassword, user.Membership.Approved);
+            HostData.Execute("UPDATE {databaseOwner}{objectQualifier}UserPortals SET IsDeleted = @p2 WHERE UserId = @p0 AND PortalId = @p1", user.UserID, user.PortalID, user.IsDeleted);
         }
 
         /// <summary>Marks the user deleted in its portal (soft delete).</summary>
@@ -141,7 +114,9 @@ namespace DotNetNuke.Security.Membership
                 user.Membership.PasswordAnswer = Convert.ToString(row["PasswordAnswer"]);
                 user.Membership.LockedOut = Convert.ToBoolean(row["LockedOut"]);
                 user.Membership.UpdatePassword = Convert.ToBoolean(row["UpdatePassword"]);
-                user.Membership.Approved = Convert.ToBoolean(row["Authorised"]);
+                user.Membership.Approved = Convert.ToBoolean(row["Approved"]);
+                user.Membership.Username = user.Username;
+                user.Membership.Email = user.Email;
                 user.Membership.IsDeleted = user.IsDeleted;
                 user.Membership.CreatedDate = row["CreatedOnDate"] == DBNull.Value ? DateTime.MinValue : Convert.ToDateTime(row["CreatedOnDate"]);
                 user.Membership.LastLoginDate = row["LastLoginDate"] == DBNull.Value ? DateTime.MinValue : Convert.ToDateTime(row["LastLoginDate"]);

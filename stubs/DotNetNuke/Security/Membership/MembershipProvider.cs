@@ -1,5 +1,6 @@
 // Stand-in for DNN's membership provider: the one named by dotnetnuke/members in web.config (DNN's own by default),
 // keeping the users in the Users table (their membership state too) and their portals in UserPortals.
+// Users are created by UserController.CreateUser.
 using System;
 using System.Collections;
 using System.Data;
@@ -10,15 +11,6 @@ using DotNetNuke.Framework.Providers;
 
 namespace DotNetNuke.Security.Membership
 {
-    public enum UserCreateStatus
-    {
-        Success = 0,
-        DuplicateUserName = 6,
-        InvalidPassword = 2,
-        UserAlreadyRegistered = 27,
-        ProviderError = 11
-    }
-
     public abstract class MembershipProvider
     {
         public static MembershipProvider Instance()
@@ -31,8 +23,6 @@ namespace DotNetNuke.Security.Membership
         public abstract UserInfo GetUserByUserName(int portalId, string username);
 
         public abstract ArrayList GetUsers(int portalId);
-
-        public abstract UserCreateStatus CreateUser(ref UserInfo user);
 
         public abstract void UpdateUser(UserInfo user);
 

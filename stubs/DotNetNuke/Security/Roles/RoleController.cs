@@ -178,5 +178,15 @@ namespace DotNetNuke.Security.Roles
             return CBO.FillCollection(HostData.Query("SELECT RoleGroupID, PortalID, RoleGroupName, Description FROM {databaseOwner}{objectQualifier}RoleGroups WHERE PortalID = @p0 ORDER BY RoleGroupName",
                 portalId).CreateDataReader(), typeof(RoleGroupInfo));
         }
+
+        /// <summary>Makes the user a member of the role (once); the expiry date is not kept.</summary>
+        public void AddUserRole(int PortalID, int UserId, int RoleId, System.DateTime ExpiryDate)
+        {
+            if (GetUserRole(PortalID, UserId, RoleId) == null)
+            {
+                HostData.Execute("INSERT INTO {databaseOwner}{objectQualifier}UserRoles (UserID, RoleID) SELECT @p0, RoleID FROM {databaseOwner}{objectQualifier}Roles " +
+                    "WHERE RoleID = @p1 AND PortalID = @p2", UserId, RoleId, PortalID);
+            }
+        }
     }
 }

@@ -134,6 +134,12 @@ namespace DotNetNuke.Entities.Profile
 
     public class ProfileController
     {
+        /// <summary>The portal's profile properties in their view order.</summary>
+        public static ProfilePropertyDefinitionCollection GetPropertyDefinitionsByPortal(int portalId)
+        {
+            return GetPropertyDefinitionsByPortal(portalId, true, false);
+        }
+
         /// <summary>The portal's property definitions (copies, so values can be set on them).</summary>
         public static ProfilePropertyDefinitionCollection GetPropertyDefinitionsByPortal(int portalId, bool clone, bool includeDeleted)
         {
