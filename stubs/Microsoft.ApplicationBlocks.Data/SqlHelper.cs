@@ -80,7 +80,9 @@ namespace Microsoft.ApplicationBlocks.Data
         {
             using (MySqlCommand command = CreateCommand(connectionString, commandType, commandText, commandParameters))
             {
-                return Fill(command);
+                DataSet result = Fill(command);
+                CopyOutputValues(command, commandParameters);
+                return result;
             }
         }
 

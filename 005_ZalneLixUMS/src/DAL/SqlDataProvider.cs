@@ -31,7 +31,6 @@ namespace ZalneLix.UMS.DAL
             _command = new SqlCommand();
             _command.CommandText = this.DatabaseOwner + this.ObjectQualifier + procedureName;
             _command.CommandType = CommandType.StoredProcedure;
-            _command.Connection = new SqlConnection(DotNetNuke.Common.Utilities.Config.GetConnectionString());
             return _command;
         }
 
@@ -43,6 +42,19 @@ namespace ZalneLix.UMS.DAL
         public override SqlCommand Command()
         {
             return _command;
+        }
+
+        /// <summary>
+        /// Runs a command built here on the site's database through SqlHelper (SQL Server is not at hand: its
+        /// stand-in runs it); the command's output parameters get the procedure's values. Its rows come back as a
+        /// reader over a detached table.
+        /// </summary>
+        private IDataReader runCommand(SqlCommand command)
+        {
+            SqlParameter[] parameters = new SqlParameter[command.Parameters.Count];
+            command.Parameters.CopyTo(parameters, 0);
+            DataSet result = SqlHelper.ExecuteDataset(this.ConnectionString, command.CommandType, command.CommandText, parameters);
+            return (result.Tables.Count == 0 ? new DataTable() : result.Tables[0]).CreateDataReader();
         }
 
         /// <summary>
@@ -169,10 +181,7 @@ namespace ZalneLix.UMS.DAL
             myCommand.Parameters.Add(new SqlParameter("@" + ColumnName_Users_IncludeRoles, SqlDbType.NVarChar, 200, ParameterDirection.Input, true, 0, 0, "", DataRowVersion.Proposed, includeRoles));
             myCommand.Parameters.Add(new SqlParameter("@" + ColumnName_Users_ExcludeRoles, SqlDbType.NVarChar, 200, ParameterDirection.Input, true, 0, 0, "", DataRowVersion.Proposed, excudeRoles));
 
-            myCommand.Connection.Open();
-            // CloseConnection ties the connection's lifetime to the reader, so dr.Close() below is
-            // what closes the connection opened above.
-            SqlDataReader dr = myCommand.ExecuteReader(CommandBehavior.CloseConnection);
+            IDataReader dr = runCommand(myCommand);
             ArrayList al = new ArrayList();
             DotNetNuke.Entities.Users.UserController uc = new DotNetNuke.Entities.Users.UserController();
             while (dr.Read())
@@ -311,8 +320,7 @@ namespace ZalneLix.UMS.DAL
         /// </summary>
         public override void ZalneLix_UMS_PackageExceptionFilesAdd(string FileName, byte[] FileData,int PackageId)
         {
-            SqlConnection myConnection = (SqlConnection)this.GetConnection();
-            SqlCommand myCommand = myConnection.CreateCommand();
+            SqlCommand myCommand = new SqlCommand();
 
             myCommand.CommandType = CommandType.StoredProcedure;
             myCommand.CommandText = this.DatabaseOwner + this.ObjectQualifier + "ZalneLix_UMS_PackageExceptionFilesAdd";
@@ -324,17 +332,7 @@ namespace ZalneLix.UMS.DAL
             myCommand.Parameters.Add("@FileData", SqlDbType.Image, FileData.Length).Value = FileData;
             myCommand.Parameters.Add(new SqlParameter("@PackageId", SqlDbType.Int, 4, ParameterDirection.Input, false, 4, 0, "", DataRowVersion.Proposed, PackageId));
 
-            myCommand.Connection.Open();
-            // The finally block closes the connection whether or not the procedure fails; any
-            // exception still propagates to the caller.
-            try
-            {
-                myCommand.ExecuteNonQuery();
-            }
-            finally
-            {
-                myCommand.Connection.Close();
-            }
+            runCommand(myCommand);
         }
 
         public override IDataReader ZalneLix_UMS_PackageExceptionFilesGet(int ExceptionId)
@@ -426,8 +424,7 @@ namespace ZalneLix.UMS.DAL
         /// </summary>
         public override void ZalneLix_UMS_TasksFilesAdd(int TaskId, Guid FileGuid, byte[] FileData,bool IsZipped,string FileExt)
         {
-            SqlConnection myConnection = (SqlConnection)this.GetConnection();
-            SqlCommand myCommand = myConnection.CreateCommand();
+            SqlCommand myCommand = new SqlCommand();
 
             myCommand.CommandType = CommandType.StoredProcedure;
             myCommand.CommandText = this.DatabaseOwner + this.ObjectQualifier + "ZalneLix_UMS_TasksFilesAdd";
@@ -440,16 +437,7 @@ namespace ZalneLix.UMS.DAL
             // A FileExt longer than 10 characters is cut to that length when sent.
             myCommand.Parameters.Add(new SqlParameter("@FileExt", SqlDbType.NVarChar, 10, ParameterDirection.Input, false, 0, 0, "", DataRowVersion.Proposed, FileExt));
 
-            myCommand.Connection.Open();
-            try
-            {
-                myCommand.ExecuteNonQuery();
-            }
-            finally
-            {
-                // Closed in finally so a failing insert does not hold the connection.
-                myCommand.Connection.Close();
-            }
+            runCommand(myCommand);
 
         }
 
@@ -567,8 +555,7 @@ namespace ZalneLix.UMS.DAL
         /// </summary>
         public override DataTable ZalneLix_UMS_GetExportUsers(int portalId)
         {
-            var myConnection = (SqlConnection)this.GetConnection();
-            var myCommand = myConnection.CreateCommand();
+            var myCommand = new SqlCommand();
 
             myCommand.CommandType = CommandType.StoredProcedure;
             myCommand.CommandText = this.DatabaseOwner + this.ObjectQualifier + "ZalneLix_UMS_GetExportUsers";
@@ -576,19 +563,7 @@ namespace ZalneLix.UMS.DAL
             myCommand.CommandTimeout = 600;
             myCommand.Parameters.Add(new SqlParameter("@" + "PortalId", SqlDbType.Int, 4, ParameterDirection.Input, false, 4, 0, "", DataRowVersion.Proposed, portalId));
 
-            myCommand.Connection.Open();
-            try
-            {
-                var dr = myCommand.ExecuteReader();
-                // The table is filled from the reader before the finally block runs. Closing the
-                // connection first would leave nothing to read, and the detached DataTable stays
-                // usable after the close.
-                return DotNetNuke.Common.Globals.ConvertDataReaderToDataTable(dr);
-            }
-            finally
-            {
-                myCommand.Connection.Close();
-            }
+            return DotNetNuke.Common.Globals.ConvertDataReaderToDataTable(runCommand(myCommand));
         }
         public override IDataReader ZalneLix_UMS_GetExportUsersRoles(int portalId)
         {
@@ -676,9 +651,7 @@ namespace ZalneLix.UMS.DAL
             // Ten minutes, replacing the 30-second SqlCommand default that GetCommand leaves in
             // place.
             myCommand.CommandTimeout = 600;
-            myCommand.Connection.Open();
-            // CloseConnection makes dr.Close() also close the connection opened just above.
-            var dr = myCommand.ExecuteReader(CommandBehavior.CloseConnection);
+            var dr = runCommand(myCommand);
             // The reader is drained into a detached DataTable here, so the rows outlive the
             // connection.
             var dt = DotNetNuke.Common.Globals.ConvertDataReaderToDataTable(dr);
@@ -706,8 +679,7 @@ namespace ZalneLix.UMS.DAL
             myCommand.Parameters.Add(new SqlParameter("@" + "searchFilter", SqlDbType.NVarChar, 250, ParameterDirection.Input, false, 0, 0, "", DataRowVersion.Proposed, searchFilter));
             myCommand.Parameters.Add(new SqlParameter("@" + "PortalId", SqlDbType.Int, 100, ParameterDirection.Input, false, 0, 0, "", DataRowVersion.Proposed, PortalId));
             myCommand.CommandTimeout = 600;
-            myCommand.Connection.Open();
-            var dr = myCommand.ExecuteReader(CommandBehavior.CloseConnection);
+            var dr = runCommand(myCommand);
             var dt = DotNetNuke.Common.Globals.ConvertDataReaderToDataTable(dr);
             if ((dr != null))
             {
@@ -732,8 +704,7 @@ namespace ZalneLix.UMS.DAL
             myCommand.Parameters.Add(new SqlParameter("@" + "searchFilter", SqlDbType.NVarChar, 250, ParameterDirection.Input, false, 0, 0, "", DataRowVersion.Proposed, searchFilter));
             myCommand.Parameters.Add(new SqlParameter("@" + "PortalId", SqlDbType.Int, 100, ParameterDirection.Input, false, 0, 0, "", DataRowVersion.Proposed, PortalId));
             myCommand.CommandTimeout = 600;
-            myCommand.Connection.Open();
-            var dr = myCommand.ExecuteReader(CommandBehavior.CloseConnection);
+            var dr = runCommand(myCommand);
             var dt = DotNetNuke.Common.Globals.ConvertDataReaderToDataTable(dr);
             if ((dr != null))
             {
@@ -787,8 +758,7 @@ namespace ZalneLix.UMS.DAL
         /// </summary>
         public override DataTable ZalneLix_UMS_GetExportUsers_ByExportPackage(int portalId, int ExportId, int PackageNo)
         {
-            var myConnection = (SqlConnection)this.GetConnection();
-            var myCommand = myConnection.CreateCommand();
+            var myCommand = new SqlCommand();
 
             myCommand.CommandType = CommandType.StoredProcedure;
             myCommand.CommandText = this.DatabaseOwner + this.ObjectQualifier + "ZalneLix_UMS_GetExportUsers_ByExportPackage";
@@ -797,16 +767,7 @@ namespace ZalneLix.UMS.DAL
             myCommand.Parameters.Add(new SqlParameter("@" + "ExportId", SqlDbType.Int, 4, ParameterDirection.Input, false, 4, 0, "", DataRowVersion.Proposed, ExportId));
             myCommand.Parameters.Add(new SqlParameter("@" + "PackageNo", SqlDbType.Int, 4, ParameterDirection.Input, false, 4, 0, "", DataRowVersion.Proposed, PackageNo));
 
-            myCommand.Connection.Open();
-            try
-            {
-                var dr = myCommand.ExecuteReader();
-                return DotNetNuke.Common.Globals.ConvertDataReaderToDataTable(dr);
-            }
-            finally
-            {
-                myCommand.Connection.Close();
-            }
+            return DotNetNuke.Common.Globals.ConvertDataReaderToDataTable(runCommand(myCommand));
         }
         public override IDataReader ZalneLix_UMS_GetExportUsersRoles_ByExportPackage(int portalId, int ExportId, int PackageNo) { return SqlHelper.ExecuteReader(this.ConnectionString, this.DatabaseOwner + this.ObjectQualifier + "ZalneLix_UMS_GetExportUsersRoles_ByExportPackage", portalId, ExportId, PackageNo); }
 
