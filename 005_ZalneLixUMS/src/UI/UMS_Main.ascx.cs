@@ -66,7 +66,7 @@ namespace ZalneLix.UMS.UI.UserControls
                 {
                     PortalModuleBase subControl = (PortalModuleBase)LoadControl(ControlPath + tab[i]);
                     subControl.ModuleConfiguration = ModuleConfiguration;
-                    subControl.ID = System.IO.Path.GetFileNameWithoutExtension(tab[i]);
+                    subControl.ID = "ctl" + System.IO.Path.GetFileNameWithoutExtension(tab[i]).Replace("UMS_", "");
                     _phTab.Controls.Add(subControl);
                 }
             }

@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" Class="ZalneLix.UMS.UI.UserControls.UMS_UsersService" %>
