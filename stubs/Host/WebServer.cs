@@ -105,6 +105,18 @@ namespace ZalneLix.Host
                     "<add name=\"DNNMenuNavigationProvider\" type=\"DotNetNuke.NavigationControl.DNNMenuNavigationProvider, DotNetNuke.DNNMenuNavigationProvider\" />" +
                     "</providers></navigationControl>");
             }
+            // DNN's membership, role and profile providers, as DNN's web.config names them (a part may switch them).
+            foreach (string[] provider in new string[][] {
+                new string[] { "members", "AspNetMembershipProvider", "DotNetNuke.Security.Membership.AspNetMembershipProvider, DotNetNuke" },
+                new string[] { "roles", "DNNRoleProvider", "DotNetNuke.Security.Roles.DNNRoleProvider, DotNetNuke" },
+                new string[] { "profiles", "DNNProfileProvider", "DotNetNuke.Security.Profile.DNNProfileProvider, DotNetNuke" } })
+            {
+                if (AppendXml(config, "/configuration/configSections/sectionGroup[@name='dotnetnuke']", "<section name=\"" + provider[0] + "\" type=\"DotNetNuke.Framework.Providers.ProviderConfigurationHandler, DotNetNuke\" />"))
+                {
+                    AppendXml(config, "/configuration/dotnetnuke", "<" + provider[0] + " defaultProvider=\"" + provider[1] + "\"><providers><clear /><add name=\"" + provider[1] +
+                        "\" type=\"" + provider[2] + "\" providerPath=\"~\\Providers\\MembershipProviders\\" + provider[1] + "\\\" /></providers></" + provider[0] + ">");
+                }
+            }
             // DNN's mail goes to a pickup folder of the web root (App_Data/Mail), one .eml file a message.
             Directory.CreateDirectory(Path.Combine(webRoot, "App_Data/Mail"));
             AppendXml(config, "/configuration", "<system.net><mailSettings><smtp deliveryMethod=\"SpecifiedPickupDirectory\"><specifiedPickupDirectory pickupDirectoryLocation=\"" +

@@ -17,7 +17,7 @@
 <asp:RadioButton ID="_rbActionReset" runat="server" />
 <asp:CheckBox ID="_chkResetNotify" runat="server" />
 <asp:RadioButton ID="_rbActionExport" runat="server" />
-<asp:RadioButtonList ID="_rblActionExportType" runat="server" />
+<asp:RadioButtonList ID="_rblActionExportType" runat="server"><asp:ListItem Value="1" Selected="True">XML</asp:ListItem><asp:ListItem Value="2">CSV</asp:ListItem><asp:ListItem Value="3">Excel</asp:ListItem></asp:RadioButtonList>
 <asp:RadioButton ID="_rbActionSendInfo" runat="server" />
 <asp:RadioButton ID="_rbActionLockedOut" runat="server" />
 <asp:DropDownList ID="_ddlAccountInfoTemplates" runat="server" />
@@ -38,7 +38,7 @@
 <table><tr id="_trActionSendEmail" runat="server"><td></td></tr></table>
 <table><tr id="_trActionLockedOut" runat="server"><td></td></tr></table>
 <asp:CheckBox ID="_chkNotify" runat="server" />
-<asp:RadioButtonList ID="_rblNotifyType" runat="server" />
+<asp:RadioButtonList ID="_rblNotifyType" runat="server"><asp:ListItem Value="D" Selected="True">Default</asp:ListItem><asp:ListItem Value="T">Template</asp:ListItem></asp:RadioButtonList>
 <asp:DropDownList ID="_ddlRestoreEmailTemp" runat="server" />
 <asp:TextBox ID="_txbEffectiveDate" runat="server" />
 <asp:TextBox ID="_txbExpireDate" runat="server" />
@@ -46,7 +46,7 @@
 <asp:HyperLink ID="_hypExpireDateCal" runat="server" />
 <asp:DropDownList ID="_ddlExportTemplates" runat="server" />
 <asp:UpdatePanel ID="_upActions" runat="server" UpdateMode="Conditional"><ContentTemplate></ContentTemplate></asp:UpdatePanel>
-<asp:RadioButtonList ID="_rblResetPwdNotifyType" runat="server" />
+<asp:RadioButtonList ID="_rblResetPwdNotifyType" runat="server"><asp:ListItem Value="D" Selected="True">Default</asp:ListItem><asp:ListItem Value="T">Template</asp:ListItem></asp:RadioButtonList>
 <asp:DropDownList ID="_ddlResetPwdNotifyTemplate" runat="server" />
 <table id="_tblTrial" runat="server"><tr><td></td></tr></table>
 <asp:RadioButton ID="_rbActionForce" runat="server" />

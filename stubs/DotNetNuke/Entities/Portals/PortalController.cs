@@ -111,7 +111,8 @@ namespace DotNetNuke.Entities.Portals
 
         private static ArrayList Read(string where, params object[] values)
         {
-            return CBO.FillCollection(HostData.Query("SELECT p.* FROM {databaseOwner}{objectQualifier}Portals p " + where, values).CreateDataReader(), typeof(PortalInfo));
+            return CBO.FillCollection(HostData.Query("SELECT p.*, r.RoleName AS AdministratorRoleName FROM {databaseOwner}{objectQualifier}Portals p " +
+                "LEFT JOIN {databaseOwner}{objectQualifier}Roles r ON r.RoleID = p.AdministratorRoleId " + where, values).CreateDataReader(), typeof(PortalInfo));
         }
     }
 

@@ -40,6 +40,8 @@ namespace DotNetNuke.Entities.Portals
             PortalName = portal.PortalName;
             HomeDirectory = DotNetNuke.Common.Globals.ApplicationPath + "/" + portal.HomeDirectory + "/";
             AdministratorId = portal.AdministratorId;
+            AdministratorRoleId = portal.AdministratorRoleId;
+            AdministratorRoleName = portal.AdministratorRoleName;
             // The portal's mail address is its administrator's; registration is private unless the portal setting says otherwise.
             System.Data.DataTable admin = DotNetNuke.Data.HostData.Query("SELECT Email FROM {databaseOwner}{objectQualifier}Users WHERE UserID = @p0", AdministratorId);
             Email = admin.Rows.Count == 0 ? null : (string)admin.Rows[0][0];
