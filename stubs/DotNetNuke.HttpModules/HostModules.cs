@@ -27,8 +27,9 @@ namespace DotNetNuke.HttpModules
         {
             HttpContext context = ((HttpApplication)sender).Context;
             Uri url = context.Request.Url;
-            DataTable alias = HostData.Query("SELECT a.PortalAliasID, a.PortalID, a.HTTPAlias, p.PortalName, p.HomeDirectory, p.AdministratorId " +
+            DataTable alias = HostData.Query("SELECT a.PortalAliasID, a.PortalID, a.HTTPAlias, p.PortalName, p.HomeDirectory, p.AdministratorId, p.AdministratorRoleId, r.RoleName, u.Email " +
                 "FROM {databaseOwner}{objectQualifier}PortalAlias a JOIN {databaseOwner}{objectQualifier}Portals p ON p.PortalID = a.PortalID " +
+                "LEFT JOIN {databaseOwner}{objectQualifier}Roles r ON r.RoleID = p.AdministratorRoleId LEFT JOIN {databaseOwner}{objectQualifier}Users u ON u.UserID = p.AdministratorId " +
                 "WHERE a.HTTPAlias = @p0 OR a.HTTPAlias = @p1 ORDER BY LENGTH(a.HTTPAlias) DESC", url.Authority, url.Host);
             if (alias.Rows.Count == 0)
             {
@@ -40,6 +41,10 @@ namespace DotNetNuke.HttpModules
             settings.PortalName = (string)row["PortalName"];
             settings.HomeDirectory = (string)row["HomeDirectory"];
             settings.AdministratorId = row["AdministratorId"] == DBNull.Value ? -1 : (int)row["AdministratorId"];
+            settings.AdministratorRoleId = row["AdministratorRoleId"] == DBNull.Value ? -1 : (int)row["AdministratorRoleId"];
+            settings.AdministratorRoleName = row["RoleName"] as string;
+            // The portal's mail address is its administrator's, as DNN's portal settings have it.
+            settings.Email = row["Email"] as string;
             settings.PortalAlias = new PortalAliasInfo();
             settings.PortalAlias.PortalAliasID = (int)row["PortalAliasID"];
             settings.PortalAlias.PortalID = settings.PortalId;
