@@ -1,38 +1,40 @@
-// Stand-in for Telerik's RadGrid: a data-bound table of its data source's columns with a filter row (a text box
-// and a Filter button per column, posting the command "Filter" with the pair (operator "Contains", column)) and a
-// pager posting the page index. A postback asks the page for its data again (NeedDataSource) as Telerik does.
+// Stand-in for Telerik's RadGrid: renders its data source's items as a plain HTML table, a column for each public
+// property of the items, a page of PageSize rows when AllowPaging, with a pager whose links post back "Page$n"
+// (PageIndexChanged). When nothing bound it during the request, it asks for its data (NeedDataSource) and binds
+// itself before it renders, as RadGrid does.
 using System;
 using System.Collections;
-using System.Data;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 
 namespace Telerik.Web.UI
 {
+    public delegate void GridNeedDataSourceEventHandler(object sender, GridNeedDataSourceEventArgs e);
+    public delegate void GridPageChangedEventHandler(object sender, GridPageChangedEventArgs e);
+    public delegate void GridCommandEventHandler(object sender, GridCommandEventArgs e);
+
     public class GridNeedDataSourceEventArgs : EventArgs
     {
     }
 
     public class GridPageChangedEventArgs : EventArgs
     {
-        private int _newPageIndex;
-
         public GridPageChangedEventArgs(int newPageIndex)
         {
-            _newPageIndex = newPageIndex;
+            NewPageIndex = newPageIndex;
         }
 
-        public int NewPageIndex
-        {
-            get { return _newPageIndex; }
-        }
+        public int NewPageIndex { get; private set; }
     }
 
     public class GridItem : TableRow
     {
     }
 
-    /// <summary>The filter row: one cell a column, by the column's name.</summary>
+    /// <summary>The row of filter boxes: a cell for each column, by the column's name.</summary>
     public class GridFilteringItem : GridItem
     {
         public TableCell this[string columnUniqueName]
@@ -41,7 +43,7 @@ namespace Telerik.Web.UI
             {
                 foreach (TableCell cell in Cells)
                 {
-                    if ((string)cell.Attributes["data-column"] == columnUniqueName)
+                    if (cell.ID == columnUniqueName)
                     {
                         return cell;
                     }
@@ -53,66 +55,56 @@ namespace Telerik.Web.UI
 
     public class GridCommandEventArgs : CommandEventArgs
     {
-        private GridItem _item;
-
         public GridCommandEventArgs(GridItem item, string commandName, object commandArgument)
             : base(commandName, commandArgument)
         {
-            _item = item;
+            Item = item;
         }
 
-        public GridItem Item
-        {
-            get { return _item; }
-        }
+        public GridItem Item { get; private set; }
     }
 
-    public delegate void GridNeedDataSourceEventHandler(object sender, GridNeedDataSourceEventArgs e);
-
-    public delegate void GridPageChangedEventHandler(object sender, GridPageChangedEventArgs e);
-
-    public delegate void GridCommandEventHandler(object sender, GridCommandEventArgs e);
-
-    public class GridSortExpressionCollection : ArrayList
+    /// <summary>The sort expressions ("Field ASC") of a table view.</summary>
+    public class GridSortExpressionCollection : List<string>
     {
-        /// <summary>The sort expressions as SQL's ORDER BY list ("" when none).</summary>
         public string GetSortString()
         {
-            return string.Join(", ", (string[])ToArray(typeof(string)));
+            return string.Join(", ", ToArray());
         }
     }
 
     public class GridTableView
     {
-        private GridSortExpressionCollection _sortExpressions = new GridSortExpressionCollection();
-
-        public string FilterExpression { get; set; }
+        private readonly GridSortExpressionCollection _sortExpressions = new GridSortExpressionCollection();
 
         public GridSortExpressionCollection SortExpressions
         {
             get { return _sortExpressions; }
         }
+
+        /// <summary>The grid's filter as the grid sets it (kept as given).</summary>
+        public string FilterExpression { get; set; }
     }
 
-    public class RadGrid : CompositeControl, IPostBackEventHandler
+    public class RadGrid : WebControl, IPostBackEventHandler
     {
-        private GridTableView _masterTableView = new GridTableView();
-        private GridFilteringItem _filterItem;
-
-        public event GridNeedDataSourceEventHandler NeedDataSource;
-        public event GridPageChangedEventHandler PageIndexChanged;
-        public event GridCommandEventHandler ItemCommand;
+        private readonly GridTableView _masterTableView = new GridTableView();
+        private bool _bound;
+        private List<object> _items = new List<object>();
 
         public RadGrid()
         {
             PageSize = 10;
         }
 
+        public event GridNeedDataSourceEventHandler NeedDataSource;
+        public event GridPageChangedEventHandler PageIndexChanged;
+        public event GridCommandEventHandler ItemCommand;
+
         public object DataSource { get; set; }
-
+        public int VirtualItemCount { get; set; }
+        public bool AllowPaging { get; set; }
         public int PageSize { get; set; }
-
-        public bool AllowFilteringByColumn { get; set; }
 
         public int CurrentPageIndex
         {
@@ -120,139 +112,123 @@ namespace Telerik.Web.UI
             set { ViewState["CurrentPageIndex"] = value; }
         }
 
-        public int VirtualItemCount
-        {
-            get { return ViewState["VirtualItemCount"] == null ? 0 : (int)ViewState["VirtualItemCount"]; }
-            set { ViewState["VirtualItemCount"] = value; }
-        }
-
         public GridTableView MasterTableView
         {
             get { return _masterTableView; }
         }
 
-        private string[] ColumnNames
-        {
-            get { return ViewState["Columns"] == null ? new string[0] : (string[])ViewState["Columns"]; }
-            set { ViewState["Columns"] = value; }
-        }
-
         public override void DataBind()
         {
-            DataTable table = DataSource as DataTable;
-            if (table == null && DataSource is DataView)
+            _items = new List<object>();
+            // A DataTable (an IListSource) gives its rows' views.
+            object source = DataSource is IListSource ? ((IListSource)DataSource).GetList() : DataSource;
+            if (source is IEnumerable)
             {
-                table = ((DataView)DataSource).ToTable();
-            }
-            if (table != null)
-            {
-                string[] names = new string[table.Columns.Count];
-                for (int i = 0; i < names.Length; i++)
+                foreach (object item in (IEnumerable)source)
                 {
-                    names[i] = table.Columns[i].ColumnName;
-                }
-                ColumnNames = names;
-            }
-            ChildControlsCreated = false;
-            EnsureChildControls();
-        }
-
-        protected override void CreateChildControls()
-        {
-            Controls.Clear();
-            Table grid = new Table();
-            _filterItem = new GridFilteringItem();
-            foreach (string name in ColumnNames)
-            {
-                TableCell cell = new TableCell();
-                cell.Attributes["data-column"] = name;
-                TextBox box = new TextBox();
-                box.ID = "Filter_" + name;
-                cell.Controls.Add(box);
-                _filterItem.Cells.Add(cell);
-            }
-            grid.Rows.Add(_filterItem);
-            TableHeaderRow header = new TableHeaderRow();
-            foreach (string name in ColumnNames)
-            {
-                TableHeaderCell cell = new TableHeaderCell();
-                cell.Text = name;
-                header.Cells.Add(cell);
-            }
-            grid.Rows.Add(header);
-            DataTable table = DataSource as DataTable;
-            if (table != null)
-            {
-                foreach (DataRow row in table.Rows)
-                {
-                    GridItem item = new GridItem();
-                    foreach (string name in ColumnNames)
-                    {
-                        TableCell cell = new TableCell();
-                        cell.Text = System.Web.HttpUtility.HtmlEncode(Convert.ToString(row[name]));
-                        item.Cells.Add(cell);
-                    }
-                    grid.Rows.Add(item);
+                    _items.Add(item);
                 }
             }
-            Controls.Add(grid);
+            _bound = true;
         }
 
-        protected override void OnLoad(EventArgs e)
+        public void RaisePostBackEvent(string eventArgument)
         {
-            base.OnLoad(e);
-            if (Page != null && Page.IsPostBack && NeedDataSource != null)
+            if (eventArgument.StartsWith("Filter$"))
+            {
+                RaiseFilter(eventArgument.Substring(7));
+            }
+            else if (eventArgument.StartsWith("Page$") && PageIndexChanged != null)
+            {
+                PageIndexChanged(this, new GridPageChangedEventArgs(int.Parse(eventArgument.Substring(5))));
+            }
+            else if (ItemCommand != null)
+            {
+                ItemCommand(this, new GridCommandEventArgs(null, eventArgument, null));
+            }
+        }
+
+        protected override void OnPreRender(EventArgs e)
+        {
+            if (!_bound && NeedDataSource != null)
             {
                 NeedDataSource(this, new GridNeedDataSourceEventArgs());
                 DataBind();
             }
+            base.OnPreRender(e);
+        }
+
+        protected override HtmlTextWriterTag TagKey
+        {
+            get { return HtmlTextWriterTag.Table; }
         }
 
         protected override void RenderContents(HtmlTextWriter writer)
         {
-            foreach (string name in ColumnNames)
+            PropertyDescriptorCollection columns = _items.Count == 0 ? null : TypeDescriptor.GetProperties(_items[0]);
+            int first = AllowPaging ? CurrentPageIndex * PageSize : 0;
+            int count = AllowPaging ? Math.Min(PageSize, _items.Count - first) : _items.Count;
+            if (columns != null && AllowFilteringByColumn)
             {
-                writer.Write("<input type=\"button\" value=\"Filter " + name + "\" onclick=\"" + Page.ClientScript.GetPostBackEventReference(this, "Filter:" + name) + "\" />");
+                RenderFilterRow(writer, columns);
             }
-            base.RenderContents(writer);
-            int pages = PageSize <= 0 ? 1 : (VirtualItemCount + PageSize - 1) / PageSize;
-            for (int i = 0; i < pages; i++)
+            if (columns != null)
             {
-                writer.Write("<a href=\"javascript:" + Page.ClientScript.GetPostBackEventReference(this, "Page:" + i) + "\">" + (i + 1) + "</a> ");
+                writer.Write("<tr>");
+                foreach (PropertyDescriptor column in columns)
+                {
+                    writer.Write("<th>" + HttpUtility.HtmlEncode(column.Name) + "</th>");
+                }
+                writer.Write("</tr>");
+                for (int i = first; i < first + count; i++)
+                {
+                    writer.Write("<tr>");
+                    foreach (PropertyDescriptor column in columns)
+                    {
+                        writer.Write("<td>" + HttpUtility.HtmlEncode(Convert.ToString(column.GetValue(_items[i]))) + "</td>");
+                    }
+                    writer.Write("</tr>");
+                }
+            }
+            if (AllowPaging && _items.Count > PageSize)
+            {
+                writer.Write("<tr><td>");
+                for (int page = 0; page * PageSize < _items.Count; page++)
+                {
+                    writer.Write("<a href=\"" + Page.ClientScript.GetPostBackClientHyperlink(this, "Page$" + page) + "\">" + (page + 1) + "</a> ");
+                }
+                writer.Write("</td></tr>");
             }
         }
 
-        /// <summary>"Page:N" changes the page; "Filter:column" filters that column by its box's text.</summary>
-        public void RaisePostBackEvent(string eventArgument)
+        /// <summary>The grid has a row of filter boxes, each with a button that posts "Filter$column".</summary>
+        public bool AllowFilteringByColumn { get; set; }
+
+        private void RenderFilterRow(HtmlTextWriter writer, PropertyDescriptorCollection columns)
         {
-            if (eventArgument.StartsWith("Page:"))
+            writer.Write("<tr>");
+            foreach (PropertyDescriptor column in columns)
             {
-                if (PageIndexChanged != null)
-                {
-                    PageIndexChanged(this, new GridPageChangedEventArgs(int.Parse(eventArgument.Substring(5))));
-                }
+                writer.Write("<td><input type=\"text\" name=\"" + HttpUtility.HtmlAttributeEncode(UniqueID + "$Filter$" + column.Name) + "\" /><a href=\"" +
+                    Page.ClientScript.GetPostBackClientHyperlink(this, "Filter$" + column.Name) + "\">Filter</a></td>");
             }
-            else if (eventArgument.StartsWith("Filter:"))
+            writer.Write("</tr>");
+        }
+
+        /// <summary>The command "Filter" with the pair (Contains, column) on the filter row holding the column's posted box.</summary>
+        private void RaiseFilter(string column)
+        {
+            GridFilteringItem item = new GridFilteringItem();
+            TableCell cell = new TableCell();
+            cell.ID = column;
+            TextBox box = new TextBox();
+            box.Text = Page.Request.Form[UniqueID + "$Filter$" + column];
+            cell.Controls.Add(box);
+            item.Cells.Add(cell);
+            if (ItemCommand != null)
             {
-                EnsureChildControls();
-                if (ItemCommand != null)
-                {
-                    ItemCommand(this, new GridCommandEventArgs(_filterItem, "Filter", new Pair("Contains", eventArgument.Substring(7))));
-                }
-                if (NeedDataSource != null)
-                {
-                    NeedDataSource(this, new GridNeedDataSourceEventArgs());
-                    DataBind();
-                }
+                ItemCommand(this, new GridCommandEventArgs(item, "Filter", new Pair("Contains", column)));
             }
         }
-    }
-}
-
-namespace DotNetNuke.Web.UI.WebControls
-{
-    /// <summary>Stand-in for DNN's DnnGrid (DotNetNuke.Web.Deprecated): Telerik's grid under DNN's name.</summary>
-    public class DnnGrid : Telerik.Web.UI.RadGrid
-    {
     }
 }

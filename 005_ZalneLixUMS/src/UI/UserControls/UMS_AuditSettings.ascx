@@ -1,7 +1,7 @@
 <%@ Control Language="C#" AutoEventWireup="false" Inherits="ZalneLix.UMS.UI.UserControls.UMS_AuditSettings" %>
-<%@ Register TagPrefix="dnnweb" Namespace="DotNetNuke.Web.UI.WebControls" Assembly="Telerik.Web.UI" %>
+<%@ Register TagPrefix="dnnweb" Namespace="DotNetNuke.Web.UI.WebControls" Assembly="DotNetNuke" %>
 <%@ Register TagPrefix="ui" Namespace="System.Web.UI" Assembly="System.Web" %>
-<dnnweb:DnnGrid ID="dgUsers" runat="server" />
+<dnnweb:DnnGrid ID="dgUsers" runat="server" AllowFilteringByColumn="true" />
 <ui:UserControl ID="lblEnableAudit" runat="server" />
 <asp:Button ID="_cmdEnableAudit" runat="server" />
 <asp:Panel ID="_pnlFormAudit" runat="server" />
@@ -31,5 +31,5 @@
 <asp:LinkButton ID="_lnkRoleAuditSettingsUpdate" runat="server" />
 <ui:UserControl ID="lblAuditPortal" runat="server" />
 <asp:DropDownList ID="_ddlAuditPortal" runat="server" />
-<dnnweb:DnnGrid ID="dgProfiles" runat="server" />
-<dnnweb:DnnGrid ID="dgRoles" runat="server" />
+<dnnweb:DnnGrid ID="dgProfiles" runat="server" AllowFilteringByColumn="true" />
+<dnnweb:DnnGrid ID="dgRoles" runat="server" AllowFilteringByColumn="true" />

@@ -1,4 +1,5 @@
-// Stand-in for DNN's Calendar: the script that opens a date picker for a text box (here: asks for the date and puts it in the box).
+// Stand-in for DNN's Calendar: the address of a date picker for a text box. Here a small script that asks for the
+// date (yyyy-MM-dd) and puts it in the box.
 using System.Web.UI.WebControls;
 
 namespace DotNetNuke.Common.Utilities
@@ -7,7 +8,7 @@ namespace DotNetNuke.Common.Utilities
     {
         public static string InvokePopupCal(TextBox field)
         {
-            return "javascript:(function(){var b=document.getElementById('" + field.ClientID + "');var d=prompt('Date',b.value);if(d!==null){b.value=d;}})();";
+            return "javascript:(function(f){var d=prompt('Date (yyyy-MM-dd)',f.value);if(d!=null){f.value=d;}})(document.getElementById('" + field.ClientID + "'));";
         }
     }
 }

@@ -50,11 +50,7 @@ namespace DotNetNuke.Entities.Host
             return setting.Rows.Count == 0 ? null : (string)setting.Rows[0][0];
         }
 
-        public static string HostEmail
-        {
-            get { return GetString("HostEmail"); }
-        }
-
+        /// <summary>The host's SMTP server (host setting SMTPServer); mail goes where the host's mailSettings say.</summary>
         public static string SMTPServer
         {
             get { return GetString("SMTPServer"); }
@@ -73,6 +69,12 @@ namespace DotNetNuke.Entities.Host
         public static string SMTPPassword
         {
             get { return GetString("SMTPPassword"); }
+        }
+
+        /// <summary>The host's own address (host setting HostEmail), sender of the host's mail.</summary>
+        public static string HostEmail
+        {
+            get { return GetString("HostEmail"); }
         }
     }
 }

@@ -113,5 +113,11 @@ namespace DotNetNuke.Entities.Modules
         {
             DotNetNuke.Common.Utilities.DataCache.ClearCache();
         }
+
+        /// <summary>The module's settings (ModuleSettings table).</summary>
+        public Hashtable GetModuleSettings(int moduleId)
+        {
+            return ReadSettings("ModuleSettings", "ModuleID", moduleId);
+        }
     }
 }

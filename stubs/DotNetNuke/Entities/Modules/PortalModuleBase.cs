@@ -37,9 +37,10 @@ namespace DotNetNuke.Entities.Modules
             get { return _moduleConfiguration.TabModuleID; }
         }
 
+        /// <summary>The portal of the request (DNN's module context), else the module's.</summary>
         public int PortalId
         {
-            get { return _moduleConfiguration.PortalID; }
+            get { return PortalSettings != null ? PortalSettings.PortalId : _moduleConfiguration.PortalID; }
         }
 
         public PortalSettings PortalSettings
@@ -114,6 +115,11 @@ namespace DotNetNuke.Entities.Modules
         public string ModulePath
         {
             get { return ControlPath; }
+        }
+
+        public string EditUrl(string keyName, string keyValue, string controlKey)
+        {
+            return DotNetNuke.Common.Globals.NavigateURL(TabId, controlKey, "mid=" + ModuleId, keyName + "=" + keyValue);
         }
     }
 }

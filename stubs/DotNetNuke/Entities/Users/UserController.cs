@@ -126,11 +126,6 @@ namespace DotNetNuke.Entities.Users
             DotNetNuke.Security.Membership.MembershipProvider.Instance().UpdateUser(user);
         }
 
-        public static bool DeleteUser(ref UserInfo user, bool notify, bool deleteAdmin)
-        {
-            return DotNetNuke.Security.Membership.MembershipProvider.Instance().DeleteUser(user);
-        }
-
         public static bool RestoreUser(ref UserInfo user)
         {
             return DotNetNuke.Security.Membership.MembershipProvider.Instance().RestoreUser(user);
@@ -171,6 +166,25 @@ namespace DotNetNuke.Entities.Users
         public static ArrayList GetUsers(int portalId)
         {
             return DotNetNuke.Security.Membership.MembershipProvider.Instance().GetUsers(portalId);
+        }
+
+        /// <summary>Deletes the user with its roles and portal; a super user only when deleteAdmin. Notify mails the
+        /// user that the account was removed.</summary>
+        public static bool DeleteUser(ref UserInfo objUser, bool notify, bool deleteAdmin)
+        {
+            if (objUser.IsSuperUser && !deleteAdmin)
+            {
+                return false;
+            }
+            DotNetNuke.Data.HostData.Execute("DELETE FROM {databaseOwner}{objectQualifier}UserRoles WHERE UserID = @p0; " +
+                "DELETE FROM {databaseOwner}{objectQualifier}UserPortals WHERE UserId = @p0; " +
+                "DELETE FROM {databaseOwner}{objectQualifier}Users WHERE UserID = @p0", objUser.UserID);
+            if (notify)
+            {
+                DotNetNuke.Services.Mail.Mail.SendMail(DotNetNuke.Entities.Host.Host.HostEmail, objUser.Email, "", "Your account was removed",
+                    "Your account " + objUser.Username + " was removed.", "", "TEXT", "", "", "", "");
+            }
+            return true;
         }
     }
 }

@@ -4,7 +4,7 @@ using System.Net.Mail;
 
 namespace DotNetNuke.Services.Mail
 {
-    public class Mail
+    public partial class Mail
     {
         /// <summary>Sends the message; returns "" when it was sent, else the error.</summary>
         public static string SendMail(string mailFrom, string mailTo, string cc, string subject, string body, string attachment, string bodyType,
@@ -25,12 +25,6 @@ namespace DotNetNuke.Services.Mail
             {
                 return exc.Message;
             }
-        }
-
-        public static string SendMail(string mailFrom, string mailTo, string cc, string bcc, MailPriority priority, string subject, MailFormat bodyFormat,
-            System.Text.Encoding bodyEncoding, string body, string attachment, string smtpServer, string smtpAuthentication, string smtpUsername, string smtpPassword)
-        {
-            return SendMail(mailFrom, mailTo, cc, subject, body, attachment, bodyFormat == MailFormat.Html ? "HTML" : "TEXT", smtpServer, smtpAuthentication, smtpUsername, smtpPassword);
         }
 
         public static void SendEmail(string fromAddress, string toAddress, string subject, string body)
