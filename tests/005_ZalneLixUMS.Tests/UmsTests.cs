@@ -268,6 +268,11 @@ namespace ZalneLix.UMS.Tests
             Assert.Equal("New Name", UmsSite.Scalar("SELECT FieldValueNew FROM ZalneLix_UMS_Audit_Users WHERE FieldName = 'DisplayName' AND UserId = @p0", UmsSite.UserId("user3")));
             string audit = Get(client, MainUrl("tabAdmin"));
             Assert.Matches("user3.*DisplayName.*User 3.*New Name", Regex.Replace(audit, "<[^>]*>", " "));
+            // The audit's Web API (its route mapper's route), as the grids' DataTables script asks it: a GET without a body.
+            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, "API/ZalneLix.UMS/UMS/GetRolesAudit?draw=1&start=0&length=10&auditPortal=1");
+            request.Content = new ByteArrayContent(new byte[0]);
+            string rows = client.SendAsync(request).Result.Content.ReadAsStringAsync().Result;
+            Assert.Contains("[\\\"user1\\\",\\\"Administrators\\\",\\\"1\\\"", rows);
         }
 
         private static object RenameUser3()

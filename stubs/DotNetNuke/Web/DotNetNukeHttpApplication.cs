@@ -1,5 +1,5 @@
 // Stand-in for DNN's application class (the web root's Global.asax inherits it): at start it has every IDnnStartup
-// of the bin folder's assemblies register its services, as DNN does.
+// of the bin folder's assemblies register its services, and every IServiceRouteMapper map its Web API routes, as DNN does.
 using System;
 using System.Reflection;
 using System.Web;
@@ -16,6 +16,7 @@ namespace DotNetNuke.Web.Common.Internal
         protected void Application_Start(object sender, EventArgs e)
         {
             IServiceCollection services = new ServiceCollection();
+            System.Collections.Generic.List<DotNetNuke.Web.Api.IServiceRouteMapper> routeMappers = new System.Collections.Generic.List<DotNetNuke.Web.Api.IServiceRouteMapper>();
             foreach (Assembly assembly in BuildManager.GetReferencedAssemblies())
             {
                 Type[] types;
@@ -33,9 +34,14 @@ namespace DotNetNuke.Web.Common.Internal
                     {
                         ((IDnnStartup)Activator.CreateInstance(type)).ConfigureServices(services);
                     }
+                    if (type != null && typeof(DotNetNuke.Web.Api.IServiceRouteMapper).IsAssignableFrom(type) && type.IsClass && !type.IsAbstract)
+                    {
+                        routeMappers.Add((DotNetNuke.Web.Api.IServiceRouteMapper)Activator.CreateInstance(type));
+                    }
                 }
             }
             DependencyProvider = services.BuildServiceProvider();
+            DotNetNuke.Web.Api.ServicesRoutingManager.RegisterRoutes(routeMappers);
         }
     }
 }
