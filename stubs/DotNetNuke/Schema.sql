@@ -183,7 +183,14 @@ ALTER TABLE {databaseOwner}{objectQualifier}Users
     ADD FirstName VARCHAR(50) NULL,
     ADD LastName VARCHAR(50) NULL,
     ADD Password VARCHAR(128) NULL,
-    ADD Approved BIT NOT NULL DEFAULT 1
+    ADD Approved BIT NOT NULL DEFAULT 1,
+    ADD IsDeleted BIT NOT NULL DEFAULT 0,
+    ADD PasswordResetToken VARCHAR(36) NULL,
+    ADD PasswordResetExpiration DATETIME NULL,
+    ADD CreatedOnDate DATETIME NULL DEFAULT CURRENT_TIMESTAMP,
+    ADD LastModifiedOnDate DATETIME NULL DEFAULT CURRENT_TIMESTAMP,
+    ADD LastLoginDate DATETIME NULL,
+    ADD LastPasswordChangeDate DATETIME NULL
 GO
 
 CREATE TABLE {databaseOwner}{objectQualifier}ProfilePropertyDefinition (
@@ -192,7 +199,12 @@ CREATE TABLE {databaseOwner}{objectQualifier}ProfilePropertyDefinition (
     PropertyCategory VARCHAR(50) NOT NULL,
     PropertyName VARCHAR(50) NOT NULL,
     Required BIT NOT NULL DEFAULT 0,
-    ViewOrder INT NOT NULL DEFAULT 0
+    ViewOrder INT NOT NULL DEFAULT 0,
+    Deleted BIT NOT NULL DEFAULT 0,
+    DataType INT NOT NULL DEFAULT 0,
+    DefaultValue TEXT NULL,
+    Length INT NOT NULL DEFAULT 0,
+    Visible BIT NOT NULL DEFAULT 1
 )
 GO
 
@@ -212,7 +224,7 @@ CREATE TABLE {databaseOwner}{objectQualifier}ScheduleItemSettings (
 )
 GO
 
--- Users' membership state, portals' deleted users, profiles, lists and role details (parts 005, ...).
+-- Users' membership state, profiles and role details (part 005).
 ALTER TABLE {databaseOwner}{objectQualifier}Users
     ADD COLUMN IF NOT EXISTS FirstName VARCHAR(50) NULL,
     ADD COLUMN IF NOT EXISTS LastName VARCHAR(50) NULL,
@@ -224,10 +236,6 @@ ALTER TABLE {databaseOwner}{objectQualifier}Users
     ADD COLUMN IF NOT EXISTS CreatedOnDate DATETIME NULL,
     ADD COLUMN IF NOT EXISTS LastLoginDate DATETIME NULL,
     ADD COLUMN IF NOT EXISTS LastModifiedOnDate DATETIME NULL
-GO
-
-ALTER TABLE {databaseOwner}{objectQualifier}UserPortals
-    ADD COLUMN IF NOT EXISTS IsDeleted BIT NOT NULL DEFAULT 0
 GO
 
 ALTER TABLE {databaseOwner}{objectQualifier}ProfilePropertyDefinition
@@ -243,11 +251,12 @@ ALTER TABLE {databaseOwner}{objectQualifier}UserProfile
     ADD COLUMN IF NOT EXISTS LastUpdatedDate DATETIME NULL
 GO
 
-CREATE TABLE IF NOT EXISTS {databaseOwner}{objectQualifier}Lists (
+CREATE TABLE {databaseOwner}{objectQualifier}Lists (
     EntryID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
     ListName VARCHAR(50) NOT NULL,
     Value VARCHAR(100) NOT NULL,
     Text VARCHAR(150) NOT NULL,
+    ParentID INT NOT NULL DEFAULT 0,
     SortOrder INT NOT NULL DEFAULT 0
 )
 GO
@@ -286,4 +295,18 @@ ALTER TABLE {databaseOwner}{objectQualifier}UserRoles
     ADD COLUMN IF NOT EXISTS ExpiryDate DATETIME NULL,
     ADD COLUMN IF NOT EXISTS EffectiveDate DATETIME NULL,
     ADD COLUMN IF NOT EXISTS IsTrialUsed BIT NOT NULL DEFAULT 0
+GO
+
+-- DNN's data types of profile properties.
+INSERT INTO {databaseOwner}{objectQualifier}Lists (ListName, Value, Text) VALUES
+    ('DataType', 'Text', 'DotNetNuke.UI.WebControls.TextEditControl, DotNetNuke'),
+    ('DataType', 'Country', 'DotNetNuke.UI.WebControls.DNNCountryEditControl, DotNetNuke'),
+    ('DataType', 'Region', 'DotNetNuke.UI.WebControls.DNNRegionEditControl, DotNetNuke'),
+    ('DataType', 'Image', 'DotNetNuke.UI.WebControls.DNNImageEditControl, DotNetNuke'),
+    ('DataType', 'TimeZoneInfo', 'DotNetNuke.UI.WebControls.DnnTimeZoneEditControl, DotNetNuke')
+GO
+
+-- The portals' names per language (DNN keeps them apart from Portals; here the one language's are the portals' own).
+CREATE VIEW {databaseOwner}{objectQualifier}PortalLocalization AS
+    SELECT p.PortalID, 'en-US' AS CultureCode, p.PortalName FROM {databaseOwner}{objectQualifier}Portals p
 GO

@@ -101,5 +101,22 @@ namespace DotNetNuke.Data
                 "INSERT INTO {databaseOwner}{objectQualifier}UserProfile (UserID, PropertyDefinitionID, PropertyValue, Visibility, ExtendedVisibility, LastUpdatedDate) " +
                 "VALUES (@p0, @p1, @p2, @p3, @p4, @p5)", userId, propertyDefinitionId, propertyValue, visibility, extendedVisibility, lastUpdatedDate);
         }
+
+        /// <summary>The connection for upgrades: the provider's upgradeConnectionString, or else its connection.</summary>
+        public string UpgradeConnectionString
+        {
+            get
+            {
+                ProviderConfiguration configuration = ProviderConfiguration.GetProviderConfiguration("data");
+                string upgrade = ((Provider)configuration.Providers[configuration.DefaultProvider]).Attributes["upgradeConnectionString"];
+                return string.IsNullOrEmpty(upgrade) ? ConnectionString : upgrade;
+            }
+        }
+
+        /// <summary>Runs SQL (tokens replaced) and reads its rows.</summary>
+        public IDataReader ExecuteSQL(string sql)
+        {
+            return SqlHelper.ExecuteReader(ConnectionString, CommandType.Text, sql.Replace("{databaseOwner}", DatabaseOwner).Replace("{objectQualifier}", ObjectQualifier));
+        }
     }
 }

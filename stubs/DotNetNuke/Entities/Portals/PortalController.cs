@@ -114,6 +114,12 @@ namespace DotNetNuke.Entities.Portals
             return CBO.FillCollection(HostData.Query("SELECT p.*, r.RoleName AS AdministratorRoleName FROM {databaseOwner}{objectQualifier}Portals p " +
                 "LEFT JOIN {databaseOwner}{objectQualifier}Roles r ON r.RoleID = p.AdministratorRoleId " + where, values).CreateDataReader(), typeof(PortalInfo));
         }
+
+        /// <summary>The portal whose data the portal shares (itself: the host keeps no shared portal groups).</summary>
+        public static int GetEffectivePortalId(int portalId)
+        {
+            return portalId;
+        }
     }
 
     public interface IPortalAliasController

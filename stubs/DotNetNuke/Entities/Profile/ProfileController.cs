@@ -1,68 +1,30 @@
-// Stand-in for DNN's profile property definitions (table ProfilePropertyDefinition) and a user's profile values
-// (table UserProfile), read and written through the configured profile provider.
+// Stand-in for DNN's profile API: the portal's profile property definitions (ProfilePropertyDefinition table) and a
+// user's values of them (UserProfile table).
 using System;
 using System.Collections;
-using System.Data;
 using DotNetNuke.Common.Utilities;
 using DotNetNuke.Data;
 using DotNetNuke.Entities.Users;
 
-namespace DotNetNuke.Entities.Users
-{
-    public enum UserVisibilityMode
-    {
-        AllUsers = 0,
-        MembersOnly = 1,
-        AdminOnly = 2,
-        FriendsAndGroups = 3
-    }
-}
-
 namespace DotNetNuke.Entities.Profile
 {
-    public class ProfileVisibility
-    {
-        public ProfileVisibility()
-        {
-        }
-
-        public ProfileVisibility(int portalId, string extendedVisibility)
-        {
-            ExtendedVisibility = extendedVisibility ?? "";
-        }
-
-        public UserVisibilityMode VisibilityMode { get; set; }
-
-        private string ExtendedVisibility { get; set; }
-
-        public string ExtendedVisibilityString()
-        {
-            return ExtendedVisibility ?? "";
-        }
-    }
-
     public class ProfilePropertyDefinition
     {
+        public int PropertyDefinitionID { get; set; }
+        public int PortalID { get; set; }
+        public string PropertyCategory { get; set; }
+        public string PropertyName { get; set; }
+        public bool Required { get; set; }
+        public int ViewOrder { get; set; }
+        public int DataType { get; set; }
+        public int Length { get; set; }
+        public bool Visible { get; set; }
+        public bool Deleted { get; set; }
+        public string DefaultValue { get; set; }
+
         private string _propertyValue;
 
-        public ProfilePropertyDefinition()
-        {
-            PropertyDefinitionId = Null.NullInteger;
-            ProfileVisibility = new ProfileVisibility();
-        }
-
-        public int PropertyDefinitionId { get; set; }
-        public int PortalId { get; set; }
-        public string PropertyName { get; set; }
-        public string PropertyCategory { get; set; }
-        public string DefaultValue { get; set; }
-        public int ViewOrder { get; set; }
-        public bool Visible { get; set; }
-        public bool Required { get; set; }
-        public int DataType { get; set; }
-        public ProfileVisibility ProfileVisibility { get; set; }
-        public bool IsDirty { get; private set; }
-
+        /// <summary>The user's value; setting another value marks the property changed (IsDirty).</summary>
         public string PropertyValue
         {
             get { return _propertyValue; }
@@ -76,22 +38,57 @@ namespace DotNetNuke.Entities.Profile
             }
         }
 
+        /// <summary>DNN's name of the id.</summary>
+        public int PropertyDefinitionId
+        {
+            get { return PropertyDefinitionID; }
+            set { PropertyDefinitionID = value; }
+        }
+
+        public bool IsDirty { get; private set; }
+
         public void ClearIsDirty()
         {
             IsDirty = false;
         }
 
-        public ProfilePropertyDefinition Clone()
+        private ProfileVisibility _profileVisibility;
+
+        public ProfileVisibility ProfileVisibility
         {
-            ProfilePropertyDefinition clone = (ProfilePropertyDefinition)MemberwiseClone();
-            clone.ProfileVisibility = new ProfileVisibility(PortalId, ProfileVisibility.ExtendedVisibilityString());
-            clone.ProfileVisibility.VisibilityMode = ProfileVisibility.VisibilityMode;
-            return clone;
+            get { return _profileVisibility ?? (_profileVisibility = new ProfileVisibility()); }
+            set { _profileVisibility = value; }
+        }
+    }
+
+    public class ProfileVisibility
+    {
+        private string _extendedVisibility = string.Empty;
+
+        public ProfileVisibility()
+        {
+        }
+
+        public ProfileVisibility(int portalId, string extendedVisibility)
+        {
+            _extendedVisibility = extendedVisibility ?? string.Empty;
+        }
+
+        public UserVisibilityMode VisibilityMode { get; set; }
+
+        public string ExtendedVisibilityString()
+        {
+            return _extendedVisibility;
         }
     }
 
     public class ProfilePropertyDefinitionCollection : CollectionBase
     {
+        public void Add(ProfilePropertyDefinition value)
+        {
+            List.Add(value);
+        }
+
         public ProfilePropertyDefinition this[int index]
         {
             get { return (ProfilePropertyDefinition)List[index]; }
@@ -102,16 +99,11 @@ namespace DotNetNuke.Entities.Profile
             get { return GetByName(name); }
         }
 
-        public int Add(ProfilePropertyDefinition value)
-        {
-            return List.Add(value);
-        }
-
         public ProfilePropertyDefinition GetById(int id)
         {
             foreach (ProfilePropertyDefinition definition in List)
             {
-                if (definition.PropertyDefinitionId == id)
+                if (definition.PropertyDefinitionID == id)
                 {
                     return definition;
                 }
@@ -137,43 +129,72 @@ namespace DotNetNuke.Entities.Profile
         /// <summary>The portal's profile properties in their view order.</summary>
         public static ProfilePropertyDefinitionCollection GetPropertyDefinitionsByPortal(int portalId)
         {
-            return GetPropertyDefinitionsByPortal(portalId, true, false);
-        }
-
-        /// <summary>The portal's property definitions (copies, so values can be set on them).</summary>
-        public static ProfilePropertyDefinitionCollection GetPropertyDefinitionsByPortal(int portalId, bool clone, bool includeDeleted)
-        {
             ProfilePropertyDefinitionCollection definitions = new ProfilePropertyDefinitionCollection();
-            DataTable table = HostData.Query("SELECT PropertyDefinitionID AS PropertyDefinitionId, PortalID AS PortalId, PropertyName, PropertyCategory, DefaultValue, ViewOrder, Visible, Required, DataType " +
-                "FROM {databaseOwner}{objectQualifier}ProfilePropertyDefinition WHERE (PortalID = @p0 OR (PortalID IS NULL AND @p0 = -1)) AND (Deleted = 0 OR @p1 = 1) ORDER BY ViewOrder", portalId, includeDeleted ? 1 : 0);
-            foreach (ProfilePropertyDefinition definition in CBO.FillCollection(table.CreateDataReader(), typeof(ProfilePropertyDefinition)))
+            foreach (ProfilePropertyDefinition definition in CBO.FillCollection(HostData.Query("SELECT * FROM {databaseOwner}{objectQualifier}ProfilePropertyDefinition " +
+                "WHERE PortalID = @p0 ORDER BY ViewOrder", portalId).CreateDataReader(), typeof(ProfilePropertyDefinition)))
             {
-                definition.ClearIsDirty();
                 definitions.Add(definition);
             }
             return definitions;
         }
 
-        /// <summary>Adds a definition to its portal and returns its id.</summary>
-        public static int AddPropertyDefinition(ProfilePropertyDefinition definition)
+        public static ProfilePropertyDefinitionCollection GetPropertyDefinitionsByPortal(int portalId, bool clone, bool includeDeleted)
         {
-            DataTable table = HostData.Query("INSERT INTO {databaseOwner}{objectQualifier}ProfilePropertyDefinition (PortalID, PropertyName, PropertyCategory, DefaultValue, ViewOrder, Visible, Required, DataType, Deleted) " +
-                "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, 0); SELECT LAST_INSERT_ID()", definition.PortalId, definition.PropertyName, definition.PropertyCategory ?? "",
-                definition.DefaultValue, definition.ViewOrder, definition.Visible, definition.Required, definition.DataType);
-            definition.PropertyDefinitionId = Convert.ToInt32(table.Rows[0][0]);
-            return definition.PropertyDefinitionId;
+            return GetPropertyDefinitionsByPortal(portalId);
         }
 
-        /// <summary>Fills the user's profile through the configured profile provider.</summary>
+        /// <summary>Loads the user's profile through the configured profile provider.</summary>
         public static void GetUserProfile(ref UserInfo user)
         {
             DotNetNuke.Security.Profile.ProfileProvider.Instance().GetUserProfile(ref user);
         }
 
-        /// <summary>Saves the user's changed profile values through the configured profile provider.</summary>
+        /// <summary>Saves the user's profile through the configured profile provider.</summary>
         public static void UpdateUserProfile(UserInfo user)
         {
             DotNetNuke.Security.Profile.ProfileProvider.Instance().UpdateUserProfile(user);
         }
+
+        /// <summary>Loads the user's profile: the portal's definitions with the user's values (DNN's own provider).</summary>
+        internal static void ReadUserProfile(ref UserInfo user)
+        {
+            UserProfile profile = new UserProfile();
+            profile.User = user;
+            profile.Load(user.PortalID, user.UserID);
+            user.Profile = profile;
+        }
+
+        /// <summary>Saves the values of the user's profile (DNN's own provider).</summary>
+        internal static void WriteUserProfile(UserInfo user)
+        {
+            foreach (ProfilePropertyDefinition definition in user.Profile.ProfileProperties)
+            {
+                HostData.Execute("DELETE FROM {databaseOwner}{objectQualifier}UserProfile WHERE UserID = @p0 AND PropertyDefinitionID = @p1; " +
+                    "INSERT INTO {databaseOwner}{objectQualifier}UserProfile (UserID, PropertyDefinitionID, PropertyValue) VALUES (@p0, @p1, @p2)",
+                    user.UserID, definition.PropertyDefinitionID, definition.PropertyValue);
+            }
+        }
+
+        /// <summary>Saves the values of the properties given as the user's profile, and gives the user back.</summary>
+        public static UserInfo UpdateUserProfile(UserInfo user, ProfilePropertyDefinitionCollection profileProperties)
+        {
+            foreach (ProfilePropertyDefinition property in profileProperties)
+            {
+                user.Profile.SetProfileProperty(property.PropertyName, property.PropertyValue);
+            }
+            UpdateUserProfile(user);
+            return user;
+        }
+    }
+}
+
+namespace DotNetNuke.Entities.Users
+{
+    public enum UserVisibilityMode
+    {
+        AllUsers = 0,
+        MembersOnly = 1,
+        AdminOnly = 2,
+        FriendsAndGroups = 3
     }
 }

@@ -1,5 +1,4 @@
 // Stand-in for DNN's UserController: the signed-in user of the current request.
-using System.Collections;
 using System.Web;
 using DotNetNuke.Framework;
 
@@ -8,6 +7,12 @@ namespace DotNetNuke.Entities.Users
     public interface IUserController
     {
         UserInfo GetCurrentUserInfo();
+
+        UserInfo GetUser(int portalId, int userId);
+
+        UserInfo GetUserById(int portalId, int userId);
+
+        string GetUserProfilePictureUrl(int userId, int width, int height);
     }
 
     public class UserController : ServiceLocator<IUserController, UserController>, IUserController
@@ -34,28 +39,118 @@ namespace DotNetNuke.Entities.Users
             return GetCurrentUserInfo();
         }
 
-        /// <summary>The portal's user (or a super user) of the name, or null.</summary>
+        private const string UserQuery = "SELECT u.*, up.PortalId FROM {databaseOwner}{objectQualifier}Users u " +
+            "LEFT JOIN {databaseOwner}{objectQualifier}UserPortals up ON up.UserId = u.UserID AND up.PortalId = @p0 ";
+
+        /// <summary>The user of the portal (or a super user), or null.</summary>
+        public static UserInfo GetUserById(int portalId, int userId)
+        {
+            System.Collections.Generic.List<UserInfo> users = ReadUsers("WHERE u.UserID = @p1 AND (up.PortalId IS NOT NULL OR u.IsSuperUser = 1)", portalId, userId);
+            return users.Count == 0 ? null : users[0];
+        }
+
+        /// <summary>The user of the current portal with the user name, or null.</summary>
+        public static UserInfo GetUserByName(string username)
+        {
+            DotNetNuke.Entities.Portals.PortalSettings portal = DotNetNuke.Entities.Portals.PortalController.GetCurrentPortalSettings();
+            return GetUserByName(portal == null ? -1 : portal.PortalId, username);
+        }
+
         public static UserInfo GetUserByName(int portalId, string username)
         {
-            System.Data.DataTable found = DotNetNuke.Data.HostData.Query("SELECT u.UserID, u.Username, u.DisplayName, u.Email, u.IsSuperUser, u.FirstName, u.LastName, u.Approved " +
-                "FROM {databaseOwner}{objectQualifier}Users u WHERE u.Username = @p0 AND (u.IsSuperUser = 1 OR EXISTS (SELECT 1 FROM {databaseOwner}{objectQualifier}UserPortals up " +
-                "WHERE up.UserId = u.UserID AND up.PortalId = @p1))", username, portalId);
-            if (found.Rows.Count == 0)
-            {
-                return null;
-            }
-            System.Data.DataRow row = found.Rows[0];
-            UserInfo user = new UserInfo();
-            user.UserID = (int)row["UserID"];
+            System.Collections.Generic.List<UserInfo> users = ReadUsers("WHERE u.Username = @p1 AND (up.PortalId IS NOT NULL OR u.IsSuperUser = 1)", portalId, username);
+            return users.Count == 0 ? null : users[0];
+        }
+
+        /// <summary>The portal's users.</summary>
+        public static System.Collections.ArrayList GetUsers(int portalId)
+        {
+            return new System.Collections.ArrayList(ReadUsers("WHERE up.PortalId IS NOT NULL", portalId));
+        }
+
+        public UserInfo GetUser(int portalId, int userId)
+        {
+            return GetUserById(portalId, userId);
+        }
+
+        UserInfo IUserController.GetUserById(int portalId, int userId)
+        {
+            return GetUserById(portalId, userId);
+        }
+
+        /// <summary>The address of the user's profile picture (the Photo property's file).</summary>
+        public string GetUserProfilePictureUrl(int userId, int width, int height)
+        {
+            DotNetNuke.Entities.Portals.PortalSettings portal = DotNetNuke.Entities.Portals.PortalController.GetCurrentPortalSettings();
+            UserInfo user = GetUserById(portal == null ? -1 : portal.PortalId, userId);
+            return user == null ? null : user.Profile.PhotoURL;
+        }
+
+        /// <summary>Saves the user (names, e-mail, display name and membership state) through the configured membership provider.</summary>
+        public static void UpdateUser(int portalId, UserInfo user)
+        {
             user.PortalID = portalId;
-            user.Username = user.Membership.Username = (string)row["Username"];
-            user.DisplayName = (string)row["DisplayName"];
-            user.Email = user.Membership.Email = (string)row["Email"];
-            user.IsSuperUser = System.Convert.ToBoolean(row["IsSuperUser"]);
-            user.FirstName = row["FirstName"] as string;
-            user.LastName = row["LastName"] as string;
-            user.Membership.Approved = System.Convert.ToBoolean(row["Approved"]);
-            return user;
+            DotNetNuke.Security.Membership.MembershipProvider.Instance().UpdateUser(user);
+        }
+
+        /// <summary>Gives the user a new password-reset token, valid for a day.</summary>
+        public static void ResetPasswordToken(UserInfo user)
+        {
+            user.PasswordResetToken = System.Guid.NewGuid();
+            user.PasswordResetExpiration = System.DateTime.Now.AddDays(1);
+            DotNetNuke.Data.HostData.Execute("UPDATE {databaseOwner}{objectQualifier}Users SET PasswordResetToken = @p0, PasswordResetExpiration = @p1 WHERE UserID = @p2",
+                user.PasswordResetToken.ToString(), user.PasswordResetExpiration, user.UserID);
+        }
+
+        /// <summary>Sets the user's password where the token is the user's unexpired reset token (the token is then spent).</summary>
+        public static bool ChangePasswordByToken(int portalid, string username, string newPassword, string resetToken)
+        {
+            UserInfo user = GetUserByName(portalid, username);
+            if (user == null || user.PasswordResetToken.ToString() != resetToken || user.PasswordResetExpiration < System.DateTime.Now)
+            {
+                return false;
+            }
+            DotNetNuke.Data.HostData.Execute("UPDATE {databaseOwner}{objectQualifier}Users SET Password = @p0, LastPasswordChangeDate = NOW(), PasswordResetToken = NULL, PasswordResetExpiration = NULL WHERE UserID = @p1",
+                newPassword, user.UserID);
+            return true;
+        }
+
+        public static void ChangeUsername(int userId, string newUsername)
+        {
+            DotNetNuke.Data.HostData.Execute("UPDATE {databaseOwner}{objectQualifier}Users SET Username = @p0 WHERE UserID = @p1", newUsername, userId);
+        }
+
+        private static System.Collections.Generic.List<UserInfo> ReadUsers(string where, params object[] values)
+        {
+            System.Collections.Generic.List<UserInfo> users = new System.Collections.Generic.List<UserInfo>();
+            foreach (System.Data.DataRow row in DotNetNuke.Data.HostData.Query(UserQuery + where, values).Rows)
+            {
+                UserInfo user = new UserInfo();
+                user.UserID = (int)row["UserID"];
+                user.PortalID = (int)values[0];
+                user.Username = user.Membership.Username = (string)row["Username"];
+                user.DisplayName = (string)row["DisplayName"];
+                user.Email = user.Membership.Email = (string)row["Email"];
+                user.IsSuperUser = System.Convert.ToBoolean(row["IsSuperUser"]);
+                user.FirstName = row["FirstName"] as string;
+                user.LastName = row["LastName"] as string;
+                user.CreatedOnDate = row["CreatedOnDate"] == System.DBNull.Value ? System.DateTime.MinValue : (System.DateTime)row["CreatedOnDate"];
+                user.LastModifiedOnDate = row["LastModifiedOnDate"] == System.DBNull.Value ? System.DateTime.MinValue : (System.DateTime)row["LastModifiedOnDate"];
+                user.IsDeleted = System.Convert.ToBoolean(row["IsDeleted"]);
+                user.PasswordResetToken = row["PasswordResetToken"] == System.DBNull.Value ? System.Guid.Empty : new System.Guid((string)row["PasswordResetToken"]);
+                user.PasswordResetExpiration = row["PasswordResetExpiration"] == System.DBNull.Value ? System.DateTime.MinValue : (System.DateTime)row["PasswordResetExpiration"];
+                user.Membership.Approved = System.Convert.ToBoolean(row["Approved"]);
+                user.Membership.IsDeleted = user.IsDeleted;
+                user.Membership.Password = row["Password"] as string;
+                user.Membership.LastLoginDate = row["LastLoginDate"] == System.DBNull.Value ? System.DateTime.MinValue : (System.DateTime)row["LastLoginDate"];
+                user.Membership.LastPasswordChangeDate = row["LastPasswordChangeDate"] == System.DBNull.Value ? System.DateTime.MinValue : (System.DateTime)row["LastPasswordChangeDate"];
+                user.Membership.LockedOut = System.Convert.ToBoolean(row["LockedOut"]);
+                user.Membership.UpdatePassword = System.Convert.ToBoolean(row["UpdatePassword"]);
+                user.Membership.CreatedDate = user.CreatedOnDate;
+                user.Roles = new DotNetNuke.Security.Roles.RoleController().GetRolesByUser(user.UserID, user.PortalID);
+                users.Add(user);
+            }
+            return users;
         }
 
         /// <summary>
@@ -94,36 +189,33 @@ namespace DotNetNuke.Entities.Users
             return text ?? UserRegistrationStatus.ToString();
         }
 
-        public UserInfo GetUser(int portalId, int userId)
+        /// <summary>Deletes the user with its roles and portal; a super user only when deleteAdmin. Notify mails the
+        /// user that the account was removed.</summary>
+        public static bool DeleteUser(ref UserInfo objUser, bool notify, bool deleteAdmin)
         {
-            return GetUserById(portalId, userId);
-        }
-
-        /// <summary>The user of the portal with the names of its roles, or null.</summary>
-        public static UserInfo GetUserById(int portalId, int userId)
-        {
-            UserInfo user = DotNetNuke.Security.Membership.MembershipProvider.Instance().GetUser(portalId, userId);
-            if (user != null)
+            if (objUser.IsSuperUser && !deleteAdmin)
             {
-                user.Roles = new DotNetNuke.Security.Roles.RoleController().GetRolesByUser(userId, portalId);
+                return false;
             }
-            return user;
+            DotNetNuke.Data.HostData.Execute("DELETE FROM {databaseOwner}{objectQualifier}UserRoles WHERE UserID = @p0; " +
+                "DELETE FROM {databaseOwner}{objectQualifier}UserPortals WHERE UserId = @p0; " +
+                "DELETE FROM {databaseOwner}{objectQualifier}Users WHERE UserID = @p0", objUser.UserID);
+            if (notify)
+            {
+                DotNetNuke.Services.Mail.Mail.SendMail(DotNetNuke.Entities.Host.Host.HostEmail, objUser.Email, "", "Your account was removed",
+                    "Your account " + objUser.Username + " was removed.", "", "TEXT", "", "", "", "");
+            }
+            return true;
         }
 
         /// <summary>Fills the user's membership state from the store.</summary>
         public static void GetUserMembership(UserInfo user)
         {
-            UserInfo stored = DotNetNuke.Security.Membership.MembershipProvider.Instance().GetUser(user.PortalID, user.UserID);
+            UserInfo stored = GetUserById(user.PortalID, user.UserID);
             if (stored != null)
             {
                 user.Membership = stored.Membership;
             }
-        }
-
-        public static void UpdateUser(int portalId, UserInfo user)
-        {
-            user.PortalID = portalId;
-            DotNetNuke.Security.Membership.MembershipProvider.Instance().UpdateUser(user);
         }
 
         public static bool RestoreUser(ref UserInfo user)
@@ -156,35 +248,13 @@ namespace DotNetNuke.Entities.Users
             return DotNetNuke.Security.Membership.MembershipProvider.Instance().ChangePassword(user, oldPassword, newPassword);
         }
 
-        /// <summary>Starts a password reset: the user has to set a new password (the token itself, valid for the minutes, is not kept).</summary>
+        /// <summary>Gives the user a new password-reset token valid for the minutes; the user has to set a new password.</summary>
         public static void ResetPasswordToken(UserInfo user, int minutesValid)
         {
+            ResetPasswordToken(user);
+            user.PasswordResetExpiration = System.DateTime.Now.AddMinutes(minutesValid);
+            DotNetNuke.Data.HostData.Execute("UPDATE {databaseOwner}{objectQualifier}Users SET PasswordResetExpiration = @p0, UpdatePassword = 1 WHERE UserID = @p1", user.PasswordResetExpiration, user.UserID);
             user.Membership.UpdatePassword = true;
-            DotNetNuke.Security.Membership.MembershipProvider.Instance().UpdateUser(user);
-        }
-
-        public static ArrayList GetUsers(int portalId)
-        {
-            return DotNetNuke.Security.Membership.MembershipProvider.Instance().GetUsers(portalId);
-        }
-
-        /// <summary>Deletes the user with its roles and portal; a super user only when deleteAdmin. Notify mails the
-        /// user that the account was removed.</summary>
-        public static bool DeleteUser(ref UserInfo objUser, bool notify, bool deleteAdmin)
-        {
-            if (objUser.IsSuperUser && !deleteAdmin)
-            {
-                return false;
-            }
-            DotNetNuke.Data.HostData.Execute("DELETE FROM {databaseOwner}{objectQualifier}UserRoles WHERE UserID = @p0; " +
-                "DELETE FROM {databaseOwner}{objectQualifier}UserPortals WHERE UserId = @p0; " +
-                "DELETE FROM {databaseOwner}{objectQualifier}Users WHERE UserID = @p0", objUser.UserID);
-            if (notify)
-            {
-                DotNetNuke.Services.Mail.Mail.SendMail(DotNetNuke.Entities.Host.Host.HostEmail, objUser.Email, "", "Your account was removed",
-                    "Your account " + objUser.Username + " was removed.", "", "TEXT", "", "", "", "");
-            }
-            return true;
         }
     }
 }

@@ -72,6 +72,18 @@ namespace DotNetNuke.Entities.Users
             set { _profile = value; }
         }
 
+        public int CreatedByUserID { get; set; }
+
+        public DateTime CreatedOnDate { get; set; }
+
+        public DateTime LastModifiedOnDate { get; set; }
+
+        public string LastIPAddress { get; set; }
+
+        public Guid PasswordResetToken { get; set; }
+
+        public DateTime PasswordResetExpiration { get; set; }
+
         public bool IsDeleted { get; set; }
     }
 }

@@ -1,7 +1,8 @@
-// Stand-in for DNN's UserMembership and UserProfile: a user's sign-in data and membership state, and its profile
-// properties, one a property definition of the portal (ProfilePropertyDefinition and UserProfile tables).
+// Stand-in for DNN's UserMembership and UserProfile: a user's sign-in data, and its profile properties, by the names
+// of the portal's profile property definitions (ProfilePropertyDefinition and UserProfile tables).
 using System;
-using DotNetNuke.Common.Utilities;
+using System.Data;
+using DotNetNuke.Data;
 using DotNetNuke.Entities.Profile;
 
 namespace DotNetNuke.Entities.Users
@@ -12,72 +13,107 @@ namespace DotNetNuke.Entities.Users
         public string Email { get; set; }
         public string Password { get; set; }
         public bool Approved { get; set; }
+        public bool IsDeleted { get; set; }
+        public DateTime LastActivityDate { get; set; }
+        public DateTime LastLockoutDate { get; set; }
+        public DateTime LastLoginDate { get; set; }
+        public DateTime LastPasswordChangeDate { get; set; }
+
         public bool LockedOut { get; set; }
         public bool UpdatePassword { get; set; }
-        public bool IsDeleted { get; set; }
         public string PasswordQuestion { get; set; }
         public string PasswordAnswer { get; set; }
         public DateTime CreatedDate { get; set; }
-        public DateTime LastLoginDate { get; set; }
-        public DateTime LastLockoutDate { get; set; }
-        public DateTime LastPasswordChangeDate { get; set; }
     }
 
     public class UserProfile
     {
-        private readonly ProfilePropertyDefinitionCollection _profileProperties = new ProfilePropertyDefinitionCollection();
         private int _portalId = -1;
 
-        public ProfilePropertyDefinitionCollection ProfileProperties
+        public UserProfile()
         {
-            get { return _profileProperties; }
+            ProfileProperties = new ProfilePropertyDefinitionCollection();
         }
+
+        public UserInfo User { get; set; }
+
+        /// <summary>The portal's property definitions, each with the user's value.</summary>
+        public ProfilePropertyDefinitionCollection ProfileProperties { get; private set; }
 
         /// <summary>Gives the profile the portal's property definitions, empty.</summary>
         public void InitialiseProfile(int portalId)
         {
             _portalId = portalId;
-            _profileProperties.Clear();
-            foreach (ProfilePropertyDefinition definition in ProfileController.GetPropertyDefinitionsByPortal(portalId, true, false))
+            ProfileProperties = ProfileController.GetPropertyDefinitionsByPortal(portalId);
+            foreach (ProfilePropertyDefinition property in ProfileProperties)
             {
-                _profileProperties.Add(definition);
+                property.PropertyValue = string.Empty;
             }
+        }
+
+        public ProfilePropertyDefinition GetProperty(string propName)
+        {
+            return ProfileProperties.GetByName(propName);
         }
 
         public string GetPropertyValue(string propName)
         {
-            ProfilePropertyDefinition definition = _profileProperties[propName];
-            return definition == null ? string.Empty : definition.PropertyValue ?? string.Empty;
+            ProfilePropertyDefinition property = GetProperty(propName);
+            return property == null || property.PropertyValue == null ? string.Empty : property.PropertyValue;
         }
 
         /// <summary>Sets a property that the portal defines; others are not kept, as DNN keeps only defined ones.</summary>
         public void SetProfileProperty(string propName, string propValue)
         {
-            ProfilePropertyDefinition definition = _profileProperties[propName];
-            if (definition != null)
+            ProfilePropertyDefinition property = GetProperty(propName);
+            if (property != null)
             {
-                definition.PropertyValue = propValue;
+                property.PropertyValue = propValue;
             }
         }
 
-        public void ClearIsDirty()
+        /// <summary>Reads the user's stored values.</summary>
+        internal void Load(int portalId, int userId)
         {
-            foreach (ProfilePropertyDefinition definition in _profileProperties)
+            InitialiseProfile(portalId);
+            foreach (DataRow row in HostData.Query("SELECT d.PropertyName, p.PropertyValue FROM {databaseOwner}{objectQualifier}UserProfile p JOIN {databaseOwner}{objectQualifier}ProfilePropertyDefinition d " +
+                "ON d.PropertyDefinitionID = p.PropertyDefinitionID WHERE d.PortalID = @p0 AND p.UserID = @p1", portalId, userId).Rows)
             {
-                definition.ClearIsDirty();
+                SetProfileProperty((string)row[0], row[1] == DBNull.Value ? string.Empty : (string)row[1]);
             }
         }
 
         /// <summary>Stores the values that are set.</summary>
         internal void Save(int userId)
         {
-            foreach (ProfilePropertyDefinition definition in _profileProperties)
+            foreach (ProfilePropertyDefinition property in ProfileProperties)
             {
-                if (!string.IsNullOrEmpty(definition.PropertyValue))
+                if (!string.IsNullOrEmpty(property.PropertyValue))
                 {
-                    DotNetNuke.Data.DataProvider.Instance().UpdateProfileProperty(Null.NullInteger, userId, definition.PropertyDefinitionId, definition.PropertyValue,
-                        (int)definition.ProfileVisibility.VisibilityMode, definition.ProfileVisibility.ExtendedVisibilityString(), DateTime.Now);
+                    HostData.Execute("INSERT INTO {databaseOwner}{objectQualifier}UserProfile (UserID, PropertyDefinitionID, PropertyValue) SELECT @p0, PropertyDefinitionID, @p1 " +
+                        "FROM {databaseOwner}{objectQualifier}ProfilePropertyDefinition WHERE PortalID = @p2 AND PropertyName = @p3", userId, property.PropertyValue, _portalId, property.PropertyName);
                 }
+            }
+        }
+
+        /// <summary>The address of the user's photo (its Photo property's file), or DNN's no-avatar image.</summary>
+        public string PhotoURL
+        {
+            get
+            {
+                int fileId;
+                DotNetNuke.Services.FileSystem.IFileInfo file = int.TryParse(GetPropertyValue("Photo"), out fileId) ? new DotNetNuke.Services.FileSystem.FileManager().GetFile(fileId) : null;
+                return file == null ? DotNetNuke.Common.Globals.ApplicationPath + "/images/no_avatar.gif" : DotNetNuke.Common.Globals.ApplicationPath + "/Portals/" + file.PortalId + "/" + file.Folder + file.FileName;
+            }
+        }
+
+        /// <summary>The user's time zone (property PreferredTimeZone, a time zone id; UTC when unset).</summary>
+        public TimeZoneInfo PreferredTimeZone
+        {
+            get
+            {
+                string id = GetPropertyValue("PreferredTimeZone");
+                return string.IsNullOrEmpty(id) ? TimeZoneInfo.Utc : TimeZoneInfo.FindSystemTimeZoneById(id);
             }
         }
 
@@ -105,6 +141,14 @@ namespace DotNetNuke.Entities.Users
                 return string.IsNullOrEmpty(value) ? 0 : int.Parse(value);
             }
             set { SetProfileProperty("TimeZone", value.ToString()); }
+        }
+
+        public void ClearIsDirty()
+        {
+            foreach (ProfilePropertyDefinition property in ProfileProperties)
+            {
+                property.ClearIsDirty();
+            }
         }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for DNN's membership provider: the one named by dotnetnuke/members in web.config (DNN's own by default),
 // keeping the users in the Users table (their membership state too) and their portals in UserPortals.
-// Users are created by UserController.CreateUser.
+// Users are created and deleted by UserController.
 using System;
 using System.Collections;
 using System.Data;
@@ -20,13 +20,7 @@ namespace DotNetNuke.Security.Membership
 
         public abstract UserInfo GetUser(int portalId, int userId);
 
-        public abstract UserInfo GetUserByUserName(int portalId, string username);
-
-        public abstract ArrayList GetUsers(int portalId);
-
         public abstract void UpdateUser(UserInfo user);
-
-        public abstract bool DeleteUser(UserInfo user);
 
         public abstract bool RestoreUser(UserInfo user);
 

@@ -1,0 +1,66 @@
+// Stand-in for DNN's profile editor: a text box for each profile property of its data source. On a post back the
+// properties take the posted values (as DNN's editors update their data source before the page's events run); with no
+// data source bound, it is the user's properties.
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using DotNetNuke.Entities.Profile;
+using DotNetNuke.Entities.Users;
+
+namespace DotNetNuke.UI.WebControls
+{
+    public class ProfileEditorControl : WebControl, INamingContainer
+    {
+        private ProfilePropertyDefinitionCollection _dataSource;
+
+        public UserInfo User { get; set; }
+
+        public object DataSource
+        {
+            get
+            {
+                if (_dataSource == null && User != null)
+                {
+                    _dataSource = User.Profile.ProfileProperties;
+                    TakePostedValues();
+                }
+                return _dataSource;
+            }
+            set { _dataSource = (ProfilePropertyDefinitionCollection)value; }
+        }
+
+        public override void DataBind()
+        {
+            base.DataBind();
+            TakePostedValues();
+        }
+
+        private void TakePostedValues()
+        {
+            if (_dataSource == null || Page == null || !Page.IsPostBack)
+            {
+                return;
+            }
+            foreach (ProfilePropertyDefinition property in _dataSource)
+            {
+                string posted = Page.Request.Form[UniqueID + "$" + property.PropertyName];
+                if (posted != null)
+                {
+                    property.PropertyValue = posted;
+                }
+            }
+        }
+
+        protected override void RenderContents(HtmlTextWriter writer)
+        {
+            if (_dataSource == null)
+            {
+                return;
+            }
+            foreach (ProfilePropertyDefinition property in _dataSource)
+            {
+                writer.Write("<div><label>" + System.Web.HttpUtility.HtmlEncode(property.PropertyName) + "</label> <input type=\"text\" name=\"" +
+                    UniqueID + "$" + System.Web.HttpUtility.HtmlAttributeEncode(property.PropertyName) + "\" value=\"" + System.Web.HttpUtility.HtmlAttributeEncode(property.PropertyValue) + "\" /></div>");
+            }
+        }
+    }
+}
