@@ -263,8 +263,8 @@ namespace ZalneLix.QueryManager.Tests
             object error = _site.RunInWebApp(new ActionRun("DELETEUSER", "<param name=\"Notify\" value=\"False\" /><param name=\"DeleteAdmin\" value=\"False\" />", dan, eve).Run);
 
             Assert.Equal("", error);
-            Assert.Equal(0, _site.Scalar("SELECT COUNT(*) FROM Users WHERE UserID = @user", "@user", dan));
-            Assert.Equal(1, _site.Scalar("SELECT COUNT(*) FROM Users WHERE UserID = @user", "@user", eve));
+            Assert.Equal(1, _site.Scalar("SELECT COUNT(*) FROM Users WHERE UserID = @user AND IsDeleted = 1", "@user", dan));
+            Assert.Equal(0, _site.Scalar("SELECT COUNT(*) FROM Users WHERE UserID = @user AND IsDeleted = 1", "@user", eve));
         }
 
         [Fact]

@@ -189,17 +189,16 @@ namespace DotNetNuke.Entities.Users
             return text ?? UserRegistrationStatus.ToString();
         }
 
-        /// <summary>Deletes the user with its roles and portal; a super user only when deleteAdmin. Notify mails the
-        /// user that the account was removed.</summary>
+        /// <summary>Marks the user deleted (DNN's soft delete: RestoreUser brings it back, RemoveUser removes it); a super
+        /// user only when deleteAdmin. Notify mails the user that the account was removed.</summary>
         public static bool DeleteUser(ref UserInfo objUser, bool notify, bool deleteAdmin)
         {
             if (objUser.IsSuperUser && !deleteAdmin)
             {
                 return false;
             }
-            DotNetNuke.Data.HostData.Execute("DELETE FROM {databaseOwner}{objectQualifier}UserRoles WHERE UserID = @p0; " +
-                "DELETE FROM {databaseOwner}{objectQualifier}UserPortals WHERE UserId = @p0; " +
-                "DELETE FROM {databaseOwner}{objectQualifier}Users WHERE UserID = @p0", objUser.UserID);
+            DotNetNuke.Data.HostData.Execute("UPDATE {databaseOwner}{objectQualifier}Users SET IsDeleted = 1 WHERE UserID = @p0", objUser.UserID);
+            objUser.IsDeleted = true;
             if (notify)
             {
                 DotNetNuke.Services.Mail.Mail.SendMail(DotNetNuke.Entities.Host.Host.HostEmail, objUser.Email, "", "Your account was removed",
