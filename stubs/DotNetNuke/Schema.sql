@@ -211,3 +211,17 @@ CREATE TABLE {databaseOwner}{objectQualifier}ScheduleItemSettings (
     PRIMARY KEY (ScheduleID, SettingName)
 )
 GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}Lists (
+    EntryID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    ListName VARCHAR(50) NOT NULL,
+    Value VARCHAR(100) NOT NULL,
+    Text VARCHAR(150) NOT NULL,
+    ParentID INT NOT NULL DEFAULT 0,
+    SortOrder INT NOT NULL DEFAULT 0
+)
+GO
+
+ALTER TABLE {databaseOwner}{objectQualifier}ProfilePropertyDefinition
+    ADD DataType INT NOT NULL DEFAULT -1
+GO

@@ -186,7 +186,7 @@ namespace ZalneLix.UserMediaComponents.MyPix
                         UserID = CurrentUser.UserID,
                         Title = _txbPicTitle.Text,
                         Item = name,
-                        Type = (int)Types.Image
+                        Type = (int)Constants.MediaType.MyPix
                     };
 
                     _medCtrl.AddMedia(media);
@@ -274,7 +274,7 @@ namespace ZalneLix.UserMediaComponents.MyPix
             {
                 Label _lblTitle = e.Item.FindControl("_lblTitle") as Label;
                 _lblTitle.Visible = true;
-                MediaInfo media = _medCtrl.GetMediaByItem(CurrentUser.UserID, (int)Types.Image, Mi.Item);
+                MediaInfo media = _medCtrl.GetMediaByItem(CurrentUser.UserID, (int)Constants.MediaType.MyPix, Mi.Item);
                 if (media != null)
                 {
                     _lblTitle.Text = media.Title;
@@ -323,7 +323,7 @@ namespace ZalneLix.UserMediaComponents.MyPix
                 File.Delete(dpath + "Thumbnail/" + name);
             }
 
-            MediaInfo image = _medCtrl.GetMediaByItem(CurrentUser.UserID, (int)Types.Image, name);
+            MediaInfo image = _medCtrl.GetMediaByItem(CurrentUser.UserID, (int)Constants.MediaType.MyPix, name);
             if (image != null)
             {
                 _medCtrl.DeleteMedia(image.MediaID);
@@ -385,7 +385,7 @@ namespace ZalneLix.UserMediaComponents.MyPix
                         UserID = CurrentUser.UserID,
                         Title = _txbPicTitle.Text,
                         Item = name,
-                        Type = (int)Types.Image
+                        Type = (int)Constants.MediaType.MyPix
                     };
 
                     _medCtrl.AddMedia(media);

@@ -115,5 +115,11 @@ namespace DotNetNuke.Entities.Modules
         {
             get { return ControlPath; }
         }
+
+        /// <summary>The alias of the request's portal.</summary>
+        public DotNetNuke.Entities.Portals.PortalAliasInfo PortalAlias
+        {
+            get { return PortalSettings.PortalAlias; }
+        }
     }
 }

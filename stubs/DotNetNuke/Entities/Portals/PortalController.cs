@@ -194,6 +194,17 @@ namespace DotNetNuke.Entities.Portals
         {
             return CBO.FillCollection(HostData.Query("SELECT a.* FROM {databaseOwner}{objectQualifier}PortalAlias a " + where, values).CreateDataReader(), typeof(PortalAliasInfo));
         }
+
+        /// <summary>All portals' aliases by alias (DNN 5 API).</summary>
+        public PortalAliasCollection GetPortalAliases()
+        {
+            PortalAliasCollection aliases = new PortalAliasCollection();
+            foreach (PortalAliasInfo alias in Read("ORDER BY a.PortalAliasID"))
+            {
+                aliases.Add(alias.HTTPAlias, alias);
+            }
+            return aliases;
+        }
     }
 
     /// <summary>A portal's aliases by alias (DNN 5 API); enumerating it gives DictionaryEntry items.</summary>

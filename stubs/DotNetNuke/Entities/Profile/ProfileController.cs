@@ -13,6 +13,9 @@ namespace DotNetNuke.Entities.Profile
         public string PropertyName { get; set; }
         public bool Required { get; set; }
         public int ViewOrder { get; set; }
+
+        /// <summary>The property's data type: the EntryID of its entry in the "DataType" list.</summary>
+        public int DataType { get; set; }
     }
 
     public class ProfilePropertyDefinitionCollection : CollectionBase
@@ -40,6 +43,12 @@ namespace DotNetNuke.Entities.Profile
                 definitions.Add(definition);
             }
             return definitions;
+        }
+
+        /// <summary>Stores the user's profile values.</summary>
+        public static void UpdateUserProfile(DotNetNuke.Entities.Users.UserInfo user)
+        {
+            user.Profile.Update(user.UserID);
         }
     }
 }

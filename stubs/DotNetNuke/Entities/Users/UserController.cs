@@ -92,5 +92,12 @@ namespace DotNetNuke.Entities.Users
             string text = DotNetNuke.Services.Localization.Localization.GetString(UserRegistrationStatus.ToString());
             return text ?? UserRegistrationStatus.ToString();
         }
+
+        /// <summary>The portal's user (or a super user) of the id, or null.</summary>
+        public UserInfo GetUser(int portalId, int userId)
+        {
+            System.Data.DataTable found = DotNetNuke.Data.HostData.Query("SELECT Username FROM {databaseOwner}{objectQualifier}Users WHERE UserID = @p0", userId);
+            return found.Rows.Count == 0 ? null : GetUserByName(portalId, (string)found.Rows[0][0]);
+        }
     }
 }

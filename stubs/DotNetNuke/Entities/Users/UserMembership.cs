@@ -93,5 +93,12 @@ namespace DotNetNuke.Entities.Users
             }
             set { SetProfileProperty("TimeZone", value.ToString()); }
         }
+
+        /// <summary>Stores the values that are set in place of the user's stored ones.</summary>
+        internal void Update(int userId)
+        {
+            HostData.Execute("DELETE FROM {databaseOwner}{objectQualifier}UserProfile WHERE UserID = @p0", userId);
+            Save(userId);
+        }
     }
 }
