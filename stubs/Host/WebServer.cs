@@ -79,7 +79,7 @@ namespace ZalneLix.Host
             XmlElement systemWeb = config.CreateElement("system.web");
             systemWeb.InnerXml = "<compilation debug=\"true\" /><customErrors mode=\"Off\" /><authentication mode=\"None\" />" +
                 "<globalization culture=\"en-US\" uiCulture=\"en\" requestEncoding=\"UTF-8\" responseEncoding=\"UTF-8\" />" +
-                "<httpRuntime requestValidationMode=\"2.0\" /><pages validateRequest=\"false\" />" +
+                "<httpRuntime requestValidationMode=\"2.0\" maxRequestLength=\"8192\" /><pages validateRequest=\"false\" />" +
                 "<httpHandlers />" +
                 "<httpModules><add name=\"RequestEnd\" type=\"ZalneLix.Host.RequestEndModule, Host\" />" +
                 "<add name=\"UrlRewrite\" type=\"DotNetNuke.HttpModules.UrlRewriteModule, DotNetNuke.HttpModules\" />" +

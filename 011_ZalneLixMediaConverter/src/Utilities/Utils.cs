@@ -127,7 +127,8 @@ namespace ZalneLix.MediaConverter.Utilities
                     {
                         var commandLine = argm.Substring(0, splitAt);
                         var arguments = argm.Substring(splitAt);
-                        p.StartInfo.FileName = commandLine;
+                        // The quotes only delimit the program's path; Mono takes them as part of the name.
+                        p.StartInfo.FileName = commandLine.Trim('"');
                         p.StartInfo.Arguments = arguments;
                     }
                     else
@@ -140,7 +141,8 @@ namespace ZalneLix.MediaConverter.Utilities
                 p.StartInfo.RedirectStandardInput = true;
                 p.StartInfo.RedirectStandardOutput = true;
                 p.StartInfo.CreateNoWindow = false;
-                p.StartInfo.WorkingDirectory = codecsPath;
+                // The path ends with "\\" (ConvertMedia adds it), which is no folder outside Windows.
+                p.StartInfo.WorkingDirectory = codecsPath.TrimEnd('\\');
                 p.Start();
                 if (!bolDirectExecution)
                 {

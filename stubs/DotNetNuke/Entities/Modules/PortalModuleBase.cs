@@ -37,9 +37,10 @@ namespace DotNetNuke.Entities.Modules
             get { return _moduleConfiguration.TabModuleID; }
         }
 
+        /// <summary>The request's portal, as DNN's module context gives it (a control loaded by another has no module of its own).</summary>
         public int PortalId
         {
-            get { return _moduleConfiguration.PortalID; }
+            get { return HttpContext.Current != null && PortalSettings != null ? PortalSettings.PortalId : _moduleConfiguration.PortalID; }
         }
 
         public PortalSettings PortalSettings
