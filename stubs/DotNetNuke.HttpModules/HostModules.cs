@@ -38,7 +38,8 @@ namespace DotNetNuke.HttpModules
             PortalSettings settings = new PortalSettings();
             settings.PortalId = (int)row["PortalID"];
             settings.PortalName = (string)row["PortalName"];
-            settings.HomeDirectory = (string)row["HomeDirectory"];
+            // The portal's folder as a URL path (/Portals/1/), as DNN's PortalSettings gives it.
+            settings.HomeDirectory = DotNetNuke.Common.Globals.ApplicationPath + "/" + (string)row["HomeDirectory"] + "/";
             settings.AdministratorId = row["AdministratorId"] == DBNull.Value ? -1 : (int)row["AdministratorId"];
             settings.PortalAlias = new PortalAliasInfo();
             settings.PortalAlias.PortalAliasID = (int)row["PortalAliasID"];
