@@ -1,0 +1,63 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+namespace ZalneLix.MediaConverter.Tests
+{
+    public class ConvertMediaTests
+    {
+        /// <summary>The codecs as part 018's module folder has them on this machine (stubs/Codecs: this machine's ffmpeg).</summary>
+        private static string Codecs()
+        {
+            DirectoryInfo folder = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(folder.FullName, "ZalneLix.sln")))
+            {
+                folder = folder.Parent;
+            }
+            return Path.Combine(folder.FullName, "stubs", "Codecs");
+        }
+
+        [Fact]
+        public void VideoIsConvertedToFlvOfTheAskedSizeAndItsLengthRead()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string input = Path.Combine(folder, "clip.avi");
+            try
+            {
+                // A two-second test video.
+                ProcessStartInfo start = new ProcessStartInfo("ffmpeg", "-nostdin -v error -f lavfi -i testsrc=duration=2:size=320x240:rate=15 -f lavfi -i sine=duration=2 \"" + input + "\"");
+                start.UseShellExecute = false;
+                using (Process ffmpeg = Process.Start(start))
+                {
+                    ffmpeg.WaitForExit();
+                }
+
+                MediaConverter converter = new MediaConverter();
+                converter.CodecsPath = Codecs();
+                converter.InputPath = input;
+                converter.OutputPath = Path.Combine(folder, "clip.flv");
+                converter.BitRate = 150000;
+                converter.VideoWidth = 320;
+                converter.AspectRatio = 0.65;
+                converter.ConvertMedia();
+
+                byte[] flv = File.ReadAllBytes(Path.Combine(folder, "clip.flv"));
+                Assert.Equal("FLV", System.Text.Encoding.ASCII.GetString(flv, 0, 3));
+                Assert.InRange(converter.MediaLength, 1.9m, 2.5m);
+                start = new ProcessStartInfo("ffprobe", "-v error -select_streams v:0 -show_entries stream=width,height -of csv=p=0 \"" + Path.Combine(folder, "clip.flv") + "\"");
+                start.UseShellExecute = false;
+                start.RedirectStandardOutput = true;
+                using (Process ffprobe = Process.Start(start))
+                {
+                    Assert.Equal("320,208", ffprobe.StandardOutput.ReadToEnd().Trim());
+                }
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+    }
+}
