@@ -54,22 +54,8 @@ namespace ZalneLix.UserMediaComponents.Tests
             /// <summary>Posts the page back as a browser does, with a file in the file field where one is given.</summary>
             public string Post(string url, string page, string eventTarget, string fileField, string fileName, byte[] file, params string[] nameValues)
             {
-                Dictionary<string, string> fields = WebForm.Fields(page);
-                fields["__EVENTTARGET"] = eventTarget;
-                fields["__EVENTARGUMENT"] = "";
-                for (int i = 0; i < nameValues.Length; i += 2)
-                {
-                    if (nameValues[i + 1] == null)
-                    {
-                        fields.Remove(nameValues[i]);
-                    }
-                    else
-                    {
-                        fields[nameValues[i]] = nameValues[i + 1];
-                    }
-                }
                 MultipartFormDataContent content = new MultipartFormDataContent();
-                foreach (KeyValuePair<string, string> field in fields)
+                foreach (KeyValuePair<string, string> field in WebForm.PostBackFields(page, eventTarget, nameValues))
                 {
                     content.Add(Part(field.Key, null, Encoding.UTF8.GetBytes(field.Value)));
                 }
@@ -125,6 +111,14 @@ namespace ZalneLix.UserMediaComponents.Tests
         private static ArrayList Medias(int type)
         {
             return new MediaController().GetMedias(1, type);
+        }
+
+        private static void DeleteMedias(int type)
+        {
+            foreach (MediaInfo media in Medias(type))
+            {
+                new MediaController().DeleteMedia(media.MediaID);
+            }
         }
 
         private static bool Refused(string page, string validator)
@@ -228,10 +222,7 @@ namespace ZalneLix.UserMediaComponents.Tests
             }
             finally
             {
-                foreach (MediaInfo media in Medias((int)Constants.MediaType.MyVideo))
-                {
-                    new MediaController().DeleteMedia(media.MediaID);
-                }
+                DeleteMedias((int)Constants.MediaType.MyVideo);
                 File.Delete(flv);
             }
         }
@@ -307,10 +298,7 @@ namespace ZalneLix.UserMediaComponents.Tests
             }
             finally
             {
-                foreach (MediaInfo media in Medias((int)Constants.MediaType.MyPix))
-                {
-                    new MediaController().DeleteMedia(media.MediaID);
-                }
+                DeleteMedias((int)Constants.MediaType.MyPix);
                 Directory.Delete(folder, true);
                 File.Delete(Path.Combine(_site.WebRoot, "DesktopModules/ZalneLix.UserMediaComponents/Config/MyPix1.xml"));
             }
@@ -399,7 +387,7 @@ namespace ZalneLix.UserMediaComponents.Tests
             {
                 string page = _site.Get(url);
                 page = _site.Post(url, page, m + "_lnkSave", m + "_fuAudio", "a tone.mp3", new byte[] { 73, 68, 51 }, m + "_txbAudioTitle", "Tone");
-                Assert.True(File.Exists(mp3), page);
+                Assert.True(File.Exists(mp3));
                 MediaInfo audio = (MediaInfo)Assert.Single(Medias((int)Constants.MediaType.MyAudio));
                 Assert.Equal("a_tone.mp3", audio.Item);
                 Assert.Contains("href=\"/Portals/1/MyAudio/admin/a_tone.mp3\">Tone</a>", page);
@@ -415,10 +403,7 @@ namespace ZalneLix.UserMediaComponents.Tests
             }
             finally
             {
-                foreach (MediaInfo media in Medias((int)Constants.MediaType.MyAudio))
-                {
-                    new MediaController().DeleteMedia(media.MediaID);
-                }
+                DeleteMedias((int)Constants.MediaType.MyAudio);
                 File.Delete(mp3);
             }
         }

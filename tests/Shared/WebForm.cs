@@ -10,21 +10,7 @@ namespace ZalneLix.Tests
     {
         public static string PostBack(HttpClient client, string url, string page, string eventTarget, params string[] nameValues)
         {
-            Dictionary<string, string> fields = Fields(page);
-            fields["__EVENTTARGET"] = eventTarget;
-            fields["__EVENTARGUMENT"] = "";
-            for (int i = 0; i < nameValues.Length; i += 2)
-            {
-                if (nameValues[i + 1] == null)
-                {
-                    fields.Remove(nameValues[i]);
-                }
-                else
-                {
-                    fields[nameValues[i]] = nameValues[i + 1];
-                }
-            }
-            HttpResponseMessage response = client.PostAsync(url, new FormUrlEncodedContent(fields)).Result;
+            HttpResponseMessage response = client.PostAsync(url, new FormUrlEncodedContent(PostBackFields(page, eventTarget, nameValues))).Result;
             string body = response.Content.ReadAsStringAsync().Result;
             if (!response.IsSuccessStatusCode)
             {
@@ -81,6 +67,26 @@ namespace ZalneLix.Tests
         {
             Match match = Regex.Match(tag, "\\b" + name + "=\"([^\"]*)\"", RegexOptions.IgnoreCase);
             return match.Success ? WebUtility.HtmlDecode(match.Groups[1].Value) : null;
+        }
+
+        /// <summary>The fields a browser posts back: the page's, the event target and the fields typed in (null leaves one out).</summary>
+        public static Dictionary<string, string> PostBackFields(string page, string eventTarget, params string[] nameValues)
+        {
+            Dictionary<string, string> fields = Fields(page);
+            fields["__EVENTTARGET"] = eventTarget;
+            fields["__EVENTARGUMENT"] = "";
+            for (int i = 0; i < nameValues.Length; i += 2)
+            {
+                if (nameValues[i + 1] == null)
+                {
+                    fields.Remove(nameValues[i]);
+                }
+                else
+                {
+                    fields[nameValues[i]] = nameValues[i + 1];
+                }
+            }
+            return fields;
         }
     }
 }
