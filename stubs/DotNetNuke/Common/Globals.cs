@@ -217,5 +217,16 @@ namespace DotNetNuke.Common
             PublicRegistration = 2,
             VerifiedRegistration = 3
         }
+
+        /// <summary>The membership application name of the request (DNN 4), as SetApplicationName left it.</summary>
+        public static string GetApplicationName(int portalID)
+        {
+            return (string)HttpContext.Current.Items["ApplicationName"];
+        }
+
+        public static void SetApplicationName(string applicationName)
+        {
+            HttpContext.Current.Items["ApplicationName"] = applicationName;
+        }
     }
 }
