@@ -120,6 +120,9 @@ namespace ZalneLix.Host
             // The host's portal and mail address, as DNN's install sets them.
             Execute("INSERT INTO {databaseOwner}{objectQualifier}HostSettings (SettingName, SettingValue) VALUES ('HostPortalId', @p0), ('HostEmail', @p1)",
                 portalId.ToString(), ConfigurationManager.AppSettings["AdminEmail"]);
+            // The file extensions users may upload, as DNN's install sets them.
+            Execute("INSERT INTO {databaseOwner}{objectQualifier}HostSettings (SettingName, SettingValue) VALUES ('FileExtensions', @p0)",
+                "swf,jpg,jpeg,jpe,gif,bmp,png,doc,docx,xls,xlsx,ppt,pptx,pdf,txt,xml,xsl,xsd,css,zip,ico,avi,mpg,mpeg,mp3,wmv,mov,wav,mp4,webm,ogv");
             return portalId;
         }
 
@@ -164,13 +167,16 @@ namespace ZalneLix.Host
         /// </summary>
         private static void AddProfileDefinitions(int portalId)
         {
-            string[] names = { "Name:FirstName", "Name:LastName", "Address:Unit", "Address:Street", "Address:City", "Address:Region", "Address:Country",
+            string[] names = { "Name:FirstName", "Name:LastName", "Address:Unit", "Address:Street", "Address:City", "Address:Region:Region", "Address:Country:Country",
                 "Address:PostalCode", "Contact Info:Telephone", "Contact Info:Cell", "Contact Info:Fax", "Contact Info:Website", "Contact Info:IM",
-                "Preferences:PreferredLocale", "Preferences:TimeZone" };
+                "Preferences:PreferredLocale", "Preferences:TimeZone", "Preferences:PreferredTimeZone:TimeZoneInfo", "Basic:Photo:Image" };
             for (int i = 0; i < names.Length; i++)
             {
-                Execute("INSERT INTO {databaseOwner}{objectQualifier}ProfilePropertyDefinition (PortalID, PropertyCategory, PropertyName, ViewOrder) VALUES (@p0, @p1, @p2, @p3)",
-                    portalId, names[i].Split(':')[0], names[i].Split(':')[1], i);
+                // Each with its data type (a DataType list entry; Text where the name gives none).
+                string[] name = names[i].Split(':');
+                Execute("INSERT INTO {databaseOwner}{objectQualifier}ProfilePropertyDefinition (PortalID, PropertyCategory, PropertyName, ViewOrder, DataType) " +
+                    "SELECT @p0, @p1, @p2, @p3, EntryID FROM {databaseOwner}{objectQualifier}Lists WHERE ListName = 'DataType' AND Value = @p4",
+                    portalId, name[0], name[1], i, name.Length > 2 ? name[2] : "Text");
             }
             Execute("INSERT INTO {databaseOwner}{objectQualifier}HostSettings (SettingName, SettingValue) VALUES ('EncryptionKey', @p0)", Guid.NewGuid().ToString("N"));
         }

@@ -1,6 +1,5 @@
-// Stand-in for DNN's ListController: the entries of the named lists (table Lists: DataType, Country, Region, ...).
-using System.Collections.Generic;
-using DotNetNuke.Common.Utilities;
+// Stand-in for DNN's list entries (Lists table): countries, regions, data types, ...
+using System.Data;
 using DotNetNuke.Data;
 
 namespace DotNetNuke.Common.Lists
@@ -12,22 +11,44 @@ namespace DotNetNuke.Common.Lists
         public string Value { get; set; }
         public string Text { get; set; }
         public int ParentID { get; set; }
-        public int SortOrder { get; set; }
     }
 
     public class ListController
     {
-        private const string Columns = "SELECT EntryID, ListName, Value, Text, ParentID, SortOrder FROM {databaseOwner}{objectQualifier}Lists ";
-
-        public ListEntryInfo GetListEntryInfo(int entryId)
+        public ListEntryInfo GetListEntryInfo(string listName, string entryValue)
         {
-            return (ListEntryInfo)CBO.FillObject(HostData.Query(Columns + "WHERE EntryID = @p0", entryId).CreateDataReader(), typeof(ListEntryInfo));
+            return Read(HostData.Query("SELECT * FROM {databaseOwner}{objectQualifier}Lists WHERE ListName = @p0 AND Value = @p1", listName, entryValue));
         }
 
-        /// <summary>The list's entry of the value, or null.</summary>
-        public ListEntryInfo GetListEntryInfo(string listName, string value)
+        public ListEntryInfo GetListEntryInfo(string listName, int entryId)
         {
-            return (ListEntryInfo)CBO.FillObject(HostData.Query(Columns + "WHERE ListName = @p0 AND Value = @p1", listName, value).CreateDataReader(), typeof(ListEntryInfo));
+            return Read(HostData.Query("SELECT * FROM {databaseOwner}{objectQualifier}Lists WHERE ListName = @p0 AND EntryID = @p1", listName, entryId));
+        }
+
+        public System.Collections.Generic.IEnumerable<ListEntryInfo> GetListEntryInfoItems(string listName)
+        {
+            System.Collections.Generic.List<ListEntryInfo> entries = new System.Collections.Generic.List<ListEntryInfo>();
+            foreach (DataRow row in HostData.Query("SELECT * FROM {databaseOwner}{objectQualifier}Lists WHERE ListName = @p0 ORDER BY SortOrder, Text", listName).Rows)
+            {
+                entries.Add(Read(row));
+            }
+            return entries;
+        }
+
+        private static ListEntryInfo Read(DataTable found)
+        {
+            return found.Rows.Count == 0 ? null : Read(found.Rows[0]);
+        }
+
+        private static ListEntryInfo Read(DataRow row)
+        {
+            ListEntryInfo entry = new ListEntryInfo();
+            entry.EntryID = (int)row["EntryID"];
+            entry.ListName = (string)row["ListName"];
+            entry.Value = (string)row["Value"];
+            entry.Text = (string)row["Text"];
+            entry.ParentID = (int)row["ParentID"];
+            return entry;
         }
     }
 }

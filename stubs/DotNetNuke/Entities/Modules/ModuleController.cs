@@ -10,6 +10,8 @@ namespace DotNetNuke.Entities.Modules
     public interface IModuleController
     {
         ModuleInfo GetTabModule(int tabModuleId);
+
+        void UpdateModuleSetting(int moduleId, string settingName, string settingValue);
     }
 
     public class ModuleController : ServiceLocator<IModuleController, ModuleController>, IModuleController
@@ -106,6 +108,18 @@ namespace DotNetNuke.Entities.Modules
                 settings[row["SettingName"]] = row["SettingValue"] == System.DBNull.Value ? null : row["SettingValue"];
             }
             return settings;
+        }
+
+        /// <summary>The module instance on the page (or on its first page where the page is -1), or null.</summary>
+        public ModuleInfo GetModule(int moduleId, int tabId, bool ignoreCache)
+        {
+            ArrayList modules = tabId == -1 ? Read("WHERE m.ModuleID = @p0", moduleId) : Read("WHERE m.ModuleID = @p0 AND tm.TabID = @p1", moduleId, tabId);
+            return modules.Count == 0 ? null : (ModuleInfo)modules[0];
+        }
+
+        public ModuleInfo GetModule(int moduleId)
+        {
+            return GetModule(moduleId, -1, false);
         }
 
         /// <summary>The module's settings (ModuleSettings table).</summary>

@@ -111,6 +111,12 @@ namespace DotNetNuke.Entities.Modules
             return _nextActionId;
         }
 
+        /// <summary>The control's module, page, portal and settings as one context.</summary>
+        public ModuleInstanceContext ModuleContext
+        {
+            get { return new ModuleInstanceContext(this); }
+        }
+
         /// <summary>The module's folder (DNN 4 API), ending with '/': the control's folder.</summary>
         public string ModulePath
         {

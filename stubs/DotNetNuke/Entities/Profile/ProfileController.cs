@@ -1,7 +1,10 @@
-// Stand-in for DNN's profile property definitions: the portal's profile properties (ProfilePropertyDefinition table).
+// Stand-in for DNN's profile API: the portal's profile property definitions (ProfilePropertyDefinition table) and a
+// user's values of them (UserProfile table).
+using System;
 using System.Collections;
 using DotNetNuke.Common.Utilities;
 using DotNetNuke.Data;
+using DotNetNuke.Entities.Users;
 
 namespace DotNetNuke.Entities.Profile
 {
@@ -13,9 +16,12 @@ namespace DotNetNuke.Entities.Profile
         public string PropertyName { get; set; }
         public bool Required { get; set; }
         public int ViewOrder { get; set; }
-
-        /// <summary>The property's data type: the EntryID of its entry in the "DataType" list.</summary>
         public int DataType { get; set; }
+        public int Length { get; set; }
+        public bool Visible { get; set; }
+        public bool Deleted { get; set; }
+        public string DefaultValue { get; set; }
+        public string PropertyValue { get; set; }
     }
 
     public class ProfilePropertyDefinitionCollection : CollectionBase
@@ -28,6 +34,23 @@ namespace DotNetNuke.Entities.Profile
         public ProfilePropertyDefinition this[int index]
         {
             get { return (ProfilePropertyDefinition)List[index]; }
+        }
+
+        public ProfilePropertyDefinition this[string name]
+        {
+            get { return GetByName(name); }
+        }
+
+        public ProfilePropertyDefinition GetByName(string name)
+        {
+            foreach (ProfilePropertyDefinition definition in List)
+            {
+                if (string.Equals(definition.PropertyName, name, StringComparison.OrdinalIgnoreCase))
+                {
+                    return definition;
+                }
+            }
+            return null;
         }
     }
 
@@ -45,10 +68,40 @@ namespace DotNetNuke.Entities.Profile
             return definitions;
         }
 
-        /// <summary>Stores the user's profile values.</summary>
-        public static void UpdateUserProfile(DotNetNuke.Entities.Users.UserInfo user)
+        public static ProfilePropertyDefinitionCollection GetPropertyDefinitionsByPortal(int portalId, bool clone, bool includeDeleted)
         {
-            user.Profile.Update(user.UserID);
+            return GetPropertyDefinitionsByPortal(portalId);
+        }
+
+        /// <summary>Loads the user's profile: the portal's definitions with the user's values.</summary>
+        public static void GetUserProfile(ref UserInfo user)
+        {
+            UserProfile profile = new UserProfile();
+            profile.User = user;
+            profile.Load(user.PortalID, user.UserID);
+            user.Profile = profile;
+        }
+
+        /// <summary>Saves the values of the user's profile.</summary>
+        public static void UpdateUserProfile(UserInfo user)
+        {
+            foreach (ProfilePropertyDefinition definition in user.Profile.ProfileProperties)
+            {
+                HostData.Execute("DELETE FROM {databaseOwner}{objectQualifier}UserProfile WHERE UserID = @p0 AND PropertyDefinitionID = @p1; " +
+                    "INSERT INTO {databaseOwner}{objectQualifier}UserProfile (UserID, PropertyDefinitionID, PropertyValue) VALUES (@p0, @p1, @p2)",
+                    user.UserID, definition.PropertyDefinitionID, definition.PropertyValue);
+            }
+        }
+
+        /// <summary>Saves the values of the properties given as the user's profile, and gives the user back.</summary>
+        public static UserInfo UpdateUserProfile(UserInfo user, ProfilePropertyDefinitionCollection profileProperties)
+        {
+            foreach (ProfilePropertyDefinition property in profileProperties)
+            {
+                user.Profile.SetProfileProperty(property.PropertyName, property.PropertyValue);
+            }
+            UpdateUserProfile(user);
+            return user;
         }
     }
 }

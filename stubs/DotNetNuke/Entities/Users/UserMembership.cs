@@ -1,8 +1,9 @@
 // Stand-in for DNN's UserMembership and UserProfile: a user's sign-in data, and its profile properties, by the names
 // of the portal's profile property definitions (ProfilePropertyDefinition and UserProfile tables).
-using System.Collections;
+using System;
 using System.Data;
 using DotNetNuke.Data;
+using DotNetNuke.Entities.Profile;
 
 namespace DotNetNuke.Entities.Users
 {
@@ -12,35 +13,56 @@ namespace DotNetNuke.Entities.Users
         public string Email { get; set; }
         public string Password { get; set; }
         public bool Approved { get; set; }
+        public bool IsDeleted { get; set; }
+        public DateTime LastActivityDate { get; set; }
+        public DateTime LastLockoutDate { get; set; }
+        public DateTime LastLoginDate { get; set; }
+        public DateTime LastPasswordChangeDate { get; set; }
     }
 
     public class UserProfile
     {
-        private readonly Hashtable _values = new Hashtable();
         private int _portalId = -1;
+
+        public UserProfile()
+        {
+            ProfileProperties = new ProfilePropertyDefinitionCollection();
+        }
+
+        public UserInfo User { get; set; }
+
+        /// <summary>The portal's property definitions, each with the user's value.</summary>
+        public ProfilePropertyDefinitionCollection ProfileProperties { get; private set; }
 
         /// <summary>Gives the profile the portal's property definitions, empty.</summary>
         public void InitialiseProfile(int portalId)
         {
             _portalId = portalId;
-            _values.Clear();
-            foreach (DataRow row in HostData.Query("SELECT PropertyName FROM {databaseOwner}{objectQualifier}ProfilePropertyDefinition WHERE PortalID = @p0", portalId).Rows)
+            ProfileProperties = ProfileController.GetPropertyDefinitionsByPortal(portalId);
+            foreach (ProfilePropertyDefinition property in ProfileProperties)
             {
-                _values[(string)row[0]] = string.Empty;
+                property.PropertyValue = string.Empty;
             }
+        }
+
+        public ProfilePropertyDefinition GetProperty(string propName)
+        {
+            return ProfileProperties.GetByName(propName);
         }
 
         public string GetPropertyValue(string propName)
         {
-            return (string)_values[propName] ?? string.Empty;
+            ProfilePropertyDefinition property = GetProperty(propName);
+            return property == null || property.PropertyValue == null ? string.Empty : property.PropertyValue;
         }
 
         /// <summary>Sets a property that the portal defines; others are not kept, as DNN keeps only defined ones.</summary>
         public void SetProfileProperty(string propName, string propValue)
         {
-            if (_values.ContainsKey(propName))
+            ProfilePropertyDefinition property = GetProperty(propName);
+            if (property != null)
             {
-                _values[propName] = propValue;
+                property.PropertyValue = propValue;
             }
         }
 
@@ -51,20 +73,41 @@ namespace DotNetNuke.Entities.Users
             foreach (DataRow row in HostData.Query("SELECT d.PropertyName, p.PropertyValue FROM {databaseOwner}{objectQualifier}UserProfile p JOIN {databaseOwner}{objectQualifier}ProfilePropertyDefinition d " +
                 "ON d.PropertyDefinitionID = p.PropertyDefinitionID WHERE d.PortalID = @p0 AND p.UserID = @p1", portalId, userId).Rows)
             {
-                _values[(string)row[0]] = row[1] == System.DBNull.Value ? string.Empty : (string)row[1];
+                SetProfileProperty((string)row[0], row[1] == DBNull.Value ? string.Empty : (string)row[1]);
             }
         }
 
         /// <summary>Stores the values that are set.</summary>
         internal void Save(int userId)
         {
-            foreach (DictionaryEntry value in _values)
+            foreach (ProfilePropertyDefinition property in ProfileProperties)
             {
-                if (!string.IsNullOrEmpty((string)value.Value))
+                if (!string.IsNullOrEmpty(property.PropertyValue))
                 {
                     HostData.Execute("INSERT INTO {databaseOwner}{objectQualifier}UserProfile (UserID, PropertyDefinitionID, PropertyValue) SELECT @p0, PropertyDefinitionID, @p1 " +
-                        "FROM {databaseOwner}{objectQualifier}ProfilePropertyDefinition WHERE PortalID = @p2 AND PropertyName = @p3", userId, value.Value, _portalId, value.Key);
+                        "FROM {databaseOwner}{objectQualifier}ProfilePropertyDefinition WHERE PortalID = @p2 AND PropertyName = @p3", userId, property.PropertyValue, _portalId, property.PropertyName);
                 }
+            }
+        }
+
+        /// <summary>The address of the user's photo (its Photo property's file), or DNN's no-avatar image.</summary>
+        public string PhotoURL
+        {
+            get
+            {
+                int fileId;
+                DotNetNuke.Services.FileSystem.IFileInfo file = int.TryParse(GetPropertyValue("Photo"), out fileId) ? new DotNetNuke.Services.FileSystem.FileManager().GetFile(fileId) : null;
+                return file == null ? DotNetNuke.Common.Globals.ApplicationPath + "/images/no_avatar.gif" : DotNetNuke.Common.Globals.ApplicationPath + "/Portals/" + file.PortalId + "/" + file.Folder + file.FileName;
+            }
+        }
+
+        /// <summary>The user's time zone (property PreferredTimeZone, a time zone id; UTC when unset).</summary>
+        public TimeZoneInfo PreferredTimeZone
+        {
+            get
+            {
+                string id = GetPropertyValue("PreferredTimeZone");
+                return string.IsNullOrEmpty(id) ? TimeZoneInfo.Utc : TimeZoneInfo.FindSystemTimeZoneById(id);
             }
         }
 
@@ -92,13 +135,6 @@ namespace DotNetNuke.Entities.Users
                 return string.IsNullOrEmpty(value) ? 0 : int.Parse(value);
             }
             set { SetProfileProperty("TimeZone", value.ToString()); }
-        }
-
-        /// <summary>Stores the values that are set in place of the user's stored ones.</summary>
-        internal void Update(int userId)
-        {
-            HostData.Execute("DELETE FROM {databaseOwner}{objectQualifier}UserProfile WHERE UserID = @p0", userId);
-            Save(userId);
         }
     }
 }
