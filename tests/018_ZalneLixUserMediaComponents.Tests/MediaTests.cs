@@ -40,7 +40,8 @@ namespace ZalneLix.UserMediaComponents.Tests
                 File.Copy("MediaBehindLicence.aspx", Path.Combine(WebRoot, "MediaBehindLicence.aspx"), true);
                 SqlHelper.ExecuteNonQuery(DataProvider.Instance().ConnectionString, CommandType.Text,
                     "INSERT INTO ProfilePropertyDefinition (PortalID, PropertyCategory, PropertyName, DataType, ViewOrder) " +
-                    "SELECT 1, @category, Value, EntryID, 20 + EntryID FROM Lists WHERE ListName = @list", new SqlParameter("@category", "Media"), new SqlParameter("@list", "DataType"));
+                    "SELECT 1, @category, Value, EntryID, 20 + EntryID FROM Lists WHERE ListName = @list AND Value IN (@video, @pix)", new SqlParameter("@category", "Media"),
+                    new SqlParameter("@list", "DataType"), new SqlParameter("@video", "MyVideo"), new SqlParameter("@pix", "MyPix"));
             }
 
             public string Get(string url)
