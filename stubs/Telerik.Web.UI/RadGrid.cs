@@ -81,6 +81,9 @@ namespace Telerik.Web.UI
         {
             get { return _sortExpressions; }
         }
+
+        /// <summary>The grid's filter as the grid sets it (kept as given).</summary>
+        public string FilterExpression { get; set; }
     }
 
     public class RadGrid : WebControl, IPostBackEventHandler
@@ -117,9 +120,11 @@ namespace Telerik.Web.UI
         public override void DataBind()
         {
             _items = new List<object>();
-            if (DataSource is IEnumerable)
+            // A DataTable (an IListSource) gives its rows' views.
+            object source = DataSource is IListSource ? ((IListSource)DataSource).GetList() : DataSource;
+            if (source is IEnumerable)
             {
-                foreach (object item in (IEnumerable)DataSource)
+                foreach (object item in (IEnumerable)source)
                 {
                     _items.Add(item);
                 }
@@ -129,7 +134,11 @@ namespace Telerik.Web.UI
 
         public void RaisePostBackEvent(string eventArgument)
         {
-            if (eventArgument.StartsWith("Page$") && PageIndexChanged != null)
+            if (eventArgument.StartsWith("Filter$"))
+            {
+                RaiseFilter(eventArgument.Substring(7));
+            }
+            else if (eventArgument.StartsWith("Page$") && PageIndexChanged != null)
             {
                 PageIndexChanged(this, new GridPageChangedEventArgs(int.Parse(eventArgument.Substring(5))));
             }
@@ -159,6 +168,10 @@ namespace Telerik.Web.UI
             PropertyDescriptorCollection columns = _items.Count == 0 ? null : TypeDescriptor.GetProperties(_items[0]);
             int first = AllowPaging ? CurrentPageIndex * PageSize : 0;
             int count = AllowPaging ? Math.Min(PageSize, _items.Count - first) : _items.Count;
+            if (columns != null && AllowFilteringByColumn)
+            {
+                RenderFilterRow(writer, columns);
+            }
             if (columns != null)
             {
                 writer.Write("<tr>");
@@ -185,6 +198,36 @@ namespace Telerik.Web.UI
                     writer.Write("<a href=\"" + Page.ClientScript.GetPostBackClientHyperlink(this, "Page$" + page) + "\">" + (page + 1) + "</a> ");
                 }
                 writer.Write("</td></tr>");
+            }
+        }
+
+        /// <summary>The grid has a row of filter boxes, each with a button that posts "Filter$column".</summary>
+        public bool AllowFilteringByColumn { get; set; }
+
+        private void RenderFilterRow(HtmlTextWriter writer, PropertyDescriptorCollection columns)
+        {
+            writer.Write("<tr>");
+            foreach (PropertyDescriptor column in columns)
+            {
+                writer.Write("<td><input type=\"text\" name=\"" + HttpUtility.HtmlAttributeEncode(UniqueID + "$Filter$" + column.Name) + "\" /><a href=\"" +
+                    Page.ClientScript.GetPostBackClientHyperlink(this, "Filter$" + column.Name) + "\">Filter</a></td>");
+            }
+            writer.Write("</tr>");
+        }
+
+        /// <summary>The command "Filter" with the pair (Contains, column) on the filter row holding the column's posted box.</summary>
+        private void RaiseFilter(string column)
+        {
+            GridFilteringItem item = new GridFilteringItem();
+            TableCell cell = new TableCell();
+            cell.ID = column;
+            TextBox box = new TextBox();
+            box.Text = Page.Request.Form[UniqueID + "$Filter$" + column];
+            cell.Controls.Add(box);
+            item.Cells.Add(cell);
+            if (ItemCommand != null)
+            {
+                ItemCommand(this, new GridCommandEventArgs(item, "Filter", new Pair("Contains", column)));
             }
         }
     }

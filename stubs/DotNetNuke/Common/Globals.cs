@@ -210,6 +210,8 @@ namespace DotNetNuke.Common
             return FriendlyUrlProvider.Instance().FriendlyUrl(tab, path, "Default.aspx", settings);
         }
 
+        public const string glbImageFileTypes = "jpg,jpeg,jpe,gif,bmp,png,svg,ico";
+
         public static string FriendlyUrl(TabInfo tab, string path, string pageName, PortalSettings settings)
         {
             return FriendlyUrlProvider.Instance().FriendlyUrl(tab, path, pageName, settings);

@@ -49,6 +49,8 @@ namespace DotNetNuke.Entities.Portals
         public int Pages { get; set; }
         public int Users { get; set; }
         public string CultureCode { get; set; }
+
+        public string ProcessorUserId { get; set; }
     }
 
     public interface IPortalController
@@ -109,7 +111,8 @@ namespace DotNetNuke.Entities.Portals
 
         private static ArrayList Read(string where, params object[] values)
         {
-            return CBO.FillCollection(HostData.Query("SELECT p.* FROM {databaseOwner}{objectQualifier}Portals p " + where, values).CreateDataReader(), typeof(PortalInfo));
+            return CBO.FillCollection(HostData.Query("SELECT p.*, r.RoleName AS AdministratorRoleName FROM {databaseOwner}{objectQualifier}Portals p " +
+                "LEFT JOIN {databaseOwner}{objectQualifier}Roles r ON r.RoleID = p.AdministratorRoleId " + where, values).CreateDataReader(), typeof(PortalInfo));
         }
 
         /// <summary>The portal whose data the portal shares (itself: the host keeps no shared portal groups).</summary>
@@ -224,6 +227,11 @@ namespace DotNetNuke.Entities.Portals
         public void Add(string key, PortalAliasInfo value)
         {
             Dictionary.Add(key, value);
+        }
+
+        public ICollection Keys
+        {
+            get { return Dictionary.Keys; }
         }
     }
 }

@@ -40,6 +40,8 @@ namespace DotNetNuke.Entities.Portals
             PortalName = portal.PortalName;
             HomeDirectory = DotNetNuke.Common.Globals.ApplicationPath + "/" + portal.HomeDirectory + "/";
             AdministratorId = portal.AdministratorId;
+            AdministratorRoleId = portal.AdministratorRoleId;
+            AdministratorRoleName = portal.AdministratorRoleName;
             HomeTabId = portal.HomeTabId;
             LoginTabId = portal.LoginTabId;
             UserTabId = portal.UserTabId;

@@ -21,7 +21,65 @@ namespace DotNetNuke.Entities.Profile
         public bool Visible { get; set; }
         public bool Deleted { get; set; }
         public string DefaultValue { get; set; }
-        public string PropertyValue { get; set; }
+
+        private string _propertyValue;
+
+        /// <summary>The user's value; setting another value marks the property changed (IsDirty).</summary>
+        public string PropertyValue
+        {
+            get { return _propertyValue; }
+            set
+            {
+                if (_propertyValue != value)
+                {
+                    IsDirty = true;
+                }
+                _propertyValue = value;
+            }
+        }
+
+        /// <summary>DNN's name of the id.</summary>
+        public int PropertyDefinitionId
+        {
+            get { return PropertyDefinitionID; }
+            set { PropertyDefinitionID = value; }
+        }
+
+        public bool IsDirty { get; private set; }
+
+        public void ClearIsDirty()
+        {
+            IsDirty = false;
+        }
+
+        private ProfileVisibility _profileVisibility;
+
+        public ProfileVisibility ProfileVisibility
+        {
+            get { return _profileVisibility ?? (_profileVisibility = new ProfileVisibility()); }
+            set { _profileVisibility = value; }
+        }
+    }
+
+    public class ProfileVisibility
+    {
+        private string _extendedVisibility = string.Empty;
+
+        public ProfileVisibility()
+        {
+        }
+
+        public ProfileVisibility(int portalId, string extendedVisibility)
+        {
+            _extendedVisibility = extendedVisibility ?? string.Empty;
+        }
+
+        public UserVisibilityMode VisibilityMode { get; set; }
+
+        public string ExtendedVisibilityString()
+        {
+            return _extendedVisibility;
+        }
     }
 
     public class ProfilePropertyDefinitionCollection : CollectionBase
@@ -39,6 +97,18 @@ namespace DotNetNuke.Entities.Profile
         public ProfilePropertyDefinition this[string name]
         {
             get { return GetByName(name); }
+        }
+
+        public ProfilePropertyDefinition GetById(int id)
+        {
+            foreach (ProfilePropertyDefinition definition in List)
+            {
+                if (definition.PropertyDefinitionID == id)
+                {
+                    return definition;
+                }
+            }
+            return null;
         }
 
         public ProfilePropertyDefinition GetByName(string name)
@@ -73,8 +143,20 @@ namespace DotNetNuke.Entities.Profile
             return GetPropertyDefinitionsByPortal(portalId);
         }
 
-        /// <summary>Loads the user's profile: the portal's definitions with the user's values.</summary>
+        /// <summary>Loads the user's profile through the configured profile provider.</summary>
         public static void GetUserProfile(ref UserInfo user)
+        {
+            DotNetNuke.Security.Profile.ProfileProvider.Instance().GetUserProfile(ref user);
+        }
+
+        /// <summary>Saves the user's profile through the configured profile provider.</summary>
+        public static void UpdateUserProfile(UserInfo user)
+        {
+            DotNetNuke.Security.Profile.ProfileProvider.Instance().UpdateUserProfile(user);
+        }
+
+        /// <summary>Loads the user's profile: the portal's definitions with the user's values (DNN's own provider).</summary>
+        internal static void ReadUserProfile(ref UserInfo user)
         {
             UserProfile profile = new UserProfile();
             profile.User = user;
@@ -82,8 +164,8 @@ namespace DotNetNuke.Entities.Profile
             user.Profile = profile;
         }
 
-        /// <summary>Saves the values of the user's profile.</summary>
-        public static void UpdateUserProfile(UserInfo user)
+        /// <summary>Saves the values of the user's profile (DNN's own provider).</summary>
+        internal static void WriteUserProfile(UserInfo user)
         {
             foreach (ProfilePropertyDefinition definition in user.Profile.ProfileProperties)
             {
@@ -103,5 +185,16 @@ namespace DotNetNuke.Entities.Profile
             UpdateUserProfile(user);
             return user;
         }
+    }
+}
+
+namespace DotNetNuke.Entities.Users
+{
+    public enum UserVisibilityMode
+    {
+        AllUsers = 0,
+        MembersOnly = 1,
+        AdminOnly = 2,
+        FriendsAndGroups = 3
     }
 }

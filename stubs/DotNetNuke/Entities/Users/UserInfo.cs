@@ -53,7 +53,7 @@ namespace DotNetNuke.Entities.Users
 
         private UserProfile _profile;
 
-        /// <summary>The profile: read from the tables for a stored user, else empty until InitialiseProfile.</summary>
+        /// <summary>The profile: read through the profile provider for a stored user, else empty until InitialiseProfile.</summary>
         public UserProfile Profile
         {
             get
@@ -63,7 +63,8 @@ namespace DotNetNuke.Entities.Users
                     _profile = new UserProfile();
                     if (UserID != -1)
                     {
-                        _profile.Load(PortalID, UserID);
+                        UserInfo user = this;
+                        DotNetNuke.Entities.Profile.ProfileController.GetUserProfile(ref user);
                     }
                 }
                 return _profile;

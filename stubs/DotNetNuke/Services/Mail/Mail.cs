@@ -27,6 +27,22 @@ namespace DotNetNuke.Services.Mail
             }
         }
 
+        public static void SendEmail(string fromAddress, string toAddress, string subject, string body)
+        {
+            SendMail(fromAddress, toAddress, string.Empty, subject, body, string.Empty, "TEXT", string.Empty, string.Empty, string.Empty, string.Empty);
+        }
+
+        /// <summary>DNN's account message of the type to the user, from the portal's address: the user's name (and password for a reminder).</summary>
+        public static string SendMail(DotNetNuke.Entities.Users.UserInfo user, MessageType msgType, DotNetNuke.Entities.Portals.PortalSettings settings)
+        {
+            string body = "User name: " + user.Username;
+            if (msgType == MessageType.PasswordReminder || msgType == MessageType.UserRegistrationPrivateNoApprovalRequired)
+            {
+                body += "\r\nPassword: " + DotNetNuke.Security.Membership.MembershipProvider.Instance().GetPassword(user, string.Empty);
+            }
+            return SendMail(settings.Email, user.Email, string.Empty, settings.PortalName + ": " + msgType, body, string.Empty, "TEXT", string.Empty, string.Empty, string.Empty, string.Empty);
+        }
+
         /// <summary>A client with the configured settings; Mono's does not take the delivery method (a pickup folder) from them itself.</summary>
         private static SmtpClient Client()
         {

@@ -60,6 +60,11 @@ namespace DotNetNuke.Entities.Modules.Actions
             return action;
         }
 
+        public ModuleAction Add(int id, string title, string cmdName, string cmdArg, string icon, string url, string clientScript, bool useActionEvent, SecurityAccessLevel secure, bool visible, bool newWindow)
+        {
+            return Add(id, title, cmdName, cmdArg, icon, url, useActionEvent, secure, visible, newWindow);
+        }
+
         public int Add(ModuleAction value)
         {
             return List.Add(value);
