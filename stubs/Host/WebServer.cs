@@ -79,7 +79,7 @@ namespace ZalneLix.Host
             XmlElement systemWeb = config.CreateElement("system.web");
             systemWeb.InnerXml = "<compilation debug=\"true\" /><customErrors mode=\"Off\" /><authentication mode=\"None\" />" +
                 "<globalization culture=\"en-US\" uiCulture=\"en\" requestEncoding=\"UTF-8\" responseEncoding=\"UTF-8\" />" +
-                "<httpRuntime requestValidationMode=\"2.0\" /><pages validateRequest=\"false\" />" +
+                "<httpRuntime requestValidationMode=\"2.0\" maxRequestLength=\"8192\" /><pages validateRequest=\"false\" />" +
                 "<httpHandlers />" +
                 "<httpModules><add name=\"RequestEnd\" type=\"ZalneLix.Host.RequestEndModule, Host\" />" +
                 "<add name=\"UrlRewrite\" type=\"DotNetNuke.HttpModules.UrlRewriteModule, DotNetNuke.HttpModules\" />" +
@@ -104,6 +104,18 @@ namespace ZalneLix.Host
                     "<add name=\"SolpartMenuNavigationProvider\" type=\"DotNetNuke.NavigationControl.SolpartMenuNavigationProvider, DotNetNuke.SolpartMenuNavigationProvider\" />" +
                     "<add name=\"DNNMenuNavigationProvider\" type=\"DotNetNuke.NavigationControl.DNNMenuNavigationProvider, DotNetNuke.DNNMenuNavigationProvider\" />" +
                     "</providers></navigationControl>");
+            }
+            // DNN's membership, role and profile providers, as DNN's web.config names them (a part may switch them).
+            foreach (string[] provider in new string[][] {
+                new string[] { "members", "AspNetMembershipProvider", "DotNetNuke.Security.Membership.AspNetMembershipProvider, DotNetNuke" },
+                new string[] { "roles", "DNNRoleProvider", "DotNetNuke.Security.Roles.DNNRoleProvider, DotNetNuke" },
+                new string[] { "profiles", "DNNProfileProvider", "DotNetNuke.Security.Profile.DNNProfileProvider, DotNetNuke" } })
+            {
+                if (AppendXml(config, "/configuration/configSections/sectionGroup[@name='dotnetnuke']", "<section name=\"" + provider[0] + "\" type=\"DotNetNuke.Framework.Providers.ProviderConfigurationHandler, DotNetNuke\" />"))
+                {
+                    AppendXml(config, "/configuration/dotnetnuke", "<" + provider[0] + " defaultProvider=\"" + provider[1] + "\"><providers><clear /><add name=\"" + provider[1] +
+                        "\" type=\"" + provider[2] + "\" providerPath=\"~\\Providers\\MembershipProviders\\" + provider[1] + "\\\" /></providers></" + provider[0] + ">");
+                }
             }
             // DNN's mail goes to a pickup folder of the web root (App_Data/Mail), one .eml file a message.
             Directory.CreateDirectory(Path.Combine(webRoot, "App_Data/Mail"));

@@ -87,7 +87,7 @@ namespace ZalneLix.UMS_Pro.Tests
             Assert.Equal("2 users(s) added", (string)_site.Post("Admin/GenerateUsers", "{\"Prefix\":\"gen\",\"Amount\":2,\"PortalId\":1}")["Message"]);
             Assert.Equal("0 users(s) added", (string)_site.Post("Admin/GenerateUsers", "{\"Prefix\":\"gen\",\"Amount\":2,\"PortalId\":1}")["Message"]);
 
-            SqlHelper.ExecuteNonQuery(DataProvider.Instance().ConnectionString, CommandType.Text, "UPDATE Users SET IsLockedOut = 1 WHERE Username = 'gen0'");
+            SqlHelper.ExecuteNonQuery(DataProvider.Instance().ConnectionString, CommandType.Text, "UPDATE Users SET LockedOut = 1 WHERE Username = 'gen0'");
             JToken counts = _site.Post("Dashboard/CountInformations", "{\"PortalId\":1}");
             Assert.Equal(1, (int)counts["LockedOutUsers"]);
             Assert.Equal(_site.Scalar("SELECT COUNT(DISTINCT UserID) FROM UserRoles WHERE RoleID = 1"), (int)counts["AdminUsers"]);

@@ -87,7 +87,7 @@ namespace ZalneLix.UMS_Pro.Components
         {
             using (IDataContext ctx = DataContext.Instance())
             {
-                ctx.Execute(CommandType.Text, "update {databaseOwner}{objectQualifier}Users set IsLockedOut = 1, LastLockoutDate = @1 where Username = @0", userName, DateTime.Now);
+                ctx.Execute(CommandType.Text, "update {databaseOwner}{objectQualifier}Users set LockedOut = 1, LastLockoutDate = @1 where Username = @0", userName, DateTime.Now);
             }
         }
 
@@ -129,7 +129,7 @@ namespace ZalneLix.UMS_Pro.Components
 
         public int CountLockOutUsers(int portalId)
         {
-            return Count("select count(*)" + _c_UsersOfPortal + " and u.IsLockedOut = 1", portalId);
+            return Count("select count(*)" + _c_UsersOfPortal + " and u.LockedOut = 1", portalId);
         }
 
         public int CountUnauthorizedUsers(int portalId)

@@ -50,5 +50,10 @@ namespace DotNetNuke.Common.Lists
             entry.ParentID = (int)row["ParentID"];
             return entry;
         }
+
+        public System.Collections.Generic.IEnumerable<ListEntryInfo> GetListEntryInfoItems(string listName, string parentKey)
+        {
+            return GetListEntryInfoItems(listName);
+        }
     }
 }

@@ -38,15 +38,24 @@ namespace DotNetNuke.Common.Utilities
         {
         }
 
+        public static void RemoveCache(string cacheKey)
+        {
+            if (System.Web.HttpRuntime.Cache[cacheKey] != null)
+            {
+                System.Web.HttpRuntime.Cache.Remove(cacheKey);
+            }
+        }
+
+        /// <summary>Drops the cached items of the portal (here: everything cached).</summary>
+        public static void ClearPortalCache(int portalId, bool cascade)
+        {
+            ClearCache();
+        }
+
         /// <summary>Drops what is cached of the portal's user.</summary>
         public static void ClearUserCache(int portalId, string username)
         {
-            RemoveCache(string.Format("UserInfo|{0}|{1}", portalId, username));
-        }
-
-        public static void RemoveCache(string cacheKey)
-        {
-            System.Web.HttpRuntime.Cache.Remove(cacheKey);
+            System.Web.HttpRuntime.Cache.Remove(string.Format("UserInfo|{0}|{1}", portalId, username));
         }
     }
 }

@@ -71,36 +71,38 @@ namespace DotNetNuke.Common.Utilities
             return false;
         }
 
-        /// <summary>The value, or the type's null value where it is DBNull (the type of the second argument).</summary>
-        public static object SetNull(object objValue, object objField)
+        public static string SetNullString(object objValue)
         {
-            return objValue == DBNull.Value ? GetNullOf(objField) : objValue;
-        }
-
-        public static int SetNullInteger(object objValue)
-        {
-            return objValue == DBNull.Value ? NullInteger : Convert.ToInt32(objValue);
+            return objValue == DBNull.Value || objValue == null ? NullString : Convert.ToString(objValue);
         }
 
         public static bool SetNullBoolean(object objValue)
         {
-            return objValue == DBNull.Value ? NullBoolean : Convert.ToBoolean(objValue);
+            return objValue == DBNull.Value || objValue == null ? NullBoolean : Convert.ToBoolean(objValue);
         }
 
-        public static string SetNullString(object objValue)
+        public static int SetNullInteger(object objValue)
         {
-            return objValue == DBNull.Value ? NullString : Convert.ToString(objValue);
+            return objValue == DBNull.Value || objValue == null ? NullInteger : Convert.ToInt32(objValue);
         }
 
-        private static object GetNullOf(object objField)
+        public static DateTime SetNullDateTime(object objValue)
         {
+            return objValue == DBNull.Value || objValue == null ? NullDate : Convert.ToDateTime(objValue);
+        }
+
+        /// <summary>The value, or the field's "null" when the value is DBNull.</summary>
+        public static object SetNull(object objValue, object objField)
+        {
+            if (objValue != DBNull.Value && objValue != null)
+            {
+                return objValue;
+            }
             if (objField is int) return NullInteger;
             if (objField is DateTime) return NullDate;
+            if (objField is string) return NullString;
             if (objField is bool) return NullBoolean;
-            if (objField is decimal) return NullDecimal;
-            if (objField is double) return NullDouble;
-            if (objField is Guid) return NullGuid;
-            return NullString;
+            return null;
         }
     }
 }

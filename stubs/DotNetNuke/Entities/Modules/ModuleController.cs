@@ -110,6 +110,12 @@ namespace DotNetNuke.Entities.Modules
             return settings;
         }
 
+        /// <summary>Marks the module's content changed (drops the cached module output).</summary>
+        public static void SynchronizeModule(int moduleID)
+        {
+            DotNetNuke.Common.Utilities.DataCache.ClearCache();
+        }
+
         /// <summary>The module instance on the page (or on its first page where the page is -1), or null.</summary>
         public ModuleInfo GetModule(int moduleId, int tabId, bool ignoreCache)
         {

@@ -128,6 +128,12 @@ namespace DotNetNuke.Entities.Modules
             return DotNetNuke.Common.Globals.NavigateURL(TabId, controlKey, "mid=" + ModuleId, keyName + "=" + keyValue);
         }
 
+        /// <summary>The alias of the request's portal.</summary>
+        public DotNetNuke.Entities.Portals.PortalAliasInfo PortalAlias
+        {
+            get { return PortalSettings.PortalAlias; }
+        }
+
         /// <summary>DNN's navigation service, from the application's services.</summary>
         protected DotNetNuke.Abstractions.INavigationManager NavigationManager
         {

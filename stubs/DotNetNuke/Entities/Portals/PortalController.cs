@@ -50,6 +50,8 @@ namespace DotNetNuke.Entities.Portals
         public int Users { get; set; }
         public string CultureCode { get; set; }
 
+        public string ProcessorUserId { get; set; }
+
         public int RegisterTabId { get; set; }
     }
 
@@ -111,7 +113,8 @@ namespace DotNetNuke.Entities.Portals
 
         private static ArrayList Read(string where, params object[] values)
         {
-            return CBO.FillCollection(HostData.Query("SELECT p.* FROM {databaseOwner}{objectQualifier}Portals p " + where, values).CreateDataReader(), typeof(PortalInfo));
+            return CBO.FillCollection(HostData.Query("SELECT p.*, r.RoleName AS AdministratorRoleName FROM {databaseOwner}{objectQualifier}Portals p " +
+                "LEFT JOIN {databaseOwner}{objectQualifier}Roles r ON r.RoleID = p.AdministratorRoleId " + where, values).CreateDataReader(), typeof(PortalInfo));
         }
 
         /// <summary>The portal whose data the portal shares (itself: the host keeps no shared portal groups).</summary>
@@ -202,6 +205,17 @@ namespace DotNetNuke.Entities.Portals
         {
             return CBO.FillCollection(HostData.Query("SELECT a.* FROM {databaseOwner}{objectQualifier}PortalAlias a " + where, values).CreateDataReader(), typeof(PortalAliasInfo));
         }
+
+        /// <summary>All portals' aliases by alias (DNN 5 API).</summary>
+        public PortalAliasCollection GetPortalAliases()
+        {
+            PortalAliasCollection aliases = new PortalAliasCollection();
+            foreach (PortalAliasInfo alias in Read("ORDER BY a.PortalAliasID"))
+            {
+                aliases.Add(alias.HTTPAlias, alias);
+            }
+            return aliases;
+        }
     }
 
     /// <summary>A portal's aliases by alias (DNN 5 API); enumerating it gives DictionaryEntry items.</summary>
@@ -215,6 +229,11 @@ namespace DotNetNuke.Entities.Portals
         public void Add(string key, PortalAliasInfo value)
         {
             Dictionary.Add(key, value);
+        }
+
+        public ICollection Keys
+        {
+            get { return Dictionary.Keys; }
         }
     }
 }

@@ -41,8 +41,7 @@ namespace DotNetNuke.Entities.Portals
             HomeDirectory = DotNetNuke.Common.Globals.ApplicationPath + "/" + portal.HomeDirectory + "/";
             AdministratorId = portal.AdministratorId;
             AdministratorRoleId = portal.AdministratorRoleId;
-            DotNetNuke.Security.Roles.RoleInfo administrators = new DotNetNuke.Security.Roles.RoleController().GetRoleById(PortalId, portal.AdministratorRoleId);
-            AdministratorRoleName = administrators == null ? null : administrators.RoleName;
+            AdministratorRoleName = portal.AdministratorRoleName;
             HomeTabId = portal.HomeTabId;
             LoginTabId = portal.LoginTabId;
             UserTabId = portal.UserTabId;

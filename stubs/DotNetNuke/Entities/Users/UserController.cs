@@ -86,11 +86,11 @@ namespace DotNetNuke.Entities.Users
             return user == null ? null : user.Profile.PhotoURL;
         }
 
-        /// <summary>Saves the user's names, e-mail and display name, and whether it must change its password.</summary>
+        /// <summary>Saves the user (names, e-mail, display name and membership state) through the configured membership provider.</summary>
         public static void UpdateUser(int portalId, UserInfo user)
         {
-            DotNetNuke.Data.HostData.Execute("UPDATE {databaseOwner}{objectQualifier}Users SET FirstName = @p0, LastName = @p1, Email = @p2, DisplayName = @p3, UpdatePassword = @p5, LastModifiedOnDate = NOW() WHERE UserID = @p4",
-                user.FirstName, user.LastName, user.Email, user.DisplayName, user.UserID, user.Membership.UpdatePassword);
+            user.PortalID = portalId;
+            DotNetNuke.Security.Membership.MembershipProvider.Instance().UpdateUser(user);
         }
 
         /// <summary>Gives the user a new password-reset token, valid for a day.</summary>
@@ -142,9 +142,12 @@ namespace DotNetNuke.Entities.Users
                 user.Membership.Approved = System.Convert.ToBoolean(row["Approved"]);
                 user.Membership.IsDeleted = user.IsDeleted;
                 user.Membership.Password = row["Password"] as string;
-                user.Membership.LockedOut = System.Convert.ToBoolean(row["IsLockedOut"]);
                 user.Membership.LastLoginDate = row["LastLoginDate"] == System.DBNull.Value ? System.DateTime.MinValue : (System.DateTime)row["LastLoginDate"];
                 user.Membership.LastPasswordChangeDate = row["LastPasswordChangeDate"] == System.DBNull.Value ? System.DateTime.MinValue : (System.DateTime)row["LastPasswordChangeDate"];
+                user.Membership.LockedOut = System.Convert.ToBoolean(row["LockedOut"]);
+                user.Membership.UpdatePassword = System.Convert.ToBoolean(row["UpdatePassword"]);
+                user.Membership.CreatedDate = user.CreatedOnDate;
+                user.Roles = new DotNetNuke.Security.Roles.RoleController().GetRolesByUser(user.UserID, user.PortalID);
                 users.Add(user);
             }
             return users;
@@ -186,17 +189,16 @@ namespace DotNetNuke.Entities.Users
             return text ?? UserRegistrationStatus.ToString();
         }
 
-        /// <summary>Deletes the user with its roles and portal; a super user only when deleteAdmin. Notify mails the
-        /// user that the account was removed.</summary>
+        /// <summary>Marks the user deleted (DNN's soft delete: RestoreUser brings it back, RemoveUser removes it); a super
+        /// user only when deleteAdmin. Notify mails the user that the account was removed.</summary>
         public static bool DeleteUser(ref UserInfo objUser, bool notify, bool deleteAdmin)
         {
             if (objUser.IsSuperUser && !deleteAdmin)
             {
                 return false;
             }
-            DotNetNuke.Data.HostData.Execute("DELETE FROM {databaseOwner}{objectQualifier}UserRoles WHERE UserID = @p0; " +
-                "DELETE FROM {databaseOwner}{objectQualifier}UserPortals WHERE UserId = @p0; " +
-                "DELETE FROM {databaseOwner}{objectQualifier}Users WHERE UserID = @p0", objUser.UserID);
+            DotNetNuke.Data.HostData.Execute("UPDATE {databaseOwner}{objectQualifier}Users SET IsDeleted = 1 WHERE UserID = @p0", objUser.UserID);
+            objUser.IsDeleted = true;
             if (notify)
             {
                 DotNetNuke.Services.Mail.Mail.SendMail(DotNetNuke.Entities.Host.Host.HostEmail, objUser.Email, "", "Your account was removed",
@@ -205,11 +207,61 @@ namespace DotNetNuke.Entities.Users
             return true;
         }
 
+        /// <summary>Fills the user's membership state from the store.</summary>
+        public static void GetUserMembership(UserInfo user)
+        {
+            UserInfo stored = GetUserById(user.PortalID, user.UserID);
+            if (stored != null)
+            {
+                user.Membership = stored.Membership;
+            }
+        }
+
+        public static bool RestoreUser(ref UserInfo user)
+        {
+            return DotNetNuke.Security.Membership.MembershipProvider.Instance().RestoreUser(user);
+        }
+
+        public static bool RemoveUser(UserInfo user)
+        {
+            return DotNetNuke.Security.Membership.MembershipProvider.Instance().RemoveUser(user);
+        }
+
+        public static bool UnLockUser(UserInfo user)
+        {
+            return DotNetNuke.Security.Membership.MembershipProvider.Instance().UnLockUser(user);
+        }
+
+        public static string GetPassword(ref UserInfo user, string passwordAnswer)
+        {
+            return DotNetNuke.Security.Membership.MembershipProvider.Instance().GetPassword(user, passwordAnswer);
+        }
+
+        public static string ResetPassword(UserInfo user, string passwordAnswer)
+        {
+            return DotNetNuke.Security.Membership.MembershipProvider.Instance().ResetPassword(user, passwordAnswer);
+        }
+
+        public static bool ChangePassword(UserInfo user, string oldPassword, string newPassword)
+        {
+            return DotNetNuke.Security.Membership.MembershipProvider.Instance().ChangePassword(user, oldPassword, newPassword);
+        }
+
+        /// <summary>Gives the user a new password-reset token valid for the minutes; the user has to set a new password.</summary>
+        public static void ResetPasswordToken(UserInfo user, int minutesValid)
+        {
+            ResetPasswordToken(user);
+            user.PasswordResetExpiration = System.DateTime.Now.AddMinutes(minutesValid);
+            DotNetNuke.Data.HostData.Execute("UPDATE {databaseOwner}{objectQualifier}Users SET PasswordResetExpiration = @p0, UpdatePassword = 1 WHERE UserID = @p1", user.PasswordResetExpiration, user.UserID);
+            user.Membership.UpdatePassword = true;
+        }
+
         /// <summary>The user of the portal (or a super user) with the e-mail address, or null.</summary>
         public static UserInfo GetUserByEmail(int portalId, string emailAddress)
         {
-            System.Collections.Generic.List<UserInfo> users = ReadUsers("WHERE u.Email = @p1 AND (up.PortalId IS NOT NULL OR u.IsSuperUser = 1)", portalId, emailAddress);
-            return users.Count == 0 ? null : users[0];
+            System.Data.DataTable found = DotNetNuke.Data.HostData.Query("SELECT u.UserID FROM {databaseOwner}{objectQualifier}Users u WHERE u.Email = @p0 AND (u.IsSuperUser = 1 OR " +
+                "EXISTS (SELECT 1 FROM {databaseOwner}{objectQualifier}UserPortals up WHERE up.UserId = u.UserID AND up.PortalId = @p1))", emailAddress, portalId);
+            return found.Rows.Count == 0 ? null : GetUserById(portalId, (int)found.Rows[0][0]);
         }
 
         /// <summary>A random password of twelve letters and digits.</summary>
@@ -227,38 +279,6 @@ namespace DotNetNuke.Entities.Users
                 password.Append(chars[b % chars.Length]);
             }
             return password.ToString();
-        }
-
-        /// <summary>The stand-in gives no stored password back: the empty string, as DNN gives where passwords cannot be retrieved.</summary>
-        public static string GetPassword(ref UserInfo user, string passwordAnswer)
-        {
-            return string.Empty;
-        }
-
-        /// <summary>Fills the user's membership from its row: approval, lock-out, dates and whether it must change its password.</summary>
-        public static void GetUserMembership(UserInfo user)
-        {
-            System.Data.DataTable found = DotNetNuke.Data.HostData.Query("SELECT Approved, IsLockedOut, LastLockoutDate, UpdatePassword, CreatedOnDate, LastActivityDate, IsDeleted " +
-                "FROM {databaseOwner}{objectQualifier}Users WHERE UserID = @p0", user.UserID);
-            if (found.Rows.Count == 0)
-            {
-                return;
-            }
-            System.Data.DataRow row = found.Rows[0];
-            user.Membership.Approved = System.Convert.ToBoolean(row["Approved"]);
-            user.Membership.LockedOut = System.Convert.ToBoolean(row["IsLockedOut"]);
-            user.Membership.UpdatePassword = System.Convert.ToBoolean(row["UpdatePassword"]);
-            user.Membership.IsDeleted = System.Convert.ToBoolean(row["IsDeleted"]);
-            user.Membership.LastLockoutDate = row["LastLockoutDate"] == System.DBNull.Value ? System.DateTime.MinValue : (System.DateTime)row["LastLockoutDate"];
-            user.Membership.CreatedDate = row["CreatedOnDate"] == System.DBNull.Value ? System.DateTime.MinValue : (System.DateTime)row["CreatedOnDate"];
-            user.Membership.LastActivityDate = row["LastActivityDate"] == System.DBNull.Value ? System.DateTime.MinValue : (System.DateTime)row["LastActivityDate"];
-        }
-
-        public static bool UnLockUser(UserInfo user)
-        {
-            DotNetNuke.Data.HostData.Execute("UPDATE {databaseOwner}{objectQualifier}Users SET IsLockedOut = 0 WHERE UserID = @p0", user.UserID);
-            user.Membership.LockedOut = false;
-            return true;
         }
 
         /// <summary>Signs the user in for the rest of the request (the host's sign-in stand-in names the user of later requests) and notes its sign-in.</summary>

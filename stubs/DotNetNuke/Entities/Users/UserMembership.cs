@@ -21,8 +21,9 @@ namespace DotNetNuke.Entities.Users
 
         public bool LockedOut { get; set; }
         public bool UpdatePassword { get; set; }
-        public DateTime CreatedDate { get; set; }
+        public string PasswordQuestion { get; set; }
         public string PasswordAnswer { get; set; }
+        public DateTime CreatedDate { get; set; }
     }
 
     public class UserProfile
@@ -140,6 +141,14 @@ namespace DotNetNuke.Entities.Users
                 return string.IsNullOrEmpty(value) ? 0 : int.Parse(value);
             }
             set { SetProfileProperty("TimeZone", value.ToString()); }
+        }
+
+        public void ClearIsDirty()
+        {
+            foreach (ProfilePropertyDefinition property in ProfileProperties)
+            {
+                property.ClearIsDirty();
+            }
         }
     }
 }
