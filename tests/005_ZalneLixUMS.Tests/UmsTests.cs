@@ -80,9 +80,21 @@ namespace ZalneLix.UMS.Tests
             _site = site;
         }
 
+        /// <summary>The UMS module (other parts' pages may come before its own).</summary>
+        private static DotNetNuke.Entities.Modules.ModuleInfo Module
+        {
+            get { return new DotNetNuke.Entities.Modules.ModuleController().GetModuleByDefinition(1, "ZalneLix UMS"); }
+        }
+
+        /// <summary>A field of the module's controls: ctr{module}$name.</summary>
+        private static string Ctr(string name)
+        {
+            return "ctr" + Module.ModuleID + name;
+        }
+
         private static string MainUrl(string tab)
         {
-            return "Default.aspx?tabid=2" + (tab == null ? "" : "&tab=" + tab);
+            return "Default.aspx?tabid=" + Module.TabID + (tab == null ? "" : "&tab=" + tab);
         }
 
         private static string Get(HttpClient client, string url)
@@ -121,7 +133,7 @@ namespace ZalneLix.UMS.Tests
 
         private static string RunAction(HttpClient client, string page, string radio, params string[] nameValues)
         {
-            string prefix = "ctr2$ctlActions$";
+            string prefix = Ctr("$ctlActions$");
             string[] fields = new string[nameValues.Length + 4];
             fields[0] = prefix + radio;
             fields[1] = radio;
@@ -140,10 +152,10 @@ namespace ZalneLix.UMS.Tests
             HttpClient client = _site.Client();
             string page = Get(client, MainUrl("tabUsers"));
 
-            Assert.Contains("id=\"ctr2_ctlUsers__grdUsers\"", page);
-            Assert.Contains("name=\"ctr2$ctlActions$_btnExecuteAction\"", page);
+            Assert.Contains("id=\"" + Ctr("_ctlUsers__grdUsers") + "\"", page);
+            Assert.Contains("name=\"" + Ctr("$ctlActions$_btnExecuteAction") + "\"", page);
             // No domain is registered: the main view marks the session as a trial, and the users screen shows its banner.
-            Assert.Contains("id=\"ctr2_ctlUsers__tblTrial\"", page);
+            Assert.Contains("id=\"" + Ctr("_ctlUsers__tblTrial") + "\"", page);
             Assert.DoesNotContain("ctlRoles", page);
             Assert.Contains("ctlRoles", Get(client, MainUrl("tabRoles")));
         }
@@ -254,7 +266,7 @@ namespace ZalneLix.UMS.Tests
         {
             HttpClient client = _site.Client();
             string page = Get(client, MainUrl("tabAdmin"));
-            WebForm.PostBack(client, MainUrl("tabAdmin"), page, "", "ctr2$ctlAuditSettings$_cmdEnableAudit", ButtonValue(page, "ctr2$ctlAuditSettings$_cmdEnableAudit"));
+            WebForm.PostBack(client, MainUrl("tabAdmin"), page, "", Ctr("$ctlAuditSettings$_cmdEnableAudit"), ButtonValue(page, Ctr("$ctlAuditSettings$_cmdEnableAudit")));
             string config = File.ReadAllText(Path.Combine(_site.WebRoot, "web.config"));
             Assert.Contains("type=\"ZalneLix.UMS.Audit.UMSMembershipProvider, ZalneLix.UMS\"", config);
             Assert.Contains("type=\"ZalneLix.UMS.Audit.UMSRoleProvider, ZalneLix.UMS\"", config);
@@ -290,8 +302,8 @@ namespace ZalneLix.UMS.Tests
             string page = Get(client, MainUrl("tabLicence"));
             Assert.Contains("Evaluation has expired", page);
 
-            string result = WebForm.PostBack(client, MainUrl("tabLicence"), page, "", "ctr2$ctlUILicence$_txtLicenseKey", "ABCD-1234",
-                "ctr2$ctlUILicence$_btnCheck", ButtonValue(page, "ctr2$ctlUILicence$_btnCheck"));
+            string result = WebForm.PostBack(client, MainUrl("tabLicence"), page, "", Ctr("$ctlUILicence$_txtLicenseKey"), "ABCD-1234",
+                Ctr("$ctlUILicence$_btnCheck"), ButtonValue(page, Ctr("$ctlUILicence$_btnCheck")));
 
             Assert.Contains("Error:", result);
             Assert.Equal(0L, Convert.ToInt64(UmsSite.Scalar("SELECT COUNT(*) FROM ZalneLix_UMS_LicenseDomains")));
