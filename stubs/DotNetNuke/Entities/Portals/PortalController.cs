@@ -8,7 +8,7 @@ using DotNetNuke.Framework;
 
 namespace DotNetNuke.Entities.Portals
 {
-    public class PortalInfo
+    public class PortalInfo : DotNetNuke.Abstractions.Portals.IPortalInfo
     {
         public PortalInfo()
         {
@@ -53,6 +53,12 @@ namespace DotNetNuke.Entities.Portals
         public string ProcessorUserId { get; set; }
 
         public int RegisterTabId { get; set; }
+
+        /// <summary>DNN 9's name of the portal's id (IPortalInfo).</summary>
+        public int PortalId
+        {
+            get { return PortalID; }
+        }
     }
 
     public interface IPortalController

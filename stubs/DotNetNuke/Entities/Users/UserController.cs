@@ -288,5 +288,11 @@ namespace DotNetNuke.Entities.Users
             HttpContext.Current.Items["UserInfo"] = user;
             HttpContext.Current.User = new System.Security.Principal.GenericPrincipal(new System.Security.Principal.GenericIdentity(user.Username, "DNN"), user.Roles);
         }
+
+        /// <summary>The portal's users (DNN's older form): the deleted ones only when asked, the super users alone when asked.</summary>
+        public static System.Collections.ArrayList GetUsers(bool includeDeleted, bool superUsersOnly, int portalId)
+        {
+            return new System.Collections.ArrayList(ReadUsers("WHERE (up.PortalId IS NOT NULL OR u.IsSuperUser = 1) AND (@p1 = 1 OR u.IsDeleted = 0) AND (@p2 = 0 OR u.IsSuperUser = 1)", portalId, includeDeleted, superUsersOnly));
+        }
     }
 }
