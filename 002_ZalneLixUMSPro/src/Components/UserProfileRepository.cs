@@ -23,29 +23,22 @@ namespace ZalneLix.UMS_Pro.Components
                 DotNetNuke.Common.Utilities.Config.GetObjectQualifer() + "ZalneLix_UMS_Pro_EUP_GetProfileByUserId", new object[] { userId, portalId });
         }
         /// <summary>
-        /// The connection is closed before the reader is returned, so it cannot read rows from the
-        /// stored procedure. The update itself has already run by then.
+        /// The update has run when the reader comes back; disposing the reader releases the connection.
         /// </summary>
         public IDataReader ProfileUpdate(int userId, string columnName, string columnValue, int portalId)
         {
-            SqlConnection conn = new SqlConnection(ConnectionString);
-            IDataReader dr = Microsoft.ApplicationBlocks.Data.SqlHelper.ExecuteReader(conn.ConnectionString,
+            return Microsoft.ApplicationBlocks.Data.SqlHelper.ExecuteReader(ConnectionString,
                 DotNetNuke.Common.Utilities.Config.GetDataBaseOwner() +
                 DotNetNuke.Common.Utilities.Config.GetObjectQualifer() + "ZalneLix_UMS_Pro_EUP_ProfileUpdate", new object[] { userId, columnName, columnValue, portalId });
-            conn.Close();
-            return dr;
         }
         /// <summary>
-        /// Works like ProfileUpdate: the reader comes back with a closed connection.
+        /// Works like ProfileUpdate.
         /// </summary>
         public IDataReader CreateProfile(int userId, int portalId)
         {
-            SqlConnection conn = new SqlConnection(ConnectionString);
-            IDataReader dr = Microsoft.ApplicationBlocks.Data.SqlHelper.ExecuteReader(conn.ConnectionString,
+            return Microsoft.ApplicationBlocks.Data.SqlHelper.ExecuteReader(ConnectionString,
                 DotNetNuke.Common.Utilities.Config.GetDataBaseOwner() +
                 DotNetNuke.Common.Utilities.Config.GetObjectQualifer() + "ZalneLix_UMS_Pro_EUP_CreateProfile", new object[] { userId, portalId });
-            conn.Close();
-            return dr;
         }
 
         /// <summary>

@@ -78,7 +78,7 @@ namespace ZalneLix.UMS_Pro.Tools
                 {
                     if (profiles.Columns.Contains(column) && !String.IsNullOrEmpty(row[column].ToString()))
                     {
-                        userProfileRepo.ProfileUpdate(Convert.ToInt32(row["UserId"]), column, Encrypt(row[column].ToString()), portalId);
+                        userProfileRepo.ProfileUpdate(Convert.ToInt32(row["UserId"]), column, Encrypt(row[column].ToString()), portalId).Dispose();
                     }
                 }
             }

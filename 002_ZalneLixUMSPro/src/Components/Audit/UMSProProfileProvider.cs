@@ -72,7 +72,7 @@ namespace ZalneLix.UMS_Pro.Components.Audit
                 UserProfileRepository userProfileRepo = new UserProfileRepository();
                 if (Globals.ConvertDataReaderToDataTable(userProfileRepo.GetUserProfileByUserId(user.UserID, user.PortalID)).Rows.Count == 0)
                 {
-                    userProfileRepo.CreateProfile(user.UserID, user.PortalID);
+                    userProfileRepo.CreateProfile(user.UserID, user.PortalID).Dispose();
                 }
                 List<int> encrypted = encryptedIds(user.PortalID);
                 List<string> columns = new EUPColumnsRepository().GetTableColumns(user.PortalID);
@@ -81,7 +81,7 @@ namespace ZalneLix.UMS_Pro.Components.Audit
                     if (columns.Contains(property.PropertyName))
                     {
                         string value = property.PropertyValue ?? string.Empty;
-                        userProfileRepo.ProfileUpdate(user.UserID, property.PropertyName, encrypted.Contains(property.PropertyDefinitionId) && value.Length > 0 ? CryptoHelper.Encrypt(value) : value, user.PortalID);
+                        userProfileRepo.ProfileUpdate(user.UserID, property.PropertyName, encrypted.Contains(property.PropertyDefinitionId) && value.Length > 0 ? CryptoHelper.Encrypt(value) : value, user.PortalID).Dispose();
                     }
                 }
             }

@@ -196,7 +196,7 @@ namespace ZalneLix.UMS_Pro.Tools.Schedulers
 
                             // Every import file is read from the Export folder under the module
                             // directory. FileName is relative to that folder.
-                            importData.FileData.DirExport = HostingEnvironment.MapPath("~/desktopmodules/zalnelix.ums_pro") + "\\" + "Export" + "\\";
+                            importData.FileData.DirExport = HostingEnvironment.MapPath("~/DesktopModules/ZalneLix.UMS_Pro") + "\\" + "Export" + "\\";
                             importData.FileData.DirExportExceptions = importData.FileData.DirExport + "Exceptions\\";
                             // An empty file name or the literal "none" means there is no file, so
                             // no stream is opened.
