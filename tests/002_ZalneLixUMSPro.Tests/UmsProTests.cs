@@ -51,6 +51,16 @@ namespace ZalneLix.UMS_Pro.Tests
             {
                 return Convert.ToInt32(SqlHelper.ExecuteScalar(DataProvider.Instance().ConnectionString, CommandType.Text, sql));
             }
+
+            public string Text(string sql)
+            {
+                return Convert.ToString(SqlHelper.ExecuteScalar(DataProvider.Instance().ConnectionString, CommandType.Text, sql));
+            }
+
+            public void Execute(string sql)
+            {
+                SqlHelper.ExecuteNonQuery(DataProvider.Instance().ConnectionString, CommandType.Text, sql);
+            }
         }
 
         private readonly UmsProSite _site;
@@ -139,6 +149,73 @@ namespace ZalneLix.UMS_Pro.Tests
 
             Assert.True((bool)_site.Post("Admin/EmailTemplateSave", "{\"TemplateName\":\"welcome\",\"TemplateType\":0,\"EmailSubject\":\"Hi\",\"EmailContent\":\"Hello [Username]\"}")["OK"]);
             Assert.Equal("Hello [Username]", (string)_site.Post("Admin/PopulateEmailTemplate", "{\"TemplateName\":\"welcome\",\"TemplateType\":0}")["_emailContent"]);
+        }
+        [Fact]
+        public void ExtendedProfilesKeepTheChosenPropertyEncryptedAndItDecryptsBack()
+        {
+            _site.Grant("Enable Profile Provider");
+            int cityId = _site.Scalar("SELECT PropertyDefinitionID FROM ProfilePropertyDefinition WHERE PortalID = 1 AND PropertyName = 'City'");
+            _site.Execute("INSERT INTO Users (Username, DisplayName, Email) VALUES ('eup1', 'eup1', 'eup1@example.com'); INSERT INTO UserPortals (UserId, PortalId) SELECT UserID, 1 FROM Users WHERE Username = 'eup1'; " +
+                "INSERT INTO UserProfile (UserID, PropertyDefinitionID, PropertyValue) SELECT UserID, " + cityId + ", 'Zagreb' FROM Users WHERE Username = 'eup1'");
+
+            _site.Post("EUP/SaveProfileProvider", "{\"PortalId\":1,\"EncryptProfilesList\":[" + cityId + "],\"AuditProfilesList\":[]}");
+            Assert.True((bool)_site.Post("EUP/PopulatePortalsSettings", "{}")["PortalsList"][0]["IsEnabled"]);
+            string stored = _site.Text("SELECT p.City FROM ZalneLix_UMS_Pro_UserProfile p JOIN Users u ON u.UserID = p.UserId WHERE u.Username = 'eup1'");
+            Assert.NotEqual("Zagreb", stored);
+            Assert.Equal("Zagreb", Tools.CryptoHelper.Decrypt(stored));
+            Assert.NotEqual(Tools.CryptoHelper.Encrypt("Zagreb"), Tools.CryptoHelper.Encrypt("Zagreb"));
+            Assert.Throws<System.Security.Cryptography.CryptographicException>(() => new Tools.CryptoHelper().Decrypt(stored, "another key"));
+        }
+
+        [Fact]
+        public void ProfileSavesAreAuditedForTheListedPropertiesWhenTheirValueChanges()
+        {
+            _site.Grant("Enable Profile Provider");
+            _site.Grant("Audit View");
+            int cityId = _site.Scalar("SELECT PropertyDefinitionID FROM ProfilePropertyDefinition WHERE PortalID = 1 AND PropertyName = 'City'");
+            _site.Post("EUP/SaveProfileProvider", "{\"PortalId\":1,\"EncryptProfilesList\":[],\"AuditProfilesList\":[\"" + cityId + "\"]}");
+
+            string url = "Default.aspx?tabid=" + _site.Module.TabID + "&edituserid=1&viewuserid=1&viewportalid=1";
+            string field = "ctr" + _site.Module.ModuleID + "$_ctlUserProfileView$";
+            for (int i = 0; i < 2; i++)
+            {
+                WebForm.PostBack(_site.Client, url, HostSite.Get(_site.Client, url), "", field + "_btnUpdateProfile", "Update",
+                    field + "_ctlProfile$City", "Split", field + "_ctlProfile$Telephone", "555");
+            }
+            Assert.Equal(1, _site.Scalar("SELECT COUNT(*) FROM ZalneLix_UMS_Pro_Audit_Profile WHERE UserId = 1"));
+            Assert.Equal(1, _site.Scalar("SELECT COUNT(*) FROM ZalneLix_UMS_Pro_Audit_Profile WHERE UserId = 1 AND PropertyDefinitionID = " + cityId + " AND PropertyValueNew = 'Split'"));
+
+            JToken grid = _site.Post("AuditProvider/GetProfileAuditTableData", "{\"draw\":3,\"start\":0,\"length\":10,\"search\":{\"value\":\"nothing like it\"},\"portalId\":1}");
+            Assert.Equal(1, (int)grid["recordsTotal"]);
+            Assert.Equal(0, (int)grid["recordsFiltered"]);
+            grid = _site.Post("AuditProvider/GetProfileAuditTableData", "{\"draw\":4,\"start\":0,\"length\":10,\"search\":{\"value\":\"city\"},\"portalId\":1}");
+            Assert.Equal("admin", (string)grid["data"][0]["UserName"]);
+        }
+
+        [Fact]
+        public void ScheduledImportAddsTheFilesUsersAndRolesAndUpdatesTheOnesThatExist()
+        {
+            string folder = System.IO.Path.Combine(_site.WebRoot, "DesktopModules", "ZalneLix.UMS_Pro", "Export");
+            System.IO.Directory.CreateDirectory(folder);
+            System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "import1.xml"), "<IMPORT><ROLE><RoleName>Importers</RoleName></ROLE>" +
+                "<USER><Username>imp1</Username><Email>imp1@example.com</Email><FirstName>Ana</FirstName></USER>" +
+                "<USER><Username>admin</Username><Email>admin@127.0.0.1</Email><FirstName>Boss</FirstName></USER>" +
+                "<USER_ROLE><Username>imp1</Username><RoleName>Importers</RoleName></USER_ROLE></IMPORT>");
+            _site.Execute("INSERT INTO ZalneLix_UMS_Pro_Imports (FileName, UploadedDate, UploadedBy, PortalId, ImportMode, HandlingDuplicates, ImportExistsUpdateUserData, Authorized, GeneratePasswords) " +
+                "VALUES ('import1.xml', NOW(), 1, 1, 7, 'U', 1, 1, 1); " +
+                "INSERT INTO ZalneLix_UMS_Pro_Tasks (TaskCreatedDate, CreatedBy, TaskType, StartTime, PortalId, TaskStatus, ImportId, IsEnabled) VALUES (NOW(), 1, 'I', NOW(), 1, 'P', LAST_INSERT_ID(), 1); " +
+                "INSERT INTO ZalneLix_UMS_Pro_Schedule (TaskId, StartingDate, SpecifyWhen, NumberRepeat, RepeatPeriod, NextStart, Type, IsActive) " +
+                "VALUES (LAST_INSERT_ID(), NOW() - INTERVAL 1 HOUR, 'schedulerRepeat', 1, 'Days', NOW() - INTERVAL 1 MINUTE, 'import', 1)");
+
+            Assert.True(_site.RunTask("ZalneLix.UMS_Pro.Tools.Schedulers.AdvSchedulerImport"));
+            for (int i = 0; i < 60 && _site.Scalar("SELECT COUNT(*) FROM ZalneLix_UMS_Pro_ImportPackages WHERE Status = 1") == 0; i++)
+            {
+                System.Threading.Thread.Sleep(500);
+            }
+            Assert.Equal(1, _site.Scalar("SELECT COUNT(*) FROM UserRoles ur JOIN Users u ON u.UserID = ur.UserID JOIN Roles r ON r.RoleID = ur.RoleID WHERE u.Username = 'imp1' AND r.RoleName = 'Importers' AND r.PortalID = 1"));
+            Assert.Equal("Boss", _site.Text("SELECT FirstName FROM Users WHERE Username = 'admin'"));
+            Assert.Equal(1, _site.Scalar("SELECT COUNT(*) FROM ZalneLix_UMS_Pro_ImportUsers WHERE UserName = 'admin' AND IsUserExists = 1 AND IsImported = 1"));
+            Assert.Equal(1, _site.Scalar("SELECT COUNT(*) FROM ZalneLix_UMS_Pro_ScheduleLog l JOIN ZalneLix_UMS_Pro_Schedule s ON s.ScheduleId = l.ScheduleId WHERE s.Type = 'import' AND l.ErrorMessage = 'Success'"));
         }
     }
 }
