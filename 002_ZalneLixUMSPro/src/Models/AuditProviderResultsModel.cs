@@ -8,18 +8,11 @@ using ZalneLix.UMS_Pro.Entities;
 namespace ZalneLix.UMS_Pro.Models
 {
     /// <summary>
-    /// DataTables request for the audit grids, scoped to one portal (its group).
+    /// DataTables request for the audit grids, scoped to one portal (its group): the shape of the profile-column
+    /// table's request.
     /// </summary>
-    public class AuditProviderResultsModel
+    public class AuditProviderResultsModel : EUPColumnsResultsModel
     {
-        public int draw { get; set; }
-        public int start { get; set; }
-        public int length { get; set; }
-        public List<Column> columns { get; set; }
-        public Search search { get; set; }
-        public List<Order> order { get; set; }
-
-        public int portalId { get; set; }
     }
 
     /// <summary>
@@ -27,29 +20,34 @@ namespace ZalneLix.UMS_Pro.Models
     /// those names, sorted by the ordered column's property and paged. Gives back the filtered count first, then
     /// the total.
     /// </summary>
-    public abstract class DataTableAjaxAudit<T> where T : class
+    public class DataTableAjaxAudit<T> where T : class
     {
         protected const string PortalUsers = " where a.UserId in (select UserId from {databaseOwner}{objectQualifier}UserPortals where PortalId = @0)";
         protected const string UserNames = " left join {databaseOwner}{objectQualifier}Users u on u.UserID = a.UserId" +
                                            " left join {databaseOwner}{objectQualifier}Users m on m.UserID = a.LastModifiedByUserID";
 
-        protected abstract string Sql { get; }
+        private readonly string _sql;
+        private readonly Func<T, string[]> _searchIn;
 
-        protected abstract string[] SearchIn(T row);
+        protected DataTableAjaxAudit(string sql, Func<T, string[]> searchIn)
+        {
+            _sql = sql;
+            _searchIn = searchIn;
+        }
 
         public List<T> YourCustomSearchFunc(AuditProviderResultsModel model, out int filteredResultsCount, out int totalResultsCount)
         {
             List<T> rows;
             using (var ctx = DotNetNuke.Data.DataContext.Instance())
             {
-                rows = ctx.ExecuteQuery<T>(CommandType.Text, Sql, model.portalId).ToList();
+                rows = ctx.ExecuteQuery<T>(CommandType.Text, _sql, model.portalId).ToList();
             }
             totalResultsCount = rows.Count;
 
             string searchBy = model.search != null ? model.search.value : null;
             if (!String.IsNullOrWhiteSpace(searchBy))
             {
-                rows = rows.Where(q => SearchIn(q).Any(s => s != null && s.IndexOf(searchBy, StringComparison.OrdinalIgnoreCase) >= 0)).ToList();
+                rows = rows.Where(q => _searchIn(q).Any(s => s != null && s.IndexOf(searchBy, StringComparison.OrdinalIgnoreCase) >= 0)).ToList();
             }
             filteredResultsCount = rows.Count;
 
@@ -68,48 +66,30 @@ namespace ZalneLix.UMS_Pro.Models
 
     public class DataTableAjaxUserAudit : DataTableAjaxAudit<AuditUserInfo>
     {
-        protected override string Sql
+        public DataTableAjaxUserAudit()
+            : base("select a.*, u.Username as UserName, m.Username as LastModifiedByUsername from {databaseOwner}{objectQualifier}ZalneLix_UMS_Pro_Audit_Users a" + UserNames + PortalUsers,
+                   q => new[] { q.UserName, q.FieldName, q.LastModifiedByUsername })
         {
-            get { return "select a.*, u.Username as UserName, m.Username as LastModifiedByUsername from {databaseOwner}{objectQualifier}ZalneLix_UMS_Pro_Audit_Users a" + UserNames + PortalUsers; }
-        }
-
-        protected override string[] SearchIn(AuditUserInfo row)
-        {
-            return new[] { row.UserName, row.FieldName, row.LastModifiedByUsername };
         }
     }
 
     public class DataTableAjaxProfileAudit : DataTableAjaxAudit<AuditProfileInfo>
     {
-        protected override string Sql
+        public DataTableAjaxProfileAudit()
+            : base("select a.*, u.Username as UserName, m.Username as LastModifiedByUserName, p.PropertyName from {databaseOwner}{objectQualifier}ZalneLix_UMS_Pro_Audit_Profile a" + UserNames +
+                   " left join {databaseOwner}{objectQualifier}ProfilePropertyDefinition p on p.PropertyDefinitionID = a.PropertyDefinitionID" + PortalUsers,
+                   q => new[] { q.UserName, q.PropertyName, q.LastModifiedByUserName })
         {
-            get
-            {
-                return "select a.*, u.Username as UserName, m.Username as LastModifiedByUserName, p.PropertyName from {databaseOwner}{objectQualifier}ZalneLix_UMS_Pro_Audit_Profile a" + UserNames +
-                    " left join {databaseOwner}{objectQualifier}ProfilePropertyDefinition p on p.PropertyDefinitionID = a.PropertyDefinitionID" + PortalUsers;
-            }
-        }
-
-        protected override string[] SearchIn(AuditProfileInfo row)
-        {
-            return new[] { row.UserName, row.PropertyName, row.LastModifiedByUserName };
         }
     }
 
     public class DataTableAjaxUserRoleAudit : DataTableAjaxAudit<AuditUserRoleInfo>
     {
-        protected override string Sql
+        public DataTableAjaxUserRoleAudit()
+            : base("select a.*, u.Username as UserName, m.Username as LastModifiedByUserName, r.RoleName from {databaseOwner}{objectQualifier}ZalneLix_UMS_Pro_Audit_UserRole a" + UserNames +
+                   " left join {databaseOwner}{objectQualifier}Roles r on r.RoleID = a.RoleId" + PortalUsers,
+                   q => new[] { q.UserName, q.RoleName, q.LastModifiedByUserName })
         {
-            get
-            {
-                return "select a.*, u.Username as UserName, m.Username as LastModifiedByUserName, r.RoleName from {databaseOwner}{objectQualifier}ZalneLix_UMS_Pro_Audit_UserRole a" + UserNames +
-                    " left join {databaseOwner}{objectQualifier}Roles r on r.RoleID = a.RoleId" + PortalUsers;
-            }
-        }
-
-        protected override string[] SearchIn(AuditUserRoleInfo row)
-        {
-            return new[] { row.UserName, row.RoleName, row.LastModifiedByUserName };
         }
     }
 }
