@@ -22,7 +22,7 @@ namespace ZalneLix.UserDirectoryManager
         public abstract SqlCommand Command();
         public abstract SqlCommand GetCommand(string procedureName);
 
-        public abstract SqlDataReader MDPro_GetUsersQuick(int portalId,
+        public abstract IDataReader MDPro_GetUsersQuick(int portalId,
             string search1name, string search1value, int search1profile, string search1operator,
             string search2name, string search2value, int search2profile, string search2operator,
             string search3name, string search3value, int search3profile, string search3operator,

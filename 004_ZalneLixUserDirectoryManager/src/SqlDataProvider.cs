@@ -131,7 +131,6 @@ namespace ZalneLix.UserDirectoryManager
 
             _command.CommandText = DatabaseOwner + ObjectQualifier + procedureName;
             _command.CommandType = CommandType.StoredProcedure;
-            _command.Connection = new SqlConnection(DotNetNuke.Common.Utilities.Config.GetConnectionString());
 
             return _command;
         }
@@ -141,7 +140,7 @@ namespace ZalneLix.UserDirectoryManager
             return _command;
         }       
 
-        public override SqlDataReader MDPro_GetUsersQuick(int portalId, string search1name, string search1value, 
+        public override IDataReader MDPro_GetUsersQuick(int portalId, string search1name, string search1value, 
         int search1profile, string search1operator, string search2name, string search2value, int search2profile, 
         string search2operator, string search3name, string search3value, int search3profile, string search3operator, 
         string mainoperator, int page, int size, int tabmoduleid, string order1, string order2, string order3, 
@@ -175,8 +174,11 @@ namespace ZalneLix.UserDirectoryManager
             cmd.Parameters.Add(new SqlParameter("@" + ColumnName_Users_Order2Type, SqlDbType.NVarChar, 1, ParameterDirection.Input, true, 0, 0, string.Empty, DataRowVersion.Proposed, order2Type));
             cmd.Parameters.Add(new SqlParameter("@" + ColumnName_Users_Order3Type, SqlDbType.NVarChar, 1, ParameterDirection.Input, true, 0, 0, string.Empty, DataRowVersion.Proposed, order3Type));
 
-            cmd.Connection.Open();
-            return cmd.ExecuteReader(CommandBehavior.CloseConnection);
+            // The site's database is reached through SqlHelper; the command keeps the parameters,
+            // and @recordcount gets its value when the reader is closed.
+            SqlParameter[] parameters = new SqlParameter[cmd.Parameters.Count];
+            cmd.Parameters.CopyTo(parameters, 0);
+            return SqlHelper.ExecuteReader(ConnectionString, CommandType.StoredProcedure, cmd.CommandText, parameters);
         }
 
         public override IDataReader GetQuesions(int moduleID)

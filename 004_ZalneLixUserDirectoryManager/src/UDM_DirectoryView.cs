@@ -17,10 +17,11 @@ using DotNetNuke.UI.Utilities;
 using Telerik.Web.UI;
 using System.Web.UI.HtmlControls;
 using DotNetNuke.Common.Utilities;
-using ZalneLix.UserMediaComponents.Controls;
 using ZalneLix.UserMediaComponents.Utilities;
 using ZalneLix.UserDirectoryManager.Utilities;
 using ZalneLix.UserDirectoryManager.Utilities.Licensing;
+// Part 018's Utils is imported too; bare "Utils" here is the directory's.
+using Utils = ZalneLix.UserDirectoryManager.Utilities.Utils;
 
 namespace ZalneLix.UserDirectoryManager
 {
@@ -111,7 +112,7 @@ namespace ZalneLix.UserDirectoryManager
             Page.RegisterStartupScript("lightbox", "<script language='JavaScript'>SetLigntBox();</script>");
 
             _search = Localization.GetString("Search.Text", LocalResourceFile);
-            q = Localization.GetString("TabDetailName.Text", LocalResourceFile);
+            _detailViewTabName = Localization.GetString("TabDetailName.Text", LocalResourceFile);
 
             loadTemplateFromDisk();
 

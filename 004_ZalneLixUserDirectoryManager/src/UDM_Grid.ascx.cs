@@ -219,7 +219,7 @@ namespace ZalneLix.UserDirectoryManager
             {
                 // The media columns are removed from the export. A lookup that throws just leaves
                 // the column in place.
-                var columnName = ZalneLix.UserMediaComponents.Utilities.Utils.GetPropertyName(PortalId, ZalneLix.UserMediaComponents.Utilities.Constants.MediaType.Video);
+                var columnName = ZalneLix.UserMediaComponents.Utilities.Utils.GetPropertyName(PortalId, ZalneLix.UserMediaComponents.Utilities.Constants.MediaType.MyVideo);
                 if (dt.Columns[columnName] != null) dt.Columns.Remove(columnName);
             }
             catch (Exception)
@@ -228,7 +228,7 @@ namespace ZalneLix.UserDirectoryManager
             }
             try
             {
-                var columnName = ZalneLix.UserMediaComponents.Utilities.Utils.GetPropertyName(PortalId, ZalneLix.UserMediaComponents.Utilities.Constants.MediaType.Image);
+                var columnName = ZalneLix.UserMediaComponents.Utilities.Utils.GetPropertyName(PortalId, ZalneLix.UserMediaComponents.Utilities.Constants.MediaType.MyPix);
                 if (dt.Columns[columnName] != null) dt.Columns.Remove(columnName);
             }
             catch (Exception)
@@ -237,7 +237,7 @@ namespace ZalneLix.UserDirectoryManager
             }
             try
             {
-                var columnName = ZalneLix.UserMediaComponents.Utilities.Utils.GetPropertyName(PortalId, ZalneLix.UserMediaComponents.Utilities.Constants.MediaType.Audio);
+                var columnName = ZalneLix.UserMediaComponents.Utilities.Utils.GetPropertyName(PortalId, ZalneLix.UserMediaComponents.Utilities.Constants.MediaType.MyAudio);
                 if (dt.Columns[columnName] != null) dt.Columns.Remove(columnName);
             }
             catch (Exception)
@@ -556,7 +556,7 @@ namespace ZalneLix.UserDirectoryManager
                                          string search3name, string search3value, string search3operator, int search3profile,
                                          string mainOperator, int pageSize, string sortDir, int pageIndex)
         {
-            SqlDataReader dr;
+            IDataReader dr;
 
             DataProvider ds = DataProvider.Instance();
             // _recordCount is passed by ref but is set again from the command's output parameter

@@ -22,7 +22,6 @@ using DotNetNuke.Common.Utilities;
 using DotNetNuke.UI.Skins.Controls;
 using DotNetNuke.Entities.Modules;
 using DotNetNuke.Entities.Modules.Actions;
-using DotNetNuke.Services.Personalization;
 
 using ZalneLix.UserDirectoryManager.Utilities;
 using ZalneLix.UserDirectoryManager.Utilities.Licensing;

@@ -497,7 +497,7 @@ namespace ZalneLix.UserDirectoryManager
 			
 
 			//get SqlDataReader
-			SqlDataReader dr=dp.MDPro_GetUsersQuick(PortalId,search1name,search1value,search1profile,search1operator,search2name,search2value,
+			IDataReader dr=dp.MDPro_GetUsersQuick(PortalId,search1name,search1value,search1profile,search1operator,search2name,search2value,
 				search2profile,search2operator,search3name,search3value,search3profile,search3operator,mainOperator,pageIndex,
 				pageSize,TabModuleId,sortName,search2name,search3name,sortDir,ref _recordCount,"A","A","A");
 

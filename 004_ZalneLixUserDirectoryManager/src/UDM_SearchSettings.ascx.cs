@@ -16,9 +16,7 @@ using DotNetNuke.UI.Utilities;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Entities.Portals;
 using ZalneLix.UserDirectoryManager.Utilities;
-using ZalneLix.UserDirectoryManager.DataProvider;
 using DotNetNuke.Services.Localization;
-using DotNetNuke.UI.Modules;
 using DotNetNuke.Entities.Profile;
 using DotNetNuke.Entities.Modules.Actions;
 

@@ -79,13 +79,13 @@ namespace ZalneLix.UserDirectoryManager
                     _hlRegisterLink.NavigateUrl = licenseUtility.GetApplicationRegistrationUrl();
                     return;
                 }
-                else if(status == ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.Valid)
+                else if(status == ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.Registered)
                 {
                     var monitor = new RegisteredLicenseMonitorEx();
 					monitor.LicenseKey = _txtLicenseKey.Text;
                     monitor.SaveLicenseKey();
 
-                    monitor.Domains.AddEditDomain(txtDomain, DateTime.Now, ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.Valid.ToString());
+                    monitor.Domains.AddEditDomain(txtDomain, DateTime.Now, ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.Registered.ToString());
 
 
                     var domainsController = new ZalneLix_UDM_LicenseDomainsController();
@@ -109,7 +109,7 @@ namespace ZalneLix.UserDirectoryManager
 
                     var domainInfo = new ZalneLix_UDM_LicenseDomainsInfo {EncryptInput = true};
                     domainInfo.Domain = txtDomain;
-                    domainInfo.DomainStatus = ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.Valid.ToString();
+                    domainInfo.DomainStatus = ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.Registered.ToString();
                     domainInfo.LastCheck = DateTime.Now.ToString(new System.Globalization.CultureInfo("en-US"));
 
                     domainsController.Add(domainInfo);
@@ -133,10 +133,10 @@ namespace ZalneLix.UserDirectoryManager
                     string txtStatus = "";
                     switch (status)
                     {
-                        case ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.Expired:
+                        case ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.LicenseExpired:
                             txtStatus = "License expired";
                             break;
-                        case ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.Invalid:
+                        case ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.LicenseInvalid:
                             txtStatus = "License invalid";
                             break;
                         case ZalneLix.Fusion.LS.Client.LicService.InstallationStatus.LocationInvalid:

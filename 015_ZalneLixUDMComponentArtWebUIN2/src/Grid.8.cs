@@ -272,5 +272,13 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2
 		}
 
 		#endregion
+
+		/// <summary>The page's parameter that the grid's client hands on to its web service (GridWebServiceSelectRequest.CustomParameter).</summary>
+		[Category("Data"), DefaultValue("")]
+		public string WebServiceCustomParameter
+		{
+			get { object parameter = ViewState["WebServiceCustomParameter"]; return parameter == null ? string.Empty : (string)parameter; }
+			set { ViewState["WebServiceCustomParameter"] = value; }
+		}
 	}
 }

@@ -15,6 +15,9 @@ using ZalneLix.UserDirectoryManager.Utilities;
 
 namespace ZalneLix.UDM.SearchSkinObject 
 {
+    // Here "Utils" would name part 004's namespace ZalneLix.UDM.Utils; the helpers are the directory's.
+    using Utils = ZalneLix.UserDirectoryManager.Utilities.Utils;
+
     public abstract class UDM_Search_SO : SkinObjectBase
     {
         protected HtmlTable _mainTable;

@@ -27,8 +27,9 @@ namespace DotNetNuke.HttpModules
         {
             HttpContext context = ((HttpApplication)sender).Context;
             Uri url = context.Request.Url;
-            DataTable alias = HostData.Query("SELECT a.PortalAliasID, a.PortalID, a.HTTPAlias, p.PortalName, p.HomeDirectory, p.AdministratorId " +
+            DataTable alias = HostData.Query("SELECT a.PortalAliasID, a.PortalID, a.HTTPAlias, p.PortalName, p.HomeDirectory, p.AdministratorId, p.AdministratorRoleId, r.RoleName AS AdministratorRoleName " +
                 "FROM {databaseOwner}{objectQualifier}PortalAlias a JOIN {databaseOwner}{objectQualifier}Portals p ON p.PortalID = a.PortalID " +
+                "LEFT JOIN {databaseOwner}{objectQualifier}Roles r ON r.RoleID = p.AdministratorRoleId " +
                 "WHERE a.HTTPAlias = @p0 OR a.HTTPAlias = @p1 ORDER BY LENGTH(a.HTTPAlias) DESC", url.Authority, url.Host);
             if (alias.Rows.Count == 0)
             {
@@ -40,6 +41,8 @@ namespace DotNetNuke.HttpModules
             settings.PortalName = (string)row["PortalName"];
             settings.HomeDirectory = (string)row["HomeDirectory"];
             settings.AdministratorId = row["AdministratorId"] == DBNull.Value ? -1 : (int)row["AdministratorId"];
+            settings.AdministratorRoleId = row["AdministratorRoleId"] == DBNull.Value ? -1 : (int)row["AdministratorRoleId"];
+            settings.AdministratorRoleName = row["AdministratorRoleName"] as string;
             settings.PortalAlias = new PortalAliasInfo();
             settings.PortalAlias.PortalAliasID = (int)row["PortalAliasID"];
             settings.PortalAlias.PortalID = settings.PortalId;

@@ -178,3 +178,39 @@ CREATE TABLE {databaseOwner}{objectQualifier}ScheduleHistory (
     LogNotes TEXT NULL
 )
 GO
+
+ALTER TABLE {databaseOwner}{objectQualifier}Users
+    ADD CreatedOnDate DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    ADD LastLoginDate DATETIME NULL
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}Lists (
+    EntryID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    ListName VARCHAR(50) NOT NULL,
+    Value VARCHAR(100) NOT NULL,
+    Text VARCHAR(150) NOT NULL,
+    ParentID INT NOT NULL DEFAULT 0,
+    SortOrder INT NOT NULL DEFAULT 0
+)
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}ProfilePropertyDefinition (
+    PropertyDefinitionID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    PortalID INT NOT NULL,
+    DataType INT NOT NULL DEFAULT 0,
+    PropertyCategory VARCHAR(50) NOT NULL DEFAULT '',
+    PropertyName VARCHAR(50) NOT NULL,
+    Required BIT NOT NULL DEFAULT 0,
+    ViewOrder INT NOT NULL DEFAULT 0,
+    Visible BIT NOT NULL DEFAULT 1,
+    DefaultVisibility INT NOT NULL DEFAULT 2
+)
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}UserProfile (
+    ProfileID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    UserID INT NOT NULL,
+    PropertyDefinitionID INT NOT NULL,
+    PropertyValue VARCHAR(3750) NULL
+)
+GO

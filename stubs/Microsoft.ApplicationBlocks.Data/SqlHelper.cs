@@ -63,9 +63,22 @@ namespace Microsoft.ApplicationBlocks.Data
             return OpenReader(command);
         }
 
+        /// <summary>The command's rows; output parameters get their values (read here in full, so they are there when the reader closes).</summary>
         public static IDataReader ExecuteReader(string connectionString, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
         {
-            return OpenReader(CreateCommand(connectionString, commandType, commandText, commandParameters));
+            MySqlCommand command = CreateCommand(connectionString, commandType, commandText, commandParameters);
+            if (commandParameters == null || Array.TrueForAll(commandParameters, delegate(SqlParameter p) { return p.Direction == ParameterDirection.Input; }))
+            {
+                return OpenReader(command);
+            }
+            DataTable table = new DataTable();
+            using (command.Connection)
+            using (MySqlDataReader reader = command.ExecuteReader())
+            {
+                table.Load(reader);
+            }
+            CopyOutputValues(command, commandParameters);
+            return table.CreateDataReader();
         }
 
         public static DataSet ExecuteDataset(string connectionString, string spName, params object[] parameterValues)

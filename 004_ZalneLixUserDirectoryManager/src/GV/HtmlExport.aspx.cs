@@ -11,7 +11,6 @@ using DotNetNuke.Entities.Users;
 using ZalneLix.UserDirectoryManager.Data;
 using System.Data.SqlClient;
 using System.Xml;
-using ZalneLix.UserDirectoryManager.BLL;
 
 namespace ZalneLix.UserDirectoryManager.GV
 {
@@ -64,7 +63,7 @@ namespace ZalneLix.UserDirectoryManager.GV
 
 						int totalRecords = 0;
 						DataProvider _adapterUsers = DataProvider.Instance();
-						SqlDataReader drUsers   = _adapterUsers.MDPro_GetUsersQuick( _portalID, null, null, 0, null, null, null, 0, null, null, null, 0, null, "OR", 1, 20, _tabmoduleid, _sortfield, string.Empty, string.Empty, direction, ref totalRecords, "A", "A", "A");
+						System.Data.IDataReader drUsers   = _adapterUsers.MDPro_GetUsersQuick( _portalID, null, null, 0, null, null, null, 0, null, null, null, 0, null, "OR", 1, 20, _tabmoduleid, _sortfield, string.Empty, string.Empty, direction, ref totalRecords, "A", "A", "A");
 						_arrUsers = Utilities.Utils.GetUserIDsFromDataReader(drUsers);
 					}
 					else
@@ -167,7 +166,7 @@ namespace ZalneLix.UserDirectoryManager.GV
 									{
 										if(_tempField.Replace("DR_", "").Replace(" ", "_") != _q.Question.Replace(" ", "_"))
 											continue;
-										UserAnswerInfo _userAnswer = _adapter.GetQuestionValue(_q.DynamicQuestionID, userInfo.UserID);
+										QuestionInfo _userAnswer = _adapter.GetQuestionValue(_q.DynamicQuestionID, userInfo.UserID);
 										if (_userAnswer != null)
 											retVal = retVal.Replace(fields[i].ToString(), HttpUtility.HtmlEncode(_userAnswer.Response));
 										else

@@ -25,5 +25,36 @@ namespace DotNetNuke.Security
             }
             return false;
         }
+
+        public enum FilterFlag
+        {
+            MultiLine = 1,
+            NoMarkup = 2,
+            NoScripting = 4,
+            NoSQL = 8,
+            NoAngleBrackets = 16
+        }
+
+        /// <summary>Filters user input: NoScripting drops script elements, event attributes and javascript: addresses; NoMarkup encodes the text.</summary>
+        public string InputFilter(string userInput, FilterFlag filterType)
+        {
+            if (userInput == null)
+            {
+                return null;
+            }
+            string text = userInput;
+            if ((filterType & FilterFlag.NoScripting) == FilterFlag.NoScripting)
+            {
+                System.Text.RegularExpressions.RegexOptions options = System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline;
+                text = System.Text.RegularExpressions.Regex.Replace(text, "<script[^>]*>.*?</script>", string.Empty, options);
+                text = System.Text.RegularExpressions.Regex.Replace(text, "\\son\\w+\\s*=\\s*(\"[^\"]*\"|'[^']*'|[^\\s>]+)", string.Empty, options);
+                text = System.Text.RegularExpressions.Regex.Replace(text, "javascript:", string.Empty, options);
+            }
+            if ((filterType & FilterFlag.NoMarkup) == FilterFlag.NoMarkup)
+            {
+                text = System.Web.HttpUtility.HtmlEncode(text);
+            }
+            return text;
+        }
     }
 }

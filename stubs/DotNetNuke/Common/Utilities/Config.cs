@@ -10,5 +10,11 @@ namespace DotNetNuke.Common.Utilities
         {
             File.SetLastWriteTime(Path.Combine(Globals.ApplicationMapPath, "web.config"), DateTime.Now);
         }
+
+        /// <summary>The site's connection string (the data provider's).</summary>
+        public static string GetConnectionString()
+        {
+            return DotNetNuke.Data.DataProvider.Instance().ConnectionString;
+        }
     }
 }

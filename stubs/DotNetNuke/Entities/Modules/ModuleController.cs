@@ -107,5 +107,26 @@ namespace DotNetNuke.Entities.Modules
             }
             return settings;
         }
+
+        public Hashtable GetTabModuleSettings(int tabModuleId)
+        {
+            return ReadSettings("TabModuleSettings", "TabModuleID", tabModuleId);
+        }
+
+        public Hashtable GetModuleSettings(int moduleId)
+        {
+            return ReadSettings("ModuleSettings", "ModuleID", moduleId);
+        }
+
+        /// <summary>The page's modules by module id.</summary>
+        public System.Collections.Generic.Dictionary<int, ModuleInfo> GetTabModules(int tabId)
+        {
+            System.Collections.Generic.Dictionary<int, ModuleInfo> modules = new System.Collections.Generic.Dictionary<int, ModuleInfo>();
+            foreach (ModuleInfo module in Read("WHERE tm.TabID = @p0", tabId))
+            {
+                modules[module.ModuleID] = module;
+            }
+            return modules;
+        }
     }
 }

@@ -50,6 +50,12 @@ namespace DotNetNuke.Entities.Modules
                 return _tabModuleSettings;
             }
         }
+
+        /// <summary>The module's permissions: here a module has the permissions of its page.</summary>
+        public DotNetNuke.Security.Permissions.TabPermissionCollection ModulePermissions
+        {
+            get { return DotNetNuke.Security.Permissions.TabPermissionController.GetTabPermissions(TabID, PortalID); }
+        }
     }
 
     public class DesktopModuleInfo

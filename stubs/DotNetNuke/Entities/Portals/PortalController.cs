@@ -49,6 +49,7 @@ namespace DotNetNuke.Entities.Portals
         public int Pages { get; set; }
         public int Users { get; set; }
         public string CultureCode { get; set; }
+        public int SiteLogHistory { get; set; }
     }
 
     public interface IPortalController
@@ -207,6 +208,11 @@ namespace DotNetNuke.Entities.Portals
         public void Add(string key, PortalAliasInfo value)
         {
             Dictionary.Add(key, value);
+        }
+
+        public ICollection Keys
+        {
+            get { return Dictionary.Keys; }
         }
     }
 }

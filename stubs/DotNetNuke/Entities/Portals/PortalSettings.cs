@@ -40,6 +40,9 @@ namespace DotNetNuke.Entities.Portals
             PortalName = portal.PortalName;
             HomeDirectory = DotNetNuke.Common.Globals.ApplicationPath + "/" + portal.HomeDirectory + "/";
             AdministratorId = portal.AdministratorId;
+            AdministratorRoleId = portal.AdministratorRoleId;
+            System.Data.DataTable role = DotNetNuke.Data.HostData.Query("SELECT RoleName FROM {databaseOwner}{objectQualifier}Roles WHERE RoleID = @p0", AdministratorRoleId);
+            AdministratorRoleName = role.Rows.Count == 0 ? null : (string)role.Rows[0][0];
             HomeTabId = portal.HomeTabId;
             LoginTabId = portal.LoginTabId;
             UserTabId = portal.UserTabId;
@@ -147,6 +150,7 @@ namespace DotNetNuke.Entities.Portals
         public string DefaultLanguage { get; set; }
         public int Pages { get; set; }
         public int Users { get; set; }
+        public int SiteLogHistory { get; set; }
     }
 
     public class PortalAliasInfo

@@ -163,5 +163,10 @@ namespace DotNetNuke.Entities.Tabs
             }
             return tabs;
         }
+
+        public static List<TabInfo> GetPortalTabs(int portalId, int excludeTabId, bool includeNoneSpecified, bool includeHidden)
+        {
+            return GetPortalTabs(portalId, excludeTabId, includeNoneSpecified, "<None Specified>", includeHidden, false, false, false, false);
+        }
     }
 }

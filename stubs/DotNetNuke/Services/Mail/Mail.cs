@@ -26,5 +26,12 @@ namespace DotNetNuke.Services.Mail
                 return exc.Message;
             }
         }
+
+        /// <summary>Sends the message as HTML where the body holds markup, else as text; returns "" when it was sent, else the error.</summary>
+        public static string SendEmail(string fromAddress, string toAddress, string subject, string body)
+        {
+            bool html = System.Text.RegularExpressions.Regex.IsMatch(body ?? string.Empty, "<[a-zA-Z/][^>]*>");
+            return SendMail(fromAddress, toAddress, string.Empty, subject, body, string.Empty, html ? "HTML" : "TEXT", string.Empty, string.Empty, string.Empty, string.Empty);
+        }
     }
 }

@@ -30,6 +30,9 @@ using Microsoft.ApplicationBlocks.Data;
 
 namespace ZalneLix.UDM.DirectoryView
 {
+    // Here "Utils" would name the namespace ZalneLix.UDM.Utils; the service's helpers are the directory's.
+    using Utils = ZalneLix.UserDirectoryManager.Utilities.Utils;
+
     #region " Usings "
     using System;
     using System.Web;
@@ -187,7 +190,7 @@ namespace ZalneLix.UDM.DirectoryView
             //get the data from DB
             DataProvider provider = DataProvider.Instance();
 
-            SqlDataReader dr = provider.MDPro_GetUsersQuick(portalID, search1name, search1value, search1profile, search1operator, search2name, search2value, search2profile, search2operator, search3name, search3value, search3profile, search3operator, mainOperator, pageIndex, pageSize, tabModuleID, getOrder(1, settings), getOrder(2, settings), getOrder(3, settings), getDirection(settings), ref recordcount, getOrderType(1, settings), getOrderType(2, settings), getOrderType(3, settings));
+            IDataReader dr = provider.MDPro_GetUsersQuick(portalID, search1name, search1value, search1profile, search1operator, search2name, search2value, search2profile, search2operator, search3name, search3value, search3profile, search3operator, mainOperator, pageIndex, pageSize, tabModuleID, getOrder(1, settings), getOrder(2, settings), getOrder(3, settings), getDirection(settings), ref recordcount, getOrderType(1, settings), getOrderType(2, settings), getOrderType(3, settings));
             ArrayList userList = Utils.GetUserIDsFromDataReader(dr);
             dr.Close();
             recordcount = System.Convert.ToInt32(provider.Command().Parameters["@recordcount"].Value);

@@ -6,11 +6,11 @@ using DotNetNuke.Entities.Users;
 using DotNetNuke.Security.Roles;
 using DotNetNuke.UI.Skins;
 
-using ZalneLix.UserDirectoryManager.ZalneLix.UDM.Utils;
+using ZalneLix.UDM.Utils;
 
 #pragma warning disable 612, 618
 
-namespace ZalneLix.UserDirectoryManager.ZalneLix.UDM.GridView
+namespace ZalneLix.UDM.GridView
 {
 
     public partial class EmailForm : System.Web.UI.Page

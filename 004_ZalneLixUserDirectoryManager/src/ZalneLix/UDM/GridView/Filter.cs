@@ -1,4 +1,4 @@
-namespace ZalneLix.UserDirectoryManager.ZalneLix.UDM.GridView
+namespace ZalneLix.UDM.GridView
 {
     public class Filter
     {

@@ -199,7 +199,7 @@ namespace ZalneLix.UDM.GridView
 
                 DataProvider provider = DataProvider.Instance();
 
-                SqlDataReader dr = provider.MDPro_GetUsersQuick(portalID, 
+                System.Data.IDataReader dr = provider.MDPro_GetUsersQuick(portalID, 
                                                                 search01, search1, exactmatch1, searchgroup1, 
                                                                 search02, search2, exactmatch2, searchgroup2, 
                                                                 search03, search3, exactmatch3, searchgroup3, 

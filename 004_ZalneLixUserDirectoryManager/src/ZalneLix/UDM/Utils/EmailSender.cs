@@ -4,7 +4,7 @@ using System.Web.Mail;
 using DotNetNuke.Services.Localization;
 using DotNetNuke.Services.Mail;
 
-namespace ZalneLix.UserDirectoryManager.ZalneLix.UDM.Utils
+namespace ZalneLix.UDM.Utils
 {
     public class EmailSender
     {

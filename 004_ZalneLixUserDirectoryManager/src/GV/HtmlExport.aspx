@@ -1,0 +1,6 @@
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="ZalneLix.UserDirectoryManager.GV.HtmlExport" %>
+<html>
+<body>
+<asp:Literal ID="_litResult" runat="server" />
+</body>
+</html>

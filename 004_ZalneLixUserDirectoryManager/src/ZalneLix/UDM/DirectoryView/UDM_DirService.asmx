@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" Class="ZalneLix.UDM.DirectoryView.UDM_DirService, ZalneLix.UserDirectoryManager" %>

@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" Class="ZalneLix.UDM.GridView.UDM_GridService, ZalneLix.UserDirectoryManager" %>
