@@ -180,8 +180,36 @@ CREATE TABLE {databaseOwner}{objectQualifier}ScheduleHistory (
 GO
 
 ALTER TABLE {databaseOwner}{objectQualifier}Users
-    ADD CreatedOnDate DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
-    ADD LastLoginDate DATETIME NULL
+    ADD FirstName VARCHAR(50) NULL,
+    ADD LastName VARCHAR(50) NULL,
+    ADD Password VARCHAR(128) NULL,
+    ADD Approved BIT NOT NULL DEFAULT 1
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}ProfilePropertyDefinition (
+    PropertyDefinitionID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    PortalID INT NOT NULL,
+    PropertyCategory VARCHAR(50) NOT NULL,
+    PropertyName VARCHAR(50) NOT NULL,
+    Required BIT NOT NULL DEFAULT 0,
+    ViewOrder INT NOT NULL DEFAULT 0
+)
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}UserProfile (
+    ProfileID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    UserID INT NOT NULL,
+    PropertyDefinitionID INT NOT NULL,
+    PropertyValue VARCHAR(3750) NULL
+)
+GO
+
+CREATE TABLE {databaseOwner}{objectQualifier}ScheduleItemSettings (
+    ScheduleID INT NOT NULL,
+    SettingName VARCHAR(50) NOT NULL,
+    SettingValue TEXT NULL,
+    PRIMARY KEY (ScheduleID, SettingName)
+)
 GO
 
 CREATE TABLE {databaseOwner}{objectQualifier}Lists (
@@ -194,23 +222,16 @@ CREATE TABLE {databaseOwner}{objectQualifier}Lists (
 )
 GO
 
-CREATE TABLE {databaseOwner}{objectQualifier}ProfilePropertyDefinition (
-    PropertyDefinitionID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
-    PortalID INT NOT NULL,
-    DataType INT NOT NULL DEFAULT 0,
-    PropertyCategory VARCHAR(50) NOT NULL DEFAULT '',
-    PropertyName VARCHAR(50) NOT NULL,
-    Required BIT NOT NULL DEFAULT 0,
-    ViewOrder INT NOT NULL DEFAULT 0,
-    Visible BIT NOT NULL DEFAULT 1,
-    DefaultVisibility INT NOT NULL DEFAULT 2
-)
+ALTER TABLE {databaseOwner}{objectQualifier}ProfilePropertyDefinition
+    ADD DataType INT NOT NULL DEFAULT -1
 GO
 
-CREATE TABLE {databaseOwner}{objectQualifier}UserProfile (
-    ProfileID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
-    UserID INT NOT NULL,
-    PropertyDefinitionID INT NOT NULL,
-    PropertyValue VARCHAR(3750) NULL
-)
+ALTER TABLE {databaseOwner}{objectQualifier}ProfilePropertyDefinition
+    ADD Visible BIT NOT NULL DEFAULT 1,
+    ADD DefaultVisibility INT NOT NULL DEFAULT 2
+GO
+
+ALTER TABLE {databaseOwner}{objectQualifier}Users
+    ADD CreatedOnDate DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    ADD LastLoginDate DATETIME NULL
 GO

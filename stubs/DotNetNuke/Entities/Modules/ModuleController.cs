@@ -108,14 +108,15 @@ namespace DotNetNuke.Entities.Modules
             return settings;
         }
 
-        public Hashtable GetTabModuleSettings(int tabModuleId)
-        {
-            return ReadSettings("TabModuleSettings", "TabModuleID", tabModuleId);
-        }
-
+        /// <summary>The module's settings (ModuleSettings table).</summary>
         public Hashtable GetModuleSettings(int moduleId)
         {
             return ReadSettings("ModuleSettings", "ModuleID", moduleId);
+        }
+
+        public Hashtable GetTabModuleSettings(int tabModuleId)
+        {
+            return ReadSettings("TabModuleSettings", "TabModuleID", tabModuleId);
         }
 
         /// <summary>The page's modules by module id.</summary>

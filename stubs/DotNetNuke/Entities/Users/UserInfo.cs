@@ -30,24 +30,14 @@ namespace DotNetNuke.Entities.Users
             return IsSuperUser || Array.IndexOf(Roles, role) >= 0;
         }
 
-        private UserProfile _profile;
+        public string FirstName { get; set; }
 
-        /// <summary>The user's profile values (read once, from the tables).</summary>
-        public UserProfile Profile
-        {
-            get
-            {
-                if (_profile == null)
-                {
-                    _profile = new UserProfile(PortalID, UserID);
-                }
-                return _profile;
-            }
-        }
+        public string LastName { get; set; }
+
+        public int AffiliateID { get; set; }
 
         private UserMembership _membership;
 
-        /// <summary>The user's membership dates (read once, from the Users table).</summary>
         public UserMembership Membership
         {
             get
@@ -55,15 +45,30 @@ namespace DotNetNuke.Entities.Users
                 if (_membership == null)
                 {
                     _membership = new UserMembership();
-                    System.Data.DataTable found = DotNetNuke.Data.HostData.Query("SELECT CreatedOnDate, LastLoginDate FROM {databaseOwner}{objectQualifier}Users WHERE UserID = @p0", UserID);
-                    if (found.Rows.Count > 0)
-                    {
-                        _membership.CreatedDate = found.Rows[0][0] == DBNull.Value ? DateTime.MinValue : (DateTime)found.Rows[0][0];
-                        _membership.LastLoginDate = found.Rows[0][1] == DBNull.Value ? DateTime.MinValue : (DateTime)found.Rows[0][1];
-                    }
                 }
                 return _membership;
             }
+            set { _membership = value; }
+        }
+
+        private UserProfile _profile;
+
+        /// <summary>The profile: read from the tables for a stored user, else empty until InitialiseProfile.</summary>
+        public UserProfile Profile
+        {
+            get
+            {
+                if (_profile == null)
+                {
+                    _profile = new UserProfile();
+                    if (UserID != -1)
+                    {
+                        _profile.Load(PortalID, UserID);
+                    }
+                }
+                return _profile;
+            }
+            set { _profile = value; }
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for DNN's RoleInfo: a role of the portal (table Roles).
+// Stand-in for DNN's RoleInfo: a portal's role (Roles table).
 namespace DotNetNuke.Security.Roles
 {
     public class RoleInfo
