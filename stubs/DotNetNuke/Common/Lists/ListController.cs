@@ -36,5 +36,11 @@ namespace DotNetNuke.Common.Lists
             }
             return entries;
         }
+
+        /// <summary>The list's entry of the value, or null.</summary>
+        public ListEntryInfo GetListEntryInfo(string listName, string value)
+        {
+            return (ListEntryInfo)CBO.FillObject(HostData.Query(Columns + "WHERE ListName = @p0 AND Value = @p1", listName, value).CreateDataReader(), typeof(ListEntryInfo));
+        }
     }
 }

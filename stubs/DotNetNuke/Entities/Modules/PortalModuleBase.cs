@@ -37,10 +37,10 @@ namespace DotNetNuke.Entities.Modules
             get { return _moduleConfiguration.TabModuleID; }
         }
 
-        /// <summary>The portal of the request (DNN's module context), else the module's.</summary>
+        /// <summary>The request's portal, as DNN's module context gives it (a control loaded by another has no module of its own).</summary>
         public int PortalId
         {
-            get { return PortalSettings != null ? PortalSettings.PortalId : _moduleConfiguration.PortalID; }
+            get { return HttpContext.Current != null && PortalSettings != null ? PortalSettings.PortalId : _moduleConfiguration.PortalID; }
         }
 
         public PortalSettings PortalSettings
@@ -120,6 +120,12 @@ namespace DotNetNuke.Entities.Modules
         public string EditUrl(string keyName, string keyValue, string controlKey)
         {
             return DotNetNuke.Common.Globals.NavigateURL(TabId, controlKey, "mid=" + ModuleId, keyName + "=" + keyValue);
+        }
+
+        /// <summary>The alias of the request's portal.</summary>
+        public DotNetNuke.Entities.Portals.PortalAliasInfo PortalAlias
+        {
+            get { return PortalSettings.PortalAlias; }
         }
     }
 }

@@ -65,5 +65,11 @@ namespace DotNetNuke.Entities.Profile
         {
             return GetPropertyDefinitionsByPortal(portalId);
         }
+
+        /// <summary>Stores the user's profile values.</summary>
+        public static void UpdateUserProfile(DotNetNuke.Entities.Users.UserInfo user)
+        {
+            user.Profile.Update(user.UserID);
+        }
     }
 }

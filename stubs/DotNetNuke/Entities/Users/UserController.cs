@@ -123,9 +123,12 @@ namespace DotNetNuke.Entities.Users
             return true;
         }
 
+        /// <summary>The portal's user (or a super user) of the id, or null.</summary>
         public UserInfo GetUser(int portalId, int userId)
         {
-            return GetUserById(portalId, userId);
+            System.Data.DataTable found = DotNetNuke.Data.HostData.Query("SELECT Username FROM {databaseOwner}{objectQualifier}Users WHERE UserID = @p0", userId);
+            UserInfo user = found.Rows.Count == 0 ? null : GetUserByName(portalId, (string)found.Rows[0][0]);
+            return user == null ? null : Complete(user);
         }
 
         /// <summary>The portal's users, by id.</summary>

@@ -109,5 +109,12 @@ namespace DotNetNuke.Entities.Users
                 return properties;
             }
         }
+
+        /// <summary>Stores the values that are set in place of the user's stored ones.</summary>
+        internal void Update(int userId)
+        {
+            HostData.Execute("DELETE FROM {databaseOwner}{objectQualifier}UserProfile WHERE UserID = @p0", userId);
+            Save(userId);
+        }
     }
 }
