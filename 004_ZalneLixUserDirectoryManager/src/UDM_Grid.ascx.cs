@@ -442,6 +442,8 @@ namespace ZalneLix.UserDirectoryManager
                     setUIBySession();
                     if (_printMode)
                     {
+                        // The grid gets its rows from its web service; the printout binds the search's rows itself.
+                        _grdMD.DataSource = buildSearchRequest("asc", true, false);
                         _grdPrint.DataSource = _grdMD.DataSource;
                         foreach (DataColumn c in ((DataTable)_grdPrint.DataSource).Columns)
                         {
