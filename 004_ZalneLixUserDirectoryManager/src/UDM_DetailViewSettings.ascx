@@ -15,7 +15,7 @@
     </ca:PageView>
     <ca:PageView runat="server">
         <asp:ListBox ID="_lbxTemplates" runat="server" />
-        <asp:LinkButton runat="server" Text="Edit" OnClick="btnEditTemplate_Click" /> <asp:LinkButton runat="server" Text="Delete" OnClick="btnDeleteTemplate_Click" />
+        <asp:LinkButton ID="_btnEditTemplate" runat="server" Text="Edit" OnClick="btnEditTemplate_Click" /> <asp:LinkButton ID="_btnDeleteTemplate" runat="server" Text="Delete" OnClick="btnDeleteTemplate_Click" />
     </ca:PageView>
     <ca:PageView runat="server">
         <asp:TextBox ID="_txtTemplateName" runat="server" />

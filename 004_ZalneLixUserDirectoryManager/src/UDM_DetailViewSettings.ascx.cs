@@ -346,7 +346,7 @@ namespace ZalneLix.UserDirectoryManager
             rootNode.AppendChild(userNode);
             try
             {
-                string templateFolder = System.IO.Path.GetFullPath(Server.MapPath(ResolveUrl("templates"))).TrimEnd('\\') + "\\";
+                string templateFolder = System.IO.Path.GetFullPath(Server.MapPath(ResolveUrl("templates"))).TrimEnd('\\', '/') + System.IO.Path.DirectorySeparatorChar;
                 string templatePath = System.IO.Path.GetFullPath(templateFolder + templateName.Trim() + ".tpl");
                 if (!templatePath.StartsWith(templateFolder, StringComparison.OrdinalIgnoreCase))
                     throw new ArgumentException("templateName");

@@ -1,5 +1,6 @@
 // Stand-in for the ComponentArt-style TabStrip and MultiPage: the tabs render as a list of links that post back; the
-// chosen tab raises ItemSelected and shows the page view of the same place in the MultiPage named by MultiPageId.
+// chosen tab raises ItemSelected and shows the page view of the same place in the MultiPage named by MultiPageId (the
+// other page views are on the page, hidden).
 using System;
 using System.Collections;
 using System.ComponentModel;
@@ -156,10 +157,10 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2
                 {
                     continue;
                 }
-                if (i == SelectedIndex)
-                {
-                    child.RenderControl(writer);
-                }
+                // Every page is on the page (its fields post back); the ones not selected are hidden.
+                writer.Write(i == SelectedIndex ? "<div>" : "<div style=\"display:none\">");
+                child.RenderControl(writer);
+                writer.Write("</div>");
                 i++;
             }
         }

@@ -5,7 +5,7 @@
 <script runat="server">
     // A view of the directory that its licence check holds back, as the host's page shows it, with what the check
     // stops run after its load: ?view=detail&id=N builds the user's details; ?view=search&field=F&op=O&value=V clicks
-    // the search box's Search with the first row filled in.
+    // the search box's Search with the first row filled in; ?view=search alone shows the search box's form.
     private PortalModuleBase _view;
 
     private bool Detail
@@ -28,6 +28,10 @@
         if (Detail)
         {
             typeof(ZalneLix.UserDirectoryManager.UDM_DetailView).GetMethod("buildDetailView", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(_view, null);
+        }
+        else if (Request.QueryString["field"] == null)
+        {
+            _view.FindControl("_mainTable").Visible = true;
         }
         else
         {

@@ -12,7 +12,7 @@
         <tr><td>Sort</td><td><asp:DropDownList ID="_ddProfileFields" runat="server" DataTextField="localization" DataValueField="name" />
             <asp:RadioButtonList ID="_rblSortDir" runat="server"><asp:ListItem Value="asc" /><asp:ListItem Value="desc" /></asp:RadioButtonList></td></tr>
     </table>
-    <asp:LinkButton runat="server" Text="Update" OnClick="lnkUpdate_Click" />
+    <asp:LinkButton ID="_lnkUpdate" runat="server" Text="Update" OnClick="lnkUpdate_Click" />
 </asp:Panel>
 <asp:Panel ID="_pnlTemplatesEditor" runat="server" Visible="false">
     <asp:TextBox ID="_txbTemplateName" runat="server" />
