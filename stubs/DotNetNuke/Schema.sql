@@ -183,7 +183,14 @@ ALTER TABLE {databaseOwner}{objectQualifier}Users
     ADD FirstName VARCHAR(50) NULL,
     ADD LastName VARCHAR(50) NULL,
     ADD Password VARCHAR(128) NULL,
-    ADD Approved BIT NOT NULL DEFAULT 1
+    ADD Approved BIT NOT NULL DEFAULT 1,
+    ADD IsDeleted BIT NOT NULL DEFAULT 0,
+    ADD PasswordResetToken VARCHAR(36) NULL,
+    ADD PasswordResetExpiration DATETIME NULL,
+    ADD CreatedOnDate DATETIME NULL DEFAULT CURRENT_TIMESTAMP,
+    ADD LastModifiedOnDate DATETIME NULL DEFAULT CURRENT_TIMESTAMP,
+    ADD LastLoginDate DATETIME NULL,
+    ADD LastPasswordChangeDate DATETIME NULL
 GO
 
 CREATE TABLE {databaseOwner}{objectQualifier}ProfilePropertyDefinition (
@@ -192,7 +199,12 @@ CREATE TABLE {databaseOwner}{objectQualifier}ProfilePropertyDefinition (
     PropertyCategory VARCHAR(50) NOT NULL,
     PropertyName VARCHAR(50) NOT NULL,
     Required BIT NOT NULL DEFAULT 0,
-    ViewOrder INT NOT NULL DEFAULT 0
+    ViewOrder INT NOT NULL DEFAULT 0,
+    Deleted BIT NOT NULL DEFAULT 0,
+    DataType INT NOT NULL DEFAULT 0,
+    DefaultValue TEXT NULL,
+    Length INT NOT NULL DEFAULT 0,
+    Visible BIT NOT NULL DEFAULT 1
 )
 GO
 
@@ -222,16 +234,20 @@ CREATE TABLE {databaseOwner}{objectQualifier}Lists (
 )
 GO
 
-ALTER TABLE {databaseOwner}{objectQualifier}ProfilePropertyDefinition
-    ADD DataType INT NOT NULL DEFAULT -1
+-- DNN's data types of profile properties.
+INSERT INTO {databaseOwner}{objectQualifier}Lists (ListName, Value, Text) VALUES
+    ('DataType', 'Text', 'DotNetNuke.UI.WebControls.TextEditControl, DotNetNuke'),
+    ('DataType', 'Country', 'DotNetNuke.UI.WebControls.DNNCountryEditControl, DotNetNuke'),
+    ('DataType', 'Region', 'DotNetNuke.UI.WebControls.DNNRegionEditControl, DotNetNuke'),
+    ('DataType', 'Image', 'DotNetNuke.UI.WebControls.DNNImageEditControl, DotNetNuke'),
+    ('DataType', 'TimeZoneInfo', 'DotNetNuke.UI.WebControls.DnnTimeZoneEditControl, DotNetNuke')
+GO
+
+-- The portals' names per language (DNN keeps them apart from Portals; here the one language's are the portals' own).
+CREATE VIEW {databaseOwner}{objectQualifier}PortalLocalization AS
+    SELECT p.PortalID, 'en-US' AS CultureCode, p.PortalName FROM {databaseOwner}{objectQualifier}Portals p
 GO
 
 ALTER TABLE {databaseOwner}{objectQualifier}ProfilePropertyDefinition
-    ADD Visible BIT NOT NULL DEFAULT 1,
     ADD DefaultVisibility INT NOT NULL DEFAULT 2
-GO
-
-ALTER TABLE {databaseOwner}{objectQualifier}Users
-    ADD CreatedOnDate DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
-    ADD LastLoginDate DATETIME NULL
 GO

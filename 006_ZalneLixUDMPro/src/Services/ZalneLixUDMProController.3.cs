@@ -9,7 +9,6 @@ using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Profile;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Security;
-using DotNetNuke.Security.Membership;
 using DotNetNuke.Security.Roles;
 using DotNetNuke.Services.Exceptions;
 using DotNetNuke.Web.Api;
@@ -334,7 +333,7 @@ namespace ZalneLix.UDM_Pro.Services
         [DnnAuthorize]
         public HttpResponseMessage ChangeModule(ModuleChangeRequest request)
         {
-            ModuleController.Instance.UpdateModuleSetting(request.ModuleId, "ModuleId", request.ActiveModuleId.ToString());
+            globalOptionsRepo.UpdateData(request.ModuleId, "ModuleId", request.ActiveModuleId.ToString());
             var t = Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(true));
             return t;
         }

@@ -1,6 +1,5 @@
-// Stand-in for DNN's ListController: the entries of the named lists (table Lists: DataType, Country, Region, ...).
-using System.Collections.Generic;
-using DotNetNuke.Common.Utilities;
+// Stand-in for DNN's list entries (Lists table): countries, regions, data types, ...
+using System.Data;
 using DotNetNuke.Data;
 
 namespace DotNetNuke.Common.Lists
@@ -12,35 +11,65 @@ namespace DotNetNuke.Common.Lists
         public string Value { get; set; }
         public string Text { get; set; }
         public int ParentID { get; set; }
-        public int SortOrder { get; set; }
     }
 
     public class ListController
     {
-        private const string Columns = "SELECT EntryID, ListName, Value, Text, ParentID, SortOrder FROM {databaseOwner}{objectQualifier}Lists ";
-
-        public ListEntryInfo GetListEntryInfo(int entryId)
+        public ListEntryInfo GetListEntryInfo(string listName, string entryValue)
         {
-            return (ListEntryInfo)CBO.FillObject(HostData.Query(Columns + "WHERE EntryID = @p0", entryId).CreateDataReader(), typeof(ListEntryInfo));
+            return Read(HostData.Query("SELECT * FROM {databaseOwner}{objectQualifier}Lists WHERE ListName = @p0 AND Value = @p1", listName, entryValue));
         }
 
-        /// <summary>The list's entries in their order (the parent key, "ListName.Value" of the parent, narrows them where given).</summary>
-        public IEnumerable<ListEntryInfo> GetListEntryInfoItems(string listName, string parentKey)
+        public ListEntryInfo GetListEntryInfo(string listName, int entryId)
         {
-            List<ListEntryInfo> entries = new List<ListEntryInfo>();
-            string where = string.IsNullOrEmpty(parentKey) ? "WHERE ListName = @p0 " :
-                "WHERE ListName = @p0 AND ParentID = (SELECT p.EntryID FROM {databaseOwner}{objectQualifier}Lists p WHERE CONCAT(p.ListName, '.', p.Value) = @p1) ";
-            foreach (ListEntryInfo entry in CBO.FillCollection(HostData.Query(Columns + where + "ORDER BY SortOrder, Text", listName, parentKey).CreateDataReader(), typeof(ListEntryInfo)))
+            return Read(HostData.Query("SELECT * FROM {databaseOwner}{objectQualifier}Lists WHERE ListName = @p0 AND EntryID = @p1", listName, entryId));
+        }
+
+        public System.Collections.Generic.IEnumerable<ListEntryInfo> GetListEntryInfoItems(string listName)
+        {
+            System.Collections.Generic.List<ListEntryInfo> entries = new System.Collections.Generic.List<ListEntryInfo>();
+            foreach (DataRow row in HostData.Query("SELECT * FROM {databaseOwner}{objectQualifier}Lists WHERE ListName = @p0 ORDER BY SortOrder, Text", listName).Rows)
             {
-                entries.Add(entry);
+                entries.Add(Read(row));
             }
             return entries;
         }
 
-        /// <summary>The list's entry of the value, or null.</summary>
-        public ListEntryInfo GetListEntryInfo(string listName, string value)
+        private static ListEntryInfo Read(DataTable found)
         {
-            return (ListEntryInfo)CBO.FillObject(HostData.Query(Columns + "WHERE ListName = @p0 AND Value = @p1", listName, value).CreateDataReader(), typeof(ListEntryInfo));
+            return found.Rows.Count == 0 ? null : Read(found.Rows[0]);
+        }
+
+        private static ListEntryInfo Read(DataRow row)
+        {
+            ListEntryInfo entry = new ListEntryInfo();
+            entry.EntryID = (int)row["EntryID"];
+            entry.ListName = (string)row["ListName"];
+            entry.Value = (string)row["Value"];
+            entry.Text = (string)row["Text"];
+            entry.ParentID = (int)row["ParentID"];
+            return entry;
+        }
+
+        public ListEntryInfo GetListEntryInfo(int entryId)
+        {
+            return (ListEntryInfo)DotNetNuke.Common.Utilities.CBO.FillObject(DotNetNuke.Data.HostData.Query("SELECT EntryID, ListName, Value, Text, ParentID FROM {databaseOwner}{objectQualifier}Lists WHERE EntryID = @p0",
+                entryId).CreateDataReader(), typeof(ListEntryInfo));
+        }
+
+        /// <summary>The list's entries (the parent key, "ListName.Value" of the parent, narrows them where given).</summary>
+        public System.Collections.Generic.IEnumerable<ListEntryInfo> GetListEntryInfoItems(string listName, string parentKey)
+        {
+            System.Collections.Generic.List<ListEntryInfo> entries = new System.Collections.Generic.List<ListEntryInfo>();
+            foreach (ListEntryInfo entry in GetListEntryInfoItems(listName))
+            {
+                if (string.IsNullOrEmpty(parentKey) || (entry.ParentID != 0 && GetListEntryInfo(entry.ParentID) != null &&
+                    GetListEntryInfo(entry.ParentID).ListName + "." + GetListEntryInfo(entry.ParentID).Value == parentKey))
+                {
+                    entries.Add(entry);
+                }
+            }
+            return entries;
         }
     }
 }

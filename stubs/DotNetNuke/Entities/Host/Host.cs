@@ -50,6 +50,12 @@ namespace DotNetNuke.Entities.Host
             return setting.Rows.Count == 0 ? null : (string)setting.Rows[0][0];
         }
 
+        /// <summary>The file extensions users may upload (host setting FileExtensions, comma-separated).</summary>
+        public static DotNetNuke.Entities.Controllers.FileExtensionWhitelist AllowedExtensionWhitelist
+        {
+            get { return new DotNetNuke.Entities.Controllers.FileExtensionWhitelist(GetString("FileExtensions") ?? ""); }
+        }
+
         /// <summary>The host's SMTP server (host setting SMTPServer); mail goes where the host's mailSettings say.</summary>
         public static string SMTPServer
         {

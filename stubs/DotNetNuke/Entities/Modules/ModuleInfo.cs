@@ -51,6 +51,11 @@ namespace DotNetNuke.Entities.Modules
             }
         }
 
+        public int DesktopModuleID
+        {
+            get { return DesktopModule == null ? -1 : DesktopModule.DesktopModuleID; }
+        }
+
         /// <summary>The module's permissions: here a module has the permissions of its page.</summary>
         public DotNetNuke.Security.Permissions.TabPermissionCollection ModulePermissions
         {

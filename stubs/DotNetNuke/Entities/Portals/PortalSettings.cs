@@ -43,10 +43,6 @@ namespace DotNetNuke.Entities.Portals
             AdministratorRoleId = portal.AdministratorRoleId;
             System.Data.DataTable role = DotNetNuke.Data.HostData.Query("SELECT RoleName FROM {databaseOwner}{objectQualifier}Roles WHERE RoleID = @p0", AdministratorRoleId);
             AdministratorRoleName = role.Rows.Count == 0 ? null : (string)role.Rows[0][0];
-            // The portal's mail address is its administrator's; registration is private unless the portal setting says otherwise.
-            System.Data.DataTable admin = DotNetNuke.Data.HostData.Query("SELECT Email FROM {databaseOwner}{objectQualifier}Users WHERE UserID = @p0", AdministratorId);
-            Email = admin.Rows.Count == 0 ? null : (string)admin.Rows[0][0];
-            UserRegistration = int.Parse(PortalController.GetPortalSetting("UserRegistration", PortalId, "1"));
             HomeTabId = portal.HomeTabId;
             LoginTabId = portal.LoginTabId;
             UserTabId = portal.UserTabId;
@@ -129,10 +125,32 @@ namespace DotNetNuke.Entities.Portals
         public string LogoFile { get; set; }
         public string FooterText { get; set; }
         public DateTime ExpiryDate { get; set; }
-        public int UserRegistration { get; set; }
+        private int? _userRegistration;
+
+        /// <summary>How users register (portal setting UserRegistration; private where unset).</summary>
+        public int UserRegistration
+        {
+            get { return _userRegistration ?? int.Parse(PortalController.GetPortalSetting("UserRegistration", PortalId, "1")); }
+            set { _userRegistration = value; }
+        }
         public int BannerAdvertising { get; set; }
         public string Currency { get; set; }
-        public string Email { get; set; }
+        private string _email;
+
+        /// <summary>The portal's mail address: its administrator's where not set.</summary>
+        public string Email
+        {
+            get
+            {
+                if (_email == null)
+                {
+                    System.Data.DataTable admin = DotNetNuke.Data.HostData.Query("SELECT Email FROM {databaseOwner}{objectQualifier}Users WHERE UserID = @p0", AdministratorId);
+                    return admin.Rows.Count == 0 ? null : (string)admin.Rows[0][0];
+                }
+                return _email;
+            }
+            set { _email = value; }
+        }
         public float HostFee { get; set; }
         public int HostSpace { get; set; }
         public int PageQuota { get; set; }
@@ -154,7 +172,33 @@ namespace DotNetNuke.Entities.Portals
         public string DefaultLanguage { get; set; }
         public int Pages { get; set; }
         public int Users { get; set; }
-        public int SiteLogHistory { get; set; }
+
+        /// <summary>The portal of the current request.</summary>
+        public static PortalSettings Current
+        {
+            get { return PortalController.GetCurrentPortalSettings(); }
+        }
+
+        /// <summary>The signed-in user of the request.</summary>
+        public DotNetNuke.Entities.Users.UserInfo UserInfo
+        {
+            get { return DotNetNuke.Entities.Users.UserController.GetCurrentUserInfo(); }
+        }
+
+        public int UserId
+        {
+            get { return UserInfo.UserID; }
+        }
+
+        /// <summary>The portal's time zone (portal setting TimeZone, a time zone id; UTC when unset).</summary>
+        public TimeZoneInfo TimeZone
+        {
+            get
+            {
+                string id = PortalController.GetPortalSetting("TimeZone", PortalId, null);
+                return string.IsNullOrEmpty(id) ? TimeZoneInfo.Utc : TimeZoneInfo.FindSystemTimeZoneById(id);
+            }
+        }
 
         /// <summary>The host's settings by name (DNN 4 API), from the HostSettings table.</summary>
         public System.Collections.Hashtable HostSettings
@@ -181,6 +225,7 @@ namespace DotNetNuke.Entities.Portals
         {
             return DotNetNuke.Entities.Users.UserController.GetUserSettings(PortalId);
         }
+        public int SiteLogHistory { get; set; }
     }
 
     public class PortalAliasInfo

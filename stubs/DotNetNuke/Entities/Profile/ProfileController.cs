@@ -1,7 +1,10 @@
-// Stand-in for DNN's profile property definitions: the portal's profile properties (ProfilePropertyDefinition table).
+// Stand-in for DNN's profile API: the portal's profile property definitions (ProfilePropertyDefinition table) and a
+// user's values of them (UserProfile table).
+using System;
 using System.Collections;
 using DotNetNuke.Common.Utilities;
 using DotNetNuke.Data;
+using DotNetNuke.Entities.Users;
 
 namespace DotNetNuke.Entities.Profile
 {
@@ -13,12 +16,13 @@ namespace DotNetNuke.Entities.Profile
         public string PropertyName { get; set; }
         public bool Required { get; set; }
         public int ViewOrder { get; set; }
-
-        /// <summary>The property's data type: the EntryID of its entry in the "DataType" list.</summary>
         public int DataType { get; set; }
+        public int Length { get; set; }
         public bool Visible { get; set; }
-        public DotNetNuke.Entities.Users.UserVisibilityMode DefaultVisibility { get; set; }
+        public bool Deleted { get; set; }
+        public string DefaultValue { get; set; }
         public string PropertyValue { get; set; }
+        public DotNetNuke.Entities.Users.UserVisibilityMode DefaultVisibility { get; set; }
     }
 
     public class ProfilePropertyDefinitionCollection : CollectionBase
@@ -33,11 +37,16 @@ namespace DotNetNuke.Entities.Profile
             get { return (ProfilePropertyDefinition)List[index]; }
         }
 
+        public ProfilePropertyDefinition this[string name]
+        {
+            get { return GetByName(name); }
+        }
+
         public ProfilePropertyDefinition GetByName(string name)
         {
             foreach (ProfilePropertyDefinition definition in List)
             {
-                if (definition.PropertyName == name)
+                if (string.Equals(definition.PropertyName, name, StringComparison.OrdinalIgnoreCase))
                 {
                     return definition;
                 }
@@ -60,16 +69,40 @@ namespace DotNetNuke.Entities.Profile
             return definitions;
         }
 
-        /// <summary>The portal's profile properties (the two flags, a copy and deleted ones, change nothing here).</summary>
         public static ProfilePropertyDefinitionCollection GetPropertyDefinitionsByPortal(int portalId, bool clone, bool includeDeleted)
         {
             return GetPropertyDefinitionsByPortal(portalId);
         }
 
-        /// <summary>Stores the user's profile values.</summary>
-        public static void UpdateUserProfile(DotNetNuke.Entities.Users.UserInfo user)
+        /// <summary>Loads the user's profile: the portal's definitions with the user's values.</summary>
+        public static void GetUserProfile(ref UserInfo user)
         {
-            user.Profile.Update(user.UserID);
+            UserProfile profile = new UserProfile();
+            profile.User = user;
+            profile.Load(user.PortalID, user.UserID);
+            user.Profile = profile;
+        }
+
+        /// <summary>Saves the values of the user's profile.</summary>
+        public static void UpdateUserProfile(UserInfo user)
+        {
+            foreach (ProfilePropertyDefinition definition in user.Profile.ProfileProperties)
+            {
+                HostData.Execute("DELETE FROM {databaseOwner}{objectQualifier}UserProfile WHERE UserID = @p0 AND PropertyDefinitionID = @p1; " +
+                    "INSERT INTO {databaseOwner}{objectQualifier}UserProfile (UserID, PropertyDefinitionID, PropertyValue) VALUES (@p0, @p1, @p2)",
+                    user.UserID, definition.PropertyDefinitionID, definition.PropertyValue);
+            }
+        }
+
+        /// <summary>Saves the values of the properties given as the user's profile, and gives the user back.</summary>
+        public static UserInfo UpdateUserProfile(UserInfo user, ProfilePropertyDefinitionCollection profileProperties)
+        {
+            foreach (ProfilePropertyDefinition property in profileProperties)
+            {
+                user.Profile.SetProfileProperty(property.PropertyName, property.PropertyValue);
+            }
+            UpdateUserProfile(user);
+            return user;
         }
     }
 }

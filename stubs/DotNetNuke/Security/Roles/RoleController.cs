@@ -16,7 +16,7 @@ namespace DotNetNuke.Security.Roles
 {
     using DotNetNuke.Entities.Users;
 
-    public class RoleController
+    public class RoleController : DotNetNuke.Framework.ServiceLocator<IRoleController, RoleController>, IRoleController
     {
         /// <summary>The user's membership of the portal's role, or null.</summary>
         public UserRoleInfo GetUserRole(int portalId, int userId, int roleId)
@@ -27,25 +27,11 @@ namespace DotNetNuke.Security.Roles
             return roles.Count == 0 ? null : (UserRoleInfo)roles[0];
         }
 
-        /// <summary>The names of the user's roles on the portal.</summary>
-        public string[] GetRolesByUser(int userId, int portalId)
-        {
-            System.Data.DataTable roles = HostData.Query("SELECT r.RoleName FROM {databaseOwner}{objectQualifier}UserRoles ur JOIN {databaseOwner}{objectQualifier}Roles r ON r.RoleID = ur.RoleID " +
-                "WHERE ur.UserID = @p0 AND r.PortalID = @p1 ORDER BY r.RoleName", userId, portalId);
-            string[] names = new string[roles.Rows.Count];
-            for (int i = 0; i < names.Length; i++)
-            {
-                names[i] = (string)roles.Rows[i][0];
-            }
-            return names;
-        }
-
-        /// <summary>The portal's roles by name.</summary>
+        /// <summary>The portal's roles.</summary>
         public System.Collections.Generic.IList<RoleInfo> GetRoles(int portalId)
         {
             System.Collections.Generic.List<RoleInfo> roles = new System.Collections.Generic.List<RoleInfo>();
-            foreach (RoleInfo role in CBO.FillCollection(HostData.Query("SELECT RoleID, PortalID, RoleName FROM {databaseOwner}{objectQualifier}Roles WHERE PortalID = @p0 ORDER BY RoleName",
-                portalId).CreateDataReader(), typeof(RoleInfo)))
+            foreach (RoleInfo role in CBO.FillCollection(HostData.Query("SELECT RoleID, PortalID, RoleName FROM {databaseOwner}{objectQualifier}Roles WHERE PortalID = @p0 ORDER BY RoleName", portalId).CreateDataReader(), typeof(RoleInfo)))
             {
                 roles.Add(role);
             }
@@ -80,6 +66,19 @@ namespace DotNetNuke.Security.Roles
         public void DeleteUserRole(int portalId, int userId, int roleId)
         {
             HostData.Execute("DELETE FROM {databaseOwner}{objectQualifier}UserRoles WHERE UserID = @p0 AND RoleID = @p1", userId, roleId);
+        }
+
+        /// <summary>The names of the user's roles on the portal.</summary>
+        public string[] GetRolesByUser(int userId, int portalId)
+        {
+            System.Data.DataTable roles = HostData.Query("SELECT r.RoleName FROM {databaseOwner}{objectQualifier}UserRoles ur JOIN {databaseOwner}{objectQualifier}Roles r ON r.RoleID = ur.RoleID " +
+                "WHERE ur.UserID = @p0 AND r.PortalID = @p1 ORDER BY r.RoleName", userId, portalId);
+            string[] names = new string[roles.Rows.Count];
+            for (int i = 0; i < names.Length; i++)
+            {
+                names[i] = (string)roles.Rows[i][0];
+            }
+            return names;
         }
     }
 }

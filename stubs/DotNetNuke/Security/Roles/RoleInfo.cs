@@ -1,4 +1,6 @@
-// Stand-in for DNN's RoleInfo: a portal's role (Roles table).
+// Stand-in for DNN's RoleInfo: a portal's role (Roles table), and the role controller's contract.
+using System.Collections.Generic;
+
 namespace DotNetNuke.Security.Roles
 {
     public class RoleInfo
@@ -7,5 +9,10 @@ namespace DotNetNuke.Security.Roles
         public int PortalID { get; set; }
         public string RoleName { get; set; }
         public bool AutoAssignment { get; set; }
+    }
+
+    public interface IRoleController
+    {
+        IList<RoleInfo> GetRoles(int portalId);
     }
 }
