@@ -5,7 +5,8 @@
 <script runat="server">
     // A view of the directory that its licence check holds back, as the host's page shows it, with what the check
     // stops run after its load: ?view=detail&id=N builds the user's details; ?view=search&field=F&op=O&value=V clicks
-    // the search box's Search with the first row filled in; ?view=search alone shows the search box's form.
+    // the search box's Search with the first row filled in; ?view=search alone shows the search box's form;
+    // ?view=results&req=R shows the results grid that the check hides.
     private PortalModuleBase _view;
 
     private bool Detail
@@ -13,12 +14,19 @@
         get { return Request.QueryString["view"] == "detail"; }
     }
 
+    private bool Results
+    {
+        get { return Request.QueryString["view"] == "results"; }
+    }
+
     protected override void OnInit(EventArgs e)
     {
         base.OnInit(e);
         PortalSettings portal = (PortalSettings)Context.Items["PortalSettings"];
-        _view = (PortalModuleBase)LoadControl(Detail ? "~/DesktopModules/ZalneLix.UDM.DetailView/UDM_DetailView.ascx" : "~/DesktopModules/ZalneLix.UDM.Search/UDM_Search.ascx");
-        _view.ModuleConfiguration = new ModuleController().GetModuleByDefinition(portal.PortalId, Detail ? "ZalneLix UDM DetailView" : "ZalneLix UDM Search");
+        _view = (PortalModuleBase)LoadControl(Detail ? "~/DesktopModules/ZalneLix.UDM.DetailView/UDM_DetailView.ascx" :
+            Results ? "~/DesktopModules/ZalneLix.UDM.GridView/UDM_SearchResult.ascx" : "~/DesktopModules/ZalneLix.UDM.Search/UDM_Search.ascx");
+        _view.ModuleConfiguration = new ModuleController().GetModuleByDefinition(portal.PortalId, Detail ? "ZalneLix UDM DetailView" :
+            Results ? "ZalneLix UDM SearchResult" : "ZalneLix UDM Search");
         _view.ID = "ctr" + _view.ModuleId;
         Form.Controls.Add(_view);
     }
@@ -28,6 +36,10 @@
         if (Detail)
         {
             typeof(ZalneLix.UserDirectoryManager.UDM_DetailView).GetMethod("buildDetailView", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(_view, null);
+        }
+        else if (Results)
+        {
+            _view.FindControl("maindiv").Visible = true;
         }
         else if (Request.QueryString["field"] == null)
         {

@@ -106,11 +106,11 @@ namespace ZalneLix.UserDirectoryManager.Tests
         public void RoleFiltersOfTheModuleKeepItsRolesMembers()
         {
             int count;
-            ModuleInfo module = _site.Results;
+            // The directory list's module: no screen of the tests changes its role settings.
+            ModuleInfo module = _site.Directory;
             try
             {
-                // The results grid turns on Registered Users on its first view; here only Staff is chosen.
-                _site.Setting(module, "role_Registered Users", "False", "role_Staff", "True");
+                _site.Setting(module, "role_Staff", "True");
                 Assert.Equal(new[] { "alice", "dave" }, Search(module, "", "OR", 1, 10, "userid", "", "asc", out count));
 
                 // With the module's operator AND, members of every chosen role.
