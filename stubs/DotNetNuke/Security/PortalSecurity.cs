@@ -32,29 +32,32 @@ namespace DotNetNuke.Security
             NoMarkup = 2,
             NoScripting = 4,
             NoSQL = 8,
-            NoAngleBrackets = 16
+            NoAngleBrackets = 16,
+            NoProfanity = 32
         }
 
-        /// <summary>Filters user input: NoScripting drops script elements, event attributes and javascript: addresses; NoMarkup encodes the text.</summary>
+        /// <summary>The text with what the flags forbid taken out (scripts, markup, angle brackets).</summary>
         public string InputFilter(string userInput, FilterFlag filterType)
         {
             if (userInput == null)
             {
                 return null;
             }
-            string text = userInput;
-            if ((filterType & FilterFlag.NoScripting) == FilterFlag.NoScripting)
+            string output = userInput;
+            if ((filterType & FilterFlag.NoScripting) != 0)
             {
-                System.Text.RegularExpressions.RegexOptions options = System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline;
-                text = System.Text.RegularExpressions.Regex.Replace(text, "<script[^>]*>.*?</script>", string.Empty, options);
-                text = System.Text.RegularExpressions.Regex.Replace(text, "\\son\\w+\\s*=\\s*(\"[^\"]*\"|'[^']*'|[^\\s>]+)", string.Empty, options);
-                text = System.Text.RegularExpressions.Regex.Replace(text, "javascript:", string.Empty, options);
+                output = System.Text.RegularExpressions.Regex.Replace(output, @"<script[^>]*>.*?</script>|javascript:|on\w+\s*=", string.Empty,
+                    System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline);
             }
-            if ((filterType & FilterFlag.NoMarkup) == FilterFlag.NoMarkup)
+            if ((filterType & FilterFlag.NoMarkup) != 0)
             {
-                text = System.Web.HttpUtility.HtmlEncode(text);
+                output = System.Web.HttpUtility.HtmlEncode(output);
             }
-            return text;
+            if ((filterType & FilterFlag.NoAngleBrackets) != 0)
+            {
+                output = output.Replace("<", string.Empty).Replace(">", string.Empty);
+            }
+            return output;
         }
 
         /// <summary>DNN's encryption: TripleDES with the MD5 hash of the key, the text as UTF-8, the result in Base64.</summary>

@@ -51,25 +51,15 @@ namespace DotNetNuke.Common.Lists
             return entry;
         }
 
+        public System.Collections.Generic.IEnumerable<ListEntryInfo> GetListEntryInfoItems(string listName, string parentKey)
+        {
+            return GetListEntryInfoItems(listName);
+        }
+
         public ListEntryInfo GetListEntryInfo(int entryId)
         {
             return (ListEntryInfo)DotNetNuke.Common.Utilities.CBO.FillObject(DotNetNuke.Data.HostData.Query("SELECT EntryID, ListName, Value, Text, ParentID FROM {databaseOwner}{objectQualifier}Lists WHERE EntryID = @p0",
                 entryId).CreateDataReader(), typeof(ListEntryInfo));
-        }
-
-        /// <summary>The list's entries (the parent key, "ListName.Value" of the parent, narrows them where given).</summary>
-        public System.Collections.Generic.IEnumerable<ListEntryInfo> GetListEntryInfoItems(string listName, string parentKey)
-        {
-            System.Collections.Generic.List<ListEntryInfo> entries = new System.Collections.Generic.List<ListEntryInfo>();
-            foreach (ListEntryInfo entry in GetListEntryInfoItems(listName))
-            {
-                if (string.IsNullOrEmpty(parentKey) || (entry.ParentID != 0 && GetListEntryInfo(entry.ParentID) != null &&
-                    GetListEntryInfo(entry.ParentID).ListName + "." + GetListEntryInfo(entry.ParentID).Value == parentKey))
-                {
-                    entries.Add(entry);
-                }
-            }
-            return entries;
         }
     }
 }

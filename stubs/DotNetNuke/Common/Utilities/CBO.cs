@@ -58,7 +58,9 @@ namespace DotNetNuke.Common.Utilities
             object objObject = Activator.CreateInstance(objType);
             for (int i = 0; i < dr.FieldCount; i++)
             {
-                PropertyInfo objProperty = objType.GetProperty(dr.GetName(i), BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+                // The property of the column's exact name first: a class may have two names differing only in case.
+                PropertyInfo objProperty = objType.GetProperty(dr.GetName(i), BindingFlags.Public | BindingFlags.Instance) ??
+                    objType.GetProperty(dr.GetName(i), BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
                 if (objProperty == null || !objProperty.CanWrite)
                 {
                     continue;
@@ -77,6 +79,19 @@ namespace DotNetNuke.Common.Utilities
             if (target == typeof(Guid)) return new Guid(value.ToString());
             if (target == typeof(string)) return Convert.ToString(value, CultureInfo.InvariantCulture);
             return Convert.ChangeType(value, target, CultureInfo.InvariantCulture);
+        }
+
+        public static void CloseDataReader(IDataReader dr, bool closeReader)
+        {
+            if (dr != null && closeReader)
+            {
+                dr.Close();
+            }
+        }
+
+        public static T FillObject<T>(IDataReader dr)
+        {
+            return FillObject<T>(dr, true);
         }
     }
 }

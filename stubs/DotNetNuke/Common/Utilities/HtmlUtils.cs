@@ -1,4 +1,4 @@
-// Stand-in for DNN's HtmlUtils: an e-mail address or a web site as a link.
+// Stand-in for DNN's HtmlUtils: an e-mail address as a mailto link.
 using System.Web;
 
 namespace DotNetNuke.Common.Utilities
@@ -11,10 +11,11 @@ namespace DotNetNuke.Common.Utilities
             {
                 return string.Empty;
             }
-            string encoded = HttpUtility.HtmlEncode(email.Trim());
+            string encoded = HttpUtility.HtmlAttributeEncode(email.Trim());
             return "<a href=\"mailto:" + encoded + "\">" + encoded + "</a>";
         }
 
+        /// <summary>The web site as a link (http:// added where the address has no scheme).</summary>
         public static string FormatWebsite(object website)
         {
             string url = website == null ? string.Empty : website.ToString().Trim();
@@ -23,7 +24,7 @@ namespace DotNetNuke.Common.Utilities
                 return string.Empty;
             }
             string href = url.Contains("://") ? url : "http://" + url;
-            return "<a href=\"" + HttpUtility.HtmlAttributeEncode(href) + "\" target=\"_new\">" + HttpUtility.HtmlEncode(url) + "</a>";
+            return "<a href=\"" + System.Web.HttpUtility.HtmlAttributeEncode(href) + "\" target=\"_new\">" + System.Web.HttpUtility.HtmlEncode(url) + "</a>";
         }
     }
 }

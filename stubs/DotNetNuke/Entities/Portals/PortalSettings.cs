@@ -41,8 +41,7 @@ namespace DotNetNuke.Entities.Portals
             HomeDirectory = DotNetNuke.Common.Globals.ApplicationPath + "/" + portal.HomeDirectory + "/";
             AdministratorId = portal.AdministratorId;
             AdministratorRoleId = portal.AdministratorRoleId;
-            System.Data.DataTable role = DotNetNuke.Data.HostData.Query("SELECT RoleName FROM {databaseOwner}{objectQualifier}Roles WHERE RoleID = @p0", AdministratorRoleId);
-            AdministratorRoleName = role.Rows.Count == 0 ? null : (string)role.Rows[0][0];
+            AdministratorRoleName = portal.AdministratorRoleName;
             HomeTabId = portal.HomeTabId;
             LoginTabId = portal.LoginTabId;
             UserTabId = portal.UserTabId;

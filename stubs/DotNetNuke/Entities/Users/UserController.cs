@@ -86,11 +86,11 @@ namespace DotNetNuke.Entities.Users
             return user == null ? null : user.Profile.PhotoURL;
         }
 
-        /// <summary>Saves the user's names, e-mail and display name.</summary>
+        /// <summary>Saves the user (names, e-mail, display name and membership state) through the configured membership provider.</summary>
         public static void UpdateUser(int portalId, UserInfo user)
         {
-            DotNetNuke.Data.HostData.Execute("UPDATE {databaseOwner}{objectQualifier}Users SET FirstName = @p0, LastName = @p1, Email = @p2, DisplayName = @p3, LastModifiedOnDate = NOW() WHERE UserID = @p4",
-                user.FirstName, user.LastName, user.Email, user.DisplayName, user.UserID);
+            user.PortalID = portalId;
+            DotNetNuke.Security.Membership.MembershipProvider.Instance().UpdateUser(user);
         }
 
         /// <summary>Gives the user a new password-reset token, valid for a day.</summary>
@@ -146,6 +146,10 @@ namespace DotNetNuke.Entities.Users
                 user.Membership.CreatedDate = user.CreatedOnDate;
                 user.Roles = new DotNetNuke.Security.Roles.RoleController().GetRolesByUser(user.UserID, user.PortalID);
                 user.Membership.LastPasswordChangeDate = row["LastPasswordChangeDate"] == System.DBNull.Value ? System.DateTime.MinValue : (System.DateTime)row["LastPasswordChangeDate"];
+                user.Membership.LockedOut = System.Convert.ToBoolean(row["LockedOut"]);
+                user.Membership.UpdatePassword = System.Convert.ToBoolean(row["UpdatePassword"]);
+                user.Membership.CreatedDate = user.CreatedOnDate;
+                user.Roles = new DotNetNuke.Security.Roles.RoleController().GetRolesByUser(user.UserID, user.PortalID);
                 users.Add(user);
             }
             return users;
@@ -204,6 +208,55 @@ namespace DotNetNuke.Entities.Users
                     "Your account " + objUser.Username + " was removed.", "", "TEXT", "", "", "", "");
             }
             return true;
+        }
+
+        /// <summary>Fills the user's membership state from the store.</summary>
+        public static void GetUserMembership(UserInfo user)
+        {
+            UserInfo stored = GetUserById(user.PortalID, user.UserID);
+            if (stored != null)
+            {
+                user.Membership = stored.Membership;
+            }
+        }
+
+        public static bool RestoreUser(ref UserInfo user)
+        {
+            return DotNetNuke.Security.Membership.MembershipProvider.Instance().RestoreUser(user);
+        }
+
+        public static bool RemoveUser(UserInfo user)
+        {
+            return DotNetNuke.Security.Membership.MembershipProvider.Instance().RemoveUser(user);
+        }
+
+        public static bool UnLockUser(UserInfo user)
+        {
+            return DotNetNuke.Security.Membership.MembershipProvider.Instance().UnLockUser(user);
+        }
+
+        public static string GetPassword(ref UserInfo user, string passwordAnswer)
+        {
+            return DotNetNuke.Security.Membership.MembershipProvider.Instance().GetPassword(user, passwordAnswer);
+        }
+
+        public static string ResetPassword(UserInfo user, string passwordAnswer)
+        {
+            return DotNetNuke.Security.Membership.MembershipProvider.Instance().ResetPassword(user, passwordAnswer);
+        }
+
+        public static bool ChangePassword(UserInfo user, string oldPassword, string newPassword)
+        {
+            return DotNetNuke.Security.Membership.MembershipProvider.Instance().ChangePassword(user, oldPassword, newPassword);
+        }
+
+        /// <summary>Gives the user a new password-reset token valid for the minutes; the user has to set a new password.</summary>
+        public static void ResetPasswordToken(UserInfo user, int minutesValid)
+        {
+            ResetPasswordToken(user);
+            user.PasswordResetExpiration = System.DateTime.Now.AddMinutes(minutesValid);
+            DotNetNuke.Data.HostData.Execute("UPDATE {databaseOwner}{objectQualifier}Users SET PasswordResetExpiration = @p0, UpdatePassword = 1 WHERE UserID = @p1", user.PasswordResetExpiration, user.UserID);
+            user.Membership.UpdatePassword = true;
         }
     }
 }

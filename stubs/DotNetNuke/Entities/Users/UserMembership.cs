@@ -18,6 +18,11 @@ namespace DotNetNuke.Entities.Users
         public DateTime LastLockoutDate { get; set; }
         public DateTime LastLoginDate { get; set; }
         public DateTime LastPasswordChangeDate { get; set; }
+
+        public bool LockedOut { get; set; }
+        public bool UpdatePassword { get; set; }
+        public string PasswordQuestion { get; set; }
+        public string PasswordAnswer { get; set; }
         public DateTime CreatedDate { get; set; }
     }
 
@@ -136,6 +141,14 @@ namespace DotNetNuke.Entities.Users
                 return string.IsNullOrEmpty(value) ? 0 : int.Parse(value);
             }
             set { SetProfileProperty("TimeZone", value.ToString()); }
+        }
+
+        public void ClearIsDirty()
+        {
+            foreach (ProfilePropertyDefinition property in ProfileProperties)
+            {
+                property.ClearIsDirty();
+            }
         }
     }
 }

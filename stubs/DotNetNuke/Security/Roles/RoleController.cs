@@ -9,12 +9,25 @@ namespace DotNetNuke.Entities.Users
     {
         public int UserRoleID { get; set; }
         public int UserID { get; set; }
+
+        public System.DateTime ExpiryDate { get; set; }
+
+        public System.DateTime EffectiveDate { get; set; }
+
+        public bool IsTrialUsed { get; set; }
     }
 }
 
 namespace DotNetNuke.Security.Roles
 {
     using DotNetNuke.Entities.Users;
+
+    public interface IRoleController
+    {
+        System.Collections.Generic.IList<RoleInfo> GetRoles(int portalId);
+
+        System.Collections.Generic.IList<RoleInfo> GetRoles(int portalId, System.Func<RoleInfo, bool> predicate);
+    }
 
     public class RoleController : DotNetNuke.Framework.ServiceLocator<IRoleController, RoleController>, IRoleController
     {
@@ -27,15 +40,143 @@ namespace DotNetNuke.Security.Roles
             return roles.Count == 0 ? null : (UserRoleInfo)roles[0];
         }
 
-        /// <summary>The portal's roles.</summary>
         public System.Collections.Generic.IList<RoleInfo> GetRoles(int portalId)
         {
-            System.Collections.Generic.List<RoleInfo> roles = new System.Collections.Generic.List<RoleInfo>();
-            foreach (RoleInfo role in CBO.FillCollection(HostData.Query("SELECT RoleID, PortalID, RoleName FROM {databaseOwner}{objectQualifier}Roles WHERE PortalID = @p0 ORDER BY RoleName", portalId).CreateDataReader(), typeof(RoleInfo)))
+            return RoleProvider.Instance().GetRoles(portalId);
+        }
+
+        public System.Collections.Generic.IList<RoleInfo> GetRoles(int portalId, System.Func<RoleInfo, bool> predicate)
+        {
+            return System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(GetRoles(portalId), predicate));
+        }
+
+        public RoleInfo GetRole(int portalId, System.Func<RoleInfo, bool> predicate)
+        {
+            return System.Linq.Enumerable.FirstOrDefault(GetRoles(portalId), predicate);
+        }
+
+        public RoleInfo GetRoleById(int portalId, int roleId)
+        {
+            return GetRole(portalId, r => r.RoleID == roleId);
+        }
+
+        public RoleInfo GetRoleByName(int portalId, string roleName)
+        {
+            return GetRole(portalId, r => string.Equals(r.RoleName, roleName, System.StringComparison.OrdinalIgnoreCase));
+        }
+
+        public ArrayList GetPortalRoles(int portalId)
+        {
+            return new ArrayList((ICollection)GetRoles(portalId));
+        }
+
+        public ArrayList GetRolesByGroup(int portalId, int roleGroupId)
+        {
+            return new ArrayList((ICollection)GetRoles(portalId, r => r.RoleGroupID == roleGroupId));
+        }
+
+        public int AddRole(RoleInfo role)
+        {
+            return RoleProvider.Instance().CreateRole(role);
+        }
+
+        public void UpdateRole(RoleInfo role)
+        {
+            RoleProvider.Instance().UpdateRole(role);
+        }
+
+        public void DeleteRole(RoleInfo role)
+        {
+            RoleProvider.Instance().DeleteRole(role);
+        }
+
+        /// <summary>The user's roles in the portal (UserRoleInfo items).</summary>
+        public ArrayList GetUserRoles(int portalId, int userId)
+        {
+            UserInfo user = new UserInfo();
+            user.UserID = userId;
+            user.PortalID = portalId;
+            return new ArrayList((ICollection)RoleProvider.Instance().GetUserRoles(user));
+        }
+
+        public string[] GetRolesByUser(int userId, int portalId)
+        {
+            ArrayList names = new ArrayList();
+            foreach (UserRoleInfo userRole in GetUserRoles(portalId, userId))
             {
-                roles.Add(role);
+                names.Add(userRole.RoleName);
             }
-            return roles;
+            return (string[])names.ToArray(typeof(string));
+        }
+
+        /// <summary>Puts the user in the role, or sets the dates of the user's membership of it.</summary>
+        public void AddUserRole(int portalId, int userId, int roleId, System.DateTime effectiveDate, System.DateTime expiryDate)
+        {
+            UserInfo user = new UserInfo();
+            user.UserID = userId;
+            user.PortalID = portalId;
+            UserRoleInfo userRole = GetUserRole(portalId, userId, roleId);
+            if (userRole == null)
+            {
+                userRole = new UserRoleInfo();
+                userRole.UserID = userId;
+                userRole.RoleID = roleId;
+                userRole.PortalID = portalId;
+                userRole.EffectiveDate = effectiveDate;
+                userRole.ExpiryDate = expiryDate;
+                RoleProvider.Instance().AddUserToRole(portalId, user, userRole);
+            }
+            else
+            {
+                userRole.EffectiveDate = effectiveDate;
+                userRole.ExpiryDate = expiryDate;
+                RoleProvider.Instance().UpdateUserRole(userRole);
+            }
+        }
+
+        public bool DeleteUserRole(int portalId, int userId, int roleId)
+        {
+            UserRoleInfo userRole = GetUserRole(portalId, userId, roleId);
+            if (userRole == null)
+            {
+                return false;
+            }
+            UserInfo user = new UserInfo();
+            user.UserID = userId;
+            user.PortalID = portalId;
+            RoleProvider.Instance().RemoveUserFromRole(portalId, user, userRole);
+            return true;
+        }
+
+        public static int AddRoleGroup(RoleGroupInfo roleGroup)
+        {
+            roleGroup.RoleGroupID = System.Convert.ToInt32(HostData.Query("INSERT INTO {databaseOwner}{objectQualifier}RoleGroups (PortalID, RoleGroupName, Description) VALUES (@p0, @p1, @p2); SELECT LAST_INSERT_ID()",
+                roleGroup.PortalID, roleGroup.RoleGroupName, roleGroup.Description).Rows[0][0]);
+            return roleGroup.RoleGroupID;
+        }
+
+        public static void UpdateRoleGroup(RoleGroupInfo roleGroup)
+        {
+            HostData.Execute("UPDATE {databaseOwner}{objectQualifier}RoleGroups SET RoleGroupName = @p1, Description = @p2 WHERE RoleGroupID = @p0", roleGroup.RoleGroupID, roleGroup.RoleGroupName, roleGroup.Description);
+        }
+
+        /// <summary>Deletes the group; its roles are left without a group.</summary>
+        public static void DeleteRoleGroup(int portalId, int roleGroupId)
+        {
+            HostData.Execute("UPDATE {databaseOwner}{objectQualifier}Roles SET RoleGroupID = NULL WHERE RoleGroupID = @p0; DELETE FROM {databaseOwner}{objectQualifier}RoleGroups WHERE RoleGroupID = @p0 AND PortalID = @p1", roleGroupId, portalId);
+        }
+
+        public static RoleGroupInfo GetRoleGroup(int portalId, int roleGroupId)
+        {
+            ArrayList groups = CBO.FillCollection(HostData.Query("SELECT RoleGroupID, PortalID, RoleGroupName, Description FROM {databaseOwner}{objectQualifier}RoleGroups WHERE PortalID = @p0 AND RoleGroupID = @p1",
+                portalId, roleGroupId).CreateDataReader(), typeof(RoleGroupInfo));
+            return groups.Count == 0 ? null : (RoleGroupInfo)groups[0];
+        }
+
+        public static ArrayList GetRoleGroups(int portalId)
+        {
+            return CBO.FillCollection(HostData.Query("SELECT RoleGroupID, PortalID, RoleGroupName, Description FROM {databaseOwner}{objectQualifier}RoleGroups WHERE PortalID = @p0 ORDER BY RoleGroupName",
+                portalId).CreateDataReader(), typeof(RoleGroupInfo));
         }
 
         /// <summary>Makes the user a member of the role (once); the expiry date is not kept.</summary>
@@ -46,39 +187,6 @@ namespace DotNetNuke.Security.Roles
                 HostData.Execute("INSERT INTO {databaseOwner}{objectQualifier}UserRoles (UserID, RoleID) SELECT @p0, RoleID FROM {databaseOwner}{objectQualifier}Roles " +
                     "WHERE RoleID = @p1 AND PortalID = @p2", UserId, RoleId, PortalID);
             }
-        }
-
-        /// <summary>The portal's roles by name (RoleInfo).</summary>
-        public ArrayList GetPortalRoles(int PortalId)
-        {
-            return CBO.FillCollection(HostData.Query("SELECT RoleID, PortalID, RoleName FROM {databaseOwner}{objectQualifier}Roles WHERE PortalID = @p0 ORDER BY RoleName",
-                PortalId).CreateDataReader(), typeof(RoleInfo));
-        }
-
-        /// <summary>The portal's role of that name, or null.</summary>
-        public RoleInfo GetRoleByName(int portalId, string roleName)
-        {
-            ArrayList roles = CBO.FillCollection(HostData.Query("SELECT RoleID, PortalID, RoleName FROM {databaseOwner}{objectQualifier}Roles WHERE PortalID = @p0 AND RoleName = @p1",
-                portalId, roleName).CreateDataReader(), typeof(RoleInfo));
-            return roles.Count == 0 ? null : (RoleInfo)roles[0];
-        }
-
-        public void DeleteUserRole(int portalId, int userId, int roleId)
-        {
-            HostData.Execute("DELETE FROM {databaseOwner}{objectQualifier}UserRoles WHERE UserID = @p0 AND RoleID = @p1", userId, roleId);
-        }
-
-        /// <summary>The names of the user's roles on the portal.</summary>
-        public string[] GetRolesByUser(int userId, int portalId)
-        {
-            System.Data.DataTable roles = HostData.Query("SELECT r.RoleName FROM {databaseOwner}{objectQualifier}UserRoles ur JOIN {databaseOwner}{objectQualifier}Roles r ON r.RoleID = ur.RoleID " +
-                "WHERE ur.UserID = @p0 AND r.PortalID = @p1 ORDER BY r.RoleName", userId, portalId);
-            string[] names = new string[roles.Rows.Count];
-            for (int i = 0; i < names.Length; i++)
-            {
-                names[i] = (string)roles.Rows[i][0];
-            }
-            return names;
         }
     }
 }
