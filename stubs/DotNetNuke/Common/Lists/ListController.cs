@@ -58,8 +58,7 @@ namespace DotNetNuke.Common.Lists
 
         public ListEntryInfo GetListEntryInfo(int entryId)
         {
-            return (ListEntryInfo)DotNetNuke.Common.Utilities.CBO.FillObject(DotNetNuke.Data.HostData.Query("SELECT EntryID, ListName, Value, Text, ParentID FROM {databaseOwner}{objectQualifier}Lists WHERE EntryID = @p0",
-                entryId).CreateDataReader(), typeof(ListEntryInfo));
+            return Read(HostData.Query("SELECT * FROM {databaseOwner}{objectQualifier}Lists WHERE EntryID = @p0", entryId));
         }
     }
 }

@@ -143,8 +143,6 @@ namespace DotNetNuke.Entities.Users
                 user.Membership.IsDeleted = user.IsDeleted;
                 user.Membership.Password = row["Password"] as string;
                 user.Membership.LastLoginDate = row["LastLoginDate"] == System.DBNull.Value ? System.DateTime.MinValue : (System.DateTime)row["LastLoginDate"];
-                user.Membership.CreatedDate = user.CreatedOnDate;
-                user.Roles = new DotNetNuke.Security.Roles.RoleController().GetRolesByUser(user.UserID, user.PortalID);
                 user.Membership.LastPasswordChangeDate = row["LastPasswordChangeDate"] == System.DBNull.Value ? System.DateTime.MinValue : (System.DateTime)row["LastPasswordChangeDate"];
                 user.Membership.LockedOut = System.Convert.ToBoolean(row["LockedOut"]);
                 user.Membership.UpdatePassword = System.Convert.ToBoolean(row["UpdatePassword"]);
@@ -191,17 +189,16 @@ namespace DotNetNuke.Entities.Users
             return text ?? UserRegistrationStatus.ToString();
         }
 
-        /// <summary>Deletes the user with its roles and portal; a super user only when deleteAdmin. Notify mails the
-        /// user that the account was removed.</summary>
+        /// <summary>Marks the user deleted (DNN's soft delete: RestoreUser brings it back, RemoveUser removes it); a super
+        /// user only when deleteAdmin. Notify mails the user that the account was removed.</summary>
         public static bool DeleteUser(ref UserInfo objUser, bool notify, bool deleteAdmin)
         {
             if (objUser.IsSuperUser && !deleteAdmin)
             {
                 return false;
             }
-            DotNetNuke.Data.HostData.Execute("DELETE FROM {databaseOwner}{objectQualifier}UserRoles WHERE UserID = @p0; " +
-                "DELETE FROM {databaseOwner}{objectQualifier}UserPortals WHERE UserId = @p0; " +
-                "DELETE FROM {databaseOwner}{objectQualifier}Users WHERE UserID = @p0", objUser.UserID);
+            DotNetNuke.Data.HostData.Execute("UPDATE {databaseOwner}{objectQualifier}Users SET IsDeleted = 1 WHERE UserID = @p0", objUser.UserID);
+            objUser.IsDeleted = true;
             if (notify)
             {
                 DotNetNuke.Services.Mail.Mail.SendMail(DotNetNuke.Entities.Host.Host.HostEmail, objUser.Email, "", "Your account was removed",
