@@ -51,6 +51,8 @@ namespace DotNetNuke.Entities.Portals
         public string CultureCode { get; set; }
 
         public string ProcessorUserId { get; set; }
+
+        public int RegisterTabId { get; set; }
         public int SiteLogHistory { get; set; }
     }
 
@@ -130,7 +132,7 @@ namespace DotNetNuke.Entities.Portals
         System.Collections.Generic.IEnumerable<PortalAliasInfo> GetPortalAliasesByPortalId(int portalId);
     }
 
-    public class PortalAliasController : ServiceLocator<IPortalAliasController, PortalAliasController>, IPortalAliasController
+    public class PortalAliasController : ServiceLocator<IPortalAliasController, PortalAliasController>, IPortalAliasController, DotNetNuke.Abstractions.Portals.IPortalAliasService
     {
         public PortalAliasInfo GetPortalAlias(string alias)
         {

@@ -188,5 +188,11 @@ namespace DotNetNuke.Security.Roles
                     "WHERE RoleID = @p1 AND PortalID = @p2", UserId, RoleId, PortalID);
             }
         }
+
+        /// <summary>The user's roles in every portal, with their state and dates (the role provider's).</summary>
+        public System.Collections.Generic.IList<UserRoleInfo> GetUserRoles(UserInfo user, bool includePrivate)
+        {
+            return RoleProvider.Instance().GetUserRoles(user);
+        }
     }
 }
