@@ -55,5 +55,10 @@ namespace DotNetNuke.Common.Lists
         {
             return GetListEntryInfoItems(listName);
         }
+
+        public ListEntryInfo GetListEntryInfo(int entryId)
+        {
+            return Read(HostData.Query("SELECT * FROM {databaseOwner}{objectQualifier}Lists WHERE EntryID = @p0", entryId));
+        }
     }
 }

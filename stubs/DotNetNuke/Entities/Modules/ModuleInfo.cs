@@ -55,6 +55,12 @@ namespace DotNetNuke.Entities.Modules
         {
             get { return DesktopModule == null ? -1 : DesktopModule.DesktopModuleID; }
         }
+
+        /// <summary>The module's permissions: here a module has the permissions of its page.</summary>
+        public DotNetNuke.Security.Permissions.TabPermissionCollection ModulePermissions
+        {
+            get { return DotNetNuke.Security.Permissions.TabPermissionController.GetTabPermissions(TabID, PortalID); }
+        }
     }
 
     public class DesktopModuleInfo

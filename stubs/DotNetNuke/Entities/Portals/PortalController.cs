@@ -59,6 +59,8 @@ namespace DotNetNuke.Entities.Portals
         {
             get { return PortalID; }
         }
+
+        public int SiteLogHistory { get; set; }
     }
 
     public interface IPortalController

@@ -224,6 +224,7 @@ namespace DotNetNuke.Entities.Portals
         {
             return DotNetNuke.Entities.Users.UserController.GetUserSettings(PortalId);
         }
+        public int SiteLogHistory { get; set; }
     }
 
     public class PortalAliasInfo

@@ -59,6 +59,7 @@ namespace DotNetNuke.Entities.Profile
             get { return _profileVisibility ?? (_profileVisibility = new ProfileVisibility()); }
             set { _profileVisibility = value; }
         }
+        public DotNetNuke.Entities.Users.UserVisibilityMode DefaultVisibility { get; set; }
     }
 
     public class ProfileVisibility
