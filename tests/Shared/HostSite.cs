@@ -48,7 +48,7 @@ namespace ZalneLix.Tests
                 _server = new WebServer(_webRoot);
                 // A fixed port (the one a product's licence address names) may be taken by another test
                 // project's host for a while: wait for it.
-                DateTime giveUp = DateTime.Now.AddMinutes(10);
+                DateTime giveUp = DateTime.Now.AddMinutes(30);
                 while (true)
                 {
                     try
