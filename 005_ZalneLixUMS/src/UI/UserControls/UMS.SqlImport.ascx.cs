@@ -284,7 +284,7 @@ namespace ZalneLix.UMS.UI.UserControls
             {
 
 
-                return ZalneLix.ExtSrcMembershipImportLogic.ImportLogic.DatabaseSource.SqlServer;
+                return ZalneLix.ExtSrcMembershipImportLogic.ImportLogic.DatabaseSource.MSSQLServer;
             }
         }
 

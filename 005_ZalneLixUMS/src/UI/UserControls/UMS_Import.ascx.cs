@@ -52,6 +52,7 @@ using DocumentFormat.OpenXml.Spreadsheet;
 using System.Linq;
 
 using System.Web.UI.HtmlControls;
+using UserInfo = DotNetNuke.Entities.Users.UserInfo;
 
 #endregion
 
@@ -985,7 +986,7 @@ namespace ZalneLix.UMS.UI.UserControls
                 {
                     if (_tblMappingUser.Visible)
                     {
-                        sSchema = "U(" + _ddlMapUserId.SelectedValue + "," + _ddlMapUserName.SelectedValue + "," + _ddlMapDisplayName.SelectedValue + "," + _ddlMapEmail.SelectedValue + "," + _ddlMapPassword.SelectedValue;
+                        sSchema = "U(" + _ddlMapUserId.SelectedValue + "," + _ddlMapUserName.SelectedValue + "," + _ddlMapEmail.SelectedValue + "," + _ddlMapDisplayName.SelectedValue + "," + _ddlMapPassword.SelectedValue;
                         foreach (DataListItem i in _dlMapProperties.Items)
                         {
                             System.Web.UI.WebControls.DropDownList ddl = i.FindControl("_ddlMapField") as System.Web.UI.WebControls.DropDownList;
@@ -1201,8 +1202,8 @@ namespace ZalneLix.UMS.UI.UserControls
 
                 selectMappingDropdown(sSchema, 0, _ddlMapUserId);
                 selectMappingDropdown(sSchema, 1, _ddlMapUserName);
-                selectMappingDropdown(sSchema, 2, _ddlMapDisplayName);
-                selectMappingDropdown(sSchema, 3, _ddlMapEmail);
+                selectMappingDropdown(sSchema, 2, _ddlMapEmail);
+                selectMappingDropdown(sSchema, 3, _ddlMapDisplayName);
                 selectMappingDropdown(sSchema, 4, _ddlMapPassword);
 
                 int index = 5;

@@ -120,6 +120,17 @@ namespace DotNetNuke.Entities.Portals
         {
             return portalId;
         }
+
+        /// <summary>The portal's settings (the PortalSettings table) by name.</summary>
+        public static System.Collections.Generic.Dictionary<string, string> GetPortalSettingsDictionary(int portalId)
+        {
+            System.Collections.Generic.Dictionary<string, string> settings = new System.Collections.Generic.Dictionary<string, string>();
+            foreach (System.Data.DataRow row in HostData.Query("SELECT SettingName, SettingValue FROM {databaseOwner}{objectQualifier}PortalSettings WHERE PortalID = @p0", portalId).Rows)
+            {
+                settings[row["SettingName"].ToString()] = row["SettingValue"].ToString();
+            }
+            return settings;
+        }
     }
 
     public interface IPortalAliasController

@@ -5,5 +5,6 @@ namespace DotNetNuke.Entities.Modules.Actions
     {
         public const string AddContent = "AddContent.Action";
         public const string EditContent = "Edit.Content";
+        public const string ContentOptions = "ContentOptions.Action";
     }
 }
