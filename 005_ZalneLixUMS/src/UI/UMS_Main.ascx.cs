@@ -26,7 +26,14 @@ namespace ZalneLix.UMS.UI.UserControls
         {
             new string[] { "tabUsers", "UI/UserControls/UMS_Users.ascx", "UI/UserControls/UMS_Actions.ascx" },
             new string[] { "tabRoles", "UI/UserControls/UMS_Roles.ascx" },
-            new string[] { "tabAdmin", "UI/UserControls/UMS_Globals.ascx", "UI/UserControls/UMS_Security.ascx", "UI/UserControls/UMS_AuditSettings.ascx" },
+            new string[] { "tabImport", "UI/UserControls/UMS_Import.ascx", "UI/UserControls/UMS.SqlImport.ascx" },
+            new string[] { "tabExport", "UI/UserControls/UMS_Export.ascx", "UI/UserControls/UMS_ExportTemplates.ascx" },
+            new string[] { "tabTasks", "UI/UserControls/UMS_Tasks.ascx" },
+            new string[] { "tabImportAudit", "UI/UserControls/UMS_ImportAudit.ascx" },
+            new string[] { "tabQueries", "UI/UserControls/QueryActions/UMS_QM_Queries.ascx", "UI/UserControls/QueryActions/UMS_Queries_2.ascx" },
+            new string[] { "tabScheduler", "UI/UserControls/UMS_AdvScheduleLog.ascx" },
+            new string[] { "tabAdmin", "UI/UserControls/UMS_Globals.ascx", "UI/UserControls/UMS_Security.ascx", "UI/UserControls/UMS_AuditSettings.ascx",
+                "UI/UserControls/UMS_MappingTemplates.ascx", "UI/UserControls/UMS_MappingTemplatesEx.ascx" },
             new string[] { "tabLicence", "UI/UILicence.ascx" }
         };
 
@@ -66,7 +73,7 @@ namespace ZalneLix.UMS.UI.UserControls
                 {
                     PortalModuleBase subControl = (PortalModuleBase)LoadControl(ControlPath + tab[i]);
                     subControl.ModuleConfiguration = ModuleConfiguration;
-                    subControl.ID = "ctl" + System.IO.Path.GetFileNameWithoutExtension(tab[i]).Replace("UMS_", "");
+                    subControl.ID = "ctl" + System.IO.Path.GetFileNameWithoutExtension(tab[i]).Replace("UMS_", "").Replace("UMS.", "");
                     _phTab.Controls.Add(subControl);
                 }
             }
