@@ -50,5 +50,5 @@
 <asp:HiddenField ID="_hfLDAPParss" runat="server" />
 <asp:TextBox ID="_txtImportEmail" runat="server" />
 <dnnuc:LabelControl ID="lblAddImportToScheduleError" runat="server" />
-<asp:LinkButton ID="_cmdAddImportToSchedule" runat="server" />
+<asp:LinkButton ID="_cmdAddImportToSchedule" runat="server" ValidationGroup="ASEdit" />
 <umsc:UMS_ASEdit ID="ctlASEdit" runat="server" />

@@ -1,5 +1,5 @@
 <%@ Control Language="C#" AutoEventWireup="false" Inherits="ZalneLix.UMS.UI.UserControls.UMS_ASEdit" %>
-<asp:LinkButton ID="_cmdUpdate" runat="server" />
+<asp:LinkButton ID="_cmdUpdate" runat="server" ValidationGroup="ASEdit" />
 <asp:Panel ID="_pnlMessage" runat="server" />
 <asp:LinkButton ID="_cmdCancel" runat="server" />
 <asp:TextBox ID="_txtDateStart" runat="server" />
@@ -20,15 +20,15 @@
 <asp:TextBox ID="_txtDateEndHour" runat="server" />
 <asp:TextBox ID="_txtDateEnd" runat="server" />
 <asp:TextBox ID="_txtDateEndMinute" runat="server" />
-<asp:CustomValidator ID="_valDayOfWeek" runat="server" />
+<asp:CustomValidator ID="_valDayOfWeek" runat="server" ValidationGroup="ASEdit" />
 <asp:RadioButton ID="_rbtDayOfWeek" runat="server" />
 <asp:RadioButton ID="_rbtRepeat" runat="server" />
 <asp:CheckBox ID="_cbxEnabled" runat="server" />
 <asp:HyperLink ID="_cmdDateEnd" runat="server" />
-<asp:CustomValidator ID="_valDateStartCustom" runat="server" />
-<asp:CustomValidator ID="_valDateEndCustom" runat="server" />
-<asp:CustomValidator ID="_valRepeat" runat="server" />
+<asp:CustomValidator ID="_valDateStartCustom" runat="server" ValidationGroup="ASEdit" />
+<asp:CustomValidator ID="_valDateEndCustom" runat="server" ValidationGroup="ASEdit" />
+<asp:CustomValidator ID="_valRepeat" runat="server" ValidationGroup="ASEdit" />
 <asp:RadioButton ID="_rbtOnce" runat="server" />
-<asp:CustomValidator ID="_valOnce" runat="server" />
+<asp:CustomValidator ID="_valOnce" runat="server" ValidationGroup="ASEdit" />
 <asp:Panel ID="_pnlSchedulerConfig" runat="server" />
 <table id="_tblEnable" runat="server"><tr><td></td></tr></table>

@@ -13,7 +13,7 @@
 <dnnuc:LabelControl ID="_lblExportReportFormat" runat="server" />
 <asp:Panel ID="_pnlExportReport" runat="server" />
 <asp:TextBox ID="_txtExportEmail" runat="server" />
-<asp:LinkButton ID="_cmdAddExportToSchedule" runat="server" />
+<asp:LinkButton ID="_cmdAddExportToSchedule" runat="server" ValidationGroup="ASEdit" />
 <umsc:UMS_ASEdit ID="ctlASEdit" runat="server" />
 <asp:DropDownList ID="_ddlExportTemplates" runat="server" />
 <asp:Panel ID="_pnlAddExportToScheduleError" runat="server" />

@@ -149,7 +149,7 @@
 <asp:Panel ID="_pnlImportReport" runat="server" />
 <asp:Panel ID="_pnlAddImportToScheduleMessage" runat="server" />
 <asp:TextBox ID="_txtImportEmail" runat="server" />
-<asp:LinkButton ID="_cmdAddImportToSchedule" runat="server" />
+<asp:LinkButton ID="_cmdAddImportToSchedule" runat="server" ValidationGroup="ASEdit" />
 <asp:CheckBox ID="_cbImportFileAlreadyExists" runat="server" />
 <asp:TextBox ID="_txtImportFileName" runat="server" />
 <asp:Panel ID="_pnlImprotFileSelection" runat="server" />
