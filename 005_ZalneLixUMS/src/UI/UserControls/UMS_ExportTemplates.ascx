@@ -10,7 +10,7 @@
 <asp:Panel ID="_pnlExportTemplatesEditor" runat="server" />
 <asp:LinkButton ID="_lnkBack" runat="server" />
 <asp:LinkButton ID="_lnkNext" runat="server" />
-<asp:DropDownList ID="_ddlPortal" runat="server" />
+<asp:DropDownList ID="_ddlPortal" runat="server" DataTextField="PortalName" DataValueField="PortalID" />
 <asp:TextBox ID="_txbTemplateName" runat="server" />
 <table><tr id="_trStep1" runat="server"><td></td></tr></table>
 <table><tr id="_trStep2" runat="server"><td></td></tr></table>

@@ -1,6 +1,6 @@
 <%@ Control Language="C#" AutoEventWireup="false" Inherits="ZalneLix.UMS.UI.UserControls.QueryActions.UMS_Queries" %>
 <%@ Register TagPrefix="dnnwc" Namespace="DotNetNuke.UI.WebControls" Assembly="DotNetNuke" %>
-<asp:ListBox ID="_lbxQueries" runat="server" />
+<asp:ListBox ID="_lbxQueries" runat="server" DataTextField="Name" DataValueField="QueryId" />
 <dnnwc:CommandButton ID="_cmdAddQuery" runat="server" />
 <dnnwc:CommandButton ID="_cmdEditQuery" runat="server" />
 <dnnwc:CommandButton ID="_cmdDeleteQuery" runat="server" />

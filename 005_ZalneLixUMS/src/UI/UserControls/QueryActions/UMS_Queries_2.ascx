@@ -5,7 +5,7 @@
 <asp:Panel ID="_pnlMessage" runat="server" />
 <asp:Panel ID="_pnlFront" runat="server" />
 <asp:Panel ID="_pnlEdit" runat="server" />
-<asp:ListBox ID="_lbxActionsQueries" runat="server" />
+<asp:ListBox ID="_lbxActionsQueries" runat="server" DataTextField="Name" DataValueField="ActionQueryId" />
 <dnnwc:CommandButton ID="_cmdAddActionQuery" runat="server" />
 <dnnwc:CommandButton ID="_cmdEditActionQuery" runat="server" />
 <dnnwc:CommandButton ID="_cmdCopyActionQuery" runat="server" />
@@ -13,7 +13,7 @@
 <dnnwc:CommandButton ID="_cmdExecuteActionQuery" runat="server" />
 <asp:DataGrid ID="_dgResults" runat="server"></asp:DataGrid>
 <asp:TextBox ID="_txbActionQueryName" runat="server" />
-<asp:DropDownList ID="_ddlChooseQuery" runat="server" />
+<asp:DropDownList ID="_ddlChooseQuery" runat="server" DataTextField="Name" DataValueField="QueryId" />
 <asp:DropDownList ID="_ddlChooseAction" runat="server" />
 <asp:LinkButton ID="_lnkUpdate" runat="server" />
 <asp:LinkButton ID="_lnkCancel" runat="server" />
