@@ -18,7 +18,7 @@ namespace ZalneLix.UMS.Tests
     /// through its pages and ASMX services as a browser and the pages' scripts use them. The licence server refuses,
     /// so the product runs as a trial (at most five users an action) and registration fails.
     /// </summary>
-    public class UmsTests : IClassFixture<UmsTests.UmsSite>
+    public partial class UmsTests : IClassFixture<UmsTests.UmsSite>
     {
         public class UmsSite : HostSite
         {
@@ -70,6 +70,16 @@ namespace ZalneLix.UMS.Tests
             public static int UserId(string username)
             {
                 return Convert.ToInt32(Scalar("SELECT UserID FROM Users WHERE Username = @p0", username));
+            }
+
+            public static DataTable Table(string sql, params object[] values)
+            {
+                SqlParameter[] parameters = new SqlParameter[values.Length];
+                for (int i = 0; i < values.Length; i++)
+                {
+                    parameters[i] = new SqlParameter("@p" + i, values[i]);
+                }
+                return SqlHelper.ExecuteDataset(DataProvider.Instance().ConnectionString, CommandType.Text, sql, parameters).Tables[0];
             }
         }
 
