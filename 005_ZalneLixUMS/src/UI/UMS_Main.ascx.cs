@@ -32,8 +32,8 @@ namespace ZalneLix.UMS.UI.UserControls
             new string[] { "tabImportAudit", "UI/UserControls/UMS_ImportAudit.ascx" },
             new string[] { "tabQueries", "UI/UserControls/QueryActions/UMS_QM_Queries.ascx", "UI/UserControls/QueryActions/UMS_Queries_2.ascx" },
             new string[] { "tabScheduler", "UI/UserControls/UMS_AdvScheduleLog.ascx" },
-            new string[] { "tabAdmin", "UI/UserControls/UMS_Globals.ascx", "UI/UserControls/UMS_Security.ascx", "UI/UserControls/UMS_AuditSettings.ascx",
-                "UI/UserControls/UMS_MappingTemplates.ascx", "UI/UserControls/UMS_MappingTemplatesEx.ascx" },
+            new string[] { "tabAdmin", "UI/UserControls/UMS_Globals.ascx", "UI/UserControls/UMS_Security.ascx", "UI/UserControls/UMS_AuditSettings.ascx" },
+            new string[] { "tabMappingTemplates", "UI/UserControls/UMS_MappingTemplates.ascx", "UI/UserControls/UMS_MappingTemplatesEx.ascx" },
             new string[] { "tabLicence", "UI/UILicence.ascx" }
         };
 
