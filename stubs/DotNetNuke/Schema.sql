@@ -310,3 +310,31 @@ GO
 CREATE VIEW {databaseOwner}{objectQualifier}PortalLocalization AS
     SELECT p.PortalID, 'en-US' AS CultureCode, p.PortalName FROM {databaseOwner}{objectQualifier}Portals p
 GO
+
+-- Users' membership state (DNN keeps it in its membership tables), the state and dates of a user's role, a role's
+-- group and description, the primary alias and profile properties' columns, as part 002 reads them.
+ALTER TABLE {databaseOwner}{objectQualifier}Users
+    ADD COLUMN IF NOT EXISTS LastLockoutDate DATETIME NULL,
+    ADD COLUMN IF NOT EXISTS LastActivityDate DATETIME NULL
+GO
+
+ALTER TABLE {databaseOwner}{objectQualifier}UserRoles
+    ADD COLUMN IF NOT EXISTS Status INT NOT NULL DEFAULT 1,
+    ADD COLUMN IF NOT EXISTS EffectiveDate DATETIME NULL,
+    ADD COLUMN IF NOT EXISTS ExpiryDate DATETIME NULL
+GO
+
+ALTER TABLE {databaseOwner}{objectQualifier}Roles
+    ADD COLUMN IF NOT EXISTS RoleGroupID INT NULL,
+    ADD COLUMN IF NOT EXISTS Description VARCHAR(1000) NULL
+GO
+
+ALTER TABLE {databaseOwner}{objectQualifier}PortalAlias
+    ADD COLUMN IF NOT EXISTS IsPrimary BIT NOT NULL DEFAULT 1
+GO
+
+ALTER TABLE {databaseOwner}{objectQualifier}ProfilePropertyDefinition
+    ADD COLUMN IF NOT EXISTS ModuleDefId INT NOT NULL DEFAULT -1,
+    ADD COLUMN IF NOT EXISTS ValidationExpression VARCHAR(2000) NULL,
+    ADD COLUMN IF NOT EXISTS DefaultVisibility INT NOT NULL DEFAULT 0
+GO

@@ -27,6 +27,12 @@ namespace DotNetNuke.Data
         T ExecuteScalar<T>(CommandType type, string sql, params object[] args);
 
         T ExecuteSingleOrDefault<T>(CommandType type, string sql, params object[] args);
+
+        void BeginTransaction();
+
+        void Commit();
+
+        void RollbackTransaction();
     }
 
     public interface IRepository<T> where T : class
@@ -70,7 +76,7 @@ namespace DotNetNuke.Data.PetaPoco
             }
             else
             {
-                SqlHelper.ExecuteNonQuery(Connection, CommandType.Text, Arguments(sql), Parameters(args));
+                SqlHelper.ExecuteNonQuery(Connection, CommandType.Text, Arguments(sql, args), Parameters(args));
             }
         }
 
@@ -94,13 +100,29 @@ namespace DotNetNuke.Data.PetaPoco
         {
         }
 
+        /// <summary>
+        /// Each call runs on a connection of its own and commits as it runs; a transaction here spans no more than
+        /// one call, which is how the parts use it.
+        /// </summary>
+        public void BeginTransaction()
+        {
+        }
+
+        public void Commit()
+        {
+        }
+
+        public void RollbackTransaction()
+        {
+        }
+
         internal DataTable Query(CommandType type, string sql, object[] args)
         {
             if (type == CommandType.StoredProcedure)
             {
                 return SqlHelper.ExecuteDataset(Connection, Tokens(sql), args).Tables[0];
             }
-            DataSet result = SqlHelper.ExecuteDataset(Connection, CommandType.Text, Arguments(sql), Parameters(args));
+            DataSet result = SqlHelper.ExecuteDataset(Connection, CommandType.Text, Arguments(sql, args), Parameters(args));
             return result.Tables.Count == 0 ? new DataTable() : result.Tables[0];
         }
 
@@ -115,21 +137,50 @@ namespace DotNetNuke.Data.PetaPoco
             return sql.Replace("{databaseOwner}", provider.DatabaseOwner).Replace("{objectQualifier}", provider.ObjectQualifier);
         }
 
-        /// <summary>PetaPoco's @0, @1, ... as named parameters @p0, @p1, ...</summary>
-        private static string Arguments(string sql)
+        /// <summary>PetaPoco's @0, @1, ... as named parameters @p0, @p1, ...; a list argument as its items @p0_0, @p0_1, ...</summary>
+        private static string Arguments(string sql, object[] args)
         {
-            return Regex.Replace(Tokens(sql), @"(?<![@\w])@(\d+)\b", "@p$1");
+            return Regex.Replace(Tokens(sql), @"(?<![@\w])@(\d+)\b", delegate(Match match)
+            {
+                int index = int.Parse(match.Groups[1].Value);
+                System.Collections.ICollection list = args != null && index < args.Length ? List(args[index]) : null;
+                if (list == null)
+                {
+                    return "@p" + index;
+                }
+                List<string> names = new List<string>();
+                for (int i = 0; i < list.Count; i++)
+                {
+                    names.Add("@p" + index + "_" + i);
+                }
+                return list.Count == 0 ? "NULL" : string.Join(", ", names.ToArray());
+            });
+        }
+
+        private static System.Collections.ICollection List(object arg)
+        {
+            return arg is string || arg is byte[] ? null : arg as System.Collections.ICollection;
         }
 
         private static SqlParameter[] Parameters(object[] args)
         {
             args = args ?? new object[0];
-            SqlParameter[] parameters = new SqlParameter[args.Length];
+            List<SqlParameter> parameters = new List<SqlParameter>();
             for (int i = 0; i < args.Length; i++)
             {
-                parameters[i] = new SqlParameter("@p" + i, args[i] ?? DBNull.Value);
+                System.Collections.ICollection list = List(args[i]);
+                if (list == null)
+                {
+                    parameters.Add(new SqlParameter("@p" + i, args[i] ?? DBNull.Value));
+                    continue;
+                }
+                int item = 0;
+                foreach (object value in list)
+                {
+                    parameters.Add(new SqlParameter("@p" + i + "_" + item++, value ?? DBNull.Value));
+                }
             }
-            return parameters;
+            return parameters.ToArray();
         }
 
         /// <summary>Rows as T: a simple type from the first column, object/dynamic as a dynamic row, else the entity's properties by column.</summary>

@@ -72,5 +72,12 @@ namespace DotNetNuke.Security
             byte[] data = System.Text.Encoding.UTF8.GetBytes(strData);
             return System.Convert.ToBase64String(des.CreateEncryptor().TransformFinalBlock(data, 0, data.Length));
         }
+
+        /// <summary>Signs the current user out of this request.</summary>
+        public void SignOut()
+        {
+            System.Web.HttpContext.Current.Items["UserInfo"] = new UserInfo();
+            System.Web.HttpContext.Current.User = new System.Security.Principal.GenericPrincipal(new System.Security.Principal.GenericIdentity(""), new string[0]);
+        }
     }
 }

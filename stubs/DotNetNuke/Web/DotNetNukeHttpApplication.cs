@@ -16,6 +16,10 @@ namespace DotNetNuke.Web.Common.Internal
         protected void Application_Start(object sender, EventArgs e)
         {
             IServiceCollection services = new ServiceCollection();
+            // DNN's own services, registered before the modules' start-ups as DNN does.
+            services.AddSingleton<DotNetNuke.Abstractions.INavigationManager, DotNetNuke.Abstractions.NavigationManager>();
+            services.AddSingleton<DotNetNuke.Abstractions.Application.IApplicationStatusInfo, DotNetNuke.Abstractions.Application.ApplicationStatusInfo>();
+            services.AddSingleton<DotNetNuke.Abstractions.Portals.IPortalAliasService, DotNetNuke.Entities.Portals.PortalAliasController>();
             foreach (IDnnStartup startup in NewInstancesOf<IDnnStartup>())
             {
                 startup.ConfigureServices(services);

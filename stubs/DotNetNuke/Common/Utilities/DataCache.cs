@@ -51,5 +51,11 @@ namespace DotNetNuke.Common.Utilities
         {
             ClearCache();
         }
+
+        /// <summary>Drops what is cached of the portal's user.</summary>
+        public static void ClearUserCache(int portalId, string username)
+        {
+            System.Web.HttpRuntime.Cache.Remove(string.Format("UserInfo|{0}|{1}", portalId, username));
+        }
     }
 }

@@ -127,5 +127,17 @@ namespace DotNetNuke.Entities.Modules
         {
             return DotNetNuke.Common.Globals.NavigateURL(TabId, controlKey, "mid=" + ModuleId, keyName + "=" + keyValue);
         }
+
+        /// <summary>The alias of the request's portal.</summary>
+        public DotNetNuke.Entities.Portals.PortalAliasInfo PortalAlias
+        {
+            get { return PortalSettings.PortalAlias; }
+        }
+
+        /// <summary>DNN's navigation service, from the application's services.</summary>
+        protected DotNetNuke.Abstractions.INavigationManager NavigationManager
+        {
+            get { return (DotNetNuke.Abstractions.INavigationManager)DotNetNuke.Web.Common.Internal.DotNetNukeHttpApplication.DependencyProvider.GetService(typeof(DotNetNuke.Abstractions.INavigationManager)); }
+        }
     }
 }

@@ -51,6 +51,8 @@ namespace DotNetNuke.Entities.Portals
         public string CultureCode { get; set; }
 
         public string ProcessorUserId { get; set; }
+
+        public int RegisterTabId { get; set; }
     }
 
     public interface IPortalController
@@ -140,7 +142,7 @@ namespace DotNetNuke.Entities.Portals
         System.Collections.Generic.IEnumerable<PortalAliasInfo> GetPortalAliasesByPortalId(int portalId);
     }
 
-    public class PortalAliasController : ServiceLocator<IPortalAliasController, PortalAliasController>, IPortalAliasController
+    public class PortalAliasController : ServiceLocator<IPortalAliasController, PortalAliasController>, IPortalAliasController, DotNetNuke.Abstractions.Portals.IPortalAliasService
     {
         public PortalAliasInfo GetPortalAlias(string alias)
         {
@@ -213,6 +215,17 @@ namespace DotNetNuke.Entities.Portals
         private static ArrayList Read(string where, params object[] values)
         {
             return CBO.FillCollection(HostData.Query("SELECT a.* FROM {databaseOwner}{objectQualifier}PortalAlias a " + where, values).CreateDataReader(), typeof(PortalAliasInfo));
+        }
+
+        /// <summary>All portals' aliases by alias (DNN 5 API).</summary>
+        public PortalAliasCollection GetPortalAliases()
+        {
+            PortalAliasCollection aliases = new PortalAliasCollection();
+            foreach (PortalAliasInfo alias in Read("ORDER BY a.PortalAliasID"))
+            {
+                aliases.Add(alias.HTTPAlias, alias);
+            }
+            return aliases;
         }
     }
 

@@ -255,5 +255,38 @@ namespace DotNetNuke.Entities.Users
             DotNetNuke.Data.HostData.Execute("UPDATE {databaseOwner}{objectQualifier}Users SET PasswordResetExpiration = @p0, UpdatePassword = 1 WHERE UserID = @p1", user.PasswordResetExpiration, user.UserID);
             user.Membership.UpdatePassword = true;
         }
+
+        /// <summary>The user of the portal (or a super user) with the e-mail address, or null.</summary>
+        public static UserInfo GetUserByEmail(int portalId, string emailAddress)
+        {
+            System.Data.DataTable found = DotNetNuke.Data.HostData.Query("SELECT u.UserID FROM {databaseOwner}{objectQualifier}Users u WHERE u.Email = @p0 AND (u.IsSuperUser = 1 OR " +
+                "EXISTS (SELECT 1 FROM {databaseOwner}{objectQualifier}UserPortals up WHERE up.UserId = u.UserID AND up.PortalId = @p1))", emailAddress, portalId);
+            return found.Rows.Count == 0 ? null : GetUserById(portalId, (int)found.Rows[0][0]);
+        }
+
+        /// <summary>A random password of twelve letters and digits.</summary>
+        public static string GeneratePassword()
+        {
+            const string chars = "ABCDEFGHJKLMNPQRSTUVWXYZabcdefghijkmnpqrstuvwxyz23456789";
+            byte[] random = new byte[12];
+            using (System.Security.Cryptography.RandomNumberGenerator generator = System.Security.Cryptography.RandomNumberGenerator.Create())
+            {
+                generator.GetBytes(random);
+            }
+            System.Text.StringBuilder password = new System.Text.StringBuilder();
+            foreach (byte b in random)
+            {
+                password.Append(chars[b % chars.Length]);
+            }
+            return password.ToString();
+        }
+
+        /// <summary>Signs the user in for the rest of the request (the host's sign-in stand-in names the user of later requests) and notes its sign-in.</summary>
+        public static void UserLogin(int portalId, UserInfo user, string portalName, string ip, bool createPersistentCookie)
+        {
+            DotNetNuke.Data.HostData.Execute("UPDATE {databaseOwner}{objectQualifier}Users SET LastLoginDate = NOW(), LastActivityDate = NOW() WHERE UserID = @p0", user.UserID);
+            HttpContext.Current.Items["UserInfo"] = user;
+            HttpContext.Current.User = new System.Security.Principal.GenericPrincipal(new System.Security.Principal.GenericIdentity(user.Username, "DNN"), user.Roles);
+        }
     }
 }
