@@ -264,16 +264,30 @@ namespace ZalneLix.Host
 
         /// <summary>
         /// Applies the Config components' web.config nodes, as DNN's installer merges them: "updateattribute" sets the
-        /// attribute name to value on the node at path. A path that selects nothing changes nothing.
+        /// attribute name to value on the node at path; "update" adds the node's children to the node at path, each in
+        /// place of a child with the same key attribute. A path that selects nothing changes nothing.
         /// </summary>
         public void MergeConfig(XmlDocument config)
         {
-            foreach (XmlElement node in _document.SelectNodes("//component[@type='Config']/config[configFile='web.config']/install/configuration/nodes/node[@action='updateattribute']"))
+            foreach (XmlElement node in _document.SelectNodes("//component[@type='Config']/config[configFile='web.config']/install/configuration/nodes/node"))
             {
                 XmlElement target = (XmlElement)config.SelectSingleNode(node.GetAttribute("path"));
-                if (target != null)
+                if (target != null && node.GetAttribute("action") == "updateattribute")
                 {
                     target.SetAttribute(node.GetAttribute("name"), node.GetAttribute("value"));
+                }
+                if (target != null && node.GetAttribute("action") == "update")
+                {
+                    string key = node.GetAttribute("key");
+                    foreach (XmlElement child in node.SelectNodes("*"))
+                    {
+                        XmlElement existing = (XmlElement)target.SelectSingleNode(child.Name + "[@" + key + "='" + child.GetAttribute(key) + "']");
+                        if (existing != null)
+                        {
+                            target.RemoveChild(existing);
+                        }
+                        target.AppendChild(config.ImportNode(child, true));
+                    }
                 }
             }
         }

@@ -18,6 +18,7 @@ namespace ZalneLix.Host
     {
         private readonly string _webRoot;
         private WebHost _host;
+        private WebHost _licenseHost;
         private DateTime _hostConfigTime;
         private HttpListener _listener;
 
@@ -49,12 +50,21 @@ namespace ZalneLix.Host
             Directory.CreateDirectory(Path.Combine(webRoot, "Portals/_default/Cache"));
             // DNN's site has its browser definitions' folder, where parts write theirs (control adapters).
             Directory.CreateDirectory(Path.Combine(webRoot, "App_Browsers"));
-            // The licence servers' stand-in, at the addresses the licence clients' settings name.
-            Directory.CreateDirectory(Path.Combine(webRoot, "LicenseServer"));
+            // The licence servers' stand-in, at the addresses the licence clients' settings name: an application of its own
+            // (a server apart from the site, so the site's modules do not run on its requests), served under /LicenseServer/.
+            string licenseRoot = LicenseRoot(webRoot);
+            Directory.CreateDirectory(Path.Combine(licenseRoot, "LicenseServer"));
+            Directory.CreateDirectory(Path.Combine(licenseRoot, "bin"));
             foreach (string service in Directory.GetFiles(Path.Combine(root, "stubs/LicenseServer"), "*.asmx"))
             {
-                File.Copy(service, Path.Combine(webRoot, "LicenseServer", Path.GetFileName(service)), true);
+                File.Copy(service, Path.Combine(licenseRoot, "LicenseServer", Path.GetFileName(service)), true);
             }
+            foreach (string assembly in new string[] { "LicenseServer.dll", "Host.exe" })
+            {
+                File.Copy(Path.Combine(programFolder, assembly), Path.Combine(licenseRoot, "bin", assembly), true);
+            }
+            File.WriteAllText(Path.Combine(licenseRoot, "web.config"), "<configuration><system.web><customErrors mode=\"Off\" />" +
+                "<httpModules><add name=\"RequestEnd\" type=\"ZalneLix.Host.RequestEndModule, Host\" /></httpModules></system.web></configuration>");
             List<Manifest> manifests = Installer.ReadManifests(root);
             foreach (Manifest manifest in manifests)
             {
@@ -66,6 +76,11 @@ namespace ZalneLix.Host
                 }
             }
             WriteWebConfig(webRoot, manifests);
+        }
+
+        private static string LicenseRoot(string webRoot)
+        {
+            return webRoot.TrimEnd('/', '\\') + ".LicenseServer";
         }
 
         /// <summary>
@@ -265,6 +280,15 @@ namespace ZalneLix.Host
             {
                 RequestData request = new RequestData(context.Request);
                 ResponseData response;
+                if (context.Request.Url.AbsolutePath.StartsWith("/LicenseServer/", StringComparison.OrdinalIgnoreCase))
+                {
+                    lock (_listener)
+                    {
+                        _licenseHost = _licenseHost ?? (WebHost)ApplicationHost.CreateApplicationHost(typeof(WebHost), "/", LicenseRoot(_webRoot));
+                    }
+                    _licenseHost.Process(request).WriteTo(context.Response);
+                    return;
+                }
                 WebHost host = Host();
                 try
                 {

@@ -118,6 +118,7 @@ namespace ZalneLix.Tests
                 try
                 {
                     Directory.Delete(_webRoot, true);
+                    Directory.Delete(_webRoot + ".LicenseServer", true);
                 }
                 catch (IOException)
                 {

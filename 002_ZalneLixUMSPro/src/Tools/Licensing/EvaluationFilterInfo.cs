@@ -42,7 +42,11 @@ namespace ZalneLix.UMS_Pro.Tools.Licensing
                     content = encoding.GetBytes(encoding.GetString(content).Insert(body.Index + body.Length, _notice));
                 }
             }
-            _responseStream.Write(content, 0, content.Length);
+            // An empty answer (an async handler's) writes nothing: the response stream refuses an empty buffer.
+            if (content.Length > 0)
+            {
+                _responseStream.Write(content, 0, content.Length);
+            }
             _responseStream.Close();
             base.Close();
         }
