@@ -71,16 +71,18 @@ namespace ZalneLix.UMS_Pro.Tests
         }
 
         [Fact]
-        public void MainViewShowsItsMenuAndTheLicenceScreenRefusesAKeyTheServerDoesNotKnow()
+        public void MainViewShowsItsMenuAndTrialBannerAndTheLicenceScreenRefusesAKeyTheServerDoesNotKnow()
         {
             string page = _site.Client.GetStringAsync("Default.aspx?tabid=" + _site.Module.TabID).Result;
             Assert.Contains(">Module Settings</a>", page);
             Assert.Contains(">License</a>", page);
+            // The licence server knows no trial: the trial banner module puts its notice on the site's pages.
+            Assert.Contains("<div id=\"UMSProEvaluationNotice\"", page);
 
             string url = "Default.aspx?tabid=" + _site.Module.TabID + "&mid=" + _site.Module.ModuleID + "&ctl=ModuleLicense";
             page = _site.Client.GetStringAsync(url).Result;
             Assert.Contains("valuation", page);
-            Assert.Contains("for domain: 127.0.0.1:18002", page);
+            Assert.Contains("for domain: 127.0.0.1:8080", page);
             string field = "ctr" + _site.Module.ModuleID + "$";
             page = WebForm.PostBack(_site.Client, url, page, "", field + "_btnCheck", "Register", field + "_txtLicenseKey", "KEY-1");
             Assert.DoesNotContain("is registered!", page);
