@@ -194,6 +194,42 @@ namespace ZalneLix.UMS_Pro.Tests
             Assert.Equal("admin", (string)grid["data"][0]["UserName"]);
         }
 
+        /// <summary>Changes the user's e-mail and last name and saves the user, in the web application.</summary>
+        [Serializable]
+        private class UserSave
+        {
+            private readonly int _userId;
+
+            public UserSave(int userId)
+            {
+                _userId = userId;
+            }
+
+            public object Run()
+            {
+                DotNetNuke.Entities.Users.UserInfo user = DotNetNuke.Entities.Users.UserController.GetUserById(1, _userId);
+                user.Email = "audited@example.org";
+                user.LastName = "Unaudited";
+                DotNetNuke.Entities.Users.UserController.UpdateUser(1, user);
+                return null;
+            }
+        }
+
+        [Fact]
+        public void UserSavesAreAuditedForTheChosenFieldsOnceTheMembershipAuditIsOn()
+        {
+            _site.Execute("INSERT INTO Users (Username, DisplayName, Email) VALUES ('aud1', 'aud1', 'aud1@example.com'); INSERT INTO UserPortals (UserId, PortalId) SELECT UserID, 1 FROM Users WHERE Username = 'aud1'");
+            int userId = _site.Scalar("SELECT UserID FROM Users WHERE Username = 'aud1'");
+            Assert.True((bool)_site.Post("AuditProvider/EnableDisableAudit", "{\"PortalId\":1,\"ProviderName\":\"UMSProMembershipProvider\",\"Email\":true}")["OK"]);
+
+            // DNN saves a user through the membership provider that web.config names.
+            _site.RunInWebApp(new UserSave(userId).Run);
+            // The switch turns it off again (the scheduled import's thread has no request for the audit's settings).
+            Assert.False((bool)_site.Post("AuditProvider/EnableDisableAudit", "{\"PortalId\":1,\"ProviderName\":\"UMSProMembershipProvider\"}")["OK"]);
+            Assert.Equal(1, _site.Scalar("SELECT COUNT(*) FROM ZalneLix_UMS_Pro_Audit_Users WHERE UserId = " + userId));
+            Assert.Equal("audited@example.org", _site.Text("SELECT FieldValueNew FROM ZalneLix_UMS_Pro_Audit_Users WHERE UserId = " + userId + " AND FieldName = 'Email'"));
+        }
+
         [Fact]
         public void ScheduledImportAddsTheFilesUsersAndRolesAndUpdatesTheOnesThatExist()
         {

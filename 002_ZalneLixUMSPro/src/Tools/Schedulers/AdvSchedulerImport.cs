@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Web;
 using System.Web.Hosting;
 using ZalneLix.UMS_Pro.Components;
 using ZalneLix.UMS_Pro.Components.ImportExport;
@@ -88,7 +89,7 @@ namespace ZalneLix.UMS_Pro.Tools.Schedulers
                 ScheduleRepository controller = new ScheduleRepository();
                 ImportRepository importRepository = new ImportRepository();
                 TasksRepository taskRepository = new TasksRepository();
-                ImportUsersTask importUsersTask = new ImportUsersTask();
+                ImportUsersTask importUsersTask = new ImportUsersTask { _context = HttpContext.Current };
                 ScheduleLogRepository scheduleLogRepository = new ScheduleLogRepository();
 
                 // First looks for schedules whose NextStart falls inside a ten-minute window
