@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Web.Hosting;
+using System.Web;
 using System.Xml.Serialization;
 
 namespace ZalneLix.UMS.Tools
@@ -18,9 +18,13 @@ namespace ZalneLix.UMS.Tools
 
         public string CustomTableName;
 
+        /// <summary>
+        /// The template's file under the application's folder (the export task reads it on a thread of its own, where
+        /// there is no request to map a virtual path).
+        /// </summary>
         private static string filePath(string name)
         {
-            return HostingEnvironment.MapPath(Consts._path_Templates_Export + name + ".ept");
+            return Path.Combine(HttpRuntime.AppDomainAppPath, (Consts._path_Templates_Export + name + ".ept").TrimStart('~', '/'));
         }
 
         /// <summary>
