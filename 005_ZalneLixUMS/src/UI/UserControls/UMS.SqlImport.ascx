@@ -23,7 +23,7 @@
 <asp:CheckBox ID="cbSendNotif" runat="server" />
 <asp:CheckBox ID="cbRandomPassword" runat="server" />
 <asp:CheckBoxList ID="cblAdditionalRoles" runat="server" />
-<umsc:ManageTemplatesESMDI ID="ManageTemplates1" runat="server" />
+<umsc:ManageTemplatesESMDI ID="ManageTemplates1" runat="server" ControlNames="rbDatabase,rbLDAP,txtConnectionString,txtSql,tbDomain,tbDomainUser,cbSendNotif,cbRandomPassword,tbPassSuffix,cblAdditionalRoles,rbImportWithSuffix,txtSuffix,cbAuthorizedOnOff,_txtImportEmail" />
 <asp:TextBox ID="txtSuffix" runat="server" />
 <asp:RadioButton ID="rbImportWithSuffix" runat="server" />
 <asp:CheckBox ID="cbAuthorizedOnOff" runat="server" />

@@ -6,7 +6,7 @@
 <%@ Register TagPrefix="umsc" TagName="UMS_ManageTemplates" Src="~/DesktopModules/ZalneLix.UMS/UI/UserControls/UMS_ImportExport_Templates.ascx" %>
 <%@ Register TagPrefix="umsc" TagName="UMS_MappingTemplates" Src="~/DesktopModules/ZalneLix.UMS/UI/UserControls/UMS_MappingTemplates.ascx" %>
 <asp:Label ID="_lblTrialAlert" runat="server" />
-<umsc:UMS_ManageTemplates ID="tmplImport" runat="server" />
+<umsc:UMS_ManageTemplates ID="tmplImport" runat="server" ControlNames="ddlImportPortals;cblImportAdditionalRoles;cbImportAuthorized;txtImportSuffixUserName;rbImportModeUsersRolesUserRoles;rbImportModeUsersUserRoles;rbImportModeOnlyUsers;rbImportModeOnlyRoles;txtImportExpiryDate;cbImportSendNotification;rbImportExistsCreateWithSuffix;rbImportExistsExportToFile;rbImportExistsUpdate;cbAutogeneratePassword;rbAutoGenPassAll;rbAutoGenPassWhereMissing;_txtPackageSize" />
 <ui:UserControl ID="_dshWebServiceImport" runat="server" />
 <table id="_tblWebServiceImport" runat="server"><tr><td></td></tr></table>
 <ui:UserControl ID="WebServiceUrl" runat="server" />

@@ -362,7 +362,7 @@ namespace ZalneLix.UMS.UI.UserControls
             _dlMapProperties.DataBind();
 
             // The user-role rows come from the session so they survive every rebind.
-            _dlMapUserRoles.DataSource = Session["TemplateMapUserRoles"] as ArrayList;
+            _dlMapUserRoles.DataSource = Session["TemplateMapUserRoles"] as ArrayList ?? new ArrayList();
             _dlMapUserRoles.DataBind();
         }
 

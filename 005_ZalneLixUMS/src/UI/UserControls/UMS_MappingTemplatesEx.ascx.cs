@@ -478,7 +478,7 @@ namespace ZalneLix.UMS.UI.UserControls
 			_dlMapProperties.DataSource = props;
 			_dlMapProperties.DataBind();
 			//user roles
-			_dlMapUserRoles.DataSource = Session["TemplateMapUserRoles"] as ArrayList;
+			_dlMapUserRoles.DataSource = Session["TemplateMapUserRoles"] as ArrayList ?? new ArrayList();
 			_dlMapUserRoles.DataBind();
 		}
 

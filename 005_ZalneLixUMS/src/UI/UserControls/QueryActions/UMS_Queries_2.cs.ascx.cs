@@ -183,7 +183,21 @@ namespace ZalneLix.UMS.UI.UserControls.QueryActions
 
 		protected void _cmdCopyActionQuery_Click(object sender, EventArgs e)
 		{
-
+			if (_lbxActionsQueries.SelectedItem != null)
+			{
+				QueryActionInfo item = _qaCtrl.GetItem(int.Parse(_lbxActionsQueries.SelectedValue));
+				if (item == null) return;
+				//the copy takes the first free name "<name> N" of at most 50 characters; it has no schedule until it is saved
+				string baseName = item.Name;
+				for (int copyNo = 1; _qaCtrl.GetItemByName(PortalId, item.Name) != null; copyNo++)
+				{
+					string postfix = " " + copyNo;
+					item.Name = (baseName.Length + postfix.Length > 50 ? baseName.Substring(0, 50 - postfix.Length) : baseName) + postfix;
+				}
+				_qaCtrl.Add(item);
+				bindQueryActions();
+			}
+			else showErrorMessage("ErrorNoDefinedActionSelected");
 		}
 
 		protected void _cmdAddActionQuery_Click(object sender, EventArgs e)
