@@ -123,6 +123,9 @@ namespace ZalneLix.Host
             // The file extensions users may upload, as DNN's install sets them.
             Execute("INSERT INTO {databaseOwner}{objectQualifier}HostSettings (SettingName, SettingValue) VALUES ('FileExtensions', @p0)",
                 "swf,jpg,jpeg,jpe,gif,bmp,png,doc,docx,xls,xlsx,ppt,pptx,pdf,txt,xml,xsl,xsd,css,zip,ico,avi,mpg,mpeg,mp3,wmv,mov,wav,mp4,webm,ogv");
+            // The SMTP settings, as DNN's install sets them (no server: the web.config's pickup folder takes the mail).
+            Execute("INSERT INTO {databaseOwner}{objectQualifier}HostSettings (SettingName, SettingValue) VALUES ('SMTPServer', ''), ('SMTPAuthentication', '0'), " +
+                "('SMTPUsername', ''), ('SMTPPassword', '')");
             return portalId;
         }
 
