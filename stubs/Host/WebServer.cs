@@ -361,6 +361,7 @@ namespace ZalneLix.Host
         private static object InRequest(Func<object> work)
         {
             HttpContext.Current = new HttpContext(new SimpleWorkerRequest("Default.aspx", "", new StringWriter()));
+            string appPath = HttpRuntime.AppDomainAppPath;
             try
             {
                 return work();
@@ -368,6 +369,12 @@ namespace ZalneLix.Host
             finally
             {
                 HttpContext.Current = null;
+                // A task may clear the domain's application path (part 005's scheduled jobs do, making a request of their
+                // own): ASP.NET keeps the path it started with, Mono reads it anew each time, so the host puts it back.
+                if (AppDomain.CurrentDomain.GetData(".appPath") == null)
+                {
+                    AppDomain.CurrentDomain.SetData(".appPath", appPath);
+                }
             }
         }
 

@@ -43,11 +43,26 @@ namespace DotNetNuke.Services.Mail
             return SendMail(settings.Email, user.Email, string.Empty, settings.PortalName + ": " + msgType, body, string.Empty, "TEXT", string.Empty, string.Empty, string.Empty, string.Empty);
         }
 
-        /// <summary>A client with the configured settings; Mono's does not take the delivery method (a pickup folder) from them itself.</summary>
+        /// <summary>
+        /// A client with the site's settings; Mono's does not take the delivery method (a pickup folder) from them itself.
+        /// They are read outside the current request: Mono maps the settings' path through it, which a scheduled task's
+        /// simulated request cannot.
+        /// </summary>
         private static SmtpClient Client()
         {
-            SmtpClient client = new SmtpClient();
-            System.Net.Configuration.SmtpSection smtp = System.Configuration.ConfigurationManager.GetSection("system.net/mailSettings/smtp") as System.Net.Configuration.SmtpSection;
+            System.Web.HttpContext context = System.Web.HttpContext.Current;
+            System.Web.HttpContext.Current = null;
+            SmtpClient client;
+            System.Net.Configuration.SmtpSection smtp;
+            try
+            {
+                client = new SmtpClient();
+                smtp = System.Configuration.ConfigurationManager.GetSection("system.net/mailSettings/smtp") as System.Net.Configuration.SmtpSection;
+            }
+            finally
+            {
+                System.Web.HttpContext.Current = context;
+            }
             if (smtp != null && smtp.DeliveryMethod == SmtpDeliveryMethod.SpecifiedPickupDirectory)
             {
                 client.DeliveryMethod = SmtpDeliveryMethod.SpecifiedPickupDirectory;
