@@ -33,7 +33,10 @@ namespace DotNetNuke.Security.Membership
         {
             get
             {
-                MembershipSection section = ConfigurationManager.GetSection("system.web/membership") as MembershipSection;
+                // In the web application: the application's own web.config, whatever the request (a task's simulated one too).
+                MembershipSection section = (System.AppDomain.CurrentDomain.GetData(".appVPath") != null
+                    ? WebConfigurationManager.GetWebApplicationSection("system.web/membership")
+                    : ConfigurationManager.GetSection("system.web/membership")) as MembershipSection;
                 if (section != null && section.Providers[section.DefaultProvider] != null)
                 {
                     string length = section.Providers[section.DefaultProvider].Parameters["minRequiredPasswordLength"];
