@@ -74,13 +74,17 @@ namespace ZalneLix.UMS.Tests
         }
 
         [Fact]
-        public void ForceUpdatePasswordQueryActionFlagsTheQueryRowsUsers()
+        public void ScheduledForceUpdatePasswordQueryActionFlagsTheQueryRowsUsers()
         {
             HttpClient client = _site.Client();
             string queryId = SaveQuery(client, "even ids", "SELECT UserID AS UserId FROM Users WHERE Email LIKE '%@even.test'");
-            string id = DefineQueryAction(client, "even must change password", queryId, 4);
+            // Scheduled once, due since midnight: the advanced scheduler's task runs it.
+            string schedule = Ctr("$ctlQueries_2$ctlASEdit$");
+            DefineQueryAction(client, "even must change password", queryId, 4, schedule + "_cbxEnabled", "on", schedule + "_rbtOnce", "_rbtOnce",
+                schedule + "_cbxDateStart", "on", schedule + "_txtDateStart", DateTime.Today.ToString("MM/dd/yyyy"), schedule + "_txtDateStartHour", "0", schedule + "_txtDateStartMinute", "0");
+            Assert.Equal(0L, Convert.ToInt64(UmsSite.Scalar("SELECT COUNT(*) FROM Users WHERE UpdatePassword = 1")));
 
-            PostQueryActionCommand(client, "_cmdExecuteActionQuery", id);
+            Assert.True(_site.RunTask("ZalneLix.UMS.AdvancedScheduler.ASDNNSchedulerClient"));
 
             Assert.Equal("2,4,6,8", UmsSite.Scalar("SELECT GROUP_CONCAT(SUBSTRING(Username, 5) ORDER BY Username) FROM Users WHERE UpdatePassword = 1 AND Username LIKE 'user_'"));
         }
