@@ -1,5 +1,4 @@
 using System;
-using System.Data;
 using System.Data.SqlClient;
 using System.IO;
 using System.Net;
@@ -8,7 +7,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
 using DotNetNuke.Entities.Modules;
-using Microsoft.ApplicationBlocks.Data;
 using Xunit;
 using ZalneLix.Norderel.SEOUP.Plugin.Utils;
 using ZalneLix.Tests;
@@ -21,67 +19,23 @@ namespace ZalneLix.Norderel.SEOUP.Plugin.Tests
     /// </summary>
     public class NorderelPluginTests : IClassFixture<NorderelPluginTests.PluginSite>
     {
-        public class PluginSite : HostSite
+        public class PluginSite : ZalneLix.Tests.PluginSite
         {
-            /// <summary>Part 003's module, whose settings screen holds the plugins (other parts' pages may come first).</summary>
-            public static ModuleInfo UrlProviderModule
-            {
-                get { return new ModuleController().GetModuleByDefinition(1, "ZalneLix SEO URLProvider"); }
-            }
-
-            public static string PluginsScreen
-            {
-                get { return "Default.aspx?tabid=" + UrlProviderModule.TabID + "&mid=" + UrlProviderModule.ModuleID + "&ctl=Edit&tab=tabPlugins"; }
-            }
-            public readonly HttpClient Client;
             public readonly int StoreTabId;
 
             public PluginSite()
             {
-                Serve();
-                Client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, CookieContainer = new CookieContainer() });
-                Client.BaseAddress = BaseUri;
-                Client.Timeout = TimeSpan.FromMinutes(2);
-                Client.DefaultRequestHeaders.Add("Accept-Language", "en-US,en;q=0.9");
                 StoreTabId = new ModuleController().GetModuleByDefinition(1, "NordeRelStore").TabID;
                 Execute("INSERT INTO CAT_Categories (CategoryID, ParentCategoryID, CategoryName) VALUES (1, NULL, 'Games'), (2, 1, 'Action Games')");
                 Execute("INSERT INTO CAT_Products (ProductID, PortalID, ProductName) VALUES (1, 1, 'Space Blaster 3000'), (2, 1, 'Rocket Racer'), (3, 1, 'Chess Set'), (4, 1, 'Puzzle Box')");
                 Execute("INSERT INTO CAT_ProductCategories (ProductID, CategoryID) VALUES (1, 2), (2, 1), (3, 1), (4, 1)");
-                // Job 1: the install script registered the plugin; the administrator enables it on the Plugins screen.
-                string screen = Body(Get(PluginsScreen));
-                WebForm.PostBack(Client, PluginsScreen, screen, Regex.Match(screen, "<td>Norderel</td>.*?__doPostBack\\(&#39;([^&]+_lnkEnablePlugin)&#39;", RegexOptions.Singleline).Groups[1].Value);
-                Assert.Equal(1, Convert.ToInt32(Scalar("SELECT IsEnabled FROM ZalneLix_SEOUP_Plugins WHERE PluginDLL = 'ZalneLix.Norderel.SEOUP.Plugin.dll'")));
-            }
-
-            public HttpResponseMessage Get(string url)
-            {
-                return Client.GetAsync(url).Result;
-            }
-
-            public string Body(HttpResponseMessage response)
-            {
-                return response.Content.ReadAsStringAsync().Result;
+                EnablePlugin("Norderel", "ZalneLix.Norderel.SEOUP.Plugin.dll");
             }
 
             /// <summary>The shop's page: its links to the products and categories, through the provider's filters.</summary>
             public string StorePage()
             {
                 return Body(Get("Default.aspx?tabid=" + StoreTabId));
-            }
-
-            public string Address(string path)
-            {
-                return "http://" + BaseUri.Authority + path;
-            }
-
-            public object Scalar(string sql, params SqlParameter[] parameters)
-            {
-                return SqlHelper.ExecuteScalar(DotNetNuke.Data.DataProvider.Instance().ConnectionString, CommandType.Text, sql, parameters);
-            }
-
-            public void Execute(string sql, params SqlParameter[] parameters)
-            {
-                SqlHelper.ExecuteNonQuery(DotNetNuke.Data.DataProvider.Instance().ConnectionString, CommandType.Text, sql, parameters);
             }
 
             /// <summary>The status-200 address of a product's rule.</summary>

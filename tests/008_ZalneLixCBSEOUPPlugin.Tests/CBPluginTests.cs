@@ -1,11 +1,8 @@
 using System;
-using System.Data;
-using System.Data.SqlClient;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using DotNetNuke.Entities.Modules;
-using Microsoft.ApplicationBlocks.Data;
 using Xunit;
 using ZalneLix.Tests;
 
@@ -17,65 +14,21 @@ namespace ZalneLix.CB.SEOUP.Plugin.Tests
     /// </summary>
     public class CBPluginTests : IClassFixture<CBPluginTests.PluginSite>
     {
-        public class PluginSite : HostSite
+        public class PluginSite : ZalneLix.Tests.PluginSite
         {
-            /// <summary>Part 003's module, whose settings screen holds the plugins (other parts' pages may come first).</summary>
-            public static ModuleInfo UrlProviderModule
-            {
-                get { return new ModuleController().GetModuleByDefinition(1, "ZalneLix SEO URLProvider"); }
-            }
-
-            public static string PluginsScreen
-            {
-                get { return "Default.aspx?tabid=" + UrlProviderModule.TabID + "&mid=" + UrlProviderModule.ModuleID + "&ctl=Edit&tab=tabPlugins"; }
-            }
-            public readonly HttpClient Client;
             public readonly int ArticlesTabId;
 
             public PluginSite()
             {
-                Serve();
-                Client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, CookieContainer = new CookieContainer() });
-                Client.BaseAddress = BaseUri;
-                Client.Timeout = TimeSpan.FromMinutes(2);
-                Client.DefaultRequestHeaders.Add("Accept-Language", "en-US,en;q=0.9");
                 ArticlesTabId = new ModuleController().GetModuleByDefinition(1, "CB Articles").TabID;
                 Execute("INSERT INTO CB_Articles (ArticleID, PortalID, Title) VALUES (1, 1, 'How to <b>Start</b> a Shop'), (2, 1, 'Ten Tips for Sellers')");
-                // Job 1: the install script registered the plugin; the administrator enables it on the Plugins screen.
-                string screen = Body(Get(PluginsScreen));
-                WebForm.PostBack(Client, PluginsScreen, screen, Regex.Match(screen, "<td>CB</td>.*?__doPostBack\\(&#39;([^&]+_lnkEnablePlugin)&#39;", RegexOptions.Singleline).Groups[1].Value);
-                Assert.Equal(1, Convert.ToInt32(Scalar("SELECT IsEnabled FROM ZalneLix_SEOUP_Plugins WHERE PluginDLL = 'ZalneLix.CB.SEOUP.Plugin.dll'")));
-            }
-
-            public HttpResponseMessage Get(string url)
-            {
-                return Client.GetAsync(url).Result;
-            }
-
-            public string Body(HttpResponseMessage response)
-            {
-                return response.Content.ReadAsStringAsync().Result;
+                EnablePlugin("CB", "ZalneLix.CB.SEOUP.Plugin.dll");
             }
 
             /// <summary>The articles module's page: its links to the articles, through the provider's filters.</summary>
             public string ArticlesPage()
             {
                 return Body(Get("Default.aspx?tabid=" + ArticlesTabId));
-            }
-
-            public string Address(string path)
-            {
-                return "http://" + BaseUri.Authority + path;
-            }
-
-            public object Scalar(string sql)
-            {
-                return SqlHelper.ExecuteScalar(DotNetNuke.Data.DataProvider.Instance().ConnectionString, CommandType.Text, sql);
-            }
-
-            public void Execute(string sql)
-            {
-                SqlHelper.ExecuteNonQuery(DotNetNuke.Data.DataProvider.Instance().ConnectionString, CommandType.Text, sql);
             }
         }
 
