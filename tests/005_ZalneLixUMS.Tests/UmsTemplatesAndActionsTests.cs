@@ -79,9 +79,7 @@ namespace ZalneLix.UMS.Tests
             HttpClient client = _site.Client();
             string queryId = SaveQuery(client, "even ids", "SELECT UserID AS UserId FROM Users WHERE Email LIKE '%@even.test'");
             // Scheduled once, due since midnight: the advanced scheduler's task runs it.
-            string schedule = Ctr("$ctlQueries_2$ctlASEdit$");
-            DefineQueryAction(client, "even must change password", queryId, 4, schedule + "_cbxEnabled", "on", schedule + "_rbtOnce", "_rbtOnce",
-                schedule + "_cbxDateStart", "on", schedule + "_txtDateStart", DateTime.Today.ToString("MM/dd/yyyy"), schedule + "_txtDateStartHour", "0", schedule + "_txtDateStartMinute", "0");
+            DefineQueryAction(client, "even must change password", queryId, 4, OnceToday(Ctr("$ctlQueries_2$ctlASEdit$")));
             Assert.Equal(0L, Convert.ToInt64(UmsSite.Scalar("SELECT COUNT(*) FROM Users WHERE UpdatePassword = 1 AND Username LIKE 'user_'")));
 
             Assert.True(_site.RunTask("ZalneLix.UMS.AdvancedScheduler.ASDNNSchedulerClient"));
