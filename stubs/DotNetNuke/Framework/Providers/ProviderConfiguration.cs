@@ -24,10 +24,18 @@ namespace DotNetNuke.Framework.Providers
 
         public static ProviderConfiguration GetProviderConfiguration(string strProvider)
         {
-            // In the web application: the application's own web.config, whatever the request's path.
-            return (ProviderConfiguration)(AppDomain.CurrentDomain.GetData(".appVPath") != null
-                ? System.Web.Configuration.WebConfigurationManager.GetWebApplicationSection("dotnetnuke/" + strProvider)
-                : ConfigurationManager.GetSection("dotnetnuke/" + strProvider));
+            return (ProviderConfiguration)GetSection("dotnetnuke/" + strProvider);
+        }
+
+        /// <summary>
+        /// The configuration section; in the web application the application's own web.config, whatever the request's
+        /// path (a scheduled task's simulated request too).
+        /// </summary>
+        internal static object GetSection(string sectionName)
+        {
+            return AppDomain.CurrentDomain.GetData(".appVPath") != null
+                ? System.Web.Configuration.WebConfigurationManager.GetWebApplicationSection(sectionName)
+                : ConfigurationManager.GetSection(sectionName);
         }
 
         internal void LoadValuesFromConfigurationXml(XmlNode node)

@@ -33,10 +33,7 @@ namespace DotNetNuke.Security.Membership
         {
             get
             {
-                // In the web application: the application's own web.config, whatever the request (a task's simulated one too).
-                MembershipSection section = (System.AppDomain.CurrentDomain.GetData(".appVPath") != null
-                    ? WebConfigurationManager.GetWebApplicationSection("system.web/membership")
-                    : ConfigurationManager.GetSection("system.web/membership")) as MembershipSection;
+                MembershipSection section = DotNetNuke.Framework.Providers.ProviderConfiguration.GetSection("system.web/membership") as MembershipSection;
                 if (section != null && section.Providers[section.DefaultProvider] != null)
                 {
                     string length = section.Providers[section.DefaultProvider].Parameters["minRequiredPasswordLength"];
