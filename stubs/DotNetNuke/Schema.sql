@@ -36,7 +36,8 @@ CREATE TABLE {databaseOwner}{objectQualifier}Users (
     Username VARCHAR(100) NOT NULL UNIQUE,
     DisplayName VARCHAR(128) NOT NULL,
     Email VARCHAR(256) NOT NULL,
-    IsSuperUser BIT NOT NULL DEFAULT 0
+    IsSuperUser BIT NOT NULL DEFAULT 0,
+    AffiliateId INT NULL
 )
 GO
 

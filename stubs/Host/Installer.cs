@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Data;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -140,13 +141,16 @@ namespace ZalneLix.Host
             }
         }
 
-        /// <summary>Runs one query as Execute does; returns its first value, or null.</summary>
-        internal static object Scalar(string sql, params object[] values)
+        /// <summary>Runs one query as Execute does; returns its rows.</summary>
+        internal static DataTable Query(string sql, params object[] values)
         {
             using (MySqlCommand command = Command(sql, values))
             using (command.Connection)
+            using (MySqlDataReader reader = command.ExecuteReader())
             {
-                return command.ExecuteScalar();
+                DataTable rows = new DataTable();
+                rows.Load(reader);
+                return rows;
             }
         }
 

@@ -48,6 +48,12 @@ namespace ZalneLix.Host
             File.Copy(Path.Combine(programFolder, "Global.asax"), Path.Combine(webRoot, "Global.asax"), true);
             File.Copy(Path.Combine(programFolder, "SiteUrls.config"), Path.Combine(webRoot, "SiteUrls.config"), true);
             Directory.CreateDirectory(Path.Combine(webRoot, "Portals/_default/Cache"));
+            // DNN's global and shared resources (its system messages and shared texts), where the DNN stand-in reads them.
+            Directory.CreateDirectory(Path.Combine(webRoot, "App_Data/GlobalResources"));
+            foreach (string resources in Directory.GetFiles(Path.Combine(root, "stubs/DotNetNuke/App_Data/GlobalResources"), "*.resx"))
+            {
+                File.Copy(resources, Path.Combine(webRoot, "App_Data/GlobalResources", Path.GetFileName(resources)), true);
+            }
             // DNN's site has its browser definitions' folder, where parts write theirs (control adapters).
             Directory.CreateDirectory(Path.Combine(webRoot, "App_Browsers"));
             // The licence servers' stand-in, at the addresses the licence clients' settings name: an application of its own
@@ -315,7 +321,14 @@ namespace ZalneLix.Host
             catch (Exception exc)
             {
                 Console.Error.WriteLine(exc);
-                context.Response.StatusCode = 500;
+                try
+                {
+                    context.Response.StatusCode = 500;
+                }
+                catch (Exception)
+                {
+                    // The answer has gone already (Mono answers a POST without a body 411 itself and closes it).
+                }
             }
             finally
             {

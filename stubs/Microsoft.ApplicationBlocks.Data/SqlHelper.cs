@@ -1,10 +1,12 @@
 // Stand-in for the Data Access Application Block's SqlHelper. SQL Server can't be had here, so each call
 // runs on MariaDB through MySqlConnector: a stored procedure's parameters are derived from the procedure
-// (information_schema) and take the values in order; SqlParameters passed in are copied by name.
+// (information_schema) and take the values in order; SqlParameters passed in are copied by name. SQL text with T-SQL's
+// TOP runs as MariaDB's LIMIT.
 using System;
 using System.Collections;
 using System.Data;
 using System.Data.SqlClient;
+using System.Text.RegularExpressions;
 using MySqlConnector;
 
 namespace Microsoft.ApplicationBlocks.Data
@@ -179,8 +181,46 @@ namespace Microsoft.ApplicationBlocks.Data
             connection.Open();
             MySqlCommand command = connection.CreateCommand();
             command.CommandType = commandType;
-            command.CommandText = commandText;
+            command.CommandText = commandType == CommandType.Text ? TopToLimit(commandText) : commandText;
             return command;
+        }
+
+        /// <summary>
+        /// SQL Server's "SELECT [DISTINCT] TOP n ..." as MariaDB's "SELECT [DISTINCT] ... LIMIT n": the limit goes to the end
+        /// of that query (the statement, or the subquery in parentheses), outside string literals.
+        /// </summary>
+        private static string TopToLimit(string sql)
+        {
+            Regex top = new Regex(@"\bselect\s+(distinct\s+)?top\s*\(?\s*(\d+)\s*\)?\s", RegexOptions.IgnoreCase);
+            for (Match match = top.Match(sql); match.Success; match = top.Match(sql))
+            {
+                int start = match.Index + match.Length;
+                int end = start;
+                for (int depth = 0; end < sql.Length; end++)
+                {
+                    char c = sql[end];
+                    if (c == '\'')
+                    {
+                        end = sql.IndexOf('\'', end + 1);
+                        if (end < 0)
+                        {
+                            end = sql.Length;
+                            break;
+                        }
+                    }
+                    else if (c == '(')
+                    {
+                        depth++;
+                    }
+                    else if ((c == ')' && depth-- == 0) || (c == ';' && depth == 0))
+                    {
+                        break;
+                    }
+                }
+                sql = sql.Substring(0, match.Index) + "select " + match.Groups[1].Value + sql.Substring(start, end - start).TrimEnd() +
+                    " LIMIT " + match.Groups[2].Value + sql.Substring(end);
+            }
+            return sql;
         }
 
         private static string[] GetParameterNames(string connectionString, string spName)

@@ -65,6 +65,10 @@ namespace DotNetNuke.Framework
             }
             control.ID = "ctr" + configuration.ModuleID;
             ContentPane.Controls.Add(new LiteralControl("<h2>" + HttpUtility.HtmlEncode(configuration.ModuleTitle) + "</h2>"));
+            // The module's messages (Skin.AddModuleMessage) go here, outside the module's own controls.
+            PlaceHolder messages = new PlaceHolder();
+            messages.ID = "MessagePlaceHolder";
+            ContentPane.Controls.Add(messages);
             ContentPane.Controls.Add(control);
             IActionable actionable = control as IActionable;
             if (actionable != null)

@@ -1,4 +1,5 @@
-// Stand-in for DNN's DataCache: the application cache.
+// Stand-in for DNN's DataCache: DNN's items in the application cache, under DNN's key prefix, so that clearing DNN's
+// cache leaves the application's other items.
 using System.Collections;
 using System.Web;
 
@@ -6,19 +7,21 @@ namespace DotNetNuke.Common.Utilities
 {
     public class DataCache
     {
+        private const string CachePrefix = "DNN_";
+
         public static object GetCache(string cacheKey)
         {
-            return HttpRuntime.Cache[cacheKey];
+            return HttpRuntime.Cache[CachePrefix + cacheKey];
         }
 
         public static void SetCache(string cacheKey, object objObject)
         {
-            HttpRuntime.Cache.Insert(cacheKey, objObject);
+            HttpRuntime.Cache.Insert(CachePrefix + cacheKey, objObject);
         }
 
         public static void SetCache(string cacheKey, object objObject, System.Web.Caching.CacheDependency objDependency)
         {
-            HttpRuntime.Cache.Insert(cacheKey, objObject, objDependency);
+            HttpRuntime.Cache.Insert(CachePrefix + cacheKey, objObject, objDependency);
         }
 
         public static void ClearCache()
@@ -26,7 +29,10 @@ namespace DotNetNuke.Common.Utilities
             ArrayList keys = new ArrayList();
             foreach (DictionaryEntry entry in HttpRuntime.Cache)
             {
-                keys.Add(entry.Key);
+                if (((string)entry.Key).StartsWith(CachePrefix))
+                {
+                    keys.Add(entry.Key);
+                }
             }
             foreach (string key in keys)
             {
@@ -40,13 +46,10 @@ namespace DotNetNuke.Common.Utilities
 
         public static void RemoveCache(string cacheKey)
         {
-            if (System.Web.HttpRuntime.Cache[cacheKey] != null)
-            {
-                System.Web.HttpRuntime.Cache.Remove(cacheKey);
-            }
+            System.Web.HttpRuntime.Cache.Remove(CachePrefix + cacheKey);
         }
 
-        /// <summary>Drops the cached items of the portal (here: everything cached).</summary>
+        /// <summary>Drops the cached items of the portal (here: all of DNN's).</summary>
         public static void ClearPortalCache(int portalId, bool cascade)
         {
             ClearCache();
@@ -55,7 +58,7 @@ namespace DotNetNuke.Common.Utilities
         /// <summary>Drops what is cached of the portal's user.</summary>
         public static void ClearUserCache(int portalId, string username)
         {
-            System.Web.HttpRuntime.Cache.Remove(string.Format("UserInfo|{0}|{1}", portalId, username));
+            RemoveCache(string.Format("UserInfo|{0}|{1}", portalId, username));
         }
     }
 }

@@ -176,14 +176,36 @@ namespace DotNetNuke.Entities.Profile
             }
         }
 
-        /// <summary>Saves the values of the properties given as the user's profile, and gives the user back.</summary>
+        /// <summary>
+        /// Saves the values of the properties given as the user's profile, and gives the user back. A new first or last
+        /// name is the user's too: the user is then saved (with its profile) through the membership provider.
+        /// </summary>
         public static UserInfo UpdateUserProfile(UserInfo user, ProfilePropertyDefinitionCollection profileProperties)
         {
+            bool updateUser = false;
             foreach (ProfilePropertyDefinition property in profileProperties)
             {
+                string value = property.PropertyValue ?? string.Empty;
+                if (string.Equals(property.PropertyName, "FirstName", StringComparison.OrdinalIgnoreCase) && value != (user.FirstName ?? string.Empty))
+                {
+                    user.FirstName = value;
+                    updateUser = true;
+                }
+                if (string.Equals(property.PropertyName, "LastName", StringComparison.OrdinalIgnoreCase) && value != (user.LastName ?? string.Empty))
+                {
+                    user.LastName = value;
+                    updateUser = true;
+                }
                 user.Profile.SetProfileProperty(property.PropertyName, property.PropertyValue);
             }
-            UpdateUserProfile(user);
+            if (updateUser)
+            {
+                UserController.UpdateUser(user.PortalID, user);
+            }
+            else
+            {
+                UpdateUserProfile(user);
+            }
             return user;
         }
     }

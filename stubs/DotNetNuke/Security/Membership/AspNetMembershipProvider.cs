@@ -1,5 +1,6 @@
 // Stand-in for DNN's own membership provider (AspNetMembershipProvider): users of the Users table (names, membership
-// state: approved, locked, deleted, password) and their portals (UserPortals), read as UserController reads them.
+// state: approved, locked, deleted, password) and their portals (UserPortals), read as UserController reads them; a
+// saved user's profile is saved with it.
 using DotNetNuke.Data;
 using DotNetNuke.Entities.Users;
 
@@ -17,6 +18,8 @@ namespace DotNetNuke.Security.Membership
             HostData.Execute("UPDATE {databaseOwner}{objectQualifier}Users SET FirstName = @p1, LastName = @p2, Email = @p3, DisplayName = @p4, LockedOut = @p5, " +
                 "UpdatePassword = @p6, Approved = @p7, IsDeleted = @p8, LastModifiedOnDate = NOW() WHERE UserID = @p0", user.UserID, user.FirstName, user.LastName, user.Email,
                 user.DisplayName, user.Membership.LockedOut, user.Membership.UpdatePassword, user.Membership.Approved, user.IsDeleted);
+            // The user's profile is saved with the user, through the configured profile provider.
+            DotNetNuke.Entities.Profile.ProfileController.UpdateUserProfile(user);
         }
 
         /// <summary>Takes back a deletion.</summary>

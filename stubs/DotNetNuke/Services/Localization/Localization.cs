@@ -64,10 +64,10 @@ namespace DotNetNuke.Services.Localization
             System.Threading.Thread.CurrentThread.CurrentCulture = System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo(value);
         }
 
-        /// <summary>A string of the shared resources (App_GlobalResources/SharedResources.resx).</summary>
+        /// <summary>A string of the shared resources.</summary>
         public static string GetString(string name)
         {
-            return GetString(name, "~/App_GlobalResources/SharedResources.resx");
+            return GetString(name, SharedResourceFile);
         }
 
         /// <summary>
@@ -123,14 +123,18 @@ namespace DotNetNuke.Services.Localization
             return System.TimeZoneInfo.Utc;
         }
 
+        /// <summary>
+        /// DNN's shared and global resource files. They are kept apart from App_GlobalResources: Mono's build of that
+        /// folder's .resx files stops the application's start on the host.
+        /// </summary>
         public static string SharedResourceFile
         {
-            get { return ApplicationResourceDirectory + "/SharedResources.resx"; }
+            get { return "~/App_Data/GlobalResources/SharedResources.resx"; }
         }
 
         public static string GlobalResourceFile
         {
-            get { return ApplicationResourceDirectory + "/GlobalResources.resx"; }
+            get { return "~/App_Data/GlobalResources/GlobalResources.resx"; }
         }
 
         /// <summary>

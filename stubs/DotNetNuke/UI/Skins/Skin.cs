@@ -1,4 +1,5 @@
-// Stand-in for DNN's skin messages: a message box shown above the module (or at the top of the page's form).
+// Stand-in for DNN's skin messages: a message box shown above the module, in the page's message place (or at the top of
+// the page's form, or of the control, where the page has none).
 using System.Web;
 using System.Web.UI;
 using DotNetNuke.UI.Skins.Controls;
@@ -9,7 +10,8 @@ namespace DotNetNuke.UI.Skins
     {
         public static void AddModuleMessage(Control control, string message, ModuleMessage.ModuleMessageType moduleMessageType)
         {
-            Control target = control is Page ? (Control)((Page)control).Form : control;
+            Control target = control.Page == null ? null : control.Page.FindControl("MessagePlaceHolder");
+            target = target ?? (control is Page ? (Control)((Page)control).Form : control);
             target.Controls.AddAt(0, GetModuleMessageControl("", message, moduleMessageType));
         }
 
