@@ -151,6 +151,9 @@ namespace ZalneLix.UserDirectoryManager
 			grdMD.AllowEditing=false;
 			InitEvents();
 			addClientTemplate();
+			string req=Request.QueryString["req"];
+			if(req!=null)
+				reqParam=req;
 			if(!IsPostBack)
 			{
 				LoadSettings();
@@ -158,7 +161,6 @@ namespace ZalneLix.UserDirectoryManager
 				grdMD.ImagesBaseUrl=ResolveUrl("images/");
 				grdMD.PagerImagesFolderUrl=ResolveUrl("images/pager/");
 				//fill data
-				string req=Request.QueryString["req"];
 				if(req!=null)
 				{
 					grdMD.DataSource=buildSearchRequest(req,getOrder(),"asc",false,false);
