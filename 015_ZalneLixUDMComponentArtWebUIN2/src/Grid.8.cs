@@ -134,6 +134,8 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2
 			{
 				DataBindToEnumerable((IEnumerable)source);
 			}
+			// The new items' templates replace the old ones: the old ones' saved state is not theirs.
+			ClearChildViewState();
 			InstantiateServerTemplates();
 			_dataBound = true;
 		}
