@@ -501,7 +501,7 @@ namespace ZalneLix.UDM_Pro.Services
                     uploadedPhoto.SaveAs(completePhotoPath);
 
                     var peopleToUpdate = peopleRepo.GetItem(_peopleId);
-                    peopleToUpdate.Photo = "\\Portals" + completePhotoPath.Split(new string[] { "\\Portals" }, StringSplitOptions.None)[1];
+                    peopleToUpdate.Photo = "\\Portals" + completePhotoPath.Replace('/', '\\').Split(new string[] { "\\Portals" }, StringSplitOptions.None)[1];
                     peopleRepo.UpdateItem(peopleToUpdate);
 
                     response.OK = true;
