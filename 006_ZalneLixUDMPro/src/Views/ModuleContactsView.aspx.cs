@@ -27,6 +27,7 @@ namespace ZalneLix.UDM_Pro.Views
     {
         protected HtmlGenericControl editUser;
         protected HtmlGenericControl moduleContacts;
+        protected TextBox _txtGoogleApi;
 
         public event Action SaveModuleSettings;
         public event Action LoadModuleSettings;
@@ -92,8 +93,12 @@ namespace ZalneLix.UDM_Pro.Views
             ddl.Items.Insert(0, new ListItem("Please select", ""));
         }
 
+        /// <summary>
+        /// Reads the posted map key into the model that the presenter saves.
+        /// </summary>
         protected void BindModel()
         {
+            Model.GoogleApi = _txtGoogleApi.Text;
         }
     }
 }

@@ -337,8 +337,12 @@ namespace ZalneLix.UDM_Pro.Views
 
         }
 
+        /// <summary>
+        /// Reads the posted licence key into the model that the presenter saves.
+        /// </summary>
         protected void BindModel()
         {
+            Model.ModuleLicense = _txtLicenseKey.Text;
         }
 
     }

@@ -28,6 +28,30 @@ namespace ZalneLix.UDM_Pro.Views
     [PresenterBinding(typeof(ModuleSettingsPresenter))]
     public class ModuleSettingsView : ModuleView<ModuleSettingsModel>, IModuleSettingsView
     {
+        protected DropDownList _ddlDataModule;
+        protected TextBox _txtCategoryName;
+        protected DropDownList _ddlMainTemplate;
+        protected DropDownList _ddlSearchTemplate;
+        protected DropDownList _ddlEditTemplate;
+        protected DropDownList _ddlMapTemplate;
+        protected DropDownList _ddlDataTemplate;
+        protected DropDownList _ddlDetailTemplate;
+        protected DropDownList _ddlGalleryTemplate;
+        protected DropDownList _ddlFilesTemplate;
+        protected DropDownList _ddlCategoryListTemplate;
+        protected TextBox _txtGoogleApi;
+        protected TextBox _txtMapsInitial;
+        protected TextBox _txtLat;
+        protected TextBox _txtLng;
+        protected CheckBox _chkGoogleMaps;
+        protected CheckBox _chkShowSearch;
+        protected CheckBox _chkShowCategoryList;
+        protected CheckBox _chkShowEditBtn;
+        protected CheckBox _chkShowDetailBtn;
+        protected CheckBox _chkShowGalleryBtn;
+        protected CheckBox _chkPeople;
+        protected CheckBox _chkCompany;
+
         public event Action SaveModuleSettings;
         public event Action LoadModuleSettings;
 
@@ -37,6 +61,18 @@ namespace ZalneLix.UDM_Pro.Views
             // come from view state and BindModel runs.
             if (!Page.IsPostBack)
             {
+                // The lists are filled before the settings are bound to them: page templates (.ppl) and
+                // site detail templates (.spl), as the API's template actions parse them.
+                GetModules(_ddlDataModule);
+                bindSearchTemplates(_ddlMainTemplate);
+                bindSearchTemplates(_ddlSearchTemplate);
+                bindSearchTemplates(_ddlEditTemplate);
+                bindSearchTemplates(_ddlMapTemplate);
+                bindDetailTemplates(_ddlDataTemplate);
+                bindDetailTemplates(_ddlDetailTemplate);
+                bindDetailTemplates(_ddlGalleryTemplate);
+                bindDetailTemplates(_ddlFilesTemplate);
+                bindDetailTemplates(_ddlCategoryListTemplate);
                 this.LoadModuleSettings();
                 this.DataBind();
             }
@@ -81,8 +117,34 @@ namespace ZalneLix.UDM_Pro.Views
             ddl.Items.Insert(0, new ListItem("Please select", ""));
         }
 
+        /// <summary>
+        /// Reads the posted inputs into the model that the presenter saves; switches as "True" or "False".
+        /// </summary>
         protected void BindModel()
         {
+            Model.DataModuleId = _ddlDataModule.SelectedValue;
+            Model.CategoryName = _txtCategoryName.Text;
+            Model.MainTemplateName = _ddlMainTemplate.SelectedValue;
+            Model.SearchTemplateName = _ddlSearchTemplate.SelectedValue;
+            Model.EditTemplateName = _ddlEditTemplate.SelectedValue;
+            Model.MapTemplateName = _ddlMapTemplate.SelectedValue;
+            Model.DataTemplateName = _ddlDataTemplate.SelectedValue;
+            Model.DetailTemplateName = _ddlDetailTemplate.SelectedValue;
+            Model.GalleryTemplateName = _ddlGalleryTemplate.SelectedValue;
+            Model.FilesTemplateName = _ddlFilesTemplate.SelectedValue;
+            Model.CategoryListTemplateName = _ddlCategoryListTemplate.SelectedValue;
+            Model.GoogleApi = _txtGoogleApi.Text;
+            Model.MapsInitial = _txtMapsInitial.Text;
+            Model.lat = _txtLat.Text;
+            Model.lng = _txtLng.Text;
+            Model.ChkGoogleMaps = _chkGoogleMaps.Checked.ToString();
+            Model.ChkShowSearch = _chkShowSearch.Checked.ToString();
+            Model.ChkShowCategoryList = _chkShowCategoryList.Checked.ToString();
+            Model.ChkShowEditBtn = _chkShowEditBtn.Checked.ToString();
+            Model.ChkShowDetailBtn = _chkShowDetailBtn.Checked.ToString();
+            Model.ChkShowGalleryBtn = _chkShowGalleryBtn.Checked.ToString();
+            Model.ChkPeople = _chkPeople.Checked.ToString();
+            Model.ChkCompany = _chkCompany.Checked.ToString();
         }
 
         /// <summary>
