@@ -147,6 +147,24 @@ namespace ZalneLix.UDM_Pro.Tests
         }
 
         [Fact]
+        public void PeopleAreListedWithTheirPhotoAndLocation()
+        {
+            int person = AddPerson("Tove", "Lie", "Bergen");
+            MultipartFormDataContent form = new MultipartFormDataContent();
+            form.Add(new StringContent(person.ToString()), "PeopleId");
+            form.Add(new StringContent("Tove"), "FirstName");
+            form.Add(new StringContent("Lie"), "LastName");
+            form.Add(new ByteArrayContent(new byte[] { 0x89, 0x50, 0x4E, 0x47 }), "file", "face.png");
+            JToken saved = _site.Send("SavePeoplePhoto", form);
+            Assert.True((bool)saved["OK"], saved.ToString());
+
+            JToken listed = _site.Post("PopulateDataTable", "{\"CategoryId\":0,\"ModuleId\":" + PeopleModule + "}");
+            Assert.True((bool)listed["OK"], listed.ToString());
+            Assert.Equal("\\Portals\\1\\ZalneLix.UDM_Pro\\Gallery\\ToveLie.png", (string)listed["peopleList"].Single(p => (int)p["EntityId"] == person)["Photo"]);
+            Assert.Equal("0", (string)_site.Post("GetLocationForUser", "{\"ModuleId\":" + PeopleModule + ",\"ElementId\":" + person + "}")["Lat"]);
+        }
+
+        [Fact]
         public void CategoriesAreAddedOnceAndRemoved()
         {
             Assert.True((bool)_site.Post("AddNewCategory", "{\"CategoryId\":0,\"CategoryName\":\"Partners\",\"CategoryDescription\":\"Firm partners\"}")["OK"]);
@@ -287,9 +305,7 @@ namespace ZalneLix.UDM_Pro.Tests
         [Fact]
         public void TemplatesRenderTheUsersAndTheSearchPanel()
         {
-            // The data template takes as many users as the module has people (its count is of the People table).
-            AddPerson(_site.Module.ModuleID, "Per", "Vik", "Hamar");
-            AddPerson(_site.Module.ModuleID, "Pia", "Vik", "Hamar");
+            // The view's module lists DNN users: the data template counts the portal's users, as its list reads them.
             JToken data = _site.Post("DataTemplate", "{\"ModuleId\":" + _site.Module.ModuleID + ",\"Skip\":0,\"Take\":10,\"CategoryName\":\"-1\",\"OrderBy\":\"UserName\",\"SortOrder\":\"desc\"}");
             Assert.Contains("<li>Jane Doe jane@127.0.0.1</li><li>admin admin@127.0.0.1</li>", (string)data["HtmlResult"]);
             Assert.Equal("<form class=\"udmFilter\"><input type=\"text\" name=\"udmSearch\" /></form>", (string)_site.Post("SearchTemplate", "{}")["HtmlResult"]);
@@ -348,8 +364,9 @@ namespace ZalneLix.UDM_Pro.Tests
         }
 
         [Fact]
-        public void TemplateHistoryListsTheLoggedVersions()
+        public void TemplateHistoryListsTheLoggedVersionsAndTheSchemaFileDownloads()
         {
+            Assert.Equal(HttpStatusCode.OK, _site.Client.GetAsync("DesktopModules/ZalneLix.UDM_Pro/API/ZalneLixUDMPro/DownloadSchemaFile").Result.StatusCode);
             _site.RunInWebApp(delegate
             {
                 new UDMTemplateRepository().LogTemplateChange("MainTemplateView.ppl", 1, 1);
@@ -362,13 +379,19 @@ namespace ZalneLix.UDM_Pro.Tests
         }
 
         [Fact]
-        public void SettingsAndContactsScreensShowTheModuleSettings()
+        public void SettingsAndContactsScreensSaveWhatIsEnteredAndOpenAgain()
         {
-            new ModuleController().UpdateModuleSetting(_site.Module.ModuleID, "MainTemplateName", "MainTemplateView");
-            new ModuleController().UpdateModuleSetting(_site.Module.ModuleID, "GoogleApi", "maps-key");
             string url = "Default.aspx?tabid=" + _site.Module.TabID + "&mid=" + _site.Module.ModuleID + "&ctl=";
-            Assert.Contains("<dt>Main template</dt><dd>MainTemplateView</dd>", _site.Get(url + "ModuleSettings"));
-            Assert.Contains("Google API key: maps-key", _site.Get(url + "ModuleContacts"));
+            string field = "ctr" + _site.Module.ModuleID + "$";
+            WebForm.PostBack(_site.Client, url + "ModuleSettings", _site.Get(url + "ModuleSettings"), field + "_btnSave",
+                field + "_ddlMainTemplate", "MainTemplateView", field + "_txtGoogleApi", "maps-key", field + "_chkShowEditBtn", "on");
+            string settings = _site.Get(url + "ModuleSettings");
+            Assert.Matches("_ddlMainTemplate\">\\s*<option value=\"\">Please select</option>\\s*<option selected=\"selected\" value=\"MainTemplateView\"", settings);
+            Assert.Contains("value=\"maps-key\"", settings);
+            Assert.Contains("name=\"" + field + "_chkShowEditBtn\" checked=\"checked\"", settings);
+
+            WebForm.PostBack(_site.Client, url + "ModuleContacts", _site.Get(url + "ModuleContacts"), field + "_btnSave", field + "_txtGoogleApi", "contacts-key");
+            Assert.Contains("value=\"contacts-key\"", _site.Get(url + "ModuleContacts"));
         }
 
         [Fact]
@@ -391,6 +414,12 @@ namespace ZalneLix.UDM_Pro.Tests
             Assert.Contains("for domain: 127.0.0.1:18006", page);
             page = WebForm.PostBack(_site.Client, url, page, "", "ctr" + _site.Module.ModuleID + "$_txtLicenseKey", "KEY-1", "ctr" + _site.Module.ModuleID + "$_btnCheck", "Register");
             Assert.DoesNotContain("is registered!", page);
+            // The screen opens again with the key kept, still refused; offline registration asks for its keys.
+            page = _site.Get(url);
+            Assert.Contains("value=\"KEY-1\"", page);
+            Assert.Contains("for domain: 127.0.0.1:18006", page);
+            page = WebForm.PostBack(_site.Client, url, page, "", "ctr" + _site.Module.ModuleID + "$_chkOffline", "on", "ctr" + _site.Module.ModuleID + "$_btnCheck", "Register");
+            Assert.Contains("Please enter the offline key of your licence.", page);
             Assert.Equal(0L, Convert.ToInt64(_site.Scalar("SELECT COUNT(*) FROM UDM_Pro_LicenseDomains")));
         }
 
