@@ -188,6 +188,12 @@ namespace ZalneLix.UMS.Tests
             Assert.Contains("\"user4\"", second);
             Assert.Contains("\"user2\"", second);
             Assert.DoesNotContain("\"user1\"", second + first);
+
+            // "Select all matching" checks every user that the search finds.
+            string all = Service(client, "UMS_UsersService", "GridAllCommand", "{\"ret\":\"Email;Operator9;even.test|AND|Default\",\"select\":true}");
+            Assert.Contains("|" + UmsSite.UserId("user2") + "_1|", all);
+            Assert.Contains("|" + UmsSite.UserId("user8") + "_1|", all);
+            Assert.DoesNotContain("|" + UmsSite.UserId("user1") + "_1|", all);
         }
 
         [Fact]
