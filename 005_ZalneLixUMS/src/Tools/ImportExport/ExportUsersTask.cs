@@ -3,6 +3,7 @@ using System.IO;
 using System.Web;
 using System.Threading;
 using System.Data;
+using System.Collections.Generic;
 
 
 using DotNetNuke.Entities.Profile;
@@ -159,12 +160,16 @@ namespace ZalneLix.UMS.Tools.ImportExport
                     // returned sets how many packages the loop reads, numbered from 1.
                     DataProvider.Instance().ZalneLix_UMS_ExportUsersPackages_Prepare(ExportInfo.PortalID, ExportInfo.ExportId);
                     int allusersPack = DataProvider.Instance().ZalneLix_UMS_ExportUsersPackages_GetCount(ExportInfo.ExportId);
+                    // Each package is a file of its own: only a zip holds more than one.
+                    ExportInfo.ZipFile = ExportInfo.ZipFile || allusersPack > 1;
                     string[] filenames = null;
                     object[] files = null;
                     object[] zipbinary = null;
                     string ext = "";
                     string strFileName = "";
                     string[] FilenamesToCopy = null;
+                    List<object> csvFiles = new List<object>();
+                    List<string> csvNames = new List<string>();
                     zipbinary = new object[allusersPack];
                     FilenamesToCopy = new string[allusersPack];
                     for (int i = 1; i <= allusersPack; i++)
@@ -310,19 +315,32 @@ namespace ZalneLix.UMS.Tools.ImportExport
                             zipbinary[i - 1] = file;
                             FilenamesToCopy[i - 1] = ExportInfo.FileName + ext;
                         }
+                        else
+                        {
+                            // Each package's CSV files go into the zip.
+                            csvFiles.AddRange(files);
+                            csvNames.AddRange(filenames);
+                        }
+                        // Users and their roles add up over the packages; each package holds all the roles.
+                        ExportInfo.Results.UsersExported += exportUtilsProvider.UsersExported;
+                        ExportInfo.Results.RolesExported = exportUtilsProvider.RolesExported;
+                        ExportInfo.Results.UserRolesExported += exportUtilsProvider.UserRolesExported;
                     }
+                    // The export's file is strFileName (its zip, or its plain file when not zipped).
+                    ExportInfo.FileName = strFileName.Substring(ExportInfo.DirExport.Length);
                     if (ExportInfo.ImpExpFormat != ImportExportFormat.CSV)
                     {
                         ExportInfo.Results.ZipSize = Utils.ZipFile(zipbinary, FilenamesToCopy, strFileName + ".zip");
                     }
                     else
                     {
-                        ExportInfo.Results.ZipSize = Utils.ZipFile(files, filenames, strFileName + ".zip");
+                        ExportInfo.Results.ZipSize = Utils.ZipFile(csvFiles.ToArray(), csvNames.ToArray(), strFileName + ".zip");
+                        if (!ExportInfo.ZipFile)
+                        {
+                            // Not zipped, a CSV export is the file of its users (the first of its files).
+                            File.WriteAllBytes(strFileName + ext, (byte[])files[0]);
+                        }
                     }
-                    // The packaged path records zero for all three counts.
-                    ExportInfo.Results.UsersExported = 0;
-                    ExportInfo.Results.RolesExported = 0;
-                    ExportInfo.Results.UserRolesExported = 0;
                     _lastTaskSuccess = true;
                     if (ExportInfo.ZipFile)
                     {
@@ -532,6 +550,10 @@ namespace ZalneLix.UMS.Tools.ImportExport
                     // The zip is always built, even when ZipFile is false. ZipFile only decides
                     // whether the zip or the plain file is kept below.
                     ExportInfo.Results.ZipSize = Utils.ZipFile(zipbinary, filenames, strFileName + ".zip");
+                    if (ExportInfo.ImpExpFormat == ImportExportFormat.CSV && !ExportInfo.ZipFile)
+                    {
+                        File.WriteAllBytes(strFileName + ext, (byte[])zipbinary[0]);
+                    }
                     ExportInfo.Results.UsersExported = exportUtilsProvider.UsersExported;
                     ExportInfo.Results.RolesExported = exportUtilsProvider.RolesExported;
                     ExportInfo.Results.UserRolesExported = exportUtilsProvider.UserRolesExported;

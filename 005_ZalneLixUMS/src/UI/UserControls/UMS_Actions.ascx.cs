@@ -554,7 +554,7 @@ namespace ZalneLix.UMS.UI.UserControls
             ExportDataInfo exportInfo = new ExportDataInfo
                                          {
                                              PortalID = portalId,
-                                             DirExport = MapPath("") + "\\Export\\"
+                                             DirExport = MapPath(".") + "\\Export\\"
                                          };
 
 

@@ -200,7 +200,7 @@ namespace ZalneLix.UMS.UI.UserControls
             {
                 ExportDataInfo eInfo = new ExportDataInfo();
                 eInfo.PortalID = int.Parse(ddlExportPortals.SelectedValue);
-                eInfo.DirExport = MapPath("") + "\\Export\\";
+                eInfo.DirExport = MapPath(".") + "\\Export\\";
                 eInfo.PortalName = ddlExportPortals.SelectedItem.Text.Trim();
                 eInfo.TemplateName = _ddlExportTemplates.SelectedValue;
                 // Radio value 4 is mapped to Xml explicitly. Every other radio value is cast
@@ -498,7 +498,7 @@ namespace ZalneLix.UMS.UI.UserControls
                 scheduleController.Update(sInfo);
 
                 //Setup export directory
-                string sExportDir = MapPath("") + "\\Export\\";
+                string sExportDir = MapPath(".") + "\\Export\\";
 
                 DataProvider pro = DataProvider.Instance();
                 // Settings rows are keyed by the new schedule id, so they can only be added after
