@@ -288,7 +288,7 @@ namespace ZalneLix.UMS.Tests
             Assert.Contains("type=\"ZalneLix.UMS.Audit.UMSRoleProvider, ZalneLix.UMS\"", config);
 
             Get(client, MainUrl("tabRoles"));
-            Check(client, "user1");
+            Check(client, "user1", "user6", "user7");
             Service(client, "UMS_RolesService", "ExecuteAction", "{\"action\":\"2\",\"nodeID\":\"role_1_1\",\"date1\":\"\",\"date2\":\"\"}");
             _site.RunInWebApp(RenameUser3);
 
@@ -296,11 +296,24 @@ namespace ZalneLix.UMS.Tests
             Assert.Equal("New Name", UmsSite.Scalar("SELECT FieldValueNew FROM ZalneLix_UMS_Audit_Users WHERE FieldName = 'DisplayName' AND UserId = @p0", UmsSite.UserId("user3")));
             string audit = Get(client, MainUrl("tabAdmin"));
             Assert.Matches("user3.*DisplayName.*User 3.*New Name", Regex.Replace(audit, "<[^>]*>", " "));
+            // A grid's filter (here on its user name) reaches its own grid alone.
+            string filtered = WebForm.PostBack(client, MainUrl("tabAdmin"), audit, Ctr("$ctlAuditSettings$dgRoles"), "__EVENTARGUMENT", "Filter$Username",
+                Ctr("$ctlAuditSettings$dgRoles$Filter$Username"), "user6");
+            string rolesGrid = Regex.Match(filtered, "dgRoles\".*?</table>", RegexOptions.Singleline).Value;
+            Assert.Contains(">user6<", rolesGrid);
+            Assert.DoesNotContain(">user1<", rolesGrid);
+            Assert.Matches("user3.*DisplayName", Regex.Replace(filtered, "<[^>]*>", " "));
             // The audit's Web API (its route mapper's route), as the grids' DataTables script asks it: a GET without a body.
-            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, "DesktopModules/ZalneLix.UMS/API/UMS/GetRolesAudit?draw=1&start=0&length=10&auditPortal=1");
-            request.Content = new ByteArrayContent(new byte[0]);
-            string rows = client.SendAsync(request).Result.Content.ReadAsStringAsync().Result;
-            Assert.Contains("[\\\"user1\\\",\\\"Administrators\\\",\\\"1\\\"", rows);
+            Func<int, string> rows = start =>
+            {
+                HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, "DesktopModules/ZalneLix.UMS/API/UMS/GetRolesAudit?draw=1&start=" + start + "&length=2&auditPortal=1");
+                request.Content = new ByteArrayContent(new byte[0]);
+                return client.SendAsync(request).Result.Content.ReadAsStringAsync().Result;
+            };
+            Assert.Contains("[\\\"user1\\\",\\\"Administrators\\\",\\\"1\\\"", rows(0) + rows(2));
+            // DataTables' start is a row: the third row is on the second page; the count is the rows'.
+            Assert.DoesNotContain("\\\"data\\\":[]", rows(2));
+            Assert.Contains("\\\"recordsTotal\\\":" + UmsSite.Scalar("SELECT COUNT(*) FROM ZalneLix_UMS_Audit_UserRole"), rows(0));
         }
 
         private static object RenameUser3()

@@ -23,7 +23,7 @@ namespace ZalneLix.UMS.Services
             var i = 0;
             var request = HttpContext.Current.Request;
             var drawQS = request.QueryString["draw"];
-            var pageNoQs = int.Parse(request.QueryString["start"]);
+            var pageNoQs = int.Parse(request.QueryString["start"]) / int.Parse(request.QueryString["length"]);
             var numberRecordsToReturnQS = int.Parse(request.QueryString["length"]);
             var totRecsQS = "DATA";
             var auditPortalQS = request.QueryString["auditPortal"];
@@ -56,8 +56,8 @@ namespace ZalneLix.UMS.Services
                     OT.Add(innerOT.ToArray());
                 }
 
-                var iRowTot = 1;
-                var iFilterTot = 1;
+                var iRowTot = totalRecords;
+                var iFilterTot = totalRecords;
                 var drawQSint = string.IsNullOrEmpty(drawQS) ? "1" : int.Parse(drawQS).ToString();
                 var tempUsersPagedAccordingly = new { draw = drawQSint, recordsTotal = iRowTot, recordsFiltered = iFilterTot, data = OT.ToArray() };
                 return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(tempUsersPagedAccordingly));
@@ -77,7 +77,7 @@ namespace ZalneLix.UMS.Services
             var i = 0;
             var request = HttpContext.Current.Request;
             var drawQS = request.QueryString["draw"];
-            var pageNoQs = int.Parse(request.QueryString["start"]);
+            var pageNoQs = int.Parse(request.QueryString["start"]) / int.Parse(request.QueryString["length"]);
             var numberRecordsToReturnQS = int.Parse(request.QueryString["length"]);
             var totRecsQS = "DATA";
             var auditPortalQS = request.QueryString["auditPortal"];
@@ -111,8 +111,8 @@ namespace ZalneLix.UMS.Services
                     OT.Add(innerOT.ToArray());
                 }
 
-                var iRowTot = 1;
-                var iFilterTot = 1;
+                var iRowTot = totalRecords;
+                var iFilterTot = totalRecords;
 
                 var drawQSint = string.IsNullOrEmpty(drawQS) ? "1" : int.Parse(drawQS).ToString();
 
@@ -135,7 +135,7 @@ namespace ZalneLix.UMS.Services
             var i = 0;
             var request = HttpContext.Current.Request;
             var drawQS = request.QueryString["draw"];
-            var pageNoQs = int.Parse(request.QueryString["start"]);
+            var pageNoQs = int.Parse(request.QueryString["start"]) / int.Parse(request.QueryString["length"]);
             var numberRecordsToReturnQS = int.Parse(request.QueryString["length"]);
             var totRecsQS = "DATA";
             var auditPortalQS = request.QueryString["auditPortal"];
@@ -168,8 +168,8 @@ namespace ZalneLix.UMS.Services
                     OT.Add(innerOT.ToArray());
                 }
 
-                var iRowTot = 1;
-                var iFilterTot = 1;
+                var iRowTot = totalRecords;
+                var iFilterTot = totalRecords;
 
                 var drawQSint = string.IsNullOrEmpty(drawQS) ? "1" : int.Parse(drawQS).ToString();
 

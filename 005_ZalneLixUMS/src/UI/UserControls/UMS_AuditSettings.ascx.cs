@@ -269,8 +269,8 @@ namespace ZalneLix.UMS.UI.UserControls
                 filterPair = (Pair)e.CommandArgument;
                 TextBox filtro = (e.Item as GridFilteringItem)[filterPair.Second.ToString()].Controls[0] as TextBox;
                 filterBox = filtro.Text;
-                ViewState["filterUsersPair"] = filterPair;
-                ViewState["filterBoxUsers"] = filterBox;
+                ViewState["filterRolesPair"] = filterPair;
+                ViewState["filterBoxRoles"] = filterBox;
             }
 
         }
@@ -282,8 +282,8 @@ namespace ZalneLix.UMS.UI.UserControls
                 filterPair = (Pair)e.CommandArgument;
                 TextBox filtro = (e.Item as GridFilteringItem)[filterPair.Second.ToString()].Controls[0] as TextBox;
                 filterBox = filtro.Text;
-                ViewState["filterUsersPair"] = filterPair;
-                ViewState["filterBoxUsers"] = filterBox;
+                ViewState["filterProfilesPair"] = filterPair;
+                ViewState["filterBoxProfiles"] = filterBox;
             }
 
         }
@@ -417,6 +417,7 @@ namespace ZalneLix.UMS.UI.UserControls
             string filterExpression = dgUsers.MasterTableView.FilterExpression;
             string filter = string.Empty;
 
+            clearFilterVariables();
             if (ViewState["filterUsersPair"] != null)
             {
                 filterPair = (Pair)ViewState["filterUsersPair"];
@@ -457,10 +458,11 @@ namespace ZalneLix.UMS.UI.UserControls
             string filterExpression = dgProfiles.MasterTableView.FilterExpression;
             string filter = string.Empty;
 
-            if (ViewState["filterUsersPair"] != null)
+            clearFilterVariables();
+            if (ViewState["filterProfilesPair"] != null)
             {
-                filterPair = (Pair)ViewState["filterUsersPair"];
-                filterBox = ViewState["filterBoxUsers"].ToString();
+                filterPair = (Pair)ViewState["filterProfilesPair"];
+                filterBox = ViewState["filterBoxProfiles"].ToString();
             }
             if (filterPair != null)
             {
@@ -496,10 +498,11 @@ namespace ZalneLix.UMS.UI.UserControls
             string filterExpression = dgRoles.MasterTableView.FilterExpression;
             string filter = string.Empty;
 
-            if (ViewState["filterUsersPair"] != null)
+            clearFilterVariables();
+            if (ViewState["filterRolesPair"] != null)
             {
-                filterPair = (Pair)ViewState["filterUsersPair"];
-                filterBox = ViewState["filterBoxUsers"].ToString();
+                filterPair = (Pair)ViewState["filterRolesPair"];
+                filterBox = ViewState["filterBoxRoles"].ToString();
             }
             if (filterPair != null)
             {
