@@ -131,6 +131,10 @@ namespace ZalneLix.UMS_Pro.Tests
                 ",\"PortalId\":1,\"RolesToSet\":\"1\",\"RolesToRemove\":\"\",\"SchedulerEnabled\":true,\"SpecifyWhen\":\"schedulerRepeat\",\"NumberRepeat\":1,\"RepeatPeriod\":\"Days\",\"DaysOfWeek\":[]," +
                 "\"StartingDate\":\"" + DateTime.Now.AddHours(-1).ToString("s") + "\"}")["OK"]);
             int actionId = _site.Scalar("SELECT ActionId FROM ZalneLix_UMS_Pro_Actions WHERE ActionName = 'qa admins'");
+            // A second scheduled action gets a schedule of its own and leaves the first one's as it was.
+            Assert.True((bool)_site.Post("QueryAction/SaveAction", "{\"ActionId\":0,\"ActionName\":\"qa later\",\"QueryId\":" + queryId + ",\"PortalId\":1,\"SchedulerEnabled\":true," +
+                "\"SpecifyWhen\":\"schedulerOnce\",\"DaysOfWeek\":[],\"StartingDate\":\"" + DateTime.Now.AddDays(2).ToString("s") + "\"}")["OK"]);
+            Assert.Equal(1, _site.Scalar("SELECT COUNT(*) FROM ZalneLix_UMS_Pro_Schedule s JOIN ZalneLix_UMS_Pro_Actions a ON a.ActionId = s.ActionId WHERE a.ActionName = 'qa later'"));
 
             Assert.True((bool)_site.Post("QueryAction/ExecuteAction", "{\"ActionId\":" + actionId + "}")["OK"]);
             Assert.Equal(1, _site.Scalar("SELECT COUNT(*) FROM UserRoles ur JOIN Users u ON u.UserID = ur.UserID WHERE u.Username = 'qa1' AND ur.RoleID = 1"));

@@ -299,7 +299,7 @@ namespace ZalneLix.UMS_Pro.Tools
             if (EndTime != null && EndingDate != null)
                 EndingDate = EndingDate + EndTime;
 
-            var schedule = scheduleRep.GetItems().Where(q => q.TaskId == taskId).FirstOrDefault();
+            var schedule = scheduleRep.GetItems().Where(q => q.TaskId == taskId && q.ActionId == actionId).FirstOrDefault();
             if (schedule != null)
             {
                 schedule.DaysOfWeek = daysOfWeekValues;
