@@ -164,7 +164,7 @@ namespace ZalneLix.UMS_Pro.Tests
             _site.Execute("INSERT INTO Users (Username, DisplayName, Email) VALUES ('eup1', 'eup1', 'eup1@example.com'); INSERT INTO UserPortals (UserId, PortalId) SELECT UserID, 1 FROM Users WHERE Username = 'eup1'; " +
                 "INSERT INTO UserProfile (UserID, PropertyDefinitionID, PropertyValue) SELECT UserID, " + cityId + ", 'Zagreb' FROM Users WHERE Username = 'eup1'");
 
-            _site.Post("EUP/SaveProfileProvider", "{\"PortalId\":1,\"EncryptProfilesList\":[" + cityId + "],\"AuditProfilesList\":[]}");
+            Assert.True((bool)_site.Post("EUP/SaveProfileProvider", "{\"PortalId\":1,\"EncryptProfilesList\":[" + cityId + "],\"AuditProfilesList\":[]}")["OK"]);
             Assert.True((bool)_site.Post("EUP/PopulatePortalsSettings", "{}")["PortalsList"][0]["IsEnabled"]);
             string stored = _site.Text("SELECT p.City FROM ZalneLix_UMS_Pro_UserProfile p JOIN Users u ON u.UserID = p.UserId WHERE u.Username = 'eup1'");
             Assert.NotEqual("Zagreb", stored);

@@ -119,6 +119,7 @@ namespace ZalneLix.UMS_Pro.Services
                     globalOptionsRepo.InsertItem(options);
                 }
 
+                response.OK = true;
                 return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
             }
             catch (Exception ex)
@@ -239,6 +240,7 @@ namespace ZalneLix.UMS_Pro.Services
                     Utils.EnableDisableAudit("UMSProProfileProvider");
                 }
 
+                response.OK = true;
                 return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
             }
             catch (Exception ex)
@@ -623,6 +625,7 @@ namespace ZalneLix.UMS_Pro.Services
                     CryptoHelper.EncryptData(portalId);
                 }
 
+                response.OK = true;
                 return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
             }
             catch (Exception ex)
