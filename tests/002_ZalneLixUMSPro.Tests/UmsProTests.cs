@@ -86,6 +86,8 @@ namespace ZalneLix.UMS_Pro.Tests
             string field = "ctr" + _site.Module.ModuleID + "$";
             page = WebForm.PostBack(_site.Client, url, page, "", field + "_btnCheck", "Register", field + "_txtLicenseKey", "KEY-1");
             Assert.DoesNotContain("is registered!", page);
+            page = WebForm.PostBack(_site.Client, url, page, "", field + "_btnCheck", "Register", field + "_txtLicenseKey", "KEY-1", field + "_chkOffline", "on");
+            Assert.Contains("Enter the offline key", page);
             Assert.Equal(0, _site.Scalar("SELECT COUNT(*) FROM UMS_Pro_LicenseDomains"));
         }
 
