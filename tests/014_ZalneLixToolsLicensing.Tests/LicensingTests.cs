@@ -75,6 +75,36 @@ namespace ZalneLix.Tools.Licensing.Tests
             Assert.Equal("00:00:00", CheckTrialOverSoap(client, Guid.NewGuid().ToString(), "installation-a"));
         }
 
+        /// <summary>A product's trial check (TrialChecker asks the CheckerListenerUrl of web.config), in the web application.</summary>
+        [Serializable]
+        private class ProductCheck
+        {
+            private readonly string _moduleGuid;
+
+            public ProductCheck(string moduleGuid)
+            {
+                _moduleGuid = moduleGuid;
+            }
+
+            public object Run()
+            {
+                TrialChecker checker = new TrialChecker();
+                return new object[] { checker.Check(_moduleGuid, "example.test"), checker.ExpireTime };
+            }
+        }
+
+        [Fact]
+        public void ProductsTrialCheckerGetsTheRulesTimeLeftFromTheListener()
+        {
+            _site.Serve();
+            RuleInfo rule = NewRule("3d");
+            object[] known = (object[])_site.RunInWebApp(new ProductCheck(rule.GuID).Run);
+            Assert.False((bool)known[0]);
+            Assert.InRange((TimeSpan)known[1], TimeSpan.FromDays(3) - TimeSpan.FromMinutes(1), TimeSpan.FromDays(3));
+            Assert.Single(new LogController().GetLogs().ToArray(), l => ((LogInfo)l).RuleID == rule.RuleID);
+            Assert.True((bool)((object[])_site.RunInWebApp(new ProductCheck(Guid.NewGuid().ToString()).Run))[0]);
+        }
+
         [Fact]
         public void TrialTimeFollowsTheRuleUnitAndEndsAtExpiry()
         {
