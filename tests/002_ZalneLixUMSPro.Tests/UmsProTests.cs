@@ -86,6 +86,8 @@ namespace ZalneLix.UMS_Pro.Tests
             string field = "ctr" + _site.Module.ModuleID + "$";
             page = WebForm.PostBack(_site.Client, url, page, "", field + "_btnCheck", "Register", field + "_txtLicenseKey", "KEY-1");
             Assert.DoesNotContain("is registered!", page);
+            page = WebForm.PostBack(_site.Client, url, page, "", field + "_btnCheck", "Register", field + "_txtLicenseKey", "KEY-1", field + "_chkOffline", "on");
+            Assert.Contains("Enter the offline key", page);
             Assert.Equal(0, _site.Scalar("SELECT COUNT(*) FROM UMS_Pro_LicenseDomains"));
         }
 
@@ -131,6 +133,10 @@ namespace ZalneLix.UMS_Pro.Tests
                 ",\"PortalId\":1,\"RolesToSet\":\"1\",\"RolesToRemove\":\"\",\"SchedulerEnabled\":true,\"SpecifyWhen\":\"schedulerRepeat\",\"NumberRepeat\":1,\"RepeatPeriod\":\"Days\",\"DaysOfWeek\":[]," +
                 "\"StartingDate\":\"" + DateTime.Now.AddHours(-1).ToString("s") + "\"}")["OK"]);
             int actionId = _site.Scalar("SELECT ActionId FROM ZalneLix_UMS_Pro_Actions WHERE ActionName = 'qa admins'");
+            // A second scheduled action gets a schedule of its own and leaves the first one's as it was.
+            Assert.True((bool)_site.Post("QueryAction/SaveAction", "{\"ActionId\":0,\"ActionName\":\"qa later\",\"QueryId\":" + queryId + ",\"PortalId\":1,\"SchedulerEnabled\":true," +
+                "\"SpecifyWhen\":\"schedulerOnce\",\"DaysOfWeek\":[],\"StartingDate\":\"" + DateTime.Now.AddDays(2).ToString("s") + "\"}")["OK"]);
+            Assert.Equal(1, _site.Scalar("SELECT COUNT(*) FROM ZalneLix_UMS_Pro_Schedule s JOIN ZalneLix_UMS_Pro_Actions a ON a.ActionId = s.ActionId WHERE a.ActionName = 'qa later'"));
 
             Assert.True((bool)_site.Post("QueryAction/ExecuteAction", "{\"ActionId\":" + actionId + "}")["OK"]);
             Assert.Equal(1, _site.Scalar("SELECT COUNT(*) FROM UserRoles ur JOIN Users u ON u.UserID = ur.UserID WHERE u.Username = 'qa1' AND ur.RoleID = 1"));
@@ -160,7 +166,7 @@ namespace ZalneLix.UMS_Pro.Tests
             _site.Execute("INSERT INTO Users (Username, DisplayName, Email) VALUES ('eup1', 'eup1', 'eup1@example.com'); INSERT INTO UserPortals (UserId, PortalId) SELECT UserID, 1 FROM Users WHERE Username = 'eup1'; " +
                 "INSERT INTO UserProfile (UserID, PropertyDefinitionID, PropertyValue) SELECT UserID, " + cityId + ", 'Zagreb' FROM Users WHERE Username = 'eup1'");
 
-            _site.Post("EUP/SaveProfileProvider", "{\"PortalId\":1,\"EncryptProfilesList\":[" + cityId + "],\"AuditProfilesList\":[]}");
+            Assert.True((bool)_site.Post("EUP/SaveProfileProvider", "{\"PortalId\":1,\"EncryptProfilesList\":[" + cityId + "],\"AuditProfilesList\":[]}")["OK"]);
             Assert.True((bool)_site.Post("EUP/PopulatePortalsSettings", "{}")["PortalsList"][0]["IsEnabled"]);
             string stored = _site.Text("SELECT p.City FROM ZalneLix_UMS_Pro_UserProfile p JOIN Users u ON u.UserID = p.UserId WHERE u.Username = 'eup1'");
             Assert.NotEqual("Zagreb", stored);
