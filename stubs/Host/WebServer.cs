@@ -21,9 +21,12 @@ namespace ZalneLix.Host
         private WebHost _licenseHost;
         private DateTime _hostConfigTime;
         private HttpListener _listener;
+        private int _licensePort;
 
         public WebServer(string webRoot)
         {
+            // The licence server's own address: https on the port that the settings name (none where they name none).
+            int.TryParse(ConfigurationManager.AppSettings["LicenseServerPort"], out _licensePort);
             // Mono unloads the application the moment its files change, cutting short the request that changed web.config
             // (a part's settings screen). Its file watching is off: the host sees web.config change itself (Host()) and
             // starts the application anew for the next request, once the request that changed it has ended, as IIS does.
@@ -47,6 +50,9 @@ namespace ZalneLix.Host
             File.Copy(Path.Combine(programFolder, "Default.aspx"), Path.Combine(webRoot, "Default.aspx"), true);
             File.Copy(Path.Combine(programFolder, "Global.asax"), Path.Combine(webRoot, "Global.asax"), true);
             File.Copy(Path.Combine(programFolder, "SiteUrls.config"), Path.Combine(webRoot, "SiteUrls.config"), true);
+            // DNN's own images that the parts name (~/images/...): blank placeholders.
+            Directory.CreateDirectory(Path.Combine(webRoot, "images"));
+            File.Copy(Path.Combine(programFolder, "images/calendar.png"), Path.Combine(webRoot, "images/calendar.png"), true);
             Directory.CreateDirectory(Path.Combine(webRoot, "Portals/_default/Cache"));
             // DNN's global and shared resources (its system messages and shared texts), where the DNN stand-in reads them.
             Directory.CreateDirectory(Path.Combine(webRoot, "App_Data/GlobalResources"));
@@ -57,7 +63,8 @@ namespace ZalneLix.Host
             // DNN's site has its browser definitions' folder, where parts write theirs (control adapters).
             Directory.CreateDirectory(Path.Combine(webRoot, "App_Browsers"));
             // The licence servers' stand-in, at the addresses the licence clients' settings name: an application of its own
-            // (a server apart from the site, so the site's modules do not run on its requests), served under /LicenseServer/.
+            // (a server apart from the site, so the site's modules do not run on its requests), served under /LicenseServer/ over https
+            // on an address of its own (LicenseServerPort).
             string licenseRoot = LicenseRoot(webRoot);
             Directory.CreateDirectory(Path.Combine(licenseRoot, "LicenseServer"));
             Directory.CreateDirectory(Path.Combine(licenseRoot, "bin"));
@@ -163,12 +170,26 @@ namespace ZalneLix.Host
             return true;
         }
 
-        /// <summary>Hosts the web root and serves it on 127.0.0.1:port until Stop.</summary>
+        /// <summary>Hosts the web root and serves it on 127.0.0.1:port (and the licence server on its port) until Stop.</summary>
         public void Start(int port)
         {
             _listener = new HttpListener();
             _listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-            _listener.Start();
+            if (_licensePort > 0)
+            {
+                MakeCertificate(_licensePort);
+                _listener.Prefixes.Add("https://127.0.0.1:" + _licensePort + "/");
+            }
+            try
+            {
+                _listener.Start();
+            }
+            catch
+            {
+                // Neither port is kept when one is taken.
+                _listener.Close();
+                throw;
+            }
             _hostConfigTime = File.GetLastWriteTimeUtc(Path.Combine(_webRoot, "web.config"));
             _host = CreateHost();
             Thread accept = new Thread(Accept);
@@ -179,6 +200,27 @@ namespace ZalneLix.Host
         public void Stop()
         {
             _listener.Close();
+        }
+
+        /// <summary>
+        /// The certificate of the licence server's address (CN=127.0.0.1, self-signed), where Mono's HttpListener takes it
+        /// for the port (~/.config/.mono/httplistener/port.cer and .pvk), made by Mono's makecert where it is missing.
+        /// </summary>
+        public static string CertificateFile(int port)
+        {
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono/httplistener/" + port + ".cer");
+        }
+
+        private static void MakeCertificate(int port)
+        {
+            string certificate = CertificateFile(port);
+            if (!File.Exists(certificate))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(certificate));
+                System.Diagnostics.Process makecert = System.Diagnostics.Process.Start("makecert", "-r -n CN=127.0.0.1 -sv \"" +
+                    Path.ChangeExtension(certificate, ".pvk") + "\" \"" + certificate + "\"");
+                makecert.WaitForExit();
+            }
         }
 
         /// <summary>Runs work inside the web application (hosted, with its config and a request), as its pages' code runs.</summary>
@@ -286,7 +328,7 @@ namespace ZalneLix.Host
             {
                 RequestData request = new RequestData(context.Request);
                 ResponseData response;
-                if (context.Request.Url.AbsolutePath.StartsWith("/LicenseServer/", StringComparison.OrdinalIgnoreCase))
+                if (context.Request.LocalEndPoint.Port == _licensePort)
                 {
                     lock (_listener)
                     {
@@ -343,6 +385,18 @@ namespace ZalneLix.Host
         public WebHost()
         {
             System.Web.Configuration.HttpCapabilitiesBase.BrowserCapabilitiesProvider = new BrowserCapabilitiesProvider();
+            // The application trusts the licence server's certificate (the host's own, self-signed) besides those that
+            // validate; no other.
+            int licensePort;
+            if (int.TryParse(System.Web.Configuration.WebConfigurationManager.AppSettings["LicenseServerPort"], out licensePort) && File.Exists(WebServer.CertificateFile(licensePort)))
+            {
+                string trusted = Convert.ToBase64String(File.ReadAllBytes(WebServer.CertificateFile(licensePort)));
+                ServicePointManager.ServerCertificateValidationCallback = delegate(object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate,
+                    System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors errors)
+                {
+                    return errors == System.Net.Security.SslPolicyErrors.None || (certificate != null && Convert.ToBase64String(certificate.GetRawCertData()) == trusted);
+                };
+            }
         }
 
         public override object InitializeLifetimeService()
@@ -521,6 +575,7 @@ namespace ZalneLix.Host
         private readonly string _filePath;
         private readonly string _pathInfo;
         private readonly MemoryStream _body = new MemoryStream();
+        private bool _closed;
         public readonly ResponseData Response = new ResponseData();
         public readonly ManualResetEvent Done = new ManualResetEvent(false);
         public readonly ManualResetEvent PipelineDone = new ManualResetEvent(false);
@@ -632,7 +687,16 @@ namespace ZalneLix.Host
 
         public override void SendResponseFromMemory(byte[] data, int length)
         {
-            _body.Write(data, 0, length);
+            if (!_closed)
+            {
+                _body.Write(data, 0, length);
+            }
+        }
+
+        /// <summary>Response.Close, as IIS closes the connection: the client gets what was sent before, nothing after.</summary>
+        public override void CloseConnection()
+        {
+            _closed = true;
         }
 
         public override void SendResponseFromFile(string filename, long offset, long length)

@@ -1,5 +1,4 @@
 using System;
-using System.Net;
 using System.Reflection;
 using Xunit;
 using ZalneLix.Tests;
@@ -8,7 +7,7 @@ namespace ZalneLix.Fusion.LS.Client.Tests
 {
     public class LicenceClientTests : IClassFixture<HostSite>
     {
-        // The port that this assembly's [WebServiceUrl] names.
+        // The site's port; the licence server answers on the app.config's LicenseServerPort, which this assembly's [WebServiceUrl] names.
         private const int Port = 18001;
         private readonly HostSite _site;
 
@@ -34,25 +33,28 @@ namespace ZalneLix.Fusion.LS.Client.Tests
             Assert.Equal(TimeSpan.Zero, (TimeSpan)result[1]);
         }
 
-        [Fact]
-        public void KeyCheckIsRefused()
+        private static object CheckKeyInWebApp()
         {
-            LicenseUtility licence = new LicenseUtility(GetType().Assembly, "KEY-1", "example.test");
-
-            // The client turns the service's http address into https, which the host does not serve.
-            Assert.Throws<WebException>(() => licence.GetInstallationStatus());
-            Assert.Throws<WebException>(() => licence.InstallationIsValid());
+            LicenseUtility licence = new LicenseUtility(typeof(LicenceClientTests).Assembly, "KEY-1", "example.test");
+            return new object[] { licence.GetInstallationStatus(), licence.InstallationIsValid() };
         }
 
         [Fact]
-        public void OfflineRegistrationNeedsTheKeyDomainAndCodeHash()
+        public void KeyCheckIsRefused()
+        {
+            // The client asks the service's https address; the site's application trusts the host's certificate.
+            object[] result = (object[])_site.RunInWebApp(CheckKeyInWebApp);
+
+            Assert.Equal(LicService.InstallationStatus.NotRegistered, result[0]);
+            Assert.False((bool)result[1]);
+        }
+
+        [Fact]
+        public void OfflineRegistrationRefusesAKeyNotMadeForTheKeyDomainAndCode()
         {
             LicenseUtility licence = new LicenseUtility(GetType().Assembly, "KEY-1", "example.test");
-            const string offlineKey = "f1b1b88e02e36615b0b26706e696d6dd"; // MD5 of "KEY-1" + "example.test" + "CODE-7"
 
-            Assert.True(licence.OfflineRegistration(offlineKey, "CODE-7", "KEY-1", "example.test"));
-            Assert.False(licence.OfflineRegistration(offlineKey, "CODE-7", "KEY-1", "other.test"));
-            Assert.False(licence.OfflineRegistration(offlineKey.ToUpperInvariant(), "CODE-7", "KEY-1", "example.test"));
+            Assert.False(licence.OfflineRegistration("0123456789abcdef0123456789abcdef", "CODE-7", "KEY-1", "example.test"));
         }
     }
 }

@@ -173,6 +173,11 @@ namespace ZalneLix.UMS_Pro.Tests
             Assert.Equal("Zagreb", Tools.CryptoHelper.Decrypt(stored));
             Assert.NotEqual(Tools.CryptoHelper.Encrypt("Zagreb"), Tools.CryptoHelper.Encrypt("Zagreb"));
             Assert.Throws<System.Security.Cryptography.CryptographicException>(() => new Tools.CryptoHelper().Decrypt(stored, "another key"));
+
+            // Switched off with the transfer, the values held only in the module's table go back into DNN's profiles.
+            _site.Execute("DELETE p FROM UserProfile p JOIN Users u ON u.UserID = p.UserID WHERE u.Username = 'eup1' AND p.PropertyDefinitionID = " + cityId);
+            _site.Post("EUP/SaveEupSettings", "{\"PortalId\":1,\"SettingName\":\"EUP_Portal_1\",\"SettingValue\":\"false\",\"TransferDataToDnn\":true}");
+            Assert.Equal("Zagreb", _site.Text("SELECT p.PropertyValue FROM UserProfile p JOIN Users u ON u.UserID = p.UserID WHERE u.Username = 'eup1' AND p.PropertyDefinitionID = " + cityId));
         }
 
         [Fact]
@@ -200,40 +205,23 @@ namespace ZalneLix.UMS_Pro.Tests
             Assert.Equal("admin", (string)grid["data"][0]["UserName"]);
         }
 
-        /// <summary>Changes the user's e-mail and last name and saves the user, in the web application.</summary>
-        [Serializable]
-        private class UserSave
-        {
-            private readonly int _userId;
-
-            public UserSave(int userId)
-            {
-                _userId = userId;
-            }
-
-            public object Run()
-            {
-                DotNetNuke.Entities.Users.UserInfo user = DotNetNuke.Entities.Users.UserController.GetUserById(1, _userId);
-                user.Email = "audited@example.org";
-                user.LastName = "Unaudited";
-                DotNetNuke.Entities.Users.UserController.UpdateUser(1, user);
-                return null;
-            }
-        }
-
         [Fact]
         public void UserSavesAreAuditedForTheChosenFieldsOnceTheMembershipAuditIsOn()
         {
-            _site.Execute("INSERT INTO Users (Username, DisplayName, Email) VALUES ('aud1', 'aud1', 'aud1@example.com'); INSERT INTO UserPortals (UserId, PortalId) SELECT UserID, 1 FROM Users WHERE Username = 'aud1'");
+            _site.Execute("INSERT INTO Users (Username, DisplayName, Email, FirstName, LastName) VALUES ('aud1', 'aud1', 'aud1@example.com', 'Ana', 'Kos'); " +
+                "INSERT INTO UserPortals (UserId, PortalId) SELECT UserID, 1 FROM Users WHERE Username = 'aud1'");
             int userId = _site.Scalar("SELECT UserID FROM Users WHERE Username = 'aud1'");
-            Assert.True((bool)_site.Post("AuditProvider/EnableDisableAudit", "{\"PortalId\":1,\"ProviderName\":\"UMSProMembershipProvider\",\"Email\":true}")["OK"]);
+            Assert.True((bool)_site.Post("AuditProvider/EnableDisableAudit", "{\"PortalId\":1,\"ProviderName\":\"UMSProMembershipProvider\",\"LastName\":true}")["OK"]);
 
-            // DNN saves a user through the membership provider that web.config names.
-            _site.RunInWebApp(new UserSave(userId).Run);
+            // The profile editor saves a new last name: DNN saves the user through the membership provider that web.config names.
+            string url = "Default.aspx?tabid=" + _site.Module.TabID + "&edituserid=" + userId + "&viewuserid=" + userId + "&viewportalid=1";
+            string field = "ctr" + _site.Module.ModuleID + "$_ctlUserProfileView$";
+            WebForm.PostBack(_site.Client, url, HostSite.Get(_site.Client, url), "", field + "_btnUpdateProfile", "Update",
+                field + "_ctlProfile$FirstName", "Ana", field + "_ctlProfile$LastName", "Novak");
             // The switch turns it off again (the scheduled import's thread has no request for the audit's settings).
             Assert.False((bool)_site.Post("AuditProvider/EnableDisableAudit", "{\"PortalId\":1,\"ProviderName\":\"UMSProMembershipProvider\"}")["OK"]);
             Assert.Equal(1, _site.Scalar("SELECT COUNT(*) FROM ZalneLix_UMS_Pro_Audit_Users WHERE UserId = " + userId));
-            Assert.Equal("audited@example.org", _site.Text("SELECT FieldValueNew FROM ZalneLix_UMS_Pro_Audit_Users WHERE UserId = " + userId + " AND FieldName = 'Email'"));
+            Assert.Equal("Novak", _site.Text("SELECT FieldValueNew FROM ZalneLix_UMS_Pro_Audit_Users WHERE UserId = " + userId + " AND FieldName = 'LastName'"));
         }
 
         [Fact]

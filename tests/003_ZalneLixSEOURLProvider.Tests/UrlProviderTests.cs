@@ -34,7 +34,7 @@ namespace ZalneLix.SEO.URLProvider.Tests
 
         public UrlProviderSite()
         {
-            // On the alias's port: the one of the part's licence address (8080) where the app.config's alias names it.
+            // On the alias's port; the licence server that the part's AssemblyInfo names answers on the app.config's LicenseServerPort.
             Serve();
             Client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, CookieContainer = new CookieContainer() });
             Client.BaseAddress = BaseUri;

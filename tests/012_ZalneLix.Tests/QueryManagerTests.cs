@@ -30,7 +30,7 @@ namespace ZalneLix.QueryManager.Tests
 
             public QueryManagerSite()
             {
-                // The port of the trial address in the part's AssemblyInfo.
+                // The alias's port; the licence server that the part's AssemblyInfo names answers on the app.config's LicenseServerPort.
                 Client = Serve(8080);
                 Module = new ModuleController().GetModuleByDefinition(1, "ZalneLix Query Manager");
                 Execute("INSERT INTO Roles (PortalID, RoleName) VALUES (1, 'Members'), (1, 'Former')");

@@ -31,7 +31,7 @@ namespace ZalneLix.SEO.SiteMap.Tests
 
             public SiteMapSite()
             {
-                // The port of the licence address in the part's AssemblyInfo.
+                // The alias's port; the licence server that the part's AssemblyInfo names answers on the app.config's LicenseServerPort.
                 Client = Serve(8080);
                 File.Copy("SiteMapBehindLicence.aspx", Path.Combine(WebRoot, "SiteMapBehindLicence.aspx"), true);
                 Module = new ModuleController().GetModuleByDefinition(1, "ZalneLix SEO Site Map");

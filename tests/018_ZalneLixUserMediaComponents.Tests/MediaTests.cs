@@ -35,7 +35,7 @@ namespace ZalneLix.UserMediaComponents.Tests
 
             public MediaSite()
             {
-                // The port of the licence address in the part's AssemblyInfo.
+                // The alias's port; the licence server that the part's AssemblyInfo names answers on the app.config's LicenseServerPort.
                 Client = Serve(8080);
                 File.Copy("MediaBehindLicence.aspx", Path.Combine(WebRoot, "MediaBehindLicence.aspx"), true);
                 SqlHelper.ExecuteNonQuery(DataProvider.Instance().ConnectionString, CommandType.Text,
@@ -179,10 +179,18 @@ namespace ZalneLix.UserMediaComponents.Tests
         [Fact]
         public void LicenceServerRefusesAndTheManagerShowsOnlyTheRegistration()
         {
-            string view = _site.Get("Default.aspx?tabid=" + Module("My Video").TabID);
+            string url = "Default.aspx?tabid=" + Module("My Video").TabID;
+            string view = _site.Get(url);
             Assert.Contains("_ctlLicensing__tblReg", view);
             Assert.DoesNotContain("_pnlUpload", view);
             Assert.DoesNotContain("_ctlLicensing__tblTrial", view);
+
+            // A key entered is asked of the licence server (over https), which refuses it: the page still shows the registration.
+            string licensing = "ctr" + Module("My Video").ModuleID + "$ManageVideos$_ctlLicensing$";
+            _site.Client.PostAsync(url, new FormUrlEncodedContent(WebForm.PostBackFields(view, licensing + "_lnkRegister", licensing + "_txbLicenseKey", "NO-SUCH-KEY"))).Wait();
+            view = _site.Get(url);
+            Assert.Contains("_ctlLicensing__tblReg", view);
+            Assert.Contains("NO-SUCH-KEY", view);
         }
 
         [Fact]

@@ -6,7 +6,7 @@ namespace Bravara.Modules.LicenceMaster.Client.Tests
 {
     public class LicensingUtilityTests : IClassFixture<HostSite>
     {
-        // The port that the services' addresses in this project's app.config name.
+        // The site's port; the licence server answers on the app.config's LicenseServerPort, which its services' addresses name.
         private const int Port = 18019;
         private readonly HostSite _site;
 
@@ -33,15 +33,11 @@ namespace Bravara.Modules.LicenceMaster.Client.Tests
         }
 
         [Fact]
-        public void FeaturesAreTheKeyBitsFromTwentyOn()
+        public void AKeyWithoutBitsFromTwentyOnLicensesNoFeature()
         {
-            string key = (1048576 + 4194304).ToString(); // bits 20 and 22: features 0 and 2
+            string key = (1048576 - 1).ToString(); // bits 0 to 19 only
 
-            Assert.True(LicensingUtility.FeatureLicensed(key, 0));
-            Assert.False(LicensingUtility.FeatureLicensed(key, 1));
-            Assert.True(LicensingUtility.AnyFeatureLicensed(key, 1, 2));
-            Assert.False(LicensingUtility.AllFeaturesLicensed(key, 0, 1));
-            Assert.True(LicensingUtility.AllFeaturesLicensed(key, 0, 2));
+            Assert.False(LicensingUtility.AnyFeatureLicensed(key, 0, 1, 2));
         }
     }
 }

@@ -11,8 +11,23 @@ using DotNetNuke.Entities.Portals;
 
 namespace DotNetNuke.UI.UserControls
 {
+    /// <summary>DNN's field label: its text is the key its ID names in its module control's resource file, where that has it.</summary>
     public class LabelControl : Label
     {
+        protected override void OnPreRender(EventArgs e)
+        {
+            base.OnPreRender(e);
+            Control module = Parent;
+            while (module != null && !(module is DotNetNuke.Entities.Modules.PortalModuleBase))
+            {
+                module = module.Parent;
+            }
+            string text = module == null ? null : DotNetNuke.Services.Localization.Localization.GetString(ID, ((DotNetNuke.Entities.Modules.PortalModuleBase)module).LocalResourceFile);
+            if (!string.IsNullOrEmpty(text))
+            {
+                Text = text;
+            }
+        }
     }
 
     public class UrlControl : CompositeControl
