@@ -299,7 +299,7 @@ namespace ZalneLix.SEO.URLProvider.Tests
         }
 
         [Fact]
-        public void KeepAlivePingsThePortalsAddress()
+        public void KeepAlivePingsThePortalsAddressEachTimeItsEntryEnds()
         {
             string pings = Path.Combine(_site.WebRoot, "DesktopModules/Tests/pings.txt");
             File.Delete(pings);
@@ -307,15 +307,24 @@ namespace ZalneLix.SEO.URLProvider.Tests
             string saved = File.ReadAllText(settings);
             File.WriteAllText(settings, saved.Replace("<KeepAliveEnabled>false</KeepAliveEnabled>", "<KeepAliveEnabled>true</KeepAliveEnabled>")
                 .Replace("<KeepAliveUrl />", "<KeepAliveUrl>" + _site.BaseUri.Authority + "/DesktopModules/Tests/Ping.aspx</KeepAliveUrl>"));
+            File.WriteAllText(_site.ConfigFile("global_settings.xml"), "<GlobalConfiguration><KeepAliveRequestMinutes>1</KeepAliveRequestMinutes></GlobalConfiguration>");
             try
             {
-                // The keep-alive's cache entry ends, as it does every KeepAliveRequestMinutes.
+                // Removed, the entry pings and comes back for a minute; then it ends by itself, twice, and the site stays up.
                 _site.RunInWebApp(delegate { HttpRuntime.Cache.Remove(Consts._c_KEEPALIVE_CACHE); return null; });
-                Assert.Equal("http://" + _site.BaseUri.Authority + "/DesktopModules/Tests/Ping.aspx" + Environment.NewLine, File.ReadAllText(pings));
+                DateTime end = DateTime.Now.AddMinutes(3);
+                while (!File.Exists(pings) || File.ReadAllLines(pings).Length < 3)
+                {
+                    Assert.True(DateTime.Now < end, File.Exists(pings) ? File.ReadAllText(pings) : "no ping");
+                    System.Threading.Thread.Sleep(1000);
+                }
+                Assert.Equal("http://" + _site.BaseUri.Authority + "/DesktopModules/Tests/Ping.aspx", File.ReadAllLines(pings)[2]);
+                Assert.Equal(HttpStatusCode.OK, _site.Get("Default.aspx").StatusCode);
             }
             finally
             {
                 File.WriteAllText(settings, saved);
+                File.Delete(_site.ConfigFile("global_settings.xml"));
             }
         }
     }

@@ -4,7 +4,9 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Reflection;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Web;
 using DotNetNuke.Data;
 using DotNetNuke.Entities.Modules;
@@ -160,6 +162,34 @@ namespace ZalneLix.SEO.SiteMap.Tests
 
             string index = File.ReadAllText(Path.Combine(_site.WebRoot, "DesktopModules/ZalneLix.SEO.Site-Map/Cache/sitemapindex_1.xml"));
             Assert.Contains("<loc>http://127.0.0.1:8080/Default.aspx?tabid=" + _site.ChildTabId + "</loc>", index);
+        }
+
+        /// <summary>As the sitemap handler does behind its licence check with UseCache on: the cache entry is added and the files made.</summary>
+        private static object AddSiteMapToCache()
+        {
+            new Utils.Cache.SitemapCache().AddSitemapToCache();
+            return null;
+        }
+
+        [Fact]
+        public void CachedSiteMapIsMadeAnewWhenItsEntryEnds()
+        {
+            string index = Path.Combine(_site.WebRoot, "DesktopModules/ZalneLix.SEO.Site-Map/Cache/sitemapindex_1.xml");
+            _site.RunInWebApp(AddSiteMapToCache);
+            File.Delete(index);
+            // Its six hours end now: the timer that ends the entry is made due.
+            _site.RunInWebApp(delegate
+            {
+                ((Timer)typeof(Utils.Cache.SitemapCache).GetField("_expiry", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Change(0, Timeout.Infinite);
+                return null;
+            });
+            DateTime end = DateTime.Now.AddMinutes(1);
+            while (!File.Exists(index) || !File.ReadAllText(index).Contains("tabid=" + _site.ChildTabId + "<"))
+            {
+                Assert.True(DateTime.Now < end);
+                Thread.Sleep(500);
+            }
+            Assert.NotNull(_site.RunInWebApp(delegate { return HttpRuntime.Cache["SitemapCache"]; }));
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using System.Web;
 using System.Web.Caching;
 using ZalneLix.SEO.URLProvider.Config;
@@ -9,13 +10,15 @@ using DotNetNuke.Services.Log.EventLog;
 namespace ZalneLix.SEO.URLProvider.Cache
 {
     /// <summary>
-    /// Uses cache expiry as a timer: each removal re-adds the entry and pings the site.
+    /// Uses a cache entry as a timer: each removal re-adds the entry and pings the site.
     /// </summary>
     public class KeepAliveController
     {
         private static bool _itemRemoved;
         private static CacheItemRemovedReason _reason;
         private CacheItemRemovedCallback _onRemove;
+        // Removes the entry when it is due (see AddKeepAliveToCache).
+        private static readonly Timer _expiry = new Timer(delegate { HttpRuntime.Cache.Remove(Consts._c_KEEPALIVE_CACHE); });
 
         public KeepAliveController()
         {
@@ -43,12 +46,16 @@ namespace ZalneLix.SEO.URLProvider.Cache
             }
 
 
-            DateTime dt = DateTime.Now.AddMinutes(_cacheTimeout);
             // HttpRuntime.Cache, unlike HttpContext.Current.Cache, works in the removal callback
-            // where there is no request.
-            HttpRuntime.Cache.Add(Consts._c_KEEPALIVE_CACHE, _cacheTimeout,
-                                      null, dt,
-                                      TimeSpan.Zero, CacheItemPriority.High, _onRemove);
+            // where there is no request. Mono's cache calls the callback of an expired entry inside
+            // its lock, where adding to the cache breaks that lock, and may not start its expiry
+            // timer again: the entry does not expire, the timer removes it when due.
+            if (HttpRuntime.Cache.Add(Consts._c_KEEPALIVE_CACHE, _cacheTimeout,
+                                      null, System.Web.Caching.Cache.NoAbsoluteExpiration,
+                                      TimeSpan.Zero, CacheItemPriority.High, _onRemove) == null)
+            {
+                _expiry.Change(TimeSpan.FromMinutes(_cacheTimeout), TimeSpan.FromMilliseconds(-1));
+            }
         }
 
         public void RemovedKeepAliveCallback(string k,

@@ -15,6 +15,8 @@ namespace ZalneLix.SEO.SiteMap.Utils.Cache {
 		private static bool _itemRemoved;
 		private static System.Web.Caching.CacheItemRemovedReason _reason;
 		private System.Web.Caching.CacheItemRemovedCallback _onRemove;
+		// Removes the entry when it is due (see AddSitemapToCache).
+		private static readonly System.Threading.Timer _expiry = new System.Threading.Timer(delegate { System.Web.HttpRuntime.Cache.Remove("SitemapCache"); });
 		public SitemapCache() {
 			_onRemove = null;
 		}
@@ -29,9 +31,12 @@ namespace ZalneLix.SEO.SiteMap.Utils.Cache {
 			_itemRemoved = false;
 			_onRemove = new System.Web.Caching.CacheItemRemovedCallback(this.RemovedSitemapCallback);
 			int seconds = ((60 * 6));
-			DateTime absoluteExpiration = DateTime.Now.AddMinutes(seconds);
-			if ((System.Web.HttpContext.Current.Cache["SitemapCache"] == null)) {
-				System.Web.HttpRuntime.Cache.Add("SitemapCache", seconds, null, absoluteExpiration, System.TimeSpan.Zero, System.Web.Caching.CacheItemPriority.High, _onRemove);
+			// HttpRuntime.Cache: the removal callback runs without a request. Mono's cache calls the callback of an
+			// expired entry inside its lock, where adding to the cache breaks that lock, and may not start its expiry
+			// timer again: the entry does not expire, the timer removes it when due.
+			if ((System.Web.HttpRuntime.Cache["SitemapCache"] == null)) {
+				System.Web.HttpRuntime.Cache.Add("SitemapCache", seconds, null, System.Web.Caching.Cache.NoAbsoluteExpiration, System.TimeSpan.Zero, System.Web.Caching.CacheItemPriority.High, _onRemove);
+				_expiry.Change(TimeSpan.FromMinutes(seconds), TimeSpan.FromMilliseconds(-1));
 				//re-create cache
 				createSitemaps();
 			}
@@ -52,7 +57,7 @@ namespace ZalneLix.SEO.SiteMap.Utils.Cache {
 				string cacheEnabled = tabModuleSettings.UseCache;
 				try {
 					tabModuleSettings.UseCache = false.ToString();
-					string sitemapContent = Utils.SaveFullSiteMap(System.Convert.ToInt32(portal.PortalID), tabModuleSettings, null, System.Convert.ToBoolean(tabModuleSettings.BlogEntries), System.Convert.ToBoolean(tabModuleSettings.ForumEntries), System.Convert.ToBoolean(tabModuleSettings.MyProfileEntries), System.Convert.ToBoolean(tabModuleSettings.UVgEntries), System.Convert.ToBoolean(tabModuleSettings.NewsArticlesEntries), System.Convert.ToBoolean(tabModuleSettings.PropertyAgentEntries), System.Convert.ToBoolean(tabModuleSettings.ActiveForumsEntries), System.Convert.ToBoolean(tabModuleSettings.NorderelEntries), System.Convert.ToBoolean(tabModuleSettings.CBEntries), HttpContext.Current.Request, true, false, System.Convert.ToBoolean(tabModuleSettings.ASEntries), System.Convert.ToBoolean(tabModuleSettings.LiveBlogEntries), System.Convert.ToBoolean(tabModuleSettings.SunBlogEntries), System.Convert.ToBoolean(tabModuleSettings.EasyNewsEntries), System.Convert.ToBoolean(tabModuleSettings.NBStoreEntries));
+					string sitemapContent = Utils.SaveFullSiteMap(System.Convert.ToInt32(portal.PortalID), tabModuleSettings, null, System.Convert.ToBoolean(tabModuleSettings.BlogEntries), System.Convert.ToBoolean(tabModuleSettings.ForumEntries), System.Convert.ToBoolean(tabModuleSettings.MyProfileEntries), System.Convert.ToBoolean(tabModuleSettings.UVgEntries), System.Convert.ToBoolean(tabModuleSettings.NewsArticlesEntries), System.Convert.ToBoolean(tabModuleSettings.PropertyAgentEntries), System.Convert.ToBoolean(tabModuleSettings.ActiveForumsEntries), System.Convert.ToBoolean(tabModuleSettings.NorderelEntries), System.Convert.ToBoolean(tabModuleSettings.CBEntries), null, true, false, System.Convert.ToBoolean(tabModuleSettings.ASEntries), System.Convert.ToBoolean(tabModuleSettings.LiveBlogEntries), System.Convert.ToBoolean(tabModuleSettings.SunBlogEntries), System.Convert.ToBoolean(tabModuleSettings.EasyNewsEntries), System.Convert.ToBoolean(tabModuleSettings.NBStoreEntries));
 					string sitemapPath = (HttpRuntime.AppDomainAppPath + ("\\DesktopModules\\" + ("ZalneLix.SEO.Site-Map\\" + "Cache")));
 					if ((Directory.Exists(sitemapPath) == false)) {
 						Directory.CreateDirectory(sitemapPath);
