@@ -75,6 +75,12 @@ namespace ZalneLix.SEO.URLProvider
                 languageKeyFromBrowserLanguages = languageKey;
             }
             var tabController = new TabController();
+            if (tabID == Null.NullInteger)
+            {
+                // The 404 module records its page when first shown; until then it is the page that holds the module.
+                ArrayList notFoundModules = new ModuleController().GetModulesByDefinition(portalID, "ZalneLix SEO URLProvider");
+                tabID = notFoundModules.Count > 0 ? ((ModuleInfo)notFoundModules[0]).TabID : tabID;
+            }
             var currentTab = tabController.GetTab(tabID, portalID, true);
             if (currentTab != null && !currentTab.IsDeleted)
             {

@@ -1,6 +1,4 @@
 using System;
-using System.Collections;
-using System.Linq;
 using System.Data;
 using System.Data.SqlClient;
 using System.IO;
@@ -9,7 +7,6 @@ using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Web;
 using DotNetNuke.Entities.Modules;
-using DotNetNuke.Entities.Portals;
 using Microsoft.ApplicationBlocks.Data;
 using Xunit;
 using ZalneLix.SEO.URLProvider.Config;
@@ -47,13 +44,7 @@ namespace ZalneLix.SEO.URLProvider.Tests
             }
             NotFoundModule = new ModuleController().GetModuleByDefinition(1, "ZalneLix SEO URLProvider");
             SiteMapModule = new ModuleController().GetModuleByDefinition(1, "ZalneLix SEO Site Map");
-            // The admin sets the portal's alias up as its domain and puts the 404 module on its page: its first view
-            // records that page as the portal's 404 page.
-            RunInWebApp(delegate
-            {
-                PortalAliasInfo alias = new PortalAliasController().GetPortalAliasByPortalID(1).Cast<DictionaryEntry>().Select(entry => (PortalAliasInfo)entry.Value).First();
-                return new DomainRedirectController().Add(new DomainRedirectInfo { PortalId = 1, DNNPortalAliasID = alias.PortalAliasID, DomainAlias = alias.HTTPAlias, HttpStatus = 200 });
-            });
+            // The 404 module's first view records its page in the portal's settings.
             Assert.Equal(HttpStatusCode.OK, Get("Default.aspx?tabid=" + NotFoundModule.TabID).StatusCode);
             ClearCaches();
         }
@@ -167,6 +158,9 @@ namespace ZalneLix.SEO.URLProvider.Tests
         [Fact]
         public void UnknownPagesGetThe404PageButExcludedFilesDoNot()
         {
+            // As right after the install: the portal's alias is its domain, and no page is recorded as the 404 page yet.
+            File.Delete(_site.ConfigFile("portal_settings_1.xml"));
+            _site.ClearCaches();
             HttpResponseMessage page = _site.Get("no-such-page.aspx");
             Assert.Equal(HttpStatusCode.NotFound, page.StatusCode);
             Assert.Contains("Sorry, the page you requested was not found.", _site.Body(page));
