@@ -220,13 +220,14 @@ namespace ZalneLix.SEO.URLProvider.Tests
             {
                 return new ZalneLix_SEOUP_PlugRulesController().Add(new ZalneLix_SEOUP_PlugRulesInfo { Url = "/shop/item-7", UrlRewrite = "/ZalneLix-SEO-Site-Map.aspx" });
             });
-            // The global settings screen makes the rules anew when it saves, and puts the robots.txt handler in.
-            _site.RunInWebApp(delegate
+            // The site map's view reads web.config's handlers through the configuration API; switching the provider off
+            // and on saves web.config through it and puts the robots.txt handler in.
+            Assert.Equal(HttpStatusCode.OK, _site.Get("ZalneLix-SEO-Site-Map.aspx").StatusCode);
+            string globals = "Default.aspx?tabid=" + _site.NotFoundModule.TabID + "&mid=" + _site.NotFoundModule.ModuleID + "&ctl=Edit&tab=tabGlobals";
+            foreach (string button in new string[] { "Disable URL provider", "Enable URL provider" })
             {
-                new RobotsWebConfigController().SaveConfig();
-                return null;
-            });
-            _site.RestartApplication();
+                WebForm.PostBack(_site.Client, globals, _site.Body(_site.Get(globals)), "", "ctr" + _site.NotFoundModule.ModuleID + "$Globals$_cmdEnableDisableProvider", button);
+            }
             _site.RunInWebApp(delegate { TabUtils.GenerateRedirectRulesForPortal(1, true, true); return null; });
             try
             {

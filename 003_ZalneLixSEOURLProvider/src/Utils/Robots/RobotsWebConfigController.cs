@@ -34,6 +34,13 @@ namespace ZalneLix.SEO.URLProvider.Utils.Robots
 
                 //HttpHandlers
                 XmlNode nodeHttpHandlers = configFile.SelectSingleNode("//configuration/system.web/httpHandlers");
+                XmlNode nodeSystemWeb = configFile.SelectSingleNode("//configuration/system.web");
+                // Mono's configuration API leaves the node out when it saves web.config (as switching
+                // the provider does) once the node has been read through it: it is made anew.
+                if (nodeHttpHandlers == null && nodeSystemWeb != null)
+                {
+                    nodeHttpHandlers = nodeSystemWeb.AppendChild(configFile.CreateElement("httpHandlers"));
+                }
                 if (nodeHttpHandlers != null)
                 {
                     XmlNode node = nodeHttpHandlers.SelectSingleNode("add[@type='" + Consts._c_ZALNELIX_ROBOTS_HANDLER + "']");
