@@ -1,6 +1,4 @@
 using System;
-using System.Collections;
-using System.Linq;
 using System.Data;
 using System.Data.SqlClient;
 using System.IO;
@@ -9,7 +7,6 @@ using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Web;
 using DotNetNuke.Entities.Modules;
-using DotNetNuke.Entities.Portals;
 using Microsoft.ApplicationBlocks.Data;
 using Xunit;
 using ZalneLix.SEO.URLProvider.Config;
@@ -47,13 +44,7 @@ namespace ZalneLix.SEO.URLProvider.Tests
             }
             NotFoundModule = new ModuleController().GetModuleByDefinition(1, "ZalneLix SEO URLProvider");
             SiteMapModule = new ModuleController().GetModuleByDefinition(1, "ZalneLix SEO Site Map");
-            // The admin sets the portal's alias up as its domain and puts the 404 module on its page: its first view
-            // records that page as the portal's 404 page.
-            RunInWebApp(delegate
-            {
-                PortalAliasInfo alias = new PortalAliasController().GetPortalAliasByPortalID(1).Cast<DictionaryEntry>().Select(entry => (PortalAliasInfo)entry.Value).First();
-                return new DomainRedirectController().Add(new DomainRedirectInfo { PortalId = 1, DNNPortalAliasID = alias.PortalAliasID, DomainAlias = alias.HTTPAlias, HttpStatus = 200 });
-            });
+            // The 404 module's first view records its page in the portal's settings.
             Assert.Equal(HttpStatusCode.OK, Get("Default.aspx?tabid=" + NotFoundModule.TabID).StatusCode);
             ClearCaches();
         }
@@ -167,6 +158,9 @@ namespace ZalneLix.SEO.URLProvider.Tests
         [Fact]
         public void UnknownPagesGetThe404PageButExcludedFilesDoNot()
         {
+            // As right after the install: the portal's alias is its domain, and no page is recorded as the 404 page yet.
+            File.Delete(_site.ConfigFile("portal_settings_1.xml"));
+            _site.ClearCaches();
             HttpResponseMessage page = _site.Get("no-such-page.aspx");
             Assert.Equal(HttpStatusCode.NotFound, page.StatusCode);
             Assert.Contains("Sorry, the page you requested was not found.", _site.Body(page));
@@ -226,13 +220,14 @@ namespace ZalneLix.SEO.URLProvider.Tests
             {
                 return new ZalneLix_SEOUP_PlugRulesController().Add(new ZalneLix_SEOUP_PlugRulesInfo { Url = "/shop/item-7", UrlRewrite = "/ZalneLix-SEO-Site-Map.aspx" });
             });
-            // The global settings screen makes the rules anew when it saves, and puts the robots.txt handler in.
-            _site.RunInWebApp(delegate
+            // The site map's view reads web.config's handlers through the configuration API; switching the provider off
+            // and on saves web.config through it and puts the robots.txt handler in.
+            Assert.Equal(HttpStatusCode.OK, _site.Get("ZalneLix-SEO-Site-Map.aspx").StatusCode);
+            string globals = "Default.aspx?tabid=" + _site.NotFoundModule.TabID + "&mid=" + _site.NotFoundModule.ModuleID + "&ctl=Edit&tab=tabGlobals";
+            foreach (string button in new string[] { "Disable URL provider", "Enable URL provider" })
             {
-                new RobotsWebConfigController().SaveConfig();
-                return null;
-            });
-            _site.RestartApplication();
+                WebForm.PostBack(_site.Client, globals, _site.Body(_site.Get(globals)), "", "ctr" + _site.NotFoundModule.ModuleID + "$Globals$_cmdEnableDisableProvider", button);
+            }
             _site.RunInWebApp(delegate { TabUtils.GenerateRedirectRulesForPortal(1, true, true); return null; });
             try
             {
@@ -299,7 +294,7 @@ namespace ZalneLix.SEO.URLProvider.Tests
         }
 
         [Fact]
-        public void KeepAlivePingsThePortalsAddress()
+        public void KeepAlivePingsThePortalsAddressEachTimeItsEntryEnds()
         {
             string pings = Path.Combine(_site.WebRoot, "DesktopModules/Tests/pings.txt");
             File.Delete(pings);
@@ -307,15 +302,24 @@ namespace ZalneLix.SEO.URLProvider.Tests
             string saved = File.ReadAllText(settings);
             File.WriteAllText(settings, saved.Replace("<KeepAliveEnabled>false</KeepAliveEnabled>", "<KeepAliveEnabled>true</KeepAliveEnabled>")
                 .Replace("<KeepAliveUrl />", "<KeepAliveUrl>" + _site.BaseUri.Authority + "/DesktopModules/Tests/Ping.aspx</KeepAliveUrl>"));
+            File.WriteAllText(_site.ConfigFile("global_settings.xml"), "<GlobalConfiguration><KeepAliveRequestMinutes>1</KeepAliveRequestMinutes></GlobalConfiguration>");
             try
             {
-                // The keep-alive's cache entry ends, as it does every KeepAliveRequestMinutes.
+                // Removed, the entry pings and comes back for a minute; then it ends by itself, twice, and the site stays up.
                 _site.RunInWebApp(delegate { HttpRuntime.Cache.Remove(Consts._c_KEEPALIVE_CACHE); return null; });
-                Assert.Equal("http://" + _site.BaseUri.Authority + "/DesktopModules/Tests/Ping.aspx" + Environment.NewLine, File.ReadAllText(pings));
+                DateTime end = DateTime.Now.AddMinutes(3);
+                while (!File.Exists(pings) || File.ReadAllLines(pings).Length < 3)
+                {
+                    Assert.True(DateTime.Now < end, File.Exists(pings) ? File.ReadAllText(pings) : "no ping");
+                    System.Threading.Thread.Sleep(1000);
+                }
+                Assert.Equal("http://" + _site.BaseUri.Authority + "/DesktopModules/Tests/Ping.aspx", File.ReadAllLines(pings)[2]);
+                Assert.Equal(HttpStatusCode.OK, _site.Get("Default.aspx").StatusCode);
             }
             finally
             {
                 File.WriteAllText(settings, saved);
+                File.Delete(_site.ConfigFile("global_settings.xml"));
             }
         }
     }
