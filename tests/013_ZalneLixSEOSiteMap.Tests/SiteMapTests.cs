@@ -156,10 +156,20 @@ namespace ZalneLix.SEO.SiteMap.Tests
         [Fact]
         public void ScheduledTaskWritesTheSiteMapFile()
         {
+            // With the entries of the articles module and of the shop on: an article and a product, at their plugins' addresses.
+            string connection = DataProvider.Instance().ConnectionString;
+            SqlHelper.ExecuteNonQuery(connection, CommandType.Text, "INSERT INTO CB_Articles (PortalID, Title) VALUES (1, 'Garden Tips'); " +
+                "INSERT INTO CAT_Categories (CategoryID, CategoryName) VALUES (5, 'Knives'); INSERT INTO CAT_Products (ProductID, PortalID, ProductName) VALUES (7, 1, 'Chef Knife'); " +
+                "INSERT INTO CAT_ProductCategories (ProductID, CategoryID) VALUES (7, 5)");
+            new ModuleController().UpdateTabModuleSetting(_site.Module.TabModuleID, "CBEntries", "True");
+            new ModuleController().UpdateTabModuleSetting(_site.Module.TabModuleID, "NorderelEntries", "True");
+
             Assert.True(_site.RunTask("ZalneLix.SEO.SiteMap.Utils.SchedulerCreateSitemap"));
 
             string index = File.ReadAllText(Path.Combine(_site.WebRoot, "DesktopModules/ZalneLix.SEO.Site-Map/Cache/sitemapindex_1.xml"));
             Assert.Contains("<loc>http://127.0.0.1:8080/Default.aspx?tabid=" + _site.ChildTabId + "</loc>", index);
+            Assert.Contains("<loc>http://127.0.0.1:8080/garden-tips.aspx</loc>", index);
+            Assert.Contains("<loc>http://127.0.0.1:8080/lang/en-us/knives/chef-knife.aspx</loc>", index);
         }
 
         [Fact]
