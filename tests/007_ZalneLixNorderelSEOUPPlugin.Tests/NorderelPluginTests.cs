@@ -98,6 +98,7 @@ namespace ZalneLix.Norderel.SEOUP.Plugin.Tests
             string page = WebForm.PostBack(_site.Client, PluginSite.PluginsScreen, screen,
                 Regex.Match(screen, "<td>Norderel</td>.*?__doPostBack\\(&#39;([^&]+_lnkEditPlugin)&#39;", RegexOptions.Singleline).Groups[1].Value);
             prefix = Regex.Match(page, "__doPostBack\\(&#39;([^&]+\\$)_lnkUpdate&#39;").Groups[1].Value;
+            Assert.Contains("_lnkUpdate&#39;,&#39;&#39;)\">Save settings</a>", page);
             return page;
         }
 

@@ -66,6 +66,7 @@ namespace ZalneLix.CB.SEOUP.Plugin.Tests
             string page = WebForm.PostBack(_site.Client, PluginSite.PluginsScreen, screen,
                 Regex.Match(screen, "<td>CB</td>.*?__doPostBack\\(&#39;([^&]+_lnkEditPlugin)&#39;", RegexOptions.Singleline).Groups[1].Value);
             string prefix = Regex.Match(page, "__doPostBack\\(&#39;([^&]+\\$)_lnkUpdate&#39;").Groups[1].Value;
+            Assert.Contains("_lnkUpdate&#39;,&#39;&#39;)\">Save settings</a>", page);
             try
             {
                 page = WebForm.PostBack(_site.Client, PluginSite.PluginsScreen, page, prefix + "_lnkUpdate", prefix + "_chbCapitalsURLToSmallLetters", null);
