@@ -213,6 +213,9 @@ namespace ZalneLix.ExtSrcMembershipImport.Tests
             // A password shorter than the minimum takes the password suffix, which the schedule has to carry.
             AddPerson("gorwell", "go", "George", "go@example.test", "Motihari");
             string page = PostBack(_site.Get(ScreenUrl), Field("lnbGetSchema"), Field("txtConnectionString"), _site.Source, Field("txtSql"), "SELECT * FROM people WHERE login = 'gorwell'");
+            // "Import with suffix" without its suffix: the screen says so, and schedules nothing.
+            Assert.Contains("Please set username's suffix", PostBack(page, Field("cmdAddImportToSchedule"), Field("Duplicates"), "rbImportWithSuffix", Field("txtTimeLapseI"), "1"));
+            Assert.Equal(0, Convert.ToInt32(_site.Scalar("SELECT COUNT(*) FROM Schedule WHERE TypeFullName LIKE '%SchedulerSQLLDAP%'")));
             page = PostBack(page, Field("cmdAddImportToSchedule"), Field("ddlUserN"), "login", Field("ddlPass"), "pwd", Field("ddlEmail"), "mail",
                 Field("tbPassSuffix"), "_sched1", Field("txtTimeLapseI"), "1");
 

@@ -846,9 +846,6 @@ namespace ZalneLix.ExtSrcMembershipImport
                 si.AttachToEvent = ddlAttachToEventI.SelectedItem.Value;
                 si.Enabled = true;
 
-                SchedulingProvider scp = SchedulingProvider.Instance();
-                scp.AddSchedule(si);
-
                 string fn = ddlFirstN.SelectedValue;
                 string ln = ddlLastN.SelectedValue;
                 string un = ddlUserN.SelectedValue;
@@ -885,13 +882,15 @@ namespace ZalneLix.ExtSrcMembershipImport
                 {
                     if (txtSuffix.Text == String.Empty) 
                     { 
-                        new ApplicationException("Please set username's suffix");
-                        return;
+                        throw new ApplicationException("Please set username's suffix");
                     }
                     else
                         dpl="3;" + txtSuffix.Text;
 
                 }
+
+                SchedulingProvider scp = SchedulingProvider.Instance();
+                scp.AddSchedule(si);
 
                 ArrayList arr = SchedulingProvider.Instance().GetSchedule();
 
