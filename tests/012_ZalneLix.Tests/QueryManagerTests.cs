@@ -123,7 +123,7 @@ namespace ZalneLix.QueryManager.Tests
             // A second query of that name is refused.
             string url = _site.Url("Edit");
             string refused = PostBack(url, _site.Get(url), "cmdUpdate", _site.Field("tbxQueryName"), "Mailing list", _site.Field("tbxQueryText"), "SELECT 1");
-            Assert.Contains("dnnFormRedError", refused);
+            Assert.Contains("Another query already has this name.", refused);
             Assert.Equal(1, _site.Scalar("SELECT COUNT(*) FROM ZalneLix_QM_Queries WHERE Name = 'Mailing list'"));
 
             url = _site.Url("Edit") + "&QueryId=" + queryId;
