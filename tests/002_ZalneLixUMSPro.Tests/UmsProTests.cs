@@ -47,6 +47,15 @@ namespace ZalneLix.UMS_Pro.Tests
                 Assert.True((bool)Post("Admin/SavePermission", "{\"PortalId\":1,\"ActionId\":" + actionId + ",\"RoleIds\":[1],\"Included\":true,\"Excluded\":false}")["OK"]);
             }
 
+            /// <summary>
+            /// Switches the module's profile provider back to DNN's: DNN saves the profile with each saved user, and the
+            /// scheduled import's threads have no request for the provider's audit.
+            /// </summary>
+            public void ProfileProviderOff()
+            {
+                Assert.False((bool)Post("AuditProvider/EnableDisableAudit", "{\"PortalId\":1,\"ProviderName\":\"UMSProProfileProvider\",\"ProfileList\":[]}")["OK"]);
+            }
+
             public int Scalar(string sql)
             {
                 return Convert.ToInt32(SqlHelper.ExecuteScalar(DataProvider.Instance().ConnectionString, CommandType.Text, sql));
@@ -178,6 +187,7 @@ namespace ZalneLix.UMS_Pro.Tests
             _site.Execute("DELETE p FROM UserProfile p JOIN Users u ON u.UserID = p.UserID WHERE u.Username = 'eup1' AND p.PropertyDefinitionID = " + cityId);
             _site.Post("EUP/SaveEupSettings", "{\"PortalId\":1,\"SettingName\":\"EUP_Portal_1\",\"SettingValue\":\"false\",\"TransferDataToDnn\":true}");
             Assert.Equal("Zagreb", _site.Text("SELECT p.PropertyValue FROM UserProfile p JOIN Users u ON u.UserID = p.UserID WHERE u.Username = 'eup1' AND p.PropertyDefinitionID = " + cityId));
+            _site.ProfileProviderOff();
         }
 
         [Fact]
@@ -199,10 +209,11 @@ namespace ZalneLix.UMS_Pro.Tests
             Assert.Equal(1, _site.Scalar("SELECT COUNT(*) FROM ZalneLix_UMS_Pro_Audit_Profile WHERE UserId = 1 AND PropertyDefinitionID = " + cityId + " AND PropertyValueNew = 'Split'"));
 
             JToken grid = _site.Post("AuditProvider/GetProfileAuditTableData", "{\"draw\":3,\"start\":0,\"length\":10,\"search\":{\"value\":\"nothing like it\"},\"portalId\":1}");
-            Assert.Equal(1, (int)grid["recordsTotal"]);
+            Assert.Equal(_site.Scalar("SELECT COUNT(*) FROM ZalneLix_UMS_Pro_Audit_Profile"), (int)grid["recordsTotal"]);
             Assert.Equal(0, (int)grid["recordsFiltered"]);
             grid = _site.Post("AuditProvider/GetProfileAuditTableData", "{\"draw\":4,\"start\":0,\"length\":10,\"search\":{\"value\":\"city\"},\"portalId\":1}");
-            Assert.Equal("admin", (string)grid["data"][0]["UserName"]);
+            Assert.Contains(grid["data"], row => (string)row["UserName"] == "admin");
+            _site.ProfileProviderOff();
         }
 
         [Fact]

@@ -53,6 +53,10 @@ namespace ZalneLix.MediaConverter.Tests
                 {
                     Assert.Equal("320,208", ffprobe.StandardOutput.ReadToEnd().Trim());
                 }
+
+                // A picture of the converted video beside it (the Windows path that the converter writes, read as Windows reads it).
+                Assert.True(converter.CaptureScreenshot("shot.jpg", 1, 160, 120));
+                Assert.True(File.Exists(Path.Combine(folder, "shot.jpg")));
             }
             finally
             {
