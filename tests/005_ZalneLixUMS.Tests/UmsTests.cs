@@ -334,7 +334,8 @@ namespace ZalneLix.UMS.Tests
             string result = WebForm.PostBack(client, MainUrl("tabLicence"), page, "", Ctr("$ctlUILicence$_txtLicenseKey"), "ABCD-1234",
                 Ctr("$ctlUILicence$_btnCheck"), ButtonValue(page, Ctr("$ctlUILicence$_btnCheck")));
 
-            Assert.Contains("Error:", result);
+            // The licence server (https) does not know the key.
+            Assert.Contains("Please register your license at:", result);
             Assert.Equal(0L, Convert.ToInt64(UmsSite.Scalar("SELECT COUNT(*) FROM ZalneLix_UMS_LicenseDomains")));
         }
     }

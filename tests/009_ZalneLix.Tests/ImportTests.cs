@@ -181,7 +181,8 @@ namespace ZalneLix.ExtSrcMembershipImport.Tests
                 "JOIN Users u ON u.UserID = p.UserID WHERE u.Username = 'hwells_h' AND d.PropertyName = 'City'"));
             Assert.Equal(1L, Convert.ToInt64(_site.Scalar("SELECT COUNT(*) FROM UserRoles ur JOIN Users u ON u.UserID = ur.UserID WHERE u.Username = 'jverne_h' AND ur.RoleID = @role",
                 new SqlParameter("@role", administrators))));
-            Assert.NotNull(MailTo("hw@example.test"));
+            // DNN's system message, not its key.
+            Assert.Contains("Subject: ZalneLix: your account", MailTo("hw@example.test"));
             Assert.Contains("Info  -> User: \"jverne\" succesfull added", File.ReadAllText(_site.LogFolder + "exceptions.txt"));
         }
 
@@ -218,9 +219,14 @@ namespace ZalneLix.ExtSrcMembershipImport.Tests
             Assert.Equal(0, Convert.ToInt32(_site.Scalar("SELECT COUNT(*) FROM Schedule WHERE TypeFullName LIKE '%SchedulerSQLLDAP%'")));
             page = PostBack(page, Field("cmdAddImportToSchedule"), Field("ddlUserN"), "login", Field("ddlPass"), "pwd", Field("ddlEmail"), "mail",
                 Field("tbPassSuffix"), "_sched1", Field("txtTimeLapseI"), "1");
+            // A second import scheduled: each schedule runs with its own settings.
+            AddPerson("ahuxley", "ahuxleypass", "Aldous", "ah@example.test", "Godalming");
+            PostBack(page, Field("cmdAddImportToSchedule"), Field("txtSql"), "SELECT * FROM people WHERE login = 'ahuxley'", Field("ddlUserN"), "login",
+                Field("ddlPass"), "pwd", Field("ddlEmail"), "mail", Field("txtTimeLapseI"), "1");
 
             Assert.True(_site.RunTask("ZalneLix.ExtSrcMembershipImport.ScheduledTasks.SchedulerSQLLDAP"));
             Assert.True(UserExists("gorwell"));
+            Assert.True(UserExists("ahuxley"));
         }
 
         [Fact]

@@ -245,9 +245,9 @@ namespace ZalneLix.SEO.SiteMap.Tests
             string page = _site.Get(url);
             Assert.Contains("Evaluation has expired for domain", page);
 
-            // The client turns the licence address into https, which the host does not serve.
+            // The key is asked of the licence server (https), which does not know it.
             page = WebForm.PostBack(_site.Client, url, page, "", Field("_txtLicenseKey"), "KEY-1", Field("_btnCheck"), "Check");
-            Assert.Contains("SecureChannelFailure", page);
+            Assert.Contains("Please register your license at:", page);
             Assert.Equal(0, (int)_site.RunInWebApp(RegisteredDomains));
         }
 
