@@ -126,6 +126,8 @@ namespace ZalneLix.UMS_Pro.Tests
             _site.Grant("Enable User Switcher");
             Assert.Equal("Switching to Administrator is unavailable.", (string)_site.Post("Admin/SwitchUser", "{\"DataType\":\"byUserName\",\"TxtInfo\":\"admin\",\"PortalId\":1}")["Message"]);
             Assert.Equal("Please select user from list.", (string)_site.Post("Admin/SwitchUser", "{\"DataType\":\"byUserId\",\"TxtInfo\":\"999\",\"PortalId\":1}")["Message"]);
+            // The switcher's search list (its SQL's TOP 10).
+            Assert.Equal("admin", (string)_site.Post("Admin/GetUsersList", "{\"DataType\":\"byUserName\",\"TxtInfo\":\"adm\",\"PortalId\":1}")[0]);
         }
 
         [Fact]
@@ -163,6 +165,7 @@ namespace ZalneLix.UMS_Pro.Tests
             Assert.Equal("Username", (string)_site.Post("Admin/GetExportTemplate", "{\"TemplateName\":\"names\"}")["ExportFields"][0]["FieldName"]);
             Assert.True((bool)_site.Post("Admin/DeleteExportTemplate", "{\"TemplateEdit\":\"names\"}")["OK"]);
             Assert.Empty(_site.Post("Admin/PopulateExportTemplates", "{}"));
+            Assert.Contains("value='AffiliateID'", (string)_site.Post("Admin/PopulateExportColumns", "{\"TableId\":\"userDataTable\",\"PortalId\":1}")["HtmlResult"]);
 
             Assert.True((bool)_site.Post("Admin/EmailTemplateSave", "{\"TemplateName\":\"welcome\",\"TemplateType\":0,\"EmailSubject\":\"Hi\",\"EmailContent\":\"Hello [Username]\"}")["OK"]);
             Assert.Equal("Hello [Username]", (string)_site.Post("Admin/PopulateEmailTemplate", "{\"TemplateName\":\"welcome\",\"TemplateType\":0}")["_emailContent"]);

@@ -316,6 +316,8 @@ namespace ZalneLix.UDM_Pro.Tests
         {
             Assert.Equal(new[] { "1_1", _site.JaneId + "_1" }, ((JArray)_site.Post("CheckAllUsers", "{\"search2\":\"\",\"PortalId\":1}")).Select(u => (string)u).ToArray());
             Assert.Equal(new[] { _site.JaneId + "_1" }, ((JArray)_site.Post("CheckAllUsers", "{\"search2\":\"doe\",\"PortalId\":1}")).Select(u => (string)u).ToArray());
+            // The import browser's page counts the portal's users (its SQL's "count (u.UserId)").
+            Assert.Equal(2, (int)_site.Post("GetDnnUsers", "{\"draw\":1,\"start\":0,\"length\":10,\"PortalId\":1,\"search\":{\"value\":\"\"},\"columns\":[{\"data\":\"UserName\"}],\"order\":[{\"column\":0,\"dir\":\"asc\"}]}")["recordsTotal"]);
         }
 
         [Fact]
