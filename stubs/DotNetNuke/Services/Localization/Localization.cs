@@ -94,7 +94,9 @@ namespace DotNetNuke.Services.Localization
             if (strings == null)
             {
                 strings = new Hashtable();
-                string file = HostingEnvironment.MapPath(virtualPath);
+                // Mono maps a path only within a request: a worker thread's texts (a background import's mail) are read
+                // from the application's folder.
+                string file = HostingEnvironment.MapPath(virtualPath) ?? Path.Combine(System.Web.HttpRuntime.AppDomainAppPath, virtualPath.TrimStart('~', '/'));
                 if (file != null && File.Exists(file))
                 {
                     XmlDocument resx = new XmlDocument();
