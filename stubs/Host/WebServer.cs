@@ -388,9 +388,11 @@ namespace ZalneLix.Host
             // The application trusts the licence server's certificate (the host's own, self-signed) besides those that
             // validate; no other.
             int licensePort;
-            if (int.TryParse(System.Web.Configuration.WebConfigurationManager.AppSettings["LicenseServerPort"], out licensePort) && File.Exists(WebServer.CertificateFile(licensePort)))
+            string certificateFile = int.TryParse(System.Web.Configuration.WebConfigurationManager.AppSettings["LicenseServerPort"], out licensePort)
+                ? WebServer.CertificateFile(licensePort) : null;
+            if (certificateFile != null && File.Exists(certificateFile))
             {
-                string trusted = Convert.ToBase64String(File.ReadAllBytes(WebServer.CertificateFile(licensePort)));
+                string trusted = Convert.ToBase64String(File.ReadAllBytes(certificateFile));
                 ServicePointManager.ServerCertificateValidationCallback = delegate(object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate,
                     System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors errors)
                 {

@@ -14,6 +14,7 @@ namespace Microsoft.ApplicationBlocks.Data
     public sealed class SqlHelper
     {
         private static readonly Hashtable _parameterNames = Hashtable.Synchronized(new Hashtable());
+        private static readonly Regex _top = new Regex(@"\bselect\s+(distinct\s+)?top\s*\(?\s*(\d+)\s*\)?\s", RegexOptions.IgnoreCase);
 
         private SqlHelper()
         {
@@ -191,8 +192,7 @@ namespace Microsoft.ApplicationBlocks.Data
         /// </summary>
         private static string TopToLimit(string sql)
         {
-            Regex top = new Regex(@"\bselect\s+(distinct\s+)?top\s*\(?\s*(\d+)\s*\)?\s", RegexOptions.IgnoreCase);
-            for (Match match = top.Match(sql); match.Success; match = top.Match(sql))
+            for (Match match = _top.Match(sql); match.Success; match = _top.Match(sql))
             {
                 int start = match.Index + match.Length;
                 int end = start;

@@ -97,7 +97,7 @@ namespace DotNetNuke.Services.Localization
                 // Mono maps a path only within a request: a worker thread's texts (a background import's mail) are read
                 // from the application's folder.
                 string file = HostingEnvironment.MapPath(virtualPath) ?? Path.Combine(System.Web.HttpRuntime.AppDomainAppPath, virtualPath.TrimStart('~', '/'));
-                if (file != null && File.Exists(file))
+                if (File.Exists(file))
                 {
                     XmlDocument resx = new XmlDocument();
                     resx.Load(file);
