@@ -1,11 +1,12 @@
 // Stand-in for the Data Access Application Block's SqlHelper. SQL Server can't be had here, so each call
 // runs on MariaDB through MySqlConnector: a stored procedure's parameters are derived from the procedure
 // (information_schema) and take the values in order; SqlParameters passed in are copied by name. SQL text with T-SQL's
-// TOP runs as MariaDB's LIMIT.
+// TOP runs as MariaDB's LIMIT, its [names], ALTER COLUMN and sp_rename of a column as MariaDB's forms of them.
 using System;
 using System.Collections;
 using System.Data;
 using System.Data.SqlClient;
+using System.Text;
 using System.Text.RegularExpressions;
 using MySqlConnector;
 
@@ -15,6 +16,8 @@ namespace Microsoft.ApplicationBlocks.Data
     {
         private static readonly Hashtable _parameterNames = Hashtable.Synchronized(new Hashtable());
         private static readonly Regex _top = new Regex(@"\bselect\s+(distinct\s+)?top\s*\(?\s*(\d+)\s*\)?\s", RegexOptions.IgnoreCase);
+        private static readonly Regex _alterColumn = new Regex(@"\Galter\s+column\s+(?!(\w+|\[(\]\]|[^\]])*\]|`(``|[^`])*`)\s+(set|drop)\b)", RegexOptions.IgnoreCase);
+        private static readonly Regex _renameColumn = new Regex(@"\Gexec(ute)?\s+sp_rename\s+N?'(?<table>(''|[^'])*)\.(?<column>(''|[^'.])*)'\s*,\s*N?'(?<name>(''|[^'])*)'(\s*,\s*N?'column')?", RegexOptions.IgnoreCase);
 
         private SqlHelper()
         {
@@ -182,7 +185,7 @@ namespace Microsoft.ApplicationBlocks.Data
             connection.Open();
             MySqlCommand command = connection.CreateCommand();
             command.CommandType = commandType;
-            command.CommandText = commandType == CommandType.Text ? TopToLimit(commandText) : commandText;
+            command.CommandText = commandType == CommandType.Text ? TopToLimit(SqlServerForms(commandText)) : commandText;
             return command;
         }
 
@@ -221,6 +224,90 @@ namespace Microsoft.ApplicationBlocks.Data
                     " LIMIT " + match.Groups[2].Value + sql.Substring(end);
             }
             return sql;
+        }
+
+        /// <summary>
+        /// SQL Server's forms as MariaDB's, outside string literals, quoted names and comments: a [name] (with ]] in it) as
+        /// `name`, ALTER COLUMN c type as MODIFY COLUMN c type, and exec sp_rename 'table.column', 'new' as ALTER TABLE's
+        /// RENAME COLUMN.
+        /// </summary>
+        private static string SqlServerForms(string sql)
+        {
+            StringBuilder result = new StringBuilder(sql.Length);
+            for (int i = 0; i < sql.Length; i++)
+            {
+                char c = sql[i];
+                bool wordStart = i == 0 || !(char.IsLetterOrDigit(sql[i - 1]) || sql[i - 1] == '_');
+                Match match;
+                if (c == '\'' || c == '"' || c == '`')
+                {
+                    int end = i + 1;
+                    for (; end < sql.Length; end++)
+                    {
+                        if (sql[end] == '\\' && c != '`')
+                        {
+                            end++;
+                        }
+                        else if (sql[end] == c)
+                        {
+                            if (end + 1 == sql.Length || sql[end + 1] != c)
+                            {
+                                break;
+                            }
+                            end++;
+                        }
+                    }
+                    end = Math.Min(end, sql.Length - 1);
+                    result.Append(sql, i, end - i + 1);
+                    i = end;
+                }
+                else if ((c == '-' && i + 1 < sql.Length && sql[i + 1] == '-') || (c == '/' && i + 1 < sql.Length && sql[i + 1] == '*'))
+                {
+                    int end = c == '-' ? sql.IndexOf('\n', i) : sql.IndexOf("*/", i + 2);
+                    end = end < 0 ? sql.Length - 1 : end + (c == '-' ? 0 : 1);
+                    result.Append(sql, i, end - i + 1);
+                    i = end;
+                }
+                else if (c == '[')
+                {
+                    StringBuilder name = new StringBuilder();
+                    for (i++; i < sql.Length; i++)
+                    {
+                        if (sql[i] == ']')
+                        {
+                            if (i + 1 == sql.Length || sql[i + 1] != ']')
+                            {
+                                break;
+                            }
+                            i++;
+                        }
+                        name.Append(sql[i]);
+                    }
+                    result.Append(Quoted(name.ToString()));
+                }
+                else if (wordStart && (match = _alterColumn.Match(sql, i)).Success)
+                {
+                    result.Append("MODIFY COLUMN ");
+                    i += match.Length - 1;
+                }
+                else if (wordStart && (match = _renameColumn.Match(sql, i)).Success)
+                {
+                    string table = match.Groups["table"].Value.Replace("''", "'");
+                    result.Append("ALTER TABLE ").Append(Quoted(table.Substring(table.LastIndexOf('.') + 1))).Append(" RENAME COLUMN ")
+                        .Append(Quoted(match.Groups["column"].Value.Replace("''", "'"))).Append(" TO ").Append(Quoted(match.Groups["name"].Value.Replace("''", "'")));
+                    i += match.Length - 1;
+                }
+                else
+                {
+                    result.Append(c);
+                }
+            }
+            return result.ToString();
+        }
+
+        private static string Quoted(string name)
+        {
+            return "`" + name.Replace("`", "``") + "`";
         }
 
         private static string[] GetParameterNames(string connectionString, string spName)

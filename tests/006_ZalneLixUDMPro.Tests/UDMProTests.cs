@@ -165,6 +165,49 @@ namespace ZalneLix.UDM_Pro.Tests
         }
 
         [Fact]
+        public void CustomColumnIsAddedRenamedFilledByTheWizardAndTheImportAndDeleted()
+        {
+            // The view's module, whose grid and search panel the view seeded.
+            string module = _site.Module.ModuleID.ToString();
+            JToken added = _site.Post("AddEditColumn", "{\"ColumnId\":0,\"ModuleId\":" + module + ",\"ColumnName\":\"Shoe Size\",\"MaxLength\":10}");
+            Assert.True((bool)added["OK"], added.ToString());
+            JToken column = ((JArray)_site.Post("GetCustomFields", "{\"ModuleId\":" + module + "}")).Single();
+            JToken renamed = _site.Post("AddEditColumn", "{\"ColumnId\":" + column["EntityId"] + ",\"ModuleId\":" + module + ",\"ColumnName\":\"Shoe Size EU\",\"MaxLength\":20}");
+            Assert.True((bool)renamed["OK"], renamed.ToString());
+            Assert.Equal("varchar(20)", _site.Scalar("SELECT COLUMN_TYPE FROM information_schema.COLUMNS WHERE TABLE_SCHEMA = DATABASE() AND TABLE_NAME = 'ZalneLix_UDM_Pro_People' AND COLUMN_NAME = 'Shoe_Size_EU'"));
+
+            string person = "\"ModuleId\":" + module + ",\"CurrentModuleId\":" + module + ",\"CategoryId\":0,\"FirstName\":\"Marit\",\"LastName\":\"Dahl\",\"Email\":\"marit@127.0.0.1\"";
+            added = Wizard("{\"EntityId\":0," + person + ",\"Shoe_Size_EU\":\"39\"}");
+            Assert.Equal("Created new Person: Marit Dahl", (string)added["Message"]);
+            Wizard("{\"EntityId\":" + added["ElementId"] + "," + person + ",\"Shoe_Size_EU\":\"40\"}");
+            Assert.Equal("40", _site.Scalar("SELECT Shoe_Size_EU FROM ZalneLix_UDM_Pro_People WHERE PeopleId = " + added["ElementId"]));
+
+            // Jane imported into the People table, her user name in the custom column.
+            string import = "{\"UserIds\":[\"" + _site.JaneId + "_1\"],\"CategoryId\":0,\"ModuleId\":" + module + ",\"ProfileList\":[\"DisplayName\",\"UserName\",\"Email\"" +
+                string.Concat(Enumerable.Repeat(",\"City\"", 16)) + ",\"UserName\"]}";
+            Assert.True((bool)_site.Post("StartImport", import)["OK"]);
+            Assert.Equal("jane", _site.Scalar("SELECT Shoe_Size_EU FROM ZalneLix_UDM_Pro_People WHERE DnnUserId = " + _site.JaneId));
+            // Imported again, the person is updated in place.
+            _site.Sql("UPDATE ZalneLix_UDM_Pro_People SET Shoe_Size_EU = '' WHERE DnnUserId = " + _site.JaneId);
+            Assert.True((bool)_site.Post("StartImport", import)["OK"]);
+            Assert.Equal("jane", _site.Scalar("SELECT Shoe_Size_EU FROM ZalneLix_UDM_Pro_People WHERE DnnUserId = " + _site.JaneId));
+
+            Assert.True((bool)_site.Post("DeleteColumn", "{\"ModuleId\":" + module + ",\"ElementId\":" + column["EntityId"] + "}")["OK"]);
+            Assert.Empty((JArray)_site.Post("GetCustomFields", "{\"ModuleId\":" + module + "}"));
+            Assert.Null(_site.Scalar("SELECT COLUMN_NAME FROM information_schema.COLUMNS WHERE TABLE_SCHEMA = DATABASE() AND TABLE_NAME = 'ZalneLix_UDM_Pro_People' AND COLUMN_NAME = 'Shoe_Size_EU'"));
+        }
+
+        /// <summary>The person wizard's save: its form field "data" holds the person's JSON.</summary>
+        private JToken Wizard(string json)
+        {
+            MultipartFormDataContent form = new MultipartFormDataContent();
+            form.Add(new StringContent(json), "data");
+            JToken saved = _site.Send("SavePeopleWizard", form);
+            Assert.True((bool)saved["OK"], saved.ToString());
+            return saved;
+        }
+
+        [Fact]
         public void CategoriesAreAddedOnceAndRemoved()
         {
             Assert.True((bool)_site.Post("AddNewCategory", "{\"CategoryId\":0,\"CategoryName\":\"Partners\",\"CategoryDescription\":\"Firm partners\"}")["OK"]);

@@ -271,7 +271,7 @@ namespace ZalneLix.UDM_Pro.Components
 
             }
 
-            Query = Query.Remove(Query.Length - 1) + " WHERE PeopleId = '" + data.Where(q => q.Key == "EntityId").Select(q => q.Value).FirstOrDefault()?.Replace("'", "''") + "'";
+            Query = Query.Remove(Query.Length - 1) + " WHERE PeopleId = '" + data.Where(q => q.Key == "EntityId" || q.Key == "PeopleId").Select(q => q.Value).FirstOrDefault()?.Replace("'", "''") + "'";
             DataProvider.Instance().ExecuteScript(Query);
         }
 
