@@ -113,7 +113,7 @@ namespace ZalneLix.MediaConverter
                 return false;
             }
             // Screenshot will be stored in the media directoru
-            var outputPath = Path.GetDirectoryName(OutputPath) + "\\" + screenshotName;
+            var outputPath = Path.Combine(Path.GetDirectoryName(OutputPath), screenshotName);
             // -y lets ffmpeg overwrite an earlier image of the same name, and "-t 0.001" limits
             // the output to a single frame taken at the -ss offset.
             string cmd = "\"" + CodecsPath + "\\ffmpeg.r7945.exe\" -i " + QuoteArgument(OutputPath) + " -y -f image2 -ss " + seconds +

@@ -276,8 +276,14 @@ namespace ZalneLix.Host
                 DateTime configTime = File.GetLastWriteTimeUtc(Path.Combine(_webRoot, "web.config"));
                 if (_host == null || _host == gone || IsGone(_host) || configTime != _hostConfigTime)
                 {
+                    WebHost replaced = _host;
                     _hostConfigTime = configTime;
                     _host = CreateHost();
+                    // The application that the new one replaces ends, as ASP.NET ends it, once its requests have ended.
+                    if (replaced != null && !IsGone(replaced))
+                    {
+                        replaced.Unload();
+                    }
                 }
                 return _host;
             }
@@ -382,6 +388,8 @@ namespace ZalneLix.Host
     /// <summary>Lives in the web application's domain and runs each request through HttpRuntime.</summary>
     public class WebHost : MarshalByRefObject
     {
+        private static int _requests;
+
         public WebHost()
         {
             System.Web.Configuration.HttpCapabilitiesBase.BrowserCapabilitiesProvider = new BrowserCapabilitiesProvider();
@@ -404,6 +412,22 @@ namespace ZalneLix.Host
         public override object InitializeLifetimeService()
         {
             return null;
+        }
+
+        /// <summary>
+        /// Ends the application (its Application_End, timers and threads) once the requests in it have ended, waiting no
+        /// longer than ASP.NET's shutdownTimeout (90 seconds).
+        /// </summary>
+        public void Unload()
+        {
+            ThreadPool.QueueUserWorkItem(delegate
+            {
+                for (int i = 0; i < 900 && _requests > 0; i++)
+                {
+                    Thread.Sleep(100);
+                }
+                HttpRuntime.UnloadAppDomain();
+            });
         }
 
         /// <summary>Whether the application is restarting (its files changed).</summary>
@@ -431,12 +455,14 @@ namespace ZalneLix.Host
         {
             HttpContext.Current = new HttpContext(new SimpleWorkerRequest("Default.aspx", "", new StringWriter()));
             string appPath = HttpRuntime.AppDomainAppPath;
+            Interlocked.Increment(ref _requests);
             try
             {
                 return work();
             }
             finally
             {
+                Interlocked.Decrement(ref _requests);
                 HttpContext.Current = null;
                 // A task may clear the domain's application path (part 005's scheduled jobs do, making a request of their
                 // own): ASP.NET keeps the path it started with, Mono reads it anew each time, so the host puts it back.
@@ -450,12 +476,20 @@ namespace ZalneLix.Host
         public ResponseData Process(RequestData request)
         {
             WorkerRequest worker = new WorkerRequest(request, HttpRuntime.AppDomainAppVirtualPath, HttpRuntime.AppDomainAppPath);
-            HttpRuntime.ProcessRequest(worker);
-            worker.Done.WaitOne();
-            // The response may be sent before the pipeline ends (Response.End, Redirect): the request's session is
-            // released only at its end, so the next request of the session waits for it.
-            worker.PipelineDone.WaitOne(TimeSpan.FromSeconds(30));
-            return worker.Response;
+            Interlocked.Increment(ref _requests);
+            try
+            {
+                HttpRuntime.ProcessRequest(worker);
+                worker.Done.WaitOne();
+                // The response may be sent before the pipeline ends (Response.End, Redirect): the request's session is
+                // released only at its end, so the next request of the session waits for it.
+                worker.PipelineDone.WaitOne(TimeSpan.FromSeconds(30));
+                return worker.Response;
+            }
+            finally
+            {
+                Interlocked.Decrement(ref _requests);
+            }
         }
     }
 
@@ -587,6 +621,11 @@ namespace ZalneLix.Host
             _request = request;
             _appVirtualPath = appVirtualPath;
             _appPhysicalPath = appPhysicalPath;
+            // A folder's address is its default document, as IIS serves DNN's site at its root with Default.aspx.
+            if (request.Path.EndsWith("/") && File.Exists(MapPath(request.Path + "Default.aspx")))
+            {
+                request.Path += "Default.aspx";
+            }
             // The file path ends at the first segment that is a file; what follows it is path info (x.asmx/Method).
             _filePath = request.Path;
             _pathInfo = "";

@@ -302,7 +302,8 @@ namespace ZalneLix.SEO.URLProvider.Tests
             string saved = File.ReadAllText(settings);
             File.WriteAllText(settings, saved.Replace("<KeepAliveEnabled>false</KeepAliveEnabled>", "<KeepAliveEnabled>true</KeepAliveEnabled>")
                 .Replace("<KeepAliveUrl />", "<KeepAliveUrl>" + _site.BaseUri.Authority + "/DesktopModules/Tests/Ping.aspx</KeepAliveUrl>"));
-            File.WriteAllText(_site.ConfigFile("global_settings.xml"), "<GlobalConfiguration><KeepAliveRequestMinutes>1</KeepAliveRequestMinutes></GlobalConfiguration>");
+            // Minutes below one, which the Globals screen takes, make it a minute.
+            File.WriteAllText(_site.ConfigFile("global_settings.xml"), "<GlobalConfiguration><KeepAliveRequestMinutes>-2</KeepAliveRequestMinutes></GlobalConfiguration>");
             try
             {
                 // Removed, the entry pings and comes back for a minute; then it ends by itself, twice, and the site stays up.

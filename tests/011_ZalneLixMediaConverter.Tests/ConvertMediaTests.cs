@@ -54,9 +54,12 @@ namespace ZalneLix.MediaConverter.Tests
                     Assert.Equal("320,208", ffprobe.StandardOutput.ReadToEnd().Trim());
                 }
 
-                // A picture of the converted video beside it (the Windows path that the converter writes, read as Windows reads it).
+                // A picture of the converted video beside it, fitted into 160x120.
                 Assert.True(converter.CaptureScreenshot("shot.jpg", 1, 160, 120));
-                Assert.True(File.Exists(Path.Combine(folder, "shot.jpg")));
+                using (System.Drawing.Image shot = System.Drawing.Image.FromFile(Path.Combine(folder, "shot.jpg")))
+                {
+                    Assert.Equal(new System.Drawing.Size(160, 104), shot.Size);
+                }
             }
             finally
             {

@@ -49,12 +49,13 @@ namespace ZalneLix.SEO.URLProvider.Cache
             // HttpRuntime.Cache, unlike HttpContext.Current.Cache, works in the removal callback
             // where there is no request. Mono's cache calls the callback of an expired entry inside
             // its lock, where adding to the cache breaks that lock, and may not start its expiry
-            // timer again: the entry does not expire, the timer removes it when due.
+            // timer again: the entry does not expire, the timer removes it when due, after a minute at the soonest (0 or
+            // fewer minutes would make it due at once, again and again).
             if (HttpRuntime.Cache.Add(Consts._c_KEEPALIVE_CACHE, _cacheTimeout,
                                       null, System.Web.Caching.Cache.NoAbsoluteExpiration,
                                       TimeSpan.Zero, CacheItemPriority.High, _onRemove) == null)
             {
-                _expiry.Change(TimeSpan.FromMinutes(_cacheTimeout), TimeSpan.FromMilliseconds(-1));
+                _expiry.Change(TimeSpan.FromMinutes(Math.Max(_cacheTimeout, 1)), TimeSpan.FromMilliseconds(-1));
             }
         }
 
@@ -72,8 +73,7 @@ namespace ZalneLix.SEO.URLProvider.Cache
                 objEV.AddProperty("ZalneLix.SEO.URLProvider.Message", "KeepAlive Removed.  Reason: " + _reason);
                 objEL.AddLog(objEV);
             }
-            // Re-adding first restarts the timer even if the ping then throws; a timeout of 0
-            // expires at once and loops quickly.
+            // Re-adding first restarts the timer even if the ping then throws.
             AddKeepAliveToCache();
             KeepAlive.DoKeepAlive("");
 
