@@ -26,8 +26,8 @@ namespace ZalneLix.MediaConverter.Tests
             string input = Path.Combine(folder, "clip.avi");
             try
             {
-                // A two-second test video.
-                ProcessStartInfo start = new ProcessStartInfo("ffmpeg", "-nostdin -v error -f lavfi -i testsrc=duration=2:size=320x240:rate=15 -f lavfi -i sine=duration=2 \"" + input + "\"");
+                // A two-second test video without sound (its converted frames start at 0 s and every 1/15 s after).
+                ProcessStartInfo start = new ProcessStartInfo("ffmpeg", "-nostdin -v error -f lavfi -i testsrc=duration=2:size=320x240:rate=15 \"" + input + "\"");
                 start.UseShellExecute = false;
                 using (Process ffmpeg = Process.Start(start))
                 {
@@ -54,8 +54,8 @@ namespace ZalneLix.MediaConverter.Tests
                     Assert.Equal("320,208", ffprobe.StandardOutput.ReadToEnd().Trim());
                 }
 
-                // A picture of the converted video beside it, fitted into 160x120.
-                Assert.True(converter.CaptureScreenshot("shot.jpg", 1, 160, 120));
+                // A picture of the converted video (15 frames a second) beside it, taken between two frames, fitted into 160x120.
+                Assert.True(converter.CaptureScreenshot("shot.jpg", 0.35f, 160, 120));
                 using (System.Drawing.Image shot = System.Drawing.Image.FromFile(Path.Combine(folder, "shot.jpg")))
                 {
                     Assert.Equal(new System.Drawing.Size(160, 104), shot.Size);
