@@ -153,6 +153,8 @@ namespace ZalneLix.UMS_Pro.Components.ImportExport
                     string ext = "";
                     string path = "";
                     string[] bufferFileNames = null;
+                    List<object> csvBuffers = new List<object>();
+                    List<string> csvBufferNames = new List<string>();
                     bufferFile = new object[packagesCount];
                     bufferFileNames = new string[packagesCount];
 
@@ -281,6 +283,11 @@ namespace ZalneLix.UMS_Pro.Components.ImportExport
                         // what get zipped later.
                         exportUsers.ExportUsersData(exportInfo.ImpExpFormat != ImportExportFormat.CSV ? path + ext : exportInfo.FileName, dsExpUser, dsExpUserRoles, roleC.GetRoles(exportInfo.PortalID), DotNetNuke.Entities.Profile.ProfileController.GetPropertyDefinitionsByPortal(exportInfo.PortalID, false, false), exportInfo.PortalID, out bufferFileFullToCsv, out bufferFileFull, exportInfo.TemplateName, string.Empty);
 
+                        if (exportInfo.ImpExpFormat == ImportExportFormat.CSV && bufferFileFullToCsv != null)
+                        {
+                            csvBuffers.AddRange(bufferFileFullToCsv);
+                            csvBufferNames.AddRange(bufferFileFull);
+                        }
                         // XML and Excel are read back into memory per package. Every package
                         // writes to the same path + ext, so each package overwrites the previous
                         // file on disk, and the buffer is the only copy of earlier packages.
@@ -310,15 +317,15 @@ namespace ZalneLix.UMS_Pro.Components.ImportExport
                         }
                         taskCtrl.UpdateItem(taskInfo);
                     }
-                    // For CSV, the zip uses the out buffers from the last ExportUsersData call
-                    // only.
+                    // For CSV, the zip uses the out buffers collected from every ExportUsersData
+                    // call.
                     if (exportInfo.ImpExpFormat != ImportExportFormat.CSV)
                     {
                         exportInfo.Results.ZipSize = Utils.ZipFile(bufferFile, bufferFileNames, path + ".zip");
                     }
                     else
                     {
-                        exportInfo.Results.ZipSize = Utils.ZipFile(bufferFileFullToCsv, bufferFileFull, path + ".zip");
+                        exportInfo.Results.ZipSize = Utils.ZipFile(csvBuffers.ToArray(), csvBufferNames.ToArray(), path + ".zip");
                     }
 
                     // Counts stay at zero in packaged mode. Only the unpackaged path reports
@@ -341,6 +348,10 @@ namespace ZalneLix.UMS_Pro.Components.ImportExport
                     }
                     else
                     {
+                        if (exportInfo.ImpExpFormat == ImportExportFormat.CSV && bufferFileFullToCsv != null && bufferFileFullToCsv.Length > 0)
+                        {
+                            File.WriteAllBytes(path + ext, (byte[])bufferFileFullToCsv[0]);
+                        }
                         if (File.Exists(path + ext))
                         {
                             File.Copy(path + ext, exportInfo.DirExport + exportInfo.FileGuid + ext);
@@ -543,6 +554,10 @@ namespace ZalneLix.UMS_Pro.Components.ImportExport
                     }
                     else
                     {
+                        if (exportInfo.ImpExpFormat == ImportExportFormat.CSV && csvBufferFile != null && csvBufferFile.Length > 0)
+                        {
+                            File.WriteAllBytes(path + ext, (byte[])csvBufferFile[0]);
+                        }
                         if (File.Exists(path + ext))
                         {
                             File.Copy(exportInfo.DirExport + exportInfo.FileName + ext, exportInfo.DirExport + exportInfo.FileGuid  + ext);
@@ -610,14 +625,23 @@ namespace ZalneLix.UMS_Pro.Components.ImportExport
                 _lastTaskSuccess = false;
                 _exceptionOccured = ex;
 
-                TaskInfo taskInfo = taskCtrl.GetItems().Where(q => q.ExportId == this.exportInfo.ExportId).FirstOrDefault();
+                try
+                {
+                    TaskInfo taskInfo = taskCtrl.GetItems().Where(q => q.ExportId == this.exportInfo.ExportId).FirstOrDefault();
+                    if (taskInfo != null)
+                    {
+                        taskInfo.EndTime = DateTime.Now;
+                        taskInfo.TaskStatus = "E";
+                        taskInfo.Exception = Utils.GetErrorFullInfo(ex);
 
-                taskInfo.EndTime = DateTime.Now;
-                taskInfo.TaskStatus = "E";
-                taskInfo.Exception = Utils.GetErrorFullInfo(ex);
-
-                taskCtrl.TaskUpdate(taskInfo.TaskId, taskInfo.TaskCreatedDate, taskInfo.CreatedBy, taskInfo.TaskType, taskInfo.UserIP,
+                        taskCtrl.TaskUpdate(taskInfo.TaskId, taskInfo.TaskCreatedDate, taskInfo.CreatedBy, taskInfo.TaskType, taskInfo.UserIP,
                             taskInfo.StartTime, taskInfo.EndTime.Value, taskInfo.PortalId, taskInfo.TaskStatus, taskInfo.Exception, taskInfo.IsEnabled);
+                    }
+                }
+                catch (Exception)
+                {
+                    // The original exception is already kept in _exceptionOccured.
+                }
             }
             finally
             {
