@@ -74,8 +74,8 @@ namespace ZalneLix.UMS_Pro.Components.ImportExport
                 foreach (Cell c1 in row.Elements<Cell>())
                 {
                     // Cells are kept in reference order by inserting before the first cell that
-                    // compares greater. The comparison is on text, so "AA1" sorts before "B1".
-                    if (string.Compare(c1.CellReference.Value, columnReference, true) > 0)
+                    // compares greater. Longer references in the same row are later columns.
+                    if (c1.CellReference.Value.Length > columnReference.Length || (c1.CellReference.Value.Length == columnReference.Length && string.Compare(c1.CellReference.Value, columnReference, true) > 0))
                     {
                         refCell = c1;
                         break;
@@ -102,9 +102,10 @@ namespace ZalneLix.UMS_Pro.Components.ImportExport
             else if (createCell)
             {
                 row = new Row() { RowIndex = rowIndex };
-                // The new row is appended at the end, so rows are only in index order when callers
-                // add them in ascending order.
-                worksheet.GetFirstChild<SheetData>().Append(row);
+                // The new row is inserted before the first row with a higher index, or appended at
+                // the end when there is none.
+                Row refRow = worksheet.GetFirstChild<SheetData>().Elements<Row>().FirstOrDefault(r => r.RowIndex > rowIndex);
+                worksheet.GetFirstChild<SheetData>().InsertBefore(row, refRow);
             }
             return row;
         }
