@@ -3,11 +3,11 @@ using DotNetNuke.ComponentModel.DataAnnotations;
 namespace ZalneLix.UMS_Pro.Entities
 {
     /// <summary>
-    /// The declared key ExportId differs from the ExportPackageId field, so the mapper treats
-    /// ExportId as the auto-increment key.
+    /// The mapper treats ExportPackageId as the auto-increment key; ExportId links the
+    /// package to its export.
     /// </summary>
     [TableName("ZalneLix_UMS_Pro_ExportPackages")]
-    [PrimaryKey("ExportId", AutoIncrement = true)]
+    [PrimaryKey("ExportPackageId", AutoIncrement = true)]
     public class ExportPackageInfo
     {
         public int ExportPackageId { get; set; }
