@@ -96,7 +96,7 @@ namespace ZalneLix.UMS_Pro.Services
                 if (!String.IsNullOrWhiteSpace(request.TemplateName))
                 {
                     portalId = DotNetNuke.Common.Globals.GetPortalSettings().PortalId;
-                    var fullPath = HttpContext.Current.Server.MapPath(EmailTemplate.GetTemplatesPath((EmailTemplate.TemplateType)request.TemplateType) + "/" + portalId + "/" + request.TemplateName + ".tpl");
+                    var fullPath = HttpContext.Current.Server.MapPath(EmailTemplate.GetTemplatesPath((EmailTemplate.TemplateType)request.TemplateType) + "/" + portalId + "/" + System.IO.Path.GetFileName(request.TemplateName) + ".tpl");
                     if (System.IO.File.Exists(fullPath))
                     {
                         System.IO.File.Delete(fullPath);
@@ -414,6 +414,15 @@ namespace ZalneLix.UMS_Pro.Services
             ret.OK = false;
             try
             {
+                var currentUser = DotNetNuke.Entities.Users.UserController.Instance.GetCurrentUserInfo();
+                var ps = DotNetNuke.Common.Globals.GetPortalSettings();
+                if (!currentUser.IsSuperUser && !currentUser.IsInRole(ps.AdministratorRoleName))
+                {
+                    ret.OK = false;
+                    ret.ErrorMessage = "You don't have permission.";
+                    return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(ret));
+                }
+
                 PermissionsResponse response;
 
                 if (request.SavePortal)
