@@ -27,6 +27,12 @@ namespace ZalneLix.UMS_Pro.Services
         {
         }
 
+        private bool HasAuditPermission(int portalId)
+        {
+            return Permissions.GetPermissionByActionName(UserController.Instance.GetCurrentUserInfo().UserID, portalId, "Audit View")
+                .Where(q => q.Included).FirstOrDefault() != null;
+        }
+
         [HttpPost]
         [DnnAuthorize]
         public HttpResponseMessage ProfileList(AuditRequest request)
@@ -68,6 +74,11 @@ namespace ZalneLix.UMS_Pro.Services
 
             try
             {
+                if (!HasAuditPermission(request.PortalId))
+                {
+                    response.ErrorMessage = "You don't have permission.";
+                    return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
+                }
                 var settings = UserAuditSettings.LoadSettings(Consts._c_file_UsersAuditSettings + request.PortalId.ToString());
                 if (settings != null)
                 {
@@ -128,6 +139,11 @@ namespace ZalneLix.UMS_Pro.Services
 
             try
             {
+                if (!HasAuditPermission(request.PortalId))
+                {
+                    response.ErrorMessage = "You don't have permission.";
+                    return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
+                }
                 var settings = ProfileAuditSettings.LoadSettings(Consts._c_file_ProfileAuditSettings + request.PortalId.ToString());
                 if (settings != null)
                 {
@@ -190,6 +206,11 @@ namespace ZalneLix.UMS_Pro.Services
 
             try
             {
+                if (!HasAuditPermission(request.PortalId))
+                {
+                    response.ErrorMessage = "You don't have permission.";
+                    return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
+                }
                 var settings = RoleAuditSettings.LoadSettings(Consts._c_file_RolesAuditSettings + request.PortalId.ToString());
                 if (settings != null)
                 {
@@ -269,6 +290,11 @@ namespace ZalneLix.UMS_Pro.Services
 
             try
             {
+                if (!HasAuditPermission(request.PortalId))
+                {
+                    response.ErrorMessage = "You don't have permission.";
+                    return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
+                }
                 response.OK = Utils.EnableDisableAudit(request.ProviderName);
                 switch (request.ProviderName)
                 {
@@ -329,6 +355,17 @@ namespace ZalneLix.UMS_Pro.Services
             List<AuditUserInfo> UserList = new List<AuditUserInfo>();
             DataTableAjaxUserAudit users = new DataTableAjaxUserAudit();
 
+            if (!HasAuditPermission(model.portalId))
+            {
+                return Json(new AuditUserResponse
+                {
+                    draw = model.draw,
+                    recordsTotal = 0,
+                    recordsFiltered = 0,
+                    data = UserList
+                });
+            }
+
             int totalRecords = 0;
             int recFilter = 0;
 
@@ -364,6 +401,17 @@ namespace ZalneLix.UMS_Pro.Services
             List<AuditProfileInfo> UserList = new List<AuditProfileInfo>();
             DataTableAjaxProfileAudit users = new DataTableAjaxProfileAudit();
 
+            if (!HasAuditPermission(model.portalId))
+            {
+                return Json(new AuditProfileResponse
+                {
+                    draw = model.draw,
+                    recordsTotal = 0,
+                    recordsFiltered = 0,
+                    data = UserList
+                });
+            }
+
             int totalRecords = 0;
             int recFilter    = 0;
 
@@ -398,6 +446,17 @@ namespace ZalneLix.UMS_Pro.Services
         {
             List<AuditUserRoleInfo> UserList = new List<AuditUserRoleInfo>();
             DataTableAjaxUserRoleAudit users = new DataTableAjaxUserRoleAudit();
+
+            if (!HasAuditPermission(model.portalId))
+            {
+                return Json(new AuditUserRoleResponse
+                {
+                    draw = model.draw,
+                    recordsTotal = 0,
+                    recordsFiltered = 0,
+                    data = UserList
+                });
+            }
 
             int totalRecords = 0;
             int recFilter = 0;
