@@ -26,6 +26,11 @@ namespace ZalneLix.UMS_Pro.Services
             usersRepo = new UsersRepository();
         }
 
+        private bool CanAccessPortal(int portalId)
+        {
+            return UserInfo.IsSuperUser || portalId == PortalSettings.PortalId;
+        }
+
         [HttpPost]
         [DnnAuthorize]
         public HttpResponseMessage UsersChart(DashboardRequest request)
@@ -34,6 +39,8 @@ namespace ZalneLix.UMS_Pro.Services
             response.OK = false;
             try
             {
+                if (!CanAccessPortal(request.PortalId))
+                    return Request.CreateResponse(HttpStatusCode.Forbidden);
                 request.PortalId = Utils.PortalGroup(request.PortalId);
                 var users = usersRepo.UsersCreatedBetweenDates(request.PortalId, request.StartDate, request.EndDate, request.DayOrMonth);
                 return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(users));
@@ -55,6 +62,8 @@ namespace ZalneLix.UMS_Pro.Services
             response.OK = false;
             try
             {
+                if (!CanAccessPortal(request.PortalId))
+                    return Request.CreateResponse(HttpStatusCode.Forbidden);
                 request.PortalId = Utils.PortalGroup(request.PortalId);
                 var users = usersRepo.UsersActiveBetweenDates(request.PortalId, request.StartDate, request.EndDate, request.DayOrMonth);
                 return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(users));
@@ -76,6 +85,8 @@ namespace ZalneLix.UMS_Pro.Services
             response.OK = false;
             try
             {
+                if (!CanAccessPortal(request.PortalId))
+                    return Request.CreateResponse(HttpStatusCode.Forbidden);
                 request.PortalId = Utils.PortalGroup(request.PortalId);
                 var users = usersRepo.UsersActivePercBetweenDates(request.PortalId, request.StartDate, request.EndDate, request.DayOrMonth);
                 return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(users));
@@ -96,6 +107,8 @@ namespace ZalneLix.UMS_Pro.Services
             DashboardResponse response = new DashboardResponse();
             try
             {
+                if (!CanAccessPortal(request.PortalId))
+                    return Request.CreateResponse(HttpStatusCode.Forbidden);
                 request.PortalId             = Utils.PortalGroup(request.PortalId);
                 response.AdminUsers          = usersRepo.CountAdmins(request.PortalId);
                 response.LockedOutUsers      = usersRepo.CountLockOutUsers(request.PortalId);
