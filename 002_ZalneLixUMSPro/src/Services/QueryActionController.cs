@@ -42,6 +42,13 @@ namespace ZalneLix.UMS_Pro.Services
             this.scheduleActionRepo = new ScheduleRepository();
         }
 
+        private bool HasAnyPermission(params string[] actionNames)
+        {
+            int portalId = Globals.GetPortalSettings().PortalId;
+            int loginUser = UserController.Instance.GetCurrentUserInfo().UserID;
+            return actionNames.Any(name => Permissions.GetPermissionByActionName(loginUser, portalId, name).Where(q => q.Included == true).FirstOrDefault() != null);
+        }
+
         [HttpPost, DnnAuthorize]
         public HttpResponseMessage SaveQuery(QAA.QueryRequest request)
         {
@@ -161,6 +168,13 @@ namespace ZalneLix.UMS_Pro.Services
             ret.OK = false;
             try
             {
+                if (!HasAnyPermission("Query Add/Edit/Delete", "Query Execute", "Actions Add/Edit/Duplicate/Delete"))
+                {
+                    ret.OK = false;
+                    ret.ErrorMessage = "You don't have permission.";
+                    return Request.CreateResponse(System.Net.HttpStatusCode.OK, JsonConvert.SerializeObject(ret));
+                }
+
                 var items = queryRepo.GetItems();
                 return Request.CreateResponse(System.Net.HttpStatusCode.OK, JsonConvert.SerializeObject(items));
             }
@@ -182,6 +196,13 @@ namespace ZalneLix.UMS_Pro.Services
 
             try
             {
+                if (!HasAnyPermission("Query Add/Edit/Delete", "Query Execute", "Actions Add/Edit/Duplicate/Delete"))
+                {
+                    ret.OK = false;
+                    ret.ErrorMessage = "You don't have permission.";
+                    return Request.CreateResponse(System.Net.HttpStatusCode.OK, JsonConvert.SerializeObject(ret));
+                }
+
                 Queries item = queryRepo.GetItem(request.QueryId);
                 return Request.CreateResponse(System.Net.HttpStatusCode.OK, JsonConvert.SerializeObject(item));
             }
@@ -404,6 +425,13 @@ namespace ZalneLix.UMS_Pro.Services
             ret.OK = false;
             try
             {
+                if (!HasAnyPermission("Actions Add/Edit/Duplicate/Delete", "Actions Execute"))
+                {
+                    ret.OK = false;
+                    ret.ErrorMessage = "You don't have permission.";
+                    return Request.CreateResponse(System.Net.HttpStatusCode.OK, JsonConvert.SerializeObject(ret));
+                }
+
                 var items = actionRepo.GetItems();
                 return Request.CreateResponse(System.Net.HttpStatusCode.OK, JsonConvert.SerializeObject(items));
             }
@@ -424,6 +452,13 @@ namespace ZalneLix.UMS_Pro.Services
 
             try
             {
+                if (!HasAnyPermission("Actions Add/Edit/Duplicate/Delete", "Actions Execute"))
+                {
+                    ret.OK = false;
+                    ret.ErrorMessage = "You don't have permission.";
+                    return Request.CreateResponse(System.Net.HttpStatusCode.OK, JsonConvert.SerializeObject(ret));
+                }
+
                 Actions item = actionRepo.GetItem(request.ActionId);
                 return Request.CreateResponse(System.Net.HttpStatusCode.OK, JsonConvert.SerializeObject(item));
             }
