@@ -50,7 +50,7 @@ namespace ZalneLix.UMS_Pro.Tools
                     var tokenValue = row.ItemArray[col.Ordinal].ToString();
                     body = body.Replace(tokenKey, tokenValue);
                 }
-                Mail.SendEmail(action.FromEmail, to, subject, body);
+                Mail.SendEmail(from, to, subject, body);
                
             }
         }
