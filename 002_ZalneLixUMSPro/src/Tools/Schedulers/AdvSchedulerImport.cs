@@ -49,11 +49,14 @@ namespace ZalneLix.UMS_Pro.Tools.Schedulers
                 var rLog = trueJob(out isExceptionOccurred, logNote);
                 if (isExceptionOccurred)
                 {
-                    // The error path reads the log row without checking for zero, so it is only
-                    // sound once trueJob has inserted a log row before failing.
-                    var objScheduleLogInfo = scheduleLogRepository.GetItem(scheduleLogId);
-                    objScheduleLogInfo.ErrorMessage = "Error: " + rLog;
-                    scheduleLogRepository.UpdateItem(objScheduleLogInfo);
+                    // The error path writes to the log row only when trueJob inserted one for
+                    // the failing schedule before failing.
+                    if (scheduleLogId > 0)
+                    {
+                        var objScheduleLogInfo = scheduleLogRepository.GetItem(scheduleLogId);
+                        objScheduleLogInfo.ErrorMessage = "Error: " + rLog;
+                        scheduleLogRepository.UpdateItem(objScheduleLogInfo);
+                    }
                     ScheduleHistoryItem.Succeeded = false;
                     ScheduleHistoryItem.AddLogNote(rLog);
                 }
@@ -84,6 +87,7 @@ namespace ZalneLix.UMS_Pro.Tools.Schedulers
         /// </summary>
         private string trueJob(out bool isExceptionOccurred, string sLogNote)
         {
+            var currentLogInserted = false;
             try
             {
                 ScheduleRepository controller = new ScheduleRepository();
@@ -105,6 +109,7 @@ namespace ZalneLix.UMS_Pro.Tools.Schedulers
                 }
                 foreach (var item in schedulersList)
                 {
+                    currentLogInserted = false;
                     // Only continue when this call returns true for the schedule. It gates the
                     // run, so the helper is assumed to also advance NextStart and keep the next
                     // pass from running the schedule twice.
@@ -250,6 +255,7 @@ namespace ZalneLix.UMS_Pro.Tools.Schedulers
                             // import can still be written against this row.
                             scheduleLogRepository.InsertItem(log);
                             scheduleLogId = log.ScheduleLogId;
+                            currentLogInserted = true;
                             importUsersTask.RunTask(importData);
                          }
                         
@@ -263,6 +269,10 @@ namespace ZalneLix.UMS_Pro.Tools.Schedulers
             catch (Exception exc)
             {
                 isExceptionOccurred = true;
+                if (!currentLogInserted)
+                {
+                    scheduleLogId = 0;
+                }
                 Exceptions.LogException(exc);
                 return exc.Message;
             }
