@@ -55,9 +55,12 @@ namespace ZalneLix.UMS_Pro.Tools.Schedulers
                 var rLog = trueJob(out isExceptionOccurred, logNote);
                 if (isExceptionOccurred)
                 {
-                    var objScheduleLogInfo = scheduleLogRepository.GetItem(scheduleLogId);
-                    objScheduleLogInfo.ErrorMessage = "Error: " + rLog;
-                    scheduleLogRepository.UpdateItem(objScheduleLogInfo);
+                    if (scheduleLogId > 0)
+                    {
+                        var objScheduleLogInfo = scheduleLogRepository.GetItem(scheduleLogId);
+                        objScheduleLogInfo.ErrorMessage = "Error: " + rLog;
+                        scheduleLogRepository.UpdateItem(objScheduleLogInfo);
+                    }
                     ScheduleHistoryItem.Succeeded = false;
                     ScheduleHistoryItem.AddLogNote(rLog);
                 }
@@ -94,6 +97,7 @@ namespace ZalneLix.UMS_Pro.Tools.Schedulers
                 ScheduleRepository controller = new ScheduleRepository();
                 QueriesRepository queriesController = new QueriesRepository();
                 string errors = "";
+                var anyActionFailed = false;
                 var scheduleLogRepository = new ScheduleLogRepository();
 
                 // Same selection rule as the import job: first the ten-minute window after
@@ -118,6 +122,7 @@ namespace ZalneLix.UMS_Pro.Tools.Schedulers
                     if (nextStartDateTimeLocal)
                     {
                         var log = new ScheduleLogInfo();
+                        scheduleLogId = 0;
                         var actionItem = actionsController.GetItem(item.ActionId);
                         var query = queriesController.GetItem(actionItem.QueryId);
                         // The query result goes straight into the action. The returned text
@@ -125,23 +130,28 @@ namespace ZalneLix.UMS_Pro.Tools.Schedulers
                         // history message.
                         sLogNote = Utils.ExecuteAction(Utils.ExecuteSql(query.QueryText), actionItem, out isExceptionOccurred, out errors);
                         // The flag from ExecuteAction is inverted here, so its meaning is the
-                        // reverse of this method's flag. It is then overwritten below, so an
-                        // action failure does not mark the run as failed.
+                        // reverse of this method's flag. A failure of any action marks the run
+                        // as failed and its errors are added to the log note.
                         isExceptionOccurred = !isExceptionOccurred;
+                        if (isExceptionOccurred)
+                        {
+                            anyActionFailed = true;
+                            sLogNote = sLogNote + " " + errors;
+                        }
                         // creating some log report
                         log.CreatedDate = DateTime.Now;
                         log.ScheduleId = item.ScheduleId;
                         log.ActionId = item.ActionId;
 
                         // The log row is inserted only after the action has run. If the action
-                        // throws, no row exists for this schedule, and DoWork reads the previous
-                        // id or zero.
+                        // throws, no row exists for this schedule, and DoWork reads zero and
+                        // skips the row update.
                         scheduleLogRepository.InsertItem(log);
                         scheduleLogId = log.ScheduleLogId;
                     }
                 }
-                // Reaching here always reports success, whatever the actions returned.
-                isExceptionOccurred = false;
+                // Reaching here reports failure if any action reported one.
+                isExceptionOccurred = anyActionFailed;
                 return sLogNote;
             }
             catch (Exception exc)
