@@ -720,7 +720,7 @@ namespace ZalneLix.UMS_Pro.Tools
             FileStream fileStreamIn = File.OpenRead(filePath);
             try
             {
-                filesNamesFound = UnZipFile(fileStreamIn, Path.GetDirectoryName(filePath));
+                filesNamesFound = UnZipFile(fileStreamIn, Path.GetDirectoryName(Path.GetFullPath(filePath)) + Path.DirectorySeparatorChar);
             }
             finally
             {
