@@ -86,15 +86,15 @@ namespace ZalneLix.SEO.URLProvider.Config
 	        }
 	        // An empty or missing attribute means true. Any other value must parse as a bool, or
 	        // bool.Parse throws and the provider cannot be built.
-	        _includePageName = Convert.ToString(provider.Attributes["includePageName"]) != ""
+	        _includePageName = !string.IsNullOrEmpty(provider.Attributes["includePageName"])
 	                               ? bool.Parse(provider.Attributes["includePageName"])
 	                               : true;
 	        // The default pattern matches every character that is not an ASCII letter, digit or
 	        // space.
-	        _regexMatch = Convert.ToString(provider.Attributes["regexMatch"]) != ""
+	        _regexMatch = !string.IsNullOrEmpty(provider.Attributes["regexMatch"])
 	                          ? provider.Attributes["regexMatch"]
 	                          : "[^a-zA-Z0-9 ]";
-	        _fileExtension = Convert.ToString(provider.Attributes["fileExtension"]) != ""
+	        _fileExtension = !string.IsNullOrEmpty(provider.Attributes["fileExtension"])
 	                             ? provider.Attributes["fileExtension"]
 	                             : ".aspx";
 	        // Unlike the attributes above, urlFormat has no ternary. An empty string also keeps
