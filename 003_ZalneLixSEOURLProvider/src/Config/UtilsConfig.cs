@@ -600,9 +600,9 @@ namespace ZalneLix.SEO.URLProvider.Config
                 }
                 else
                 {
-                    // The cached dictionary is cleared in place and then refilled. Other requests
-                    // holding the same instance can see it while it is empty or partly filled.
-                    cache.Clear();
+                    // A new dictionary is filled and then replaces the cached one, so other
+                    // requests holding the old instance never see it empty or partly filled.
+                    cache = new Dictionary<string, string>();
                     HttpContext.Current.Cache.Remove(_sCacheKey);
                     var result = DataProvider.Instance().ZalneLix_SEOUP_GetDomainAliasByTabs();
                     DataTable dtResult = DotNetNuke.Common.Globals.ConvertDataReaderToDataTable(result);
