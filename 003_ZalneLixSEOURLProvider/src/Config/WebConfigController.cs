@@ -92,6 +92,7 @@ namespace ZalneLix.SEO.URLProvider.Config
 				if(urlRewriteModule == null)
 				{
 					urlRewriteModule = xmlWebConfig.CreateElement("add");
+					setAttribute("name", "UrlRewrite", urlRewriteModule, xmlWebConfig);
 					modulesNode.AppendChild(urlRewriteModule);
 				}
 
