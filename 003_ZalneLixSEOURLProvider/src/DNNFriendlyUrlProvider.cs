@@ -607,7 +607,7 @@ namespace ZalneLix.SEO.URLProvider
 
                                                         path = path.Replace("//", "/");
 
-                                                        i = i + 2;
+                                                        i = i + 1;
                                                     }
                                                     else if (urlParam.Length > 0 && path.ToLower().IndexOf("?" + urlParam.ToLower() + "=") == -1 & path.ToLower().IndexOf("&" + urlParam.ToLower() + "=") == -1)
                                                     {
@@ -1291,7 +1291,7 @@ namespace ZalneLix.SEO.URLProvider
 
                                                     tabpath = tabpath.Replace("//", "/");
 
-                                                    i = i + 2;
+                                                    i = i + 1;
                                                 }
                                                 else if (urlParam.Length > 0 && tabpath.ToLower().IndexOf("?" + urlParam.ToLower() + "=") == -1 & tabpath.ToLower().IndexOf("&" + urlParam.ToLower() + "=") == -1)
                                                 {
