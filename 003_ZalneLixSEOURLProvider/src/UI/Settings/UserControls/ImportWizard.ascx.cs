@@ -502,13 +502,16 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
 
         protected void GridRulesDeleteCommand(object sender, GridItemEventArgs e)
         {
-            var DomainID = int.Parse(e.Item["DomainID"].ToString());
-            var AliasID = int.Parse(e.Item["DNNPortalAliasID"].ToString());
+            var dt = _wizard.Step3.PreparedRulesToInsert;
+            var ruleID = int.Parse(e.Item[c_Column_RULE_ID].ToString());
 
-            var drc = new DomainRedirectController();
-            var pac = new PortalAliasController();
-            pac.DeletePortalAlias(AliasID);
-            drc.Delete(DomainID);
+            var foundRow = dt.Rows.Find(ruleID);
+            if (foundRow != null)
+                dt.Rows.Remove(foundRow);
+            dt.AcceptChanges();
+            _wizard.Step3.PreparedRulesToInsert = dt;
+
+            Session["SEOUPImportExcelWizardController"] = _wizard;
 
             bindRulesGrid();
             _gridRules.DataBind();
