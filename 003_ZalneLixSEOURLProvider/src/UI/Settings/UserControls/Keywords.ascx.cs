@@ -57,10 +57,11 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
         {
             try
             {
+                int adminTabId = new PortalController().GetPortal(portalId).AdminTabId;
                 List<TabInfo> tabs =
-					TabController.GetPortalTabs(portalId, this.PortalSettings.AdminTabId, false, string.Empty, true, false, false, true, true);
+					TabController.GetPortalTabs(portalId, adminTabId, false, string.Empty, true, false, false, true, true);
                 
-                List<TabInfo> hiddenTabs = TabController.GetTabsByParent(this.PortalSettings.AdminTabId, this.selectedPortalID);
+                List<TabInfo> hiddenTabs = TabController.GetTabsByParent(adminTabId, portalId);
 
                 foreach (TabInfo tab in hiddenTabs)
                 {
