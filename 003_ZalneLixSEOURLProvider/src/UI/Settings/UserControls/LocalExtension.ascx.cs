@@ -101,8 +101,7 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
 
         private void _ddlPortals_SelectedIndexChanged(object sender, EventArgs e)
         {
-            bindAllTabsConfig();
-            setTabsByConfiguration();
+            bindPortalLanguages(Convert.ToInt32(_ddlPortals.SelectedValue));
         }
 
         private void _cmdSave_Click(object sender, EventArgs e)
