@@ -234,8 +234,11 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
                     {
                         //means that there is another entry in the list with the same tabid, status has to go to 301 onupdate.
                         var oldRedirect = rrC.GetByTabId_Status200(objItem.TabId);
-                        oldRedirect.HttpStatus = 301;
-                        rrC.Update(oldRedirect);
+                        if (oldRedirect != null)
+                        {
+                            oldRedirect.HttpStatus = 301;
+                            rrC.Update(oldRedirect);
+                        }
                     }
                     objItem.Url = item["Url"].ToString();
                     objItem.Auto = false;
