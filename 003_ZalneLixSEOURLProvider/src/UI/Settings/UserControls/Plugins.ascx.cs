@@ -90,6 +90,7 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
                             Session["ControlToLoadLocalResourceFile"] = _control.LocalResourceFile + "/" + resourceFile;
                             _control.LocalResourceFile = _control.LocalResourceFile + "/" + resourceFile;
                             _control.ModuleConfiguration = this.ModuleConfiguration;
+                            _plhControls.Controls.Clear();
                             _plhControls.Controls.Add(_control);
                         }
                         catch (Exception exc)
