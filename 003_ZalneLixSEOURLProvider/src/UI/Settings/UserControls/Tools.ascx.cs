@@ -124,7 +124,7 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
 
             RedirectRulesController rc = new RedirectRulesController();
 
-            byte[] byteArray = System.Text.Encoding.ASCII.GetBytes(_txtPreImport.Text);
+            byte[] byteArray = System.Text.Encoding.UTF8.GetBytes(_txtPreImport.Text);
             MemoryStream st = new MemoryStream(byteArray);
             try
             {
