@@ -445,7 +445,7 @@ namespace ZalneLix.SEO.URLProvider
             {
                 _isRequestUserLanguagesArrayNotNullOrZero = _isRequestUserLanguagesArrayNotNullOrZero && app.Request.UserLanguages.Length > 0;
             }
-            if (string.IsNullOrEmpty(language) | _isRequestUserLanguagesArrayNotNullOrZero)
+            if (string.IsNullOrEmpty(language) && _isRequestUserLanguagesArrayNotNullOrZero)
             {
                 string userLanguageFromBrowser = string.Empty;
                 if (app.Request.UserLanguages[0] != null)
@@ -1539,6 +1539,10 @@ namespace ZalneLix.SEO.URLProvider
                         }
                     }
                 }
+            }
+            catch (ThreadAbortException)
+            {
+                throw;
             }
             catch (Exception ex)
             {
