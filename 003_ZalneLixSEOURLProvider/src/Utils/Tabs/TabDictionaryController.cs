@@ -105,8 +105,8 @@ namespace ZalneLix.SEO.URLProvider.Utils.Tabs
 
                                         // Exactly one rule row means the tab isn't localized, so
                                         // the row is used for every locale. With several rows,
-                                        // only the row whose Locale matches the current locale is
-                                        // used, and only the first such row.
+                                        // only the row whose Locale matches the current locale and
+                                        // whose HttpStatus is 200 is used, and only the first such row.
                                         if (dTable.Rows.Count == 1)
                                         {
                                             //The tab isnt localized
@@ -137,7 +137,7 @@ namespace ZalneLix.SEO.URLProvider.Utils.Tabs
                                         {
                                             foreach (DataRow dr in dTable.Rows)
                                             {
-                                                if (dr["Locale"].ToString().ToLower() == pair.Key.ToLower())
+                                                if (dr["Locale"].ToString().ToLower() == pair.Key.ToLower() && Convert.ToInt32(dr["HttpStatus"]) == 200)
                                                 {
                                                     string urlPath = dr["Url"].ToString();
 
