@@ -114,9 +114,9 @@ namespace ZalneLix.SEO.URLProvider.Utils.Tabs
             if (rightToLeftLanguage)
             {
                 // Trailing slashes are trimmed before the leading "//" is forced, so an RTL path
-                // never ends with a separator. This indexes path[path.Length-1], so path must not
-                // be empty here.
-                while (path[path.Length-1] == System.Convert.ToChar("/"))
+                // never ends with a separator. An empty path is left empty before the prefix is
+                // added.
+                while (path.Length > 0 && path[path.Length-1] == System.Convert.ToChar("/"))
                 {
                     path = path.Substring(0, path.Length - 1);
                 }
@@ -188,9 +188,9 @@ namespace ZalneLix.SEO.URLProvider.Utils.Tabs
                 else
                 {
                     System.Web.HttpContext.Current.Cache.Remove("_c_ZALNELIX_SEOUP_CacheTabs");
-                    // The removed dictionary is the same instance that was just cast, so clearing
-                    // it also empties any copy another request is still holding.
-                    tabs.Clear();
+                    // A new dictionary is built, so the removed instance that other requests may
+                    // still be reading is left untouched.
+                    tabs = new Dictionary<string, TabInfo>();
 
                     TabController tc = new TabController();
                     foreach (TabInfo tab in tc.GetAllTabs())
@@ -606,9 +606,10 @@ namespace ZalneLix.SEO.URLProvider.Utils.Tabs
                                         // create redirect rule of non lowercase URLs if needed ---  END
                                         else if (addLanguageParameter)
                                         {
-                                            // This branch does not collapse "//", unlike the two
-                                            // lowercase branches above.
+                                            // As in the two lowercase branches above, "//" is
+                                            // collapsed.
                                             tabPath = UtilsConfig.ReturnLangParam(formatOfLanguageStringInUrl, loc.Key) + tabPath;
+                                            tabPath = tabPath.Replace("//", "/");
                                         }
 
                                         RedirectRulesInfo redirectRuleInfo = new RedirectRulesInfo();
@@ -993,8 +994,10 @@ namespace ZalneLix.SEO.URLProvider.Utils.Tabs
                                 if (addLanguageParameter)
                                 {
                                     // The language prefix is added after lowercasing, so it keeps
-                                    // the case ReturnLangParam gives it; no "//" collapse is done.
+                                    // the case ReturnLangParam gives it; a "//" at the join is
+                                    // collapsed.
                                     tabPath = UtilsConfig.ReturnLangParam(strlang, loc.Key) + tabPath;
+                                    tabPath = tabPath.Replace("//", "/");
                                 }
 
                                 RedirectRulesInfo redirectRuleInfo = new RedirectRulesInfo();
@@ -1103,7 +1106,7 @@ namespace ZalneLix.SEO.URLProvider.Utils.Tabs
                     // A miss reloads all localized names from the database, so every lookup for an
                     // untranslated tab causes a full reload.
                     System.Web.HttpContext.Current.Cache.Remove(Consts._c_ZALNELIX_Apollo_Resources);
-                    values.Clear();
+                    values = new Dictionary<string, string>();
                     IDataReader reader = DataProvider.Instance().Apollo_GetLocalizedTabNames();
                     DataTable data = DotNetNuke.Common.Globals.ConvertDataReaderToDataTable(reader);
 
