@@ -11,6 +11,7 @@ namespace ZalneLix.SEO.URLProvider.Utils.Tabs.Tree
 {
     public static class TreeUtils
     {
+        [ThreadStatic]
         private static string _categoriesString;       
 
         #region GetData
@@ -180,7 +181,7 @@ namespace ZalneLix.SEO.URLProvider.Utils.Tabs.Tree
             }
             // This static field is read by setCheckedNodes during createNode, so it must be set
             // before any node is built. Its format is colon-wrapped ids, for example ":12::40:".
-            // Because the field is static, every caller shares it.
+            // The field is thread-static, so each thread has its own copy.
             _categoriesString = selectedNodes;
             //First prepare the data by assigning the top most parent to DBNull.Value
             foreach (DataRow dr in ds.Tables[0].Rows)
