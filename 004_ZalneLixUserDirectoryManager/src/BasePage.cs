@@ -148,10 +148,10 @@ namespace ZalneLix.UserDirectoryManager
 
                 if (sfieldbefore == "Search")
                 {
-                    // The placeholder is kept as both the callback argument and the link text, so
-                    // the switch below replaces it with this user's value in both places.
-                    tmpUserTemplate = tmpUserTemplate.Replace(fields[i].ToString(), "<a href=\"javascript:runCallBackFromField('" +
-                        sfield + "','" + fields[i] + "');\">" + fields[i] + "</a>");
+                    // The placeholder is kept as the link text, so the switch below replaces it
+                    // with this user's value, and a click passes that shown text to the callback.
+                    tmpUserTemplate = tmpUserTemplate.Replace(fields[i].ToString(), "<a href=\"#\" onclick=\"runCallBackFromField('" +
+                        sfield + "', this.textContent || this.innerText); return false;\">" + fields[i] + "</a>");
                 }
 
                 if (sfieldbefore == "EmailForm")
