@@ -79,9 +79,13 @@ namespace ZalneLix.UserDirectoryManager.GV
 		private string loadTemplate(string templateName)
 		{
 			string _templateTemp = this.ResolveUrl("~/DesktopModules/ZalneLix.UDM.GridView/templates/" +  templateName);
+			string _templatePath = System.IO.Path.GetFullPath(Server.MapPath(_templateTemp));
+			string _templateDir = System.IO.Path.GetFullPath(Server.MapPath(this.ResolveUrl("~/DesktopModules/ZalneLix.UDM.GridView/templates"))).TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar;
+			if (!_templatePath.StartsWith(_templateDir, StringComparison.OrdinalIgnoreCase))
+				return "";
 			XmlDocument _xmlDocTemp = new XmlDocument();
 			_xmlDocTemp.XmlResolver = null;
-			_xmlDocTemp.Load(Server.MapPath(_templateTemp));
+			_xmlDocTemp.Load(_templatePath);
 			XmlNode _tRows = _xmlDocTemp.SelectSingleNode("template");
 
 			return DotNetNuke.Common.Utilities.XmlUtils.GetNodeValue(_tRows, "usertemplate", "");
