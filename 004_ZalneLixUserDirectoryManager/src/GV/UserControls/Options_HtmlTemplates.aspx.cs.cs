@@ -172,7 +172,7 @@ namespace ZalneLix.UserDirectoryManager.GV.UserControls
             try
             {
                 doc.Save(Server.MapPath(ResolveUrl("~/DesktopModules/" + ModuleConfiguration.DesktopModule.FolderName + "/templates")) +
-                            "\\" + _txbTemplateName.Text.Trim() + ".hlt");
+                            "\\" + Path.GetFileName(_txbTemplateName.Text.Trim()) + ".hlt");
             }
             catch
             {
