@@ -141,7 +141,7 @@ namespace ZalneLix.UserDirectoryManager
             UserInfo user = UserController.GetUserById(PortalId, userId);
             ArrayList _userFields = getFieldsFromTemplate(_userTemplate);
             string data = ProcessTemplate(_userTemplate, _userFields, user,Settings,true);
-            return Server.HtmlDecode(data);
+            return data;
         }
 
         private void loadFromResources()
