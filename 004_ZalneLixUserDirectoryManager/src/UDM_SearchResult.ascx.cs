@@ -131,6 +131,8 @@ namespace ZalneLix.UserDirectoryManager
 			{
 				lnkExport.Visible=false;
 				grdMD.Visible=false;
+				grdPrint.DataSource=buildSearchRequest(reqParam,getOrder(),"asc",true,false);
+				grdPrint.DataBind();
 				grdPrint.Visible=true;
 				Response.Write("<script>window.print()</script>");
 			}
@@ -479,7 +481,7 @@ namespace ZalneLix.UserDirectoryManager
 				return int.Parse(Settings["pagesize"].ToString());
 			}
 			catch
-			{return 12;}
+			{return 15;}
 		}
 		private string getOperator()
 		{
