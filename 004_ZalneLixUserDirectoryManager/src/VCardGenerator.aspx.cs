@@ -41,6 +41,7 @@ namespace ZalneLix.UserDirectoryManager
         private void Page_Load(object sender, EventArgs e)
         {
             if (Page.IsPostBack) return;
+            if (!Request.IsAuthenticated) return;
             if ((Request.QueryString["userid"] == null) || (Request.QueryString["portalid"] == null) || (Request.QueryString["template"] == null)) return;
 
             int userid = int.Parse(Request.QueryString["userid"]);
