@@ -498,7 +498,7 @@ namespace ZalneLix.UDM.DirectoryView
             var sb = new StringBuilder("");
             
             var tmpFields = strSourceText.Split("[]".ToCharArray());
-            UserInfo currUser = ServiceLocator<IUserController, UserController>.Instance.GetUser(portalID, currUserID);
+            UserInfo currUser = UserController.GetCurrentUserInfo() ?? new UserInfo();
             for (int i = 0; i <= tmpFields.Length - 1; i += 2)
             {
                 //append text between [...]
@@ -523,7 +523,8 @@ namespace ZalneLix.UDM.DirectoryView
                                     break;
 
                                 case "DISPLAY NAME":
-                                    sb.Append(userInfo.DisplayName);
+                                    //encoded twice because the whole output is HTML-decoded once before it is returned
+                                    sb.Append(HttpUtility.HtmlEncode(HttpUtility.HtmlEncode(userInfo.DisplayName)));
                                     break;
 
                                 case "EMAIL":
@@ -572,7 +573,7 @@ namespace ZalneLix.UDM.DirectoryView
                                             {
                                                 foreach (QuestionInfo qi in UDMQuestions)
                                                 {
-                                                    if (clearField.Replace("DR_", "").Replace(" ", "_") == qi.Question.Replace(" ", "_"))
+                                                    if (string.Equals(clearField.Replace("DR_", "").Replace(" ", "_"), qi.Question.Replace(" ", "_"), StringComparison.OrdinalIgnoreCase))
                                                     {
                                                         sb.Append(DControl.GetQuestionValue(qi.DynamicQuestionID, userInfo.UserID) != null ? DControl.GetQuestionValue(qi.DynamicQuestionID, userInfo.UserID).Response : "");
                                                     }
@@ -588,7 +589,8 @@ namespace ZalneLix.UDM.DirectoryView
 
                                             if (tmpppd != null)
                                             {
-                                                sb.Append(GetFieldValue(clearField, userInfo));
+                                                //encoded twice because the whole output is HTML-decoded once before it is returned
+                                                sb.Append(HttpUtility.HtmlEncode(HttpUtility.HtmlEncode(GetFieldValue(clearField, userInfo))));
                                             }
                                         }
 
