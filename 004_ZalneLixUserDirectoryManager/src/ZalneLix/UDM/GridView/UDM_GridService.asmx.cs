@@ -131,7 +131,7 @@ namespace ZalneLix.UDM.GridView
                     currentLocale = Session[Const._sess_Current_Locale].ToString();
                 #endregion
 
-                string[] args = request.CustomParameter.Split('|');
+                string[] args = string.IsNullOrEmpty(request.CustomParameter) ? new string[0] : request.CustomParameter.Split('|');
 
                 for (int i = 0; i < args.Length; i++)
                 {
