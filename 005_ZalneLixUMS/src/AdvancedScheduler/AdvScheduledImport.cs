@@ -348,7 +348,7 @@ namespace ZalneLix.UMS.AdvancedScheduler
 			//set up the import data info
 			ImportDataInfo importInfo = new ImportDataInfo();
 			importInfo.UserLayerData.PortalEmail = PortalEmail;
-			importInfo.UserLayerData.ImportExistsAsNew = System.Convert.ToBoolean(copyExists);
+			if (!string.IsNullOrEmpty(copyExists)) importInfo.UserLayerData.ImportExistsAsNew = System.Convert.ToBoolean(copyExists);
 			importInfo.UserLayerData.ImportExistsUpdateUserData = false;
 			importInfo.UserLayerData.ImportExistsUpdate_PasswordUpdate = false;
 			
