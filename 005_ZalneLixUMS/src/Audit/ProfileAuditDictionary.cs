@@ -84,7 +84,7 @@ namespace ZalneLix.UMS.Audit
             var portalController = new PortalController();
             foreach (PortalInfo _portal in portalController.GetPortals())
             {
-                settings = ProfileAuditSettings.LoadSettings(Tools.Consts._c_path_ProfileAuditSettings + _portal.PortalID);
+                settings = ProfileAuditSettings.LoadSettings(Tools.Consts._c_file_ProfileAuditSettings + _portal.PortalID);
                 // If a portal id repeats, the first settings loaded are kept and the later ones
                 // are dropped.
                 if (!dicRoleAudits.ContainsKey(_portal.PortalID.ToString()))
@@ -110,9 +110,12 @@ namespace ZalneLix.UMS.Audit
 
             var _settings = (Dictionary<string, ProfileAuditSettings>)HttpContext.Current.Cache[Tools.Consts._c_Cache_ProfileAudit];
 
-            // A portal id not in the dictionary when it was built throws KeyNotFoundException
+            // A portal id not in the dictionary when it was built is loaded from its file
             // until the entry expires and is rebuilt.
-            return _settings[pPortalId.ToString()];
+            ProfileAuditSettings found;
+            if (_settings.TryGetValue(pPortalId.ToString(), out found))
+                return found;
+            return ProfileAuditSettings.LoadSettings(Tools.Consts._c_file_ProfileAuditSettings + pPortalId);
         }
     }
 
