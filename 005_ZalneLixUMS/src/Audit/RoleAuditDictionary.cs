@@ -110,9 +110,12 @@ namespace ZalneLix.UMS.Audit
 
             var _settings = (Dictionary<string, RoleAuditSettings>)HttpContext.Current.Cache[Tools.Consts._c_Cache_RolesAudit];
 
-            // Throws KeyNotFoundException for a portal that did not exist when the dictionary was
-            // built, until the entry expires.
-            return _settings[pPortalId.ToString()];
+            // A portal that did not exist when the dictionary was built is read from its settings
+            // file directly, until the entry expires.
+            RoleAuditSettings portalSettings;
+            if (_settings.TryGetValue(pPortalId.ToString(), out portalSettings))
+                return portalSettings;
+            return RoleAuditSettings.LoadSettings(Tools.Consts._c_file_RolesAuditSettings + pPortalId);
         }
     }
 
