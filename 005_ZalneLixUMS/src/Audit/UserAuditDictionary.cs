@@ -94,7 +94,14 @@ namespace ZalneLix.UMS.Audit
             }
             Dictionary<string, Audit.UserAuditSettings> _profileAuditSettinsDict;
             _profileAuditSettinsDict = (Dictionary<string, Audit.UserAuditSettings>)System.Web.HttpContext.Current.Cache[Tools.Consts._c_Cache_UsersAudit];
-            // An id that is not in the cached dictionary throws KeyNotFoundException.
+            // An id that is not in the cached dictionary makes it rebuild for all current portals;
+            // an id that is still missing throws KeyNotFoundException.
+            if (!_profileAuditSettinsDict.ContainsKey(pPortalId.ToString()))
+            {
+                _profileAuditSettinsDict = UserAuditDictionary.CreateDictionary();
+                System.Web.HttpContext.Current.Cache.Remove(Tools.Consts._c_Cache_UsersAudit);
+                new UserAuditDictionary().AddTabsDictionaryToCache(_profileAuditSettinsDict);
+            }
             return _profileAuditSettinsDict[pPortalId.ToString()];
         }
     }
