@@ -198,6 +198,12 @@ namespace ZalneLix.UMS.DAL
                 }
             }
             dr.Close();
+            // Output parameters are filled only after the reader has been closed.
+            object rc = myCommand.Parameters["@" + ColumnName_Users_RecordCount].Value;
+            if (rc != null && rc != DBNull.Value)
+            {
+                recordcount = Convert.ToInt32(rc);
+            }
             return al;
         }
 
