@@ -452,7 +452,8 @@ namespace ZalneLix.UMS.Tools.ImportExport
 
 
                     TextWriter textWriter2 = new StringWriter();
-                    xslTran.Transform(outputContent, null, textWriter2, outputFileTarget);
+                    xslTran.Transform(this.XmlTemplateDoc, null, textWriter2, outputFileTarget);
+                    outputContent.LoadXml(textWriter2.ToString());
 
                     
                     // assign the transformation output data to the Xml-Control
@@ -469,7 +470,7 @@ namespace ZalneLix.UMS.Tools.ImportExport
             }
 
             // return the transformation
-            return xmlBinder.Document;
+            return (xmlBinder != null) ? xmlBinder.Document : outputContent;
 
 
         } // transform method 
@@ -696,7 +697,7 @@ namespace ZalneLix.UMS.Tools.ImportExport
                 sbControl.Append("<" + srcControl.GetType().Name);
                 sbControl.Append(" name=\"" + srcControl.ID + "\"");
                 sbControl.Append(" >");
-                sbControl.Append(srcControl.PostedFile.FileName);
+                sbControl.Append(SecurityElement.Escape(srcControl.PostedFile.FileName));
 
                 // Add closing tag
                 sbControl.Append("</" + srcControl.GetType().Name + ">");
