@@ -47,7 +47,7 @@ namespace ZalneLix.UMS
                 str.Append("<" + rowName);
                 for (int i = 0; i < dr.FieldCount; i++)
                 {
-                    str.Append(" " + headerNames[i] + "=\"" + dr.GetValue(i).ToString() + "\"");
+                    str.Append(" " + headerNames[i] + "=\"" + dr.GetValue(i).ToString().Replace("&", "&amp;").Replace("'", "&apos;").Replace("\"", "&quot;").Replace("<", "&lt;").Replace(">", "&gt;") + "\"");
                 }
                 str.Append("/>");
             }
