@@ -214,6 +214,7 @@ namespace ZalneLix.UMS.UI.UserControls.QueryActions
 
 		protected void _lnkUpdate_Click(object sender, EventArgs e)
 		{
+			if (!ctlASEdit.IsValid()) return;
 			string queryActionName = _txbActionQueryName.Text.Trim();
 			int queryActionId = -1;
 			if (!string.IsNullOrEmpty(_hfQAID.Value)) queryActionId = int.Parse(_hfQAID.Value);
@@ -308,6 +309,7 @@ namespace ZalneLix.UMS.UI.UserControls.QueryActions
 		private void clearEditFields()
 		{
 			_txbActionQueryName.Text = string.Empty;
+			_hfQAID.Value = string.Empty;
 			_ddlChooseAction.SelectedIndex = -1;
 			_ddlChooseQuery.SelectedIndex = -1;
 			if (_ddlChooseAction.SelectedItem != null)
