@@ -129,6 +129,11 @@ namespace ZalneLix.UMS.UI.UserControls
         private void cmdUpdate_Click(object sender, EventArgs e)
         {
 
+            if (!IsValid())
+            {
+                return;
+            }
+
             // GetConfig expects text that the ServerValidate handlers accept. Its Parse calls
             // throw FormatException on anything else.
             string scfg = GetConfig();
