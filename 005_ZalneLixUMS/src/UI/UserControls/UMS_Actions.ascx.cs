@@ -146,7 +146,7 @@ namespace ZalneLix.UMS.UI.UserControls
                 _trAction4.Visible = perms.GetPermission(Consts.Actions.BulkActionsMoveUserstoPortalwithRole, base.UserId, base.PortalId) || UserInfo.IsSuperUser;
                 _trAction5.Visible = perms.GetPermission(Consts.Actions.BulkActionsUpdateRoleExpireDate, base.UserId, base.PortalId) || UserInfo.IsSuperUser;
 
-                if (!_trAction1.Visible && !_trAction2.Visible && !_trAction3.Visible && !_trAction4.Visible)
+                if (!_trAction1.Visible && !_trAction2.Visible && !_trAction3.Visible && !_trAction4.Visible && !_trAction5.Visible)
                 {
                     _trExecute.Visible = false;
                     _treActionRoles.Visible = false;
