@@ -445,13 +445,13 @@ namespace ZalneLix.UMS.UI.UserControls
         private void addDragBox(string name, string columnName, int id, bool included)
         {
             string s = "<div class=\"dragbox\" id=\"DropBox_" + id + "\" >";
-            s += "<h2>" + name + "</h2>";
+            s += "<h2>" + HttpUtility.HtmlEncode(name) + "</h2>";
             s += "<div class=\"dragbox-content\" >";
-            s += "Column/Node name: <input type=\"text\" id=\"txtPropName" + id + "\" value=\"" + columnName + "\">";
+            s += "Column/Node name: <input type=\"text\" id=\"txtPropName" + id + "\" value=\"" + HttpUtility.HtmlAttributeEncode(columnName) + "\">";
             s += "&nbsp;&nbsp;Included:  <input type=\"checkbox\" id=\"chkPropInclude" + id + "\" value=\"b\" ";
             if (included) s += "checked";
             s += " >";
-            s += "<input type=\"hidden\" value=\"" + name + "\" id=\"hfPropName" + id + "\" />";
+            s += "<input type=\"hidden\" value=\"" + HttpUtility.HtmlAttributeEncode(name) + "\" id=\"hfPropName" + id + "\" />";
             s += "</div></div>";
 
             _litPanels.Text += s;
