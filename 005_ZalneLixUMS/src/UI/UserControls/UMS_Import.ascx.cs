@@ -632,7 +632,7 @@ namespace ZalneLix.UMS.UI.UserControls
                 // bind fields from import file
                 bindMapFields(info);
 
-                Cache["DNNMUMS_CurrentImport"] = info;
+                Session["DNNMUMS_CurrentImport"] = info;
 
                 _pnlImport.Visible = false;
                 _pnlFieldMapping.Visible = true;
@@ -847,8 +847,8 @@ namespace ZalneLix.UMS.UI.UserControls
 
                     // Get rows from SheetData
                     IEnumerable<OpenXmlElement> rows =  wsPart.Worksheet.GetFirstChild<SheetData>().Elements();
-                    SharedStringTablePart stringTablePart = spreadSheetDocument.WorkbookPart.GetPartsOfType<SharedStringTablePart>().First();
-                    SharedStringTable table = stringTablePart.SharedStringTable;
+                    SharedStringTablePart stringTablePart = spreadSheetDocument.WorkbookPart.GetPartsOfType<SharedStringTablePart>().FirstOrDefault();
+                    SharedStringTable table = stringTablePart != null ? stringTablePart.SharedStringTable : null;
                     foreach (Row row in rows)
                     {
                         string[] targetRow = new string[row.Elements().Count()];
@@ -976,8 +976,8 @@ namespace ZalneLix.UMS.UI.UserControls
             }
 
             ZalneLix_UMS_ImportsController impController = new ZalneLix_UMS_ImportsController();
-            ImportDataInfo info = Cache["DNNMUMS_CurrentImport"] as ImportDataInfo;
-            Cache.Remove("DNNMUMS_CurrentImport");
+            ImportDataInfo info = Session["DNNMUMS_CurrentImport"] as ImportDataInfo;
+            Session.Remove("DNNMUMS_CurrentImport");
             if (info != null)
             {
                 ZalneLix_UMS_ImportsInfo impInfo = impController.GetItem(info.ImportId);
@@ -1305,6 +1305,11 @@ namespace ZalneLix.UMS.UI.UserControls
 
             try
             {
+                if (rbImportExistsCreateWithSuffix.Checked && txtImportSuffixUserName.Text.Trim().Length == 0)
+                {
+                    showAddScheduleMessage(Localization.GetString("EmptySuffixError", LocalResourceFile), true);
+                    return;
+                }
                 ZalneLix.UMS.AdvancedScheduler.ASControl ctlSchedule = new ZalneLix.UMS.AdvancedScheduler.ASControl();
 
                 ZalneLix.UMS.AdvancedScheduler.AdvScheduledImport schedule = new ZalneLix.UMS.AdvancedScheduler.AdvScheduledImport();
@@ -1361,12 +1366,12 @@ namespace ZalneLix.UMS.UI.UserControls
                 {
                     info.UserLayerData.TypeOfImport = ImportType.Users | ImportType.Roles | ImportType.UserRoles;
                 }
-                else if (rbImportModeUsersUserRoles.Checked)
+                else if (rbImportModeUsersUserRoles.Checked || (_rbControlledImport.Checked && _rblControlledImportMode.SelectedValue == "UR"))
                 {
                     info.UserLayerData.TypeOfImport = ImportType.Users | ImportType.UserRoles;
                 }
 
-                else if (rbImportModeOnlyUsers.Checked)
+                else if (rbImportModeOnlyUsers.Checked || (_rbControlledImport.Checked && _rblControlledImportMode.SelectedValue == "U"))
                 {
                     info.UserLayerData.TypeOfImport = ImportType.Users;
                 }
