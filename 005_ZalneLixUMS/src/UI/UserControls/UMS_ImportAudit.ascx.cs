@@ -142,6 +142,9 @@ namespace ZalneLix.UMS.UI.UserControls
 
                 //Selecting the page size of 25
                 var pageSize = 25;
+                // A page index past the last row (e.g. after the result shrank) moves to the last page.
+                if (totalRecordCount > 0 && _pageIndex * pageSize >= totalRecordCount)
+                    _pageIndex = (totalRecordCount - 1) / pageSize;
                 // Converts the zero-based page index into the first row offset, e.g. page index 2
                 // with 25 rows per page starts at row 50 and stops before row 75.
                 var curPage = Convert.ToInt32(Convert.ToInt32(_pageIndex)) * pageSize; // this index gets changed when users press on the page number
@@ -180,8 +183,8 @@ namespace ZalneLix.UMS.UI.UserControls
                     }
                     dsPaging.Tables[0].Rows.Add(drr);
                 }
-                // Tables[0] exists only when the current page copied at least one row; a page
-                // index beyond the last row with a non-zero total would fail here.
+                // Tables[0] exists only when the current page copied at least one row; the page
+                // index was kept within the rows above, so a non-zero total always has it.
                 if (totalRecordCount > 0)
                     dsPaging.Tables[0].AcceptChanges();
 
