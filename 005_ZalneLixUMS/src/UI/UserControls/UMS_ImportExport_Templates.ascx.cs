@@ -308,18 +308,20 @@ namespace ZalneLix.UMS.UI.UserControls
             {
                 dvFileListing = _templateSet.FileListing.DefaultView;
             }
+
+            // Clamps a stored page beyond the end to the last page before binding, and stores it.
+            // For example, with 3 pages and a stored 5, the index becomes 2.
+            int pageCount = (dvFileListing.Count + _grdTemplateFiles.PageSize - 1) / _grdTemplateFiles.PageSize;
+            if (_grdTemplateFiles.CurrentPageIndex > 0 && _grdTemplateFiles.CurrentPageIndex >= pageCount)
+            {
+                Session["TemplatesPageIndex"] = _grdTemplateFiles.CurrentPageIndex = Math.Max(pageCount - 1, 0);
+            }
             _grdTemplateFiles.DataSource = dvFileListing;
             _grdTemplateFiles.DataBind();
 
             // The pager is shown only when there is more than one page.
             _grdTemplateFiles.PagerStyle.Visible = (_grdTemplateFiles.PageCount > 1);
 
-            // Clamps a stored page beyond the end to the last page. For example, with 3 pages and
-            // a stored 5, the index becomes 2. A missing value converts to 0.
-            if (_grdTemplateFiles.PageCount <= Convert.ToInt32(Session["TemplatesPageIndex"]))
-            {
-                _grdTemplateFiles.CurrentPageIndex = _grdTemplateFiles.PageCount - 1;
-            }
             foreach (DataGridItem myitem in _grdTemplateFiles.Items)
             {
                 LinkButton c = (LinkButton)myitem.FindControl("cmdDeleteTemplate");
