@@ -278,8 +278,8 @@ namespace ZalneLix.UMS.UI.UserControls
                     // Only the first sheet in workbook order is read.
                     WorksheetPart worksheetPart = (WorksheetPart) xlDoc.WorkbookPart.GetPartById(sheets.First().Id);
                     IEnumerable<OpenXmlElement> rows = worksheetPart.Worksheet.GetFirstChild<SheetData>().Elements<OpenXmlElement>();
-                    SharedStringTablePart sstpart = xlDoc.WorkbookPart.GetPartsOfType<SharedStringTablePart>().First();
-                    SharedStringTable sst = sstpart.SharedStringTable;
+                    SharedStringTablePart sstpart = xlDoc.WorkbookPart.GetPartsOfType<SharedStringTablePart>().FirstOrDefault();
+                    SharedStringTable sst = sstpart != null ? sstpart.SharedStringTable : null;
 
                     foreach (Row xlRow in rows)
                     {
