@@ -152,6 +152,7 @@ namespace ZalneLix.UMS.UI.UserControls
 			// The template is loaded by its file name without extension, the same value shown in
 			// the list.
 			currentTemplate = MappingTemplateEx.LoadTemplate(_lbxMappingTemplates.SelectedValue, Consts._path_Templates_MappingEx);
+			_chkReadFirst.Checked = currentTemplate._readFirstRow;
 			editMode = true; //set into edit mode
 			//hide the list
 			_pnlMappingTemplatesList.Visible = false;
@@ -403,8 +404,8 @@ namespace ZalneLix.UMS.UI.UserControls
 					// Only the first sheet in the workbook is read.
 					WorksheetPart worksheetPart = (WorksheetPart)doc.WorkbookPart.GetPartById(sheets.First().Id);
 					IEnumerable<DocumentFormat.OpenXml.OpenXmlElement> rows = worksheetPart.Worksheet.GetFirstChild<DocumentFormat.OpenXml.Spreadsheet.SheetData>().Elements();
-					SharedStringTablePart sstpart = doc.WorkbookPart.GetPartsOfType<SharedStringTablePart>().First();
-					DocumentFormat.OpenXml.Spreadsheet.SharedStringTable sst = sstpart.SharedStringTable;
+					SharedStringTablePart sstpart = doc.WorkbookPart.GetPartsOfType<SharedStringTablePart>().FirstOrDefault();
+					DocumentFormat.OpenXml.Spreadsheet.SharedStringTable sst = sstpart != null ? sstpart.SharedStringTable : null;
 					foreach (DocumentFormat.OpenXml.Spreadsheet.Row r in rows)
 					{
 						// The array is sized to the number of cells in the row, so empty cells
