@@ -240,6 +240,13 @@ namespace ZalneLix.UMS.UI.UserControls
 
         protected void _lnkSave_Click(object sender, EventArgs e)
         {
+            Permission permission = new Permission();
+            permission = permission.LoadPermission(PortalId);
+            if (!(permission.GetPermission(Consts.Actions.RolesEditing, UserId, PortalId) || UserInfo.IsSuperUser))
+            {
+                return;
+            }
+
             int itemID = int.Parse(_hfItemID.Value);
             int itemPortalID = int.Parse(_hfItemPortalID.Value);
 
@@ -424,7 +431,7 @@ namespace ZalneLix.UMS.UI.UserControls
             if (prtNodeID.Contains("portal"))
             {
                 int prtID = getIDFromNodeID(prtNodeID, 1);
-                if (checkRoleGroupExist(rle.RoleGroupID, prtID))
+                if (checkRoleGroupExist(rle.RoleGroupName, prtID))
                 {
                     return;
                 }
