@@ -201,7 +201,7 @@ namespace ZalneLix.UMS.UI.UserControls
             if (prtNodeID.Contains("portal"))
             {
                 int newprtID = ZalneLix.UMS.Utils.GetIDFromNodeID(prtNodeID, 1);
-                if (checkRoleGroupExist(node.RoleGroupID, newprtID))
+                if (checkRoleGroupExist(node.RoleGroupName, newprtID))
                     return;
                 node.PortalID = newprtID;
 
@@ -348,6 +348,8 @@ namespace ZalneLix.UMS.UI.UserControls
 
             if (nodeID.Contains("_new"))
             {
+                if (!checkDeny(Consts.Actions.RolesAdding, nodeID))
+                    return;
                 if (nodeID.Contains("_newgroup"))
                 {
                     
@@ -437,12 +439,14 @@ namespace ZalneLix.UMS.UI.UserControls
             return result;
         }
 
-        [WebMethod]
+        [WebMethod(EnableSession = true)]
         public void SaveGroup(string parms)
         {
             string[] p = parms.Split('|');
             int portalID = int.Parse(p[0]);
             int grpID = int.Parse(p[1]);
+            if (!checkDeny(Consts.Actions.RolesEditing, "group_" + portalID + "_" + grpID))
+                return;
             string grpName = p[2];
             string grpDesc = p[3];
             RoleGroupInfo g = RoleController.GetRoleGroup(portalID, grpID);
@@ -452,12 +456,14 @@ namespace ZalneLix.UMS.UI.UserControls
 
         }
 
-        [WebMethod]
+        [WebMethod(EnableSession = true)]
         public void SaveRole(string parms)
         {
             string[] p = parms.Split('|');
             int portalID = int.Parse(p[0]);
             int roleID = int.Parse(p[1]);
+            if (!checkDeny(Consts.Actions.RolesEditing, "role_" + portalID + "_" + roleID))
+                return;
             string roleName = p[2];
             string roleDesc = p[3];
             bool roleIsPublic = bool.Parse(p[4]);
@@ -703,6 +709,7 @@ namespace ZalneLix.UMS.UI.UserControls
                                     DataProvider.Instance().AddUserToPortal(userId, portalID);
                             // remove the user from the portal he comes from
                                     DataProvider.Instance().DeleteUserFromPortal(userId, prtID);
+                                }
 
                                     int roleID = -1;
                                     if (nodeID.Contains("role_"))
@@ -717,7 +724,6 @@ namespace ZalneLix.UMS.UI.UserControls
                                         
                                     }
                                     
-                                }
 
                         }
 
