@@ -77,10 +77,29 @@ namespace ZalneLix.UMS.UI.UserControls
             return output;
         }
 
+        private static bool canEditPermissions( int portalID )
+        {
+            UserInfo user = UserController.GetCurrentUserInfo();
+            if( user == null || user.UserID < 0 )
+            {
+                return false;
+            }
+            if( user.IsSuperUser )
+            {
+                return true;
+            }
+            PortalInfo portal = new PortalController().GetPortal( portalID );
+            return portal != null && user.PortalID == portalID && user.IsInRole( portal.AdministratorRoleName );
+        }
+
         [WebMethod( EnableSession = true )]
         public void SetPermission( string[] actions, string roleID, bool allow )
         {
             int currentPortalID = int.Parse( roleID.Split( '_' )[ 1 ] );
+            if( !canEditPermissions( currentPortalID ) )
+            {
+                return;
+            }
             var perm = Session[ "DNNMUMS_Permissions" + currentPortalID ] as Permission;
 
             if( perm == null )
@@ -113,13 +132,16 @@ namespace ZalneLix.UMS.UI.UserControls
         {
             string updatedProp = prop;
 
-            if( add && !updatedProp.Contains( "|" + roleID + "|" ) )
+            if( add )
             {
-                updatedProp += roleID + "|";
+                if( !updatedProp.Contains( "|" + roleID + "|" ) )
+                {
+                    updatedProp += roleID + "|";
+                }
             }
             else
             {
-                updatedProp = updatedProp.Replace( roleID + "|", "" );
+                updatedProp = ( "|" + updatedProp ).Replace( "|" + roleID + "|", "|" ).Substring( 1 );
             }
 
             return updatedProp;
@@ -178,6 +200,10 @@ namespace ZalneLix.UMS.UI.UserControls
         public void SetDeny( string[] actions, string elementID, string roleID, bool deny )
         {
             int currentPortalID = int.Parse( elementID.Split( '_' )[ 1 ] );
+            if( !canEditPermissions( currentPortalID ) )
+            {
+                return;
+            }
 
             var perm = Session[ "DNNMUMS_Permissions" + currentPortalID ] as Permission;
 
