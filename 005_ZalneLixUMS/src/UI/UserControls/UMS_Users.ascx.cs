@@ -113,6 +113,7 @@ namespace ZalneLix.UMS.UI.UserControls
             tdPortal.Visible = UserInfo.IsSuperUser;
 
             bindTemplate(false);
+            CurrentTemplate = ZalneLix.UMS.Tools.Template.LoadTemplate(_ddlTemplates.SelectedValue);
 
             // The checked-user selection from an earlier visit is dropped on a fresh load.
             Session.Remove("DNNMUMS_CheckedUsers");
@@ -158,7 +159,8 @@ namespace ZalneLix.UMS.UI.UserControls
             base.OnInit(e);
             // This runs before view state and post data are loaded, so the dropdown does not yet
             // hold the user's posted selection here.
-            CurrentTemplate = ZalneLix.UMS.Tools.Template.LoadTemplate(_ddlTemplates.SelectedValue);
+            if (!string.IsNullOrEmpty(_ddlTemplates.SelectedValue))
+                CurrentTemplate = ZalneLix.UMS.Tools.Template.LoadTemplate(_ddlTemplates.SelectedValue);
         }
 
         private void InitializeComponent()
