@@ -155,13 +155,13 @@ namespace ZalneLix.UMS.UI.UserControls
                                 switch (s1)
                                 {
                                     case "User Name":
-                                        userRecord.Add(user.Username);
+                                        userRecord.Add(System.Web.HttpUtility.HtmlEncode(user.Username));
                                         break;
                                     case "Display Name":
-                                        userRecord.Add(user.DisplayName);
+                                        userRecord.Add(System.Web.HttpUtility.HtmlEncode(user.DisplayName));
                                         break;
                                     case "Email":
-                                        userRecord.Add(user.Email);
+                                        userRecord.Add(System.Web.HttpUtility.HtmlEncode(user.Email));
                                         break;
                                     case "Create Date":
                                         userRecord.Add(formatDate(user.Membership.CreatedDate));
@@ -188,7 +188,7 @@ namespace ZalneLix.UMS.UI.UserControls
                                         userRecord.Add(user.Membership.Approved.ToString());
                                         break;
                                     default:
-                                        userRecord.Add(user.Profile.GetPropertyValue(s1));
+                                        userRecord.Add(System.Web.HttpUtility.HtmlEncode(user.Profile.GetPropertyValue(s1)));
                                         break;
                                 }
                             }
