@@ -75,6 +75,24 @@ namespace ZalneLix.UMS.UI
                 portalid = int.Parse( Request.QueryString[ "portalid" ] );
             }
 
+            //Only the user, a portal administrator, a host user or a user of the module's users grid
+            //(whose session lists the portal) may view the roles
+            UserInfo currentUser = UserController.GetCurrentUserInfo();
+            if( currentUser == null || currentUser.UserID == -1 )
+            {
+                return;
+            }
+
+            PortalInfo portalInfo = new PortalController().GetPortal( portalid );
+            bool isSelf = currentUser.UserID == userid && currentUser.PortalID == portalid;
+            bool isPortalAdmin = portalInfo != null && currentUser.PortalID == portalid && currentUser.IsInRole( portalInfo.AdministratorRoleName );
+            bool isGridUser = Convert.ToString( Session[ Consts.SESSKEY_CURRENT_USER_ID ] ) == currentUser.UserID.ToString()
+                && Convert.ToString( Session[ Consts._sess_Available_Portals ] ) == portalid.ToString();
+            if( !( currentUser.IsSuperUser || isPortalAdmin || isSelf || isGridUser ) )
+            {
+                return;
+            }
+
             var ctrl = new RoleController();
             var userCtrl = new UserController();
 
