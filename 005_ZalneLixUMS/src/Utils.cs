@@ -276,7 +276,7 @@ namespace ZalneLix.UMS
             string[] files;
             using (FileStream fileStream = File.OpenRead(filePath))
             {
-                files = UnZipFile(fileStream, Path.GetDirectoryName(filePath));
+                files = UnZipFile(fileStream, Path.GetDirectoryName(filePath) + Path.DirectorySeparatorChar);
             }
             return files;
         }
