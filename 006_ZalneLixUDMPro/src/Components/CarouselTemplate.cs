@@ -53,7 +53,7 @@ namespace ZalneLix.UDM_Pro.Components
         {
             if (!fileName.Contains(".cpl")) { fileName = fileName + ".cpl"; }
             string path = HostingEnvironment.MapPath("~/DesktopModules/ZalneLix.UDM_Pro/Views/Templates/Carousel/") + fileName;
-            if (File.Exists(path))
+            if (IsInsideFolder(path, HostingEnvironment.MapPath("~/DesktopModules/ZalneLix.UDM_Pro/Views/Templates/Carousel/")) && File.Exists(path))
             {
                 var serializer = new XmlSerializer(typeof(CarouselTemplate));
                 Stream reader = File.OpenRead(path);
@@ -72,6 +72,7 @@ namespace ZalneLix.UDM_Pro.Components
         {
             if (!fileName.Contains(".cpl")) { fileName = fileName + ".cpl"; }
             string path = HostingEnvironment.MapPath("~/DesktopModules/ZalneLix.UDM_Pro/Views/Templates/Carousel/") + fileName;
+            if (!IsInsideFolder(path, HostingEnvironment.MapPath("~/DesktopModules/ZalneLix.UDM_Pro/Views/Templates/Carousel/"))) { return; }
             string folder = Path.GetDirectoryName(path);
             if (!Directory.Exists(folder))
             {
@@ -122,7 +123,7 @@ namespace ZalneLix.UDM_Pro.Components
         {
             if (!fileName.Contains(".cpl")) { fileName = fileName + ".cpl"; }
             string path = HostingEnvironment.MapPath("~/DesktopModules/ZalneLix.UDM_Pro/Views/Templates/Carousel/") + fileName;
-            if (File.Exists(path))
+            if (IsInsideFolder(path, HostingEnvironment.MapPath("~/DesktopModules/ZalneLix.UDM_Pro/Views/Templates/Carousel/")) && File.Exists(path))
             {
                 File.Delete(path);
             }
@@ -165,7 +166,7 @@ namespace ZalneLix.UDM_Pro.Components
         {
             if (!fileName.Contains(".cpl")) { fileName = fileName + ".cpl"; }
             string path = HostingEnvironment.MapPath("~/DesktopModules/ZalneLix.UDM_Pro/Views/Templates/Carousel/Versions\\") + fileName;
-            if (File.Exists(path))
+            if (IsInsideFolder(path, HostingEnvironment.MapPath("~/DesktopModules/ZalneLix.UDM_Pro/Views/Templates/Carousel/Versions\\")) && File.Exists(path))
             {
                 var serializer = new XmlSerializer(typeof(CarouselTemplate));
                 Stream reader = File.OpenRead(path);
@@ -175,6 +176,13 @@ namespace ZalneLix.UDM_Pro.Components
             }
 
             return new CarouselTemplate();
+        }
+
+        private static bool IsInsideFolder(string path, string folder)
+        {
+            var fullFolder = Path.GetFullPath(folder);
+            if (!fullFolder.EndsWith(Path.DirectorySeparatorChar.ToString())) { fullFolder += Path.DirectorySeparatorChar; }
+            return Path.GetFullPath(path).StartsWith(fullFolder, StringComparison.OrdinalIgnoreCase);
         }
         #endregion
     }
