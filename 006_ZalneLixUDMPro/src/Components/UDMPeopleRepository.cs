@@ -17,16 +17,16 @@ namespace ZalneLix.UDM_Pro.Components
             {
                 if (CategoryId > 0)
                 {
-                    People = ctx.ExecuteQuery<UDMPeople>(CommandType.Text, @"select p.*, c.CompanyName, cat.* from ZalneLix_UDM_Pro_People p
-                left join ZalneLix_UDM_Pro_Company c on p.CompanyId = c.CompanyId
-                left join ZalneLix_UDM_Pro_Category cat on p.CategoryId = cat.CategoryId
+                    People = ctx.ExecuteQuery<UDMPeople>(CommandType.Text, @"select p.*, c.CompanyName, cat.* from {databaseOwner}{objectQualifier}ZalneLix_UDM_Pro_People p
+                left join {databaseOwner}{objectQualifier}ZalneLix_UDM_Pro_Company c on p.CompanyId = c.CompanyId
+                left join {databaseOwner}{objectQualifier}ZalneLix_UDM_Pro_Category cat on p.CategoryId = cat.CategoryId
                 where p.CategoryId = @0 and p.ModuleId = @1", CategoryId, ModuleId).ToList();
                 }
                 else
                 {
-                    People = ctx.ExecuteQuery<UDMPeople>(CommandType.Text, @"select p.*, c.CompanyName, cat.* from ZalneLix_UDM_Pro_People p
-                left join ZalneLix_UDM_Pro_Company c on p.CompanyId = c.CompanyId
-				left join ZalneLix_UDM_Pro_Category cat on p.CategoryId = cat.CategoryId where p.ModuleId = @0", ModuleId).ToList();
+                    People = ctx.ExecuteQuery<UDMPeople>(CommandType.Text, @"select p.*, c.CompanyName, cat.* from {databaseOwner}{objectQualifier}ZalneLix_UDM_Pro_People p
+                left join {databaseOwner}{objectQualifier}ZalneLix_UDM_Pro_Company c on p.CompanyId = c.CompanyId
+				left join {databaseOwner}{objectQualifier}ZalneLix_UDM_Pro_Category cat on p.CategoryId = cat.CategoryId where p.ModuleId = @0", ModuleId).ToList();
                 }                
             }
 
@@ -181,7 +181,7 @@ namespace ZalneLix.UDM_Pro.Components
                 ColumnValue = ctx.ExecuteSingleOrDefault<string>(CommandType.Text,
                     @"SELECT COLUMN_NAME
                     FROM INFORMATION_SCHEMA.COLUMNS
-                    WHERE TABLE_NAME = N'ZalneLix_UDM_Pro_People'
+                    WHERE TABLE_NAME = N'{objectQualifier}ZalneLix_UDM_Pro_People'
 			        and COLUMN_NAME = @0", ColumnName);
             }
 
@@ -342,7 +342,7 @@ namespace ZalneLix.UDM_Pro.Components
             {
                 columns = ctx.ExecuteQuery<string>(CommandType.Text, @"SELECT COLUMN_NAME
                     FROM INFORMATION_SCHEMA.COLUMNS
-                    WHERE TABLE_NAME = N'ZalneLix_UDM_Pro_People'").ToList();
+                    WHERE TABLE_NAME = N'{objectQualifier}ZalneLix_UDM_Pro_People'").ToList();
             }
 
             return columns;
