@@ -80,7 +80,7 @@ namespace ZalneLix.UDM_Pro.Components
             using (IDataContext ctx = DataContext.Instance())
             {
                 // Plain SQL rather than a stored procedure, ordered by FilterName.
-                rtnFilters = ctx.ExecuteQuery<FilterInfo>(System.Data.CommandType.Text, "select * from ZalneLix_UDM_Pro_FM_Filters order by FilterName").ToList();
+                rtnFilters = ctx.ExecuteQuery<FilterInfo>(System.Data.CommandType.Text, "select * from {databaseOwner}{objectQualifier}ZalneLix_UDM_Pro_FM_Filters order by FilterName").ToList();
             }
 
             return rtnFilters;
