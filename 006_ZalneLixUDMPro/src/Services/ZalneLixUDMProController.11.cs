@@ -188,7 +188,7 @@ namespace ZalneLix.UDM_Pro.Services
 		}
 
 		[HttpPost]
-		[AllowAnonymous]
+		[DotNetNuke.Web.Api.DnnAuthorize]
 		public HttpResponseMessage SaveFile()
 		{
 			var responseMessage = new ZalneLix.UDM_Pro.Domain.AddEditResponse();
@@ -286,7 +286,7 @@ namespace ZalneLix.UDM_Pro.Services
 					saveDict.Add(new ZalneLix.UDM_Pro.Domain.DictClass()
 					{
 						Key = DynamicJsonObj.Keys.ElementAt(i),
-						Value = DynamicJsonObj.Values.ElementAt(i).ToString()
+						Value = DynamicJsonObj.Values.ElementAt(i)?.ToString()
 					});
 				}
 
@@ -360,7 +360,7 @@ namespace ZalneLix.UDM_Pro.Services
 
 				for (int i = 0; i < HttpContext.Current.Request.Files.Count; i++)
 				{
-					string filename = peopleObject.FilesButton + peopleObject.LastName;
+					string filename = Path.GetFileName(peopleObject.EntityId + peopleObject.FilesButton + peopleObject.LastName);
 					var file = HttpContext.Current.Request.Files[i];
 					if (file != null)
 					{
