@@ -30,7 +30,7 @@ namespace ZalneLix.UDM_Pro.Services
         #region API
 
         [HttpPost]
-        [DnnAuthorize]  
+        [DnnAuthorize(StaticRoles = "Administrators")]  
         public HttpResponseMessage UpdateDnnGeolocation(GlobalOptionRequest request)
         {
             var response = new AddEditResponse();
@@ -124,6 +124,7 @@ namespace ZalneLix.UDM_Pro.Services
                     dynamic people = peopleRepo.GetPeopleCustomDataByPeopleId(request.ElementId);
                     response.Lat = (string)people.LAT;
                     response.Lng = (string)people.LNG;
+                    response.OK = true;
                     return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
                 }
             }
