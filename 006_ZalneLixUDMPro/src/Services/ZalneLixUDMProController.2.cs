@@ -30,7 +30,7 @@ namespace ZalneLix.UDM_Pro.Services
     public partial class ZalneLixUDMProController : DnnApiController
     {
         [HttpPost]
-        [AllowAnonymous]
+        [DnnModuleAuthorize(AccessLevel = SecurityAccessLevel.Edit)]
         public HttpResponseMessage SaveGalleryContent()
         {
             var e = new AddEditResponse();
@@ -96,7 +96,7 @@ namespace ZalneLix.UDM_Pro.Services
                             tagM.GalleryId = gallery.EntityId;
                             tagM.TagId = tag;
                             galleryTagRepo.InsertItem(tagM);
-                            theEntityId = tagM.EntityId;
+                            theEntityId = gallery.EntityId;
                         }
 
                     }
@@ -293,7 +293,7 @@ namespace ZalneLix.UDM_Pro.Services
             return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(galleryContent));
         }
         [HttpPost]
-        [DnnAuthorize]
+        [DnnModuleAuthorize(AccessLevel = SecurityAccessLevel.Edit)]
         public HttpResponseMessage RemoveGallery(GalleryRequest request)
         {
             var p = globalOptionsRepo.GetOption(request.ModuleId, "UserData");

@@ -1,5 +1,5 @@
 // Stand-in for DNN's Web API base (DotNetNuke.Web.Api): the controller base with the request's portal, user and
-// module, the authorize attribute, and the route-mapper contract a module implements (ServicesRoutingManager reads it).
+// module, the authorize attributes, and the route-mapper contract a module implements (ServicesRoutingManager reads it).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -85,6 +85,24 @@ namespace DotNetNuke.Web.Api
                 }
             }
             return false;
+        }
+    }
+
+    /// <summary>
+    /// Lets in those with the access level to the module that the request names by its ModuleId and TabId headers
+    /// (the active module), as DNN's does; a request that names no module is refused unless anonymous access is asked.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Method, AllowMultiple = false, Inherited = true)]
+    public class DnnModuleAuthorizeAttribute : AuthorizeAttribute
+    {
+        public DotNetNuke.Security.SecurityAccessLevel AccessLevel { get; set; }
+
+        protected override bool IsAuthorized(HttpActionContext actionContext)
+        {
+            DnnApiController controller = actionContext.ControllerContext.Controller as DnnApiController;
+            ModuleInfo module = controller == null ? null : controller.ActiveModule;
+            return AccessLevel == DotNetNuke.Security.SecurityAccessLevel.Anonymous
+                || (module != null && DotNetNuke.Security.Permissions.ModulePermissionController.HasModuleAccess(AccessLevel, null, module));
         }
     }
 
