@@ -311,7 +311,7 @@ namespace ZalneLix.UDM_Pro.Services
             return t;
         }
         [System.Web.Http.HttpPost]
-        [DnnAuthorize]
+        [DnnModuleAuthorize(AccessLevel = SecurityAccessLevel.Edit)]
         public HttpResponseMessage SaveOrder(OrderRequest request)
         {
             var people = new List<UDMPeople>();
@@ -330,7 +330,7 @@ namespace ZalneLix.UDM_Pro.Services
         }
 
         [System.Web.Http.HttpPost]
-        [DnnAuthorize]
+        [DnnModuleAuthorize(AccessLevel = SecurityAccessLevel.Edit)]
         public HttpResponseMessage ChangeModule(ModuleChangeRequest request)
         {
             globalOptionsRepo.UpdateData(request.ModuleId, "ModuleId", request.ActiveModuleId.ToString());
@@ -373,7 +373,7 @@ namespace ZalneLix.UDM_Pro.Services
 
             using (var context = DotNetNuke.Data.DataContext.Instance())
             {
-                var result = context.ExecuteQuery<CountryRegionResponse>(System.Data.CommandType.Text, "select * from Lists  where ListName='Country' order by Text");
+                var result = context.ExecuteQuery<CountryRegionResponse>(System.Data.CommandType.Text, "select * from {databaseOwner}{objectQualifier}Lists  where ListName='Country' order by Text");
                 var response = result.ToList();
                 var t = Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
                 return t;
