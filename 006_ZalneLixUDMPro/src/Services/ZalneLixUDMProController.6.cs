@@ -117,6 +117,10 @@ namespace ZalneLix.UDM_Pro.Services
         public HttpResponseMessage GetDnnUserData(AddEditRequest request)
         {
             var dnnUser = UserController.GetUserById(request.PortalId, request.UserId);
+            if (!CanManageDnnUser(dnnUser))
+            {
+                return Request.CreateResponse(HttpStatusCode.Forbidden);
+            }
             var response = new UserInfoResponse();
             response.UserName = dnnUser.Username;
             response.FirstName = dnnUser.FirstName;
@@ -136,6 +140,10 @@ namespace ZalneLix.UDM_Pro.Services
         public HttpResponseMessage SaveDnnUser(UserInfoResponse request)
         {
             var dnnUser = UserController.GetUserById(request.PortalId, request.UserId);
+            if (!CanManageDnnUser(dnnUser))
+            {
+                return Request.CreateResponse(HttpStatusCode.Forbidden);
+            }
             dnnUser.FirstName = request.FirstName;
             dnnUser.LastName = request.LastName;
             dnnUser.Email = request.Email;
@@ -157,6 +165,19 @@ namespace ZalneLix.UDM_Pro.Services
 
 
             return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(true));
+        }
+
+        private bool CanManageDnnUser(UserInfo target)
+        {
+            if (target == null)
+            {
+                return false;
+            }
+            if (UserInfo.IsSuperUser || target.UserID == UserInfo.UserID)
+            {
+                return true;
+            }
+            return !target.IsSuperUser && UserInfo.IsInRole("Administrators");
         }
 
         [System.Web.Http.HttpPost]
