@@ -14,6 +14,7 @@ using System.Net.Http;
 using System.Net;
 using Newtonsoft.Json;
 using System.Net.Http.Headers;
+using DotNetNuke.Security;
 using DotNetNuke.Security.Permissions;
 using DotNetNuke.Security.Roles;
 using DotNetNuke.Entities.Portals;
@@ -29,7 +30,7 @@ namespace ZalneLix.UDM_Pro.Services
     public partial class ZalneLixUDMProController : DnnApiController
     {
         [HttpPost]
-        [DnnAuthorize]
+        [DnnModuleAuthorize(AccessLevel = SecurityAccessLevel.Edit)]
         public HttpResponseMessage StartImport(ImportUsersRequest request)
         {
             AddEditResponse addEditResponse = new AddEditResponse();
@@ -58,7 +59,7 @@ namespace ZalneLix.UDM_Pro.Services
                             newDictionary.Add(new DictClass()
                             {
                                 Key = dict.Keys.ElementAt(i),
-                                Value = dict.Values.ElementAt(i).ToString()
+                                Value = dict.Values.ElementAt(i)?.ToString()
                             });
                         }
                         newDictionary.Where(q => q.Key == "FirstName").Select(q => { q.Value = Utils.GetUserData(u, request.ProfileList[0]); return q; }).ToList();
