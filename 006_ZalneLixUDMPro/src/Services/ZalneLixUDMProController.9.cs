@@ -5,6 +5,10 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Web.Http;
+using DotNetNuke.Common.Utilities;
+using DotNetNuke.Entities.Modules;
+using DotNetNuke.Security;
+using DotNetNuke.Security.Permissions;
 using ZalneLix.UDM_Pro.Components;
 using ZalneLix.UDM_Pro.Domain;
 using ZalneLix.UDM_Pro.Entities;
@@ -68,6 +72,8 @@ namespace ZalneLix.UDM_Pro.Services
         [DnnAuthorize]
         public HttpResponseMessage SaveOptions(SearchOptionsResponse request)
         {
+            if (!CanEditSearchModule(request.ModuleId))
+                return Request.CreateResponse(HttpStatusCode.Forbidden);
             try
             {
                 var temp =
@@ -105,10 +111,18 @@ namespace ZalneLix.UDM_Pro.Services
             return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(true));
         }
 
+        private bool CanEditSearchModule(int moduleId)
+        {
+            var module = new ModuleController().GetModule(moduleId, Null.NullInteger, false);
+            return module != null && ModulePermissionController.HasModuleAccess(SecurityAccessLevel.Edit, "EDIT", module);
+        }
+
         [HttpPost]
         [DnnAuthorize]
         public HttpResponseMessage SaveOptionsOrder(OrderRequest request)
         {
+            if (!CanEditSearchModule(request.ModuleId))
+                return Request.CreateResponse(HttpStatusCode.Forbidden);
             try
             {
                 var searchOptions = new List<UDMSearchOptions>();
@@ -153,6 +167,8 @@ namespace ZalneLix.UDM_Pro.Services
         [DnnAuthorize]
         public HttpResponseMessage SaveOperators(SearchOptionsResponse request)
         {
+            if (!CanEditSearchModule(request.ModuleId))
+                return Request.CreateResponse(HttpStatusCode.Forbidden);
             try
             {
                 var operators = searchOperatorsRepo.GetItems().Where(q => q.ModuleId == request.ModuleId).FirstOrDefault();
@@ -188,6 +204,8 @@ namespace ZalneLix.UDM_Pro.Services
         [DnnAuthorize]
         public HttpResponseMessage SaveGridViewOrder(OrderRequest request)
         {
+            if (!CanEditSearchModule(request.ModuleId))
+                return Request.CreateResponse(HttpStatusCode.Forbidden);
             try
             {
                 var gridSettings = new List<UDMGridViewSettings>();
@@ -232,6 +250,8 @@ namespace ZalneLix.UDM_Pro.Services
         [DnnAuthorize]
         public HttpResponseMessage SaveGridViewSettings(SearchOptionsResponse request)
         {
+            if (!CanEditSearchModule(request.ModuleId))
+                return Request.CreateResponse(HttpStatusCode.Forbidden);
             try
             {
                 var option = globalOptionsRepo.GetOption(request.ModuleId, "UserData");
