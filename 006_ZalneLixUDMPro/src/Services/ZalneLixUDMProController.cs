@@ -291,7 +291,7 @@ namespace ZalneLix.UDM_Pro.Services
             {
 
                 var alreadyExist = categoryRepo.GetItems().Where(q => q.CategoryName == request.CategoryName).FirstOrDefault();
-                if (alreadyExist != null)
+                if (alreadyExist != null && !(request.CategoryId > 0 && categoryRepo.GetItem(request.CategoryId).CategoryName == request.CategoryName))
                 {
                     response.Message = "Category with name: " + request.CategoryName + ", already exist in this module.";
                     response.OK = false;
@@ -468,7 +468,7 @@ namespace ZalneLix.UDM_Pro.Services
         }
 
         [HttpPost]
-        [AllowAnonymous]
+        [DnnAuthorize]
         public HttpResponseMessage SavePeoplePhoto()
         {
             var response = new AddEditResponse();
@@ -478,7 +478,7 @@ namespace ZalneLix.UDM_Pro.Services
                 var _peopleId = GetIntValueFromRequest("PeopleId");
                 var _firstName = GetStringValueFromRequest("FirstName");
                 var _lastName = GetStringValueFromRequest("LastName");
-                string filename = _firstName + _lastName;
+                string filename = _peopleId + "_" + _firstName + _lastName;
 
                 var uploadedPhoto = HttpContext.Current.Request.Files[0];
 
