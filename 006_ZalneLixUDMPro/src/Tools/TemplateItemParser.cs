@@ -887,7 +887,7 @@ namespace ZalneLix.UDM_Pro.Tools
                                     {
                                         var cDataFormat = templateArray[i + 1].Split('=');
 
-                                        DateTime displayUtc = DateTime.SpecifyKind(DateTime.Now, DateTimeKind.Unspecified);
+                                        DateTime displayUtc = DateTime.SpecifyKind(DateTime.UtcNow, DateTimeKind.Unspecified);
 
                                         DateTime displayTime = TimeZoneInfo.ConvertTime(
                                         displayUtc,
@@ -954,7 +954,7 @@ namespace ZalneLix.UDM_Pro.Tools
                                             string property = aProperties[j];
                                             if (!dProperties.ContainsKey(property))
                                             {
-                                                if (cols.ContainsKey(replaceSPPrefix(property)))
+                                                if (cols.ContainsKey(replaceSPPrefix(property.ToLower())))
                                                 {
                                                     dProperties.Add(property, getFieldValueFromDataRow(property, row, cols));
                                                 }
@@ -1292,6 +1292,7 @@ namespace ZalneLix.UDM_Pro.Tools
                                                         break;
                                                 }
                                             }
+                                            continue;
                                         }
 
                                         string exp1Param = expression[0];
@@ -1334,11 +1335,12 @@ namespace ZalneLix.UDM_Pro.Tools
                                                     break;
                                                 case "!=":
                                                 case "<>":
+                                                    result2 = true;
                                                     foreach (string val in values)
                                                     {
-                                                        if (val.ToLower() != value.ToLower())
+                                                        if (val.ToLower() == value.ToLower())
                                                         {
-                                                            result2 = true;
+                                                            result2 = false;
                                                             break;
                                                         }
                                                     }
@@ -1639,6 +1641,7 @@ namespace ZalneLix.UDM_Pro.Tools
                                                         break;
                                                 }
                                             }
+                                            continue;
                                         }
 
                                         string exp1Param = roleExpresion[0];
@@ -1916,6 +1919,7 @@ namespace ZalneLix.UDM_Pro.Tools
                                                             break;
                                                     }
                                                 }
+                                                continue;
                                             }
 
                                             string exp1Param = expression[0];
@@ -1958,11 +1962,12 @@ namespace ZalneLix.UDM_Pro.Tools
                                                         break;
                                                     case "!=":
                                                     case "<>":
+                                                        result2 = true;
                                                         foreach (string val in values)
                                                         {
-                                                            if (val.ToLower() != value.ToLower())
+                                                            if (val.ToLower() == value.ToLower())
                                                             {
-                                                                result2 = true;
+                                                                result2 = false;
                                                                 break;
                                                             }
                                                         }
