@@ -78,7 +78,7 @@ namespace ZalneLix.UDM_Pro.Tools
         {
             using (IDataContext ctx = DataContext.Instance())
             {
-                var schoolName = ctx.ExecuteSingleOrDefault<string>(System.Data.CommandType.Text, "select SchoolName from AlriDex_Registration_LawSchools where LawSchoolId = @0", schoolId);
+                var schoolName = ctx.ExecuteSingleOrDefault<string>(System.Data.CommandType.Text, "select SchoolName from {databaseOwner}{objectQualifier}AlriDex_Registration_LawSchools where LawSchoolId = @0", schoolId);
                 return schoolName;
             }
         }
@@ -134,7 +134,7 @@ namespace ZalneLix.UDM_Pro.Tools
                 return physicalPath;
             }
 
-            return "/" + physicalPath;
+            return "/" + physicalPath.TrimStart('/');
         }
         public static string GetVisitorIPAddress(bool GetLan = false)
         {
@@ -332,12 +332,13 @@ namespace ZalneLix.UDM_Pro.Tools
         {
             Dictionary<string, string> geoLocation = new Dictionary<string, string>();
             //Create an address string
-            string qString = @"https://maps.googleapis.com/maps/api/place/findplacefromtext/json?input=" + city + "+" + street + "+" + postalCode + "+" + country + "&inputtype=textquery&fields=formatted_address,geometry&key=" + googleApi;
+            string qString = @"https://maps.googleapis.com/maps/api/place/findplacefromtext/json?input=" + HttpUtility.UrlEncode(city) + "+" + HttpUtility.UrlEncode(street) + "+" + HttpUtility.UrlEncode(postalCode) + "+" + HttpUtility.UrlEncode(country) + "&inputtype=textquery&fields=formatted_address,geometry&key=" + googleApi;
+            WebResponse response = null;
 
             try
             {
                 WebRequest wrGeocodeRequest = WebRequest.Create(qString);
-                WebResponse response = wrGeocodeRequest.GetResponse();
+                response = wrGeocodeRequest.GetResponse();
                 Stream dataStream = response.GetResponseStream();
 
                 var sr = new StreamReader(dataStream);
@@ -367,6 +368,10 @@ namespace ZalneLix.UDM_Pro.Tools
                 // The full exception text, stack included, is stored under "error" after logging.
                 geoLocation.Add("error", ex.ToString());
             }
+            finally
+            {
+                response?.Close();
+            }
             return geoLocation;
 
         }
@@ -382,9 +387,9 @@ namespace ZalneLix.UDM_Pro.Tools
                 // rows remain unless the type defines equality; a module placed on several pages
                 // can appear once per title.
                 moduleList = ctx.ExecuteQuery<ModuleDict>(System.Data.CommandType.Text,
-                    @"select m.ModuleID, tm.ModuleTitle from Modules m 
-                inner join ModuleDefinitions md on m.ModuleDefID = md.ModuleDefID
-                inner join TabModules tm on m.ModuleID = tm.ModuleID
+                    @"select m.ModuleID, tm.ModuleTitle from {databaseOwner}{objectQualifier}Modules m 
+                inner join {databaseOwner}{objectQualifier}ModuleDefinitions md on m.ModuleDefID = md.ModuleDefID
+                inner join {databaseOwner}{objectQualifier}TabModules tm on m.ModuleID = tm.ModuleID
                 where md.DesktopModuleID = @0", desktopModuleId).Distinct().ToList();
             }
 
