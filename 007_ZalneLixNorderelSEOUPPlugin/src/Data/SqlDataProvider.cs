@@ -46,7 +46,7 @@ namespace ZalneLix.Norderel.SEOUP.Plugin.Data
 
             // A named connection string in appSettings overrides the inline connectionString
             // attribute, but only when both the attribute and the looked-up value are non-empty.
-            if (_mObjProvider.Attributes["connectionStringName"] != "" && ConfigurationSettings.AppSettings[_mObjProvider.Attributes["connectionStringName"]] != "")
+            if (!string.IsNullOrEmpty(_mObjProvider.Attributes["connectionStringName"]) && !string.IsNullOrEmpty(ConfigurationSettings.AppSettings[_mObjProvider.Attributes["connectionStringName"]]))
             {
                 _mConnectionString = ConfigurationSettings.AppSettings[_mObjProvider.Attributes["connectionStringName"]];
             }
