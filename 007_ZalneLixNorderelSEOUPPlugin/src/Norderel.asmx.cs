@@ -21,7 +21,7 @@ namespace ZalneLix.Norderel.SEOUP.Plugin
         {
             //Check if webservice is MANUALLY ENABLED as a security measure!
             string enableWebservice = DataProvider.Instance().ZalneLix_Norderel_GetModuleSetting(Consts._c_ZALNELIX_NORDEREL_ENABLE_WEBSERVICE_ON_OFF, false.ToString());
-            if (Convert.ToBoolean(enableWebservice))
+            if (Convert.ToBoolean(enableWebservice) && CurrentUserIsAdmin())
                 DotNetNuke.Common.Utilities.Config.Touch(); //That's pretty much all there is! (restart the App!)
         }
 
@@ -30,8 +30,14 @@ namespace ZalneLix.Norderel.SEOUP.Plugin
         {
             //Check if webservice is MANUALLY ENABLED as a security measure!
             string enableWebservice = DataProvider.Instance().ZalneLix_Norderel_GetModuleSetting(Consts._c_ZALNELIX_NORDEREL_ENABLE_WEBSERVICE_ON_OFF, false.ToString());
-            if (Convert.ToBoolean(enableWebservice))
+            if (Convert.ToBoolean(enableWebservice) && CurrentUserIsAdmin())
                 DataProvider.Instance().ZalneLix_Norderel_FreeUrlRulesDeleteAll();
+        }
+
+        private static bool CurrentUserIsAdmin()
+        {
+            DotNetNuke.Entities.Users.UserInfo user = DotNetNuke.Entities.Users.UserController.GetCurrentUserInfo();
+            return user != null && (user.IsSuperUser || user.IsInRole("Administrators"));
         }
     }
 }
