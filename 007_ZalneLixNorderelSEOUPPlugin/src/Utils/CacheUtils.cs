@@ -240,8 +240,7 @@ namespace ZalneLix.Norderel.SEOUP.Plugin.Utils
                 dictFreeUrlList = (Dictionary<string, string>)HttpContext.Current.Cache[Consts._c_ZALNELIX_NORDEREL_FreeUrlList_Cache];
                 // On a cache hit, this returns true only when the address exists and maps to a
                 // different rewrite, compared without case. For example, asking for "shoes" with
-                // its own rewrite gives false. On the load path below, any existing address gives
-                // true, whatever its rewrite.
+                // its own rewrite gives false. The load path below answers the same way.
                 if (dictFreeUrlList.ContainsKey(pUrl))
                     return (dictFreeUrlList.ContainsKey(pUrl) && dictFreeUrlList[pUrl].ToLower() != pUrlRewrite.ToLower());
                 else
@@ -264,7 +263,7 @@ namespace ZalneLix.Norderel.SEOUP.Plugin.Utils
                 if (HttpContext.Current.Cache[Consts._c_ZALNELIX_NORDEREL_FreeUrlList_Cache] == null)
                     HttpContext.Current.Cache.Add(Consts._c_ZALNELIX_NORDEREL_FreeUrlList_Cache, dictFreeUrlList, null, expireDate, TimeSpan.Zero, System.Web.Caching.CacheItemPriority.High, null);
 
-                return dictFreeUrlList.ContainsKey(pUrl);
+                return (dictFreeUrlList.ContainsKey(pUrl) && dictFreeUrlList[pUrl].ToLower() != pUrlRewrite.ToLower());
             }
         }
 
@@ -279,7 +278,7 @@ namespace ZalneLix.Norderel.SEOUP.Plugin.Utils
                 return;
             else
             {
-                dictFreeUrlList = (Dictionary<string, string>)HttpContext.Current.Cache[Consts._c_ZALNELIX_NORDEREL_FreeUrlList_Cache];
+                dictFreeUrlList = new Dictionary<string, string>((Dictionary<string, string>)HttpContext.Current.Cache[Consts._c_ZALNELIX_NORDEREL_FreeUrlList_Cache]);
                 if (dictFreeUrlList.ContainsKey(pUrl))
                     return;
                 dictFreeUrlList.Add(pUrl, pUrlRewrite);
@@ -415,9 +414,16 @@ namespace ZalneLix.Norderel.SEOUP.Plugin.Utils
             {
                 HttpContext.Current.Cache.Remove(Consts._c_ZALNELIX_NORDEREL_FreeUrlList_Cache);
             }
-            if (HttpContext.Current.Cache[Consts._c_ZALNELIX_NORDEREL_ModuleSettings_Cache + Consts._c_ZALNELIX_NORDEREL_ModuleSettings_Cache] != null)
+            List<string> settingKeys = new List<string>();
+            foreach (System.Collections.DictionaryEntry entry in HttpContext.Current.Cache)
             {
-                HttpContext.Current.Cache.Remove(Consts._c_ZALNELIX_NORDEREL_ModuleSettings_Cache + Consts._c_ZALNELIX_NORDEREL_ModuleSettings_Cache);
+                string entryKey = entry.Key.ToString();
+                if (entryKey.StartsWith(Consts._c_ZALNELIX_NORDEREL_ModuleSettings_Cache, StringComparison.Ordinal))
+                    settingKeys.Add(entryKey);
+            }
+            foreach (string settingKey in settingKeys)
+            {
+                HttpContext.Current.Cache.Remove(settingKey);
             }
         }
 
@@ -492,10 +498,10 @@ namespace ZalneLix.Norderel.SEOUP.Plugin.Utils
                 else
                 {
                     // A miss discards the cached set and reloads everything from the database, so
-                    // every lookup of an absent key costs a full query. The same dictionary object
-                    // is cleared and refilled, and other requests holding it see that change.
+                    // every lookup of an absent key costs a full query. A new dictionary is
+                    // filled, so other requests holding the old one are not affected.
                     HttpContext.Current.Cache.Remove(Consts._c_ZALNELIX_Plugin_Apollo_Resources);
-                    dictApolloResources.Clear();
+                    dictApolloResources = new Dictionary<string, string>();
 
                     IDataReader dtApolloResources = DataProvider.Instance().Apollo_GetLocalizedTabNames();
                     DataTable dtApolloResourcesTable = DotNetNuke.Common.Globals.ConvertDataReaderToDataTable(dtApolloResources);
@@ -548,12 +554,15 @@ namespace ZalneLix.Norderel.SEOUP.Plugin.Utils
             if (HttpContext.Current.Cache["test_test_test"] != null)
             {
                 dictAdditionalUrlRewriteParams = (Dictionary<string, string>)HttpContext.Current.Cache["test_test_test"];
-                if (dictAdditionalUrlRewriteParams.ContainsKey(key))
+                lock (dictAdditionalUrlRewriteParams)
                 {
-                    return dictAdditionalUrlRewriteParams[key];
+                    if (dictAdditionalUrlRewriteParams.ContainsKey(key))
+                    {
+                        return dictAdditionalUrlRewriteParams[key];
+                    }
+                    else
+                        return "";
                 }
-                else
-                    return "";
             }
             else
                 return "";
