@@ -45,7 +45,7 @@ namespace ZalneLix.Norderel.SEOUP.Plugin.Utils
         public int ModuleTabID { get; set; }
         public string PageExtension { get; set; }
         public int PortalId { get; set; }
-        public string ReplaceSpaceWithChar { get { return _replaceSpaceWithChar; } set { _replaceSpaceWithChar = ""; } }
+        public string ReplaceSpaceWithChar { get { return _replaceSpaceWithChar; } set { _replaceSpaceWithChar = value; } }
         public bool RewriteLogin { get; set; }
         public bool RewriteRegister { get; set; }
 
