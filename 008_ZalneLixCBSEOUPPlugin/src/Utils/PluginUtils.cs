@@ -478,7 +478,7 @@ namespace ZalneLix.CB.SEOUP.Plugin.Utils
                     parsedUrl = redirectUrl + catLink.Url;
                     //remove catpageindex(it's new param! in URL needed for category module)
 
-                    catLink.UrlRewrite = Regex.Replace(catLink.UrlRewrite, "&catpageindex=1&", "",RegexOptions.IgnoreCase);
+                    catLink.UrlRewrite = Regex.Replace(catLink.UrlRewrite, "&catpageindex=1&", "&",RegexOptions.IgnoreCase);
                     if (convertToLowerCase())
                     {
                         catLink.Url = catLink.Url.ToLower();
@@ -576,10 +576,14 @@ namespace ZalneLix.CB.SEOUP.Plugin.Utils
             ar_link = replaceNotAllowedChars(ar_link, replaceChar);
             ar_link = ReplaceIllegalCharacters(false, ar_link, replaceChar);
             // A tab is only present after the cleaning above, and it splits the link into path
-            // segments. encodeNationalChars is not applied here, unlike in GetCBTabPath.
+            // segments. encodeNationalChars is applied to the finished link, as in GetCBTabPath.
             ar_link = Regex.Replace(ar_link, "\t", "/");
 
             var cleanUrl = "/" + ar_link + pageExtension;
+            if (encodeNationalChars)
+            {
+                cleanUrl = ReplaceNationalCharacters(cleanUrl);
+            }
             var urlRewrite = "/Default.aspx?TabId=" + tabID + "&ArticleID=" + artID;
             returnCategoryLinks = new CategoryLinks() { Url = cleanUrl, UrlRewrite = urlRewrite };
             
@@ -603,10 +607,10 @@ namespace ZalneLix.CB.SEOUP.Plugin.Utils
             {
 
                 string tabName = ReturnTabPathUsingReplaceChar(tab, replaceChar);
-                tabName = replaceNotAllowedChars(tabName, replaceChar);
                 // Turns the "//" separators from appendToTabPath into "/" and drops the leading
                 // one. For example, "//Parent//Child" becomes "Parent/Child".
                 tabName = tabName.Replace("//", "/").TrimStart(Convert.ToChar("/"));
+                tabName = string.Join("/", Array.ConvertAll<string, string>(tabName.Split('/'), s => replaceNotAllowedChars(s, replaceChar)));
                 tabName = ReplaceIllegalCharacters(false, tabName, replaceChar);
                 if (!string.IsNullOrEmpty(txtSearch))
                 {
@@ -660,8 +664,8 @@ namespace ZalneLix.CB.SEOUP.Plugin.Utils
             input = Regex.Replace(input, "\\)", "");
             input = Regex.Replace(input, "\\*", "");
             // Characters in the first class are deleted. URL delimiters in the second class,
-            // including "/", become replaceChar, so this is applied after the path has been joined
-            // with "/".
+            // including "/", become replaceChar, so GetCBTabPath applies this to each "/"-separated
+            // segment of the joined path.
             return
                 Regex.Replace(
                     Regex.Replace(
