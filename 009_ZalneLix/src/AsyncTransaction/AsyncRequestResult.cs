@@ -139,7 +139,7 @@ namespace AsyncTransaction
         }
 
         /// <summary>
-        /// The handle is made on first request; one made after completion starts unsignalled, since
+        /// The handle is made on first request; one made after completion starts signalled, since
         /// Complete has already run.
         /// </summary>
         public WaitHandle AsyncWaitHandle
@@ -149,7 +149,7 @@ namespace AsyncTransaction
                 lock (objLock)
                 {
                     if (completeEvent == null)
-                        completeEvent = new ManualResetEvent(false);
+                        completeEvent = new ManualResetEvent(isComplete);
                     return completeEvent;
                 }
             }
