@@ -181,6 +181,7 @@ namespace ZalneLix.ExtSrcMembershipImport {
 
                 case "cancel":
                     cmdEditCancelTemplate_Click(sender, e);
+                    BindFileListingGrid(null);
                     break;
 
                 case "store":
