@@ -192,7 +192,7 @@ namespace ZalneLix.ExtSrcMembershipImport.Tools.DataTemplates
 					throw new Exception(ex.ToString(), ex);
 				}
 			}
-			return (Transformer.Document);
+			return (Transformer != null ? Transformer.Document : XmlDocOut);
 		}
 
 		private DataTable GetFileListing()
@@ -327,7 +327,7 @@ namespace ZalneLix.ExtSrcMembershipImport.Tools.DataTemplates
 				sValue.Append("<"+srcControl.GetType().Name);
 				sValue.Append(" name=\""+srcControl.ID+"\"");
 				sValue.Append(" >");
-				sValue.Append(srcControl.PostedFile.FileName);
+				sValue.Append(HttpContext.Current.Server.HtmlEncode(srcControl.PostedFile.FileName));
 				sValue.Append("</"+srcControl.GetType().Name+">");
 			}
 			return sValue.ToString();
