@@ -7,7 +7,12 @@ namespace ZalneLix.ExtSrcMembershipImportLogic
 
         public static string GetRandomPassword()
         {
-            return System.Convert.ToString(GetSecureRandom(0, int.MaxValue));
+            System.Text.StringBuilder password = new System.Text.StringBuilder();
+            for (int i = 0; i < 4; i++)
+            {
+                password.Append(System.Convert.ToString(GetSecureRandom(0, int.MaxValue)));
+            }
+            return password.ToString();
         }
 
         /// <summary>
