@@ -116,8 +116,8 @@ namespace ZalneLix.MediaConverter
             var outputPath = Path.Combine(Path.GetDirectoryName(OutputPath), screenshotName);
             // -y lets ffmpeg overwrite an earlier image of the same name, and "-t 0.001" limits
             // the output to a single frame taken at the -ss offset.
-            string cmd = "\"" + CodecsPath + "\\ffmpeg.r7945.exe\" -i " + QuoteArgument(OutputPath) + " -y -f image2 -ss " + seconds +
-                         " -t " + 0.001 + " " + QuoteArgument(outputPath);
+            string cmd = "\"" + CodecsPath + "\\ffmpeg.r7945.exe\" -i " + QuoteArgument(OutputPath) + " -y -f image2 -ss " + seconds.ToString(CultureInfo.InvariantCulture) +
+                         " -t " + 0.001.ToString(CultureInfo.InvariantCulture) + " " + QuoteArgument(outputPath);
             string output = null;
             var success = Utils.RunCmdAndCheckFile(cmd, outputPath, true, ref output, CodecsPath);
             if (!success)
@@ -144,7 +144,7 @@ namespace ZalneLix.MediaConverter
             // clip with 3 shots gives 30 s, so frames are taken at 10, 20 and 30 s.
             var seconds = (float)(GetMediaLength() - 1);
             var filenames = string.Empty;
-            if (OutputPath == string.Empty || seconds == 0)
+            if (OutputPath == string.Empty || seconds <= 0)
             {
                 return null;
             }
@@ -193,6 +193,10 @@ namespace ZalneLix.MediaConverter
             if (outputExt != ".flv")
             {
                 OutputPath = OutputPath.Replace(outputExt, ".flv");
+                if (File.Exists(OutputPath) && !string.Equals(OutputPath, InputPath, StringComparison.OrdinalIgnoreCase))
+                {
+                    File.Delete(OutputPath);
+                }
             }
             string output = null;
             // These formats are first transcoded by MEncoder to an .mpg beside the input, and the
