@@ -96,6 +96,7 @@ namespace ZalneLix.MediaConverter.Utilities
             // Image.FromFile keeps the file locked until disposal, so the source has to be
             // disposed before saving over the same path.
             oImg1.Dispose();
+            oImg2.Dispose();
             oGraphic.Dispose();
             oBitmap.Save(srcPath, ImageFormat.Jpeg);
             oBitmap.Dispose();
