@@ -82,6 +82,10 @@ namespace ZalneLix.AdvancedScheduler
 		/// </summary>
 		private void cmdUpdate_Click(System.Object sender, System.EventArgs e)
 		{
+			if (!Page.IsValid)
+			{
+				return;
+			}
 			string configString = GetConfig();
 			ASControl objASControl = new ASControl();
 			ASInfo objASInfo = objASControl.GetItem(1);		// only one shedule item
