@@ -23,6 +23,8 @@ namespace ZalneLix.AdvancedScheduler
 	/// </summary>
 	public abstract class ASHelper : PortalModuleBase, IActionable, IPortable, ISearchable
 	{
+		private static readonly object ScheduleLock = new object();
+
 		#region Event Handlers
 
 		/// <summary>
@@ -48,6 +50,7 @@ namespace ZalneLix.AdvancedScheduler
 			{
 				ASTools.Dbg("ASHelper.Page_Load Start");
 				string appName = Globals.GetApplicationName(PortalId);
+				lock (ScheduleLock)
 				try
 				{
 					ASConfigController objASConfigController = new ASConfigController();
@@ -57,15 +60,15 @@ namespace ZalneLix.AdvancedScheduler
 					{
 						if (objASInfo.Enabled && objASInfo.NextStart != DotNetNuke.Common.Utilities.Null.NullDate && objASInfo.NextStart <= DateTime.Now)
 						{
-							Assembly asm = Assembly.Load(objASInfo.ObjectAssemblyName);
-							Type type = asm.GetType(objASInfo.ObjectClassPath);
-							if (type == null) continue;
-							object objActionObject = Activator.CreateInstance(type);
 							string errorMessage = "";
 							bool isErrorExist = false;
 							ASTools.Dbg("ASHelper.Page_Load Before Action");
 							try
 							{
+								Assembly asm = Assembly.Load(objASInfo.ObjectAssemblyName);
+								Type type = asm.GetType(objASInfo.ObjectClassPath);
+								if (type == null) continue;
+								object objActionObject = Activator.CreateInstance(type);
 								(objActionObject as ASSchedulerClientInterface).DoWork(objASInfo.ObjectParams);
 								ASTools.Dbg("ASHelper.Page_Load Just After Action");
 							}
