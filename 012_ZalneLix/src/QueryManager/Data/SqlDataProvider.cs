@@ -139,7 +139,15 @@ namespace ZalneLix.QueryManager.Data
 			objCommand = new System.Data.SqlClient.SqlCommand(Query, objConnection);
 			objCommand.CommandTimeout = mCommandTimeOut;
 			objConnection.Open();
-			return objCommand.ExecuteReader(CommandBehavior.CloseConnection);
+			try
+			{
+				return objCommand.ExecuteReader(CommandBehavior.CloseConnection);
+			}
+			catch
+			{
+				objConnection.Close();
+				throw;
+			}
 			
 		}
 			
