@@ -214,9 +214,10 @@ namespace ZalneLix.QueryManager
         {
             if (lbxQueries.SelectedItem != null)
             {
-                // The list box is not rebound after the delete, so the removed query stays listed
-                // until the page is loaded fresh.
+                // The list box is rebound after the delete so the removed query is no longer listed.
                 _qCtl.Delete(int.Parse(lbxQueries.SelectedValue));
+                lbxQueries.DataSource = _qCtl.GetAll();
+                lbxQueries.DataBind();
             }
             else
             {
@@ -276,14 +277,15 @@ namespace ZalneLix.QueryManager
                         // count and page rows.
                         rs = Globals.ConvertDataReaderToDataTable(rdr);
                         dlsResults.DataSource = rs;
+                        dlsResults.Visible = true;
                         dlsResults.DataBind();
 
                         // An empty result hides the grid and shows a warning instead of an empty
                         // table.
                         if (rs.Rows.Count == 0)
                         {
-                            // The grid is not made visible again here, so after one empty result
-                            // it stays hidden until its visible state is reset elsewhere.
+                            // The grid is made visible again before each bind, so it only stays
+                            // hidden while the result is empty.
                             dlsResults.Visible = false;
                             ShowWarningMessage(Localization.GetString("NoItemsFound", this.LocalResourceFile));
                         }
