@@ -233,9 +233,9 @@ namespace ZalneLix.QueryManager.Tools
 				}
 				else
 				{
-					// Clears the same dictionary instance held in the cache before removing it, so
-					// other readers holding it see it empty.
-					d.Clear();
+					// Builds a new dictionary rather than changing the instance held in the cache,
+					// so other readers holding it are not affected.
+					d = new Dictionary<string, string>();
 					HttpContext.Current.Cache.Remove("ZALNELIX_QueryManager_TabsPortalAlias_Cache");
 					IDataReader dr = DataProvider.Instance().ZalneLix_QueryManager_GetDomainAliasByTabs();
 					DataTable dt =
