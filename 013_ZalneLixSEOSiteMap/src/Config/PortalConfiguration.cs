@@ -51,7 +51,7 @@ namespace ZalneLix.SEO.SiteMap.Config
         public int PortalId { get; set; }
         public string ReplaceSpaceWithChar {
             get { return _replaceSpaceWithChar; }
-            set { _replaceSpaceWithChar = ""; }
+            set { _replaceSpaceWithChar = value; }
         }
         public bool RewriteLogin { get; set; }
         public bool RewriteRegister { get; set; }
