@@ -177,7 +177,7 @@ namespace ZalneLix.SEO.SiteMap.Config
                 }
                 else
                 {
-                    TabsAlias.Clear();
+                    TabsAlias = new Dictionary<string, string>();
                     HttpContext.Current.Cache.Remove("ZALNELIX_SiteMap_TabsPortalAlias_Cache");
                     theCB = DataProvider.Instance().ZalneLix_SiteMap_GetDomainAliasByTabs();
                     theCBTable = Globals.ConvertDataReaderToDataTable(theCB);
