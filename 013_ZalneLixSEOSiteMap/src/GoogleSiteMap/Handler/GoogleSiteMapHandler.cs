@@ -92,6 +92,7 @@ namespace ZalneLix.SEO.SiteMap.GoogleSiteMap.Handler
 
                         string[] lines = Regex.Split(RestOfSiteMap, "\r\n");
                         int i = 0;
+                        int urlCount = 0;
 
                         //Store 1 lines worth of string
                         string temp = "";
@@ -118,10 +119,11 @@ namespace ZalneLix.SEO.SiteMap.GoogleSiteMap.Handler
                             {
                                 //Get the size of the text within temp
                                 int nextURLSize = "<?xml version=\"1.0\" encoding=\"utf-8\"?>".Length + "<urlset xmlns=\"http://www.google.com/schemas/sitemap/0.84\">".Length + "</urlset>".Length + sb.ToString().Length + temp.Length + 6;
-                                if (nextURLSize < 10485760)
+                                if (nextURLSize < 10485760 && urlCount < 50000)
                                 {
-                                    //Append the Temp string to the StringBuilder while under the size limit
+                                    //Append the Temp string to the StringBuilder while under the size and URL limits
                                     sb.Append(temp);
+                                    urlCount = urlCount + 1;
                                 }
                                 else
                                 {
@@ -130,6 +132,7 @@ namespace ZalneLix.SEO.SiteMap.GoogleSiteMap.Handler
                                     sb = new StringBuilder();
                                     //Append whatever was left in the temp
                                     sb.Append(temp);
+                                    urlCount = 1;
 
                                     //Increment the filenumber
                                     fileNum = fileNum + 1;
