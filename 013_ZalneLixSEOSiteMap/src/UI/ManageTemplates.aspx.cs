@@ -413,7 +413,7 @@ namespace ZalneLix.SEO.SiteMap.UI
                 if (_rblPictureLoc.SelectedValue == "0") //By server
                 {
                     Hashtable currTabPics = Session["SiteMapPicsTab"] as Hashtable;
-                    if (currTabPics[_ddlTabPicElem.SelectedValue] != null)
+                    if (currTabPics[_ddlTabPicElem.SelectedValue] != null && _ddlTabPic.Items.FindByValue(currTabPics[_ddlTabPicElem.SelectedValue].ToString()) != null)
                     {
                         _ddlTabPic.SelectedValue = currTabPics[_ddlTabPicElem.SelectedValue].ToString();
                     }
@@ -624,6 +624,10 @@ namespace ZalneLix.SEO.SiteMap.UI
             switch (currentStep)
             {
                 case 2:
+                    if (!next)
+                    {
+                        break;
+                    }
                     if (_lbxTemplates.SelectedValue != "-1")
                     {
                         loadTemplate();
