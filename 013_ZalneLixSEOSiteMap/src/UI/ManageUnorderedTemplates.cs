@@ -168,7 +168,7 @@ namespace ZalneLix.SEO.SiteMap.UI
         {
             if (currentStep == 5)
             {
-                if (next && String.IsNullOrEmpty(_txbTemplateName.Text))
+                if (next && (String.IsNullOrEmpty(_txbTemplateName.Text) || _txbTemplateName.Text.Trim().IndexOfAny(Path.GetInvalidFileNameChars()) >= 0 || _txbTemplateName.Text.Contains("\\")))
                 {
                     return;
                 }
@@ -197,6 +197,14 @@ namespace ZalneLix.SEO.SiteMap.UI
             switch (currentStep)
             {
                 case 2:
+                    if (!next)
+                    {
+                        break;
+                    }
+                    // A template chosen anew in step 1 brings its own values to step 3.
+                    _txtMainStyleClass.Text = String.Empty;
+                    _txtMainULId.Text = String.Empty;
+                    _txtMainULStyleClass.Text = String.Empty;
                     if (_lbxTemplates.SelectedValue == "-1")
                     {
                         _txbCss.Text = System.IO.File.ReadAllText(
@@ -209,9 +217,12 @@ namespace ZalneLix.SEO.SiteMap.UI
                     }
                     break;
                 case 3:
-                    _txtMainStyleClass.Text = "sitemap";
-                    _txtMainULId.Text = "primaryNav";
-                    _txtMainULStyleClass.Text = "col7";
+                    if (String.IsNullOrEmpty(_txtMainStyleClass.Text))
+                        _txtMainStyleClass.Text = _lbxTemplates.SelectedValue == "-1" ? "sitemap" : _objTemplate.RootDivClass;
+                    if (String.IsNullOrEmpty(_txtMainULId.Text))
+                        _txtMainULId.Text = _lbxTemplates.SelectedValue == "-1" ? "primaryNav" : _objTemplate.RootULId;
+                    if (String.IsNullOrEmpty(_txtMainULStyleClass.Text))
+                        _txtMainULStyleClass.Text = _lbxTemplates.SelectedValue == "-1" ? "col7" : _objTemplate.RootULClass;
 
                     break;
                 case 4:
@@ -229,21 +240,15 @@ namespace ZalneLix.SEO.SiteMap.UI
                     _objTemplate.RootDivClass = _txtMainStyleClass.Text;
                     _objTemplate.RootULId = _txtMainULId.Text;
                     _objTemplate.RootULClass = _txtMainULStyleClass.Text;
-                    if (String.IsNullOrEmpty((_objTemplate.CssClassFileName)))
-                    {
-                        _objTemplate.CssClassFileName = _txbTemplateName.Text + "_stylesheet.css";
-                    }
-                    if (String.IsNullOrEmpty((_objTemplate.JavascriptFileName)))
-                    {
-                        _objTemplate.JavascriptFileName = _txbTemplateName.Text + "_javascript.js";
-                    }
+                    _objTemplate.CssClassFileName = _txbTemplateName.Text.Trim() + "_stylesheet.css";
+                    _objTemplate.JavascriptFileName = _txbTemplateName.Text.Trim() + "_javascript.js";
 
                     UnorderedListTemplate.Serialize(Server.MapPath(ResolveUrl("templates") + "/" + _txbTemplateName.Text.Trim() + ".upl"), _objTemplate);
                     //Save the new or edit CSS
-                    string path = Server.MapPath(ResolveUrl("templates") + "/" + _txbTemplateName.Text.Trim() + "_stylesheet.css");
+                    string path = Server.MapPath(ResolveUrl("templates") + "/" + _objTemplate.CssClassFileName);
                     System.IO.File.WriteAllText(path, _txbCss.Text);
                     //Save the new or edited javascript
-                    string JSpath = Server.MapPath(ResolveUrl("templates") + "/" + _txbTemplateName.Text.Trim() + "_javascript.js");
+                    string JSpath = Server.MapPath(ResolveUrl("templates") + "/" + _objTemplate.JavascriptFileName);
                     System.IO.File.WriteAllText(JSpath, _txtJavascript.Text);
 
 
