@@ -67,6 +67,7 @@ namespace ZalneLix.SEO.SiteMap.UI
 		protected HtmlTableRow _trPortals ;
 		protected Literal _litJSTreeData;
 		SiteMapSettingsInfo _smInfo;
+		private bool _portalDataBound;
 
 		private static string _c_Header = "";
 		private static string _c_Headerdiv = "<div {0}><ul {1} {2}>";
@@ -1111,8 +1112,9 @@ namespace ZalneLix.SEO.SiteMap.UI
 				                {
 				                    if (!string.IsNullOrEmpty((string) prop.GetValue(lst, null)))
 				                    {
-				                        // The name is written onto the passed TabInfo, so the
-				                        // localised name stays on that instance for later readers.
+				                        // The name is written onto a copy of the passed TabInfo, so
+				                        // the shared instance keeps its original name.
+				                        localizeTab = tab.Clone();
 				                        localizeTab.TabName = (string) prop.GetValue(lst, null);
 				                    }
 				                    // When the text is empty, the tab is returned with its
@@ -1619,6 +1621,11 @@ namespace ZalneLix.SEO.SiteMap.UI
 		/// <param name="e">The <see cref="System.EventArgs"/> instance containing the event data.</param>
 		private void ddlPortals_SelectedIndexChanged(object sender, EventArgs e)
 		{
+			if (_portalDataBound)
+			{
+				return;
+			}
+			_portalDataBound = true;
 			var portalId = -1;
 			// If the selected value does not parse, TryParse leaves portalId at 0, not -1.
 			int.TryParse(_ddlPortals.SelectedValue, out portalId);
