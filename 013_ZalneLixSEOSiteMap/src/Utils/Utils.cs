@@ -835,7 +835,7 @@ namespace ZalneLix.SEO.SiteMap.Utils
                                             if ((tab.Value.StartDate < DateTime.Now) && (tab.Value.EndDate > DateTime.Now))
                                             {
                                                 sb.AppendLine("<url>");
-                                                sb.AppendLine(string.Format("<loc>{0}</loc>", strLocation));
+                                                sb.AppendLine(string.Format("<loc>{0}</loc>", System.Security.SecurityElement.Escape(strLocation)));
                                                 // lastmod is always today's date, not the page's
                                                 // modification date.
                                                 sb.AppendLine(string.Format("<lastmod>{0}</lastmod>",
