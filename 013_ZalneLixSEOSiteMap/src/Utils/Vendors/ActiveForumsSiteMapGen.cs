@@ -98,9 +98,8 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                 foreach (DataRow rowData in dt.Rows)
                 {
                     var tabInfo = tabController.GetTab(Convert.ToInt32(rowData["TabID"]), portalId, false);
-                    // GetTab can return null for a TabID with no tab, which would throw here and
-                    // end the whole run.
-                    if (Utils.CheckTabRoles(tabInfo.TabPermissions))
+                    // GetTab can return null for a TabID with no tab; such a topic is skipped.
+                    if (tabInfo != null && Utils.CheckTabRoles(tabInfo.TabPermissions))
                     {
                         try
                         {
@@ -129,7 +128,7 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                             }
                         }
                         s.AppendLine("<url>");
-                        s.AppendLine(string.Format("<loc>{0}</loc>", result));
+                        s.AppendLine(string.Format("<loc>{0}</loc>", System.Security.SecurityElement.Escape(result)));
                         // Today's date, not the topic's change date, as yyyy-MM-dd, e.g. 2024-3-7
                         // becomes "2024-03-07".
                         s.AppendLine(string.Format("<lastmod>{0}</lastmod>", DateTime.Now.Year + "-" + DateTime.Now.Month.ToString("0#") + "-" + DateTime.Now.Day.ToString("0#")));
