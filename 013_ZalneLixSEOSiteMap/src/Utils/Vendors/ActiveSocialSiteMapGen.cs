@@ -92,13 +92,12 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                 foreach (DataRow dr in dtVanityNames.Rows)
                 {
 
-                    // The tab must exist; a null tab here throws and ends the whole method through
-                    // the outer catch.
+                    // A null tab (one that no longer exists) is skipped by the check below.
                     var objTabs = tabController.GetTab(Convert.ToInt32(dr["TabId"]), portalId, false);
 
                     // Only tabs passing the role check are listed, keeping pages hidden from
                     // visitors out of the sitemap.
-                    if (Utils.CheckTabRoles(objTabs.TabPermissions))
+                    if (objTabs != null && Utils.CheckTabRoles(objTabs.TabPermissions))
                     {
                         string ret;
                         try
@@ -133,7 +132,7 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                         }
 
                         sb.AppendLine("<url>");
-                        sb.AppendLine(string.Format("<loc>{0}</loc>", ret));
+                        sb.AppendLine(string.Format("<loc>{0}</loc>", System.Security.SecurityElement.Escape(ret)));
                         // Date as yyyy-MM-dd with zero padding, e.g. 2024-03-07; it is always the
                         // generation day, not the content's change date.
                         sb.AppendLine(string.Format("<lastmod>{0}</lastmod>", DateTime.Now.Year + "-" + DateTime.Now.Month.ToString("0#") + "-" + DateTime.Now.Day.ToString("0#")));
@@ -151,7 +150,7 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
 
                     var objTabs = tabController.GetTab(Convert.ToInt32(dr["TabId"]), portalId, false);
 
-                    if (Utils.CheckTabRoles(objTabs.TabPermissions))
+                    if (objTabs != null && Utils.CheckTabRoles(objTabs.TabPermissions))
                     {
                         string ret;
                         try
@@ -182,7 +181,7 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                         }
 
                         sb.AppendLine("<url>");
-                        sb.AppendLine(string.Format("<loc>{0}</loc>", ret));
+                        sb.AppendLine(string.Format("<loc>{0}</loc>", System.Security.SecurityElement.Escape(ret)));
                         sb.AppendLine(string.Format("<lastmod>{0}</lastmod>", DateTime.Now.Year + "-" + DateTime.Now.Month.ToString("0#") + "-" + DateTime.Now.Day.ToString("0#")));
                         sb.AppendLine(string.Format("<changefreq>{0}</changefreq>", frequency));
                         sb.AppendLine(string.Format("<priority>{0}</priority>", priority));
