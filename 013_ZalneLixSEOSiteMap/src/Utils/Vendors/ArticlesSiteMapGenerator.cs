@@ -151,7 +151,7 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                                 var tabInfo = tabController.GetTab(module.TabID, portalId, false);
                                 // Article links are listed only when the module's tab passes the
                                 // role check.
-                                if (Utils.CheckTabRoles(tabInfo.TabPermissions))
+                                if (tabInfo != null && Utils.CheckTabRoles(tabInfo.TabPermissions))
                                 {
 
                                     foreach (var item in modulesIDs)
@@ -185,7 +185,7 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                                                 }
                                             }
                                             s.AppendLine("<url>");
-                                            s.AppendLine(string.Format("<loc>{0}</loc>", result));
+                                            s.AppendLine(string.Format("<loc>{0}</loc>", System.Security.SecurityElement.Escape(result)));
                                             // Uses today's date, not the article's date.
                                             s.AppendLine(string.Format("<lastmod>{0}</lastmod>", DateTime.Now.Year + "-" + DateTime.Now.Month.ToString("0#") + "-" + DateTime.Now.Day.ToString("0#")));
                                             s.AppendLine(string.Format("<changefreq>{0}</changefreq>", frequency));
