@@ -141,8 +141,10 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
 
                 string title = dr["Title"].ToString();
                 TabController objCtrl = new TabController();
-                // With tabId -1, GetTab can return null, and objTab.TabID would then throw.
+                // With tabId -1, GetTab can return null, and such an article is skipped.
                 TabInfo objTab = objCtrl.GetTab(tabId, portalId, false);
+                if (objTab == null)
+                    continue;
                 string path = DotNetNuke.Common.Globals.ApplicationURL(objTab.TabID);
 
                 path = path + "&ArticleID=" + articleId;
@@ -184,9 +186,8 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                 }
 
                 siteMapAux.AppendLine("<url>");
-                // The URL is written unescaped, so an "&" in it is passed into the XML as it
-                // stands.
-                siteMapAux.AppendLine(string.Format("<loc>{0}</loc>", articleUrl));
+                // The URL is escaped for XML, so an "&" in it is written as an entity.
+                siteMapAux.AppendLine(string.Format("<loc>{0}</loc>", System.Security.SecurityElement.Escape(articleUrl)));
                 siteMapAux.AppendLine(string.Format("<lastmod>{0}</lastmod>", DateTime.Now.Year+"-"+DateTime.Now.Month.ToString("0#")+"-"+DateTime.Now.Day.ToString("0#")));
                 siteMapAux.AppendLine(string.Format("<changefreq>{0}</changefreq>", frequency));
                 siteMapAux.AppendLine(string.Format("<priority>{0}</priority>", priority));
