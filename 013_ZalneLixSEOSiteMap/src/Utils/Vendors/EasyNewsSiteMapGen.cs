@@ -149,7 +149,7 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                         // method.
                         var tabId = Convert.ToInt32(kp.Key);
                         var objTabs = tabController.GetTab(tabId, portalId, false);
-                        if (Utils.CheckTabRoles(objTabs.TabPermissions))
+                        if (objTabs != null && Utils.CheckTabRoles(objTabs.TabPermissions))
                         {
 
                             try
@@ -178,7 +178,7 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                                 }
                             }
                             sb.AppendLine("<url>");
-                            sb.AppendLine(string.Format("<loc>{0}</loc>", ret));
+                            sb.AppendLine(string.Format("<loc>{0}</loc>", System.Security.SecurityElement.Escape(ret)));
                             sb.AppendLine(string.Format("<lastmod>{0}</lastmod>", DateTime.Now.Year + "-" + DateTime.Now.Month.ToString("0#") + "-" + DateTime.Now.Day.ToString("0#")));
                             sb.AppendLine(string.Format("<changefreq>{0}</changefreq>", frequency));
                             sb.AppendLine(string.Format("<priority>{0}</priority>", priority));
