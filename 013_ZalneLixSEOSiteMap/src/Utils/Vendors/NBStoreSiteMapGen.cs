@@ -101,7 +101,7 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                 if (!string.IsNullOrEmpty(ret))
                 {
                     sb.AppendLine("<url>");
-                    sb.AppendLine(string.Format("<loc>{0}</loc>", ret));
+                    sb.AppendLine(string.Format("<loc>{0}</loc>", HttpUtility.HtmlEncode(ret)));
                     sb.AppendLine(string.Format("<lastmod>{0}</lastmod>",
                         DateTime.Now.Year + "-" +
                         DateTime.Now.Month.ToString("0#") + "-" + DateTime.Now.Day.ToString("0#")));
@@ -136,7 +136,7 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                 if (!string.IsNullOrEmpty(ret))
                 {
                     sb.AppendLine("<url>");
-                    sb.AppendLine(string.Format("<loc>{0}</loc>", ret));
+                    sb.AppendLine(string.Format("<loc>{0}</loc>", HttpUtility.HtmlEncode(ret)));
                     sb.AppendLine(string.Format("<lastmod>{0}</lastmod>",
                         DateTime.Now.Year + "-" +
                         DateTime.Now.Month.ToString("0#") + "-" + DateTime.Now.Day.ToString("0#")));
