@@ -349,10 +349,11 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                                         }
                                     }
 
-                                    // If the plugin finds no match, the raw store URL is written
-                                    // as it stands.
+                                    // If the plugin finds no match, the raw store URL is written,
+                                    // escaped for the <loc> XML.
                                     if (!string.IsNullOrEmpty(myPlUrl))
                                     {
+                                        myPlUrl = System.Security.SecurityElement.Escape(myPlUrl);
 
                                         siteMapAux.AppendLine("<url>");
                                         siteMapAux.AppendLine(string.Format("<loc>{0}</loc>", myPlUrl));
@@ -401,6 +402,7 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                                         }
                                         if (!string.IsNullOrEmpty(myPlUrl))
                                         {
+                                            myPlUrl = System.Security.SecurityElement.Escape(myPlUrl);
                                             siteMapAux.AppendLine("<url>");
                                             siteMapAux.AppendLine(string.Format("<loc>{0}</loc>", myPlUrl));
                                             siteMapAux.AppendLine(string.Format("<lastmod>{0}</lastmod>",
@@ -419,6 +421,7 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                             {
                                 if (!string.IsNullOrEmpty(myPlUrl))
                                 {
+                                    myPlUrl = System.Security.SecurityElement.Escape(myPlUrl);
                                     siteMapAux.AppendLine("<url>");
                                     siteMapAux.AppendLine(string.Format("<loc>{0}</loc>", myPlUrl));
                                     siteMapAux.AppendLine(string.Format("<lastmod>{0}</lastmod>",
