@@ -618,16 +618,18 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2
         IEnumerator enumerator = arList.GetEnumerator();
         int rowCount = 0;
 
-        // An IList gives its count directly. Any other enumerable is walked once to count it and
-        // then reset, and MoveNext leaves Current on the first item.
+        // An IList gives its count directly. Any other enumerable is walked once into a list, which
+        // is counted and enumerated afresh, and MoveNext leaves Current on the first item.
         if (arList is IList)
         {
           rowCount = ((IList)arList).Count;
         }
         else
         {
-          while (enumerator.MoveNext()) { rowCount++; }
-          enumerator.Reset();
+          ArrayList items = new ArrayList();
+          while (enumerator.MoveNext()) { items.Add(enumerator.Current); }
+          rowCount = items.Count;
+          enumerator = items.GetEnumerator();
           // After this call the enumerator already sits on the first item when it is handed to
           // GetPagedObjects.
           enumerator.MoveNext();
@@ -672,6 +674,7 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2
                   else
                   {
                     o = oInfo.GetValue(o, null);
+                    if (o == null) break;
                   }
                 }
               }
@@ -771,7 +774,7 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2
             for (int i = 0; i < this.CheckedList.Count; i++)
             {
               string set = (string)this.CheckedList[i];
-              if (set.StartsWith(toFind))
+              if (set.StartsWith(toFind + " "))
               {
                 this.CheckedList.RemoveAt(i);
                 i--;
@@ -785,7 +788,7 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2
             for (int i = 0; i < this.SelectedList.Count; i++)
             {
               string set = (string)this.SelectedList[i];
-              if (set.StartsWith(toFind2))
+              if (set == toFind2 || set.StartsWith(toFind2 + " "))
               {
                 this.SelectedList.RemoveAt(i);
                 i--;
