@@ -584,8 +584,6 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2
     private object[] GetObjectsFromEnumerable(IEnumerator oEnumerator)
     {
       ArrayList objList = new ArrayList();
-      // Reset lets an enumerator that was already used be read again from the start.
-      oEnumerator.Reset();
       while (oEnumerator.MoveNext())
       {
         objList.Add(oEnumerator.Current);
@@ -832,7 +830,6 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2
             {
               oLastValue = oCurrent;
               i++;
-              iGroupingCount++;
             }
             if (iGroupingCount >= iFirstRecord && iGroupingCount < iLastRecordSearch)
             {
