@@ -164,7 +164,7 @@ namespace ZalneLix.UserMediaComponents.MyPix
                     short.TryParse(end, out num);
                     num++;
 
-                    if (num > 1)
+                    if (num > 1 && fileName.EndsWith((num - 1).ToString("000")))
                     {
                         fileName = fileName.Replace((num - 1).ToString("000"), num.ToString("000"));
                     }
@@ -277,7 +277,7 @@ namespace ZalneLix.UserMediaComponents.MyPix
                 MediaInfo media = _medCtrl.GetMediaByItem(CurrentUser.UserID, (int)Constants.MediaType.MyPix, Mi.Item);
                 if (media != null)
                 {
-                    _lblTitle.Text = media.Title;
+                    _lblTitle.Text = HttpUtility.HtmlEncode(media.Title);
                     title = media.Title;
                 }
                 else
@@ -290,9 +290,9 @@ namespace ZalneLix.UserMediaComponents.MyPix
             Literal _litImage = e.Item.FindControl("_litImage") as Literal;
             if (_litImage != null)
             {
-                _litImage.Text = "<a href=\"" + pixDirectory + CurrentUser.Username + "/" + Mi.Item +
-                    "\" rel=\"lightbox[roadtrip]\" title=\"" + title +
-                    "\"><img src=\"" + pixDirectory + CurrentUser.Username + "/Thumbnail/" + Mi.Item + "\"></a>";
+                _litImage.Text = "<a href=\"" + ResolveUrl(pixDirectory + CurrentUser.Username + "/" + Mi.Item) +
+                    "\" rel=\"lightbox[roadtrip]\" title=\"" + HttpUtility.HtmlAttributeEncode(title) +
+                    "\"><img src=\"" + ResolveUrl(pixDirectory + CurrentUser.Username + "/Thumbnail/" + Mi.Item) + "\"></a>";
             }
 
 
@@ -362,7 +362,7 @@ namespace ZalneLix.UserMediaComponents.MyPix
                     short.TryParse(end, out num);
                     num++;
 
-                    if (num > 1)
+                    if (num > 1 && fileName.EndsWith((num - 1).ToString("000")))
                     {
                         fileName = fileName.Replace((num - 1).ToString("000"), num.ToString("000"));
                     }
