@@ -98,8 +98,11 @@ namespace ZalneLix.UserMediaComponents.MyVideo.MyPix
             cnfg.TumbWidth = int.Parse(_txtTumbWidth.Text);
             cnfg.PhotoLimit = int.Parse(_txtPhotoLimit.Text);
             cnfg.ProfileUpload = _chkProfileUpload.Checked;
-            cnfg.ResizeHeight = int.Parse(_txbResHeight.Text);
-            cnfg.ResizeWidth = int.Parse(_txbResWidth.Text);
+            int resizeValue;
+            if (int.TryParse(_txbResHeight.Text, out resizeValue))
+                cnfg.ResizeHeight = resizeValue;
+            if (int.TryParse(_txbResWidth.Text, out resizeValue))
+                cnfg.ResizeWidth = resizeValue;
             cnfg.Resize = _chResize.Checked;
             cnfg.AllowTitles = _chkAllowTitles.Checked;
             
