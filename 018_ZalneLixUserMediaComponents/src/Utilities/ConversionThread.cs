@@ -42,7 +42,7 @@ namespace ZalneLix.UserMediaComponents.Utilities
                 conv.InputPath = _inputPath;
                 conv.ConvertMedia();
             }
-            if (File.Exists(_outputPath))
+            if (File.Exists(_outputPath) && new FileInfo(_outputPath).Length > 0)
             {
                 File.Delete(_inputPath);
             }
