@@ -59,13 +59,13 @@ namespace ZalneLix.UserMediaComponents.Utilities
                 return false;
             }
 
-            // After the empty, bare-scheme and short-length rejections above, every remaining path
-            // returns true.
+            // After the empty, bare-scheme and short-length rejections above, only http links that
+            // end in .flv or .swf or name a known host return true.
             if (!temp.StartsWith("http"))
             {
-                return true;
+                return false;
             }            
-            else if (temp.EndsWith(".flv"))
+            else if (temp.EndsWith(".flv") || temp.EndsWith(".swf"))
             {
                 return true;
             }
@@ -84,7 +84,7 @@ namespace ZalneLix.UserMediaComponents.Utilities
                 }
             }
 
-            return true;
+            return false;
         }
 
 
