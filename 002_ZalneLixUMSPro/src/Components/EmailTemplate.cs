@@ -58,7 +58,7 @@ namespace ZalneLix.UMS_Pro.Components
         /// </summary>
         public void SaveTemplate(string fileName, int portalID, TemplateType type)
         {
-            string TemplateFilePath = System.Web.HttpContext.Current.Server.MapPath(EmailTemplate.GetTemplatesPath(type) + "/" + portalID.ToString() + "/" + fileName + ".tpl");
+            string TemplateFilePath = System.Web.HttpContext.Current.Server.MapPath(EmailTemplate.GetTemplatesPath(type) + "/" + portalID.ToString() + "/" + Path.GetFileName(fileName) + ".tpl");
 
             if (System.IO.File.Exists(TemplateFilePath) == true)
             {
