@@ -5,7 +5,7 @@
 <umsc:UMS_ASEdit ID="ctlASEdit" runat="server" />
 <asp:Panel ID="_pnlList" runat="server" />
 <asp:Panel ID="_pnlEdit" runat="server" />
-<asp:LinkButton ID="_lnkUpdate" runat="server" />
+<asp:LinkButton ID="_lnkUpdate" runat="server" ValidationGroup="ASEdit" />
 <asp:LinkButton ID="_lnkCancel" runat="server" />
 <asp:HiddenField ID="_hfScheduleID" runat="server" />
 <dnnwc:CommandButton ID="_cmdRefresh" runat="server" />

@@ -163,6 +163,7 @@ namespace ZalneLix.UMS.UI.UserControls
 
         protected void _lnkUpdate_Click(object sender, EventArgs e)
         {
+            if (!ctlASEdit.IsValid()) return;
             var info = _asCtl.GetItem(int.Parse(_hfScheduleID.Value));
 
             if (info != null)

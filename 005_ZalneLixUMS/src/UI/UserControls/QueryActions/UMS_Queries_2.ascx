@@ -15,7 +15,7 @@
 <asp:TextBox ID="_txbActionQueryName" runat="server" />
 <asp:DropDownList ID="_ddlChooseQuery" runat="server" DataTextField="Name" DataValueField="QueryId" />
 <asp:DropDownList ID="_ddlChooseAction" runat="server" AutoPostBack="true" />
-<asp:LinkButton ID="_lnkUpdate" runat="server" />
+<asp:LinkButton ID="_lnkUpdate" runat="server" ValidationGroup="ASEdit" />
 <asp:LinkButton ID="_lnkCancel" runat="server" />
 <asp:HiddenField ID="_hfQAID" runat="server" />
 <asp:Label ID="_lblActionHelp" runat="server" />
