@@ -6,6 +6,7 @@ using System.Web.Http;
 using ZalneLix.UDM_Pro.Components;
 using ZalneLix.UDM_Pro.Domain;
 using ZalneLix.UDM_Pro.Entities;
+using DotNetNuke.Security;
 using DotNetNuke.Web.Api;
 using Newtonsoft.Json;
 
@@ -252,7 +253,7 @@ namespace ZalneLix.UDM_Pro.Services
         }
 
         [HttpPost]
-        [DnnAuthorize]
+        [DnnModuleAuthorize(AccessLevel = SecurityAccessLevel.Edit)]
         public HttpResponseMessage SaveSettings(GlobalOptionRequest request)
         {
             var result = new AddEditResponse();
@@ -332,7 +333,7 @@ namespace ZalneLix.UDM_Pro.Services
         }
 
         [HttpPost]
-        [DnnAuthorize]
+        [DnnModuleAuthorize(AccessLevel = SecurityAccessLevel.Edit)]
         public HttpResponseMessage SaveGlobalOption(GlobalOptionRequest request)
         {
             var result = new AddEditResponse();
