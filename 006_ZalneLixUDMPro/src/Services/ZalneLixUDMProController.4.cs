@@ -36,7 +36,7 @@ namespace ZalneLix.UDM_Pro.Services
                 using (IDataContext ctx = DataContext.Instance())
                 {
                     // The country id is passed as parameter @0, not joined into the SQL text.
-                    _regionList = ctx.ExecuteQuery<CountryRegionResponse>(CommandType.Text, "select * from Lists  where ListName='Region' and ParentId=@0 order by Text", request.CountryId.ToString()).ToList();
+                    _regionList = ctx.ExecuteQuery<CountryRegionResponse>(CommandType.Text, "select * from {databaseOwner}{objectQualifier}Lists  where ListName='Region' and ParentId=@0 order by Text", request.CountryId.ToString()).ToList();
                 }
             }
 
