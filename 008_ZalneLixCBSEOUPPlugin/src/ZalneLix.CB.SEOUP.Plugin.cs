@@ -67,8 +67,10 @@ namespace ZalneLix.CB.SEOUP.Plugin
         
         /// <summary>
         /// Maps an incoming friendly address back to an internal page. It strips the portal alias
-        /// from the front and then looks the rest up in the rewrite rules table. Returns true only
-        /// when a rule was found, and then parsedUrl is "~/" plus the rule's UrlRewrite.
+        /// from the front and then looks the rest up in the rewrite rules table. Returns true when
+        /// a rule was found, and then parsedUrl is "~/" plus the rule's UrlRewrite. A /TabId/ address
+        /// that PluginUtils.ParseFreeUrlEx turns into a friendly one also returns true, with that
+        /// address, which the provider then redirects to.
         /// </summary>
         public bool ParseRewriteUrl42x(string urlToParse, string sendTo, out string parsedUrl, string pageExtension, string replaceChar, bool encodeNationalChars)
         {
