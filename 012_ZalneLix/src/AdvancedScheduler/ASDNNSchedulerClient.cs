@@ -118,17 +118,6 @@ namespace ZalneLix.AdvancedScheduler
 					info.NextStart!=Null.NullDate &&
 					info.NextStart<=DateTime.Now)
 				{
-					Assembly assembly = System.Reflection.Assembly.Load(info.ObjectAssemblyName);
-
-					Type objType = assembly.GetType(info.ObjectClassPath);
-					// A class that cannot be found is skipped without recording an error, and the
-					// job stays due.
-					if (objType == null )
-					{
-						continue;
-					}
-
-					Object obj = System.Activator.CreateInstance(objType);
                     String errMsg = "";
                     bool wasError = false;
 
@@ -137,6 +126,17 @@ namespace ZalneLix.AdvancedScheduler
 					// to the next job.
 					try
 					{
+						Assembly assembly = System.Reflection.Assembly.Load(info.ObjectAssemblyName);
+
+						Type objType = assembly.GetType(info.ObjectClassPath);
+						// A class that cannot be found is skipped without recording an error, and the
+						// job stays due.
+						if (objType == null )
+						{
+							continue;
+						}
+
+						Object obj = System.Activator.CreateInstance(objType);
 						(obj as ASSchedulerClientInterface).DoWork(info.ObjectParams);
 						ASTools.Dbg("ASHelper.Page_Load Just After Action");
 					}
