@@ -140,6 +140,7 @@ namespace ZalneLix.SEO.SiteMap.Utils
                             var temp = "";
                             var permanent = new StringBuilder();
                             int k = 1;
+                            int urlCount = 0;
                             var permanentCounter = new ArrayList();
                             var realCounter = new ArrayList();
 
@@ -163,16 +164,18 @@ namespace ZalneLix.SEO.SiteMap.Utils
                                                   + permanent.ToString().Length
                                                   + temp.Length + 6; //2=\r\n*3veces	
 
-                                    // Only the size limit is checked per part, not the URL count.
-                                    if (len < 10485760)
+                                    // Both the size limit and the URL count are checked per part.
+                                    if (len < 10485760 && urlCount < 50000)
                                     {
                                         permanent.Append(temp);
+                                        urlCount = urlCount + 1;
                                     }
                                     else
                                     {
                                         saveSiteMapPart(permanent, k, portalSettings, portalAlias, settings, realCounter, permanentCounter);
                                         permanent = new StringBuilder();
                                         permanent.Append(temp);
+                                        urlCount = 1;
                                         k = k + 1;
                                     }
                                     temp = "";
