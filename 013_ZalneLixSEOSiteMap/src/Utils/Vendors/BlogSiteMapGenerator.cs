@@ -131,7 +131,7 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                     }
 
                     s.AppendLine("<url>");
-                    s.AppendLine(string.Format("<loc>{0}</loc>", result));
+                    s.AppendLine(string.Format("<loc>{0}</loc>", System.Security.SecurityElement.Escape(result)));
                     // Today's date, not the post's publish date.
                     s.AppendLine(string.Format("<lastmod>{0}</lastmod>", DateTime.Now.Year + "-" + DateTime.Now.Month.ToString("0#") + "-" + DateTime.Now.Day.ToString("0#") ));
                     s.AppendLine(string.Format("<changefreq>{0}</changefreq>", frequency));

@@ -116,11 +116,11 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                 foreach (DataRow product in dt.Rows)
                 {
 
-                    // A missing tab makes objTabs null and the role check throws, ending the
-                    // method through the outer catch.
+                    // A missing tab makes objTabs null and the entry is skipped by the check
+                    // below.
                     var objTabs = tabController.GetTab(Convert.ToInt32(product["TabId"]), portalId, false);
 
-                    if (Utils.CheckTabRoles(objTabs.TabPermissions))
+                    if (objTabs != null && Utils.CheckTabRoles(objTabs.TabPermissions))
                     {
                         string ret;
                         try
@@ -157,7 +157,7 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                         }
 
                         sb.AppendLine("<url>");
-                        sb.AppendLine(string.Format("<loc>{0}</loc>", ret));
+                        sb.AppendLine(string.Format("<loc>{0}</loc>", System.Security.SecurityElement.Escape(ret)));
                         sb.AppendLine(string.Format("<lastmod>{0}</lastmod>",
                             DateTime.Now.Year + "-" +
                             DateTime.Now.Month.ToString("0#") + "-" + DateTime.Now.Day.ToString("0#")));

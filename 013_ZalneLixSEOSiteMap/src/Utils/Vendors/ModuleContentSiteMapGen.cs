@@ -19,7 +19,7 @@ namespace ZalneLix.SEO.SiteMap.Utils
         internal static void AppendUrl(StringBuilder s, string location, string frequency, string priority)
         {
             s.AppendLine("<url>");
-            s.AppendLine(string.Format("<loc>{0}</loc>", location));
+            s.AppendLine(string.Format("<loc>{0}</loc>", System.Security.SecurityElement.Escape(location)));
             s.AppendLine(string.Format("<lastmod>{0}</lastmod>", DateTime.Now.Year + "-" + DateTime.Now.Month.ToString("0#") + "-" + DateTime.Now.Day.ToString("0#")));
             s.AppendLine(string.Format("<changefreq>{0}</changefreq>", frequency));
             s.AppendLine(string.Format("<priority>{0}</priority>", priority));
