@@ -53,6 +53,7 @@ namespace ZalneLix.UMS_Pro.Tests
             /// </summary>
             public void ProfileProviderOff()
             {
+                Grant("Audit View");
                 Assert.False((bool)Post("AuditProvider/EnableDisableAudit", "{\"PortalId\":1,\"ProviderName\":\"UMSProProfileProvider\",\"ProfileList\":[]}")["OK"]);
             }
 
@@ -225,6 +226,7 @@ namespace ZalneLix.UMS_Pro.Tests
             _site.Execute("INSERT INTO Users (Username, DisplayName, Email, FirstName, LastName) VALUES ('aud1', 'aud1', 'aud1@example.com', 'Ana', 'Kos'); " +
                 "INSERT INTO UserPortals (UserId, PortalId) SELECT UserID, 1 FROM Users WHERE Username = 'aud1'");
             int userId = _site.Scalar("SELECT UserID FROM Users WHERE Username = 'aud1'");
+            _site.Grant("Audit View");
             Assert.True((bool)_site.Post("AuditProvider/EnableDisableAudit", "{\"PortalId\":1,\"ProviderName\":\"UMSProMembershipProvider\",\"LastName\":true}")["OK"]);
 
             // The profile editor saves a new last name: DNN saves the user through the membership provider that web.config names.
@@ -236,6 +238,17 @@ namespace ZalneLix.UMS_Pro.Tests
             Assert.False((bool)_site.Post("AuditProvider/EnableDisableAudit", "{\"PortalId\":1,\"ProviderName\":\"UMSProMembershipProvider\"}")["OK"]);
             Assert.Equal(1, _site.Scalar("SELECT COUNT(*) FROM ZalneLix_UMS_Pro_Audit_Users WHERE UserId = " + userId));
             Assert.Equal("Novak", _site.Text("SELECT FieldValueNew FROM ZalneLix_UMS_Pro_Audit_Users WHERE UserId = " + userId + " AND FieldName = 'LastName'"));
+        }
+
+        [Fact]
+        public void AnArchiveUnzipsIntoItsOwnFolder()
+        {
+            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "umspro-unzip-" + Guid.NewGuid().ToString("N"));
+            string zip = System.IO.Path.Combine(folder, "users.zip");
+            Tools.Utils.ZipFile(new object[] { Encoding.UTF8.GetBytes("Username\nana") }, new[] { "users.csv" }, zip);
+            Assert.Equal(new[] { "users.csv" }, Tools.Utils.UnZipFile(zip));
+            Assert.Equal("Username\nana", System.IO.File.ReadAllText(System.IO.Path.Combine(folder, "users.csv")));
+            System.IO.Directory.Delete(folder, true);
         }
 
         [Fact]
