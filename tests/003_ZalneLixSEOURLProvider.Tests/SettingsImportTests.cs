@@ -160,6 +160,33 @@ namespace ZalneLix.SEO.URLProvider.Tests
         }
 
         [Fact]
+        public void ExcelImportWizardLeavesOutARuleDeletedInItsLastStep()
+        {
+            byte[] workbook = Workbook(new[] { "New", "Old" }, new[] { "/ZalneLix-SEO-Site-Map.aspx", "/wizard-old-map.aspx" },
+                new[] { "/ZalneLix-SEO-Site-Map.aspx", "/wizard-older-map.aspx" });
+            string aliases = Query("SELECT COUNT(*) FROM PortalAlias");
+            try
+            {
+                string page = Upload(_utilities, Get(_utilities), _ctr + "IEUtils$_btnImportExcel", _ctr + "IEUtils$cmdImportExcel", "rules.xlsx", workbook);
+                string wizard = Screen("ImportWizard");
+                page = Next(wizard, page, _ctr + "_ddlWorksheets", "Rules");
+                page = Next(wizard, page, _ctr + "_ddlSearchTab", "New", _ctr + "_ddlRedirectUrl", "Old");
+                // The grid's delete of the first prepared rule, as its script sends it.
+                string row = System.Uri.EscapeDataString("<r><c>1</c><c>/ZalneLix-SEO-Site-Map.aspx</c><c>/wizard-old-map.aspx</c><c>" + _site.SiteMapModule.TabID + "</c></r>");
+                page = WebForm.PostBack(_client, wizard, page, "", "ctr" + _site.NotFoundModule.ModuleID + "__gridRules_EventList", "DELETE 0 " + row + ";");
+                Assert.DoesNotContain("/wizard-old-map.aspx", page);
+                page = Next(wizard, page);
+                Assert.Contains("1 redirect rules imported from 1 rows.", page);
+                Assert.Equal("/wizard-older-map.aspx", Query("SELECT GROUP_CONCAT(Url) FROM ZalneLix_SEOUP_RedirectRules WHERE Url LIKE '/wizard-%'"));
+                Assert.Equal(aliases, Query("SELECT COUNT(*) FROM PortalAlias"));
+            }
+            finally
+            {
+                _site.Execute("DELETE FROM ZalneLix_SEOUP_RedirectRules WHERE Url LIKE '/wizard-%'");
+            }
+        }
+
+        [Fact]
         public void PlugRulesFlagIsSavedWithTheOtherGlobalSettings()
         {
             File.WriteAllText(_site.ConfigFile("global_settings.xml"), "<GlobalConfiguration><CapitalsURLToSmallLetters>true</CapitalsURLToSmallLetters></GlobalConfiguration>");

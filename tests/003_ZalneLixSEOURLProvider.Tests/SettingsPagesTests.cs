@@ -238,6 +238,29 @@ namespace ZalneLix.SEO.URLProvider.Tests
         }
 
         [Fact]
+        public void PagesMakesARuleThePagesAddressWhenItHasNoneYet()
+        {
+            // The page's status-200 rules set aside for the test (as 302), so the page has no address rule.
+            Execute("UPDATE ZalneLix_SEOUP_RedirectRules SET HttpStatus = 302 WHERE TabId = @id AND HttpStatus = 200", SiteMapTab);
+            Execute("INSERT INTO ZalneLix_SEOUP_RedirectRules (PortalId, TabId, HttpStatus, Url, Manual, Locale) VALUES (1, @id, 301, '/new-map.aspx', 1, 'en-US')", SiteMapTab);
+            int rule = (int)Scalar("SELECT MAX(RedirectId) FROM ZalneLix_SEOUP_RedirectRules WHERE TabId = @id", SiteMapTab);
+            string events = "ctr" + _site.NotFoundModule.ModuleID + "_Pages__grdRedirectRules_EventList";
+            try
+            {
+                string row = Uri.EscapeDataString("<r><c>" + rule + "</c><c>/new-map.aspx</c><c>en-US</c><c>200</c><c>True</c><c></c><c>False</c><c>False</c><c>False</c></r>");
+                Post("tabPages", OpenSiteMapPage(), "", events, "UPDATE 0 " + row + ";");
+                Assert.Equal(1, Scalar("SELECT COUNT(*) FROM ZalneLix_SEOUP_RedirectRules WHERE RedirectId = @id AND HttpStatus = 200", rule));
+            }
+            finally
+            {
+                Execute("DELETE FROM ZalneLix_SEOUP_SubRedirectRules WHERE RedirectId = @id", rule);
+                Execute("DELETE FROM ZalneLix_SEOUP_RedirectRules WHERE RedirectId = @id", rule);
+                Execute("UPDATE ZalneLix_SEOUP_RedirectRules SET HttpStatus = 200 WHERE TabId = @id AND HttpStatus = 302", SiteMapTab);
+                _site.ClearCaches();
+            }
+        }
+
+        [Fact]
         public void PagesAddsAPartialRuleThatRedirectsTheAddressesBelowIt()
         {
             OpenSiteMapPage();

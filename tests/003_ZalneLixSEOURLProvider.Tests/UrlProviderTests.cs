@@ -282,6 +282,25 @@ namespace ZalneLix.SEO.URLProvider.Tests
         }
 
         [Fact]
+        public void ProviderEntryWithoutItsOptionalSettingsServesThePages()
+        {
+            string webConfig = Path.Combine(_site.WebRoot, "web.config");
+            string saved = File.ReadAllText(webConfig);
+            string entry = " includePageName=\"true\" regexMatch=\"[^a-zA-Z0-9 _-]\"";
+            Assert.Contains(entry, saved);
+            // The friendly-URL provider's entry with no includePageName, regexMatch or fileExtension: their defaults hold.
+            File.WriteAllText(webConfig, saved.Replace(entry, ""));
+            try
+            {
+                Assert.Equal(HttpStatusCode.OK, _site.Get("ZalneLix-SEO-Site-Map.aspx").StatusCode);
+            }
+            finally
+            {
+                File.WriteAllText(webConfig, saved);
+            }
+        }
+
+        [Fact]
         public void ChangedPageGetsItsNewAddressAndTheOldOneRedirects()
         {
             _site.Execute("INSERT INTO Tabs (PortalID, TabName, TabPath) VALUES (1, 'Price List', '//PriceList')");
