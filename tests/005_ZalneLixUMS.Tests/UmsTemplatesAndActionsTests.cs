@@ -88,6 +88,25 @@ namespace ZalneLix.UMS.Tests
         }
 
         [Fact]
+        public void QueryActionAddedAfterEditingAnotherIsANewOne()
+        {
+            HttpClient client = _site.Client();
+            string queryId = SaveQuery(client, "no ids", "SELECT UserID AS UserId FROM Users WHERE 1 = 0");
+            string first = DefineQueryAction(client, "first action", queryId, 4);
+            string prefix = Ctr("$ctlQueries_2$");
+            string url = MainUrl("tabQueries");
+            // One is opened for editing and left with cancel; then "add" on the same page.
+            string page = WebForm.PostBack(client, url, Get(client, url), prefix + "_cmdEditActionQuery", prefix + "_lbxActionsQueries", first);
+            page = WebForm.PostBack(client, url, page, prefix + "_lnkCancel");
+            page = WebForm.PostBack(client, url, page, prefix + "_cmdAddActionQuery");
+            page = WebForm.PostBack(client, url, page, prefix + "_ddlChooseAction", prefix + "_ddlChooseAction", "4");
+            WebForm.PostBack(client, url, page, prefix + "_lnkUpdate", prefix + "_txbActionQueryName", "second action", prefix + "_ddlChooseQuery", queryId);
+
+            Assert.Equal("first action", UmsSite.Scalar("SELECT Name FROM ZalneLix_UMS_ActionsQueries WHERE ActionQueryId = @p0", first));
+            Assert.NotNull(UmsSite.Scalar("SELECT ActionQueryId FROM ZalneLix_UMS_ActionsQueries WHERE Name = 'second action'"));
+        }
+
+        [Fact]
         public void MappingTemplateIsSavedFromASampleFileLoadedBackAndDeleted()
         {
             HttpClient client = _site.Client();

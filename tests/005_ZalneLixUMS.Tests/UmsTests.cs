@@ -278,6 +278,33 @@ namespace ZalneLix.UMS.Tests
         }
 
         [Fact]
+        public void MovingUsersOfTheRolesPortalAddsThemToTheRole()
+        {
+            HttpClient client = _site.Client();
+            UmsSite.Execute("INSERT INTO Roles (PortalID, RoleName) VALUES (1, 'Movers')");
+            int roleId = Convert.ToInt32(UmsSite.Scalar("SELECT RoleID FROM Roles WHERE RoleName = 'Movers'"));
+            Get(client, MainUrl("tabRoles"));
+            Check(client, "user2", "user3");
+
+            string moved = Service(client, "UMS_RolesService", "ExecuteAction", "{\"action\":\"4\",\"nodeID\":\"role_1_" + roleId + "\",\"date1\":\"\",\"date2\":\"\"}");
+
+            Assert.Contains("Users moved to Role.", moved);
+            Assert.Equal(2L, Convert.ToInt64(UmsSite.Scalar("SELECT COUNT(*) FROM UserRoles WHERE RoleID = @p0", roleId)));
+        }
+
+        [Fact]
+        public void GrantingAPermissionThatTheRoleHoldsKeepsIt()
+        {
+            HttpClient client = _site.Client();
+            Get(client, MainUrl("tabRoles"));
+            Service(client, "UMS_SecurityService", "GetPermission", "{\"action\":\"RolesEditing\"}");
+
+            Service(client, "UMS_SecurityService", "SetPermission", "{\"actions\":[\"RolesEditing\"],\"roleID\":\"role_1_1\",\"allow\":true}");
+
+            Assert.Contains("1_1|", Service(client, "UMS_SecurityService", "GetPermission", "{\"action\":\"RolesEditing\"}"));
+        }
+
+        [Fact]
         public void AuditProvidersWriteTheChangesOnceSwitchedOn()
         {
             HttpClient client = _site.Client();
