@@ -160,8 +160,17 @@ namespace ZalneLix.UDM_Pro.Tests
 
             JToken listed = _site.Post("PopulateDataTable", "{\"CategoryId\":0,\"ModuleId\":" + PeopleModule + "}");
             Assert.True((bool)listed["OK"], listed.ToString());
-            Assert.Equal("\\Portals\\1\\ZalneLix.UDM_Pro\\Gallery\\ToveLie.png", (string)listed["peopleList"].Single(p => (int)p["EntityId"] == person)["Photo"]);
+            Assert.Equal("\\Portals\\1\\ZalneLix.UDM_Pro\\Gallery\\" + person + "_ToveLie.png", (string)listed["peopleList"].Single(p => (int)p["EntityId"] == person)["Photo"]);
             Assert.Equal("0", (string)_site.Post("GetLocationForUser", "{\"ModuleId\":" + PeopleModule + ",\"ElementId\":" + person + "}")["Lat"]);
+        }
+
+        [Fact]
+        public void WizardSavesAPersonWhoseEmptyFieldsComeAsNull()
+        {
+            string module = PeopleModule.ToString();
+            JToken added = Wizard("{\"EntityId\":0,\"ModuleId\":" + module + ",\"CurrentModuleId\":" + module + ",\"CategoryId\":0,\"FirstName\":\"Eva\",\"LastName\":\"Moe\"," +
+                "\"Email\":\"eva@127.0.0.1\",\"Skype\":null}");
+            Assert.Equal("Created new Person: Eva Moe", (string)added["Message"]);
         }
 
         [Fact]
@@ -218,6 +227,16 @@ namespace ZalneLix.UDM_Pro.Tests
             JToken category = ((JArray)_site.Post("DdlPopulateCategory", "{}")).Single(c => (string)c["CategoryName"] == "Partners");
             _site.Post("CategoryRemove", "{\"CategoryId\":" + category["EntityId"] + ",\"Delete\":true}");
             Assert.DoesNotContain(((JArray)_site.Post("DdlPopulateCategory", "{}")), c => (string)c["CategoryName"] == "Partners");
+        }
+
+        [Fact]
+        public void CategoryDescriptionIsEditedKeepingItsName()
+        {
+            Assert.True((bool)_site.Post("AddNewCategory", "{\"CategoryId\":0,\"CategoryName\":\"Suppliers\",\"CategoryDescription\":\"Firm suppliers\"}")["OK"]);
+            JToken category = ((JArray)_site.Post("DdlPopulateCategory", "{}")).Single(c => (string)c["CategoryName"] == "Suppliers");
+            JToken edited = _site.Post("AddNewCategory", "{\"CategoryId\":" + category["EntityId"] + ",\"CategoryName\":\"Suppliers\",\"CategoryDescription\":\"Our suppliers\"}");
+            Assert.True((bool)edited["OK"], edited.ToString());
+            Assert.Equal("Our suppliers", (string)_site.Post("PopulateCategory", "{\"CategoryId\":" + category["EntityId"] + "}")["CategoryDescription"]);
         }
 
         [Fact]
@@ -481,6 +500,18 @@ namespace ZalneLix.UDM_Pro.Tests
                     "[HASREVIEWS] reviewed[/HASREVIEWS][ISFIRMOWNER] owner[/ISFIRMOWNER]", user);
             });
             Assert.Equal("admin#1:admin Hamar [X] owner", parsed);
+        }
+
+        [Fact]
+        public void NotEqualExpressionWithAListShowsItsBlockOnlyForValuesOutsideTheList()
+        {
+            string parsed = (string)_site.RunInWebApp(delegate
+            {
+                HttpContext.Current.Items["PortalSettings"] = new PortalSettings(1);
+                return TemplateItemParser.ParseTemplate("[EXPRESSION:USERNAME:<>:admin,jane]listed[/EXPRESSION:USERNAME:<>:admin,jane]" +
+                    "[EXPRESSION:USERNAME:<>:jane,joe]not listed[/EXPRESSION:USERNAME:<>:jane,joe]", UserController.GetUserById(1, 1));
+            });
+            Assert.Equal("not listed", parsed);
         }
     }
 }
