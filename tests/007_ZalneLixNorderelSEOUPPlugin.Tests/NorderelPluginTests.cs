@@ -153,6 +153,33 @@ namespace ZalneLix.Norderel.SEOUP.Plugin.Tests
             Assert.Equal("/lang/en-us/games/puzzle-box.aspx", _site.ProductAddress(4));
         }
 
+        private static object SortFieldSetting()
+        {
+            return CacheUtils.GetModuleSettings(Consts._c_ZALNELIX_NORDEREL_SORTFIELD_REPLACE_ON_OFF, false.ToString());
+        }
+
+        private static object SortFieldSettingAfterTheCacheIsCleared()
+        {
+            CacheUtils.RemoveCacheModuleItems();
+            return SortFieldSetting();
+        }
+
+        [Fact]
+        public void ClearedModuleCacheGivesTheChangedSetting()
+        {
+            _site.RunInWebApp(SortFieldSetting);
+            _site.Execute("INSERT INTO ModuleSettings (ModuleID, SettingName, SettingValue) VALUES (1, 'ZALNELIX_NORDEREL_SORTFIELD_REPLACE_ON_OFF', 'True')");
+            try
+            {
+                Assert.Equal("True", _site.RunInWebApp(SortFieldSettingAfterTheCacheIsCleared));
+            }
+            finally
+            {
+                _site.Execute("DELETE FROM ModuleSettings WHERE SettingName = 'ZALNELIX_NORDEREL_SORTFIELD_REPLACE_ON_OFF'");
+                _site.RunInWebApp(SortFieldSettingAfterTheCacheIsCleared);
+            }
+        }
+
         private HttpResponseMessage CallService(string method)
         {
             StringContent content = new StringContent("<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>" +
