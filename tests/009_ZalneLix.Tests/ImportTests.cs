@@ -253,6 +253,27 @@ namespace ZalneLix.ExtSrcMembershipImport.Tests
             Assert.Null(TemplateFile("tpl2"));
         }
 
+        [Fact]
+        public void TemplatesGridLeavesTheRenameRowOnCancel()
+        {
+            string page = PostBack(_site.Get(ScreenUrl), Field("ManageTemplates1$cmdAddNewTemplate"), Field("txtSql"), "SELECT login FROM people",
+                Field("ManageTemplates1$txtNewTemplate"), "tpl3");
+            try
+            {
+                page = PostBack(page, Field("ManageTemplates1$cmdManageTemplates"));
+                page = PostBack(page, GridCommand(page, "Rename"));
+                Assert.Contains("txtTemplateFileName", page);
+
+                page = PostBack(page, GridCommand(page, "Cancel"));
+                Assert.DoesNotContain("txtTemplateFileName", page);
+                Assert.NotEqual("", GridCommand(page, "Rename"));
+            }
+            finally
+            {
+                File.Delete(TemplateFile("tpl3"));
+            }
+        }
+
         private string TemplateFile(string name)
         {
             return Directory.GetFiles(_site.WebRoot, name + ".xml", SearchOption.AllDirectories).FirstOrDefault();
