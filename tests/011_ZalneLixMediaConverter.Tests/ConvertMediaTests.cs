@@ -66,5 +66,68 @@ namespace ZalneLix.MediaConverter.Tests
                 Directory.Delete(folder, true);
             }
         }
+
+        [Fact]
+        public void VideoAskedAsMp4IsEncodedOverAnFlvOfItsNameLeftFromAnEarlierRun()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string input = Path.Combine(folder, "clip.avi");
+            try
+            {
+                ProcessStartInfo start = new ProcessStartInfo("ffmpeg", "-nostdin -v error -f lavfi -i testsrc=duration=2:size=320x240:rate=15 \"" + input + "\"");
+                start.UseShellExecute = false;
+                using (Process ffmpeg = Process.Start(start))
+                {
+                    ffmpeg.WaitForExit();
+                }
+                // The encoders write .flv first; a .flv of that name from an earlier run must not pass for the new video.
+                File.WriteAllText(Path.Combine(folder, "clip.flv"), "earlier run");
+
+                MediaConverter converter = new MediaConverter();
+                converter.CodecsPath = Codecs();
+                converter.InputPath = input;
+                converter.OutputPath = Path.Combine(folder, "clip.mp4");
+                converter.BitRate = 150000;
+                converter.ConvertMedia();
+
+                byte[] video = File.ReadAllBytes(Path.Combine(folder, "clip.mp4"));
+                Assert.Equal("FLV", System.Text.Encoding.ASCII.GetString(video, 0, 3));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void ScreenshotIsTakenWhereTheDecimalSeparatorIsAComma()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string video = Path.Combine(folder, "clip.flv");
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                ProcessStartInfo start = new ProcessStartInfo("ffmpeg", "-nostdin -v error -f lavfi -i testsrc=duration=2:size=320x240:rate=15 \"" + video + "\"");
+                start.UseShellExecute = false;
+                using (Process ffmpeg = Process.Start(start))
+                {
+                    ffmpeg.WaitForExit();
+                }
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+
+                MediaConverter converter = new MediaConverter();
+                converter.CodecsPath = Codecs();
+                converter.OutputPath = video;
+                Assert.True(converter.CaptureScreenshot("shot.jpg", 0.35f, 160, 120));
+                Assert.True(File.Exists(Path.Combine(folder, "shot.jpg")));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+                Directory.Delete(folder, true);
+            }
+        }
     }
 }
