@@ -290,5 +290,35 @@ namespace ZalneLix.QueryManager.Tests
             Assert.Contains(Directory.GetFiles(Path.Combine(_site.WebRoot, "App_Data", "Mail"), "*.eml").Select(File.ReadAllText),
                 m => m.Contains("To: errors@127.0.0.1") && m.Contains("Error occured when performing scheduled action"));
         }
+
+        [Fact]
+        public void SchedulerTaskGoesOnPastAJobWhoseAssemblyIsGone()
+        {
+            int queryId = AddQuery("After a removed module", "SELECT UserID AS UserId FROM Users");
+            _site.Execute("INSERT INTO ZalneLix_QM_ActionsQueries (PortalId, ActionId, QueryId, ActionParams, Name) " +
+                "SELECT 1, ActionId, @query, '<config />', 'Weekly' FROM ZalneLix_QM_Actions WHERE Symbol = 'NOACTION'", "@query", queryId);
+            int actionQueryId = _site.Scalar("SELECT ActionQueryId FROM ZalneLix_QM_ActionsQueries WHERE Name = 'Weekly'");
+            string config = "<config><param name=\"ScheduleKind\" value=\"R\" /><param name=\"RepeatValue\" value=\"1\" /><param name=\"RepeatUnit\" value=\"d\" /></config>";
+            // A job left by a module whose assembly has been removed, due before the job after it.
+            _site.Execute("INSERT INTO ZalneLix_AS_Schedules (StartingParams, NextStart, Enabled, ObjectParams, ObjectClassPath, ObjectAssemblyName) " +
+                "VALUES (@config, NOW() - INTERVAL 1 MINUTE, 1, 'gone', 'ZalneLix.Removed.Client', 'ZalneLix.Removed')", "@config", config);
+            _site.Execute("INSERT INTO ZalneLix_AS_Schedules (StartingParams, NextStart, Enabled, ObjectParams, ObjectClassPath, ObjectAssemblyName) " +
+                "VALUES (@config, NOW() - INTERVAL 1 MINUTE, 1, @params, 'ZalneLix.QueryManager.QMActions.QMASchedulerClient', 'ZalneLix.QueryManager')",
+                "@config", config, "@params", actionQueryId.ToString());
+            try
+            {
+                Assert.True(_site.RunTask("ZalneLix.AdvancedScheduler.ASDNNSchedulerClient"));
+
+                Assert.Contains("ZalneLix.Removed", (string)SqlHelper.ExecuteScalar(DataProvider.Instance().ConnectionString, CommandType.Text,
+                    "SELECT ErrorMessage FROM ZalneLix_AS_Schedules WHERE ObjectParams = 'gone'"));
+                // The job after it has run (its query fails on this machine, as in the test above).
+                Assert.StartsWith("ZalneLix.QueryManager.QMActions.QMASchedulerClient: Error running specified query.", (string)SqlHelper.ExecuteScalar(
+                    DataProvider.Instance().ConnectionString, CommandType.Text, "SELECT ErrorMessage FROM ZalneLix_AS_Schedules WHERE ObjectParams = '" + actionQueryId + "'"));
+            }
+            finally
+            {
+                _site.Execute("DELETE FROM ZalneLix_AS_Schedules WHERE ObjectParams IN ('gone', @params)", "@params", actionQueryId.ToString());
+            }
+        }
     }
 }
