@@ -156,6 +156,30 @@ namespace ZalneLix.SEO.SiteMap.Tests
         }
 
         [Fact]
+        public void SiteMapXmlWithAPageInALanguageIsWellFormed()
+        {
+            string connection = DataProvider.Instance().ConnectionString;
+            SqlHelper.ExecuteNonQuery(connection, CommandType.Text,
+                "INSERT INTO Tabs (PortalID, TabName, ParentId, Level, TabPath, CultureCode) VALUES (1, 'Seite', @parent, 1, '//Seite', 'de-DE')",
+                new SqlParameter("@parent", _site.Module.TabID));
+            int tabId = Convert.ToInt32(SqlHelper.ExecuteScalar(connection, CommandType.Text, "SELECT MAX(TabID) FROM Tabs"));
+            SqlHelper.ExecuteNonQuery(connection, CommandType.Text, "INSERT INTO TabPermission (TabID, RoleID, PermissionKey) VALUES (@tab, -1, 'VIEW')",
+                new SqlParameter("@tab", tabId));
+            try
+            {
+                // Its address carries the language after an "&".
+                System.Xml.Linq.XDocument xml = System.Xml.Linq.XDocument.Parse((string)_site.RunInWebApp(SiteMapXml));
+                Assert.Contains(xml.Descendants("{http://www.google.com/schemas/sitemap/0.84}loc"),
+                    loc => loc.Value == "http://127.0.0.1:8080/Default.aspx?tabid=" + tabId + "&language=de-DE");
+            }
+            finally
+            {
+                SqlHelper.ExecuteNonQuery(connection, CommandType.Text, "DELETE FROM TabPermission WHERE TabID = @tab; DELETE FROM Tabs WHERE TabID = @tab",
+                    new SqlParameter("@tab", tabId));
+            }
+        }
+
+        [Fact]
         public void ScheduledTaskWritesTheSiteMapFile()
         {
             // With the entries of the articles module and of the shop on: an article and a product, at their plugins' addresses.
@@ -222,6 +246,31 @@ namespace ZalneLix.SEO.SiteMap.Tests
         }
 
         [Fact]
+        public void ListTemplateEditorKeepsTheClassesOfTheTemplateItEdits()
+        {
+            string url = ViewUrl("ManageUnorderedTemplates");
+            string[] next = { Field("_imbNext.x"), "1", Field("_imbNext.y"), "1" };
+            string page = _site.Get(url);
+            page = WebForm.PostBack(_site.Client, url, page, "", next);
+            page = WebForm.PostBack(_site.Client, url, page, "", next);
+            page = WebForm.PostBack(_site.Client, url, page, "", next.Concat(new[] { Field("_txtMainStyleClass"), "kept", Field("_txtMainULId"), "keptList" }).ToArray());
+            page = WebForm.PostBack(_site.Client, url, page, "", next);
+            WebForm.PostBack(_site.Client, url, page, "", next.Concat(new[] { Field("_txbTemplateName"), "kept" }).ToArray());
+
+            // The template is chosen again and saved with its steps as they show it.
+            page = _site.Get(url);
+            page = WebForm.PostBack(_site.Client, url, page, "", next.Concat(new[] { Field("_lbxTemplates"), "kept.upl" }).ToArray());
+            page = WebForm.PostBack(_site.Client, url, page, "", next);
+            page = WebForm.PostBack(_site.Client, url, page, "", next);
+            page = WebForm.PostBack(_site.Client, url, page, "", next);
+            WebForm.PostBack(_site.Client, url, page, "", next.Concat(new[] { Field("_txbTemplateName"), "kept" }).ToArray());
+
+            string template = File.ReadAllText(Path.Combine(_site.WebRoot, "DesktopModules/ZalneLix.SEO.Site-Map/templates/kept.upl"));
+            Assert.Contains("<RootDivClass>kept</RootDivClass>", template);
+            Assert.Contains("<RootULId>keptList</RootULId>", template);
+        }
+
+        [Fact]
         public void SiteMapTemplateEditorWritesTheTemplateAndItsStylesheet()
         {
             string url = ViewUrl("ManageTemplates");
@@ -236,6 +285,29 @@ namespace ZalneLix.SEO.SiteMap.Tests
             string templates = Path.Combine(_site.WebRoot, "DesktopModules/ZalneLix.SEO.Site-Map/templates");
             Assert.Contains("<layout>Directory</layout>", File.ReadAllText(Path.Combine(templates, "boxes.tpl")));
             Assert.Equal(".box { margin: 0; }", File.ReadAllText(Path.Combine(templates, "boxes_stylesheet.css")));
+        }
+
+        [Fact]
+        public void SiteMapTemplateEditorKeepsTheStylesheetWhenGoingBackToTheLayout()
+        {
+            string url = ViewUrl("ManageTemplates");
+            string page = _site.Get(url);
+            string[] next = { Field("_imbNext.x"), "1", Field("_imbNext.y"), "1" };
+            string[] back = { Field("_imbBack.x"), "1", Field("_imbBack.y"), "1" };
+            page = WebForm.PostBack(_site.Client, url, page, "", next);
+            page = WebForm.PostBack(_site.Client, url, page, "", next);
+            page = WebForm.PostBack(_site.Client, url, page, "", next);
+            page = WebForm.PostBack(_site.Client, url, page, "", next.Concat(new[] { Field("_txbCss"), ".back { margin: 0; }" }).ToArray());
+            // Back to the layout step and on again.
+            page = WebForm.PostBack(_site.Client, url, page, "", back);
+            page = WebForm.PostBack(_site.Client, url, page, "", back);
+            page = WebForm.PostBack(_site.Client, url, page, "", back);
+            page = WebForm.PostBack(_site.Client, url, page, "", next);
+            page = WebForm.PostBack(_site.Client, url, page, "", next);
+            page = WebForm.PostBack(_site.Client, url, page, "", next);
+            WebForm.PostBack(_site.Client, url, page, "", next.Concat(new[] { Field("_txbTemplateName"), "back" }).ToArray());
+
+            Assert.Equal(".back { margin: 0; }", File.ReadAllText(Path.Combine(_site.WebRoot, "DesktopModules/ZalneLix.SEO.Site-Map/templates/back_stylesheet.css")).Trim());
         }
 
         [Fact]
