@@ -95,6 +95,47 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2.Tests
             Assert.Equal(typeof(int), level.Columns[1].DataType);
         }
 
+        private static IEnumerable PeopleOneByOne(int count)
+        {
+            for (int i = 1; i <= count; i++)
+            {
+                yield return new Person { PersonID = i, Name = "Person " + i };
+            }
+        }
+
+        [Fact]
+        public void ObjectsFromAnIteratorAreBoundAndPaged()
+        {
+            Grid grid = new Grid();
+            GridLevel level = new GridLevel();
+            level.Columns.Add(new GridColumn { DataField = "Name" });
+            grid.Levels.Add(level);
+            grid.DataSource = PeopleOneByOne(5);
+            grid.PageSize = 2;
+            grid.CurrentPageIndex = 1;
+            grid.DataBind();
+
+            Assert.Equal(5, grid.RecordCount);
+            Assert.Equal(2, grid.Items.Count);
+            Assert.Equal("Person 3", grid.Items[0]["Name"]);
+            Assert.Equal("Person 4", grid.Items[1]["Name"]);
+        }
+
+        [Fact]
+        public void GroupedDataViewWithConstantRowsPagesByRows()
+        {
+            Grid grid = new Grid();
+            grid.DataSource = People(30); // ages 20 (4 people), 21 (5), 22 (5), 23 to 26 (4 each)
+            grid.GroupBy = "Age";
+            grid.GroupingMode = GridGroupingMode.ConstantRows;
+            grid.GroupingPageSize = 5;
+            grid.CurrentPageIndex = 1;
+            grid.DataBind();
+
+            Assert.Equal(5, grid.Items.Count);
+            Assert.Equal(new object[] { 21, 21, 21, 21, 22 }, new object[] { grid.Items[0]["Age"], grid.Items[1]["Age"], grid.Items[2]["Age"], grid.Items[3]["Age"], grid.Items[4]["Age"] });
+        }
+
         [Fact]
         public void PagerPostsThePageCommandAndTheGridRaisesItsEvents()
         {
