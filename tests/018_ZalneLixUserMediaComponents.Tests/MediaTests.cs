@@ -314,6 +314,32 @@ namespace ZalneLix.UserMediaComponents.Tests
         }
 
         [Fact]
+        public void PictureNamedByANumberIsNumberedAgainAndItsTitleKeptWhole()
+        {
+            string m;
+            string url = Behind("My Pix", "ZalneLix.UserMediaComponents/MyPix/ViewMyPix.ascx", "ManageImages", out m);
+            string folder = _site.UserFolder("MyPix");
+            _site.RunInWebApp(SavePixSettings);
+            try
+            {
+                string page = _site.Get(url);
+                page = _site.Post(url, page, m + "_lnkSaveImage", m + "_fuImage", "7.png", Picture(200, 100), m + "_txbPicTitle", "Say \"cheese\"");
+                Assert.Contains("title=\"Say &quot;cheese&quot;\"", page);
+
+                page = _site.Post(url, page, m + "_lnkSaveImage", m + "_fuImage", "7.png", Picture(200, 100), m + "_txbPicTitle", "");
+                Assert.Equal(2, Directory.GetFiles(folder, "*.jpg").Length);
+                Assert.True(File.Exists(Path.Combine(folder, "7.jpg")));
+                Assert.Equal(2, Medias((int)Constants.MediaType.MyPix).Count);
+            }
+            finally
+            {
+                DeleteMedias((int)Constants.MediaType.MyPix);
+                Directory.Delete(folder, true);
+                File.Delete(Path.Combine(_site.WebRoot, "DesktopModules/ZalneLix.UserMediaComponents/Config/MyPix1.xml"));
+            }
+        }
+
+        [Fact]
         public void ProfileEditorLoadsTheMediaManagersAsEditorsOfTheirPropertiesAndTheyUpload()
         {
             string m;
