@@ -366,19 +366,19 @@ namespace ZalneLix.UMS_Pro.Services
                 });
             }
 
-            int totalRecords = 0;
-            int recFilter = 0;
+            int filteredResultsCount = 0;
+            int totalResultsCount = 0;
 
             model.portalId = Utils.PortalGroup(model.portalId);
             try
             {
-                UserList = users.YourCustomSearchFunc(model, out totalRecords, out recFilter);
+                UserList = users.YourCustomSearchFunc(model, out filteredResultsCount, out totalResultsCount);
 
                 return Json(new AuditUserResponse
                 {
                     draw = model.draw,
-                    recordsTotal = recFilter,
-                    recordsFiltered = totalRecords,
+                    recordsTotal = totalResultsCount,
+                    recordsFiltered = filteredResultsCount,
                     data = UserList
                 });
             }
@@ -387,8 +387,8 @@ namespace ZalneLix.UMS_Pro.Services
                 return Json(new AuditUserResponse
                 {
                     draw = model.draw,
-                    recordsTotal = recFilter,
-                    recordsFiltered = totalRecords,
+                    recordsTotal = totalResultsCount,
+                    recordsFiltered = filteredResultsCount,
                     data = UserList
                 });
             }
@@ -412,19 +412,19 @@ namespace ZalneLix.UMS_Pro.Services
                 });
             }
 
-            int totalRecords = 0;
-            int recFilter    = 0;
+            int filteredResultsCount = 0;
+            int totalResultsCount    = 0;
 
             model.portalId = Utils.PortalGroup(model.portalId);
             try
             {
-                UserList = users.YourCustomSearchFunc(model, out totalRecords, out recFilter);
+                UserList = users.YourCustomSearchFunc(model, out filteredResultsCount, out totalResultsCount);
 
                 return Json(new AuditProfileResponse
                 {
                     draw = model.draw,
-                    recordsTotal = recFilter,
-                    recordsFiltered = totalRecords,
+                    recordsTotal = totalResultsCount,
+                    recordsFiltered = filteredResultsCount,
                     data = UserList
                 });
             }
@@ -433,8 +433,8 @@ namespace ZalneLix.UMS_Pro.Services
                 return Json(new AuditProfileResponse
                 {
                     draw = model.draw,
-                    recordsTotal = recFilter,
-                    recordsFiltered = totalRecords,
+                    recordsTotal = totalResultsCount,
+                    recordsFiltered = filteredResultsCount,
                     data = UserList
                 });
             }
@@ -458,19 +458,19 @@ namespace ZalneLix.UMS_Pro.Services
                 });
             }
 
-            int totalRecords = 0;
-            int recFilter = 0;
+            int filteredResultsCount = 0;
+            int totalResultsCount = 0;
 
             model.portalId = Utils.PortalGroup(model.portalId);
             try
             {
-                UserList = users.YourCustomSearchFunc(model, out totalRecords, out recFilter);
+                UserList = users.YourCustomSearchFunc(model, out filteredResultsCount, out totalResultsCount);
 
                 return Json(new AuditUserRoleResponse
                 {
                     draw = model.draw,
-                    recordsTotal = recFilter,
-                    recordsFiltered = totalRecords,
+                    recordsTotal = totalResultsCount,
+                    recordsFiltered = filteredResultsCount,
                     data = UserList
                 });
             }
@@ -479,8 +479,8 @@ namespace ZalneLix.UMS_Pro.Services
                 return Json(new AuditUserRoleResponse
                 {
                     draw = model.draw,
-                    recordsTotal = recFilter,
-                    recordsFiltered = totalRecords,
+                    recordsTotal = totalResultsCount,
+                    recordsFiltered = filteredResultsCount,
                     data = UserList
                 });
             }
