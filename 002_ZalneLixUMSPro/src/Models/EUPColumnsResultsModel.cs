@@ -52,16 +52,16 @@ namespace ZalneLix.UMS_Pro.Models
             }
 
             // call the method which will return the filtered data
-            List<EupTableModel> listUsers = GetDataFromDbase(searchBy, take, skip, sortBy, sortOrder,
+            List<EupTableModel> listColumns = GetDataFromDbase(searchBy, take, skip, sortBy, sortOrder,
                                                             out filteredResultsCount, out totalResultsCount, model.portalId);
 
             //if null, just return empty list
-            if (listUsers == null)
+            if (listColumns == null)
             {
                 return new List<EupTableModel>();
             }
 
-            return listUsers;
+            return listColumns;
         }
 
         /// <summary>

@@ -40,17 +40,17 @@ namespace ZalneLix.UMS_Pro.Models
             string sortBy = "";
 
             // call the method which will return the filtered data
-            List<RoleTableInfo> listUsers = GetDataFromDbase(searchBy, take, skip, sortBy, sortOrder,
+            List<RoleTableInfo> listRoles = GetDataFromDbase(searchBy, take, skip, sortBy, sortOrder,
                                                             model.portalId, model.groupRoleId,
                                                             out filteredResultsCount, out totalResultsCount);
 
             //if null, just return empty list
-            if (listUsers == null)
+            if (listRoles == null)
             {
                 return new List<RoleTableInfo>();
             }
 
-            return listUsers;
+            return listRoles;
         }
 
         public List<RoleTableInfo> GetDataFromDbase(string searchBy,

@@ -931,15 +931,15 @@ namespace ZalneLix.UMS_Pro.Services
                     return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(ret));
                 }
 
-                string fallBackUrl = "";
+                string errorMessage = "";
 
-                if (Utils.SwitchToUser(PortalSettings, usr, UserInfo.IsSuperUser, UserInfo.UserID, out fallBackUrl))
+                if (Utils.SwitchToUser(PortalSettings, usr, UserInfo.IsSuperUser, UserInfo.UserID, out errorMessage))
                 {
                     ret.OK = true;
                 }
                 else
                 {
-                    ret.Message = fallBackUrl;
+                    ret.Message = errorMessage;
                 }
             }
             catch (Exception ex)

@@ -55,7 +55,7 @@ namespace ZalneLix.UMS_Pro.Services
 
             try
             {
-                var jsonString = new EupResponse();
+                var result = new EupResponse();
 
                 var profileDefinitions = ProfileController.GetPropertyDefinitionsByPortal(request.PortalId);
 
@@ -69,11 +69,11 @@ namespace ZalneLix.UMS_Pro.Services
                             PropertyDefinitionId = profile.PropertyDefinitionId
                         };
 
-                        jsonString.ProfilesList.Add(profileProperties);
+                        result.ProfilesList.Add(profileProperties);
                     }
                 }
 
-                return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(jsonString));
+                return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(result));
             }
             catch (Exception ex)
             {
@@ -336,9 +336,9 @@ namespace ZalneLix.UMS_Pro.Services
                         .ToList();
 
                     #region Encrypt Fields
-                    var es = ProfileController.GetPropertyDefinitionsByPortal(request.PortalId, true, false);
+                    var propertyDefinitions = ProfileController.GetPropertyDefinitionsByPortal(request.PortalId, true, false);
 
-                    var profileSelected = es.GetByName(request.AddColumnInfo);
+                    var profileSelected = propertyDefinitions.GetByName(request.AddColumnInfo);
 
                     if (profileSelected != null)
                     {
@@ -441,9 +441,9 @@ namespace ZalneLix.UMS_Pro.Services
 
             try
             {
-                var jsonString = new EupResponse();
+                var result = new EupResponse();
 
-                jsonString.PortalsList = new List<EupPortalsList>();
+                result.PortalsList = new List<EupPortalsList>();
 
                 foreach (PortalInfo portalInfo in PortalController.Instance.GetPortals())
                 {
@@ -459,10 +459,10 @@ namespace ZalneLix.UMS_Pro.Services
                         eupPortalsList.IsEnabled = Convert.ToBoolean(globalOption.SettingValue);
                     }
 
-                    jsonString.PortalsList.Add(eupPortalsList);
+                    result.PortalsList.Add(eupPortalsList);
                 }
 
-                return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(jsonString));
+                return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(result));
             }
             catch (Exception ex)
             {

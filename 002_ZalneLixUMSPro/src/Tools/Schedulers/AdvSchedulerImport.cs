@@ -113,8 +113,8 @@ namespace ZalneLix.UMS_Pro.Tools.Schedulers
                     // Only continue when this call returns true for the schedule. It gates the
                     // run, so the helper is assumed to also advance NextStart and keep the next
                     // pass from running the schedule twice.
-                    var nextStartDateTimeLocal = Utils.SchedulerNextStartCounter(item.Type, item.ScheduleId);
-                    if (nextStartDateTimeLocal)
+                    var hasBeenReady = Utils.SchedulerNextStartCounter(item.Type, item.ScheduleId);
+                    if (hasBeenReady)
                     {
                         
                         var log = new ScheduleLogInfo();

@@ -118,8 +118,8 @@ namespace ZalneLix.UMS_Pro.Tools.Schedulers
                 {
                     // Runs only when this returns true for the schedule, which keeps a schedule
                     // from running twice.
-                    var nextStartDateTimeLocal = Utils.SchedulerNextStartCounter(item.Type, item.ScheduleId);
-                    if (nextStartDateTimeLocal)
+                    var hasBeenReady = Utils.SchedulerNextStartCounter(item.Type, item.ScheduleId);
+                    if (hasBeenReady)
                     {
                         var log = new ScheduleLogInfo();
                         scheduleLogId = 0;
