@@ -23,9 +23,9 @@ namespace ZalneLix.UMS_Pro.Components
             {
                 XmlSerializer deserializer = new XmlSerializer(typeof(ADProperties));
                 Stream fs = File.OpenRead(FileFullPath);
-                ADProperties test = (ADProperties)deserializer.Deserialize(fs);
+                ADProperties adProperties = (ADProperties)deserializer.Deserialize(fs);
                 fs.Close();
-                return test.PropertiesList;
+                return adProperties.PropertiesList;
             }
             else
             {

@@ -41,9 +41,9 @@ namespace ZalneLix.UMS_Pro.Components
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(EmailTemplate));
                 System.IO.Stream OpenFileStream = System.IO.File.OpenRead(TemplateFilePath);
-                EmailTemplate CloseValuesFromFile_X = (EmailTemplate)serializer.Deserialize(OpenFileStream);
+                EmailTemplate template = (EmailTemplate)serializer.Deserialize(OpenFileStream);
                 OpenFileStream.Close();
-                return CloseValuesFromFile_X;
+                return template;
             }
             else
             {

@@ -52,12 +52,12 @@ namespace ZalneLix.UMS_Pro.Views.UserControls
         {
             get
             {
-                UserProfile __UserProfile = null;
+                UserProfile userProfile = null;
                 if (User != null)
                 {
-                    __UserProfile = User.Profile;
+                    userProfile = User.Profile;
                 }
-                return __UserProfile;
+                return userProfile;
             }
         }
 
