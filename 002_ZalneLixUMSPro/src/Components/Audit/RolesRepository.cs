@@ -65,13 +65,13 @@ namespace ZalneLix.UMS_Pro.Components.Audit
             Dictionary<string, RoleAuditSettings> roleSettingsDic=new Dictionary<string, RoleAuditSettings>();
             PortalController pc=new PortalController();
             var portals=pc.GetPortals();
-            foreach (DotNetNuke.Abstractions.Portals.IPortalInfo U in portals)
+            foreach (DotNetNuke.Abstractions.Portals.IPortalInfo portal in portals)
             {
                 // A portal with no settings file gets default values, so every listed portal has
                 // an entry.
-                RoleAuditSettings settings = RoleAuditSettings.LoadSettings(Consts._c_file_RolesAuditSettings + U.PortalId.ToString());
-             if (!roleSettingsDic.ContainsKey(U.PortalId.ToString()))
-                roleSettingsDic.Add(U.PortalId.ToString(), settings);   
+                RoleAuditSettings settings = RoleAuditSettings.LoadSettings(Consts._c_file_RolesAuditSettings + portal.PortalId.ToString());
+             if (!roleSettingsDic.ContainsKey(portal.PortalId.ToString()))
+                roleSettingsDic.Add(portal.PortalId.ToString(), settings);   
             }
 
             return roleSettingsDic;
@@ -124,7 +124,7 @@ namespace ZalneLix.UMS_Pro.Components.Audit
                 xmlStream = File.OpenRead(xmlPath);
                 RoleAuditSettings  settings = (RoleAuditSettings)xmlSer.Deserialize(xmlStream);
                 xmlStream.Close();
-                return (RoleAuditSettings)settings;
+                return settings;
             }
             else//If it doesn't find a settings file returns default values
                 return new RoleAuditSettings();
