@@ -354,10 +354,10 @@ namespace ZalneLix.UMS_Pro.Tools
                         var currentDay = DateTime.Now.DayOfWeek;
                         int dayStart = 0;
                         List<int> daysOfWeek = scheduleInfo.DaysOfWeek.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => Convert.ToInt32(s.Trim())).OrderBy(s => s).ToList();
-                        var temp = daysOfWeek.FindIndex(q => q == (int)scheduleInfo.NextStart.Value.DayOfWeek);
-                        if (temp >= 0 && temp < daysOfWeek.Count - 1)
+                        var nextStartDayIndex = daysOfWeek.FindIndex(q => q == (int)scheduleInfo.NextStart.Value.DayOfWeek);
+                        if (nextStartDayIndex >= 0 && nextStartDayIndex < daysOfWeek.Count - 1)
                         {
-                            dayStart = daysOfWeek[temp + 1];
+                            dayStart = daysOfWeek[nextStartDayIndex + 1];
                         }
                         else
                         {
@@ -537,7 +537,7 @@ namespace ZalneLix.UMS_Pro.Tools
 
         public static List<String> UserDataFields()
         {
-            List<String> userdata = new List<String>
+            return new List<String>
             {
                 "AffiliateId",
                 "Biography",
@@ -570,7 +570,6 @@ namespace ZalneLix.UMS_Pro.Tools
                 "Username",
                 "Website"
             };
-            return userdata;
         }
 
         #endregion
@@ -646,16 +645,16 @@ namespace ZalneLix.UMS_Pro.Tools
         /// <returns></returns>
         private static ZipEntry addFileToZip(byte[] buffer, string fileNameToZip)
         {
-            ZipEntry zipFile = new ZipEntry(fileNameToZip);
-            zipFile.DateTime = DateTime.Now;
-            zipFile.Size = buffer.Length;
+            ZipEntry zipEntry = new ZipEntry(fileNameToZip);
+            zipEntry.DateTime = DateTime.Now;
+            zipEntry.Size = buffer.Length;
 
             Crc32 crc32 = new Crc32();
             crc32.Reset();
             crc32.Update(buffer);
-            zipFile.Crc = crc32.Value;
+            zipEntry.Crc = crc32.Value;
 
-            return zipFile;
+            return zipEntry;
         }
 
         public static string GetErrorFullInfo(Exception ex)
@@ -993,12 +992,12 @@ namespace ZalneLix.UMS_Pro.Tools
         public static bool IsAuditEnable(string providerName)
         {
             //Find path web.config from application root
-            var ApplicationMapPath = Utils.ApplicationMapPath + "\\web.config";
+            var webConfigPath = Utils.ApplicationMapPath + "\\web.config";
 
             var xDoc = new XmlDocument();
 
             //Open with read access
-            var fileStream = new FileStream(ApplicationMapPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+            var fileStream = new FileStream(webConfigPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 
             bool isEnable = false;
             try
@@ -1041,7 +1040,7 @@ namespace ZalneLix.UMS_Pro.Tools
         public static bool EnableDisableAudit(string providerName)
         {
             //Find path web.config from application root
-            var ApplicationMapPath = Utils.ApplicationMapPath + "\\web.config";
+            var webConfigPath = Utils.ApplicationMapPath + "\\web.config";
 
             string src = HttpRuntime.AppDomainAppPath + @"\DesktopModules\ZalneLix.UMS_Pro\Config\";
             if (!Directory.Exists(src))
@@ -1053,7 +1052,7 @@ namespace ZalneLix.UMS_Pro.Tools
             {
                 File.Delete(src + "\\web.config.resx");
             }
-            File.Copy(ApplicationMapPath, src + "\\web.config.resx", true);
+            File.Copy(webConfigPath, src + "\\web.config.resx", true);
 
             var provider = new WebConfigController();
 
@@ -1111,12 +1110,12 @@ namespace ZalneLix.UMS_Pro.Tools
             portalSecurity.SignOut();
         }
 
-        public static bool SwitchToUser(PortalSettings psSettings, UserInfo newUserId, bool isSuperUser, int prevUserId
+        public static bool SwitchToUser(PortalSettings psSettings, UserInfo newUser, bool isSuperUser, int prevUserId
             , out string errorMessage)
         {
             errorMessage = "";
             var roleController = new RoleController();
-            var userInfo = newUserId;
+            var userInfo = newUser;
 
             //Don't let anyone switch to superuser accounts
             if (userInfo.IsSuperUser)
