@@ -53,8 +53,7 @@ namespace ZalneLix.UMS_Pro.Components.ImportExport
             }
 
             string relationshipId = sheets.First().Id.Value;
-            WorksheetPart worksheetPart = (WorksheetPart)document.WorkbookPart.GetPartById(relationshipId);
-            return worksheetPart;
+            return (WorksheetPart)document.WorkbookPart.GetPartById(relationshipId);
         }
         public static Cell GetCell(Worksheet worksheet, string columnName, uint rowIndex, bool createCell)
         {
