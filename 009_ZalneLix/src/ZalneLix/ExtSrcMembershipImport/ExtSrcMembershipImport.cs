@@ -397,9 +397,7 @@ namespace ZalneLix.ExtSrcMembershipImport
         {
             get
             {
-                ModuleActionCollection Actions = new ModuleActionCollection(); 
-
-                return Actions;
+                return new ModuleActionCollection();
             }
         }
 
@@ -889,8 +887,7 @@ namespace ZalneLix.ExtSrcMembershipImport
 
                 }
 
-                SchedulingProvider scp = SchedulingProvider.Instance();
-                scp.AddSchedule(si);
+                SchedulingProvider.Instance().AddSchedule(si);
 
                 ArrayList arr = SchedulingProvider.Instance().GetSchedule();
 

@@ -98,8 +98,7 @@ namespace ZalneLix.ExtSrcMembershipImport.ScheduledTasks
                 // notification that the event is progressing
                 Progressing();
 
-                string str = "Performing SQLLDAP scheduled import";
-                ScheduleHistoryItem.AddLogNote(str);
+                ScheduleHistoryItem.AddLogNote("Performing SQLLDAP scheduled import");
 
                 // call routine to export/import data
                 TrueJob();
