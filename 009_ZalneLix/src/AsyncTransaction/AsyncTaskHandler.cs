@@ -83,17 +83,15 @@ namespace AsyncTransaction
             
 
 
-            Object objLogic = impLogic;     
-
             //Create the custom async result
-            AsyncTransaction.AsyncRequestResult async = new AsyncRequestResult(context, cb, objLogic);
+            AsyncTransaction.AsyncRequestResult async = new AsyncRequestResult(context, cb, impLogic);
             AsyncTransaction.AsyncRequest request = new AsyncRequest(async);
 
             //Create a delegate 
-            Thread callback = new Thread(new ThreadStart(request.Process));
+            Thread workerThread = new Thread(new ThreadStart(request.Process));
 
             //Start the thread running the callback delegate
-            callback.Start();
+            workerThread.Start();
 
        
 
