@@ -771,9 +771,9 @@ namespace ZalneLix.ExtSrcMembershipImportLogic
         /// New user creation 
         /// </summary>
         /// <param name="drUser"></param>
-        /// <param name="idRandomPassword">random password</param>
+        /// <param name="useRandomPassword">random password</param>
         /// <returns></returns>
-        public int CreateUser(IDataReader drUser, bool idRandomPassword)
+        public int CreateUser(IDataReader drUser, bool useRandomPassword)
         {
             UserInfo objUser = new UserInfo();
             objUser.Profile.InitialiseProfile(portalId);
@@ -820,7 +820,7 @@ namespace ZalneLix.ExtSrcMembershipImportLogic
                 objUser.Username = username;
             }
 
-            if (!idRandomPassword)
+            if (!useRandomPassword)
                 objUser.Membership.Password = getPasswordFromRecord(drUser);
             else
                 objUser.Membership.Password = ESMDITools.GetRandomPassword();
