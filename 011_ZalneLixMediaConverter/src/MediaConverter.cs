@@ -113,20 +113,20 @@ namespace ZalneLix.MediaConverter
                 return false;
             }
             // Screenshot will be stored in the media directoru
-            var outputPath = Path.Combine(Path.GetDirectoryName(OutputPath), screenshotName);
+            var screenshotPath = Path.Combine(Path.GetDirectoryName(OutputPath), screenshotName);
             // -y lets ffmpeg overwrite an earlier image of the same name, and "-t 0.001" limits
             // the output to a single frame taken at the -ss offset.
             string cmd = "\"" + CodecsPath + "\\ffmpeg.r7945.exe\" -i " + QuoteArgument(OutputPath) + " -y -f image2 -ss " + seconds.ToString(CultureInfo.InvariantCulture) +
-                         " -t " + 0.001.ToString(CultureInfo.InvariantCulture) + " " + QuoteArgument(outputPath);
+                         " -t " + 0.001.ToString(CultureInfo.InvariantCulture) + " " + QuoteArgument(screenshotPath);
             string output = null;
-            var success = Utils.RunCmdAndCheckFile(cmd, outputPath, true, ref output, CodecsPath);
+            var success = Utils.RunCmdAndCheckFile(cmd, screenshotPath, true, ref output, CodecsPath);
             if (!success)
             {
                 return false;
             }
             // Passing stretch as false fits the frame inside width x height while keeping its
             // proportions.
-            Utils.ResizeImage(outputPath, width, height, false);
+            Utils.ResizeImage(screenshotPath, width, height, false);
             return true;
         }
 
@@ -201,7 +201,7 @@ namespace ZalneLix.MediaConverter
             string output = null;
             // These formats are first transcoded by MEncoder to an .mpg beside the input, and the
             // .mpg then becomes the ffmpeg input.
-            if (Utils._mENCODER_SUPPORTED_VIDEO.Contains(inputExt.ToLower()))
+            if (Utils.MENCODER_SUPPORTED_VIDEO.Contains(inputExt.ToLower()))
             {
                 var cmd1 = Utils.GetMencoderCommand(InputPath, InputPath.Replace(inputExt, ".mpg"), CodecsPath);
                 var success = Utils.RunCmdAndCheckFile(cmd1, InputPath.Replace(inputExt, ".mpg"), true, ref output, CodecsPath);
@@ -215,7 +215,7 @@ namespace ZalneLix.MediaConverter
             string cmd;
             // The choice uses the original extension, so inputs that went through MEncoder use the
             // 0.4.9 command.
-            if (Utils._fFMPEG_R7945_SUPPORTED_VIDEO.Contains(inputExt.ToLower()))
+            if (Utils.FFMPEG_R7945_SUPPORTED_VIDEO.Contains(inputExt.ToLower()))
             {
                 cmd = Utils.GetFFMpegr7945Command(InputPath, OutputPath, AspectRatio, CodecsPath, BitRate, VideoWidth, AudioBitRate, AudioRate);
             }
@@ -223,8 +223,8 @@ namespace ZalneLix.MediaConverter
             {
                 cmd = Utils.GetFFMpeg049Command(InputPath, OutputPath, AspectRatio, CodecsPath, BitRate, VideoWidth, AudioBitRate, AudioRate);
             }
-            var flag = Utils.RunCmdAndCheckFile(cmd, OutputPath, true, ref output, CodecsPath);
-            if (flag)
+            var converted = Utils.RunCmdAndCheckFile(cmd, OutputPath, true, ref output, CodecsPath);
+            if (converted)
             {
                 // Update video Meta data
                 var cmd3 = "\"" + CodecsPath + "\\flvtool2\" -P " + QuoteArgument(OutputPath);

@@ -15,8 +15,8 @@ namespace ZalneLix.MediaConverter.Utilities
         /// Comma-separated extension lists, searched with Contains on the lower-cased extension
         /// including its dot.
         /// </summary>
-        public static string _fFMPEG_R7945_SUPPORTED_VIDEO = ".mp4,.mp3,.wav,.wmv,.mpeg,.mpg,.ogg,.3gp,.mov,.avi";
-        public static string _mENCODER_SUPPORTED_VIDEO = ".rm,.rmvb,.ra,.ram,.smil,.swf,.m4v";
+        public static string FFMPEG_R7945_SUPPORTED_VIDEO = ".mp4,.mp3,.wav,.wmv,.mpeg,.mpg,.ogg,.3gp,.mov,.avi";
+        public static string MENCODER_SUPPORTED_VIDEO = ".rm,.rmvb,.ra,.ram,.smil,.swf,.m4v";
 
         /// <summary>
         /// Stamps the logo at its own size onto srcPath and overwrites srcPath as JPEG. logoPos 1
@@ -33,26 +33,26 @@ namespace ZalneLix.MediaConverter.Utilities
             {
                 return;
             }
-            Image oImg1;
+            Image oSrcImg;
             try
             {
-                oImg1 = Image.FromFile(srcPath);
+                oSrcImg = Image.FromFile(srcPath);
             }
             catch (Exception)
             {
                 return;
             }
-            Image oImg2 = null;
+            Image oLogoImg = null;
             try
             {
-                oImg2 = Image.FromFile(logoPath);
+                oLogoImg = Image.FromFile(logoPath);
             }
             catch (Exception)
             {
                 return;
             }
-            var newWidth = oImg1.Width;
-            var newHeight = oImg1.Height;
+            var newWidth = oSrcImg.Width;
+            var newHeight = oSrcImg.Height;
             // The bitmap is 24bpp and has no alpha channel, so the transparent clear leaves black
             // and logo transparency is not kept against it.
             var oBitmap = new Bitmap(newWidth, newHeight, PixelFormat.Format24bppRgb);
@@ -67,7 +67,7 @@ namespace ZalneLix.MediaConverter.Utilities
             oGraphic.InterpolationMode = InterpolationMode.HighQualityBicubic;
             oGraphic.CompositingQuality = CompositingQuality.HighQuality;
             oGraphic.SmoothingMode = SmoothingMode.HighQuality;
-            oGraphic.DrawImage(oImg1, new Rectangle(0, 0, newWidth, newHeight), 0, 0, newWidth, newHeight,
+            oGraphic.DrawImage(oSrcImg, new Rectangle(0, 0, newWidth, newHeight), 0, 0, newWidth, newHeight,
                                oGraphicsUnit, oImageAttributes);
             // Second Step: Apply Logo
             var xpos = 0;
@@ -79,24 +79,24 @@ namespace ZalneLix.MediaConverter.Utilities
                     break;
                 case 2:
                     // top right
-                    xpos = newWidth - oImg2.Width;
+                    xpos = newWidth - oLogoImg.Width;
                     break;
                 case 3:
                     // bottom right
-                    xpos = newWidth - oImg2.Width;
-                    ypos = newHeight - oImg2.Height;
+                    xpos = newWidth - oLogoImg.Width;
+                    ypos = newHeight - oLogoImg.Height;
                     break;
                 case 4:
                     // bottom left
-                    ypos = newHeight - oImg2.Height;
+                    ypos = newHeight - oLogoImg.Height;
                     break;
             }
-            oGraphic.DrawImage(oImg2, new Rectangle(xpos, ypos, oImg2.Width, oImg2.Height), 0, 0, oImg2.Width,
-                               oImg2.Height, oGraphicsUnit, oImageAttributes);
+            oGraphic.DrawImage(oLogoImg, new Rectangle(xpos, ypos, oLogoImg.Width, oLogoImg.Height), 0, 0, oLogoImg.Width,
+                               oLogoImg.Height, oGraphicsUnit, oImageAttributes);
             // Image.FromFile keeps the file locked until disposal, so the source has to be
             // disposed before saving over the same path.
-            oImg1.Dispose();
-            oImg2.Dispose();
+            oSrcImg.Dispose();
+            oLogoImg.Dispose();
             oGraphic.Dispose();
             oBitmap.Save(srcPath, ImageFormat.Jpeg);
             oBitmap.Dispose();
@@ -171,25 +171,22 @@ namespace ZalneLix.MediaConverter.Utilities
         {
             // This build receives the bit rate divided by 1000, so 600000 is passed as 600. The
             // r7945 command passes it unchanged.
-            var cmd = "\"" + codecsPath + "ffmpeg.0.4.9.exe\" -i " + QuoteArgument(strSource) + " -ab " + audioBitRate + " -ar " + audioRate
+            return "\"" + codecsPath + "ffmpeg.0.4.9.exe\" -i " + QuoteArgument(strSource) + " -ab " + audioBitRate + " -ar " + audioRate
                       + " -b " + bitRate / 1000 + " -r 15" + " -s " + videoWidth + "x" + VideoHeight(aspectRatio, videoWidth) + " " + QuoteArgument(strDest);
-            return cmd;
         }
 
         public static string GetFFMpegr7945Command(string strSource, string strDest, double aspectRatio, string codecsPath, int bitRate,
                                                    int videoWidth, int audioBitRate, int audioRate)
         {
-            var cmd = "\"" + codecsPath + "ffmpeg.r7945.exe\" -i " + QuoteArgument(strSource) + " -ab " + audioBitRate + " -ar " + audioRate
+            return "\"" + codecsPath + "ffmpeg.r7945.exe\" -i " + QuoteArgument(strSource) + " -ab " + audioBitRate + " -ar " + audioRate
                       + " -b " + bitRate + " -r 15" + " -s " + videoWidth + "x" + VideoHeight(aspectRatio, videoWidth) + " " + QuoteArgument(strDest);
-            return cmd;
         }
 
         public static string GetMencoderCommand(string strSource, string strDest, string codecsPath)
         {
             // The audio and video bit rates and the 24000/1001 frame rate are fixed here and
             // ignore the converter's properties.
-            var cmd = "\"" + codecsPath + "mencoder\" " + QuoteArgument(strSource) + "  -oac lavc -lavcopts acodec=mp2:abitrate=64 -ovc lavc -lavcopts vcodec=mpeg2video:vbitrate=600:vpass=1 -ofps 24000/1001 -of mpeg -o " + QuoteArgument(strDest);
-            return cmd;
+            return "\"" + codecsPath + "mencoder\" " + QuoteArgument(strSource) + "  -oac lavc -lavcopts acodec=mp2:abitrate=64 -ovc lavc -lavcopts vcodec=mpeg2video:vbitrate=600:vpass=1 -ofps 24000/1001 -of mpeg -o " + QuoteArgument(strDest);
         }
 
         private static string QuoteArgument(string value)
