@@ -140,20 +140,20 @@ namespace ZalneLix.AdvancedScheduler
 			if (cbxEnabled.Checked)
 			{
 				ASConfigController objASConfigController = new ASConfigController();
-				DateTime cx;
+				DateTime date;
 
 				if (cbxDateStart.Checked)
 				{
-					cx = DateTime.Parse(txtDateStart.Text);
-					cx = cx.AddHours(int.Parse(txtDateStartHour.Text));
-					objASConfigController.DateStart = cx.AddMinutes(int.Parse(txtDateStartMinute.Text));
+					date = DateTime.Parse(txtDateStart.Text);
+					date = date.AddHours(int.Parse(txtDateStartHour.Text));
+					objASConfigController.DateStart = date.AddMinutes(int.Parse(txtDateStartMinute.Text));
 				}
 
 				if (cbxDateEnd.Checked)
 				{
-					cx = DateTime.Parse(txtDateEnd.Text);
-					cx = cx.AddHours(int.Parse(txtDateEndHour.Text));
-					objASConfigController.DateEnd = cx.AddMinutes(int.Parse(txtDateEndMinute.Text));
+					date = DateTime.Parse(txtDateEnd.Text);
+					date = date.AddHours(int.Parse(txtDateEndHour.Text));
+					objASConfigController.DateEnd = date.AddMinutes(int.Parse(txtDateEndMinute.Text));
 				}
 
 				if (rbtOnce.Checked)
@@ -284,7 +284,7 @@ namespace ZalneLix.AdvancedScheduler
 				{
 					try
 					{
-						DateTime cx = DateTime.Parse(txtDateStart.Text);
+						DateTime date = DateTime.Parse(txtDateStart.Text);
 					}
 					catch
 					{
@@ -295,8 +295,8 @@ namespace ZalneLix.AdvancedScheduler
 				// now validate the hour
 				try
 				{
-					int cx = int.Parse(txtDateStartHour.Text);
-					if (cx > 23 || cx < 0)
+					int hour = int.Parse(txtDateStartHour.Text);
+					if (hour > 23 || hour < 0)
 					{
 						isHourValid = false;
 					}
@@ -309,8 +309,8 @@ namespace ZalneLix.AdvancedScheduler
 				// now validate minute
 				try
 				{
-					int cx = int.Parse(txtDateStartMinute.Text);
-					if (cx > 59 || cx < 0)
+					int minute = int.Parse(txtDateStartMinute.Text);
+					if (minute > 59 || minute < 0)
 					{
 						isMinuteValid = false;
 					}
@@ -360,7 +360,7 @@ namespace ZalneLix.AdvancedScheduler
 				{
 					try
 					{
-						DateTime cx = DateTime.Parse(txtDateEnd.Text);
+						DateTime date = DateTime.Parse(txtDateEnd.Text);
 					}
 					catch
 					{
@@ -371,8 +371,8 @@ namespace ZalneLix.AdvancedScheduler
 				// now validate the hour
 				try
 				{
-					int cx = int.Parse(txtDateEndHour.Text);
-					if (cx > 23 || cx < 0)
+					int hour = int.Parse(txtDateEndHour.Text);
+					if (hour > 23 || hour < 0)
 					{
 						isHourValid = false;
 					}
@@ -385,8 +385,8 @@ namespace ZalneLix.AdvancedScheduler
 				// now validate minute
 				try
 				{
-					int cx = int.Parse(txtDateEndMinute.Text);
-					if (cx > 59 || cx < 0)
+					int minute = int.Parse(txtDateEndMinute.Text);
+					if (minute > 59 || minute < 0)
 					{
 						isMinuteValid = false;
 					}
@@ -457,8 +457,8 @@ namespace ZalneLix.AdvancedScheduler
 			{
 				try
 				{
-					int cx = int.Parse(txtRepeat.Text);
-					if (cx < 1 || cx > 500)
+					int repeat = int.Parse(txtRepeat.Text);
+					if (repeat < 1 || repeat > 500)
 					{
 						args.IsValid = false;
 					}

@@ -94,10 +94,10 @@ namespace ZalneLix.QueryManager
 						//Loads the first time the form is displayed.  This part of the code loads the list box with all the queries
 						//that are available.
 						//
-						System.Collections.ArrayList ctls = _qCtl.GetAll();
+						System.Collections.ArrayList queries = _qCtl.GetAll();
 						// The data fields name the properties of the items returned by GetAll;
 						// renaming those properties leaves the list box unbound.
-						lbxQueries.DataSource = ctls;
+						lbxQueries.DataSource = queries;
 						lbxQueries.DataTextField = "name";
 						lbxQueries.DataValueField = "queryId";
 						lbxQueries.DataBind();

@@ -98,8 +98,8 @@ namespace ZalneLix.QueryManager.QMActions
                     if (ddlChooseAction.SelectedItem != null)
                     {
                         // The value read here is an action id, which is what SetEditor expects.
-                        int actionQueryId = int.Parse(ddlChooseAction.SelectedValue);
-                        QMAEditors.SetEditor(actionQueryId);
+                        int actionId = int.Parse(ddlChooseAction.SelectedValue);
+                        QMAEditors.SetEditor(actionId);
                     }
                 }
 

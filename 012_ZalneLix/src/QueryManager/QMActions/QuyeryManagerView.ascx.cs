@@ -181,11 +181,11 @@ namespace ZalneLix.QueryManager.QMActions
                 {   
                     //Delete schedule item
                     ASControl _ascCtl = new ASControl();
-                    QMASchedulerClient _undcCI = new QMASchedulerClient();
+                    QMASchedulerClient _schedulerClient = new QMASchedulerClient();
                     // A schedule is linked to an action query by the query id as text together
                     // with the full type name of QMASchedulerClient. The copy handler looks
                     // schedules up with the same key.
-                    ASInfo _aItem = _ascCtl.GetItemByObject(_aqInfo.ActionQueryId.ToString(), _undcCI.GetType().FullName);
+                    ASInfo _aItem = _ascCtl.GetItemByObject(_aqInfo.ActionQueryId.ToString(), _schedulerClient.GetType().FullName);
                     if (_aItem != null)
                     {
                         // The linked schedule is removed before the action query itself.
@@ -374,10 +374,10 @@ namespace ZalneLix.QueryManager.QMActions
                     _aqInfo.ActionQueryId = _aqCtl.Add(_aqInfo);
                     //Add new schedule
                     ASControl _ascCtl = new ASControl();
-                    QMASchedulerClient _undcCI = new QMASchedulerClient();
+                    QMASchedulerClient _schedulerClient = new QMASchedulerClient();
                     // The original id saved above is used here because _aqInfo now carries the
                     // copy's id.
-                    ASInfo aItem = _ascCtl.GetItemByObject(_originalSchedulesQueryId.ToString(), _undcCI.GetType().FullName);
+                    ASInfo aItem = _ascCtl.GetItemByObject(_originalSchedulesQueryId.ToString(), _schedulerClient.GetType().FullName);
                     if (aItem != null)
                     {
                         // The original's schedule is added again, pointing at the copy and
