@@ -67,7 +67,7 @@ namespace ZalneLix.AdvancedScheduler
 			this.ScheduleHistoryItem.AddLogNote("Helper URL: " + URL + "<br />");
 
 			WebRequest req = WebRequest.Create(URL);
-			WebResponse resp = ((WebResponse) req.GetResponse());
+			WebResponse resp = req.GetResponse();
 			if (resp != null)
 			{
 				resp.Close();
@@ -190,7 +190,7 @@ namespace ZalneLix.AdvancedScheduler
 			{
 				try
 				{
-					string subject = ex.Message;
+					string exceptionMessage = ex.Message;
 
 					string SMTPServer = Host.SMTPServer;
 					ASTools.Dbg("ASHelper.SendErrorEmail SMTPServer: " + SMTPServer);
@@ -214,7 +214,7 @@ namespace ZalneLix.AdvancedScheduler
 					string emailSubject = "[ZalneLix.AdvancedScheduler] Error occured when performing scheduled action";
 					ASTools.Dbg("ASHelper.SendErrorEmail subject: " + emailSubject);
 					string emailBody = "Error message: {%EXCEPTION%}";
-					emailBody = emailBody.Replace("{%EXCEPTION%}", subject);
+					emailBody = emailBody.Replace("{%EXCEPTION%}", exceptionMessage);
 					ASTools.Dbg("ASHelper.SendErrorEmail emailBody: " + emailBody);
 
 

@@ -167,8 +167,7 @@ namespace ZalneLix.AdvancedScheduler
 		{
 			get
 			{
-				ModuleActionCollection Actions = new ModuleActionCollection();
-				return Actions;
+				return new ModuleActionCollection();
 			}
 		}
 

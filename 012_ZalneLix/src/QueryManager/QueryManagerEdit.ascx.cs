@@ -56,7 +56,7 @@ namespace ZalneLix.QueryManager
             try
             {
                 // A missing or non-numeric QueryId makes this a new query.
-                _queryId = Int32.Parse((string)Request.Params["QueryId"]);
+                _queryId = Int32.Parse(Request.Params["QueryId"]);
             }
             catch
             {
