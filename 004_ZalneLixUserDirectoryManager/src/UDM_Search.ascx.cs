@@ -269,9 +269,9 @@ namespace ZalneLix.UserDirectoryManager
             string strOldData = "";
             if (Session[ZALNELIX_MDPRO_MD_FILTER] != null) strOldData = Session[ZALNELIX_MDPRO_MD_FILTER].ToString();
 
-            string strTemp1, strTemp2, strTemp3, strTemp4, strTemp5, strTemp6, strTemp7, strTemp8, strTemp9;
-            strTemp1 = strTemp2 = strTemp3 = strTemp4 = strTemp5 = strTemp6 = strTemp7 = strTemp8 = strTemp9 = string.Empty;
-            int iTemp1 = 0, iTemp2 = 0, iTemp3 = 0;
+            string search1name, search2name, search3name, search1value, search2value, search3value, search1operator, search2operator, search3operator;
+            search1name = search2name = search3name = search1value = search2value = search3value = search1operator = search2operator = search3operator = string.Empty;
+            int search1profile = 0, search2profile = 0, search3profile = 0;
 
             // With no stored filter the split gives one empty segment, so only row 1 is parsed,
             // from an empty string, and the other entries stay empty.
@@ -285,26 +285,26 @@ namespace ZalneLix.UserDirectoryManager
                     case 0:
                         // The current thread culture is passed in each time, so values are parsed
                         // under the culture of the request.
-                        Utils.SetSearchVariables(tmpArr[i], ref strTemp1, ref strTemp4, ref strTemp7, ref iTemp1, Thread.CurrentThread.CurrentCulture.ToString());
+                        Utils.SetSearchVariables(tmpArr[i], ref search1name, ref search1value, ref search1operator, ref search1profile, Thread.CurrentThread.CurrentCulture.ToString());
                         break;
                     case 1:
-                        Utils.SetSearchVariables(tmpArr[i], ref strTemp2, ref strTemp5, ref strTemp8, ref iTemp2, Thread.CurrentThread.CurrentCulture.ToString());
+                        Utils.SetSearchVariables(tmpArr[i], ref search2name, ref search2value, ref search2operator, ref search2profile, Thread.CurrentThread.CurrentCulture.ToString());
                         break;
                     case 2:
-                        Utils.SetSearchVariables(tmpArr[i], ref strTemp3, ref strTemp6, ref strTemp9, ref iTemp3, Thread.CurrentThread.CurrentCulture.ToString());
+                        Utils.SetSearchVariables(tmpArr[i], ref search3name, ref search3value, ref search3operator, ref search3profile, Thread.CurrentThread.CurrentCulture.ToString());
                         break;
                 }
             }
 
-            objValues.Add(strTemp1);
-            objValues.Add(strTemp2);
-            objValues.Add(strTemp3);
-            objValues.Add(strTemp7);
-            objValues.Add(strTemp8);
-            objValues.Add(strTemp9);
-            objValues.Add(strTemp4);
-            objValues.Add(strTemp5);
-            objValues.Add(strTemp6);
+            objValues.Add(search1name);
+            objValues.Add(search2name);
+            objValues.Add(search3name);
+            objValues.Add(search1operator);
+            objValues.Add(search2operator);
+            objValues.Add(search3operator);
+            objValues.Add(search1value);
+            objValues.Add(search2value);
+            objValues.Add(search3value);
 
             Session["UDM_Parameters"] = objValues;
         }
