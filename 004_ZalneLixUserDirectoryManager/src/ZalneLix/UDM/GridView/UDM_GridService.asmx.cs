@@ -53,21 +53,21 @@ namespace ZalneLix.UDM.GridView
 
                 int totalRecords = 0;
 
-                string searchgroup1 = null;
-                string searchgroup2 = null;
-                string searchgroup3 = null;
+                string search1operator = null;
+                string search2operator = null;
+                string search3operator = null;
 
-                string search01 = null;
-                string search02 = null;
-                string search03 = null;
+                string search1name = null;
+                string search2name = null;
+                string search3name = null;
 
-                string search1 = null;
-                string search2 = null;
-                string search3 = null;
+                string search1value = null;
+                string search2value = null;
+                string search3value = null;
 
-                int exactmatch1 = 0;
-                int exactmatch2 = 0;
-                int exactmatch3 = 0;
+                int search1profile = 0;
+                int search2profile = 0;
+                int search3profile = 0;
 
                 int portalID = int.Parse(Session[Const._sess_Grid_PortalID].ToString());
                 if (_portalSettings == null)
@@ -138,71 +138,71 @@ namespace ZalneLix.UDM.GridView
                     switch (i)
                     {
                         case 0:
-                            ZalneLix.UserDirectoryManager.Utilities.Utils.SetSearchVariables(args[i], ref search01, ref search1, ref searchgroup1, ref exactmatch1, currentLocale);
-                            if (!string.IsNullOrEmpty(search01))
+                            ZalneLix.UserDirectoryManager.Utilities.Utils.SetSearchVariables(args[i], ref search1name, ref search1value, ref search1operator, ref search1profile, currentLocale);
+                            if (!string.IsNullOrEmpty(search1name))
                             {
-                                if (search01.ToLower() == "country")
+                                if (search1name.ToLower() == "country")
                                 {
-                                    ZalneLix.UserDirectoryManager.Utilities.Utils.setCountrySearchValueByLINQ(args[i], ref search1);
+                                    ZalneLix.UserDirectoryManager.Utilities.Utils.setCountrySearchValueByLINQ(args[i], ref search1value);
                                 }
-                                if (search01.ToLower() == "region")
+                                if (search1name.ToLower() == "region")
                                 {
-                                    ZalneLix.UserDirectoryManager.Utilities.Utils.setRegionSearchValueByLINQ(args[i], ref search1);
+                                    ZalneLix.UserDirectoryManager.Utilities.Utils.setRegionSearchValueByLINQ(args[i], ref search1value);
                                 }
                             }
                         break;
                         case 1:
-                        ZalneLix.UserDirectoryManager.Utilities.Utils.SetSearchVariables(args[i], ref search02, ref search2, ref searchgroup2, ref exactmatch2, currentLocale);
-                        if (!string.IsNullOrEmpty(search02))
+                        ZalneLix.UserDirectoryManager.Utilities.Utils.SetSearchVariables(args[i], ref search2name, ref search2value, ref search2operator, ref search2profile, currentLocale);
+                        if (!string.IsNullOrEmpty(search2name))
                         {
-                            if (search02.ToLower() == "country")
-                                ZalneLix.UserDirectoryManager.Utilities.Utils.setCountrySearchValueByLINQ(args[i], ref search2);
-                            if (search02.ToLower() == "region")
+                            if (search2name.ToLower() == "country")
+                                ZalneLix.UserDirectoryManager.Utilities.Utils.setCountrySearchValueByLINQ(args[i], ref search2value);
+                            if (search2name.ToLower() == "region")
                             {
-                                ZalneLix.UserDirectoryManager.Utilities.Utils.setRegionSearchValueByLINQ(args[i], ref search2);
+                                ZalneLix.UserDirectoryManager.Utilities.Utils.setRegionSearchValueByLINQ(args[i], ref search2value);
                             }
                         }
                         break;
                         case 2:
-                        ZalneLix.UserDirectoryManager.Utilities.Utils.SetSearchVariables(args[i], ref search03, ref search3, ref searchgroup3, ref exactmatch3, currentLocale);
-                        if (!string.IsNullOrEmpty(search03))
+                        ZalneLix.UserDirectoryManager.Utilities.Utils.SetSearchVariables(args[i], ref search3name, ref search3value, ref search3operator, ref search3profile, currentLocale);
+                        if (!string.IsNullOrEmpty(search3name))
                         {
-                            if (search03.ToLower() == "country")
-                                ZalneLix.UserDirectoryManager.Utilities.Utils.setCountrySearchValueByLINQ(args[i], ref search3);
-                            if (search03.ToLower() == "region")
+                            if (search3name.ToLower() == "country")
+                                ZalneLix.UserDirectoryManager.Utilities.Utils.setCountrySearchValueByLINQ(args[i], ref search3value);
+                            if (search3name.ToLower() == "region")
                             {
-                                ZalneLix.UserDirectoryManager.Utilities.Utils.setRegionSearchValueByLINQ(args[i], ref search3);
+                                ZalneLix.UserDirectoryManager.Utilities.Utils.setRegionSearchValueByLINQ(args[i], ref search3value);
                             }
                         }
                         break;
                     }
                 }
 
-                if (string.IsNullOrEmpty(search1) && !string.IsNullOrEmpty(search2))
+                if (string.IsNullOrEmpty(search1value) && !string.IsNullOrEmpty(search2value))
                 {
-                    search01 = search02;
-                    search1 = search2;
-                    searchgroup1 = searchgroup2;
-                    exactmatch1 = exactmatch2;
-                    search02 = search03;
-                    search2 = search3;
-                    searchgroup2 = searchgroup3;
-                    exactmatch2 = exactmatch3;
+                    search1name = search2name;
+                    search1value = search2value;
+                    search1operator = search2operator;
+                    search1profile = search2profile;
+                    search2name = search3name;
+                    search2value = search3value;
+                    search2operator = search3operator;
+                    search2profile = search3profile;
                 }
-                else if (string.IsNullOrEmpty(search1) && !string.IsNullOrEmpty(search3))
+                else if (string.IsNullOrEmpty(search1value) && !string.IsNullOrEmpty(search3value))
                 {
-                    search01 = search03;
-                    search1 = search3;
-                    searchgroup1 = searchgroup3;
-                    exactmatch1 = exactmatch3;
+                    search1name = search3name;
+                    search1value = search3value;
+                    search1operator = search3operator;
+                    search1profile = search3profile;
                 }
 
                 DataProvider provider = DataProvider.Instance();
 
                 System.Data.IDataReader dr = provider.MDPro_GetUsersQuick(portalID, 
-                                                                search01, search1, exactmatch1, searchgroup1, 
-                                                                search02, search2, exactmatch2, searchgroup2, 
-                                                                search03, search3, exactmatch3, searchgroup3, 
+                                                                search1name, search1value, search1profile, search1operator, 
+                                                                search2name, search2value, search2profile, search2operator, 
+                                                                search3name, search3value, search3profile, search3operator, 
                                                                 searchoper, request.CurrentPageIndex + 1, 
                                                                 request.PageSize, currentTabModuleID,
                                                                 order1, order2, order3, request.SortOrder,
@@ -309,9 +309,8 @@ namespace ZalneLix.UDM.GridView
             string selectedMyTabIdSettings = string.Empty;
             string addParam = "userId=" + userID;
             selectedMyTabIdSettings = DotNetNuke.Common.Globals.GetPortalSettings().UserTabId.ToString();
-            string myLink = "<a href=\"" + DotNetNuke.Common.Globals.NavigateURL((int.Parse(selectedMyTabIdSettings)), "", addParam) + "\">" +
+            return "<a href=\"" + DotNetNuke.Common.Globals.NavigateURL((int.Parse(selectedMyTabIdSettings)), "", addParam) + "\">" +
                 "<img src = \"" + DotNetNuke.Common.Globals.ResolveUrl("~/DesktopModules/ZalneLix.UDM.GridView/images/myprofile.gif") + "\" border=\"0\" /></a>";
-            return myLink;
         }
 
         public static PortalSettings CreateNewPortalSettings(Int32 portalId)
@@ -388,7 +387,7 @@ namespace ZalneLix.UDM.GridView
             bool currentPageFound = true;
             foreach (KeyValuePair<int, TabInfo> kvp in tc.GetTabsByPortal(_portalSettings.PortalId))
             {
-                objTab = (TabInfo)kvp.Value.Clone();
+                objTab = kvp.Value.Clone();
 
                 // Put tab in 999 because it is still an admin tab
                 if (objTab.TabOrder == 0)
@@ -417,7 +416,7 @@ namespace ZalneLix.UDM.GridView
             if (_portalSettings.ActiveTab == null) _portalSettings.ActiveTab = objTab;
             foreach (KeyValuePair<int, TabInfo> kvp in tc.GetTabsByPortal(DotNetNuke.Common.Utilities.Null.NullInteger))
             {
-                TabInfo allTab = (TabInfo)kvp.Value.Clone();
+                TabInfo allTab = kvp.Value.Clone();
 
                 // adjust Tab fields for "All" Tabs
                 allTab.PortalID = _portalSettings.PortalId;
