@@ -20,7 +20,7 @@ using DotNetNuke.Common.Utilities;
 using ZalneLix.UserMediaComponents.Utilities;
 using ZalneLix.UserDirectoryManager.Utilities;
 using ZalneLix.UserDirectoryManager.Utilities.Licensing;
-// Part 018's Utils is imported too; bare "Utils" here is the directory's.
+// ZalneLix.UserMediaComponents.Utilities has a Utils too; bare "Utils" here is the directory's.
 using Utils = ZalneLix.UserDirectoryManager.Utilities.Utils;
 
 namespace ZalneLix.UserDirectoryManager
@@ -99,11 +99,11 @@ namespace ZalneLix.UserDirectoryManager
                 AJAX.RegisterScriptManager();
                 ScriptManager sManager = ScriptManager.GetCurrent(Page);
 
-                ServiceReference Shared = new ServiceReference();
-                Shared.Path = ControlPath + "UDM_DirService.asmx";
+                ServiceReference serviceReference = new ServiceReference();
+                serviceReference.Path = ControlPath + "UDM_DirService.asmx";
                 if (sManager != null)
                 {
-                    sManager.Services.Add(Shared);
+                    sManager.Services.Add(serviceReference);
                 }
             }
 
@@ -122,18 +122,16 @@ namespace ZalneLix.UserDirectoryManager
             {
                 var videoConfig = VideoConfig.LoadConfig(PortalId);
 
-                var javar = new RadWindowManager { ID = "VidWindow" };
-                javar.VisibleOnPageLoad = true;
-                javar.Width = videoConfig.WindowWidth;
-                javar.Height = videoConfig.WindowHeight;
-                javar.VisibleStatusbar = false;
+                var radWindow = new RadWindowManager { ID = "VidWindow" };
+                radWindow.VisibleOnPageLoad = true;
+                radWindow.Width = videoConfig.WindowWidth;
+                radWindow.Height = videoConfig.WindowHeight;
+                radWindow.VisibleStatusbar = false;
                 // DestroyOnClose makes every media popup start fresh, so a closed player does not
                 // keep playing or keep its old content.
-                javar.DestroyOnClose = true;
-                javar.ShowContentDuringLoad = true;
-                javar.Skin = "Vista";
-
-                var radWindow = javar;
+                radWindow.DestroyOnClose = true;
+                radWindow.ShowContentDuringLoad = true;
+                radWindow.Skin = "Vista";
                 radWindow.Behaviors = WindowBehaviors.Resize | WindowBehaviors.Close | WindowBehaviors.Maximize | WindowBehaviors.Move;
 
                 _phRadWindow.Controls.Add(radWindow);
