@@ -582,7 +582,7 @@ namespace ZalneLix.UserDirectoryManager {
         /// i in each list refers to the same profile field row.
         /// </summary>
         private void buildMainTable() {
-            DataTable silver = Utils.BuildDataSource(false, this.PortalId);
+            DataTable fields = Utils.BuildDataSource(false, this.PortalId);
 
             _chk = new ArrayList();
             _txt = new ArrayList();
@@ -590,7 +590,7 @@ namespace ZalneLix.UserDirectoryManager {
 
             _order = new ArrayList();
 
-            foreach (DataRow row in silver.Rows) {
+            foreach (DataRow row in fields.Rows) {
                 TableRow tr = new TableRow();
                 TableCell tcField = new TableCell();
                 TableCell tcSize = new TableCell();

@@ -198,9 +198,9 @@ namespace ZalneLix.UserDirectoryManager.GV.UserControls
             var objModules = new ModuleController();
             var moduleSettings = objModules.GetModuleSettings(ModuleConfiguration.ModuleID);
 
-            var xlstTempl = Utils.GetSettings("UDMGVHtmlTemplate", "default.hlt", moduleSettings).ToString();
-            if (_lbxHtmlTemplates.Items.FindByValue(xlstTempl) != null) 
-                _lbxHtmlTemplates.SelectedValue = xlstTempl;
+            var template = Utils.GetSettings("UDMGVHtmlTemplate", "default.hlt", moduleSettings).ToString();
+            if (_lbxHtmlTemplates.Items.FindByValue(template) != null) 
+                _lbxHtmlTemplates.SelectedValue = template;
 
             _rblExportHtml.SelectedValue = Utils.GetSettings(Const._sett_Grid_HTML_Export, moduleSettings);
             _rblExportUserDataHtml.SelectedValue = Utils.GetSettings(Const._sett_Grid_HTML_UserExport, moduleSettings);
