@@ -195,8 +195,7 @@ namespace ZalneLix.UserDirectoryManager
 
         public override void RenameUser(int PortalId, int UserId, string NewUsername)
         {
-            string type = providerType;
-            ProviderConfiguration _providerConfiguration = ProviderConfiguration.GetProviderConfiguration(type);
+            ProviderConfiguration _providerConfiguration = ProviderConfiguration.GetProviderConfiguration(providerType);
             Provider _provider = _providerConfiguration.Providers[_providerConfiguration.DefaultProvider] as Provider;
 
             string objectQualifier = _provider.Attributes["objectQualifier"];

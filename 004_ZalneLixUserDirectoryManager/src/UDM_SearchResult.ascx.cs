@@ -971,8 +971,7 @@ namespace ZalneLix.UserDirectoryManager
 			
 				UserController objuserCtrl=new UserController();
 				UserInfo user=objuserCtrl.GetUser(PortalId,Int32.Parse(userId));
-				string fullOutpt=Utils.GetVidLinks(user);
-				return fullOutpt;
+				return Utils.GetVidLinks(user);
 			}
 		}
 		public string GetAudioLinks(string userId)
@@ -984,8 +983,7 @@ namespace ZalneLix.UserDirectoryManager
 			
 				UserController objuserCtrl=new UserController();
 				UserInfo user=objuserCtrl.GetUser(PortalId,Int32.Parse(userId));
-				string fullOutpt=Utils.GetAudLinks(user);
-				return fullOutpt;
+				return Utils.GetAudLinks(user);
 			}
 		}
 		

@@ -651,8 +651,7 @@ namespace ZalneLix.UDM.DirectoryView
 
             }
 
-            string x = sb.ToString();
-            return x;
+            return sb.ToString();
         }
 
         private static string GetFieldValue(string objCustomField, UserInfo uInfo)
