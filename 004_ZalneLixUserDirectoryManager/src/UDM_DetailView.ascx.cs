@@ -47,12 +47,12 @@ namespace ZalneLix.UserDirectoryManager
                 !string.IsNullOrEmpty(ZalneLix.UserDirectoryManager.Utilities.Utils.GetPropertyNameByDataType(PortalId, "MyAudio")))
             {
                 //RadWindow
-                VideoConfig myBest = VideoConfig.LoadConfig(PortalId);
+                VideoConfig videoConfig = VideoConfig.LoadConfig(PortalId);
 
                 RadWindowManager rad = new RadWindowManager { ID = "VidWindow" };
                 rad.VisibleOnPageLoad = true;
-                rad.Width = Convert.ToInt32(myBest.WindowWidth);
-                rad.Height = Convert.ToInt32(myBest.WindowHeight);
+                rad.Width = Convert.ToInt32(videoConfig.WindowWidth);
+                rad.Height = Convert.ToInt32(videoConfig.WindowHeight);
                 rad.VisibleStatusbar = false;
                 rad.DestroyOnClose = true;
                 rad.ShowContentDuringLoad = true;
@@ -140,8 +140,7 @@ namespace ZalneLix.UserDirectoryManager
         {
             UserInfo user = UserController.GetUserById(PortalId, userId);
             ArrayList _userFields = getFieldsFromTemplate(_userTemplate);
-            string data = ProcessTemplate(_userTemplate, _userFields, user,Settings,true);
-            return data;
+            return ProcessTemplate(_userTemplate, _userFields, user,Settings,true);
         }
 
         private void loadFromResources()

@@ -792,9 +792,7 @@ namespace ZalneLix.UserDirectoryManager
         private DataColumn addColumns(string colName)
         {
             string cName = colName.Replace(" ", "___");
-            DataColumn gtemp = new DataColumn(cName, typeof(string)) { Caption = getColumnName(colName) };
-
-            return gtemp;
+            return new DataColumn(cName, typeof(string)) { Caption = getColumnName(colName) };
         }
 
         private string getColumnName(string colName)
@@ -1201,7 +1199,7 @@ namespace ZalneLix.UserDirectoryManager
             ClientTemplate loaderTemplate = new ClientTemplate { ID = "LoadingFeedbackTemplate", Text = Localization.GetString("Loading.Text", LocalResourceFile) };
             _grdMD.ClientTemplates.Add(loaderTemplate);
 
-            ClientTemplate sliderTemplate2 = new ClientTemplate
+            ClientTemplate sliderTemplate = new ClientTemplate
             {
                 ID = "SliderTemplate",
                 Text = "<table cellspacing=\"0\" cellpadding=\"0\" border=\"0\"><tr><td class=\"SliderPopup\" align=\"center\">" +
@@ -1210,7 +1208,7 @@ namespace ZalneLix.UserDirectoryManager
                 Localization.GetString("Of.Text", LocalResourceFile) +
                 " <b>## grid.PageCount ##</b></td></tr></table>"
             };
-            _grdMD.ClientTemplates.Add(sliderTemplate2);
+            _grdMD.ClientTemplates.Add(sliderTemplate);
 
             ClientTemplate PagerTemplate = new ClientTemplate { ID = "PagerTemplate", Text = " " };
             _grdMD.ClientTemplates.Add(PagerTemplate);
