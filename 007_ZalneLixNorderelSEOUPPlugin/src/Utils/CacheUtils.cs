@@ -168,10 +168,10 @@ namespace ZalneLix.Norderel.SEOUP.Plugin.Utils
             {
                 // DBNull lets the data layer pick the configured source. The fallback below passes
                 // the opposite setting explicitly.
-                IDataReader ProductsNames = DataProvider.Instance().ZalneLix_Norderel_GetCategoriesNames(DBNull.Value);
-                DataTable dtProductsNames = DotNetNuke.Common.Globals.ConvertDataReaderToDataTable(ProductsNames);
+                IDataReader CategoriesNames = DataProvider.Instance().ZalneLix_Norderel_GetCategoriesNames(DBNull.Value);
+                DataTable dtCategoriesNames = DotNetNuke.Common.Globals.ConvertDataReaderToDataTable(CategoriesNames);
 
-                foreach (DataRow dr in dtProductsNames.Rows)
+                foreach (DataRow dr in dtCategoriesNames.Rows)
                 {
                     // CategoryId must be unique in the result, because a repeated id makes
                     // Dictionary.Add throw and nothing gets cached.
@@ -205,10 +205,10 @@ namespace ZalneLix.Norderel.SEOUP.Plugin.Utils
                         // source "1".
                         overloadSetting = overloadSetting == "0" ? "1" : "0";
 
-                        IDataReader ProductsNamesOpposite = DataProvider.Instance().ZalneLix_Norderel_GetCategoriesNames(overloadSetting);
-                        DataTable dtProductsNamesOpposite = DotNetNuke.Common.Globals.ConvertDataReaderToDataTable(ProductsNamesOpposite);
+                        IDataReader CategoriesNamesOpposite = DataProvider.Instance().ZalneLix_Norderel_GetCategoriesNames(overloadSetting);
+                        DataTable dtCategoriesNamesOpposite = DotNetNuke.Common.Globals.ConvertDataReaderToDataTable(CategoriesNamesOpposite);
 
-                        foreach (DataRow dr in dtProductsNamesOpposite.Rows)
+                        foreach (DataRow dr in dtCategoriesNamesOpposite.Rows)
                         {
                             dictCategoryNamesOpposite.Add(dr["CategoryId"].ToString(), new NorderelCategory { CategoryIds = dr["CategoryPathIDs"].ToString(), CategoryName = dr["CategoryName"].ToString() });
                         }
