@@ -13,7 +13,7 @@ namespace ZalneLix.Norderel.SEOUP.Plugin.Data
 
 		public int Add(ZalneLix_Norderel_FreeUrlRulesInfo zalneLixNorderelFreeUrlRules, int Struct, int productID, int CategoryId, string pLocale)
 		{
-            return Convert.ToInt32(DataProvider.Instance().ZalneLix_Norderel_FreeUrlRulesAdd(zalneLixNorderelFreeUrlRules.Url, zalneLixNorderelFreeUrlRules.UrlRewrite, zalneLixNorderelFreeUrlRules.TabId, Struct, productID, CategoryId, pLocale));
+            return DataProvider.Instance().ZalneLix_Norderel_FreeUrlRulesAdd(zalneLixNorderelFreeUrlRules.Url, zalneLixNorderelFreeUrlRules.UrlRewrite, zalneLixNorderelFreeUrlRules.TabId, Struct, productID, CategoryId, pLocale);
 		}
 
 		public void Update(ZalneLix_Norderel_FreeUrlRulesInfo zalneLixNorderelFreeUrlRules)
@@ -28,73 +28,73 @@ namespace ZalneLix.Norderel.SEOUP.Plugin.Data
 
 		public ZalneLix_Norderel_FreeUrlRulesInfo GetItem(int catRuleId)
 		{
-			IDataReader __result0 = null;
+			IDataReader dr = null;
 
-			ZalneLix_Norderel_FreeUrlRulesInfo __result;
+			ZalneLix_Norderel_FreeUrlRulesInfo rule;
 			try
 			{
-				__result0 = DataProvider.Instance().ZalneLix_Norderel_FreeUrlRulesGet(catRuleId);
-				__result = ((ZalneLix_Norderel_FreeUrlRulesInfo)(CBO.FillObject(__result0, typeof(ZalneLix_Norderel_FreeUrlRulesInfo))));
+				dr = DataProvider.Instance().ZalneLix_Norderel_FreeUrlRulesGet(catRuleId);
+				rule = ((ZalneLix_Norderel_FreeUrlRulesInfo)(CBO.FillObject(dr, typeof(ZalneLix_Norderel_FreeUrlRulesInfo))));
 			}
 			finally
 			{
-				if ((__result0 != null))
+				if ((dr != null))
 				{
-					__result0.Close();
-					__result0.Dispose();
+					dr.Close();
+					dr.Dispose();
 				}
 			}
 
-			return __result;
+			return rule;
 		}
 
         public ZalneLix_Norderel_FreeUrlRulesInfo GetItemByUrlRewrite(string UrlRewrite)
         {
-            IDataReader __result0 = null;
+            IDataReader dr = null;
 
-            ZalneLix_Norderel_FreeUrlRulesInfo __result;
+            ZalneLix_Norderel_FreeUrlRulesInfo rule;
             try
             {
-                __result0 = DataProvider.Instance().ZalneLix_Norderel_FreeUrlRules_GetByUrlRewrite(UrlRewrite);
-                __result = ((ZalneLix_Norderel_FreeUrlRulesInfo)(CBO.FillObject(__result0, typeof(ZalneLix_Norderel_FreeUrlRulesInfo))));
+                dr = DataProvider.Instance().ZalneLix_Norderel_FreeUrlRules_GetByUrlRewrite(UrlRewrite);
+                rule = ((ZalneLix_Norderel_FreeUrlRulesInfo)(CBO.FillObject(dr, typeof(ZalneLix_Norderel_FreeUrlRulesInfo))));
             }
             finally
             {
-                if ((__result0 != null))
+                if ((dr != null))
                 {
-                    __result0.Close();
-                    __result0.Dispose();
+                    dr.Close();
+                    dr.Dispose();
                 }
             }
 
-            return __result;
+            return rule;
         }
 
 		public int CountAll()
 		{
-			return Convert.ToInt32(DataProvider.Instance().ZalneLix_Norderel_FreeUrlRulesCountAll());
+			return DataProvider.Instance().ZalneLix_Norderel_FreeUrlRulesCountAll();
 		}
 
 		public ArrayList GetAll()
 		{
-			IDataReader __result0 = null;
+			IDataReader dr = null;
 
-			ArrayList __result;
+			ArrayList rules;
 			try
 			{
-				__result0 = DataProvider.Instance().ZalneLix_Norderel_FreeUrlRulesGetAll();
-				__result = CBO.FillCollection(__result0, typeof(ZalneLix_Norderel_FreeUrlRulesInfo));
+				dr = DataProvider.Instance().ZalneLix_Norderel_FreeUrlRulesGetAll();
+				rules = CBO.FillCollection(dr, typeof(ZalneLix_Norderel_FreeUrlRulesInfo));
 			}
 			finally
 			{
-				if ((__result0 != null))
+				if ((dr != null))
 				{
-					__result0.Close();
-					__result0.Dispose();
+					dr.Close();
+					dr.Dispose();
 				}
 			}
 
-			return __result;
+			return rules;
 		}
 
 		public void DeleteAll()
@@ -104,47 +104,47 @@ namespace ZalneLix.Norderel.SEOUP.Plugin.Data
 
         public ZalneLix_Norderel_FreeUrlRulesInfo GetItemByUrl(string url, int PortalId)
         {
-            IDataReader __result0 = null;
+            IDataReader dr = null;
 
-            ZalneLix_Norderel_FreeUrlRulesInfo __result;
+            ZalneLix_Norderel_FreeUrlRulesInfo rule;
             try
             {
-                __result0 = DataProvider.Instance().ZalneLix_Norderel_FreeUrlRules_GetByUrl(url, PortalId);
-                __result = ((ZalneLix_Norderel_FreeUrlRulesInfo)(CBO.FillObject(__result0, typeof(ZalneLix_Norderel_FreeUrlRulesInfo))));
+                dr = DataProvider.Instance().ZalneLix_Norderel_FreeUrlRules_GetByUrl(url, PortalId);
+                rule = ((ZalneLix_Norderel_FreeUrlRulesInfo)(CBO.FillObject(dr, typeof(ZalneLix_Norderel_FreeUrlRulesInfo))));
             }
             finally
             {
-                if ((__result0 != null))
+                if ((dr != null))
                 {
-                    __result0.Close();
-                    __result0.Dispose();
+                    dr.Close();
+                    dr.Dispose();
                 }
             }
 
-            return __result;
+            return rule;
         }
 
 
         public ZalneLix_Norderel_FreeUrlRulesInfo GetItem200ByCatRuleId(int CatRuleId)
         {
-            IDataReader __result0 = null;
+            IDataReader dr = null;
 
-            ZalneLix_Norderel_FreeUrlRulesInfo __result;
+            ZalneLix_Norderel_FreeUrlRulesInfo rule;
             try
             {
-                __result0 = DataProvider.Instance().ZalneLix_Norderel_FreeUrlRules_Get200ByCatRuleId(CatRuleId);
-                __result = ((ZalneLix_Norderel_FreeUrlRulesInfo)(CBO.FillObject(__result0, typeof(ZalneLix_Norderel_FreeUrlRulesInfo))));
+                dr = DataProvider.Instance().ZalneLix_Norderel_FreeUrlRules_Get200ByCatRuleId(CatRuleId);
+                rule = ((ZalneLix_Norderel_FreeUrlRulesInfo)(CBO.FillObject(dr, typeof(ZalneLix_Norderel_FreeUrlRulesInfo))));
             }
             finally
             {
-                if ((__result0 != null))
+                if ((dr != null))
                 {
-                    __result0.Close();
-                    __result0.Dispose();
+                    dr.Close();
+                    dr.Dispose();
                 }
             }
 
-            return __result;
+            return rule;
         }
 
 	}
