@@ -32,7 +32,6 @@ namespace ZalneLix.Norderel.SEOUP.Plugin
         public bool ParseUrl42x(string urlToParse, out string parsedUrl, string pageExtension, string replaceChar, bool encodeNationalChars)
         {
 
-            bool success;
             try
             {
                 // The site root and an empty path are never friendly catalog URLs, so the module
@@ -63,8 +62,7 @@ namespace ZalneLix.Norderel.SEOUP.Plugin
 
 
 
-                success = Utils.PluginUtils.ParseFreeUrlEx(urlToParse, out parsedUrl, pageExtension, replaceChar, encodeNationalChars);
-                return success;
+                return Utils.PluginUtils.ParseFreeUrlEx(urlToParse, out parsedUrl, pageExtension, replaceChar, encodeNationalChars);
 
             }
             catch (Exception ex)
