@@ -381,7 +381,7 @@ namespace ZalneLix.CB.SEOUP.Plugin.Utils
                     int articleId = -1;
                     int tabId = -1;
                     int tabIdIndex = -1;
-                    int skipAjoIndex = -1;
+                    int skipValueIndex = -1;
                     string urlRewriteParamsS = "";
                     bool tabIdFound = false;
                     if (urlRewriteParams.Length > 0)
@@ -398,17 +398,17 @@ namespace ZalneLix.CB.SEOUP.Plugin.Utils
                                 // parameter name.
                                 tabIdIndex = i + 1;
                             }
-                            // skipAjoIndex skips the value half of each name/value pair just
+                            // skipValueIndex skips the value half of each name/value pair just
                             // consumed.
-                            if (tabIdFound && !urlRewriteParams[i].ToLower().Contains("tabid") && i > tabIdIndex && i > skipAjoIndex)
+                            if (tabIdFound && !urlRewriteParams[i].ToLower().Contains("tabid") && i > tabIdIndex && i > skipValueIndex)
                             {
                                 if (urlRewriteParams[i].ToLower().Contains("?"))
                                 {
                                     // A segment with "?" appends the whole query of the URL. This
                                     // query goes to the part after the first "?", not only to this
                                     // segment.
-                                    string[] aje = url.Split(new string[] { "?" }, StringSplitOptions.RemoveEmptyEntries);
-                                    urlRewriteParamsS = urlRewriteParamsS + "&" + aje[1];
+                                    string[] pathAndQuery = url.Split(new string[] { "?" }, StringSplitOptions.RemoveEmptyEntries);
+                                    urlRewriteParamsS = urlRewriteParamsS + "&" + pathAndQuery[1];
                                 }
                                 else if (urlRewriteParamsS == "")
                                 {
@@ -424,7 +424,7 @@ namespace ZalneLix.CB.SEOUP.Plugin.Utils
                                         urlRewriteParamsS = urlRewriteParamsS + "&" + urlRewriteParams[i] + "=" + urlRewriteParams[i + 1];
                                     }
                                 }
-                                skipAjoIndex = i + 1;
+                                skipValueIndex = i + 1;
                             }
                             if (urlRewriteParams[i].ToLower().Contains("tabid"))
                             {
