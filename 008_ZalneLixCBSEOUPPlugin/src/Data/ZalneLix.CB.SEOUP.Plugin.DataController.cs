@@ -18,8 +18,8 @@ namespace ZalneLix.CB.SEOUP.Plugin.Data
         {
             // Returns the value of the stored procedure's scalar result, which is the id of the
             // new rule as reported by the provider.
-            return Convert.ToInt32(DataProvider.Instance().ZalneLix_CB_FreeUrlRulesAdd(zalneLixCBFreeUrlRules.Url,
-                zalneLixCBFreeUrlRules.UrlRewrite, zalneLixCBFreeUrlRules.TabId));
+            return DataProvider.Instance().ZalneLix_CB_FreeUrlRulesAdd(zalneLixCBFreeUrlRules.Url,
+                zalneLixCBFreeUrlRules.UrlRewrite, zalneLixCBFreeUrlRules.TabId);
         }
 
         public void Update(ZalneLix_CB_FreeUrlRulesInfo zalneLixCBFreeUrlRules)
@@ -61,7 +61,7 @@ namespace ZalneLix.CB.SEOUP.Plugin.Data
 
         public int CountAll()
         {
-            return Convert.ToInt32(DataProvider.Instance().ZalneLix_CB_FreeUrlRulesCountAll());
+            return DataProvider.Instance().ZalneLix_CB_FreeUrlRulesCountAll();
         }
 
         public ArrayList GetAll()
