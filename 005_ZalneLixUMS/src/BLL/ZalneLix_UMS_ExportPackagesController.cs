@@ -58,7 +58,7 @@ namespace ZalneLix.UMS.BLL
                 dr = ZalneLix.UMS.DAL.DataProvider.Instance().ZalneLix_UMS_ExportPackagesGet(ExportPackageId);
                 // CBO.FillObject reads the first row into a new object and leaves it null when
                 // there is none.
-                newItem = (ZalneLix_UMS_ExportPackagesInfo)CBO.FillObject<ZalneLix_UMS_ExportPackagesInfo>(dr);
+                newItem = CBO.FillObject<ZalneLix_UMS_ExportPackagesInfo>(dr);
             }
             finally
             {
@@ -99,7 +99,7 @@ namespace ZalneLix.UMS.BLL
             {
                 dr = ZalneLix.UMS.DAL.DataProvider.Instance().ZalneLix_UMS_ExportPackagesGetAll();
                 // FillCollection yields an empty list, not null, when the reader has no rows.
-                newItem = (ArrayList)CBO.FillCollection(dr, typeof(ZalneLix_UMS_ExportPackagesInfo));
+                newItem = CBO.FillCollection(dr, typeof(ZalneLix_UMS_ExportPackagesInfo));
             }
             finally
             {
@@ -140,7 +140,7 @@ namespace ZalneLix.UMS.BLL
                 dr = ZalneLix.UMS.DAL.DataProvider.Instance().ZalneLix_UMS_ExportPackagesByZalneLix_UMS_Exports(ExportId);
                 // The reader is mapped before the finally block runs, because a closed reader
                 // cannot be read.
-                newItem = (ArrayList)CBO.FillCollection(dr, typeof(ZalneLix_UMS_ExportPackagesInfo));
+                newItem = CBO.FillCollection(dr, typeof(ZalneLix_UMS_ExportPackagesInfo));
             }
             finally
             {

@@ -60,7 +60,7 @@ namespace ZalneLix.UMS.BLL
                 dr = ZalneLix.UMS.DAL.DataProvider.Instance().ZalneLix_UMS_ExportsGet(ExportId);
                 // Mapping has to happen while the reader is open, which is why it sits inside the
                 // try.
-                newItem = (ZalneLix_UMS_ExportsInfo)CBO.FillObject<ZalneLix_UMS_ExportsInfo>(dr);
+                newItem = CBO.FillObject<ZalneLix_UMS_ExportsInfo>(dr);
             }
             finally
             {
@@ -101,7 +101,7 @@ namespace ZalneLix.UMS.BLL
                 dr = ZalneLix.UMS.DAL.DataProvider.Instance().ZalneLix_UMS_ExportsGetAll();
                 // An empty result gives an empty ArrayList; each item is a
                 // ZalneLix_UMS_ExportsInfo that must be cast back.
-                newItem = (ArrayList)CBO.FillCollection(dr, typeof(ZalneLix_UMS_ExportsInfo));
+                newItem = CBO.FillCollection(dr, typeof(ZalneLix_UMS_ExportsInfo));
             }
             finally
             {

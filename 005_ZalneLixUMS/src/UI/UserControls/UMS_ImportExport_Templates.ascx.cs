@@ -130,7 +130,7 @@ namespace ZalneLix.UMS.UI.UserControls
             // Stored in Session so that bindFileListingGrid can restore the page on later
             // requests.
             Session["TemplatesPageIndex"] = _grdTemplateFiles.CurrentPageIndex
-                = (int)(e.NewPageIndex);
+                = e.NewPageIndex;
 
             bindFileListingGrid(null);
         }

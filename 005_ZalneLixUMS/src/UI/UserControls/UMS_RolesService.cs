@@ -748,7 +748,7 @@ namespace ZalneLix.UMS.UI.UserControls
                                 if (newDate != Null.NullDate)
                                 {
 
-                                    DateTime effectiveDateForRole = (DateTime)usrRoleInfo.EffectiveDate;
+                                    DateTime effectiveDateForRole = usrRoleInfo.EffectiveDate;
                                     //check if the new expire date is greater then the current effective date   
                                     if (newDate < effectiveDateForRole)
                                         return "Expiry Date must be Greater than Effective Date";
