@@ -617,7 +617,7 @@ namespace ZalneLix.UMS.UI.UserControls
         /// </summary>
         private static DataColumn addColumn(string columnName)
         {
-            DataColumn column = new DataColumn
+            return new DataColumn
             {
                 DataType = Type.GetType("System.String"),
                 ColumnName = columnName,
@@ -626,8 +626,6 @@ namespace ZalneLix.UMS.UI.UserControls
                 ReadOnly = false,
                 Unique = false
             };
-
-            return column;
         }
 
 

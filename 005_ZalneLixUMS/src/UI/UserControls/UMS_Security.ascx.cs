@@ -119,14 +119,13 @@ namespace ZalneLix.UMS.UI.UserControls
 
         private TreeViewNode addNode( string nodeID, string icon )
         {
-            var node = new TreeViewNode
+            return new TreeViewNode
             {
                 ID = nodeID,
                 Text = Localization.GetString( nodeID, LocalResourceFile ),
                 Expanded = true,
                 ImageUrl = icon
             };
-            return node;
         }
         #endregion
 

@@ -534,9 +534,7 @@ namespace ZalneLix.UMS.UI.UserControls
             {
                 if (Session["DNNMUMS_CurrentUserTemplate"] == null) return null;
 
-                ZalneLix.UMS.Tools.Template tmpl =
-                     (ZalneLix.UMS.Tools.Template)Session["DNNMUMS_CurrentUserTemplate"];
-                return tmpl;
+                return (ZalneLix.UMS.Tools.Template)Session["DNNMUMS_CurrentUserTemplate"];
             }
 
             set
