@@ -159,7 +159,7 @@ namespace ZalneLix.UMS.UI.UserControls
 
                 // Default package size. It is parsed with Convert.ToInt32 on export, so
                 // non-numeric text throws there.
-                _txtPackageSize.Text = (30000).ToString();
+                _txtPackageSize.Text = Consts._c_ExportPackageSize.ToString();
             }
 
             _lblExportError.Visible = false;
