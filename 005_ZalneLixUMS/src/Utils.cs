@@ -262,7 +262,7 @@ namespace ZalneLix.UMS
             };
             var crc = new Crc32();
             crc.Reset();
-            crc.Update((byte[])buffer);
+            crc.Update(buffer);
             entry.Crc = crc.Value;
             return entry;
 
@@ -726,13 +726,13 @@ namespace ZalneLix.UMS
 
             return folder;
         }
-        public static string DdlGetSelectedText(DropDownList bob)
+        public static string DdlGetSelectedText(DropDownList ddl)
         {
             try
             {
-                if (bob.SelectedIndex > 0)
+                if (ddl.SelectedIndex > 0)
                 {
-                    return bob.Items[bob.SelectedIndex].Text;
+                    return ddl.Items[ddl.SelectedIndex].Text;
                 }
                 else
                 {
