@@ -231,16 +231,16 @@ namespace ZalneLix.UMS.Tools.ImportExport
                         // no "/" and skip the loop.
                         if (ExportInfo.PortalName.IndexOf("/") > -1)
                         {
-                            string yo = ExportInfo.PortalName;
+                            string portalName = ExportInfo.PortalName;
 
-                            int g = yo.IndexOf("/");
+                            int g = portalName.IndexOf("/");
 
                             while (g > -1)
                             {
-                                yo = yo.Substring(g + 1, yo.Length - (g + 1));
-                                g = yo.IndexOf("/");
+                                portalName = portalName.Substring(g + 1, portalName.Length - (g + 1));
+                                g = portalName.IndexOf("/");
                             }
-                            ExportInfo.PortalName = yo;
+                            ExportInfo.PortalName = portalName;
                         }
 
 
@@ -473,16 +473,16 @@ namespace ZalneLix.UMS.Tools.ImportExport
 
                     if (ExportInfo.PortalName.IndexOf("/") > -1)
                     {
-                        string yo = ExportInfo.PortalName;
+                        string portalName = ExportInfo.PortalName;
 
-                        int g = yo.IndexOf("/");
+                        int g = portalName.IndexOf("/");
 
                         while (g > -1)
                         {
-                            yo = yo.Substring(g + 1, yo.Length - (g + 1));
-                            g = yo.IndexOf("/");
+                            portalName = portalName.Substring(g + 1, portalName.Length - (g + 1));
+                            g = portalName.IndexOf("/");
                         }
-                        ExportInfo.PortalName = yo;
+                        ExportInfo.PortalName = portalName;
                     }
 
 
