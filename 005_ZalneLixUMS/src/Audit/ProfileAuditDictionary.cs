@@ -78,7 +78,7 @@ namespace ZalneLix.UMS.Audit
         /// <returns></returns>
         public static Dictionary<string, ProfileAuditSettings> CreateDictionary()
         {
-            var dicRoleAudits = new Dictionary<string, ProfileAuditSettings>();
+            var dicProfileAudits = new Dictionary<string, ProfileAuditSettings>();
 
             ProfileAuditSettings settings;
             var portalController = new PortalController();
@@ -87,11 +87,11 @@ namespace ZalneLix.UMS.Audit
                 settings = ProfileAuditSettings.LoadSettings(Tools.Consts._c_file_ProfileAuditSettings + _portal.PortalID);
                 // If a portal id repeats, the first settings loaded are kept and the later ones
                 // are dropped.
-                if (!dicRoleAudits.ContainsKey(_portal.PortalID.ToString()))
-                    dicRoleAudits.Add(_portal.PortalID.ToString(), settings);
+                if (!dicProfileAudits.ContainsKey(_portal.PortalID.ToString()))
+                    dicProfileAudits.Add(_portal.PortalID.ToString(), settings);
             }
 
-            return dicRoleAudits;
+            return dicProfileAudits;
         }
 
         /// <summary>
@@ -104,8 +104,8 @@ namespace ZalneLix.UMS.Audit
             //Cache not exists
             if (HttpContext.Current.Cache[Tools.Consts._c_Cache_ProfileAudit] == null)
             {
-                var tabsDictionary = new ProfileAuditDictionary();
-                tabsDictionary.AddTabsDictionaryToCache(CreateDictionary());
+                var profileAuditDictionary = new ProfileAuditDictionary();
+                profileAuditDictionary.AddTabsDictionaryToCache(CreateDictionary());
             }
 
             var _settings = (Dictionary<string, ProfileAuditSettings>)HttpContext.Current.Cache[Tools.Consts._c_Cache_ProfileAudit];

@@ -104,8 +104,8 @@ namespace ZalneLix.UMS.Audit
             //Cache not exists
             if (HttpContext.Current.Cache[Tools.Consts._c_Cache_RolesAudit] == null)
             {
-                var tabsDictionary = new RoleAuditDictionary();
-                tabsDictionary.AddTabsDictionaryToCache(CreateDictionary());
+                var roleAuditDictionary = new RoleAuditDictionary();
+                roleAuditDictionary.AddTabsDictionaryToCache(CreateDictionary());
             }
 
             var _settings = (Dictionary<string, RoleAuditSettings>)HttpContext.Current.Cache[Tools.Consts._c_Cache_RolesAudit];

@@ -26,7 +26,7 @@ namespace ZalneLix.UMS.Audit
         #region Constructors
         public UserAuditDictionary()
         {
-            onRemove = null as CacheItemRemovedCallback;
+            onRemove = null;
         }
         #endregion
 
@@ -65,22 +65,22 @@ namespace ZalneLix.UMS.Audit
 
         public static Dictionary<string, Audit.UserAuditSettings> CreateDictionary()
         {
-            Dictionary<string, Audit.UserAuditSettings> _profileAuditSettinsDict = new Dictionary<string, Audit.UserAuditSettings>();
+            Dictionary<string, Audit.UserAuditSettings> _userAuditSettingsDict = new Dictionary<string, Audit.UserAuditSettings>();
 
             DotNetNuke.Entities.Portals.PortalController _PortalController = new DotNetNuke.Entities.Portals.PortalController();
 
-            Audit.UserAuditSettings _ProfileAuditSettings;
+            Audit.UserAuditSettings _UserAuditSettings;
 
             foreach (DotNetNuke.Entities.Portals.PortalInfo val in _PortalController.GetPortals())
             {
                 // Each portal's settings file is named by the constant followed by the portal id,
                 // and a missing file yields the defaults.
-                _ProfileAuditSettings = Audit.UserAuditSettings.LoadSettings(Tools.Consts._c_file_UsersAuditSettings + val.PortalID);
+                _UserAuditSettings = Audit.UserAuditSettings.LoadSettings(Tools.Consts._c_file_UsersAuditSettings + val.PortalID);
                 // If a portal id repeats, the first settings loaded are kept.
-                if(!_profileAuditSettinsDict.ContainsKey(val.PortalID.ToString()))
-                _profileAuditSettinsDict.Add(val.PortalID.ToString(), _ProfileAuditSettings);
+                if(!_userAuditSettingsDict.ContainsKey(val.PortalID.ToString()))
+                _userAuditSettingsDict.Add(val.PortalID.ToString(), _UserAuditSettings);
             }
-            return _profileAuditSettinsDict;
+            return _userAuditSettingsDict;
         }
 
         public static Audit.UserAuditSettings GetUserAuditSettings(int pPortalId)
@@ -89,20 +89,20 @@ namespace ZalneLix.UMS.Audit
             // has expired.
             if (System.Web.HttpContext.Current.Cache[Tools.Consts._c_Cache_UsersAudit] == null)
             {
-                UserAuditDictionary _pa = new UserAuditDictionary();
-                _pa.AddTabsDictionaryToCache(UserAuditDictionary.CreateDictionary());
+                UserAuditDictionary _ua = new UserAuditDictionary();
+                _ua.AddTabsDictionaryToCache(UserAuditDictionary.CreateDictionary());
             }
-            Dictionary<string, Audit.UserAuditSettings> _profileAuditSettinsDict;
-            _profileAuditSettinsDict = (Dictionary<string, Audit.UserAuditSettings>)System.Web.HttpContext.Current.Cache[Tools.Consts._c_Cache_UsersAudit];
+            Dictionary<string, Audit.UserAuditSettings> _userAuditSettingsDict;
+            _userAuditSettingsDict = (Dictionary<string, Audit.UserAuditSettings>)System.Web.HttpContext.Current.Cache[Tools.Consts._c_Cache_UsersAudit];
             // An id that is not in the cached dictionary makes it rebuild for all current portals;
             // an id that is still missing throws KeyNotFoundException.
-            if (!_profileAuditSettinsDict.ContainsKey(pPortalId.ToString()))
+            if (!_userAuditSettingsDict.ContainsKey(pPortalId.ToString()))
             {
-                _profileAuditSettinsDict = UserAuditDictionary.CreateDictionary();
+                _userAuditSettingsDict = UserAuditDictionary.CreateDictionary();
                 System.Web.HttpContext.Current.Cache.Remove(Tools.Consts._c_Cache_UsersAudit);
-                new UserAuditDictionary().AddTabsDictionaryToCache(_profileAuditSettinsDict);
+                new UserAuditDictionary().AddTabsDictionaryToCache(_userAuditSettingsDict);
             }
-            return _profileAuditSettinsDict[pPortalId.ToString()];
+            return _userAuditSettingsDict[pPortalId.ToString()];
         }
     }
 }
