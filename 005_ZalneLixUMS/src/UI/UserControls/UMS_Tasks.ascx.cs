@@ -203,41 +203,41 @@ namespace ZalneLix.UMS.UI.UserControls
             taskType = _ddlTaskTypes.SelectedValue;
 
             var reader = DataProvider.Instance().ZalneLix_UMS_Tasks_ByUserId(userID, portalId, taskType, CultureInfo.CurrentCulture.Name);
-            DataTable objEventLog = Globals.ConvertDataReaderToDataTable(reader);
-            DataSet dsNews = new DataSet();
-            int totalCount = objEventLog.Rows.Count;
+            DataTable dtTasks = Globals.ConvertDataReaderToDataTable(reader);
+            DataSet dsPaging = new DataSet();
+            int totalCount = dtTasks.Rows.Count;
             int pagingSize = 10;
             int.TryParse(_ddlPageSize.SelectedValue, out pagingSize);
             int startRow = _pageIndex * pagingSize;
             int endRow = startRow + pagingSize;
             for (var i = startRow; i < endRow; i++)
             {
-                if (i >= objEventLog.Rows.Count)
+                if (i >= dtTasks.Rows.Count)
                 {
                     break;
                 }
 
                 if (i == startRow)
                 {
-                    dsNews.Tables.Add();
-                    for (var j = 0; j < objEventLog.Columns.Count; j++)
+                    dsPaging.Tables.Add();
+                    for (var j = 0; j < dtTasks.Columns.Count; j++)
                     {
-                        if (!Regex.IsMatch(objEventLog.Columns[j].ColumnName, "FileData", RegexOptions.IgnoreCase))
-                            dsNews.Tables[0].Columns.Add(objEventLog.Columns[j].ColumnName);
+                        if (!Regex.IsMatch(dtTasks.Columns[j].ColumnName, "FileData", RegexOptions.IgnoreCase))
+                            dsPaging.Tables[0].Columns.Add(dtTasks.Columns[j].ColumnName);
                     }
                 }
 
-                var dr = dsNews.Tables[0].NewRow();
-                for (var j = 0; j < objEventLog.Columns.Count; j++)
+                var dr = dsPaging.Tables[0].NewRow();
+                for (var j = 0; j < dtTasks.Columns.Count; j++)
                 {
-                    if (!Regex.IsMatch(objEventLog.Columns[j].ColumnName, "FileData", RegexOptions.IgnoreCase))
-                        dr[objEventLog.Columns[j].ColumnName] = objEventLog.Rows[i][j].ToString();
+                    if (!Regex.IsMatch(dtTasks.Columns[j].ColumnName, "FileData", RegexOptions.IgnoreCase))
+                        dr[dtTasks.Columns[j].ColumnName] = dtTasks.Rows[i][j].ToString();
                 }
 
-                dsNews.Tables[0].Rows.Add(dr);
+                dsPaging.Tables[0].Rows.Add(dr);
             }
             if (totalCount > 0)
-                dsNews.Tables[0].AcceptChanges();
+                dsPaging.Tables[0].AcceptChanges();
 
             _ctlPaging.PageSize = pagingSize;
             _ctlPaging.TotalRecord = totalCount;
@@ -251,7 +251,7 @@ namespace ZalneLix.UMS.UI.UserControls
 
             if (totalCount > 0)
             {
-                _dlTasks.DataSource = dsNews.Tables[0].DefaultView;
+                _dlTasks.DataSource = dsPaging.Tables[0].DefaultView;
                 _dlTasks.DataBind();
             }
 
