@@ -138,15 +138,15 @@ namespace ZalneLix.UMS.UI.UserControls
             ProfileAuditSettings foAuditSettings = ProfileAuditSettings.LoadSettings(Consts._c_file_ProfileAuditSettings + _ddlProfilePortal.SelectedValue);
             if (foAuditSettings != null)
             {
-                string lblProfileList = string.Empty;
+                string profileList = string.Empty;
                 foreach (ListItem item in _chkProfile.Items)
                 {
                     if (item.Selected)
                     {
-                        lblProfileList = lblProfileList + item.Value + ",";
+                        profileList = profileList + item.Value + ",";
                     }
                 }
-                foAuditSettings.EnableProfileList = lblProfileList;
+                foAuditSettings.EnableProfileList = profileList;
                 foAuditSettings.PortalId = Convert.ToInt32(_ddlProfilePortal.SelectedValue);
                 foAuditSettings.SaveSettings(Consts._c_file_ProfileAuditSettings + _ddlProfilePortal.SelectedValue);
                 _ddlProfilePortal_SelectedIndexChanged(sender, e);
