@@ -18,7 +18,7 @@ namespace ZalneLix.UDM_Pro.Services
         {
             var records = new List<dynamic>();
             var ajax= new DataTableAjax();
-            int recordsTotal = 0;
+            int filteredRecords = 0;
             int totalRecords = 0;
             var data = new DataTableGetDnn();
             try
@@ -29,7 +29,7 @@ namespace ZalneLix.UDM_Pro.Services
 
                     var rolesId = globalOptionsRepo.GetOption(model.CurrentModuleId, "UsersRoleFilterName").Value;
                     model.RolesIds = rolesId;
-                    records = data.YourCustomSearchFunc(model, out recordsTotal, out totalRecords);
+                    records = data.YourCustomSearchFunc(model, out filteredRecords, out totalRecords);
 
                     var customFields = DotNetNuke.Entities.Profile.ProfileController.GetPropertyDefinitionsByPortal(model.PortalId, true, false);
                     foreach (var user in records)
@@ -80,14 +80,14 @@ namespace ZalneLix.UDM_Pro.Services
                     {
                         draw = model.draw,
                         recordsTotal = totalRecords,
-                        recordsFiltered = recordsTotal,
+                        recordsFiltered = filteredRecords,
                         data = records
                     });
                     
                 }
                 else
                 {
-                    records = ajax.YourCustomSearchFunc(model, out recordsTotal, out totalRecords);
+                    records = ajax.YourCustomSearchFunc(model, out filteredRecords, out totalRecords);
                     foreach (dynamic item in records)
                     {
                         item.EditButton = "<span class='glyphicon glyphicon-pencil editPeople' data-peopleid='" + EncodeAttributeValue(item.PeopleId) + "' style='cursor:pointer'></span>";
@@ -100,7 +100,7 @@ namespace ZalneLix.UDM_Pro.Services
                     {
                         draw = model.draw,
                         recordsTotal = totalRecords,
-                        recordsFiltered = recordsTotal,
+                        recordsFiltered = filteredRecords,
                         data = records
                     });
                 }
@@ -112,7 +112,7 @@ namespace ZalneLix.UDM_Pro.Services
                 {
                     draw = model.draw,
                     recordsTotal = totalRecords,
-                    recordsFiltered = recordsTotal,
+                    recordsFiltered = filteredRecords,
                     data = records
                 });
             }

@@ -46,9 +46,9 @@ namespace ZalneLix.UDM_Pro.Services
                 bool IsSuperUser = UserInfo.IsSuperUser;
                 foreach (var account in allUsers)
                 {
-                    UserInfo um = UserController.GetUserById(account.PortalId, account.UserId);
+                    UserInfo dnnUser = UserController.GetUserById(account.PortalId, account.UserId);
                     account.Checkbox = "<input class='form-check-input-lg userCheck' type='checkbox' userId='" + account.UserId + "_" + account.PortalId + "'>";
-                    if (um.IsSuperUser && !IsSuperUser)
+                    if (dnnUser.IsSuperUser && !IsSuperUser)
                     {
                         account.Edit = "";
                     }
@@ -64,13 +64,13 @@ namespace ZalneLix.UDM_Pro.Services
                     {
                         account.Edit = "<a href='" + model.Url + "/edituserid/" + account.UserId + "/editportalid/" + account.PortalId + "'><span class='glyphicon glyphicon-pencil editUser' userId='" + account.UserId + "' style='cursor:pointer'></span></a>";
                     }
-                    var photoUrl = DotNetNuke.Framework.ServiceLocator<IUserController, UserController>.Instance.GetUserProfilePictureUrl(um.UserID, 100, 100);
+                    var photoUrl = DotNetNuke.Framework.ServiceLocator<IUserController, UserController>.Instance.GetUserProfilePictureUrl(dnnUser.UserID, 100, 100);
                     account.Photo = "<img src='" + photoUrl + "' style='max-width: 50px !important;'>";
-                    account.FirstName = string.IsNullOrWhiteSpace(account.FirstName) ? um.Profile.FirstName : account.FirstName;
-                    account.LastName = string.IsNullOrWhiteSpace(account.LastName) ? um.Profile.LastName : account.LastName;
-                    account.Country = um.Profile.Country;
-                    account.State = um.Profile.Region;
-                    account.City = um.Profile.City;
+                    account.FirstName = string.IsNullOrWhiteSpace(account.FirstName) ? dnnUser.Profile.FirstName : account.FirstName;
+                    account.LastName = string.IsNullOrWhiteSpace(account.LastName) ? dnnUser.Profile.LastName : account.LastName;
+                    account.Country = dnnUser.Profile.Country;
+                    account.State = dnnUser.Profile.Region;
+                    account.City = dnnUser.Profile.City;
 
                     if (impUsers.Contains(account.UserId))
                     {

@@ -33,7 +33,7 @@ namespace ZalneLix.UDM_Pro.Services
             var dataTableResponseList = new List<object>();
 
 
-            var audmOtherClass = new DataTableGetPeople();
+            var peopleSource = new DataTableGetPeople();
 
             int count = 0;
             int countAll = 0;
@@ -57,92 +57,92 @@ namespace ZalneLix.UDM_Pro.Services
 
                     dataTableResponseList = dnnFunc.YourCustomSearchFunc(model, out count, out countAll);
                     var profileProperties = ProfileController.GetPropertyDefinitionsByPortal(model.PortalId, true, false);
-                    foreach (dynamic userids in dataTableResponseList)
+                    foreach (dynamic user in dataTableResponseList)
                     {
                         //need to add profile properties dynamically to list
 
-                        UserInfo dmnuser = UserController.GetUserById(model.PortalId, userids.UserId);
-                        if (dmnuser != null)
+                        UserInfo dnnUser = UserController.GetUserById(model.PortalId, user.UserId);
+                        if (dnnUser != null)
                         {
-                            ProfileController.GetUserProfile(ref dmnuser);
+                            ProfileController.GetUserProfile(ref dnnUser);
 
-                            userids.PeopleId = userids.UserId;
-                            userids.UserIdWithPortalId = userids.UserId + "_" + model.PortalId;
+                            user.PeopleId = user.UserId;
+                            user.UserIdWithPortalId = user.UserId + "_" + model.PortalId;
 
-                            userids.UserName = dmnuser.Username;
-                            userids.AffiliateId = dmnuser.AffiliateID;
-                            userids.CreatedByUserID = dmnuser.CreatedByUserID;
-                            userids.CreatedOnDate = dmnuser.CreatedOnDate.ToShortDateString();
-                            userids.Email = dmnuser.Email;
-                            userids.DisplayName = dmnuser.DisplayName;
-                            userids.IsAuthorized = dmnuser.Membership.Approved;
-                            userids.IsDeleted = dmnuser.Membership.IsDeleted;
-                            userids.LastActiveDate = dmnuser.Membership.LastActivityDate.ToShortDateString();
-                            userids.LastIPAddress = dmnuser.LastIPAddress;
-                            userids.LastModifiedOnDate = dmnuser.LastModifiedOnDate.ToShortDateString();
-                            userids.LowerEmail = dmnuser.Email.ToLower();
-                            userids.LastLockOutDate = dmnuser.Membership.LastLockoutDate.ToShortDateString();
-                            userids.LastLoginDate = dmnuser.Membership.LastLoginDate.ToShortDateString();
-                            userids.LastPasswordChange = dmnuser.Membership.LastPasswordChangeDate.ToShortDateString();
-                            userids.Country = dmnuser.Profile.Country;
+                            user.UserName = dnnUser.Username;
+                            user.AffiliateId = dnnUser.AffiliateID;
+                            user.CreatedByUserID = dnnUser.CreatedByUserID;
+                            user.CreatedOnDate = dnnUser.CreatedOnDate.ToShortDateString();
+                            user.Email = dnnUser.Email;
+                            user.DisplayName = dnnUser.DisplayName;
+                            user.IsAuthorized = dnnUser.Membership.Approved;
+                            user.IsDeleted = dnnUser.Membership.IsDeleted;
+                            user.LastActiveDate = dnnUser.Membership.LastActivityDate.ToShortDateString();
+                            user.LastIPAddress = dnnUser.LastIPAddress;
+                            user.LastModifiedOnDate = dnnUser.LastModifiedOnDate.ToShortDateString();
+                            user.LowerEmail = dnnUser.Email.ToLower();
+                            user.LastLockOutDate = dnnUser.Membership.LastLockoutDate.ToShortDateString();
+                            user.LastLoginDate = dnnUser.Membership.LastLoginDate.ToShortDateString();
+                            user.LastPasswordChange = dnnUser.Membership.LastPasswordChangeDate.ToShortDateString();
+                            user.Country = dnnUser.Profile.Country;
 
                             foreach (ProfilePropertyDefinition p in profileProperties)
                             {
-                                ProfilePropertyDefinition profile = dmnuser.Profile.GetProperty(p.PropertyName);
+                                ProfilePropertyDefinition profile = dnnUser.Profile.GetProperty(p.PropertyName);
 
                                 if (profile != null && !String.IsNullOrWhiteSpace(profile.PropertyValue) && p.PropertyName != "Country")
                                 {
-                                    Utils.AddProperty(userids, p.PropertyName, profile.PropertyValue);
+                                    Utils.AddProperty(user, p.PropertyName, profile.PropertyValue);
                                 }
                                 else if (p.PropertyName != "Country")
                                 {
-                                    Utils.AddProperty(userids, p.PropertyName, "");
+                                    Utils.AddProperty(user, p.PropertyName, "");
                                 }
                             }
 
-                            userids.FirstName = dmnuser.FirstName;
-                            userids.LastName = dmnuser.LastName;
+                            user.FirstName = dnnUser.FirstName;
+                            user.LastName = dnnUser.LastName;
 
-                            userids.Photo = "<img src='" + WebUtility.HtmlEncode(dmnuser.Profile.PhotoURL) + "' style='max-width: 50px !important;'>";
+                            user.Photo = "<img src='" + WebUtility.HtmlEncode(dnnUser.Profile.PhotoURL) + "' style='max-width: 50px !important;'>";
 
                             //actions
                             string editBtn;
                             if (Convert.ToBoolean(globalOptionsRepo.GetOption(model.CurrentModuleId, "ShowEditBtn").Value))
                             {
-                                editBtn = "<a href='" + WebUtility.HtmlEncode(model.Url) + "/edituserid/" + userids.UserId + "/editportalid/" + model.PortalId + "/editmoduleid/" + model.CurrentModuleId + "'>" +
-                                                        "<span class='glyphicon glyphicon-pencil editUser' userId='" + userids.UserId + "' style='cursor:pointer'>" +
+                                editBtn = "<a href='" + WebUtility.HtmlEncode(model.Url) + "/edituserid/" + user.UserId + "/editportalid/" + model.PortalId + "/editmoduleid/" + model.CurrentModuleId + "'>" +
+                                                        "<span class='glyphicon glyphicon-pencil editUser' userId='" + user.UserId + "' style='cursor:pointer'>" +
                                                         "</span></a>";
                             }
                             else
                             {
                                 editBtn = "";
                             }
-                            userids.EditButton = editBtn;
+                            user.EditButton = editBtn;
 
                             string detailBtn;
                             if (Convert.ToBoolean(globalOptionsRepo.GetOption(model.CurrentModuleId, "ShowDetailBtn").Value))
                             {
-                                detailBtn = "<span class='glyphicon glyphicon-user detailBtn' data-peopleid='" + userids.UserId + "' style='cursor:pointer'>" +
+                                detailBtn = "<span class='glyphicon glyphicon-user detailBtn' data-peopleid='" + user.UserId + "' style='cursor:pointer'>" +
                                                        "</span>";
                             }
                             else
                             {
                                 detailBtn = "";
                             }
-                            userids.DetailButton = detailBtn;
+                            user.DetailButton = detailBtn;
 
                             string galleryBtn;
-                            if (Convert.ToBoolean(globalOptionsRepo.GetOption(model.CurrentModuleId, "ShowGalleryBtn").Value) && galleryRepo.CheckIfExist(userids.UserId, true))
+                            if (Convert.ToBoolean(globalOptionsRepo.GetOption(model.CurrentModuleId, "ShowGalleryBtn").Value) && galleryRepo.CheckIfExist(user.UserId, true))
                             {
-                                galleryBtn = "<span class='glyphicon glyphicon-picture galleryBtn' data-peopleid='" + userids.UserId + "' data-name='" + WebUtility.HtmlEncode(userids.FirstName + " " +
-                                                    userids.LastName) + "' style='cursor:pointer'>" +
+                                galleryBtn = "<span class='glyphicon glyphicon-picture galleryBtn' data-peopleid='" + user.UserId + "' data-name='" + WebUtility.HtmlEncode(user.FirstName + " " +
+                                                    user.LastName) + "' style='cursor:pointer'>" +
                                                        "</span>";
                             }
                             else
                             {
                                 galleryBtn = "";
                             }
-                            userids.GalleryButton = galleryBtn;
+                            user.GalleryButton = galleryBtn;
 
                             if (Convert.ToBoolean(globalOptionsRepo.GetOption(model.CurrentModuleId, "EnableGoogleMaps").Value) &&
                                 !String.IsNullOrWhiteSpace(globalOptionsRepo.GetOption(model.CurrentModuleId, "MapsLat").Value) &&
@@ -150,7 +150,7 @@ namespace ZalneLix.UDM_Pro.Services
                             {
                                 string lat = "";
                                 string lng = "";
-                                var userFields = userids as IDictionary<string, object>;
+                                var userFields = user as IDictionary<string, object>;
                                 if (userFields.ContainsKey(globalOptionsRepo.GetOption(model.CurrentModuleId, "MapsLat").Value))
                                 {
                                     lat = userFields[globalOptionsRepo.GetOption(model.CurrentModuleId, "MapsLat").Value].ToString();
@@ -162,30 +162,30 @@ namespace ZalneLix.UDM_Pro.Services
 
                                 if (String.IsNullOrWhiteSpace(lat) || String.IsNullOrWhiteSpace(lng))
                                 {
-                                    userids.MapButton = "";
+                                    user.MapButton = "";
                                 }
                                 else
                                 {
-                                    string mapBtn = "<span class='glyphicon glyphicon-map-marker mapBtn' data-peopleid='" + userids.UserId + "' data-lat='" + WebUtility.HtmlEncode(lat) + "' data-lng='" + WebUtility.HtmlEncode(lng) + "' style='cursor:pointer'>" +
+                                    string mapBtn = "<span class='glyphicon glyphicon-map-marker mapBtn' data-peopleid='" + user.UserId + "' data-lat='" + WebUtility.HtmlEncode(lat) + "' data-lng='" + WebUtility.HtmlEncode(lng) + "' style='cursor:pointer'>" +
                                                                "</span>";
-                                    userids.MapButton = mapBtn;
+                                    user.MapButton = mapBtn;
                                 }
                             }
                             else
                             {
-                                userids.MapButton = "";
+                                user.MapButton = "";
                             }
 
-                            var files = filesRepo.GetAllByPeopleId(userids.UserId, true);
+                            var files = filesRepo.GetAllByPeopleId(user.UserId, true);
                             if (Convert.ToBoolean(globalOptionsRepo.GetOption(model.CurrentModuleId, "ShowFilesBtn").Value) && files.Count > 0)
                             {
-                                string fileBtn = "<span class='glyphicon glyphicon-file fileBtn' data-id='" + userids.UserId + "' style='cursor:pointer'>" +
+                                string fileBtn = "<span class='glyphicon glyphicon-file fileBtn' data-id='" + user.UserId + "' style='cursor:pointer'>" +
                                                            "</span>";
-                                userids.FilesButton = fileBtn;
+                                user.FilesButton = fileBtn;
                             }
                             else
                             {
-                                userids.FilesButton = "";
+                                user.FilesButton = "";
                             }
                         }
 
@@ -202,73 +202,73 @@ namespace ZalneLix.UDM_Pro.Services
                     return Json(data);
                 }
 
-                dataTableResponseList = audmOtherClass.YourCustomSearchFunc(model, out count, out countAll);
+                dataTableResponseList = peopleSource.YourCustomSearchFunc(model, out count, out countAll);
 
-                foreach (dynamic userids in dataTableResponseList)
+                foreach (dynamic person in dataTableResponseList)
                 {
 
                     //actions
                     string editBtn;
                     if (Convert.ToBoolean(globalOptionsRepo.GetOption(model.CurrentModuleId, "ShowEditBtn").Value))
                     {
-                        editBtn = "<span class='glyphicon glyphicon-pencil editBtn' data-peopleid='" + userids.PeopleId + "' style='cursor:pointer'>" +
+                        editBtn = "<span class='glyphicon glyphicon-pencil editBtn' data-peopleid='" + person.PeopleId + "' style='cursor:pointer'>" +
                                                        "</span>";
                     }
                     else
                     {
                         editBtn = "";
                     }
-                    userids.EditButton = editBtn;
+                    person.EditButton = editBtn;
 
                     string detailBtn;
                     if (Convert.ToBoolean(globalOptionsRepo.GetOption(model.CurrentModuleId, "ShowDetailBtn").Value))
                     {
-                        detailBtn = "<span class='glyphicon glyphicon-user detailBtn' data-peopleid='" + userids.PeopleId + "' style='cursor:pointer'>" +
+                        detailBtn = "<span class='glyphicon glyphicon-user detailBtn' data-peopleid='" + person.PeopleId + "' style='cursor:pointer'>" +
                                                "</span>";
                     }
                     else
                     {
                         detailBtn = "";
                     }
-                    userids.DetailButton = detailBtn;
+                    person.DetailButton = detailBtn;
 
                     string galleryBtn;
-                    if (Convert.ToBoolean(globalOptionsRepo.GetOption(model.CurrentModuleId, "ShowGalleryBtn").Value) && galleryRepo.CheckIfExist(userids.PeopleId, false))
+                    if (Convert.ToBoolean(globalOptionsRepo.GetOption(model.CurrentModuleId, "ShowGalleryBtn").Value) && galleryRepo.CheckIfExist(person.PeopleId, false))
                     {
-                        galleryBtn = "<span class='glyphicon glyphicon-picture galleryBtn' data-peopleid='" + userids.PeopleId + "' data-name='" + WebUtility.HtmlEncode(userids.FirstName + " " +
-                                            userids.LastName) + "' style='cursor:pointer'>" +
+                        galleryBtn = "<span class='glyphicon glyphicon-picture galleryBtn' data-peopleid='" + person.PeopleId + "' data-name='" + WebUtility.HtmlEncode(person.FirstName + " " +
+                                            person.LastName) + "' style='cursor:pointer'>" +
                                                "</span>";
                     }
                     else
                     {
                         galleryBtn = "";
                     }
-                    userids.GalleryButton = galleryBtn;
+                    person.GalleryButton = galleryBtn;
 
-                    if (Convert.ToBoolean(globalOptionsRepo.GetOption(model.CurrentModuleId, "EnableGoogleMaps").Value) && userids.LAT > 0)
+                    if (Convert.ToBoolean(globalOptionsRepo.GetOption(model.CurrentModuleId, "EnableGoogleMaps").Value) && person.LAT > 0)
                     {
-                        string mapBtn = "<span class='glyphicon glyphicon-map-marker mapBtn' data-peopleid='" + userids.PeopleId + "' data-lat='" + userids.LAT + "' data-lng='" + userids.LNG + "' style='cursor:pointer'>" +
+                        string mapBtn = "<span class='glyphicon glyphicon-map-marker mapBtn' data-peopleid='" + person.PeopleId + "' data-lat='" + person.LAT + "' data-lng='" + person.LNG + "' style='cursor:pointer'>" +
                                                    "</span>";
-                        userids.MapButton = mapBtn;
+                        person.MapButton = mapBtn;
                     }
                     else
                     {
-                        userids.MapButton = "";
+                        person.MapButton = "";
                     }
 
-                    var files = filesRepo.GetAllByPeopleId(userids.PeopleId, false);
+                    var files = filesRepo.GetAllByPeopleId(person.PeopleId, false);
                     if (Convert.ToBoolean(globalOptionsRepo.GetOption(model.CurrentModuleId, "ShowFilesBtn").Value) && files.Count > 0)
                     {
-                        string fileBtn = "<span class='glyphicon glyphicon-file fileBtn' data-id='" + userids.PeopleId + "' style='cursor:pointer'>" +
+                        string fileBtn = "<span class='glyphicon glyphicon-file fileBtn' data-id='" + person.PeopleId + "' style='cursor:pointer'>" +
                                                    "</span>";
-                        userids.FilesButton = fileBtn;
+                        person.FilesButton = fileBtn;
                     }
                     else
                     {
-                        userids.FilesButton = "";
+                        person.FilesButton = "";
                     }
 
-                    userids.Photo = "<img src='" + WebUtility.HtmlEncode(Convert.ToString(userids.Photo)) + "' style='max-width: 50px !important;'>";
+                    person.Photo = "<img src='" + WebUtility.HtmlEncode(Convert.ToString(person.Photo)) + "' style='max-width: 50px !important;'>";
 
                 }
 
