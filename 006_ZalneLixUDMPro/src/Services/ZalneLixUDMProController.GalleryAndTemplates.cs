@@ -33,7 +33,7 @@ namespace ZalneLix.UDM_Pro.Services
         [DnnModuleAuthorize(AccessLevel = SecurityAccessLevel.Edit)]
         public HttpResponseMessage SaveGalleryContent()
         {
-            var e = new AddEditResponse();
+            var response = new AddEditResponse();
             
             try
             {
@@ -60,7 +60,7 @@ namespace ZalneLix.UDM_Pro.Services
 
                 }
 
-                e.ElementId = attachedTo;
+                response.ElementId = attachedTo;
 
 
                 if (contentType == "url")
@@ -84,8 +84,8 @@ namespace ZalneLix.UDM_Pro.Services
                         gallery.Content = url.Replace("watch?v=", "embed/");
                         gallery.ContentType = contentType;
                         gallery.Description = description;
-                        var p = globalOptionsRepo.GetOption(moduleId, "UserData");
-                        if (p.Value == "dnn")
+                        var option = globalOptionsRepo.GetOption(moduleId, "UserData");
+                        if (option.Value == "dnn")
                         {
                             gallery.IsDnn = true;
                         }
@@ -121,8 +121,8 @@ namespace ZalneLix.UDM_Pro.Services
                 for (var i = 0; i < System.Web.HttpContext.Current.Request.Files.Count; i++)
                 {
 
-                    var p = globalOptionsRepo.GetOption(moduleId, "UserData");
-                    if (p.Value == "dnn")
+                    var option = globalOptionsRepo.GetOption(moduleId, "UserData");
+                    if (option.Value == "dnn")
                     {
                         var user = UserController.GetUserById(PortalSettings.PortalId, attachedTo);
                         fileName = user.FirstName + "_" + user.LastName;
@@ -158,7 +158,7 @@ namespace ZalneLix.UDM_Pro.Services
                             gallery.PeopleId = attachedTo;
                             gallery.ContentType = contentType;
                             gallery.Description = description;
-                            if (p.Value == "dnn")
+                            if (option.Value == "dnn")
                             {
                                 gallery.IsDnn = true;
                             }
@@ -186,7 +186,7 @@ namespace ZalneLix.UDM_Pro.Services
                         galleryResult.Content = filePath;
                         galleryRepo.UpdateItem(galleryResult);
                     }
-                    e.OK = true;
+                    response.OK = true;
                 }
 
 
@@ -223,27 +223,27 @@ namespace ZalneLix.UDM_Pro.Services
                 }
 
 
-                e.OK = true;
+                response.OK = true;
             }
             catch (Exception ex)
             {
                 Exceptions.LogException(ex);
-                e.Message = ex.Message;
-                e.OK = false;
+                response.Message = ex.Message;
+                response.OK = false;
             }
 
-            return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(e));
+            return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
         }
         [HttpPost]
         [AllowAnonymous]
         public HttpResponseMessage PopulateGalleryTable(GalleryRequest request)
         {
-            var p = globalOptionsRepo.GetOption(request.ModuleId, "UserData");
+            var option = globalOptionsRepo.GetOption(request.ModuleId, "UserData");
 
 
             var galleryContent = new List<UDMGallery>();
 
-            if (p.Value == "dnn")
+            if (option.Value == "dnn")
             {
                 galleryContent = galleryRepo.GetItems().Where(q => q.PeopleId == request.AttachedTo && q.IsDnn == true).ToList();
 
@@ -265,10 +265,10 @@ namespace ZalneLix.UDM_Pro.Services
         [DnnAuthorize]
         public HttpResponseMessage PopulateGallery(GalleryRequest request)
         {
-            var p = globalOptionsRepo.GetOption(request.ModuleId, "UserData");
+            var option = globalOptionsRepo.GetOption(request.ModuleId, "UserData");
             var galleryContent = new UDMGallery();
 
-            if (p.Value == "dnn")
+            if (option.Value == "dnn")
             {
                 galleryContent = galleryRepo.GetItems().Where(q => q.EntityId == request.ContentId && q.IsDnn == true).FirstOrDefault();
             }
@@ -296,10 +296,10 @@ namespace ZalneLix.UDM_Pro.Services
         [DnnModuleAuthorize(AccessLevel = SecurityAccessLevel.Edit)]
         public HttpResponseMessage RemoveGallery(GalleryRequest request)
         {
-            var p = globalOptionsRepo.GetOption(request.ModuleId, "UserData");
+            var option = globalOptionsRepo.GetOption(request.ModuleId, "UserData");
             var galleryContent = new UDMGallery();
 
-            if (p.Value == "dnn")
+            if (option.Value == "dnn")
             {
                 galleryContent = galleryRepo.GetItems().Where(q => q.EntityId == request.ContentId && q.IsDnn == true).FirstOrDefault();
             }
@@ -307,10 +307,10 @@ namespace ZalneLix.UDM_Pro.Services
             {
                 galleryContent = galleryRepo.GetItem(request.ContentId);
             }
-            var fileToRename = galleryContent.Content.Split('\\').Last();
+            var fileToDelete = galleryContent.Content.Split('\\').Last();
             var portalSettings = Globals.GetPortalSettings();
             var portalId = portalSettings.PortalId;
-            var pathFile = Path.Combine(Utils.GetFolder("ZalneLix.UDM_Pro/Gallery", portalId).PhysicalPath, fileToRename);
+            var pathFile = Path.Combine(Utils.GetFolder("ZalneLix.UDM_Pro/Gallery", portalId).PhysicalPath, fileToDelete);
 
             if (File.Exists(pathFile))
             {
@@ -410,14 +410,14 @@ namespace ZalneLix.UDM_Pro.Services
         [AllowAnonymous]
         public HttpResponseMessage DetailTemplate(DetailTemplateRequest request)
         {
-            AddEditResponse e = new AddEditResponse();
-            e.OK = false;
+            AddEditResponse response = new AddEditResponse();
+            response.OK = false;
             try
             {
-                string html = "";
-                html = globalOptionsRepo.GetOption(ActiveModule.ModuleID, "DetailTemplateName").Value;
+                string templateName = "";
+                templateName = globalOptionsRepo.GetOption(ActiveModule.ModuleID, "DetailTemplateName").Value;
 
-                if (!String.IsNullOrEmpty(html))
+                if (!String.IsNullOrEmpty(templateName))
                 {
                     var portalId = Globals.GetPortalSettings().PortalId.ToString();
 
@@ -426,14 +426,14 @@ namespace ZalneLix.UDM_Pro.Services
                     requestParams.Add("dataId", request.PeopleId.ToString());
                     requestParams.Add("moduleId", request.ModuleId.ToString());
 
-                    if (!String.IsNullOrEmpty(html))
+                    if (!String.IsNullOrEmpty(templateName))
                     {
-                        e.HtmlResult = TemplateItemParser.ParseSVTemplateEx(html, requestParams, ServiceLocator<IPortalController, PortalController>.Instance.GetCurrentPortalSettings(), true);
+                        response.HtmlResult = TemplateItemParser.ParseSVTemplateEx(templateName, requestParams, ServiceLocator<IPortalController, PortalController>.Instance.GetCurrentPortalSettings(), true);
                     }
 
                 }
 
-                e.OK = true;
+                response.OK = true;
             }
 
             catch (Exception ex)
@@ -443,20 +443,20 @@ namespace ZalneLix.UDM_Pro.Services
 
             }
 
-            return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(e));
+            return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
         }
         [HttpPost]
         [AllowAnonymous]
         public HttpResponseMessage SearchTemplate()
         {
-            AddEditResponse e = new AddEditResponse();
-            e.OK = false;
+            AddEditResponse response = new AddEditResponse();
+            response.OK = false;
             try
             {
-                string html = "";
-                html = globalOptionsRepo.GetOption(ActiveModule.ModuleID, "FilterTemplateName").Value;
+                string templateName = "";
+                templateName = globalOptionsRepo.GetOption(ActiveModule.ModuleID, "FilterTemplateName").Value;
 
-                if (!String.IsNullOrEmpty(html))
+                if (!String.IsNullOrEmpty(templateName))
                 {
                     UserInfo user = UserController.GetUserByName(HttpContext.Current.User.Identity.Name);
                     Page page = new Page();
@@ -464,14 +464,14 @@ namespace ZalneLix.UDM_Pro.Services
 
 
 
-                    if (!String.IsNullOrEmpty(html))
+                    if (!String.IsNullOrEmpty(templateName))
                     {
-                        e.HtmlResult = TemplateItemParser.ParsePVTemplate(html, user, page);
+                        response.HtmlResult = TemplateItemParser.ParsePVTemplate(templateName, user, page);
                     }
 
                 }
 
-                e.OK = true;
+                response.OK = true;
             }
 
             catch (Exception ex)
@@ -481,20 +481,20 @@ namespace ZalneLix.UDM_Pro.Services
 
             }
 
-            return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(e));
+            return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
         }
         [HttpPost]
         [AllowAnonymous]
         public HttpResponseMessage EditTemplate()
         {
-            AddEditResponse e = new AddEditResponse();
-            e.OK = false;
+            AddEditResponse response = new AddEditResponse();
+            response.OK = false;
             try
             {
-                string html = "";
-                html = globalOptionsRepo.GetOption(ActiveModule.ModuleID, "EditTemplateName").Value;
+                string templateName = "";
+                templateName = globalOptionsRepo.GetOption(ActiveModule.ModuleID, "EditTemplateName").Value;
 
-                if (!String.IsNullOrEmpty(html))
+                if (!String.IsNullOrEmpty(templateName))
                 {
                     UserInfo user = UserController.GetUserByName(HttpContext.Current.User.Identity.Name);
                     Page page = new Page();
@@ -502,14 +502,14 @@ namespace ZalneLix.UDM_Pro.Services
 
 
 
-                    if (!String.IsNullOrEmpty(html))
+                    if (!String.IsNullOrEmpty(templateName))
                     {
-                        e.HtmlResult = TemplateItemParser.ParsePVTemplate(html, user, page);
+                        response.HtmlResult = TemplateItemParser.ParsePVTemplate(templateName, user, page);
                     }
 
                 }
 
-                e.OK = true;
+                response.OK = true;
             }
 
             catch (Exception ex)
@@ -519,15 +519,15 @@ namespace ZalneLix.UDM_Pro.Services
 
             }
 
-            return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(e));
+            return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
         }
 
         [HttpPost]
         [AllowAnonymous]
         public HttpResponseMessage DataTemplate(DetailTemplateRequest request)
         {
-            AddEditResponse e = new AddEditResponse();
-            e.OK = false;
+            AddEditResponse response = new AddEditResponse();
+            response.OK = false;
             try
             {
                 if (request.CategoryName == "-1")
@@ -536,18 +536,18 @@ namespace ZalneLix.UDM_Pro.Services
                 }
 
 
-                e.AmountInfo = peopleRepo.CountFilteredPeopleView("", "", "", request.Skip, request.Take, request.FirstFilterSearch, request.SecondFilterSearch,
+                response.AmountInfo = peopleRepo.CountFilteredPeopleView("", "", "", request.Skip, request.Take, request.FirstFilterSearch, request.SecondFilterSearch,
                     request.ThirdFilterSearch, request.OperatorFirstFilter, request.OperatorSecondFilter, request.OperatorThirdFilter,
                     request.InputFirstFilter, request.InputSecondFilter, request.InputThirdFilter, request.CategoryName, request.ModuleId, ActiveModule.ModuleID, PortalSettings.PortalId);
 
 
-                if (request.Skip + request.Take > e.AmountInfo)
+                if (request.Skip + request.Take > response.AmountInfo)
                 {
-                    request.Take = e.AmountInfo - request.Skip;
+                    request.Take = response.AmountInfo - request.Skip;
                     if (request.Take < 0)
                     {
-                        e.OK = false;
-                        return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(e));
+                        response.OK = false;
+                        return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
                     }
 
                 }
@@ -558,8 +558,8 @@ namespace ZalneLix.UDM_Pro.Services
 
                 }
                 string orderBy = "";
-                var itemG = globalOptionsRepo.GetOption(ActiveModule.ModuleID, "UserData");
-                if (itemG.Value == "dnn")
+                var option = globalOptionsRepo.GetOption(ActiveModule.ModuleID, "UserData");
+                if (option.Value == "dnn")
                 {
 
                     orderBy = "UserId";
@@ -581,10 +581,10 @@ namespace ZalneLix.UDM_Pro.Services
 
 
 
-                string html = "";
+                string templateName = "";
 
-                html = globalOptionsRepo.GetOption(ActiveModule.ModuleID, "DataTemplateName").Value;
-                if (!String.IsNullOrEmpty(html))
+                templateName = globalOptionsRepo.GetOption(ActiveModule.ModuleID, "DataTemplateName").Value;
+                if (!String.IsNullOrEmpty(templateName))
                 {
                     var portalId = Globals.GetPortalSettings().PortalId.ToString();
 
@@ -612,15 +612,15 @@ namespace ZalneLix.UDM_Pro.Services
                     requestParams.Add("currentModuleId", ActiveModule.ModuleID.ToString());
                     requestParams.Add("portalId", PortalSettings.PortalId.ToString());
 
-                    if (!String.IsNullOrEmpty(html))
+                    if (!String.IsNullOrEmpty(templateName))
                     {
-                        e.HtmlResult = TemplateItemParser.ParseSVTemplateEx(html, requestParams, ServiceLocator<IPortalController, PortalController>.Instance.GetCurrentPortalSettings(), true);
+                        response.HtmlResult = TemplateItemParser.ParseSVTemplateEx(templateName, requestParams, ServiceLocator<IPortalController, PortalController>.Instance.GetCurrentPortalSettings(), true);
                     }
 
                 }
 
 
-                e.OK = true;
+                response.OK = true;
 
 
             }
@@ -632,21 +632,21 @@ namespace ZalneLix.UDM_Pro.Services
 
             }
 
-            return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(e));
+            return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
         }
         [HttpPost]
         [AllowAnonymous]
         public HttpResponseMessage GalleryTemplate(DetailTemplateRequest request)
         {
-            AddEditResponse e = new AddEditResponse();
-            e.OK = false;
+            AddEditResponse response = new AddEditResponse();
+            response.OK = false;
             try
             {
 
-                string html = "";
-                html = globalOptionsRepo.GetOption(ActiveModule.ModuleID, "GalleryTemplateName").Value;
+                string templateName = "";
+                templateName = globalOptionsRepo.GetOption(ActiveModule.ModuleID, "GalleryTemplateName").Value;
 
-                if (!String.IsNullOrEmpty(html))
+                if (!String.IsNullOrEmpty(templateName))
                 {
                     var portalId = Globals.GetPortalSettings().PortalId.ToString();
 
@@ -656,13 +656,13 @@ namespace ZalneLix.UDM_Pro.Services
                     requestParams.Add("TagId", request.TagId.ToString());
                     requestParams.Add("ModuleId", request.ModuleId.ToString());
 
-                    if (!String.IsNullOrEmpty(html))
+                    if (!String.IsNullOrEmpty(templateName))
                     {
-                        e.HtmlResult = TemplateItemParser.ParseSVTemplateEx(html, requestParams, ServiceLocator<IPortalController, PortalController>.Instance.GetCurrentPortalSettings(), true);
+                        response.HtmlResult = TemplateItemParser.ParseSVTemplateEx(templateName, requestParams, ServiceLocator<IPortalController, PortalController>.Instance.GetCurrentPortalSettings(), true);
                     }
 
                 }
-                e.OK = true;
+                response.OK = true;
             }
 
             catch (Exception ex)
@@ -672,7 +672,7 @@ namespace ZalneLix.UDM_Pro.Services
 
             }
 
-            return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(e));
+            return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
         }
 
     }

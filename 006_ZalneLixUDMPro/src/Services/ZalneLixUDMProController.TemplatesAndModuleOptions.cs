@@ -38,17 +38,17 @@ namespace ZalneLix.UDM_Pro.Services
             response.OK = false;
             try
             {
-                var templateSourceGal = "";
-                templateSourceGal = globalOptionsRepo.GetOption(ActiveModule.ModuleID, "GalleryTagTemplateName").Value;
-                if (!string.IsNullOrEmpty(templateSourceGal))
+                var templateName = "";
+                templateName = globalOptionsRepo.GetOption(ActiveModule.ModuleID, "GalleryTagTemplateName").Value;
+                if (!string.IsNullOrEmpty(templateName))
                 {
                     var portalId = Globals.GetPortalSettings().PortalId.ToString();
                     var settings = new NameValueCollection();
                     settings.Add("PeopleId", request.PeopleId.ToString());
                     settings.Add("ModuleId", request.ModuleId.ToString());
-                    if (!string.IsNullOrEmpty(templateSourceGal))
+                    if (!string.IsNullOrEmpty(templateName))
                     {
-                        response.HtmlResult = TemplateItemParser.ParseSVTemplateEx(templateSourceGal, settings, PortalController.Instance.GetCurrentPortalSettings(), true);
+                        response.HtmlResult = TemplateItemParser.ParseSVTemplateEx(templateName, settings, PortalController.Instance.GetCurrentPortalSettings(), true);
                     }
                 }
                 response.OK = true;
@@ -65,8 +65,7 @@ namespace ZalneLix.UDM_Pro.Services
                     var errName = exc.Message;
                 }
             }
-            var t1 = Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
-            return t1;
+            return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
         }
         [System.Web.Http.HttpPost]
         [System.Web.Http.AllowAnonymous]
@@ -76,17 +75,17 @@ namespace ZalneLix.UDM_Pro.Services
             response.OK = false;
             try
             {
-                var templateSourceGal = "";
-                templateSourceGal = globalOptionsRepo.GetOption(ActiveModule.ModuleID, "FilesTemplateName").Value;
-                if (!string.IsNullOrEmpty(templateSourceGal))
+                var templateName = "";
+                templateName = globalOptionsRepo.GetOption(ActiveModule.ModuleID, "FilesTemplateName").Value;
+                if (!string.IsNullOrEmpty(templateName))
                 {
                     var portalId = Globals.GetPortalSettings().PortalId.ToString();
                     var settings = new NameValueCollection();
                     settings.Add("PeopleId", request.PeopleId.ToString());
                     settings.Add("ModuleId", request.ModuleId.ToString());
-                    if (!string.IsNullOrEmpty(templateSourceGal))
+                    if (!string.IsNullOrEmpty(templateName))
                     {
-                        response.HtmlResult = TemplateItemParser.ParseSVTemplateEx(templateSourceGal, settings, PortalController.Instance.GetCurrentPortalSettings(), true);
+                        response.HtmlResult = TemplateItemParser.ParseSVTemplateEx(templateName, settings, PortalController.Instance.GetCurrentPortalSettings(), true);
                     }
                 }
                 response.OK = true;
@@ -103,8 +102,7 @@ namespace ZalneLix.UDM_Pro.Services
                     var errName = exc.Message;
                 }
             }
-            var t1 = Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
-            return t1;
+            return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
         }
         [System.Web.Http.HttpPost]
         [System.Web.Http.AllowAnonymous]
@@ -114,15 +112,15 @@ namespace ZalneLix.UDM_Pro.Services
             response.OK = false;
             try
             {
-                var templateSourceGal = "";
-                templateSourceGal = globalOptionsRepo.GetOption(ActiveModule.ModuleID, "CategoryListTemplateName").Value;
-                if (!string.IsNullOrEmpty(templateSourceGal))
+                var templateName = "";
+                templateName = globalOptionsRepo.GetOption(ActiveModule.ModuleID, "CategoryListTemplateName").Value;
+                if (!string.IsNullOrEmpty(templateName))
                 {
                     var portalId = Globals.GetPortalSettings().PortalId.ToString();
                     var settings = new NameValueCollection();
-                    if (!string.IsNullOrEmpty(templateSourceGal))
+                    if (!string.IsNullOrEmpty(templateName))
                     {
-                        response.HtmlResult = TemplateItemParser.ParseSVTemplateEx(templateSourceGal, settings, PortalController.Instance.GetCurrentPortalSettings(), true);
+                        response.HtmlResult = TemplateItemParser.ParseSVTemplateEx(templateName, settings, PortalController.Instance.GetCurrentPortalSettings(), true);
                     }
                 }
                 response.OK = true;
@@ -139,8 +137,7 @@ namespace ZalneLix.UDM_Pro.Services
                     var errName = exc.Message;
                 }
             }
-            var t1 = Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
-            return t1;
+            return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
         }
         [System.Web.Http.HttpPost]
         [System.Web.Http.AllowAnonymous]
@@ -150,15 +147,15 @@ namespace ZalneLix.UDM_Pro.Services
             response.OK = false;
             try
             {
-                var templateSourceGal = "";
-                templateSourceGal = globalOptionsRepo.GetOption(ActiveModule.ModuleID, "MapTemplateName").Value;
-                if (!string.IsNullOrEmpty(templateSourceGal))
+                var templateName = "";
+                templateName = globalOptionsRepo.GetOption(ActiveModule.ModuleID, "MapTemplateName").Value;
+                if (!string.IsNullOrEmpty(templateName))
                 {
                     var currUser = UserController.GetUserByName(HttpContext.Current.User.Identity.Name);
                     var page = new System.Web.UI.Page();
-                    if (!string.IsNullOrEmpty(templateSourceGal))
+                    if (!string.IsNullOrEmpty(templateName))
                     {
-                        response.HtmlResult = TemplateItemParser.ParsePVTemplate(templateSourceGal, currUser, page);
+                        response.HtmlResult = TemplateItemParser.ParsePVTemplate(templateName, currUser, page);
                     }
                 }
                 response.OK = true;
@@ -175,8 +172,7 @@ namespace ZalneLix.UDM_Pro.Services
                     var errName = exc.Message;
                 }
             }
-            var t1 = Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
-            return t1;
+            return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
         }
         [System.Web.Http.HttpPost]
         [System.Web.Http.AllowAnonymous]
@@ -236,8 +232,7 @@ namespace ZalneLix.UDM_Pro.Services
                 response.Message = exc.Message;
                 response.OK = false;
             }
-            var t = Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
-            return t;
+            return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
         }
 
         [System.Web.Http.HttpPost]
@@ -256,8 +251,7 @@ namespace ZalneLix.UDM_Pro.Services
                 response.Message = exc.Message;
                 response.OK = false;
             }
-            var t = Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
-            return t;
+            return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
         }
         [System.Web.Http.HttpPost]
         [DnnAuthorize]
@@ -283,8 +277,7 @@ namespace ZalneLix.UDM_Pro.Services
                 response.OK = false;
                 response.Message = e.Message;
             }
-            var t = Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
-            return t;
+            return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
         }
 
         [System.Web.Http.HttpPost]
@@ -307,8 +300,7 @@ namespace ZalneLix.UDM_Pro.Services
                 request.OK = false;
                 request.Message = e.Message;
             }
-            var t = Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(request));
-            return t;
+            return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(request));
         }
         [System.Web.Http.HttpPost]
         [DnnModuleAuthorize(AccessLevel = SecurityAccessLevel.Edit)]
@@ -325,8 +317,7 @@ namespace ZalneLix.UDM_Pro.Services
                 item.OrderId = request.OrderList.Where(q => q.OldOrderId == item.OrderId).FirstOrDefault().NewOrderId;
                 peopleRepo.UpdateItem(item);
             }
-            var t = Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(true));
-            return t;
+            return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(true));
         }
 
         [System.Web.Http.HttpPost]
@@ -334,8 +325,7 @@ namespace ZalneLix.UDM_Pro.Services
         public HttpResponseMessage ChangeModule(ModuleChangeRequest request)
         {
             globalOptionsRepo.UpdateData(request.ModuleId, "ModuleId", request.ActiveModuleId.ToString());
-            var t = Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(true));
-            return t;
+            return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(true));
         }
 
         [System.Web.Http.HttpPost]
@@ -343,8 +333,7 @@ namespace ZalneLix.UDM_Pro.Services
         public HttpResponseMessage GetModuleIdSettings(ModuleChangeRequest request)
         {
             var response = globalOptionsRepo.GetOption(request.ModuleId, "ModuleId").Value;
-            var t = Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
-            return t;
+            return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
         }
 
         [System.Web.Http.HttpPost]
@@ -361,8 +350,7 @@ namespace ZalneLix.UDM_Pro.Services
                 break;
             }
             response = ZalneLix.UDM_Pro.Tools.Utils.GetAllModuleIdsWithTitle(desktopModId);
-            var t = Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
-            return t;
+            return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
         }
 
         [System.Web.Http.HttpPost]
@@ -375,8 +363,7 @@ namespace ZalneLix.UDM_Pro.Services
             {
                 var result = context.ExecuteQuery<CountryRegionResponse>(System.Data.CommandType.Text, "select * from {databaseOwner}{objectQualifier}Lists  where ListName='Country' order by Text");
                 var response = result.ToList();
-                var t = Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
-                return t;
+                return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
             }
         }
     }
