@@ -341,12 +341,12 @@ namespace ZalneLix.UDM_Pro.Services
             {
                 if (request.GlobalOptionId > 0)
                 {
-                    var gridView = globalOptionsRepo.GetItems()
+                    var option = globalOptionsRepo.GetItems()
                         .Where(q => q.ModuleId == request.ModuleId && q.Name == request.Name)
                         .FirstOrDefault();
 
-                    gridView.Value = request.Value;
-                    globalOptionsRepo.UpdateItem(gridView);
+                    option.Value = request.Value;
+                    globalOptionsRepo.UpdateItem(option);
                 }
                 else
                 {
@@ -445,8 +445,8 @@ namespace ZalneLix.UDM_Pro.Services
 
             try
             {
-                var profiles = peopleRepo.GetCustomDataColumns();
-                return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(profiles));
+                var columns = peopleRepo.GetCustomDataColumns();
+                return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(columns));
             }
             catch (Exception e)
             {

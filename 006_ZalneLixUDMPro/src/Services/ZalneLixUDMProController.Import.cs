@@ -86,12 +86,12 @@ namespace ZalneLix.UDM_Pro.Services
 
                         string country = newDictionary.Where(q => q.Key == "Country").Select(q => q.Value).FirstOrDefault();
                         string city = newDictionary.Where(q => q.Key == "City").Select(q => q.Value).FirstOrDefault();
-                        string address2 = newDictionary.Where(q => q.Key == "Address1").Select(q => q.Value).FirstOrDefault();
+                        string address1 = newDictionary.Where(q => q.Key == "Address1").Select(q => q.Value).FirstOrDefault();
                         string zip = newDictionary.Where(q => q.Key == "ZipCode").Select(q => q.Value).FirstOrDefault();
                         Dictionary<string, string> geoLocation = new Dictionary<string, string>();
-                        if (!string.IsNullOrWhiteSpace(GoogleAPIKey) && !string.IsNullOrWhiteSpace(city) && !string.IsNullOrWhiteSpace(address2))
+                        if (!string.IsNullOrWhiteSpace(GoogleAPIKey) && !string.IsNullOrWhiteSpace(city) && !string.IsNullOrWhiteSpace(address1))
                         {
-                            geoLocation = Utils.GetGeolocation(country, city, address2, zip, GoogleAPIKey);
+                            geoLocation = Utils.GetGeolocation(country, city, address1, zip, GoogleAPIKey);
                             if (geoLocation.Count > 0)
                             {
                                 newDictionary.Where(q => q.Key == "LAT").Select(q => { q.Value = decimal.Parse(geoLocation.Where(t => t.Key == "lat").Select(t => t.Value).FirstOrDefault()).ToString(); return q; }).ToList();
@@ -233,11 +233,11 @@ namespace ZalneLix.UDM_Pro.Services
 
                         string country = newUserList.Where(q => q.Key == "Country").Select(q => q.Value).FirstOrDefault();
                         string city = newUserList.Where(q => q.Key == "City").Select(q => q.Value).FirstOrDefault();
-                        string address2 = newUserList.Where(q => q.Key == "Address1").Select(q => q.Value).FirstOrDefault();
+                        string address1 = newUserList.Where(q => q.Key == "Address1").Select(q => q.Value).FirstOrDefault();
                         string zip = newUserList.Where(q => q.Key == "ZipCode").Select(q => q.Value).FirstOrDefault();
-                        if (!string.IsNullOrWhiteSpace(GoogleAPIKey) && !string.IsNullOrWhiteSpace(city) && !string.IsNullOrWhiteSpace(address2))
+                        if (!string.IsNullOrWhiteSpace(GoogleAPIKey) && !string.IsNullOrWhiteSpace(city) && !string.IsNullOrWhiteSpace(address1))
                         {
-                            geoLocation = Utils.GetGeolocation(country, city, address2, zip, GoogleAPIKey);
+                            geoLocation = Utils.GetGeolocation(country, city, address1, zip, GoogleAPIKey);
                             if (geoLocation.Count > 0)
                             {
                                 newUserList.Add(new DictClass()

@@ -245,10 +245,10 @@ namespace ZalneLix.UDM_Pro.Services
 						string physicalPath = Path.Combine(Utils.GetFolder("ZalneLix.UDM_Pro/Files", portalId).PhysicalPath, filename);
 
 						file.SaveAs(physicalPath);
-						string posixPath = @"\Portals" + physicalPath.Split(new string[] { @"\Portals" }, StringSplitOptions.None)[1];
+						string relativePath = @"\Portals" + physicalPath.Split(new string[] { @"\Portals" }, StringSplitOptions.None)[1];
 
 						var updateUDMFile = filesRepo.GetItem(fileId);
-						updateUDMFile.FilePath = posixPath;
+						updateUDMFile.FilePath = relativePath;
 
 						filesRepo.UpdateItem(updateUDMFile);
 					}
