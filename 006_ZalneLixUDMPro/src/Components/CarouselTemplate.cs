@@ -57,9 +57,9 @@ namespace ZalneLix.UDM_Pro.Components
             {
                 var serializer = new XmlSerializer(typeof(CarouselTemplate));
                 Stream reader = File.OpenRead(path);
-                var loadedManager = (CarouselTemplate)serializer.Deserialize(reader);
+                var loadedTemplate = (CarouselTemplate)serializer.Deserialize(reader);
                 reader.Close();
-                return loadedManager;
+                return loadedTemplate;
             }
 
             return new CarouselTemplate();
@@ -153,7 +153,7 @@ namespace ZalneLix.UDM_Pro.Components
             var templates = new List<string>();
             if (Directory.Exists(folder))
             {
-                var items = Directory.GetFiles(folder, templateName+"*.cpl").OrderByDescending(f => new FileInfo(f).CreationTime).Take(5).ToArray();
+                var items = Directory.GetFiles(folder, templateName+"*.cpl").OrderByDescending(f => new FileInfo(f).CreationTime).Take(Consts._MaxVersionsNumber).ToArray();
                 foreach (var file in items)
                 {
                     templates.Add(file.Replace(path, "").Replace(".cpl", ""));
@@ -170,9 +170,9 @@ namespace ZalneLix.UDM_Pro.Components
             {
                 var serializer = new XmlSerializer(typeof(CarouselTemplate));
                 Stream reader = File.OpenRead(path);
-                var loadedManager = (CarouselTemplate)serializer.Deserialize(reader);
+                var loadedTemplate = (CarouselTemplate)serializer.Deserialize(reader);
                 reader.Close();
-                return loadedManager;
+                return loadedTemplate;
             }
 
             return new CarouselTemplate();

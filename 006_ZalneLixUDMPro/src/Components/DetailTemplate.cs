@@ -130,18 +130,18 @@ namespace ZalneLix.UDM_Pro.Components
                 // The copy is named after the version being replaced: "Card" at Version 1 goes to
                 // Versions\\Card_1.dpl before Version 2 is written.
                 Name = Path.GetFileNameWithoutExtension(Name) + "_" + Version.ToString() + ".dpl";
-                var vouputFileName = Path.Combine(versionPath, Name);
-                if (File.Exists(vouputFileName))
+                var versionFilePath = Path.Combine(versionPath, Name);
+                if (File.Exists(versionFilePath))
                 {
                     // Clears any older copy with the same number so its creation time reflects
                     // this save; the versions list sorts on creation time.
-                    System.IO.File.Delete(vouputFileName);
+                    System.IO.File.Delete(versionFilePath);
                 }
 
                 // On a first save there is no current file, so no version copy is made.
                 if (System.IO.File.Exists(fullPathTemplate))
                 {
-                    File.Copy(fullPathTemplate, vouputFileName, true);
+                    File.Copy(fullPathTemplate, versionFilePath, true);
                 }
 
             }
@@ -248,7 +248,7 @@ namespace ZalneLix.UDM_Pro.Components
 
                 // The prefix match also picks up versions of templates whose names start with
                 // templateName.
-                foreach (string file in Directory.GetFiles(dir, templateName + "*.dpl").OrderByDescending(f => new FileInfo(f).CreationTime).Take(5).ToArray())
+                foreach (string file in Directory.GetFiles(dir, templateName + "*.dpl").OrderByDescending(f => new FileInfo(f).CreationTime).Take(Consts._MaxVersionsNumber).ToArray())
                 {
                     templates.Add(file.Replace(fullPathTemplate, "").Replace(".dpl", ""));
                 }

@@ -146,18 +146,18 @@ namespace ZalneLix.UDM_Pro.Components
                 // The copy is named after the version being replaced: saving "Contact" at Version
                 // 3 copies the current file to Versions\\Contact_3.fpl, then writes Version 4.
                 Name = Path.GetFileNameWithoutExtension(Name) + "_" + Version.ToString() + ".fpl";
-                var vouputFileName = Path.Combine(versionPath, Name);
-                if (File.Exists(vouputFileName))
+                var versionFilePath = Path.Combine(versionPath, Name);
+                if (File.Exists(versionFilePath))
                 {
                     // Clears any older copy with the same number before the copy below, so the
                     // file's creation time reflects this save, which the versions list sorts on.
-                    System.IO.File.Delete(vouputFileName);
+                    System.IO.File.Delete(versionFilePath);
                 }
 
                 // On a first save there is no current file, so no version copy is made.
                 if (System.IO.File.Exists(fullPathTemplate))
                 {
-                    File.Copy(fullPathTemplate, vouputFileName, true);
+                    File.Copy(fullPathTemplate, versionFilePath, true);
                 }
 
             }
@@ -266,7 +266,7 @@ namespace ZalneLix.UDM_Pro.Components
 
                 // The pattern is a prefix match, so "Contact" also returns versions of
                 // "ContactUs".
-                foreach (string file in Directory.GetFiles(dir, templateName + "*.fpl").OrderByDescending(f => new FileInfo(f).CreationTime).Take(5).ToArray())
+                foreach (string file in Directory.GetFiles(dir, templateName + "*.fpl").OrderByDescending(f => new FileInfo(f).CreationTime).Take(Consts._MaxVersionsNumber).ToArray())
                 {
                     templates.Add(file.Replace(fullPathTemplate, "").Replace(".fpl", ""));
                 }

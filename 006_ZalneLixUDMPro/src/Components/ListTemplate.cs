@@ -165,7 +165,7 @@ namespace ZalneLix.UDM_Pro.Components
             {
                 // The prefix pattern also matches other templates that share the same leading
                 // characters.
-                var files = Directory.GetFiles(directory, templateName + "*.lpl").OrderByDescending(f => new FileInfo(f).CreationTime).Take(5).ToArray();
+                var files = Directory.GetFiles(directory, templateName + "*.lpl").OrderByDescending(f => new FileInfo(f).CreationTime).Take(Consts._MaxVersionsNumber).ToArray();
                 foreach (var file in files)
                 {
 

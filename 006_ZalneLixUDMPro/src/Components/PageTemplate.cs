@@ -110,18 +110,18 @@ namespace ZalneLix.UDM_Pro.Components
                 // The copy is named after the version being replaced: "Main" at Version 5 goes to
                 // Versions\\Main_5.ppl, then Version 6 is written.
                 Name = Path.GetFileNameWithoutExtension(Name) + "_" + Version.ToString() + ".ppl";
-                var vouputFileName = Path.Combine(versionPath, Name);
-                if (File.Exists(vouputFileName))
+                var versionFilePath = Path.Combine(versionPath, Name);
+                if (File.Exists(versionFilePath))
                 {
                     // Removes any older copy with the same number so its creation time reflects
                     // this save, which the versions list sorts on.
-                    System.IO.File.Delete(vouputFileName);
+                    System.IO.File.Delete(versionFilePath);
                 }
 
                 // On a first save there is no current file, so no version copy is made.
                 if (System.IO.File.Exists(fullPathTemplate))
                 {
-                    File.Copy(fullPathTemplate, vouputFileName, true);
+                    File.Copy(fullPathTemplate, versionFilePath, true);
                 }
 
             }
@@ -224,7 +224,7 @@ namespace ZalneLix.UDM_Pro.Components
             if (Directory.Exists(dir))
             {
 
-                foreach (string file in Directory.GetFiles(dir, templateName + "*.ppl").OrderByDescending(f => new FileInfo(f).CreationTime).Take(5).ToArray())
+                foreach (string file in Directory.GetFiles(dir, templateName + "*.ppl").OrderByDescending(f => new FileInfo(f).CreationTime).Take(Consts._MaxVersionsNumber).ToArray())
                 {
                     templates.Add(file.Replace(fullPathTemplate, "").Replace(".ppl", ""));
                 }
