@@ -11,7 +11,7 @@ namespace ZalneLix.UDM_Pro.Components
     /// </summary>
     public interface IUDMPeopleRepository : IEntityRepository<UDMPeople>
     {
-        List<UDMPeople> GetPeoples(int CompanyId, int ModuleId);
+        List<UDMPeople> GetPeoples(int CategoryId, int ModuleId);
         /// <summary>
         /// Skip and Take page the rows and OrderBy with SortOrder sorts them; CountFilteredData
         /// with the same search gives the total for paging.

@@ -78,8 +78,7 @@ namespace ZalneLix.UDM_Pro.Tools
         {
             using (IDataContext ctx = DataContext.Instance())
             {
-                var schoolName = ctx.ExecuteSingleOrDefault<string>(System.Data.CommandType.Text, "select SchoolName from {databaseOwner}{objectQualifier}AlriDex_Registration_LawSchools where LawSchoolId = @0", schoolId);
-                return schoolName;
+                return ctx.ExecuteSingleOrDefault<string>(System.Data.CommandType.Text, "select SchoolName from {databaseOwner}{objectQualifier}AlriDex_Registration_LawSchools where LawSchoolId = @0", schoolId);
             }
         }
 
@@ -471,10 +470,10 @@ namespace ZalneLix.UDM_Pro.Tools
         public static void setDefaultTableManagement(int moduleId)
         {
             UDMTableManagementRepository objRecords = new UDMTableManagementRepository();
-            var input = objRecords.GetItems().Where(q => q.ModuleId == moduleId).Any();
+            var exists = objRecords.GetItems().Where(q => q.ModuleId == moduleId).Any();
             // Defaults are written only once per module and never for a module id of zero or
             // below; the check is on any existing row, so a partly seeded module is not completed.
-            if (!input && moduleId > 0)
+            if (!exists && moduleId > 0)
             {
                 UDMTableManagement record = new UDMTableManagement();
                 record.ColumnName = "FirstName";
@@ -654,10 +653,10 @@ namespace ZalneLix.UDM_Pro.Tools
         public static void setDefaultSettings(int moduleId)
         {
             GlobalOptionsRepository objRecords = new GlobalOptionsRepository();
-            var input = objRecords.GetItems().Where(q => q.ModuleId == moduleId).Any();
+            var exists = objRecords.GetItems().Where(q => q.ModuleId == moduleId).Any();
             // Settings are seeded only when the module has no stored options at all; "-1" values
             // mean no template or position chosen.
-            if (!input)
+            if (!exists)
             {
                 objRecords.SaveData(moduleId, "ModuleId", moduleId.ToString());
                 objRecords.SaveData(moduleId, "CategoryName", "-1");

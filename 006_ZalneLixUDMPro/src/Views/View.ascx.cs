@@ -229,17 +229,17 @@ namespace ZalneLix.UDM_Pro.Views
                 _uso = new List<UDMSearchOptions>();
                 for (int i = 0; i < aliasName.Count(); i++)
                 {
-                    UDMSearchOptions nuser = new UDMSearchOptions();
-                    nuser.OrderId = i + 1;
-                    nuser.Name = aliasName[i];
-                    nuser.Visibility = true;
-                    nuser.Header = aliasName[i];
-                    nuser.Search1 = true;
-                    nuser.Search2 = true;
-                    nuser.Search3 = true;
-                    nuser.ModuleId = ModuleContext.ModuleId;
-                    nuser.IsDnn = false;
-                    _soRepo.InsertItem(nuser);
+                    UDMSearchOptions searchOption = new UDMSearchOptions();
+                    searchOption.OrderId = i + 1;
+                    searchOption.Name = aliasName[i];
+                    searchOption.Visibility = true;
+                    searchOption.Header = aliasName[i];
+                    searchOption.Search1 = true;
+                    searchOption.Search2 = true;
+                    searchOption.Search3 = true;
+                    searchOption.ModuleId = ModuleContext.ModuleId;
+                    searchOption.IsDnn = false;
+                    _soRepo.InsertItem(searchOption);
                 }
             }
 
@@ -293,28 +293,28 @@ namespace ZalneLix.UDM_Pro.Views
                 List<string> dnnList = _uGvsRepo.FilterList(ModuleContext.PortalId);
                 for (int i = 0; i < dnnList.Count(); i++)
                 {
-                    UDMSearchOptions nuser = new UDMSearchOptions();
-                    nuser.OrderId = i + 1;
-                    nuser.Name = dnnList[i];
+                    UDMSearchOptions searchOption = new UDMSearchOptions();
+                    searchOption.OrderId = i + 1;
+                    searchOption.Name = dnnList[i];
                     if (defaultDnnColumns.Contains(dnnList[i]))
                     {
-                        nuser.Visibility = true;
-                        nuser.Search1 = true;
-                        nuser.Search2 = true;
-                        nuser.Search3 = true;
+                        searchOption.Visibility = true;
+                        searchOption.Search1 = true;
+                        searchOption.Search2 = true;
+                        searchOption.Search3 = true;
                     }
                     else
                     {
-                        nuser.Visibility = false;
-                        nuser.Search1 = false;
-                        nuser.Search2 = false;
-                        nuser.Search3 = false;
+                        searchOption.Visibility = false;
+                        searchOption.Search1 = false;
+                        searchOption.Search2 = false;
+                        searchOption.Search3 = false;
                     }
                     
-                    nuser.Header = dnnList[i];
-                    nuser.ModuleId = ModuleContext.ModuleId;
-                    nuser.IsDnn = true;
-                    _soRepo.InsertItem(nuser);
+                    searchOption.Header = dnnList[i];
+                    searchOption.ModuleId = ModuleContext.ModuleId;
+                    searchOption.IsDnn = true;
+                    _soRepo.InsertItem(searchOption);
 
                     uDMGridViewSettings = new UDMGridViewSettings();
                     uDMGridViewSettings.OrderId = i + 1;
@@ -342,17 +342,17 @@ namespace ZalneLix.UDM_Pro.Views
                     if (_soRepo.GetItems().Where(q => q.ModuleId == ModuleContext.ModuleId && q.IsDnn && q.Name == dnnList[i]).FirstOrDefault() == null)
                     {
                         int OrderId = _soRepo.GetItems().Where(q => q.ModuleId == ModuleContext.ModuleId && q.IsDnn).OrderBy(q => q.OrderId).Select(q => q.OrderId).LastOrDefault();
-                        UDMSearchOptions nuser = new UDMSearchOptions();
-                        nuser.OrderId = OrderId + 1;
-                        nuser.Name = dnnList[i];
-                        nuser.Visibility = false;                        
-                        nuser.Header = dnnList[i];
-                        nuser.Search1 = true;
-                        nuser.Search2 = true;
-                        nuser.Search3 = true;
-                        nuser.ModuleId = ModuleContext.ModuleId;
-                        nuser.IsDnn = true;
-                        _soRepo.InsertItem(nuser);   
+                        UDMSearchOptions searchOption = new UDMSearchOptions();
+                        searchOption.OrderId = OrderId + 1;
+                        searchOption.Name = dnnList[i];
+                        searchOption.Visibility = false;                        
+                        searchOption.Header = dnnList[i];
+                        searchOption.Search1 = true;
+                        searchOption.Search2 = true;
+                        searchOption.Search3 = true;
+                        searchOption.ModuleId = ModuleContext.ModuleId;
+                        searchOption.IsDnn = true;
+                        _soRepo.InsertItem(searchOption);   
                     }
 
                     if (_uGvsRepo.GetItems().Where(q => q.ModuleId == ModuleContext.ModuleId && q.IsDnn && q.Name == dnnList[i]).FirstOrDefault() == null)

@@ -27,8 +27,7 @@ namespace ZalneLix.UDM_Pro.Views.UserControls
         {
             get
             {
-                string settings = "asdsasda";
-                return settings;
+                return "asdsasda";
             }
         }
 
@@ -158,8 +157,8 @@ namespace ZalneLix.UDM_Pro.Views.UserControls
             _ctlProfile.User.LastName = _editUser.Profile.LastName;
 
             DataCache.ClearCache();
-            var userProfile = (ProfilePropertyDefinitionCollection)_ctlProfile.DataSource;
-            _ctlProfile.User = ProfileController.UpdateUserProfile(_ctlProfile.User, userProfile);
+            var profileProperties = (ProfilePropertyDefinitionCollection)_ctlProfile.DataSource;
+            _ctlProfile.User = ProfileController.UpdateUserProfile(_ctlProfile.User, profileProperties);
 
             string url = Request.RawUrl;
             url = url.Split(new string[] { "/edituserid" }, StringSplitOptions.None)[0].Trim();
