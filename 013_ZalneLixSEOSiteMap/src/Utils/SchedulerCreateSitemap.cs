@@ -10,6 +10,7 @@ using System.Web;
 using ZalneLix.Fusion.LS.Client;
 using ZalneLix.Fusion.LS.Client.LicService;
 using ZalneLix.SEO.SiteMap.Config;
+using ZalneLix.SEO.SiteMap.Consts;
 using ZalneLix.SEO.SiteMap.Data;
 using ZalneLix.SEO.SiteMap.Utils.Licensing;
 using DotNetNuke.Common;
@@ -71,8 +72,8 @@ namespace ZalneLix.SEO.SiteMap.Utils
         {
             //Recibe una lista de Portales y/o Subportales
 
-            var dnnmUc = new PortalController();
-            ArrayList portals = dnnmUc.GetPortals();
+            var portalController = new PortalController();
+            ArrayList portals = portalController.GetPortals();
 
             foreach (PortalInfo portal in portals)
             {
@@ -124,7 +125,7 @@ namespace ZalneLix.SEO.SiteMap.Utils
                         MatchCollection mc = r.Matches(sitemap);
 
                         //Add checking file size
-                        if ((mc.Count > 50000 | sitemap.Length > 10485760))
+                        if ((mc.Count > Constants._c_MaxNumberOfUrlsInSitemapFile | sitemap.Length > Constants._c_MaxSizeOfSitemapFile))
                         {
                             string resultString = sitemap;
                             // The XML declaration, urlset element and closing tag are removed so
@@ -141,8 +142,8 @@ namespace ZalneLix.SEO.SiteMap.Utils
                             var permanent = new StringBuilder();
                             int k = 1;
                             int urlCount = 0;
-                            var permanentCounter = new ArrayList();
-                            var realCounter = new ArrayList();
+                            var partUrls = new ArrayList();
+                            var partFiles = new ArrayList();
 
                             foreach (string line in lines)
                             {
@@ -165,14 +166,14 @@ namespace ZalneLix.SEO.SiteMap.Utils
                                                   + temp.Length + 6; //2=\r\n*3veces	
 
                                     // Both the size limit and the URL count are checked per part.
-                                    if (len < 10485760 && urlCount < 50000)
+                                    if (len < Constants._c_MaxSizeOfSitemapFile && urlCount < Constants._c_MaxNumberOfUrlsInSitemapFile)
                                     {
                                         permanent.Append(temp);
                                         urlCount = urlCount + 1;
                                     }
                                     else
                                     {
-                                        saveSiteMapPart(permanent, k, portalSettings, portalAlias, settings, realCounter, permanentCounter);
+                                        saveSiteMapPart(permanent, k, portalSettings, portalAlias, settings, partFiles, partUrls);
                                         permanent = new StringBuilder();
                                         permanent.Append(temp);
                                         urlCount = 1;
@@ -184,30 +185,30 @@ namespace ZalneLix.SEO.SiteMap.Utils
                             }
                             if (permanent.Length > 0)
                             {
-                                saveSiteMapPart(permanent, k, portalSettings, portalAlias, settings, realCounter, permanentCounter);
+                                saveSiteMapPart(permanent, k, portalSettings, portalAlias, settings, partFiles, partUrls);
                             }
 
                             //SEO=> Si el files>10MB o urls> 50mil creamos sitemapindex 
-                            var hreflangNodes = new StringBuilder();
-                            hreflangNodes.AppendLine("<sitemapindex xmlns=\"http://www.sitemaps.org/schemas/sitemap/0.9\">");
-                            foreach (string alias in permanentCounter)
+                            var sitemapIndex = new StringBuilder();
+                            sitemapIndex.AppendLine("<sitemapindex xmlns=\"http://www.sitemaps.org/schemas/sitemap/0.9\">");
+                            foreach (string alias in partUrls)
                             {
-                                hreflangNodes.AppendLine("<sitemap>");
+                                sitemapIndex.AppendLine("<sitemap>");
                                 // The .scd suffix is removed so the index lists the final names.
-                                hreflangNodes.AppendLine(string.Format("<loc>{0}</loc>",alias.Replace(".scd","")));
+                                sitemapIndex.AppendLine(string.Format("<loc>{0}</loc>",alias.Replace(".scd","")));
                                 // Uses local time with a fixed +00:00 offset.
-                                hreflangNodes.AppendLine(string.Format("<lastmod>{0}</lastmod>", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss+00:00")));
-                                hreflangNodes.AppendLine("</sitemap>");
+                                sitemapIndex.AppendLine(string.Format("<lastmod>{0}</lastmod>", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss+00:00")));
+                                sitemapIndex.AppendLine("</sitemap>");
                             }
-                            hreflangNodes.AppendLine("</sitemapindex>");
+                            sitemapIndex.AppendLine("</sitemapindex>");
                             // The index goes to the module cache folder, not next to the parts.
                             var realFileNameSitmemap = HttpRuntime.AppDomainAppPath + "\\DesktopModules\\ZalneLix.SEO.Site-Map\\Cache\\sitemapindex_" + portalSettings.PortalId + ".xml";
                             var swsitemapindex = new StreamWriter(realFileNameSitmemap);
-                            swsitemapindex.WriteLine(hreflangNodes.ToString());
+                            swsitemapindex.WriteLine(sitemapIndex.ToString());
                             swsitemapindex.Close();
                             // Renames each part to its final name after the index is written,
                             // overwriting earlier files.
-                            foreach (string name in realCounter)
+                            foreach (string name in partFiles)
                             {
                                 File.Copy(name, name.Replace(".scd", ""), true);
                                 //Delete origin sitemaps
@@ -237,7 +238,7 @@ namespace ZalneLix.SEO.SiteMap.Utils
         /// settings say so, and notes its file and its address for the index.
         /// </summary>
         private static void saveSiteMapPart(StringBuilder permanent, int k, PortalSettings portalSettings, PortalAliasInfo portalAlias, SiteMapSettingsInfo settings,
-            ArrayList realCounter, ArrayList permanentCounter)
+            ArrayList partFiles, ArrayList partUrls)
         {
             //reseteamos string
             var realFileName = "";
@@ -257,7 +258,7 @@ namespace ZalneLix.SEO.SiteMap.Utils
             // The .scd suffix keeps a half-written part away from its
             // public name until every part is written.
             realFileName = realFileName + "sitemap_" + k + ".xml.scd";
-            realCounter.Add(realFileName);
+            partFiles.Add(realFileName);
 
             var aliasPortalSitmemap = "";
             if (settings.StorePlaceSitemapFiles == "PortalRoot")
@@ -284,11 +285,11 @@ namespace ZalneLix.SEO.SiteMap.Utils
                 // /Portals/{id}, even when parts are stored in the
                 // site root.
                 aliasPortalSitmemap = "http://" + portalAlias.HTTPAlias + "/Portals/" + portalSettings.PortalId + "/sitemap_" + k + ".xml.gz.scd";
-                permanentCounter.Add(aliasPortalSitmemap);
+                partUrls.Add(aliasPortalSitmemap);
             }
             else
             {
-                permanentCounter.Add(aliasPortalSitmemap);
+                partUrls.Add(aliasPortalSitmemap);
             }
         }
 
@@ -300,7 +301,7 @@ namespace ZalneLix.SEO.SiteMap.Utils
         public static PortalSettings CreateNewPortalSettings(int portalId)
         {
             var newPortalSettings = new PortalSettings();
-            var dnnmCPortal = new PortalController();
+            var portalController = new PortalController();
             var ctrlTabs = new TabController();
             var ctrlPA = new PortalAliasController();
             PortalAliasInfo pa = null;
@@ -314,7 +315,7 @@ namespace ZalneLix.SEO.SiteMap.Utils
             }
 
             //-->New Portal setting info
-            PortalInfo portal = dnnmCPortal.GetPortal(portalId);
+            PortalInfo portal = portalController.GetPortal(portalId);
 
             if (portal != null)
             {

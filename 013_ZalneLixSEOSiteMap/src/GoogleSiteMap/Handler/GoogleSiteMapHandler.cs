@@ -9,6 +9,7 @@ using System.Collections;
 using DotNetNuke.Entities.Portals;
 using ZalneLix.SEO.SiteMap;
 using ZalneLix.SEO.SiteMap.Config;
+using ZalneLix.SEO.SiteMap.Consts;
 using ZalneLix.SEO.SiteMap.Utils;
 using ZalneLix.SEO.SiteMap.Utils.Licensing;
 
@@ -83,7 +84,7 @@ namespace ZalneLix.SEO.SiteMap.GoogleSiteMap.Handler
                     Regex rx = new Regex(@"</url>", RegexOptions.Multiline);
                     MatchCollection matches = rx.Matches(sMap);
 
-                    if (matches.Count > 50000 || sMap.Length > 10485760)
+                    if (matches.Count > Constants._c_MaxNumberOfUrlsInSitemapFile || sMap.Length > Constants._c_MaxSizeOfSitemapFile)
                     {
                         string RestOfSiteMap = sMap;
                         RestOfSiteMap = Regex.Replace(RestOfSiteMap, Regex.Escape("<?xml version=\"1.0\" encoding=\"utf-8\"?>"), "");
@@ -119,7 +120,7 @@ namespace ZalneLix.SEO.SiteMap.GoogleSiteMap.Handler
                             {
                                 //Get the size of the text within temp
                                 int nextURLSize = "<?xml version=\"1.0\" encoding=\"utf-8\"?>".Length + "<urlset xmlns=\"http://www.google.com/schemas/sitemap/0.84\">".Length + "</urlset>".Length + sb.ToString().Length + temp.Length + 6;
-                                if (nextURLSize < 10485760 && urlCount < 50000)
+                                if (nextURLSize < Constants._c_MaxSizeOfSitemapFile && urlCount < Constants._c_MaxNumberOfUrlsInSitemapFile)
                                 {
                                     //Append the Temp string to the StringBuilder while under the size and URL limits
                                     sb.Append(temp);
