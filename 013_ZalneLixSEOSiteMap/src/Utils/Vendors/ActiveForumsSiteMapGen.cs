@@ -29,9 +29,7 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
         {
             // One settings file per portal, named by portal id; when absent, callers keep ".aspx"
             // as the page extension.
-            string filename = HttpRuntime.AppDomainAppPath + "\\DesktopModules\\ZalneLix.SEO.URLProvider\\Config\\portal_settings_" + portalId + ".xml";
-
-            return filename;
+            return HttpRuntime.AppDomainAppPath + "\\DesktopModules\\ZalneLix.SEO.URLProvider\\Config\\portal_settings_" + portalId + ".xml";
         }
         /// <summary>
         /// The passed object only supplies the type to deserialize; the returned instance replaces
@@ -113,10 +111,10 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                         {
                             MethodInfo p = t.GetMethod("ParseUrl42x");
                             Object obj = Activator.CreateInstance(t);
-                            string oginalUrl = "";
+                            string parsedUrl = "";
                             // Invoke writes out and ref values back into this array, so the
-                            // converted address is read from args[1], not from oginalUrl.
-                            Object[] args = { result, oginalUrl, ext, "-", true };
+                            // converted address is read from args[1], not from parsedUrl.
+                            Object[] args = { result, parsedUrl, ext, "-", true };
                             bool convertted = (bool)p.Invoke(obj, args);
                             if (convertted)
                             {

@@ -69,20 +69,20 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                 // The rewriting plugin is optional; when the DLL is absent, addresses stay as
                 // DotNetNuke builds them.
                 var plugin = Globals.ApplicationMapPath + "\\bin\\ZalneLix.ActiveSocial.SEOUP.Plugin.dll";
-                Assembly sampleAssembly;
-                Type EzImplementation = null;
+                Assembly assemblySeoPlugin;
+                Type seoType = null;
                 var mi = default(MethodInfo);
                 if (File.Exists(plugin))
                 {
-                    sampleAssembly = Assembly.LoadFrom(plugin);
-                    var sampleTypes = sampleAssembly.GetTypes();
+                    assemblySeoPlugin = Assembly.LoadFrom(plugin);
+                    var typesSeoPlugin = assemblySeoPlugin.GetTypes();
                     // Takes the first type named SEOPlugin, matched by simple name in any
                     // namespace.
-                    foreach (Type t in sampleTypes)
+                    foreach (Type t in typesSeoPlugin)
                     {
                         if (t.Name.Equals("SEOPlugin"))
-                            EzImplementation = t;
-                        if (EzImplementation != null)
+                            seoType = t;
+                        if (seoType != null)
                             break;
                     }
                 }
@@ -112,17 +112,17 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                                 dr["UserId"]);
                         }
 
-                        if (EzImplementation != null)
+                        if (seoType != null)
                         {
                             // ParseUrl42x takes five arguments; the second is an out parameter
                             // that reflection writes back into param[1].
-                            mi = EzImplementation.GetMethod("ParseUrl42x");
-                            var ezInstance = Activator.CreateInstance(EzImplementation);
+                            mi = seoType.GetMethod("ParseUrl42x");
+                            var seoInstance = Activator.CreateInstance(seoType);
                             var newUrl = "";
                             var param = new object[] { ret, newUrl, extension, "-", true };
                             // Only a true result replaces the address; on false the unrewritten
                             // address is kept.
-                            var result = (Boolean)mi.Invoke(ezInstance, param);
+                            var result = (Boolean)mi.Invoke(seoInstance, param);
                             if (result)
                             {
                                 ret = param[1].ToString();
@@ -165,13 +165,13 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                                 dr["GroupId"]);
                         }
 
-                        if (EzImplementation != null)
+                        if (seoType != null)
                         {
-                            mi = EzImplementation.GetMethod("ParseUrl42x");
-                            var ezInstance = Activator.CreateInstance(EzImplementation);
+                            mi = seoType.GetMethod("ParseUrl42x");
+                            var seoInstance = Activator.CreateInstance(seoType);
                             var newUrl = "";
                             var param = new object[] { ret, newUrl, extension, "-", true };
-                            var result = (Boolean)mi.Invoke(ezInstance, param);
+                            var result = (Boolean)mi.Invoke(seoInstance, param);
                             if (result)
                             {
                                 ret = param[1].ToString();

@@ -22,9 +22,7 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
     {
         private static string returnPortalSettingsFileName(int portalId)
         {
-            string filename = HttpRuntime.AppDomainAppPath + "\\DesktopModules\\ZalneLix.SEO.URLProvider\\Config\\portal_settings_" + portalId + ".xml";
-
-            return filename;
+            return HttpRuntime.AppDomainAppPath + "\\DesktopModules\\ZalneLix.SEO.URLProvider\\Config\\portal_settings_" + portalId + ".xml";
         }
 
         private static object deserialize(string file, object o)
@@ -111,7 +109,7 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                 if (t != null)
                 {
                     #region new update
-                    Object articles = Activator.CreateInstance(t);
+                    Object articleController = Activator.CreateInstance(t);
 
                     Type tplug = null;
 
@@ -144,8 +142,8 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                         {
                             // Any list item without an ArticleID property is skipped; a
                             // non-enumerable result skips the whole module.
-                            IEnumerable modulesIDs = t.InvokeMember("GetArticleList", BindingFlags.InvokeMethod | BindingFlags.Public | BindingFlags.Instance, null, articles, new object[] { module.ModuleID }) as IEnumerable;
-                            if (modulesIDs != null)
+                            IEnumerable articleList = t.InvokeMember("GetArticleList", BindingFlags.InvokeMethod | BindingFlags.Public | BindingFlags.Instance, null, articleController, new object[] { module.ModuleID }) as IEnumerable;
+                            if (articleList != null)
                             {
 
                                 var tabInfo = tabController.GetTab(module.TabID, portalId, false);
@@ -154,7 +152,7 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                                 if (tabInfo != null && Utils.CheckTabRoles(tabInfo.TabPermissions))
                                 {
 
-                                    foreach (var item in modulesIDs)
+                                    foreach (var item in articleList)
                                     {
                                         System.Reflection.PropertyInfo propInfo = item.GetType().GetProperty("ArticleID");
 
@@ -172,8 +170,8 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                                             {
                                                 MethodInfo p = tplug.GetMethod("ParseUrl42x");
                                                 Object obj = Activator.CreateInstance(tplug);
-                                                string oginalUrl = "";
-                                                Object[] args = { result, oginalUrl, ext, "-", true };
+                                                string parsedUrl = "";
+                                                Object[] args = { result, parsedUrl, ext, "-", true };
                                                 bool convertted = (bool)p.Invoke(obj, args);
                                                 if (convertted)
                                                 {

@@ -116,9 +116,9 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
 
                         Object obj = Activator.CreateInstance(t);
 
-                        string oginalUrl = "";
+                        string parsedUrl = "";
 
-                        Object[] args = { result, oginalUrl, ext, "-", true };
+                        Object[] args = { result, parsedUrl, ext, "-", true };
                         bool convertted = (bool)p.Invoke(obj, args);
                         if (convertted)
                         {
@@ -152,9 +152,7 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
 
         private static string returnPortalSettingsFileName(int portalId)
         {
-            string filename = HttpRuntime.AppDomainAppPath + "\\DesktopModules\\ZalneLix.SEO.URLProvider\\Config\\portal_settings_" + portalId + ".xml";
-
-            return filename;
+            return HttpRuntime.AppDomainAppPath + "\\DesktopModules\\ZalneLix.SEO.URLProvider\\Config\\portal_settings_" + portalId + ".xml";
         }
         private static object deserialize(string file, object o)
         {

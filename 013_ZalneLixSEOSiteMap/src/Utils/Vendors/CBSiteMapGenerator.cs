@@ -161,7 +161,7 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                     // optional passing of PageExtension parameter
                     MethodInfo methodParseURL42x = seoType.GetMethod("ParseUrl42x");
                     object seoInstance = Activator.CreateInstance(seoType);
-                    string produrlCulture = "";
+                    string parsedUrl = "";
                     
                     
                    
@@ -170,7 +170,7 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                     // matched.
                     object[] methodParseURL42xParms = new object[5];
                     methodParseURL42xParms[0] = articleUrl;
-                    methodParseURL42xParms[1] = produrlCulture;
+                    methodParseURL42xParms[1] = parsedUrl;
                     methodParseURL42xParms[2] = pageExtension;
                     methodParseURL42xParms[3] = "-";
                     methodParseURL42xParms[4] = true;

@@ -94,19 +94,19 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                 var sb = new StringBuilder();
 
                 var plugin = Globals.ApplicationMapPath + "\\bin\\ZalneLix.EasyNews.SEOUP.Plugin.dll";
-                Assembly sampleAssembly;
-                Type EzImplementation = null;
+                Assembly assemblySeoPlugin;
+                Type seoType = null;
                 var mi = default(MethodInfo);
                 if (File.Exists(plugin))
                 {
                     
-                    sampleAssembly = Assembly.LoadFrom(plugin);
-                    var sampleTypes = sampleAssembly.GetTypes();
-                    foreach (Type t in sampleTypes)
+                    assemblySeoPlugin = Assembly.LoadFrom(plugin);
+                    var typesSeoPlugin = assemblySeoPlugin.GetTypes();
+                    foreach (Type t in typesSeoPlugin)
                     {
                         if (t.Name.Equals("SEOPlugin"))
-                            EzImplementation = t;
-                        if (EzImplementation != null)
+                            seoType = t;
+                        if (seoType != null)
                             break;
                     }
                 }
@@ -163,13 +163,13 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                                 ret = hostName + string.Format("Default.aspx?TabId={0}&ArtMID={1}&ArticleID={2}", tabId,kp.Value, dr2["ArticleID"]);
                             }
 
-                            if (EzImplementation != null)
+                            if (seoType != null)
                             {
-                                mi = EzImplementation.GetMethod("ParseUrl42x");
-                                var ezInstance = Activator.CreateInstance(EzImplementation);
+                                mi = seoType.GetMethod("ParseUrl42x");
+                                var seoInstance = Activator.CreateInstance(seoType);
                                 var newUrl = "";
                                 var param = new object[] { ret, newUrl, extension, "-", true };
-                                var result = (Boolean)mi.Invoke(ezInstance, param);
+                                var result = (Boolean)mi.Invoke(seoInstance, param);
                                 if (result)
                                 {
                                     ret = param[1].ToString();

@@ -93,18 +93,18 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                 var sb = new StringBuilder();
 
                 var plugin = Globals.ApplicationMapPath + "\\bin\\ZalneLix.LiveBlog.SEOUP.Plugin.dll";
-                Assembly sampleAssembly;
-                Type EzImplementation = null;
+                Assembly assemblySeoPlugin;
+                Type seoType = null;
                 var mi = default(MethodInfo);
                 if (File.Exists(plugin))
                 {
-                    sampleAssembly = Assembly.LoadFrom(plugin);
-                    var sampleTypes = sampleAssembly.GetTypes();
-                    foreach (Type t in sampleTypes)
+                    assemblySeoPlugin = Assembly.LoadFrom(plugin);
+                    var typesSeoPlugin = assemblySeoPlugin.GetTypes();
+                    foreach (Type t in typesSeoPlugin)
                     {
                         if (t.Name.Equals("SEOPlugin"))
-                            EzImplementation = t;
-                        if (EzImplementation != null)
+                            seoType = t;
+                        if (seoType != null)
                             break;
                     }
                 }
@@ -113,12 +113,12 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
 
                 var dr = DataProvider.Instance().ZalneLix_SiteMap_GetLiveBlogPosts(portalId);
                 var dt = Globals.ConvertDataReaderToDataTable(dr);
-                foreach (DataRow product in dt.Rows)
+                foreach (DataRow post in dt.Rows)
                 {
 
                     // A missing tab makes objTabs null and the entry is skipped by the check
                     // below.
-                    var objTabs = tabController.GetTab(Convert.ToInt32(product["TabId"]), portalId, false);
+                    var objTabs = tabController.GetTab(Convert.ToInt32(post["TabId"]), portalId, false);
 
                     if (objTabs != null && Utils.CheckTabRoles(objTabs.TabPermissions))
                     {
@@ -128,26 +128,26 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                             // The post's Slug plus .aspx becomes the page name; a null slug gives
                             // just .aspx.
                             ret = Globals.FriendlyUrl(objTabs, "~/Default.aspx?TabId=" + objTabs.TabID +
-                                "&PostId=" + Convert.ToInt32(product["PostID"]), product["Slug"] + ".aspx");
+                                "&PostId=" + Convert.ToInt32(post["PostID"]), post["Slug"] + ".aspx");
                         }
                         catch (Exception)
                         {
                             // Fallback address when FriendlyUrl throws; hostName must end with a
                             // slash.
                             ret = hostName + string.Format("Default.aspx?tabid={0}&PostId={1}",
-                                Convert.ToInt32(product["TabID"]),
-                                product["PostID"]);
+                                Convert.ToInt32(post["TabID"]),
+                                post["PostID"]);
                         }
 
-                        if (EzImplementation != null)
+                        if (seoType != null)
                         {
-                            mi = EzImplementation.GetMethod("ParseUrl42x");
-                            var ezInstance = Activator.CreateInstance(EzImplementation);
+                            mi = seoType.GetMethod("ParseUrl42x");
+                            var seoInstance = Activator.CreateInstance(seoType);
                             var newUrl = "";
                             var param = new object[] { ret, newUrl, extension, "-", true };
                             // The second argument is an out parameter; reflection writes the
                             // rewritten address back into param[1].
-                            var result = (Boolean)mi.Invoke(ezInstance, param);
+                            var result = (Boolean)mi.Invoke(seoInstance, param);
                             if (result)
                             {
                                 ret = param[1].ToString();

@@ -51,18 +51,18 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
 
             var sb = new StringBuilder();
             var plugin = Globals.ApplicationMapPath + "\\bin\\ZalneLix.NBStore.SEOUP.Plugin.dll";
-            Assembly sampleAssembly;
-            Type EzImplementation = null;
+            Assembly assemblySeoPlugin;
+            Type seoType = null;
             var mi = default(MethodInfo);
             if (File.Exists(plugin))
             {
-                sampleAssembly = Assembly.LoadFrom(plugin);
-                var sampleTypes = sampleAssembly.GetTypes();
-                foreach (Type t in sampleTypes)
+                assemblySeoPlugin = Assembly.LoadFrom(plugin);
+                var typesSeoPlugin = assemblySeoPlugin.GetTypes();
+                foreach (Type t in typesSeoPlugin)
                 {
                     if (t.Name.Equals("SEOPlugin"))
-                        EzImplementation = t;
-                    if (EzImplementation != null)
+                        seoType = t;
+                    if (seoType != null)
                         break;
                 }
             }
@@ -76,21 +76,21 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
             var tabID = Convert.ToInt32(dt.Rows[0]["SettingValue"]);
             dr = DataProvider.Instance().ZalneLix_SiteMap_NBStore_GetCategories(portalId);
             dt = Globals.ConvertDataReaderToDataTable(dr);
-            foreach (DataRow product in dt.Rows)
+            foreach (DataRow category in dt.Rows)
             {
                 
                 // No role check or friendly address here: the address is always built from
                 // hostName and query string, so hostName must end with a slash.
                 var ret = hostName + string.Format("Default.aspx?TabId={0}&CatID={1}",tabID,
-                                     product["CategoryID"]);
+                                     category["CategoryID"]);
 
-                if (EzImplementation != null)
+                if (seoType != null)
                 {
-                    mi = EzImplementation.GetMethod("ParseUrl42x");
-                    var ezInstance = Activator.CreateInstance(EzImplementation);
+                    mi = seoType.GetMethod("ParseUrl42x");
+                    var seoInstance = Activator.CreateInstance(seoType);
                     var newUrl = "";
                     var param = new object[] { ret, newUrl, extension, "-", true };
-                    var result = (Boolean)mi.Invoke(ezInstance, param);
+                    var result = (Boolean)mi.Invoke(seoInstance, param);
                     if (result)
                     {
                         ret = param[1].ToString();
@@ -119,13 +119,13 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                 var ret = hostName + string.Format("Default.aspx?TabId={0}&ProdID={1}&CatID={2}", tabID,
                                     product["ProductID"], product["CategoryID"]);
 
-                if (EzImplementation != null)
+                if (seoType != null)
                 {
-                    mi = EzImplementation.GetMethod("ParseUrl42x");
-                    var ezInstance = Activator.CreateInstance(EzImplementation);
+                    mi = seoType.GetMethod("ParseUrl42x");
+                    var seoInstance = Activator.CreateInstance(seoType);
                     var newUrl = "";
                     var param = new object[] { ret, newUrl, extension, "-", true };
-                    var result = (Boolean)mi.Invoke(ezInstance, param);
+                    var result = (Boolean)mi.Invoke(seoInstance, param);
                     if (result)
                     {
                         ret = param[1].ToString();

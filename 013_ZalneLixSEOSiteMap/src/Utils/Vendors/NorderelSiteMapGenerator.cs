@@ -325,14 +325,14 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                                     {
                                         MethodInfo methodParseURL42x = seoType.GetMethod("ParseUrl42x");
                                         object seoInstance = Activator.CreateInstance(seoType);
-                                        string myPlUrlCulture = "";
+                                        string parsedUrl = "";
 
                                         // ParseUrl42x returns the rewritten URL through slot 1,
-                                        // the by-ref culture argument. So the result must be read
+                                        // the by-ref parsedUrl argument. So the result must be read
                                         // from the array after Invoke, not from the local string.
                                         object[] methodParseURL42xParms = new object[5];
                                         methodParseURL42xParms[0] = myPlUrl;
-                                        methodParseURL42xParms[1] = myPlUrlCulture;
+                                        methodParseURL42xParms[1] = parsedUrl;
                                         methodParseURL42xParms[2] = pageExtension;
                                         methodParseURL42xParms[3] = "-";
                                         methodParseURL42xParms[4] = true;
@@ -382,12 +382,12 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                                         myPlUrl = myPlUrl + language + "Default.aspx";
                                         MethodInfo methodParseURL42x = seoType.GetMethod("ParseUrl42x");
                                         object seoInstance = Activator.CreateInstance(seoType);
-                                        string myPlUrlCulture = "";
+                                        string parsedUrl = "";
                                         object[] methodParseURL42xParms;
 
                                         methodParseURL42xParms = new object[5];
                                         methodParseURL42xParms[0] = myPlUrl;
-                                        methodParseURL42xParms[1] = myPlUrlCulture;
+                                        methodParseURL42xParms[1] = parsedUrl;
                                         methodParseURL42xParms[2] = pageExtension;
                                         methodParseURL42xParms[3] = "-";
                                         methodParseURL42xParms[4] = true;
@@ -509,13 +509,13 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                                         // optional passing of PageExtension parameter
                                         MethodInfo methodParseURL42x = seoType.GetMethod("ParseUrl42x");
                                         object seoInstance = Activator.CreateInstance(seoType);
-                                        string produrlCulture = "";
+                                        string parsedUrl = "";
 
 
 
                                         object[] methodParseURL42xParms = new object[5];
                                         methodParseURL42xParms[0] = uc;
-                                        methodParseURL42xParms[1] = produrlCulture;
+                                        methodParseURL42xParms[1] = parsedUrl;
                                         methodParseURL42xParms[2] = pageExtension;
                                         methodParseURL42xParms[3] = "-";
                                         methodParseURL42xParms[4] = true;
@@ -567,13 +567,13 @@ namespace ZalneLix.SEO.SiteMap.Utils.Vendors
                                             // optional passing of PageExtension parameter
                                             MethodInfo methodParseURL42x = seoType.GetMethod("ParseUrl42x");
                                             object seoInstance = Activator.CreateInstance(seoType);
-                                            string produrlCulture = "";
+                                            string parsedUrl = "";
                                             object[] methodParseURL42xParms;
 
 
                                             methodParseURL42xParms = new object[5];
                                             methodParseURL42xParms[0] = uc;
-                                            methodParseURL42xParms[1] = produrlCulture;
+                                            methodParseURL42xParms[1] = parsedUrl;
                                             methodParseURL42xParms[2] = pageExtension;
                                             methodParseURL42xParms[3] = "-";
                                             methodParseURL42xParms[4] = true;
