@@ -164,8 +164,8 @@ namespace ZalneLix.SEO.SiteMap.Config
         {
             Dictionary<string, string> TabsAlias = new Dictionary<string, string>();
             string key = tabId.ToString();
-            IDataReader theCB;
-            DataTable theCBTable;
+            IDataReader aliasReader;
+            DataTable aliasTable;
             if (HttpContext.Current.Cache["ZALNELIX_SiteMap_TabsPortalAlias_Cache"] != null)
             {
                 TabsAlias = (Dictionary<string, string>)HttpContext.Current.Cache["ZALNELIX_SiteMap_TabsPortalAlias_Cache"];
@@ -179,9 +179,9 @@ namespace ZalneLix.SEO.SiteMap.Config
                 {
                     TabsAlias = new Dictionary<string, string>();
                     HttpContext.Current.Cache.Remove("ZALNELIX_SiteMap_TabsPortalAlias_Cache");
-                    theCB = DataProvider.Instance().ZalneLix_SiteMap_GetDomainAliasByTabs();
-                    theCBTable = Globals.ConvertDataReaderToDataTable(theCB);
-                    foreach (DataRow drow in theCBTable.Rows)
+                    aliasReader = DataProvider.Instance().ZalneLix_SiteMap_GetDomainAliasByTabs();
+                    aliasTable = Globals.ConvertDataReaderToDataTable(aliasReader);
+                    foreach (DataRow drow in aliasTable.Rows)
                     {
                         // If a tab has several alias rows, only the first one returned is kept.
                         if (!TabsAlias.ContainsKey(drow["TabID"].ToString()))
@@ -207,9 +207,9 @@ namespace ZalneLix.SEO.SiteMap.Config
             }
             else
             {
-                theCB = DataProvider.Instance().ZalneLix_SiteMap_GetDomainAliasByTabs();
-                theCBTable = Globals.ConvertDataReaderToDataTable(theCB);
-                foreach (DataRow drow in theCBTable.Rows)
+                aliasReader = DataProvider.Instance().ZalneLix_SiteMap_GetDomainAliasByTabs();
+                aliasTable = Globals.ConvertDataReaderToDataTable(aliasReader);
+                foreach (DataRow drow in aliasTable.Rows)
                 {
                     if (!TabsAlias.ContainsKey(drow["TabID"].ToString()))
                     {

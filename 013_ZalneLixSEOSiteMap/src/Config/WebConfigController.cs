@@ -111,21 +111,21 @@ namespace ZalneLix.SEO.SiteMap.Config
         /// </summary>
         private static void setAttribute(string name, string value, XmlNode node, XmlDocument configFile)
         {
-            XmlAttribute removeAttribute1 = node.Attributes[name];
-            if (removeAttribute1 == null)
+            XmlAttribute attribute = node.Attributes[name];
+            if (attribute == null)
             {
-                removeAttribute1 = configFile.CreateAttribute(name);
-                node.Attributes.Append(removeAttribute1);
+                attribute = configFile.CreateAttribute(name);
+                node.Attributes.Append(attribute);
             }
-            removeAttribute1.Value = value;
+            attribute.Value = value;
         }
 
         private void removeAttribute(string name, XmlNode node)
         {
-            XmlAttribute removeAttribute1 = node.Attributes[name];
-            if (removeAttribute1 != null)
+            XmlAttribute attribute = node.Attributes[name];
+            if (attribute != null)
             {
-                node.Attributes.Remove(removeAttribute1);
+                node.Attributes.Remove(attribute);
             }
         }
     }

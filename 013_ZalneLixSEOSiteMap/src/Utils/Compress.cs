@@ -26,7 +26,7 @@ namespace ZalneLix.SEO.SiteMap.Utils {
 				inFile = new System.IO.FileStream(file.FullName, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
 				inFileBytes = new byte[inFile.Length];
 				checked {
-					originalFileSize = inFile.Read(inFileBytes, 0, ((int)(inFileBytes.Length)));
+					originalFileSize = inFile.Read(inFileBytes, 0, inFileBytes.Length);
 				}
 				if ((originalFileSize != ((long)(inFileBytes.Length)))) {
 					inFile.Close();
@@ -36,9 +36,9 @@ namespace ZalneLix.SEO.SiteMap.Utils {
 				}
 				inFile.Close();
 				using (Stream outFile = File.Create(_folderpath + Path.ChangeExtension(file.Name + file.Extension, ".gz"))) {
-					using (GZipStream Compress = new GZipStream(outFile, CompressionMode.Compress, true)) {
-						Compress.Write(inFileBytes, 0, inFileBytes.Length);
-						Compress.Close();
+					using (GZipStream gzipStream = new GZipStream(outFile, CompressionMode.Compress, true)) {
+						gzipStream.Write(inFileBytes, 0, inFileBytes.Length);
+						gzipStream.Close();
 					}
 				}
 			}
@@ -52,7 +52,7 @@ namespace ZalneLix.SEO.SiteMap.Utils {
 			inFile = new System.IO.FileStream(file.FullName, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
 			inFileBytes = new byte[inFile.Length];
 			checked {
-				originalFileSize = inFile.Read(inFileBytes, 0, ((int)(inFileBytes.Length)));
+				originalFileSize = inFile.Read(inFileBytes, 0, inFileBytes.Length);
 			}
 			if ((originalFileSize != ((long)(inFileBytes.Length)))) {
 				inFile.Close();
@@ -62,9 +62,9 @@ namespace ZalneLix.SEO.SiteMap.Utils {
 			}
 			inFile.Close();
 			Stream outFile = File.Create(infilePath + (".gz" + additionalExtension));
-			GZipStream Compress = new GZipStream(outFile, CompressionMode.Compress, true);
-			Compress.Write(inFileBytes, 0, inFileBytes.Length);
-			Compress.Close();
+			GZipStream gzipStream = new GZipStream(outFile, CompressionMode.Compress, true);
+			gzipStream.Write(inFileBytes, 0, inFileBytes.Length);
+			gzipStream.Close();
 			outFile.Close();
 		}
 	}

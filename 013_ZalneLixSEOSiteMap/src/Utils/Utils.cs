@@ -586,31 +586,31 @@ namespace ZalneLix.SEO.SiteMap.Utils
         public static ArrayList GetPropertyAgentModulesId(int portalId)
         {
             var module = new ModuleController();
-            var articles = new ArrayList();
+            var agents = new ArrayList();
             var arrModules = new ArrayList(module.GetModules(portalId));
             foreach (ModuleInfo modModule in arrModules)
             {
                 if (modModule.DesktopModule.FriendlyName == "Property Agent")
                 {
-                    articles.Add(modModule);
+                    agents.Add(modModule);
                 }
             }
-            return articles;
+            return agents;
         }
 
         public static ArrayList GetActiveForumsModulesId(int portalId)
         {
             var module = new ModuleController();
-            var articles = new ArrayList();
+            var forums = new ArrayList();
             var arrModules = new ArrayList(module.GetModules(portalId));
             foreach (ModuleInfo modModule in arrModules)
             {
                 if (modModule.DesktopModule.FriendlyName == "ActiveForums")
                 {
-                    articles.Add(modModule);
+                    forums.Add(modModule);
                 }
             }
-            return articles;
+            return forums;
         }
 
         #endregion
@@ -1217,8 +1217,7 @@ namespace ZalneLix.SEO.SiteMap.Utils
             }
             if (arrPath[0].Length == 4)
             {
-                string tabCultureCode = arrPath[0].Substring(0, 2).ToLowerInvariant() + "-" + arrPath[0].Substring(2, 2).ToLowerInvariant();
-                return tabCultureCode;
+                return arrPath[0].Substring(0, 2).ToLowerInvariant() + "-" + arrPath[0].Substring(2, 2).ToLowerInvariant();
             }
             return null;
         }

@@ -30,13 +30,13 @@ namespace ZalneLix.SEO.SiteMap.Utils.Cache {
 		public void AddSitemapToCache() {
 			_itemRemoved = false;
 			_onRemove = new System.Web.Caching.CacheItemRemovedCallback(this.RemovedSitemapCallback);
-			int seconds = ((60 * 6));
+			int minutes = ((60 * 6));
 			// HttpRuntime.Cache: the removal callback runs without a request. Mono's cache calls the callback of an
 			// expired entry inside its lock, where adding to the cache breaks that lock, and may not start its expiry
 			// timer again: the entry does not expire, the timer removes it when due.
 			if ((System.Web.HttpRuntime.Cache["SitemapCache"] == null)) {
-				System.Web.HttpRuntime.Cache.Add("SitemapCache", seconds, null, System.Web.Caching.Cache.NoAbsoluteExpiration, System.TimeSpan.Zero, System.Web.Caching.CacheItemPriority.High, _onRemove);
-				_expiry.Change(TimeSpan.FromMinutes(seconds), TimeSpan.FromMilliseconds(-1));
+				System.Web.HttpRuntime.Cache.Add("SitemapCache", minutes, null, System.Web.Caching.Cache.NoAbsoluteExpiration, System.TimeSpan.Zero, System.Web.Caching.CacheItemPriority.High, _onRemove);
+				_expiry.Change(TimeSpan.FromMinutes(minutes), TimeSpan.FromMilliseconds(-1));
 				//re-create cache
 				createSitemaps();
 			}
