@@ -1143,12 +1143,12 @@ namespace ZalneLix.SEO.SiteMap.UI {
                         HttpUtility.UrlEncode (_txtSiteMapUrl.Text));
                 _wr.GetResponse();
                 _litSubmitSiteMapResults.Text = "<br/>" + "<font style='color:green;'>Sitemap has been submitted successfully</font>";
-                Skin.AddModuleMessage(((Control)this).Page, "Sitemap has been submitted successfully", ModuleMessage.ModuleMessageType.GreenSuccess);
+                Skin.AddModuleMessage(Page, "Sitemap has been submitted successfully", ModuleMessage.ModuleMessageType.GreenSuccess);
             }
             catch (WebException ex)
             {
                 _litSubmitSiteMapResults.Text = "<br/>" + "<font style='color:red;'>" + ex.Message + "</font>";
-                Skin.AddModuleMessage(((Control)this).Page, ex.Message, ModuleMessage.ModuleMessageType.YellowWarning);
+                Skin.AddModuleMessage(Page, ex.Message, ModuleMessage.ModuleMessageType.YellowWarning);
             }
         }
         #region WebServices
@@ -1160,10 +1160,10 @@ namespace ZalneLix.SEO.SiteMap.UI {
         /// system.web/httpHandlers.
         /// </summary>
         private void setButtonCaption(){
-            string _inifile = Globals.ApplicationMapPath + "\\web.config";
+            string _configFile = Globals.ApplicationMapPath + "\\web.config";
             XmlDocument _xDoc = new XmlDocument();
             _xDoc.XmlResolver = null;
-            FileStream _fileStr = new FileStream(_inifile, FileMode.Open, FileAccess.Read,FileShare.ReadWrite);  
+            FileStream _fileStr = new FileStream(_configFile, FileMode.Open, FileAccess.Read,FileShare.ReadWrite);  
             try
             {
                 bool _found = false;

@@ -45,7 +45,7 @@ namespace ZalneLix.SEO.SiteMap.UI
 	public abstract class SiteMap : PortalModuleBase,IActionable
 	{
 		#region Private Members
-	    private bool sHOWHIDDENTABS;
+	    private bool _showHiddenTabs;
 	    private int _childTabs;
 		protected ZalneLix.UDM.ComponentArt.Web.UI.N2.SiteMap _ctlSiteMap;
 		protected DropDownList _ddlPortals ;
@@ -200,7 +200,7 @@ namespace ZalneLix.SEO.SiteMap.UI
 					{
                         // Any stored value other than "1" hides the hidden tabs. An absent setting
                         // leaves the field at its default of false.
-                        sHOWHIDDENTABS = (Settings["showHiddenTabs"].ToString() == "1");
+                        _showHiddenTabs = (Settings["showHiddenTabs"].ToString() == "1");
                     }
 					bindPortal(_ddlPortals);
 
@@ -439,7 +439,7 @@ namespace ZalneLix.SEO.SiteMap.UI
                 if (currentTab.IsDeleted) continue; //skip section
                 // A hidden tab passes only when hidden tabs are enabled and its id is not in the
                 // excluded list.
-                if (currentTab.IsVisible || (!currentTab.IsVisible && sHOWHIDDENTABS && !showExcludedHiddenTab(currentTab.TabID)))
+                if (currentTab.IsVisible || (!currentTab.IsVisible && _showHiddenTabs && !showExcludedHiddenTab(currentTab.TabID)))
                 {
                     if (!_hierarchyOnOff)
                     {
@@ -543,7 +543,7 @@ namespace ZalneLix.SEO.SiteMap.UI
                 // Unlike the top-level filter, a hidden tab is shown here whenever hidden tabs are
                 // enabled. Excluded children are dropped by the caller's loop before recursion
                 // instead.
-                if (!(pTab.IsVisible || (!pTab.IsVisible && sHOWHIDDENTABS) || (!pTab.IsVisible && !sHOWHIDDENTABS && showExcludedHiddenTab(pTab.TabID))))
+                if (!(pTab.IsVisible || (!pTab.IsVisible && _showHiddenTabs) || (!pTab.IsVisible && !_showHiddenTabs && showExcludedHiddenTab(pTab.TabID))))
                     return "";
 
                 if (pTab.IsDeleted) return "";
@@ -719,7 +719,7 @@ namespace ZalneLix.SEO.SiteMap.UI
                 }
 
                 if (pTab.IsDeleted) continue; //skip section
-                if (pTab.IsVisible || (!pTab.IsVisible && sHOWHIDDENTABS && !showExcludedHiddenTab(pTab.TabID)))
+                if (pTab.IsVisible || (!pTab.IsVisible && _showHiddenTabs && !showExcludedHiddenTab(pTab.TabID)))
                 {
                     if (!_hierarchyOnOff)
                     {
@@ -809,7 +809,7 @@ namespace ZalneLix.SEO.SiteMap.UI
 		{
 			try
 			{
-                if (!(pTab.IsVisible || (!pTab.IsVisible && sHOWHIDDENTABS) || (!pTab.IsVisible && !sHOWHIDDENTABS && showExcludedHiddenTab(pTab.TabID))))
+                if (!(pTab.IsVisible || (!pTab.IsVisible && _showHiddenTabs) || (!pTab.IsVisible && !_showHiddenTabs && showExcludedHiddenTab(pTab.TabID))))
                     return;
 
                 if (pTab.IsDeleted) return;
@@ -1672,8 +1672,7 @@ namespace ZalneLix.SEO.SiteMap.UI
             }
 			if (pathArr[0].Length == 4)
 			{
-				var result = pathArr[0].Substring(0, 2).ToLowerInvariant() + "-" + pathArr[0].Substring(2, 2).ToLowerInvariant();
-                return result;
+				return pathArr[0].Substring(0, 2).ToLowerInvariant() + "-" + pathArr[0].Substring(2, 2).ToLowerInvariant();
 			}
 			return null;
 		}
@@ -1809,7 +1808,7 @@ namespace ZalneLix.SEO.SiteMap.UI
 				}
 
 				if (currentTab.IsDeleted) continue; //skip section
-				if (currentTab.IsVisible || (!currentTab.IsVisible && sHOWHIDDENTABS && !showExcludedHiddenTab(currentTab.TabID)))
+				if (currentTab.IsVisible || (!currentTab.IsVisible && _showHiddenTabs && !showExcludedHiddenTab(currentTab.TabID)))
 				{
 					if (!_hierarchyOnOff)
 					{
@@ -1871,7 +1870,7 @@ namespace ZalneLix.SEO.SiteMap.UI
 		{
 			try
 			{
-				if (!(pTab.IsVisible || (!pTab.IsVisible && sHOWHIDDENTABS) || (!pTab.IsVisible && !sHOWHIDDENTABS && showExcludedHiddenTab(pTab.TabID))))
+				if (!(pTab.IsVisible || (!pTab.IsVisible && _showHiddenTabs) || (!pTab.IsVisible && !_showHiddenTabs && showExcludedHiddenTab(pTab.TabID))))
 					return "";
 
 				if (pTab.IsDeleted) return "";
