@@ -27,8 +27,7 @@ namespace ZalneLix.Tools.Licensing.BLL
 
         public LogInfo GetLog(int logID){
             Type objType= new LogInfo().GetType();
-            LogInfo log= (LogInfo) CBO.FillObject(DAL.DataProvider.Instance().GetLog(logID), objType);
-            return log;
+            return (LogInfo) CBO.FillObject(DAL.DataProvider.Instance().GetLog(logID), objType);
         }
 
         public LogInfo GetLogByAppGuID(int ruleID, string appGuID){
@@ -39,14 +38,12 @@ namespace ZalneLix.Tools.Licensing.BLL
 
         public LogInfo GetLogByDomain(int ruleID, string domainName){
             Type objType= new LogInfo().GetType();
-            LogInfo log= (LogInfo) CBO.FillObject(DAL.DataProvider.Instance().GetLogByDomain(ruleID, domainName), objType);
-            return log;
+            return (LogInfo) CBO.FillObject(DAL.DataProvider.Instance().GetLogByDomain(ruleID, domainName), objType);
         }
 
         public ArrayList GetLogs(){
             Type objType= new LogInfo().GetType();
-            ArrayList coll= CBO.FillCollection(DAL.DataProvider.Instance().GetLogs(), objType);
-            return coll;
+            return CBO.FillCollection(DAL.DataProvider.Instance().GetLogs(), objType);
         }
         
         public void UpdateLog(LogInfo logInfo){

@@ -27,8 +27,7 @@ namespace ZalneLix.Tools.Licensing.BLL
 
 		public RuleInfo GetRule(int ruleID){
 			Type objType= new RuleInfo().GetType();
-			RuleInfo rules= (RuleInfo) CBO.FillObject(DAL.DataProvider.Instance().GetRule(ruleID), objType);
-			return rules;
+			return (RuleInfo) CBO.FillObject(DAL.DataProvider.Instance().GetRule(ruleID), objType);
 		}
 		
 		
@@ -40,8 +39,7 @@ namespace ZalneLix.Tools.Licensing.BLL
 
 		public ArrayList GetRules(){
 			Type objType= new RuleInfo().GetType();
-			ArrayList coll= CBO.FillCollection(DAL.DataProvider.Instance().GetRules(), objType);
-			return coll;
+			return CBO.FillCollection(DAL.DataProvider.Instance().GetRules(), objType);
 		}
 		
 		public void UpdateRule(RuleInfo rulesInfo){
