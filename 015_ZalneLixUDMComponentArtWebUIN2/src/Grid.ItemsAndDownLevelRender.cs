@@ -398,7 +398,7 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2
           if (PreloadLevels || IsExpanded(item))
           {
             object datasource = o;
-            GridLevel level2 = Levels[iLevel + 1];
+            GridLevel level = Levels[iLevel + 1];
             // First, uncompress the datamember into a final target.
             // "Foo.Bar.Baz" will take the "Baz" property off of the object
             // created by "Bar" on class "Foo". "Orders.OrderList" will
@@ -408,9 +408,9 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2
             PropertyInfo pi = null;
             // A dotted DataMember is followed one property at a time; a link whose property isn't
             // found leaves the current object unchanged.
-            if (level2.DataMember.IndexOf(".") > 0)
+            if (level.DataMember.IndexOf(".") > 0)
             {
-              string[] accessors = level2.DataMember.Split('.');
+              string[] accessors = level.DataMember.Split('.');
               for (int j = 0; j < accessors.Length - 1; j++) 
               {
                 // All links in the chain except the last
@@ -427,11 +427,11 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2
             else
             {
               // No chain necessary, just a simple accessor/mutator pair are needed.
-              pi = o.GetType().GetProperty(level2.DataMember);
+              pi = o.GetType().GetProperty(level.DataMember);
             }
             if (pi == null)
             {
-              throw new Exception("Property " + level2.DataMember + " not found in object of type " + o.GetType() + ".");
+              throw new Exception("Property " + level.DataMember + " not found in object of type " + o.GetType() + ".");
             }
             // The last property is read from the object reached by the chain, or from the row
             // object itself when the DataMember has no dot.
@@ -444,7 +444,7 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2
             }
             else
             {
-              throw new Exception("The type of property " + level2.DataMember + " (" + datasource.GetType() + ") must implement IEnumerable.");
+              throw new Exception("The type of property " + level.DataMember + " (" + datasource.GetType() + ") must implement IEnumerable.");
             }
           }
         }
@@ -476,12 +476,12 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2
             // DataSource from it loads no children.
             if (NeedChildDataSource != null)
             {
-              GridNeedChildDataSourceEventArgs e2 = new GridNeedChildDataSourceEventArgs(item);
-              OnNeedChildDataSource(e2);
-              if (e2.DataSource != null)
+              GridNeedChildDataSourceEventArgs oArgs = new GridNeedChildDataSourceEventArgs(item);
+              OnNeedChildDataSource(oArgs);
+              if (oArgs.DataSource != null)
               {
                 // Load grid items from supplied DataSource
-                LoadGridItemsFromDataSource(item.Items, e2.DataSource, iLevel+1);
+                LoadGridItemsFromDataSource(item.Items, oArgs.DataSource, iLevel+1);
               }
             }
             else
@@ -530,14 +530,14 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2
     
     private void LoadGridItemsFromDataSource(GridItemCollection arItems, object dataSource, int iLevel)
     {
-        DataView view2 = null;
+        DataView dataView = null;
         if (dataSource != null)
         {
             if (((dataSource is DataView) || (dataSource is DataSet)) || (dataSource is DataTable))
             {
                 if (dataSource is DataView)
                 {
-                    view2 = (DataView)dataSource;
+                    dataView = (DataView)dataSource;
                 }
                 else if (dataSource is DataSet)
                 {
@@ -545,18 +545,18 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2
                     // through its first table when no DataMember is set.
                     if ((this.Levels.Count > 0) && (this.Levels[iLevel].DataMember != string.Empty))
                     {
-                        view2 = ((DataSet)dataSource).Tables[this.Levels[iLevel].DataMember].DefaultView;
+                        dataView = ((DataSet)dataSource).Tables[this.Levels[iLevel].DataMember].DefaultView;
                     }
                     else
                     {
-                        view2 = ((DataSet)dataSource).Tables[0].DefaultView;
+                        dataView = ((DataSet)dataSource).Tables[0].DefaultView;
                     }
                 }
                 else
                 {
-                    view2 = ((DataTable)dataSource).DefaultView;
+                    dataView = ((DataTable)dataSource).DefaultView;
                 }
-                this.LoadGridItems(arItems, this.GetAllRows(view2), iLevel);
+                this.LoadGridItems(arItems, this.GetAllRows(dataView), iLevel);
             }
             else if (dataSource is IEnumerable)
             {
@@ -642,15 +642,15 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2
               throw new Exception("Foreign table \"" + gc.ForeignTable + "\" not found in DataSet.");
             }
             DataView foreignView = foreignTable.DefaultView;
-            ArrayList foo = new ArrayList();
+            ArrayList arForeignData = new ArrayList();
             foreach(DataRowView rowView in foreignView)
             {
               // Foreign data is a flat newline-joined list that alternates key and display text.
               // For example, keys 1 and 2 give "1\nA\n2\nB".
-              foo.Add(rowView[gc.ForeignDataKeyField].ToString());
-              foo.Add(rowView[gc.ForeignDisplayField].ToString());
+              arForeignData.Add(rowView[gc.ForeignDataKeyField].ToString());
+              arForeignData.Add(rowView[gc.ForeignDisplayField].ToString());
             }
-            gc.ForeignData = string.Join("\n", (string[]) foo.ToArray(typeof(string)));
+            gc.ForeignData = string.Join("\n", (string[]) arForeignData.ToArray(typeof(string)));
           }
           iCol++;
         }

@@ -221,9 +221,9 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2
 		{
 			get
 			{
-				object _width = ViewState["FillContainer"];
+				object _fillContainer = ViewState["FillContainer"];
 				// A missing entry reads as false, so only a stored true turns this on.
-				return ((_width != null) && (bool) _width);
+				return ((_fillContainer != null) && (bool) _fillContainer);
 			}
 			set
 			{
