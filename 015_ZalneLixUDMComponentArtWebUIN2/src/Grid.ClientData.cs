@@ -411,8 +411,7 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2
         sb.AppendFormat("]]></{0}>", sTemplateId);
       }
       sb.Append("</Templates>");
-      string g = sb.ToString();
-      return g;
+      return sb.ToString();
     }
 
     private DataRow[] GetAllRows(DataView oDataView)
@@ -440,9 +439,7 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2
         oArResult.Append(",");
         oArResult.Append(ObjectToJavaScriptString(oDisplayValue));
         oArResult.Append("]");
-        Object oResult = oArResult.ToString();
-
-        return (string)oResult;
+        return oArResult.ToString();
       }
       else if (oColumn.DataType == typeof(DateTime) || oColumn.FormatString != string.Empty)
       {
@@ -473,9 +470,7 @@ namespace ZalneLix.UDM.ComponentArt.Web.UI.N2
           oArResult.Append(",");
           oArResult.Append(ObjectToJavaScriptString(string.Format("{0:" + oColumn.FormatString + "}", o)));
           oArResult.Append("]");
-          Object oResult = oArResult.ToString();
-
-          return (string)oResult;
+          return oArResult.ToString();
         }
         else
         {
