@@ -468,15 +468,15 @@ namespace ZalneLix.UserMediaComponents.MyPix
                 }
             }
 
-            foreach (MediaInfo StrPath in ids)
+            foreach (MediaInfo photo in ids)
             {
                 string img = string.Empty;
                 if (showMedium)
                 {
-                    img = "<img src=\"" + pixDirectory + CurrentUser.Username + "/" + size + StrPath.Item + "\" " + small + " />";
+                    img = "<img src=\"" + pixDirectory + CurrentUser.Username + "/" + size + photo.Item + "\" " + small + " />";
                 }
 
-                res = res + "<a href=\"" + pixDirectory + CurrentUser.Username + "/" + StrPath.Item + "\" rel=\"lightbox[roadtrip]\">" + img + "</a>";
+                res = res + "<a href=\"" + pixDirectory + CurrentUser.Username + "/" + photo.Item + "\" rel=\"lightbox[roadtrip]\">" + img + "</a>";
 
                 if (showOnlyFirst)
                 {
@@ -492,12 +492,10 @@ namespace ZalneLix.UserMediaComponents.MyPix
         {
             string path = DotNetNuke.Common.Globals.ResolveUrl("~/DesktopModules/" + Constants._const_ModuleFolderName + "/Tools/lightbox/");
 
-            string str = "<script src=\"" + path + "js/prototype.js\" type=\"text/javascript\"></script>" +
+            return "<script src=\"" + path + "js/prototype.js\" type=\"text/javascript\"></script>" +
                     "<script src=\"" + path + "js/scriptaculous.js?load=effects,builder\" type=\"text/javascript\"></script>" +
                     "<script src=\"" + path + "js/lightbox.js\" type=\"text/javascript\"></script>" +
                     "<link rel=\"stylesheet\" href=\"" + path + "css/lightbox.css\" type=\"text/css\" media=\"screen\" />";
-
-            return str;
         }
 
         private void checkLimit()

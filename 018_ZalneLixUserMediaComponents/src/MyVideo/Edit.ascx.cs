@@ -127,7 +127,7 @@ namespace ZalneLix.UserMediaComponents.MyVideo
 
         public static string GetUploadLimitation(HttpContext context)
         {
-            string fileName, attrValue;
+            string fileName;
 
             fileName = context.Server.MapPath("~/web.config");
 
@@ -139,8 +139,7 @@ namespace ZalneLix.UserMediaComponents.MyVideo
             if (xmlDoc.DocumentElement != null)
             {
                 XmlElement xmlRuntime = (XmlElement)xmlDoc.DocumentElement.SelectSingleNode("//system.web/httpRuntime");                
-                attrValue = (int.Parse(xmlRuntime.GetAttribute("maxRequestLength")) / 1024).ToString();
-                return attrValue;
+                return (int.Parse(xmlRuntime.GetAttribute("maxRequestLength")) / 1024).ToString();
             }
             else
                 return string.Empty;
@@ -234,11 +233,11 @@ namespace ZalneLix.UserMediaComponents.MyVideo
                 xmlDoc.XmlResolver = null;
                 xmlDoc.Load(fileName);
 
-                XmlNode oLeftNode = xmlDoc.DocumentElement.SelectSingleNode("//system.web/httpModules/add[@type='ZalneLix.UMC.Telerik.Web.UI.RadUploadHttpModule']");
-                if (oLeftNode != null) oLeftNode.ParentNode.RemoveChild(oLeftNode);
+                XmlNode oModuleNode = xmlDoc.DocumentElement.SelectSingleNode("//system.web/httpModules/add[@type='ZalneLix.UMC.Telerik.Web.UI.RadUploadHttpModule']");
+                if (oModuleNode != null) oModuleNode.ParentNode.RemoveChild(oModuleNode);
 
-                XmlNode oTopNode = xmlDoc.DocumentElement.SelectSingleNode("//system.web/httpHandlers/add[@type='ZalneLix.UMC.Telerik.Web.UI.RadUploadProgressHandler']");
-                if (oTopNode != null) oTopNode.ParentNode.RemoveChild(oTopNode);
+                XmlNode oHandlerNode = xmlDoc.DocumentElement.SelectSingleNode("//system.web/httpHandlers/add[@type='ZalneLix.UMC.Telerik.Web.UI.RadUploadProgressHandler']");
+                if (oHandlerNode != null) oHandlerNode.ParentNode.RemoveChild(oHandlerNode);
 
                 xmlDoc.Save(fileName);
 

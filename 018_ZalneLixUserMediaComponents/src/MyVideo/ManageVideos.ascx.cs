@@ -58,8 +58,8 @@ namespace ZalneLix.UserMediaComponents.MyVideo
             //profile properties videos
             if (!string.IsNullOrEmpty(getProfPropValue()))
             {
-                string[] userMovides = getProfPropValue().Split(';');
-                foreach (string vidItem in userMovides)
+                string[] userVideos = getProfPropValue().Split(';');
+                foreach (string vidItem in userVideos)
                 {
                     if (!string.IsNullOrEmpty(vidItem))
                     {
@@ -89,8 +89,7 @@ namespace ZalneLix.UserMediaComponents.MyVideo
         {
             get
             {
-                string directory = PortalSettings.HomeDirectory + "MyVideo/" + CurrentUser.Username + "/"; ;
-                return directory;
+                return PortalSettings.HomeDirectory + "MyVideo/" + CurrentUser.Username + "/";
             }
         }
         #endregion
@@ -194,7 +193,7 @@ namespace ZalneLix.UserMediaComponents.MyVideo
                             tmpValue = tmpValue + userVideos[i] + ";";
                     }
                 }
-                uptadeProfPropVaule(tmpValue);
+                updateProfPropValue(tmpValue);
 
                 //get file 
                 if (e.CommandArgument == null)
@@ -273,7 +272,7 @@ namespace ZalneLix.UserMediaComponents.MyVideo
 
                 
                 //copy to videos
-                string soureVideoPath = PortalSettings.HomeDirectory + "MyVideo/" + CurrentUser.Username + "/" + filename;
+                string sourceVideoPath = PortalSettings.HomeDirectory + "MyVideo/" + CurrentUser.Username + "/" + filename;
                 string fileVideoPath = PortalSettings.HomeDirectory + "MyVideo/" + CurrentUser.Username + "/" + filenameonly + ".flv";
 
                 _fuVideo.PostedFile.SaveAs(videoFilePath);
@@ -305,7 +304,7 @@ namespace ZalneLix.UserMediaComponents.MyVideo
                 ct._bitRate = newVideoRate;
                 ct._width = newVideoSize;
                 ct._codecsPath = Page.Server.MapPath("~/DesktopModules/ZalneLix.UserMediaComponents/Codecs");
-                ct._inputPath = Page.Server.MapPath(soureVideoPath);
+                ct._inputPath = Page.Server.MapPath(sourceVideoPath);
                 ct._outputPath = Page.Server.MapPath(fileVideoPath);
 
                 Thread workerThread = new Thread(ct.DoWork);
@@ -390,12 +389,12 @@ namespace ZalneLix.UserMediaComponents.MyVideo
         }
                
 
-        private void uptadeProfPropVaule(string newValue)
+        private void updateProfPropValue(string newValue)
         {
             //we need to get the property name first 
             string profPropName = null;
-            ListController objEntryInfo = new ListController();
-            ListEntryInfo _entryInfo = objEntryInfo.GetListEntryInfo("DataType", "MyVideo");
+            ListController objListController = new ListController();
+            ListEntryInfo _entryInfo = objListController.GetListEntryInfo("DataType", "MyVideo");
 
             ProfilePropertyDefinitionCollection miProfile = ProfileController.GetPropertyDefinitionsByPortal(PortalId);
             foreach (ProfilePropertyDefinition prop in miProfile)
@@ -416,8 +415,8 @@ namespace ZalneLix.UserMediaComponents.MyVideo
             {
                 //we need to get the property name first 
                 string profPropName = null;
-                ListController objEntryInfo = new ListController();
-                ListEntryInfo _entryInfo = objEntryInfo.GetListEntryInfo("DataType", "MyVideo");
+                ListController objListController = new ListController();
+                ListEntryInfo _entryInfo = objListController.GetListEntryInfo("DataType", "MyVideo");
 
                 ProfilePropertyDefinitionCollection miProfile = ProfileController.GetPropertyDefinitionsByPortal(CurrentUser.PortalID);
                 foreach (ProfilePropertyDefinition prop in miProfile)

@@ -101,10 +101,10 @@ namespace ZalneLix.UserMediaComponents.Utilities
             // stay attached, so "watch?v=abc&x=1" yields ".../v/abc&x=1".
             if (url.ToUpper().IndexOf("YOUTUBE.COM") > -1)
             {
-                string[] likn = url.Split('=');
-                if (likn.Length > 1)
+                string[] urlParts = url.Split('=');
+                if (urlParts.Length > 1)
                 {
-                    result = "http://www.youtube.com/v/" + likn[1];
+                    result = "http://www.youtube.com/v/" + urlParts[1];
                 }
                 else
                 {
@@ -113,18 +113,18 @@ namespace ZalneLix.UserMediaComponents.Utilities
             }
             else if (url.ToUpper().IndexOf("GOOGLE.") > -1)
             {
-                string[] likn;
-                likn = url.Split('=');
+                string[] urlParts;
+                urlParts = url.Split('=');
                 // Here only the text between the first '=' and the next '&' is kept. For example,
                 // "videoplay?docid=123&hl=en" gives docId=123.
-                if (likn.Length > 1 && likn[1].IndexOf("&") > -1)
+                if (urlParts.Length > 1 && urlParts[1].IndexOf("&") > -1)
                 {
-                    likn[1] = likn[1].Substring(0, likn[1].IndexOf("&"));
-                    result = "http://video.google.com/googleplayer.swf?docId=" + likn[1];
+                    urlParts[1] = urlParts[1].Substring(0, urlParts[1].IndexOf("&"));
+                    result = "http://video.google.com/googleplayer.swf?docId=" + urlParts[1];
                 }
-                else if (likn.Length > 1 && likn[1] != null)
+                else if (urlParts.Length > 1 && urlParts[1] != null)
                 {
-                    result = "http://video.google.com/googleplayer.swf?docId=" + likn[1];
+                    result = "http://video.google.com/googleplayer.swf?docId=" + urlParts[1];
                 }
                 else
                 {
@@ -133,10 +133,10 @@ namespace ZalneLix.UserMediaComponents.Utilities
             }
             else if (url.ToUpper().IndexOf("METACAFE.COM") > -1)
             {
-                string[] likn = url.Split('/');
-                if (likn.Length > 4)
+                string[] urlParts = url.Split('/');
+                if (urlParts.Length > 4)
                 {
-                    result = "http://www.metacafe.com/fplayer/" + likn[4] + "/.swf";
+                    result = "http://www.metacafe.com/fplayer/" + urlParts[4] + "/.swf";
                 }
                 else
                 {
@@ -150,8 +150,8 @@ namespace ZalneLix.UserMediaComponents.Utilities
                 {
                     // The split starts at "video/", so index 1 is the segment right after it.
                     // Callers get a "STAGE6|" prefix rather than a playable URL.
-                    string[] likn = url.Substring(url.IndexOf("video/")).Split('/');
-                    result = "STAGE6|" + likn[1];
+                    string[] urlParts = url.Substring(url.IndexOf("video/")).Split('/');
+                    result = "STAGE6|" + urlParts[1];
                 }
                 else
                 {
@@ -222,9 +222,7 @@ namespace ZalneLix.UserMediaComponents.Utilities
 
             // Value 1 checks for the upload module and value 2 checks for the progress handler.
             // Any other value returns false.
-            int req = entNumber;
-
-            switch (req)
+            switch (entNumber)
             {
                 case 1:
                     node = doc.DocumentElement.SelectSingleNode(xPath);
