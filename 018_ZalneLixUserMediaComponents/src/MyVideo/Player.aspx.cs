@@ -84,7 +84,7 @@ namespace ZalneLix.UserMediaComponents.MyVideo
 					var objInfo = objController.GetMedia(int.Parse(Request.QueryString["itemid"]));
 					UserInfo user = objUserController.GetUser(pst.PortalId,objInfo.UserID);	
 
-					if(objInfo.Source == 0)
+					if(objInfo.Source == (int)Constants.MediaSource.HardDisk)
 					{
                         var path = pst.HomeDirectory + "MyVideo/" + user.Username + "/" + objInfo.Item;
 						realPath = path;
