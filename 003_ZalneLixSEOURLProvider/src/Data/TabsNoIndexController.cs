@@ -54,7 +54,7 @@ namespace ZalneLix.SEO.URLProvider.Data
             try
             {
                 
-                 dr = (IDataReader)DataProvider.Instance().ZalneLix_SEOUP_TabsNoIndexGet(TabID);
+                 dr = DataProvider.Instance().ZalneLix_SEOUP_TabsNoIndexGet(TabID);
                 
                 // Null when the tab has no row; callers should treat that as a tab with no stored
                 // flag.
@@ -93,7 +93,7 @@ namespace ZalneLix.SEO.URLProvider.Data
             IDataReader dr = null ;
             try
             {
-                 dr = (IDataReader)DataProvider.Instance().ZalneLix_SEOUP_TabsNoIndexGetAll();
+                 dr = DataProvider.Instance().ZalneLix_SEOUP_TabsNoIndexGetAll();
                 
                  // Returns an empty list, not null, when no rows exist.
                  al = CBO.FillCollection(dr,typeof(TabsNoIndexInfo));

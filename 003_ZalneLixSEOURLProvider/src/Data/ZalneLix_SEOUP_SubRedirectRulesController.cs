@@ -62,7 +62,7 @@ namespace ZalneLix.SEO.URLProvider.Data
             try
             {
 
-                dr = (IDataReader)DataProvider.Instance().ZalneLix_SEOUP_SubRedirectRulesGet(SubRuleId);
+                dr = DataProvider.Instance().ZalneLix_SEOUP_SubRedirectRulesGet(SubRuleId);
                 // FillObject maps the first row by property name; when the reader has no row the
                 // result is null, so callers must check for a missing sub-rule.
                 zalneLix_SEOUP_SubRedirectRules = (ZalneLix_SEOUP_SubRedirectRulesInfo)CBO.FillObject(dr, typeof(ZalneLix_SEOUP_SubRedirectRulesInfo));
@@ -101,7 +101,7 @@ namespace ZalneLix.SEO.URLProvider.Data
             IDataReader dr = null;
             try
             {
-                dr = (IDataReader)DataProvider.Instance().ZalneLix_SEOUP_SubRedirectRulesGetAll();
+                dr = DataProvider.Instance().ZalneLix_SEOUP_SubRedirectRulesGetAll();
 
                 // FillCollection builds one Info object per row; an empty table yields an empty
                 // list, not null.

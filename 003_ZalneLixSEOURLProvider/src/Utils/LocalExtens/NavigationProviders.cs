@@ -34,7 +34,7 @@ namespace ZalneLix.SEO.URLProvider.Utils.LocalExtens
             // Only a menu bound at the "root" level, compared without regard to case, gets the
             // localized node list; any other level binds the nodes unchanged. A missing menu or an
             // empty level also takes the localized path.
-            if (this.SolPartMenu != null && !String.IsNullOrEmpty(this.SolPartMenu.Level) && (String.Compare((String)this.SolPartMenu.Level, (String)"root", StringComparison.InvariantCultureIgnoreCase) != 0))
+            if (this.SolPartMenu != null && !String.IsNullOrEmpty(this.SolPartMenu.Level) && (String.Compare((String)this.SolPartMenu.Level, "root", StringComparison.InvariantCultureIgnoreCase) != 0))
             {
                 base.Bind(objNodes);
             }
