@@ -23,11 +23,10 @@ namespace ZalneLix.SEO.URLProvider.Config
             var portals = UtilsConfig.GetPortals();
             foreach (DotNetNuke.Entities.Portals.PortalInfo portal in portals)
             {
-                var dictionary = results;
                 int portalId = portal.PortalID; 
                 // Keys are the site id as text, so callers must look rules up by the string form
                 // of the id, e.g. "0" for site 0.
-                addCDNRulesDictionary(dictionary, portalId.ToString());
+                addCDNRulesDictionary(results, portalId.ToString());
             }
             return results;
         }

@@ -601,12 +601,11 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
                 var _newRule = new RedirectRulesInfo();
                 _newRule.PortalId = Convert.ToInt32(Session[c_PORTAL_ID]);
                 _newRule.TabId = Convert.ToInt32(Session["TREE_TAB_ID"]);
-                RedirectRulesInfo _rri = _newRule;
                 if (_HttpStatus != string.Empty)
                 {
                     var _PortalConfiguration = new ZalneLix.SEO.URLProvider.Config.PortalConfiguration();
                     var portalDefaultConfiguration = new PortalDefaultConfiguration();
-                    var settingsFileName = UtilsConfig.ReturnPortalSettingsFileName(ZalneLix.SEO.URLProvider.Config.Consts._c_MODULE_NAME, _rri.PortalId);
+                    var settingsFileName = UtilsConfig.ReturnPortalSettingsFileName(ZalneLix.SEO.URLProvider.Config.Consts._c_MODULE_NAME, _newRule.PortalId);
                     if (File.Exists(settingsFileName) == true)
                     {
                         _PortalConfiguration =
@@ -635,19 +634,19 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
                         defaultLanguageString = portalDefaultConfiguration.FormatOfLanguageStringInURL;
                     }
 
-                    _rri.HttpStatus = Convert.ToInt32(_HttpStatus);
-                    _rri.Active = _Active;
-                    _rri.Url = _Url;
-                    _rri.Auto = false;
-                    _rri.Manual = true;
-                    _rri.IsDeleted = false;
-                    _rri.Hidden = false;
-                    _rri.Disabled =false;
-                    _rri.Locale = _locale;
+                    _newRule.HttpStatus = Convert.ToInt32(_HttpStatus);
+                    _newRule.Active = _Active;
+                    _newRule.Url = _Url;
+                    _newRule.Auto = false;
+                    _newRule.Manual = true;
+                    _newRule.IsDeleted = false;
+                    _newRule.Hidden = false;
+                    _newRule.Disabled =false;
+                    _newRule.Locale = _locale;
 
 
                     //redirect url added!
-                    int intReWriteRuleId = _ruleController.Add(_rri, false, UtilsConfig.ReturnLangParam(defaultLanguageString, _locale)); //Rule ID
+                    int intReWriteRuleId = _ruleController.Add(_newRule, false, UtilsConfig.ReturnLangParam(defaultLanguageString, _locale)); //Rule ID
 
                     if (intReWriteRuleId != -1)
                     {
@@ -666,7 +665,7 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
                             _subRule.Url = _SubRuleUrl;
                             _subRuleController.Add(_subRule);
                         }
-                        TabUtils.ReGenerateSubTabs(_rri.TabId, _rri.PortalId, false);
+                        TabUtils.ReGenerateSubTabs(_newRule.TabId, _newRule.PortalId, false);
                     }
                 }
                 bindPortals();
