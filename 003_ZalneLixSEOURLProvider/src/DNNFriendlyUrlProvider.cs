@@ -569,25 +569,25 @@ namespace ZalneLix.SEO.URLProvider
                                                         cultureCode = sPathToReturn[i + 1];
 
                                                         //New destination
-                                                        var newphat = TabUtils.ReturnTabPathUsingReplaceChar(tab,
+                                                        var newTabPath = TabUtils.ReturnTabPathUsingReplaceChar(tab,
                                                                         _mSettings.ReplaceSpaceWithChar,
                                                                         _mSettings.RightToLeftLanguage,
                                                                         _mSettings.EncodeNationalCharacters,
                                                                         cultureCode, _mSettings.LocalizationSelect);
 
-                                                        newphat = newphat.Replace("//", "/") + _mSettings.PageExtension;
+                                                        newTabPath = newTabPath.Replace("//", "/") + _mSettings.PageExtension;
 
                                                         if (cultureCode != sLang)
                                                         {
                                                             //old origin, to be replaced
-                                                            var oldphat = TabUtils.ReturnTabPathUsingReplaceChar(tab,
+                                                            var oldTabPath = TabUtils.ReturnTabPathUsingReplaceChar(tab,
                                                                             _mSettings.ReplaceSpaceWithChar,
                                                                             _mSettings.RightToLeftLanguage,
                                                                             _mSettings.EncodeNationalCharacters,
                                                                             sLang, _mSettings.LocalizationSelect);
 
-                                                            oldphat = oldphat.Replace("//", "/") + _mSettings.PageExtension;
-                                                            path = Regex.Replace(path, oldphat, newphat, RegexOptions.IgnoreCase);
+                                                            oldTabPath = oldTabPath.Replace("//", "/") + _mSettings.PageExtension;
+                                                            path = Regex.Replace(path, oldTabPath, newTabPath, RegexOptions.IgnoreCase);
 
                                                         }
                                                         //remove all the qs from after the page name so the language change link is correct URL
@@ -596,9 +596,9 @@ namespace ZalneLix.SEO.URLProvider
                                                         {
                                                             var pageinfo = path.Split('?');
                                                             // Keeps the query part but puts the target culture's
-                                                            // page path in front of it, for example newphat +
+                                                            // page path in front of it, for example newTabPath +
                                                             // "?x=1".
-                                                            path = newphat + "?" + pageinfo[1];
+                                                            path = newTabPath + "?" + pageinfo[1];
                                                         }
                                                         // The language marker goes in front of the path in
                                                         // the configured format, and doubled slashes are
@@ -1259,25 +1259,25 @@ namespace ZalneLix.SEO.URLProvider
                                                     cultureCode = sPathToReturn[i + 1];
 
                                                     //New destination
-                                                    var newphat = TabUtils.ReturnTabPathUsingReplaceChar(tab,
+                                                    var newTabPath = TabUtils.ReturnTabPathUsingReplaceChar(tab,
                                                                     _mSettings.ReplaceSpaceWithChar,
                                                                     _mSettings.RightToLeftLanguage,
                                                                     _mSettings.EncodeNationalCharacters,
                                                                     cultureCode, _mSettings.LocalizationSelect);
 
-                                                    newphat = newphat.Replace("//", "/") + _mSettings.PageExtension;
+                                                    newTabPath = newTabPath.Replace("//", "/") + _mSettings.PageExtension;
 
                                                     if (cultureCode != sLang)
                                                     {
                                                         //old origin, to be replaced
-                                                        var oldphat = TabUtils.ReturnTabPathUsingReplaceChar(tab,
+                                                        var oldTabPath = TabUtils.ReturnTabPathUsingReplaceChar(tab,
                                                                         _mSettings.ReplaceSpaceWithChar,
                                                                         _mSettings.RightToLeftLanguage,
                                                                         _mSettings.EncodeNationalCharacters,
                                                                         sLang, _mSettings.LocalizationSelect);
 
-                                                        oldphat = oldphat.Replace("//", "/") + _mSettings.PageExtension;
-                                                        tabpath = Regex.Replace(tabpath, oldphat, newphat, RegexOptions.IgnoreCase);
+                                                        oldTabPath = oldTabPath.Replace("//", "/") + _mSettings.PageExtension;
+                                                        tabpath = Regex.Replace(tabpath, oldTabPath, newTabPath, RegexOptions.IgnoreCase);
 
                                                     }
                                                     //remove all the qs from after the page name so the language change link is correct URL
@@ -1285,7 +1285,7 @@ namespace ZalneLix.SEO.URLProvider
                                                     if (tabpath.Contains("?"))
                                                     {
                                                         var pageinfo = tabpath.Split('?');
-                                                        tabpath = newphat + "?" + pageinfo[1];
+                                                        tabpath = newTabPath + "?" + pageinfo[1];
                                                     }
                                                     tabpath = UtilsConfig.ReturnLangParam(_mSettings.FormatOfLanguageStringInUrl, sPathToReturn[i + 1]) + tabpath;
 

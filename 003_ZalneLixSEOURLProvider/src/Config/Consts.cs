@@ -199,7 +199,7 @@ namespace ZalneLix.SEO.URLProvider.Config
 
 		public static string _c_CONFIGURATION_FOLDERNAME = "Config";
 		public static string _c_PORTAL_DEFAULT_SETTINGS_FILENAME = "portal_default.xml";
-		public static string _c_404TEXT_FILEMANE = "404text.xml";
+		public static string _c_404TEXT_FILENAME = "404text.xml";
 		public static string _c_ZALNELIX_HTTPMODULETYPE = "ZalneLix.SEO.URLProvider.UrlRewriteModule, ZalneLix.SEO.URLProvider";
 		public static string _c_ZALNELIX_FRIENDLYURL_TYPE = "ZalneLix.SEO.URLProvider.DNNFriendlyUrlProvider, ZalneLix.SEO.URLProvider";
 		public static string _c_DOTNETNUKE_HTTPMODULETYPE = "DotNetNuke.HttpModules.UrlRewriteModule, DotNetNuke.HttpModules";

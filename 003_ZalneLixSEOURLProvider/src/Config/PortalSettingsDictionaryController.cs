@@ -20,7 +20,7 @@ namespace ZalneLix.SEO.URLProvider.Config
         /// <summary>
         /// A site with no settings file still gets an entry with constructor defaults.
         /// </summary>
-        internal static Dictionary<string, object> CreatePortaleEttingsDictionary()
+        internal static Dictionary<string, object> CreatePortalSettingsDictionary()
         {
             var prtSettingsDictionary = new Dictionary<string, object>();
             
@@ -42,7 +42,7 @@ namespace ZalneLix.SEO.URLProvider.Config
             // dictionary.
             if (HttpContext.Current.Cache[Consts._c_PORTAL_SETTINGS_DICTIONARY_CACHE] == null)
             {
-                prtSettingsDictionary = CreatePortaleEttingsDictionary();
+                prtSettingsDictionary = CreatePortalSettingsDictionary();
 
                 var portalSettingsController = new PortalSettingsController();
                 // Caches with the caller-supplied timeout, so repeated requests read files only

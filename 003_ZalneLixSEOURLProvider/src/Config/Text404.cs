@@ -81,7 +81,7 @@ namespace ZalneLix.SEO.URLProvider.Config
             else
             {
                 // With nothing loaded, the XML file is queried directly.
-                string _path = HttpContext.Current.Server.MapPath("~//DesktopModules" + "//" + moduleFolderName + "//" + Consts._c_CONFIGURATION_FOLDERNAME + "//" + Consts._c_404TEXT_FILEMANE);
+                string _path = HttpContext.Current.Server.MapPath("~//DesktopModules" + "//" + moduleFolderName + "//" + Consts._c_CONFIGURATION_FOLDERNAME + "//" + Consts._c_404TEXT_FILENAME);
                 if (File.Exists(_path))
                 {
                     var doc = new XmlDocument();
@@ -126,14 +126,14 @@ namespace ZalneLix.SEO.URLProvider.Config
         /// </summary>
         public void LoadAll()
         {
-            string _path = HttpContext.Current.Server.MapPath("~//DesktopModules" + "//" + moduleFolderName + "//" + Consts._c_CONFIGURATION_FOLDERNAME + "//" + Consts._c_404TEXT_FILEMANE);
+            string _path = HttpContext.Current.Server.MapPath("~//DesktopModules" + "//" + moduleFolderName + "//" + Consts._c_CONFIGURATION_FOLDERNAME + "//" + Consts._c_404TEXT_FILENAME);
             if (File.Exists(_path))
             {
                 var serializer = new XmlSerializer(typeof(Text404));
                 // An exception during Deserialize skips Close and leaves the file open.
                 Stream stream = File.OpenRead(_path);
-                var dict2 = (Text404)serializer.Deserialize(stream);
-                _listPortals = dict2._listPortals;
+                var loadedTexts = (Text404)serializer.Deserialize(stream);
+                _listPortals = loadedTexts._listPortals;
                 stream.Close();
             }
         }
@@ -144,7 +144,7 @@ namespace ZalneLix.SEO.URLProvider.Config
         /// </summary>
         public void Save()
         {
-            string path = HttpContext.Current.Server.MapPath("~//DesktopModules" + "//" + moduleFolderName + "//" + Consts._c_CONFIGURATION_FOLDERNAME + "//" + Consts._c_404TEXT_FILEMANE);
+            string path = HttpContext.Current.Server.MapPath("~//DesktopModules" + "//" + moduleFolderName + "//" + Consts._c_CONFIGURATION_FOLDERNAME + "//" + Consts._c_404TEXT_FILENAME);
             var s = new XmlSerializer(typeof(Text404));
             TextWriter w = new StreamWriter(path);
             s.Serialize(w, this);

@@ -250,7 +250,7 @@ namespace ZalneLix.SEO.URLProvider.Utils.Tabs
         {
             
             // take out national chars, e.g. umlauts ä,ö,ü etc.
-            if (encodeNationalChars) tabName = ReplaceNAtionalCharacters(tabName);
+            if (encodeNationalChars) tabName = ReplaceNationalCharacters(tabName);
 
             // Only with replaceNonAlpha is everything outside A-Z, a-z, 0-9 and the characters
             // "-", "+" and "_" stripped. National characters should be transliterated first or
@@ -768,7 +768,7 @@ namespace ZalneLix.SEO.URLProvider.Utils.Tabs
 
         }
 
-        public static string ReplaceNAtionalCharacters(string tabPath)
+        public static string ReplaceNationalCharacters(string tabPath)
         {
 
             // German umlauts and ß are replaced by two-letter forms first. Otherwise the
