@@ -114,7 +114,7 @@ namespace ZalneLix.SEO.URLProvider.Config
             stw.Close();
         }
 
-        public static string ReturnImportFilder()
+        public static string ReturnImportFolder()
         {
             return (HttpRuntime.AppDomainAppPath + "\\DesktopModules\\ZalneLix.SEO.URLProvider\\" + Consts._c_IMPORT_FOLDERNAME + "\\");
         }
@@ -432,7 +432,7 @@ namespace ZalneLix.SEO.URLProvider.Config
         /// Returns the portal's locale codes in lowercase invariant form, cached per portal for an
         /// hour.
         /// </summary>
-        public static StringCollection GetLaguagesByPortalID(int portalId)
+        public static StringCollection GetLanguagesByPortalID(int portalId)
         {
             if (HttpContext.Current.Cache["SEOUP_LE_LanguagesPortal" + portalId] != null)
             {
@@ -646,8 +646,7 @@ namespace ZalneLix.SEO.URLProvider.Config
 
         public static string ReturnCDNSettingsFileName(int portalId)
         {
-            String fileName = HttpRuntime.AppDomainAppPath + "\\DesktopModules\\ZalneLix.SEO.URLProvider\\" + Consts._c_CONFIGURATION_FOLDERNAME + "\\cdn_settings_" + portalId + ".xml";
-            return fileName;
+            return HttpRuntime.AppDomainAppPath + "\\DesktopModules\\ZalneLix.SEO.URLProvider\\" + Consts._c_CONFIGURATION_FOLDERNAME + "\\cdn_settings_" + portalId + ".xml";
         }
 
         public static string GetVirtualPath(string physicalPath)
@@ -656,9 +655,9 @@ namespace ZalneLix.SEO.URLProvider.Config
             {
                 return "";
             }
-            var httpContext = HttpContext.Current.Server.MapPath("~/");
+            var rootPath = HttpContext.Current.Server.MapPath("~/");
 
-            physicalPath = physicalPath.Replace(httpContext, "");
+            physicalPath = physicalPath.Replace(rootPath, "");
             physicalPath = physicalPath.Replace("\\", "/");
 
             return "http://" + DotNetNuke.Common.Globals.GetPortalSettings().PortalAlias.HTTPAlias + "/" + physicalPath;

@@ -27,7 +27,7 @@ namespace ZalneLix.SEO.URLProvider.Utils.Import
         /// </summary>
         public static string ReturnImportFolder()
         {
-            return UtilsConfig.ReturnImportFilder();
+            return UtilsConfig.ReturnImportFolder();
         }
 
         /// <summary>

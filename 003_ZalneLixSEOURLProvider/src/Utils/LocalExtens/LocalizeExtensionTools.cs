@@ -259,7 +259,7 @@ namespace ZalneLix.SEO.URLProvider.Utils.LocalExtens
             string langCode = GetLanguageCode(ci);
 
             StringCollection langs =
-                UtilsConfig.GetLaguagesByPortalID(portalId);
+                UtilsConfig.GetLanguagesByPortalID(portalId);
             foreach (string lang in langs)
             {
                 if (String.Compare(langCode, lang, StringComparison.InvariantCultureIgnoreCase) == 0)
@@ -286,7 +286,7 @@ namespace ZalneLix.SEO.URLProvider.Utils.LocalExtens
             {
                 // Maps a two-letter code to a full culture. If there is no mapping, the bare code
                 // is used as it is, e.g. "fr" becomes the neutral French culture.
-                string tmp = (string)UtilsConfig.ReturnCultureCodeByLangCode(languageCode);
+                string tmp = UtilsConfig.ReturnCultureCodeByLangCode(languageCode);
                 if (tmp == null)
                 {
                     tmp = languageCode; 
@@ -306,7 +306,7 @@ namespace ZalneLix.SEO.URLProvider.Utils.LocalExtens
             // Reads the current request's portal, not a portal passed in by the caller.
             int portalId = Globals.GetPortalSettings().PortalId;
 
-            StringCollection configuredCultures = UtilsConfig.GetLaguagesByPortalID(portalId);
+            StringCollection configuredCultures = UtilsConfig.GetLanguagesByPortalID(portalId);
             // Matches exactly when the lower-cased culture name is configured. Otherwise the code
             // falls back to two letters, e.g. "de-at" becomes "de".
             if (configuredCultures.Contains(culture.Name.ToLowerInvariant()))
@@ -446,13 +446,12 @@ namespace ZalneLix.SEO.URLProvider.Utils.LocalExtens
 
             bool isSubordinateDomain = true;
             string currUrl = HttpContext.Current.Request.Url.Host + HttpContext.Current.Request.Url.LocalPath;
-            string tmp = currUrl;
 
             // Each growing prefix of host plus path is checked as a portal alias. For
             // "site.com/child/default.aspx", the prefixes "site.com", "site.com/child" and so on
             // are tried, and a matching alias followed by a bare "/default.aspx" marks the request
             // as a portal root.
-            string[] currUrlParts = tmp.Split(Convert.ToChar("/"));
+            string[] currUrlParts = currUrl.Split(Convert.ToChar("/"));
             string currUrlForCheck = "";
             if (currUrlParts.Length > 0) //just in case there are no '/' chars found, avoid "Index Out of bounds" exception
             {
@@ -716,16 +715,16 @@ namespace ZalneLix.SEO.URLProvider.Utils.LocalExtens
 
             // Fallback when there is no configured home tab: the first non-deleted child of the
             // tab named after the language, or that tab itself when it has no children.
-            TabInfo GetpgbyName = GetPageByName(tmpLC);
-            if (GetpgbyName == null)
+            TabInfo languagePage = GetPageByName(tmpLC);
+            if (languagePage == null)
             {
                 return -1;
             }
             TabInfo firstChildPage;
-            firstChildPage = GetFirstChildPage(GetpgbyName.TabID);
+            firstChildPage = GetFirstChildPage(languagePage.TabID);
             if (firstChildPage == null)
             {
-                firstChildPage = GetpgbyName;
+                firstChildPage = languagePage;
             }
             return firstChildPage.TabID;
         }
@@ -752,17 +751,17 @@ namespace ZalneLix.SEO.URLProvider.Utils.LocalExtens
                 }
             }
 
-            TabInfo GetpgbyName = GetPageByName(languageCode);
-            if (GetpgbyName == null)
+            TabInfo languagePage = GetPageByName(languageCode);
+            if (languagePage == null)
             {
                 return -1;
             }
 
             TabInfo firstChildPage;
-            firstChildPage = GetFirstChildPage(GetpgbyName.TabID);
+            firstChildPage = GetFirstChildPage(languagePage.TabID);
             if (firstChildPage == null)
             {
-                firstChildPage = GetpgbyName;
+                firstChildPage = languagePage;
             }
             return firstChildPage.TabID;
         }

@@ -91,7 +91,7 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
             _ruleTable.TableName = "Rules";
             DataSet ds = new DataSet();
 
-            string _importFolder = UtilsConfig.ReturnImportFilder();
+            string _importFolder = UtilsConfig.ReturnImportFolder();
             if (!Directory.Exists(_importFolder))
                 Directory.CreateDirectory(_importFolder);
             _importFolder = _importFolder + _fuImportRules.FileName + ".imp";
@@ -260,7 +260,7 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
             _ruleTable.TableName = "Tabrewrite";
             DataSet ds = new DataSet();
 
-            string _importFolder = UtilsConfig.ReturnImportFilder();
+            string _importFolder = UtilsConfig.ReturnImportFolder();
             if (!Directory.Exists(_importFolder))
                 Directory.CreateDirectory(_importFolder);
             _importFolder = _importFolder + _fuImportTabRewrite.FileName + ".imp";
