@@ -332,10 +332,9 @@ namespace ZalneLix.SEO.URLProvider
 
             // is the request an old redirect ?
             // start the old parser
-            var requestPath = urlPath;
             string tmpNewUrl = "";
             int httpStatusForMatch = 200;
-            if (Plugins.ParseRewriteUrl(requestPath, parametersString, out tmpNewUrl, _mSettings.PageExtension, _mSettings.ReplaceSpaceWithChar, _mSettings.EncodeNationalCharacters, out httpStatusForMatch))
+            if (Plugins.ParseRewriteUrl(urlPath, parametersString, out tmpNewUrl, _mSettings.PageExtension, _mSettings.ReplaceSpaceWithChar, _mSettings.EncodeNationalCharacters, out httpStatusForMatch))
             {
                 if (tmpNewUrl != "")
                 {
@@ -1805,8 +1804,8 @@ namespace ZalneLix.SEO.URLProvider
 
         private void rebuildModifiedTabs()
         {
-            IDataReader customersDR = DataProvider.Instance().ZalneLix_SEOUP_TabsToRebuildGetAll();
-            DataTable tabsToRebuildTable = Globals.ConvertDataReaderToDataTable(customersDR);
+            IDataReader tabsToRebuildReader = DataProvider.Instance().ZalneLix_SEOUP_TabsToRebuildGetAll();
+            DataTable tabsToRebuildTable = Globals.ConvertDataReaderToDataTable(tabsToRebuildReader);
             if (tabsToRebuildTable.Rows.Count > 0)
             {
                 TabUtils.RemoveCacheModuleItems();

@@ -29,7 +29,7 @@ namespace ZalneLix.SEO.URLProvider.Cache
         public void AddPluginsCollectionToCache(Dictionary<string, object> dictPlugins, int cacheTimeout)
         {
             _itemRemoved = false;
-            _onRemove = RemovedPortalSettingsCollectionCallback;
+            _onRemove = RemovedPluginsCollectionCallback;
             // Absolute expiry: with a timeout of 30, an entry added at 10:00 is gone at 10:30
             // however often it is read.
             DateTime dt = DateTime.Now.AddMinutes(cacheTimeout);
@@ -48,7 +48,7 @@ namespace ZalneLix.SEO.URLProvider.Cache
         /// Runs when the cache evicts or expires the plugins entry; it only logs when logging is
         /// switched on.
         /// </summary>
-        public void RemovedPortalSettingsCollectionCallback(string k,
+        public void RemovedPluginsCollectionCallback(string k,
                                                     object v,
                                                     CacheItemRemovedReason r)
         {

@@ -30,8 +30,8 @@ namespace ZalneLix.SEO.URLProvider.Config
             {
                 _PlugDictionary = CreatePlugRulesDictionary();
   
-                var portalRule = new PlugRulesController();
-                portalRule.AddPlugRulesCollectionToCache(_PlugDictionary, cacheTimeout);
+                var plugRulesController = new PlugRulesController();
+                plugRulesController.AddPlugRulesCollectionToCache(_PlugDictionary, cacheTimeout);
             }
             else
                 _PlugDictionary = (Dictionary<string, string>)HttpContext.Current.Cache[Consts._c_Plug_DICTIONARY_CACHE];

@@ -61,10 +61,10 @@ namespace ZalneLix.SEO.URLProvider.Utils.Plugins
                         #region dynamic library instantiation
                         try
                         {
-                            Assembly assemblyType = Assembly.LoadFrom(FileFullPath);
+                            Assembly pluginAssembly = Assembly.LoadFrom(FileFullPath);
 
                             Type classType = null;
-                            Type[] types = assemblyType.GetTypes();
+                            Type[] types = pluginAssembly.GetTypes();
 
                             // Only the first type named SEOPlugin is used, whatever its namespace.
                             foreach (Type type in types)
@@ -160,10 +160,10 @@ namespace ZalneLix.SEO.URLProvider.Utils.Plugins
                     #region dynamic library instantiation
                     try
                     {
-                        Assembly assemblyType = Assembly.LoadFrom(FileFullPath);
+                        Assembly pluginAssembly = Assembly.LoadFrom(FileFullPath);
 
                         Type classType = null;
-                        Type[] types = assemblyType.GetTypes();
+                        Type[] types = pluginAssembly.GetTypes();
 
                         foreach (Type type in types)
                         {
@@ -268,10 +268,10 @@ namespace ZalneLix.SEO.URLProvider.Utils.Plugins
                 #region dynamic library instantiation
                 try
                 {
-                    Assembly assemblyType = Assembly.LoadFrom(FileFullPath);
+                    Assembly pluginAssembly = Assembly.LoadFrom(FileFullPath);
 
                     Type classType = null;
-                    Type[] types = assemblyType.GetTypes();
+                    Type[] types = pluginAssembly.GetTypes();
 
                     foreach (Type type in types)
                     {
@@ -283,11 +283,11 @@ namespace ZalneLix.SEO.URLProvider.Utils.Plugins
 
                     if (classType != null)
                     {
-                        MethodInfo miParse = classType.GetMethod(ConstsPlugin._c_PluginEnableMethodName);
+                        MethodInfo miEnable = classType.GetMethod(ConstsPlugin._c_PluginEnableMethodName);
                         var instance = Activator.CreateInstance(classType);
 
                         object[] args = new object[] { PageExtension, ReplaceChar, encodeNationalChars, error };
-                        enabled = (bool)miParse.Invoke(instance, args);
+                        enabled = (bool)miEnable.Invoke(instance, args);
                         // The error text is an out-parameter, so it is read back from index 3.
                         error = args[3].ToString();
                         if (error != "")

@@ -258,8 +258,7 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
                     ZalneLix_SEOUP_PlugRulesInfo tempRule = new ZalneLix_SEOUP_PlugRulesInfo();
                     tempRule.Url = rule[c_Column_SEARCH_URL_TAB].ToString();
                     tempRule.UrlRewrite = rule[c_Column_REDIRECT_URL_TAB].ToString();
-                    ZalneLix_SEOUP_PlugRulesInfo plugRules = tempRule;
-                    plugRulesController.Add(plugRules);
+                    plugRulesController.Add(tempRule);
                     _wizard.Step4.NumberOfImportedRules++;
                 }
                 _wizard.IsStep3Confirmed = true;
@@ -366,9 +365,9 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
                 _lnkNext.Controls.Clear();
             }
 
-            Image imgRightArraw = new Image();
-            imgRightArraw.ImageUrl = "~/images/rt.gif";
-            _lnkNext.Controls.Add(imgRightArraw);
+            Image imgNext = new Image();
+            imgNext.ImageUrl = "~/images/rt.gif";
+            _lnkNext.Controls.Add(imgNext);
             Label lblNext = new Label();
             string resourceKey;
             if (!isLabelConfirm)
@@ -381,9 +380,9 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
 
         private void preparePrevButton()
         {
-            Image imgRightArraw = new Image();
-            imgRightArraw.ImageUrl = "~/images/lt.gif";
-            _lnkPrev.Controls.Add(imgRightArraw);
+            Image imgPrev = new Image();
+            imgPrev.ImageUrl = "~/images/lt.gif";
+            _lnkPrev.Controls.Add(imgPrev);
             Label lblPrev = new Label();
             lblPrev.Text = Localization.GetString("Prev", this.LocalResourceFile);
             _lnkPrev.Controls.Add(lblPrev);
