@@ -57,6 +57,20 @@ namespace ZalneLix.UMS_Pro.Tests
                 Assert.False((bool)Post("AuditProvider/EnableDisableAudit", "{\"PortalId\":1,\"ProviderName\":\"UMSProProfileProvider\",\"ProfileList\":[]}")["OK"]);
             }
 
+            /// <summary>Runs the work with the signed-in administrator taken out of the Administrators role (id 1): a plain registered user.</summary>
+            public void AsPlainUser(Action work)
+            {
+                Execute("DELETE FROM UserRoles WHERE RoleID = 1 AND UserID = (SELECT UserID FROM Users WHERE Username = 'admin')");
+                try
+                {
+                    work();
+                }
+                finally
+                {
+                    Execute("INSERT INTO UserRoles (UserID, RoleID) SELECT UserID, 1 FROM Users WHERE Username = 'admin'");
+                }
+            }
+
             public int Scalar(string sql)
             {
                 return Convert.ToInt32(SqlHelper.ExecuteScalar(DataProvider.Instance().ConnectionString, CommandType.Text, sql));
@@ -156,6 +170,80 @@ namespace ZalneLix.UMS_Pro.Tests
             Assert.True(_site.RunTask("ZalneLix.UMS_Pro.Tools.Schedulers.SchedulerActions"));
             Assert.Equal(1, _site.Scalar("SELECT COUNT(*) FROM ZalneLix_UMS_Pro_ScheduleLog l JOIN ZalneLix_UMS_Pro_Schedule s ON s.ScheduleId = l.ScheduleId WHERE s.ActionId = " + actionId + " AND l.ErrorMessage = 'Success'"));
             Assert.Equal(1, _site.Scalar("SELECT COUNT(*) FROM ZalneLix_UMS_Pro_Schedule WHERE ActionId = " + actionId + " AND NextStart > NOW()"));
+        }
+
+        [Fact]
+        public void EmailActionSendsItsMailToTheCcAddressToo()
+        {
+            _site.Grant("Query Add/Edit/Delete");
+            _site.Grant("Actions Add/Edit/Duplicate/Delete");
+            _site.Grant("Actions Execute");
+            Assert.True((bool)_site.Post("QueryAction/SaveQuery", "{\"QueryId\":0,\"QueryName\":\"mail admin\",\"QueryText\":\"select UserID, Email from Users where Username = 'admin'\"}")["OK"]);
+            int queryId = _site.Scalar("SELECT QueryId FROM ZalneLix_UMS_Pro_QM_Queries WHERE QueryName = 'mail admin'");
+            Assert.True((bool)_site.Post("QueryAction/SaveAction", "{\"ActionId\":0,\"ActionName\":\"mail with cc\",\"ChoosenAction\":\"emailSendingActionModal\",\"QueryId\":" + queryId +
+                ",\"PortalId\":1,\"FromEmail\":\"from@example.com\",\"ToEmail\":\"${Email}\",\"CCEmail\":\"cc@example.com\",\"BCCEmail\":\"bcc@example.com\",\"SubjectEmail\":\"Action with cc\"," +
+                "\"BodyEmail\":\"Hello ${UserID}\",\"DaysOfWeek\":[]}")["OK"]);
+            int actionId = _site.Scalar("SELECT ActionId FROM ZalneLix_UMS_Pro_Actions WHERE ActionName = 'mail with cc'");
+
+            Assert.True((bool)_site.Post("QueryAction/ExecuteAction", "{\"ActionId\":" + actionId + "}")["OK"]);
+            string mail = System.IO.Directory.GetFiles(System.IO.Path.Combine(_site.WebRoot, "App_Data", "Mail"), "*.eml").Select(System.IO.File.ReadAllText).Single(text => text.Contains("Subject: Action with cc"));
+            Assert.Contains("To: admin@127.0.0.1", mail);
+            Assert.Contains("Cc: cc@example.com", mail);
+        }
+
+        [Fact]
+        public void TheInternalKeyIsSavedByAnAdministratorButNotByAPlainUser()
+        {
+            Assert.True((bool)_site.Post("EUP/SaveSettings", "{\"InternalKey\":\"admin key\"}")["OK"]);
+            string saved = _site.Text("SELECT SettingValue FROM ZalneLix_UMS_Pro_GlobalOptions WHERE SettingName = 'InternalKey'");
+            Assert.Equal("admin key", Tools.CryptoHelper.Decrypt(saved));
+
+            _site.AsPlainUser(() => Assert.Equal("You don't have permission.", (string)_site.Post("EUP/SaveSettings", "{\"InternalKey\":\"another key\"}")["ErrorMessage"]));
+            Assert.Equal(saved, _site.Text("SELECT SettingValue FROM ZalneLix_UMS_Pro_GlobalOptions WHERE SettingName = 'InternalKey'"));
+        }
+
+        [Fact]
+        public void SchedulesAreChangedAndRemovedByAnAdministratorButNotByAPlainUser()
+        {
+            _site.Execute("INSERT INTO ZalneLix_UMS_Pro_Schedule (StartingDate, SpecifyWhen, NumberRepeat, RepeatPeriod, Type, IsActive) VALUES (NOW(), 'schedulerOnce', 0, 'Days', 'export', 0)");
+            int scheduleId = _site.Scalar("SELECT MAX(ScheduleId) FROM ZalneLix_UMS_Pro_Schedule");
+            string schedule = "{\"ScheduleId\":" + scheduleId + ",\"Activate\":true,\"StartingDate\":\"" + DateTime.Now.AddDays(1).ToString("s") +
+                "\",\"SpecifyWhen\":\"schedulerRepeat\",\"DaysOfWeek\":[],\"NumberRepeat\":2,\"RepeatPeriod\":\"Days\"}";
+            _site.AsPlainUser(() =>
+            {
+                foreach (string action in new[] { "Admin/ActivateSchedule", "Admin/SaveSchedule", "Admin/RemoveSchedule" })
+                {
+                    Assert.Equal("You don't have permission.", (string)_site.Post(action, schedule)["ErrorMessage"]);
+                }
+            });
+            Assert.Equal(1, _site.Scalar("SELECT COUNT(*) FROM ZalneLix_UMS_Pro_Schedule WHERE ScheduleId = " + scheduleId + " AND IsActive = 0 AND NumberRepeat = 0"));
+
+            Assert.True((bool)_site.Post("Admin/SaveSchedule", schedule)["OK"]);
+            Assert.Equal(1, _site.Scalar("SELECT COUNT(*) FROM ZalneLix_UMS_Pro_Schedule WHERE ScheduleId = " + scheduleId + " AND IsActive = 1 AND NumberRepeat = 2"));
+            Assert.True((bool)_site.Post("Admin/RemoveSchedule", schedule)["OK"]);
+            Assert.Equal(0, _site.Scalar("SELECT COUNT(*) FROM ZalneLix_UMS_Pro_Schedule WHERE ScheduleId = " + scheduleId));
+        }
+
+        [Fact]
+        public void AnExportOfUsersAndRolesIsOneXmlDocument()
+        {
+            string xml = (string)_site.RunInWebApp(delegate
+            {
+                Components.ExportTemplate template = new Components.ExportTemplate
+                {
+                    ExportFields = new System.Collections.Generic.List<Tools.ExportField>
+                    {
+                        new Tools.ExportField { FieldName = "Username", Type = Tools.ExportFieldType.User, Included = true, OrderID = 1 },
+                        new Tools.ExportField { FieldName = "RoleName", Type = Tools.ExportFieldType.Role, Included = true, OrderID = 2 }
+                    }
+                };
+                string path = new Tools.ImportExport.XmlExportUtils().GenerateXml(new System.Collections.Generic.List<DotNetNuke.Entities.Users.UserInfo> { new DotNetNuke.Entities.Users.UserInfo { Username = "ana" } },
+                    new System.Collections.Generic.List<DotNetNuke.Security.Roles.RoleInfo> { new DotNetNuke.Security.Roles.RoleInfo { RoleName = "Staff" } }, null, null, null, template);
+                return System.IO.File.ReadAllText(path);
+            });
+            System.Xml.Linq.XDocument document = System.Xml.Linq.XDocument.Parse(xml);
+            Assert.Equal("ana", (string)document.Root.Element("USERS").Element("Username"));
+            Assert.Equal("Staff", (string)document.Root.Element("ROLES").Element("RoleName"));
         }
 
         [Fact]

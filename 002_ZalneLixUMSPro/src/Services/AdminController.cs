@@ -706,6 +706,14 @@ namespace ZalneLix.UMS_Pro.Services
             ret.OK = false;
             try
             {
+                var currentUser = DotNetNuke.Entities.Users.UserController.Instance.GetCurrentUserInfo();
+                if (!currentUser.IsSuperUser && !currentUser.IsInRole(DotNetNuke.Common.Globals.GetPortalSettings().AdministratorRoleName))
+                {
+                    ret.OK = false;
+                    ret.ErrorMessage = "You don't have permission.";
+                    return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(ret));
+                }
+
                 var schedule = this.scheduleRepo.GetItem(request.ScheduleId);
                 schedule.IsActive = request.Activate;
 
@@ -736,6 +744,14 @@ namespace ZalneLix.UMS_Pro.Services
             ret.OK = false;
             try
             {
+                var currentUser = DotNetNuke.Entities.Users.UserController.Instance.GetCurrentUserInfo();
+                if (!currentUser.IsSuperUser && !currentUser.IsInRole(DotNetNuke.Common.Globals.GetPortalSettings().AdministratorRoleName))
+                {
+                    ret.OK = false;
+                    ret.ErrorMessage = "You don't have permission.";
+                    return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(ret));
+                }
+
                 this.scheduleRepo.DeleteItem(request.ScheduleId);
                 ret.OK = true;
 
@@ -758,6 +774,14 @@ namespace ZalneLix.UMS_Pro.Services
             ret.OK = false;
             try
             {
+                var currentUser = DotNetNuke.Entities.Users.UserController.Instance.GetCurrentUserInfo();
+                if (!currentUser.IsSuperUser && !currentUser.IsInRole(DotNetNuke.Common.Globals.GetPortalSettings().AdministratorRoleName))
+                {
+                    ret.OK = false;
+                    ret.ErrorMessage = "You don't have permission.";
+                    return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(ret));
+                }
+
                 var schedule = this.scheduleRepo.GetItem(request.ScheduleId);
 
                 if (request.StartTime != null)

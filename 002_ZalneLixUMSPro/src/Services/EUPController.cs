@@ -98,6 +98,14 @@ namespace ZalneLix.UMS_Pro.Services
 
             try
             {
+                var currentUser = UserController.Instance.GetCurrentUserInfo();
+                if (!currentUser.IsSuperUser && !currentUser.IsInRole(Globals.GetPortalSettings().AdministratorRoleName))
+                {
+                    response.OK = false;
+                    response.ErrorMessage = "You don't have permission.";
+                    return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(response));
+                }
+
                 var globalOptions = globalOptionsRepo.GetOptionByName("InternalKey");
 
                 if (globalOptions != null)

@@ -50,7 +50,8 @@ namespace ZalneLix.UMS_Pro.Tools
                     var tokenValue = row.ItemArray[col.Ordinal].ToString();
                     body = body.Replace(tokenKey, tokenValue);
                 }
-                Mail.SendEmail(from, to, subject, body);
+                Mail.SendMail(from, to, cc, bcc, MailPriority.Normal, subject, MailFormat.Text, System.Text.Encoding.UTF8, body, "",
+                    DotNetNuke.Entities.Host.Host.SMTPServer, DotNetNuke.Entities.Host.Host.SMTPAuthentication, DotNetNuke.Entities.Host.Host.SMTPUsername, DotNetNuke.Entities.Host.Host.SMTPPassword);
                
             }
         }

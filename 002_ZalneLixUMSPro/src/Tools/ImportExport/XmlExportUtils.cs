@@ -44,8 +44,9 @@ namespace ZalneLix.UMS_Pro.Tools.ImportExport
             var customColumnList = exportTemplate.ExportFields.Where(q => q.Type == ExportFieldType.CustomTable && q.Included == true).OrderBy(q => q.OrderID).ToList();
 
             // Sections always come in this order: users, roles, user roles, profile, custom table.
-            // A section with no included fields is left out entirely, even its wrapper tag.
-            var xmlString = "";
+            // A section with no included fields is left out entirely, even its wrapper tag. One root
+            // element holds them all, so the file is well-formed XML.
+            var xmlString = "<" + ConstsDB.DNN_BACKUP + ">";
 
             if (userColumnList.Count > 0)
             {
@@ -176,6 +177,8 @@ namespace ZalneLix.UMS_Pro.Tools.ImportExport
                 }
                 xmlString += "</" + exportTemplate.CustomTableName + ">";
             }
+
+            xmlString += "</" + ConstsDB.DNN_BACKUP + ">";
 
             // Any existing file at this path has already been removed, so this creates the export
             // in full.
