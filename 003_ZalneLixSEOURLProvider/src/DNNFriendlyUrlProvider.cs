@@ -80,13 +80,16 @@ namespace ZalneLix.SEO.URLProvider
             string friendlyPath = path;
             bool IsPagePath = tab != null;
 
+            // Concurrent requests share this provider and its _mSettings: one call at a time
+            // sets and reads its PortalId.
+            lock (_mSettings)
             try
             {
                 if (tab != null)
                 {
                     // _mSettings is an instance field, and PortalId is mutated on every call. The
-                    // dictionaries and rules read later use whichever portal was set last, so
-                    // calls sharing this instance share that state.
+                    // dictionaries and rules read later use the portal set last, which the lock
+                    // above keeps to this call's.
                     _mSettings.PortalId = tab.PortalID;
                 }
 

@@ -251,5 +251,17 @@ namespace ZalneLix.SEO.URLProvider.Tests
                 _site.RunInWebApp(delegate { HttpRuntime.Cache.Remove(Consts._c_PLUGINS_DICTIONARY_CACHE); return null; });
             }
         }
+
+        [Fact]
+        public void PluginConfigurationAddedAgainReplacesTheOneOfItsAssembly()
+        {
+            PluginCollection plugins = new PluginCollection();
+            plugins.Add(new PluginConfiguration { PluginName = "Norderel", PluginAssemblyName = "ZalneLix.SEO.NorderelPlugin.dll" });
+            plugins.Add(new PluginConfiguration { PluginName = "CB", PluginAssemblyName = "ZalneLix.SEO.CBPlugin.dll" });
+            plugins.Add(new PluginConfiguration { PluginName = "Norderel", PluginAssemblyName = "ZalneLix.SEO.NorderelPlugin.dll", PluginEnabled = false });
+            Assert.Equal(2, plugins.Count);
+            Assert.Equal("CB", plugins[0].PluginName);
+            Assert.False(plugins[1].PluginEnabled);
+        }
     }
 }

@@ -7,6 +7,7 @@ using System.Net.Http;
 using System.Text.RegularExpressions;
 using Microsoft.ApplicationBlocks.Data;
 using Xunit;
+using ZalneLix.SEO.URLProvider.Utils.Combine;
 using ZalneLix.Tests;
 
 namespace ZalneLix.SEO.URLProvider.Tests
@@ -101,6 +102,45 @@ namespace ZalneLix.SEO.URLProvider.Tests
                 {
                     Directory.Delete(_site.ConfigFile("CombineConfig"), true);
                 }
+            }
+        }
+
+        [Fact]
+        public void CombineTemplateThatCannotBeWrittenShowsTheErrorInsteadOfSaved()
+        {
+            // A folder where the template's file would go: writing the template fails.
+            Directory.CreateDirectory(_site.ConfigFile("CombineConfig/Busy.tpl"));
+            try
+            {
+                string page;
+                string url = Screen("tabCombine", out page);
+                page = WebForm.PostBack(_site.Client, url, page, Field("SEOCombineAndMinify", "_lnkSave"), Field("SEOCombineAndMinify", "_txtTemplateName"), "Busy");
+                Assert.DoesNotContain("The template was saved.", page);
+                Assert.Contains("red-error.gif", page);
+            }
+            finally
+            {
+                Directory.Delete(_site.ConfigFile("CombineConfig"), true);
+            }
+        }
+
+        [Fact]
+        public void CombineSettingsSavedAgainReplaceTheEarlierValuesInWebConfig()
+        {
+            string saved = File.ReadAllText(WebConfig);
+            try
+            {
+                _site.RunInWebApp(delegate
+                {
+                    new CombineWebConfigController().SaveConfig("Always", "PerGroup", "PerGroup", "None", "false", "false", "true", "true", "false", "false");
+                    new CombineWebConfigController().SaveConfig("Never", "All", "PerGroup", "PerPage", "false", "false", "false", "true", "false", "false");
+                    return null;
+                });
+                Assert.Contains("<combineAndMinify active=\"Never\" combineCSSFiles=\"All\" combineJavaScriptFiles=\"PerGroup\" headCaching=\"PerPage\"", File.ReadAllText(WebConfig));
+            }
+            finally
+            {
+                File.WriteAllText(WebConfig, saved);
             }
         }
 

@@ -10,8 +10,8 @@ namespace ZalneLix.SEO.URLProvider.Config
     {
 		#region Public Methods
 		/// <summary>
-		/// A configuration whose assembly name is already present removes the existing entry and is
-		/// not added; otherwise it is appended.
+		/// A configuration whose assembly name is already present replaces the existing entry, which
+		/// is removed before the new one is appended.
 		/// </summary>
 		public virtual void Add(PluginConfiguration r)
 		{
@@ -19,10 +19,10 @@ namespace ZalneLix.SEO.URLProvider.Config
 			{
 				if ((current != null) && (current.PluginAssemblyName == r.PluginAssemblyName))
 				{
-					// Returning right after Remove keeps the foreach from continuing over a
+					// Leaving the loop right after Remove keeps the foreach from continuing over a
 					// changed list.
 					InnerList.Remove(current);
-					return;
+					break;
 				}
 			}
 

@@ -20,9 +20,9 @@ namespace ZalneLix.SEO.URLProvider.Utils.Combine
     public class CombineWebConfigController
     {
         /// <summary>
-        /// Every argument is written verbatim as an attribute value, but only when the
-        /// combineAndMinify element is first created; on later calls an existing element keeps its
-        /// old values.
+        /// Every argument is written verbatim as an attribute value of the combineAndMinify
+        /// element, which is created when absent; on later calls an existing element takes the new
+        /// values.
         /// </summary>
         public void SaveConfig(string active, string combineCssFiles, string combineJavaScriptFiles, string headCaching,string preloadAllImages,string makeImageUrlsLowercase,string minifyCss, string minifyJavaScript, string insertVersionIdInImageUrls, string removeWhitespace)
         {
@@ -58,24 +58,24 @@ namespace ZalneLix.SEO.URLProvider.Utils.Combine
             if (nodeConfiguration != null)
             {
                 XmlNode nodeCombineAndMinifyConfiguration = nodeConfiguration.SelectSingleNode("combineAndMinify");
-                // Created only when absent; existing attribute values are not updated by this
-                // branch.
+                // Created only when absent; the attributes below are set on the new or existing
+                // element alike.
                 if (nodeCombineAndMinifyConfiguration == null)
                 {
                     nodeCombineAndMinifyConfiguration = configFile.CreateElement("combineAndMinify");
                     nodeConfiguration.AppendChild(nodeCombineAndMinifyConfiguration);
-
-                    setAttribute("active", active, nodeCombineAndMinifyConfiguration, configFile);
-                    setAttribute("combineCSSFiles", combineCssFiles, nodeCombineAndMinifyConfiguration, configFile);
-                    setAttribute("combineJavaScriptFiles", combineJavaScriptFiles, nodeCombineAndMinifyConfiguration, configFile);
-                    setAttribute("headCaching", headCaching, nodeCombineAndMinifyConfiguration, configFile);
-                    setAttribute("preloadAllImages", preloadAllImages, nodeCombineAndMinifyConfiguration, configFile);
-                    setAttribute("makeImageUrlsLowercase", makeImageUrlsLowercase, nodeCombineAndMinifyConfiguration, configFile);
-                    setAttribute("minifyCSS", minifyCss, nodeCombineAndMinifyConfiguration, configFile);
-                    setAttribute("minifyJavaScript", minifyJavaScript, nodeCombineAndMinifyConfiguration, configFile);
-                    setAttribute("insertVersionIdInImageUrls", insertVersionIdInImageUrls, nodeCombineAndMinifyConfiguration, configFile);
-                    setAttribute("removeWhitespace", removeWhitespace, nodeCombineAndMinifyConfiguration, configFile);
                 }
+
+                setAttribute("active", active, nodeCombineAndMinifyConfiguration, configFile);
+                setAttribute("combineCSSFiles", combineCssFiles, nodeCombineAndMinifyConfiguration, configFile);
+                setAttribute("combineJavaScriptFiles", combineJavaScriptFiles, nodeCombineAndMinifyConfiguration, configFile);
+                setAttribute("headCaching", headCaching, nodeCombineAndMinifyConfiguration, configFile);
+                setAttribute("preloadAllImages", preloadAllImages, nodeCombineAndMinifyConfiguration, configFile);
+                setAttribute("makeImageUrlsLowercase", makeImageUrlsLowercase, nodeCombineAndMinifyConfiguration, configFile);
+                setAttribute("minifyCSS", minifyCss, nodeCombineAndMinifyConfiguration, configFile);
+                setAttribute("minifyJavaScript", minifyJavaScript, nodeCombineAndMinifyConfiguration, configFile);
+                setAttribute("insertVersionIdInImageUrls", insertVersionIdInImageUrls, nodeCombineAndMinifyConfiguration, configFile);
+                setAttribute("removeWhitespace", removeWhitespace, nodeCombineAndMinifyConfiguration, configFile);
             }
 
             //HttpHandlers

@@ -120,16 +120,16 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
                             att.Value = "true";
                         }
                     }
-                }
-                finally
-                {
+
                     // The stream is cut to zero length before saving; a shorter document would
-                    // otherwise leave the tail of the old content. Because this runs in finally,
-                    // the file is rewritten even when loading fails.
+                    // otherwise leave the tail of the old content. This runs only once loading has
+                    // succeeded, so a failed load leaves the file as it was.
                     fileStream.Seek(0, SeekOrigin.Begin);
                     fileStream.SetLength(0);
                     wcDocument.Save(fileStream);
-
+                }
+                finally
+                {
                     fileStream.Close();
                     fileStream.Dispose();
 

@@ -196,6 +196,7 @@ namespace ZalneLix.SEO.URLProvider.UI.Settings.UserControls
                 _lblErrorMesage.Text = ex.Message;
                 _imgInfoError.ImageUrl = "~/images/red-error.gif";
                 Exceptions.LogException(ex);
+                return;
             }
 
             _pnlError.Visible = true;
