@@ -165,7 +165,7 @@ namespace ZalneLix.UserDirectoryManager
                     tmpUserTemplate = tmpUserTemplate.Replace(fields[i].ToString(), "<a href=\"" +
                         Globals.ResolveUrl("~/DesktopModules/ZalneLix.UDM.GridView/") + "EmailForm.aspx?userid=" +
                         userInfo.UserID + "&portalid=" + userInfo.PortalID +
-                        "&curruser=" + UserId + "&captcha=" + UDM_Email_Form_Captcha.ToString() + "&sender=" + UDM_Email_Form_Sender + "&senderon=" + UDM_Email_Form_SenderOnOff.ToString() + "\" onclick=\"return hs.htmlExpand(this, { objectType: 'iframe', allowSizeReduction: true } )\">" + fields[i] + "</a>");
+                        "&curruser=" + UserId + "&captcha=" + UDM_Email_Form_Captcha.ToString() + "&sender=" + UDM_Email_Form_Sender + "&senderon=" + UDM_Email_Form_SenderOnOff.ToString() + "&tabmoduleid=" + TabModuleId + "\" onclick=\"return hs.htmlExpand(this, { objectType: 'iframe', allowSizeReduction: true } )\">" + fields[i] + "</a>");
 
                     // The e-mail then sits inside the form link HTML-encoded rather than passed
                     // through Utils.FormatEmail. formatEmail stays false for the rest of this

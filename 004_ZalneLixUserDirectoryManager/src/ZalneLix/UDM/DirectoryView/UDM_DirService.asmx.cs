@@ -339,7 +339,7 @@ namespace ZalneLix.UDM.DirectoryView
                 bool captcha = bool.Parse(Utils.GetSettings("UDM_Email_Form_Captcha", settings));
                 string sender = Utils.GetSettings("UDM_Email_Form_Sender", settings);
                 bool senderon = Convert.ToBoolean(Utils.GetSettings("UDM_Email_Form_SenderOnOff", settings));
-                outputText = outputText.Replace(fields[i].ToString(), "<a href=\"" + Globals.ResolveUrl("~/DesktopModules/ZalneLix.UDM.GridView/") + "EmailForm.aspx?userid=" + userInfo.UserID + "&portalid=" + userInfo.PortalID + "&curruser=" + currUserID + "&captcha=" + captcha.ToString() + "&sender=" + sender + "&senderon=" + senderon.ToString() + "\" onclick=\"return hs.htmlExpand(this, { objectType: 'iframe', allowSizeReduction: true } )\">" + fields[i] + "</a>");
+                outputText = outputText.Replace(fields[i].ToString(), "<a href=\"" + Globals.ResolveUrl("~/DesktopModules/ZalneLix.UDM.GridView/") + "EmailForm.aspx?userid=" + userInfo.UserID + "&portalid=" + userInfo.PortalID + "&curruser=" + currUserID + "&captcha=" + captcha.ToString() + "&sender=" + sender + "&senderon=" + senderon.ToString() + "&tabmoduleid=" + tabModuleID + "\" onclick=\"return hs.htmlExpand(this, { objectType: 'iframe', allowSizeReduction: true } )\">" + fields[i] + "</a>");
                 if (field == "Email") formatEmail = false;
             }
 

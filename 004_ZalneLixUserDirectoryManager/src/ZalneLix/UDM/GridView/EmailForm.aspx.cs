@@ -1,12 +1,15 @@
 using System;
+using System.Collections;
 using System.Threading;
 using System.Web.UI.WebControls;
 
+using DotNetNuke.Entities.Modules;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Security.Roles;
 using DotNetNuke.UI.Skins;
 
 using ZalneLix.UDM.Utils;
+using ZalneLix.UserDirectoryManager.Utilities;
 
 #pragma warning disable 612, 618
 
@@ -47,17 +50,15 @@ namespace ZalneLix.UDM.GridView
 
         private void page_Load(object sender, System.EventArgs e)
         {
-            _trCaptcha.Visible = bool.Parse(Request.QueryString["captcha"]);
+            // The sender, and a visitor's captcha, are the settings of the module that the link names, not the link's values.
+            int tabModuleId;
+            int.TryParse(Request.QueryString["tabmoduleid"], out tabModuleId);
+            Hashtable settings = new ModuleController().GetTabModuleSettings(tabModuleId);
 
-            if (Request.QueryString["sender"] != null)
-            {
-                _senderEmail = Request.QueryString["sender"];
-            }
+            _trCaptcha.Visible = bool.Parse(Request.QueryString["captcha"]) || (!Request.IsAuthenticated && bool.Parse(ZalneLix.UserDirectoryManager.Utilities.Utils.GetSettings(Const._sett_Email_Form_Captcha, settings)));
 
-            if (Request.QueryString["senderon"] != null)
-            {
-                emailFormSenderOnOff = Convert.ToBoolean(Request.QueryString["senderon"]);
-            }
+            _senderEmail = ZalneLix.UserDirectoryManager.Utilities.Utils.GetSettings(Const._sett_Email_Form_Sender, settings);
+            emailFormSenderOnOff = Convert.ToBoolean(ZalneLix.UserDirectoryManager.Utilities.Utils.GetSettings(Const._sett_Email_Form_SenderOnOff, settings));
         }
 
 
@@ -66,7 +67,8 @@ namespace ZalneLix.UDM.GridView
         {
             if (_trCaptcha.Visible && _ctlCaptcha.IsValid == false) return;
 
-            var currentUserId = int.Parse(Request.QueryString["curruser"]);
+            // A visitor who is not signed in sends as no member: from the address typed (or the module's sender).
+            var currentUserId = Request.IsAuthenticated ? int.Parse(Request.QueryString["curruser"]) : -1;
             var mailToUserId = int.Parse(Request.QueryString["userid"]);
             var portalId = int.Parse(Request.QueryString["portalid"]);
 

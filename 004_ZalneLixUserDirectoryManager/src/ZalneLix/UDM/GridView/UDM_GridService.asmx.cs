@@ -257,7 +257,7 @@ namespace ZalneLix.UDM.GridView
                                 {
                                     strValue = "<a href=\"" + DotNetNuke.Common.Globals.ResolveUrl("~/DesktopModules/ZalneLix.UDM.GridView/") +
                                                  "EmailForm.aspx?userid=" + user.UserID + "&portalid=" + user.PortalID + "&curruser=" + currentUserID +
-                                                 "&captcha=" + emailFormCaptcha.ToString() + "&sender=" + emailFormSender + "&senderon=" + emailFormSenderOn.ToString() + "\"" +
+                                                 "&captcha=" + emailFormCaptcha.ToString() + "&sender=" + emailFormSender + "&senderon=" + emailFormSenderOn.ToString() + "&tabmoduleid=" + currentTabModuleID + "\"" +
                                                  " onclick=\"return hs.htmlExpand(this, { objectType: 'iframe', allowSizeReduction: true } )\">" + strValue + "</a>";
                                 }
                                 list.Add(strValue);
