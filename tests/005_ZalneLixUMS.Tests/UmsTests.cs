@@ -343,6 +343,20 @@ namespace ZalneLix.UMS.Tests
             Assert.Contains("\\\"recordsTotal\\\":" + UmsSite.Scalar("SELECT COUNT(*) FROM ZalneLix_UMS_Audit_UserRole"), rows(0));
         }
 
+        [Fact]
+        public void AuditWebApiAnswersAFailedSearchAsAServerErrorWithoutItsDetails()
+        {
+            HttpClient client = _site.Client();
+            Get(client, MainUrl("tabAdmin"));
+            // No portal chosen: the search fails.
+            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, "DesktopModules/ZalneLix.UMS/API/UMS/GetUsersAudit?draw=1&start=0&length=2&auditPortal=");
+            request.Content = new ByteArrayContent(new byte[0]);
+            HttpResponseMessage response = client.SendAsync(request).Result;
+
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, response.StatusCode);
+            Assert.DoesNotContain("StackTrace", response.Content.ReadAsStringAsync().Result);
+        }
+
         private static object RenameUser3()
         {
             UserInfo user = UserController.GetUserByName(1, "user3");

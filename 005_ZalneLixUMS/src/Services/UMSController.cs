@@ -66,7 +66,7 @@ namespace ZalneLix.UMS.Services
             catch (Exception exc)
             {
                 Exceptions.LogException(exc);
-                return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(exc));
+                return Request.CreateResponse(HttpStatusCode.InternalServerError);
             }
         }
 
@@ -123,7 +123,7 @@ namespace ZalneLix.UMS.Services
             catch (Exception exc)
             {
                 Exceptions.LogException(exc);
-                return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(exc));
+                return Request.CreateResponse(HttpStatusCode.InternalServerError);
             }            
             
         }
@@ -180,7 +180,7 @@ namespace ZalneLix.UMS.Services
             catch (Exception exc)
             {
                 Exceptions.LogException(exc);
-                return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(exc));
+                return Request.CreateResponse(HttpStatusCode.InternalServerError);
             }
         }
     }

@@ -596,11 +596,9 @@ namespace ZalneLix.UMS.UI.UserControls
             tinfo.UserIP = Request.UserHostAddress;
             tinfo.PortalId = exportInfo.PortalID;
             tinfo.TaskStatus = "P";
-            // ImportId and ExportId are assigned after tc.Add, so only the cached object carries
-            // them, not the stored task row.
-            tinfo.TaskId = tc.Add(tinfo);
             tinfo.ImportId = Null.NullInteger;
             tinfo.ExportId = exportId;
+            tinfo.TaskId = tc.Add(tinfo);
             // A single application-wide slot that every session shares; a later export replaces
             // this entry.
             Cache["ExportTaskInfo"] = tinfo;

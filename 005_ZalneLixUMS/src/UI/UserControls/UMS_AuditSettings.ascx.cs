@@ -307,19 +307,19 @@ namespace ZalneLix.UMS.UI.UserControls
 
         void dgRoles_NeedDataSource(object sender, GridNeedDataSourceEventArgs e)
         {
-            ViewState["gridSortString"] = dgRoles.MasterTableView.SortExpressions.GetSortString();
+            ViewState["gridSortStringRoles"] = dgRoles.MasterTableView.SortExpressions.GetSortString();
             bindRolesAudit(true);
         }
 
         void dgProfiles_NeedDataSource(object sender, GridNeedDataSourceEventArgs e)
         {
-            ViewState["gridSortString"] = dgProfiles.MasterTableView.SortExpressions.GetSortString();
+            ViewState["gridSortStringProfiles"] = dgProfiles.MasterTableView.SortExpressions.GetSortString();
             bindProfilesAudit(true);
         }
 
         void dgUsers_NeedDataSource(object sender, GridNeedDataSourceEventArgs e)
         {
-            ViewState["gridSortString"] = dgUsers.MasterTableView.SortExpressions.GetSortString();
+            ViewState["gridSortStringUsers"] = dgUsers.MasterTableView.SortExpressions.GetSortString();
             bindUsersAudit(true);
         }
 
@@ -438,9 +438,9 @@ namespace ZalneLix.UMS.UI.UserControls
             }
 
             string orderBy = "DATA";
-            if (ViewState["gridSortString"] != null)
+            if (ViewState["gridSortStringUsers"] != null)
             {
-                orderBy = ViewState["gridSortString"].ToString();
+                orderBy = ViewState["gridSortStringUsers"].ToString();
             }
 
             DataTable ds = DataProvider.Instance().ZalneLix_UMS_Audit_UsersGetAllSearch((dgUsers.PageSize), (dgUsers.CurrentPageIndex), out totalCount, orderBy, "", "", "", filter, Convert.ToInt32(_ddlAuditPortal.SelectedValue));
@@ -478,9 +478,9 @@ namespace ZalneLix.UMS.UI.UserControls
             }
 
             string orderBy = "DATA";
-            if (ViewState["gridSortString"] != null)
+            if (ViewState["gridSortStringProfiles"] != null)
             {
-                orderBy = ViewState["gridSortString"].ToString();
+                orderBy = ViewState["gridSortStringProfiles"].ToString();
             }
 
             DataTable ds = DataProvider.Instance().ZalneLix_UMS_Audit_ProfileAllSearch((dgProfiles.PageSize), (dgProfiles.CurrentPageIndex), out totalCount, orderBy, "", "", "", filter, Convert.ToInt32(_ddlAuditPortal.SelectedValue));
@@ -518,9 +518,9 @@ namespace ZalneLix.UMS.UI.UserControls
             }
 
             string orderBy = "DATA";
-            if (ViewState["gridSortString"] != null)
+            if (ViewState["gridSortStringRoles"] != null)
             {
-                orderBy = ViewState["gridSortString"].ToString();
+                orderBy = ViewState["gridSortStringRoles"].ToString();
             }
 
             DataTable ds = DataProvider.Instance().ZalneLix_UMS_Audit_UserRoleGetAllSearch((dgRoles.PageSize), (dgRoles.CurrentPageIndex), out totalCount, orderBy, "", "", "", filter, Convert.ToInt32(_ddlAuditPortal.SelectedValue));

@@ -245,9 +245,9 @@ namespace ZalneLix.UMS.UI.UserControls
                 tInfo.UserIP = Request.UserHostAddress;
                 tInfo.PortalId = eInfo.PortalID;
                 tInfo.TaskStatus = "P";
-                tInfo.TaskId = tController.Add(tInfo);
                 tInfo.ImportId = Null.NullInteger;
                 tInfo.ExportId = expId;
+                tInfo.TaskId = tController.Add(tInfo);
                 // The task row is shared application-wide under one key, and each new export
                 // replaces it.
                 Cache["ExportTaskInfo"] = tInfo;
