@@ -307,6 +307,30 @@ namespace ZalneLix.UDM_Pro.Tests
         }
 
         [Fact]
+        public void FileTitleIsEditedWithoutANewUpload()
+        {
+            int person = AddPerson("Siri", "Vik", "Narvik");
+            MultipartFormDataContent form = new MultipartFormDataContent();
+            form.Add(new StringContent(person.ToString()), "PeopleId");
+            form.Add(new StringContent("0"), "FileId");
+            form.Add(new StringContent(PeopleModule.ToString()), "ModuleId");
+            form.Add(new StringContent("CV"), "Title");
+            form.Add(new ByteArrayContent(Encoding.ASCII.GetBytes("%PDF")), "file", "cv.pdf");
+            Assert.True((bool)_site.Send("SaveFile", form)["OK"]);
+            string request = "{\"ModuleId\":" + PeopleModule + ",\"PeopleId\":" + person + "}";
+            JToken file = ((JArray)_site.Post("GetAllFiles", request)).Single();
+
+            form = new MultipartFormDataContent();
+            form.Add(new StringContent(person.ToString()), "PeopleId");
+            form.Add(new StringContent(file["EntityId"].ToString()), "FileId");
+            form.Add(new StringContent(PeopleModule.ToString()), "ModuleId");
+            form.Add(new StringContent("Diploma"), "Title");
+            form.Add(new StringContent("Master"), "Description");
+            Assert.True((bool)_site.Send("SaveFile", form)["OK"]);
+            Assert.Equal("Diploma", (string)((JArray)_site.Post("GetAllFiles", request)).Single()["Title"]);
+        }
+
+        [Fact]
         public void ColumnsAreMadeOptionalAndDisabled()
         {
             JToken email = ((JArray)_site.Post("GetAllFields", "{\"ModuleId\":" + _site.Module.ModuleID + "}")).Single(c => (string)c["ColumnName"] == "Email");
@@ -327,6 +351,22 @@ namespace ZalneLix.UDM_Pro.Tests
         }
 
         [Fact]
+        public void SearchPanelSlotsAreSavedBeforeTheViewHasSeededTheOperators()
+        {
+            int module = _site.Module.ModuleID;
+            _site.Sql("DELETE FROM ZalneLix_UDM_Pro_SearchOperators WHERE ModuleId = " + module);
+            JToken options = _site.Post("SearchOptions", "{\"ModuleId\":" + module + "}");
+            options["ModuleId"] = module;
+            options["ShowSearch1"] = true;
+            options["ShowSearch2"] = false;
+            options["ShowSearch3"] = true;
+            Assert.True((bool)_site.Post("SaveOptions", options.ToString()));
+            JToken view = _site.Post("SearchOptionsUserView", "{\"ModuleId\":" + module + "}");
+            Assert.Equal(new[] { true, false, true }, new[] { (bool)view["ShowSearch1"], (bool)view["ShowSearch2"], (bool)view["ShowSearch3"] });
+            Assert.Contains("equals", view["Search1OperatorsList"].Select(o => (string)o));
+        }
+
+        [Fact]
         public void ModuleOptionsAreSavedAndLoaded()
         {
             int module = OptionsModule;
@@ -343,6 +383,24 @@ namespace ZalneLix.UDM_Pro.Tests
             JToken option = _site.Post("GetGlobalOption", "{\"ModuleId\":" + module + ",\"Name\":\"ShowEditBtn\"}");
             _site.Post("SaveGlobalOption", "{\"ModuleId\":" + module + ",\"GlobalOptionId\":" + option["EntityId"] + ",\"Name\":\"ShowEditBtn\",\"Value\":\"False\"}");
             Assert.Equal("False", (string)_site.Post("GetGlobalOption", "{\"ModuleId\":" + module + ",\"Name\":\"ShowEditBtn\"}")["Value"]);
+        }
+
+        [Fact]
+        public void GlobalOptionIsChangedAndTheSaveAnswersOk()
+        {
+            string option = "{\"ModuleId\":" + PeopleModule + ",\"Name\":\"MapsInitial\"";
+            JToken stored = _site.Post("GetGlobalOption", option + "}");
+            JToken saved = _site.Post("SaveGlobalOption", option + ",\"GlobalOptionId\":" + stored["EntityId"] + ",\"Value\":\"Oslo\"}");
+            Assert.True((bool)saved["OK"], saved.ToString());
+            Assert.Equal("Oslo", (string)_site.Post("GetGlobalOption", option + "}")["Value"]);
+        }
+
+        [Fact]
+        public void MapLocatesTheUsersTheModuleLists()
+        {
+            // The view's module lists the administrators (role 1): the admin, not Jane.
+            JToken located = _site.Post("GetLocationInfo", "{\"ModuleId\":" + _site.Module.ModuleID + ",\"PeopleIdArray\":[1," + _site.JaneId + "]}");
+            Assert.Equal(new[] { 1 }, located["PeopleList"].Select(p => (int)p["EntityId"]).ToArray());
         }
 
         [Fact]

@@ -358,6 +358,7 @@ namespace ZalneLix.UDM_Pro.Services
                     globalOptionsRepo.InsertItem(option);
                 }
 
+                result.OK = true;
                 return Request.CreateResponse(HttpStatusCode.OK, JsonConvert.SerializeObject(result));
             }
             catch (Exception e)

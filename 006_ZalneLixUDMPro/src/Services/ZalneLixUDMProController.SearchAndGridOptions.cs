@@ -76,8 +76,7 @@ namespace ZalneLix.UDM_Pro.Services
                 return Request.CreateResponse(HttpStatusCode.Forbidden);
             try
             {
-                var temp =
-                searchOperatorsRepo.GetItems().Where(q => q.ModuleId == request.ModuleId).FirstOrDefault();
+                var temp = GetOrAddSearchOperators(request.ModuleId);
                 temp.Search1 = request.ShowSearch1;
                 temp.Search2 = request.ShowSearch2;
                 temp.Search3 = request.ShowSearch3;
@@ -115,6 +114,28 @@ namespace ZalneLix.UDM_Pro.Services
         {
             var module = new ModuleController().GetModule(moduleId, Null.NullInteger, false);
             return module != null && ModulePermissionController.HasModuleAccess(SecurityAccessLevel.Edit, "EDIT", module);
+        }
+
+        /// <summary>
+        /// The module's search-panel row; a module whose view has not seeded it yet gets it as the view seeds it.
+        /// </summary>
+        private UDMSearchOperators GetOrAddSearchOperators(int moduleId)
+        {
+            var operators = searchOperatorsRepo.GetItems().Where(q => q.ModuleId == moduleId).FirstOrDefault();
+            if (operators == null)
+            {
+                string conditionNames = string.Join(",", new List<string>() { "equals", "does not equal", "is greater than", "is greater than or equal to", "is less than", "is less than or equal to", "begins with", "does not begin with", "ends with", "does not end with", "contains", "does not contain", "is empty", "is not empty" });
+                operators = new UDMSearchOperators();
+                operators.ModuleId = moduleId;
+                operators.Search1 = true;
+                operators.Search2 = true;
+                operators.Search3 = true;
+                operators.Search1Operators = conditionNames;
+                operators.Search2Operators = conditionNames;
+                operators.Search3Operators = conditionNames;
+                searchOperatorsRepo.InsertItem(operators);
+            }
+            return operators;
         }
 
         [HttpPost]
@@ -171,7 +192,7 @@ namespace ZalneLix.UDM_Pro.Services
                 return Request.CreateResponse(HttpStatusCode.Forbidden);
             try
             {
-                var operators = searchOperatorsRepo.GetItems().Where(q => q.ModuleId == request.ModuleId).FirstOrDefault();
+                var operators = GetOrAddSearchOperators(request.ModuleId);
                 operators.Search1Operators =string.Join(",",request.Search1OperatorsList);
                 operators.Search2Operators = string.Join(",", request.Search2OperatorsList);
                 operators.Search3Operators = string.Join(",", request.Search3OperatorsList);

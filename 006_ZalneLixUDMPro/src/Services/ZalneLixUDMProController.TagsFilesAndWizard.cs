@@ -155,7 +155,7 @@ namespace ZalneLix.UDM_Pro.Services
 		}
 
 		[HttpPost]
-		[DotNetNuke.Web.Api.DnnAuthorize]
+		[DotNetNuke.Web.Api.DnnModuleAuthorize(AccessLevel = DotNetNuke.Security.SecurityAccessLevel.Edit)]
 		public HttpResponseMessage RemoveFile(ZalneLix.UDM_Pro.Domain.FilesRequest request)
 		{
 			var responseMessage = new ZalneLix.UDM_Pro.Domain.AddEditResponse();
@@ -188,7 +188,7 @@ namespace ZalneLix.UDM_Pro.Services
 		}
 
 		[HttpPost]
-		[DotNetNuke.Web.Api.DnnAuthorize]
+		[DotNetNuke.Web.Api.DnnModuleAuthorize(AccessLevel = DotNetNuke.Security.SecurityAccessLevel.Edit)]
 		public HttpResponseMessage SaveFile()
 		{
 			var responseMessage = new ZalneLix.UDM_Pro.Domain.AddEditResponse();
@@ -215,6 +215,7 @@ namespace ZalneLix.UDM_Pro.Services
 					filesRepo.UpdateItem(file);
 
 					fileId = file.EntityId;
+					responseMessage.OK = true;
 				}
 
 				for (int i = 0; i < HttpContext.Current.Request.Files.Count; i++)

@@ -187,11 +187,13 @@ namespace ZalneLix.UDM_Pro.Services
                 {
                     var linkedLat = globalOptionsRepo.GetOption(request.ModuleId, "MapsLat").Value;
                     var linkedLng = globalOptionsRepo.GetOption(request.ModuleId, "MapsLng").Value;
+                    var rolesIds = globalOptionsRepo.GetOption(request.ModuleId, "UsersRoleFilterName").Value;
                     foreach (var pplId in request.PeopleIdArray)
                     {
                         dynamic item = new System.Dynamic.ExpandoObject();
                         var user = UserController.GetUserById(PortalSettings.PortalId, pplId);
-                        if (user != null)
+                        // Only the users the module lists (those of its role filter, as its grid reads them).
+                        if (user != null && (string.IsNullOrWhiteSpace(rolesIds) || rolesIds.Replace(" ", "").Split(',').Any(r => { int roleId; return int.TryParse(r, out roleId) && new RoleController().GetUserRole(PortalSettings.PortalId, user.UserID, roleId) != null; })))
                         {
                             ProfileController.GetUserProfile(ref user);
                             item.FirstName = user.Profile.FirstName;

@@ -71,7 +71,7 @@ namespace ZalneLix.UDM_Pro.Services
         #region SVParseItemForDashboardContactDetails
 
         [HttpPost]
-        [AllowAnonymous]
+        [DnnAuthorize]
         public HttpResponseMessage SVParseItemForDashboardContactDetails(SVParseItemRequest svParseItemRequest)
         {
             string source = string.Empty;
