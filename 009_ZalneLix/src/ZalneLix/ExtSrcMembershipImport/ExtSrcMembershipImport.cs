@@ -462,7 +462,7 @@ namespace ZalneLix.ExtSrcMembershipImport
             try
             {
 
-                logic.UserName = ddlFirstN.SelectedValue;
+                logic.UserName = ddlUserN.SelectedValue;
                 logic.Cell = ddlCell.SelectedValue;
                 logic.City = ddlCity.SelectedValue;
                 logic.Email = ddlEmail.SelectedValue;
