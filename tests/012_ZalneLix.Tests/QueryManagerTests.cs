@@ -140,6 +140,27 @@ namespace ZalneLix.QueryManager.Tests
             Assert.Equal(0, _site.Scalar("SELECT COUNT(*) FROM ZalneLix_QM_Queries WHERE QueryId = @id", "@id", queryId));
         }
 
+        [Fact]
+        public void QueryTextIsServedToTheAdministratorsAndNotToOtherUsers()
+        {
+            int queryId = AddQuery("Administrators only", "SELECT UserID AS UserId FROM Users");
+            Func<string> queryText = () => _site.Client.PostAsync("DesktopModules/ZalneLix.QueryManager/UI/CheckService.asmx/GetQueryText",
+                new StringContent("{\"id\":\"" + queryId + "\"}", Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result;
+            Assert.Equal("{\"d\":\"SELECT UserID AS UserId FROM Users\"}", queryText());
+
+            // The signed-in user as a plain registered user, out of the portal's Administrators role.
+            string administrators = "FROM Users u, Roles r WHERE u.Username = 'admin' AND r.PortalID = 1 AND r.RoleName = 'Administrators'";
+            _site.Execute("DELETE FROM UserRoles WHERE (UserID, RoleID) IN (SELECT u.UserID, r.RoleID " + administrators + ")");
+            try
+            {
+                Assert.Equal("{\"d\":\"\"}", queryText());
+            }
+            finally
+            {
+                _site.Execute("INSERT INTO UserRoles (UserID, RoleID) SELECT u.UserID, r.RoleID " + administrators);
+            }
+        }
+
         [Serializable]
         private class QueryDelete
         {

@@ -4,11 +4,13 @@ using System.Web.Services;
 using System.Web.Script.Services;
 using ZalneLix.QueryManager.Business;
 using System.Web.Script.Serialization;
+using DotNetNuke.Entities.Portals;
+using DotNetNuke.Entities.Users;
 
 namespace ZalneLix.QueryManager
 {
     /// <summary>
-    /// Returns the text and the description of a stored query
+    /// Returns the text and the description of a stored query to super users and the portal's administrators
     /// </summary>
     [WebService(Namespace = "http://tempuri.org/")]
     [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
@@ -22,7 +24,7 @@ namespace ZalneLix.QueryManager
             string s = string.Empty;
             QueryManagerController objQueryManager = new QueryManagerController();
             QueryManagerInfo objQueryManagerInfo = objQueryManager.GetItem( int.Parse(id));
-            if (objQueryManagerInfo != null)
+            if (objQueryManagerInfo != null && CanReadQueries())
             {                
                 s =  objQueryManagerInfo.Query;
             }
@@ -36,13 +38,18 @@ namespace ZalneLix.QueryManager
             string s = string.Empty;
             QueryManagerController objQueryManager = new QueryManagerController();
             QueryManagerInfo objQueryManagerInfo = objQueryManager.GetItem(int.Parse(id));
-            if (objQueryManagerInfo != null)
+            if (objQueryManagerInfo != null && CanReadQueries())
             {
                 s = objQueryManagerInfo.Description;
             }
 
             return s;
         } 
+        private static bool CanReadQueries()
+        {
+            UserInfo user = UserController.GetCurrentUserInfo();
+            return user.IsSuperUser || user.IsInRole(PortalController.GetCurrentPortalSettings().AdministratorRoleName);
+        }
         public static string ToJSON(object obj)
         {
 
