@@ -134,9 +134,9 @@ namespace ZalneLix.SEO.SiteMap.Utils
                             resultString = Regex.Replace(resultString, "<urlset xmlns=\"http://www.google.com/schemas/sitemap/0.84\">", "", RegexOptions.None);
                             resultString = Regex.Replace(resultString, "</urlset>", "", RegexOptions.None);
 
-                            // Splitting relies on CRLF line endings from the generator; with other
-                            // line endings the whole body is one line.
-                            string[] lines = Regex.Split(resultString, "\r\n");
+                            // Split at CRLF or LF line endings (the generator's AppendLine writes
+                            // LF on Mono).
+                            string[] lines = Regex.Split(resultString, "\r?\n");
                             int i = 0;
                             var temp = "";
                             var permanent = new StringBuilder();
@@ -281,10 +281,10 @@ namespace ZalneLix.SEO.SiteMap.Utils
             {
                 //Compress file
                 Compress.CompressFile(realFileName, ".scd");
-                // The compressed URL always points under
-                // /Portals/{id}, even when parts are stored in the
-                // site root.
-                aliasPortalSitmemap = "http://" + portalAlias.HTTPAlias + "/Portals/" + portalSettings.PortalId + "/sitemap_" + k + ".xml.gz.scd";
+                // The packed part (.xml.scd.gz.scd) is renamed with the
+                // others to sitemap_k.xml.gz, in the same folder.
+                partFiles.Add(realFileName + ".gz.scd");
+                aliasPortalSitmemap = aliasPortalSitmemap.Replace(".xml.scd", ".xml.gz.scd");
                 partUrls.Add(aliasPortalSitmemap);
             }
             else

@@ -91,7 +91,7 @@ namespace ZalneLix.SEO.SiteMap.GoogleSiteMap.Handler
                         RestOfSiteMap = Regex.Replace(RestOfSiteMap, "<urlset xmlns=\"http://www.google.com/schemas/sitemap/0.84\">", "");
                         RestOfSiteMap = Regex.Replace(RestOfSiteMap, "</urlset>", "");
 
-                        string[] lines = Regex.Split(RestOfSiteMap, "\r\n");
+                        string[] lines = Regex.Split(RestOfSiteMap, "\r?\n");
                         int i = 0;
                         int urlCount = 0;
 
