@@ -284,18 +284,25 @@ namespace ZalneLix.UDM_Pro.Tests
             return form;
         }
 
+        /// <summary>SaveFile's form for a person's file; without a file name it sends no upload.</summary>
+        private static HttpContent FileForm(int person, object fileId, string title, string description, string fileName)
+        {
+            MultipartFormDataContent form = new MultipartFormDataContent();
+            form.Add(new StringContent(person.ToString()), "PeopleId");
+            form.Add(new StringContent(fileId.ToString()), "FileId");
+            form.Add(new StringContent(PeopleModule.ToString()), "ModuleId");
+            form.Add(new StringContent(title), "Title");
+            form.Add(new StringContent(description), "Description");
+            if (fileName != null)
+                form.Add(new ByteArrayContent(Encoding.ASCII.GetBytes("%PDF")), "file", fileName);
+            return form;
+        }
+
         [Fact]
         public void FilesAreSavedListedAndRemoved()
         {
             int person = AddPerson("Nils", "Holm", "Alta");
-            MultipartFormDataContent form = new MultipartFormDataContent();
-            form.Add(new StringContent(person.ToString()), "PeopleId");
-            form.Add(new StringContent("0"), "FileId");
-            form.Add(new StringContent(PeopleModule.ToString()), "ModuleId");
-            form.Add(new StringContent("CV"), "Title");
-            form.Add(new StringContent("Resume"), "Description");
-            form.Add(new ByteArrayContent(Encoding.ASCII.GetBytes("%PDF")), "file", "cv.pdf");
-            Assert.True((bool)_site.Send("SaveFile", form)["OK"]);
+            Assert.True((bool)_site.Send("SaveFile", FileForm(person, 0, "CV", "Resume", "cv.pdf"))["OK"]);
 
             string request = "{\"ModuleId\":" + PeopleModule + ",\"PeopleId\":" + person + "}";
             JToken file = ((JArray)_site.Post("GetAllFiles", request)).Single();
@@ -310,23 +317,11 @@ namespace ZalneLix.UDM_Pro.Tests
         public void FileTitleIsEditedWithoutANewUpload()
         {
             int person = AddPerson("Siri", "Vik", "Narvik");
-            MultipartFormDataContent form = new MultipartFormDataContent();
-            form.Add(new StringContent(person.ToString()), "PeopleId");
-            form.Add(new StringContent("0"), "FileId");
-            form.Add(new StringContent(PeopleModule.ToString()), "ModuleId");
-            form.Add(new StringContent("CV"), "Title");
-            form.Add(new ByteArrayContent(Encoding.ASCII.GetBytes("%PDF")), "file", "cv.pdf");
-            Assert.True((bool)_site.Send("SaveFile", form)["OK"]);
+            Assert.True((bool)_site.Send("SaveFile", FileForm(person, 0, "CV", "Resume", "cv.pdf"))["OK"]);
             string request = "{\"ModuleId\":" + PeopleModule + ",\"PeopleId\":" + person + "}";
             JToken file = ((JArray)_site.Post("GetAllFiles", request)).Single();
 
-            form = new MultipartFormDataContent();
-            form.Add(new StringContent(person.ToString()), "PeopleId");
-            form.Add(new StringContent(file["EntityId"].ToString()), "FileId");
-            form.Add(new StringContent(PeopleModule.ToString()), "ModuleId");
-            form.Add(new StringContent("Diploma"), "Title");
-            form.Add(new StringContent("Master"), "Description");
-            Assert.True((bool)_site.Send("SaveFile", form)["OK"]);
+            Assert.True((bool)_site.Send("SaveFile", FileForm(person, file["EntityId"], "Diploma", "Master", null))["OK"]);
             Assert.Equal("Diploma", (string)((JArray)_site.Post("GetAllFiles", request)).Single()["Title"]);
         }
 
