@@ -339,7 +339,7 @@ namespace ZalneLix.UDM_Pro.Tests
         public void SearchPanelOperatorsAreSaved()
         {
             int module = _site.Module.ModuleID;
-            _site.Post("SaveOperators", "{\"ModuleId\":" + module + ",\"Search1OperatorsList\":[\"equals\",\"contains\"],\"Search2OperatorsList\":[\"is empty\"],\"Search3OperatorsList\":[]}");
+            Assert.True((bool)_site.Post("SaveOperators", "{\"ModuleId\":" + module + ",\"Search1OperatorsList\":[\"equals\",\"contains\"],\"Search2OperatorsList\":[\"is empty\"],\"Search3OperatorsList\":null}"));
             JToken view = _site.Post("SearchOptionsUserView", "{\"ModuleId\":" + module + "}");
             Assert.Equal(new[] { "equals", "contains" }, view["Search1OperatorsList"].Select(o => (string)o).ToArray());
             Assert.Equal(new[] { "is empty" }, view["Search2OperatorsList"].Select(o => (string)o).ToArray());
@@ -350,8 +350,10 @@ namespace ZalneLix.UDM_Pro.Tests
         {
             int module = _site.Module.ModuleID;
             _site.Sql("DELETE FROM ZalneLix_UDM_Pro_SearchOperators WHERE ModuleId = " + module);
+            _site.Sql("DELETE FROM ZalneLix_UDM_Pro_SearchOptions WHERE ModuleId = " + module);
             JToken options = _site.Post("SearchOptions", "{\"ModuleId\":" + module + "}");
             options["ModuleId"] = module;
+            options["SearchOptions"][0]["Header"] = "Given name";
             options["ShowSearch1"] = true;
             options["ShowSearch2"] = false;
             options["ShowSearch3"] = true;
@@ -359,6 +361,8 @@ namespace ZalneLix.UDM_Pro.Tests
             JToken view = _site.Post("SearchOptionsUserView", "{\"ModuleId\":" + module + "}");
             Assert.Equal(new[] { true, false, true }, new[] { (bool)view["ShowSearch1"], (bool)view["ShowSearch2"], (bool)view["ShowSearch3"] });
             Assert.Contains("equals", view["Search1OperatorsList"].Select(o => (string)o));
+            // The default field list that was shown is stored as submitted.
+            Assert.Equal("Given name", (string)_site.Post("SearchOptions", "{\"ModuleId\":" + module + "}")["SearchOptions"][0]["Header"]);
         }
 
         [Fact]

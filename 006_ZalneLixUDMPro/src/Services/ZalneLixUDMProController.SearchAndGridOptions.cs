@@ -101,6 +101,14 @@ namespace ZalneLix.UDM_Pro.Services
                     searchOptions[i].Search3 = SearchOption.Search3;
                     searchOptionsRepo.UpdateItem(searchOptions[i]);
                 }
+                // A module with no stored options was shown the default list: the submitted list is stored.
+                if (searchOptions.Count == 0)
+                    foreach (var submitted in request.SearchOptions)
+                    {
+                        submitted.ModuleId = request.ModuleId;
+                        submitted.IsDnn = option.Value == "dnn";
+                        searchOptionsRepo.InsertItem(submitted);
+                    }
                 
             }
             catch (Exception e)
@@ -193,9 +201,9 @@ namespace ZalneLix.UDM_Pro.Services
             try
             {
                 var operators = GetOrAddSearchOperators(request.ModuleId);
-                operators.Search1Operators =string.Join(",",request.Search1OperatorsList);
-                operators.Search2Operators = string.Join(",", request.Search2OperatorsList);
-                operators.Search3Operators = string.Join(",", request.Search3OperatorsList);
+                operators.Search1Operators =string.Join(",", request.Search1OperatorsList ?? new List<string>());
+                operators.Search2Operators = string.Join(",", request.Search2OperatorsList ?? new List<string>());
+                operators.Search3Operators = string.Join(",", request.Search3OperatorsList ?? new List<string>());
                 searchOperatorsRepo.UpdateItem(operators);
             }
             catch (Exception e)
