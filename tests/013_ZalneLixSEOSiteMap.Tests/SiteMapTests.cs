@@ -114,8 +114,10 @@ namespace ZalneLix.SEO.SiteMap.Tests
         {
             string url = ViewUrl("Edit");
             string page = _site.Get(url);
-            WebForm.PostBack(_site.Client, url, page, Field("_lnkUpdate2"), Field("_rblUseTitleName"), "True");
+            WebForm.PostBack(_site.Client, url, page, Field("_lnkUpdate2"), Field("_rblUseTitleName"), "True", Field("_ddlFrequency"), "monthly");
             Assert.Equal("True", Setting(_site.Module.TabModuleID, "UseTabTitles"));
+            // The cached sitemap is made from the settings just saved.
+            Assert.Contains("<changefreq>monthly</changefreq>", File.ReadAllText(Path.Combine(_site.WebRoot, "DesktopModules/ZalneLix.SEO.Site-Map/Cache/sitemap_1.xml")));
 
             page = _site.Get(url);
             WebForm.PostBack(_site.Client, url, page, "", Field("_cmdEnableWebService"), "Enable");

@@ -378,6 +378,7 @@ namespace ZalneLix.SEO.SiteMap.UI {
                 _smInfo.UseTabTitle = Convert.ToBoolean(this._rblUseTitleName.SelectedValue);
 
                 SiteMapSettingsController.UpdateTabModuleSettings(TabModuleId, _smInfo, TabId);
+                saveCache();
                 // Clears the level icons only after they have been saved, so that a failed save
                 // keeps the pending icon choices for the next try.
                 Session.Remove("ZalneLix_LevelIcons");
@@ -767,14 +768,12 @@ namespace ZalneLix.SEO.SiteMap.UI {
         }
 
         /// <summary>
-        /// The order matters. The cache is rebuilt first, then the settings are saved, then the
-        /// icon state in Session is cleared. UpdateSettings redirects on success, and that redirect
-        /// ends the request, so the sessionRemove and Redirect after it only run when
-        /// UpdateSettings caught an exception.
+        /// UpdateSettings saves the settings and then rebuilds the cache from them. It redirects on
+        /// success, and that redirect ends the request, so the sessionRemove and Redirect after it
+        /// only run when UpdateSettings caught an exception.
         /// </summary>
         private void lnkUpdate2_Click(object sender, EventArgs e)
         {
-            saveCache();
             UpdateSettings();
             sessionRemove();
             Response.Redirect(Globals.NavigateURL());
@@ -1081,8 +1080,8 @@ namespace ZalneLix.SEO.SiteMap.UI {
         /// Cache\sitemap_&lt;PortalId&gt;.xml under the control folder. For portal 3 the file is
         /// Cache\sitemap_3.xml. The settings come from the tab module that the data provider
         /// reports for the portal, not from TabModuleId, so the cached file follows that module's
-        /// saved settings. It runs before UpdateSettings, so the file reflects the settings stored
-        /// before this save.
+        /// saved settings. UpdateSettings runs it after the save, so the file reflects the settings
+        /// just saved.
         /// </summary>
         private void saveCache()
         {
