@@ -564,8 +564,10 @@ namespace ZalneLix.ExtSrcMembershipImport
             logic.ConnectionString = txtConnectionString.Text;
             logic.SqlCommand = txtSql.Text;
 
-            IDataReader dr = logic.GetReader(logic.GetConnection(actualDatabaseSource));
-            DataTable schemaTable = dr.GetSchemaTable();
+            DataTable schemaTable;
+            using (IDbConnection Cn = logic.GetConnection(actualDatabaseSource))
+            using (IDataReader dr = logic.GetReader(Cn))
+                schemaTable = dr.GetSchemaTable();
 
             if (schemaTable != null)
             {
