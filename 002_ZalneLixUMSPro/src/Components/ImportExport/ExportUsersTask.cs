@@ -145,6 +145,8 @@ namespace ZalneLix.UMS_Pro.Components.ImportExport
                     // Packages are numbered from 1 to packagesCount. With a count of 0 the loop is
                     // skipped and an empty zip is still produced.
                     int packagesCount = exportRepo.ZalneLix_UMS_ExportUsersPackages_GetCount(exportInfo.ExportId);
+                    // Each package is a file of its own: only a zip holds more than one.
+                    exportInfo.ZipFile = exportInfo.ZipFile || packagesCount > 1;
                     taskInfo.TotalPackagesCount = packagesCount;
                     taskCtrl.UpdateItem(taskInfo);
                     string[] bufferFileFull = null;
